@@ -1,0 +1,302 @@
+using System;
+using System.Collections.Generic;
+using ni.ui;
+using UnityEngine;
+using ni.animation;
+using ni.animation.mesh;
+using ni.ui.alignment;
+using ni.ui.controls;
+using ni.utils.pool;
+using ni.algo.graph;
+using ni.game.based;
+using ni.game.based.text;
+using ni.utils.str;
+using ni.utils.math;
+
+namespace App.Coloring
+{
+    /// <summary>
+    /// Edits the anchor and alignment kind of an object's layout inside its parent, through two
+    /// groups of nine checkboxes in a 3x3 order from left-top to right-bottom.
+    /// </summary>
+    public class LayoutWindow : ni.animation.mesh.MeshAnimator, Animation2.B
+    { 
+        CheckboxControl myAnchorCheckBox;
+        CheckboxControl myLayoutCheckBox;
+
+        IReadOnlyList<CheckboxControl> myAnchorCheckBoxes;
+        IReadOnlyList<CheckboxControl> myLayoutCheckBoxes;
+
+        ni.game.based.text.TextObjectTMP myRelativeName;
+
+        BaseObject myBaseObject;
+
+        public override void onObjectCreated()
+	    {
+            base.onObjectCreated();
+            name = "LayoutWindow";
+		    {
+                ni.ui.CheckBoxItemContainer out1 = findChildByNameAndTypeDeep<ni.ui.CheckBoxItemContainer>("anchorCheckboxesContainer");
+                myAnchorCheckBoxes = out1.getItems();
+            }
+            {
+                ni.ui.CheckBoxItemContainer out2 = findChildByNameAndTypeDeep<ni.ui.CheckBoxItemContainer>("layoutCheckBoxesContainer");
+                myLayoutCheckBoxes = out2.getItems();
+            }
+		    myRelativeName = findChildByNameAndTypeDeep<TextObjectTMP>("relativeName");
+	    }
+
+        void resetAllCheckBoxes()
+	    {
+		    for (int i = 0; i < myAnchorCheckBoxes.Count; i++)
+                myAnchorCheckBoxes[i].setChecked(false);
+
+            for (int i = 0; i < myLayoutCheckBoxes.Count; i++)
+                myLayoutCheckBoxes[i].setChecked(false);
+	    }
+
+        /// <summary>
+        /// Rebinds to t1; nothing is selected for scanRoot itself or when the parent is not a
+        /// Window-mode MeshAnimator.
+        /// </summary>
+        public void bind(BaseObject t1, BaseObject scanRoot)
+	    {
+		    myBaseObject = t1;
+		    myRelativeName.setText("", "");
+            if(myAnchorCheckBox != null) { myAnchorCheckBox.setChecked(false); }
+            if(myLayoutCheckBox != null) { myLayoutCheckBox.setChecked(false); }
+		    if (myBaseObject  == scanRoot)
+                return;
+
+            MeshAnimator parent = myBaseObject.Parent as MeshAnimator;
+            if(parent == null || parent.getMode()  != MeshAnimator.Mode.Window)
+            {
+                GameContext.B(LogLevel.error)?.A("Родитель контейнер(не мешаниматор) динамически наполняется");
+                return;
+            }
+
+            Layout look = getLayout(myBaseObject);
+            setRelativeName(look);
+
+            // Checkbox indexes follow the same 0..8 order as getAnchorIndex and
+            // getLayoutFromCheckbox.
+            myAnchorCheckBox = myAnchorCheckBoxes[getAnchorIndex(look.Anchor)];
+            myAnchorCheckBox.setChecked(true);
+            myLayoutCheckBox = myLayoutCheckBoxes[getCheckboxIndex(look)];
+            myLayoutCheckBox.setChecked(true);
+
+            for (int i = 0; i < myAnchorCheckBoxes.Count; i++)
+            {
+                // Copy of the loop index so each listener keeps its own checkbox index.
+                int localI = i;
+                myAnchorCheckBoxes[i]
+                    .setBubbleListener(EventDispatcher._leftClickEvent, 
+                    delegate(IEvent evt)
+                    {
+                        myAnchorCheckBox.setChecked(false);
+                        myAnchorCheckBox = myAnchorCheckBoxes[localI];
+                        getLayout(myBaseObject).setNewAnchor(getAnchorFromCheckbox(localI));
+                        // Relayout from scanRoot keeps current positions while the new anchor
+                        // takes effect.
+                        scanRoot.layoutPreservingPosition();
+                    });
+            }
+            
+            for (int i = 0; i < myLayoutCheckBoxes.Count; i++)
+            {
+                int localI = i;
+                myLayoutCheckBoxes[i].
+                    setBubbleListener(EventDispatcher._leftClickEvent,
+                    delegate(IEvent evt)
+                    {
+                        myLayoutCheckBox.setChecked(false);
+                        myLayoutCheckBox = myLayoutCheckBoxes[localI];
+                        Layout current = getLayout(myBaseObject);
+                        // The new layout keeps the old relative object, anchor and offsets; only
+                        // the alignment type changes.
+                        Layout replacement = getLayoutFromCheckbox(localI, myBaseObject, current.Relative, current);
+                        replaceLayout(parent, current, replacement);
+                        scanRoot.layoutPreservingPosition();
+                    });
+            }
+        }
+
+        void setRelativeName(Layout x)
+        {
+            myRelativeName.setText("Привязан к: " + x.Relative.name, "");
+        }
+
+        /// <summary>
+        /// Swaps oldLayout for newLayout at the same index in the normal or tail list; if oldLayout
+        /// is null or found in neither, newLayout is appended to the normal list.
+        /// </summary>
+        static void replaceLayout(BaseObject target, Layout oldLayout, Layout newLayout)
+        {
+            List<Layout> x = target.getLayouts(true);
+            List<Layout> tailLayouts = target.getTailLayouts(true);
+
+            if (oldLayout == null)
+                x.Add(newLayout);
+            else
+            {
+                bool isTail = false;
+                int p = x.IndexOf(oldLayout);
+                if (p != -1)
+                {
+                    target.removeLayout(oldLayout);
+                }
+                else
+                {
+                    p = tailLayouts.IndexOf(oldLayout);
+                    if (p != -1)
+                    {
+                        isTail = true;
+                        target.removeTailLayout(oldLayout);
+                    }
+                }
+
+                if (p != -1)
+                {
+                    if (isTail)
+                        tailLayouts.Insert(p, newLayout);
+                    else
+                        x.Insert(p, newLayout);
+                }
+                else
+                    x.Add(newLayout);
+            }
+        }
+
+        /// <summary>
+        /// Finds the layout that places target in its parent, skipping size-matching layouts;
+        /// Left/Right/Top/Bottom kinds yield an unattached left-top default.
+        /// </summary>
+        public static Layout getLayout(BaseObject target)
+        {
+            BaseObject x = target.Parent;
+            List<Layout> v = x.getLayouts(true);
+
+            Layout defaultLayout = new LT(target, x, Anchor.LEFT_TOP, 0, 00);
+
+            for (int i = 0; i < v.Count; i++)
+            {
+                if((v[i] is SameSizeAs) ||
+                    (v[i] is SameHeightAs) ||
+                    (v[i] is SameWidthAs))
+                {
+                    continue;
+                }
+
+                if((v[i] is Left) ||
+                    (v[i] is Right) ||
+                    (v[i] is Top) ||
+                    (v[i] is Bottom))
+                    {
+                        GameContext.B(LogLevel.error)?.A("Пока нету возможности регулировать данный тип привязок ретур LT");
+                        return defaultLayout;
+                    }
+
+                if (v[i].What.Equals(target))
+                    return v[i];
+            }
+
+            v = x.getTailLayouts(true);
+            for (int i = 0; i < v.Count; i++)
+            {
+                if ((v[i] is SameSizeAs) ||
+                    (v[i] is SameHeightAs) ||
+                    (v[i] is SameWidthAs))
+                {
+                    continue;
+                }
+
+                if ((v[i] is Left) ||
+                    (v[i] is Right) ||
+                    (v[i] is Top) ||
+                    (v[i] is Bottom))
+                {
+                    GameContext.B(LogLevel.error)?.A("Пока нету возможности регулировать данный тип привязок ретур LT");
+                    return defaultLayout;
+                }
+
+                if (v[i].What.Equals(target))
+                    return v[i];
+            }
+            GameContext.B(LogLevel.error)?.A("Привязка не найдена, установка верхней левой привязки к паренту ретур LT");
+            // When nothing is found, a left-top layout at offset 0,0 is added to the parent so
+            // later edits have a layout to replace.
+            replaceLayout(x, null, defaultLayout);
+            return defaultLayout;
+        }
+
+        Anchor getAnchorFromCheckbox(int checkBoxIndex)
+        {
+            switch (checkBoxIndex)
+            {
+                case 0: return Anchor.LEFT_TOP;
+                case 1: return Anchor.TOP;
+                case 2: return Anchor.RIGHT_TOP;
+                case 3: return Anchor.LEFT;
+                case 4: return Anchor.CENTER;
+                case 5: return Anchor.RIGHT;
+                case 6: return Anchor.LEFT_BOTTOM;
+                case 7: return Anchor.BOTTOM;
+                case 8: return Anchor.RIGHT_BOTTOM;
+            }
+            GameContext.B(LogLevel.error)?.A("Некорректный индекс якоря для чекбокса");
+            // Only indexes 0..8 are valid.
+            throw new ArgumentOutOfRangeException();
+        }
+
+        static Layout getLayoutFromCheckbox(int checkBoxIndex, BaseObject what, BaseObject relative, Layout withWhat)
+        {
+            switch (checkBoxIndex)
+            {
+                case 0: return new LT(what, relative, withWhat.Anchor, withWhat.OffsetX, withWhat.OffsetY);
+                case 1: return new CT(what, relative, withWhat.Anchor, withWhat.OffsetX, withWhat.OffsetY);
+                case 2: return new RT(what, relative, withWhat.Anchor, withWhat.OffsetX, withWhat.OffsetY);
+                case 3: return new LC(what, relative, withWhat.Anchor, withWhat.OffsetX, withWhat.OffsetY);
+                case 4: return new CC(what, relative, withWhat.Anchor, withWhat.OffsetX, withWhat.OffsetY);
+                case 5: return new RC(what, relative, withWhat.Anchor, withWhat.OffsetX, withWhat.OffsetY);
+                case 6: return new LB(what, relative, withWhat.Anchor, withWhat.OffsetX, withWhat.OffsetY);
+                case 7: return new CB(what, relative, withWhat.Anchor, withWhat.OffsetX, withWhat.OffsetY);
+                case 8: return new RB(what, relative, withWhat.Anchor, withWhat.OffsetX, withWhat.OffsetY);
+            }
+            GameContext.B(LogLevel.error)?.A("Некорректный индекс привязки для чекбокса");
+            throw new ArgumentOutOfRangeException();
+        }
+
+        static int getAnchorIndex(Anchor anchor)
+        {
+            switch (anchor.AnchorType)
+            {
+                case AnchorType.lt: return 0;
+                case AnchorType.ct: return 1;
+                case AnchorType.rt: return 2;
+                case AnchorType.lc: return 3;
+                case AnchorType.cc: return 4;
+                case AnchorType.rc: return 5;
+                case AnchorType.lb: return 6;
+                case AnchorType.cb: return 7;
+                case AnchorType.rb: return 8;
+            }
+            throw new ArgumentOutOfRangeException();
+        }
+
+        static int getCheckboxIndex(Layout anchoring)
+        {
+            if (anchoring is LT) return 0;
+            if(anchoring is CT) return 1;
+            if(anchoring is RT) return 2;
+            if(anchoring is LC) return 3;
+            if(anchoring is CC) return 4;
+            if(anchoring is RC) return 5;
+            if(anchoring is LB) return 6;
+            if(anchoring is CB) return 7;
+            if(anchoring is RB) return 8;
+            // Unknown layout types fall back to the first checkbox.
+            Debug.LogError("Не известный чекбокс для лайаута:" + anchoring);
+            return 0;
+        }
+    }
+}

@@ -1,0 +1,29 @@
+using ni.camera.effects;
+using ni.serialization;
+using ni.utils.material;
+using ni.utils.objects.declaration;
+using ni.utils.registered_types;
+using UnityEngine;
+
+namespace App.Coloring
+{
+    /// <summary>
+    /// The shader is loaded on awake. No settings are sent, so the shader's own defaults apply.
+    /// </summary>
+    [ExecuteInEditMode]
+    public class PixellatorEffect : BaseCameraEffect
+    {
+        public override void updateOnAwake()
+        {
+            shader = Shader.Find("VellaLio/Other/PixellatorShader");
+        }
+
+        /// <summary>
+        /// Intentionally sends no properties.
+        /// </summary>
+        public override void updateCameraShader()
+        {
+
+        }
+    }
+}

@@ -1,0 +1,82 @@
+using App.Coloring;
+using ni.game.based.ui;
+using ni.ui;
+using ni.utils.str;
+
+namespace App.Editor.Transform
+{
+    /// <summary>
+    /// Foldable panel that edits the X and Y label scales of the selected object's
+    /// BlackboardComponent.
+    /// </summary>
+    public class LabelComponentPanel : FoldableComponent
+    {
+        private static readonly Str strEditorLabelComponentPanelPath =
+            Str.create("Data/windows/EditorLabelComponentPanel");
+
+        private NISpinControl mySelectorScaleXSpinControl;
+
+        private NISpinControl mySelectorScaleYSpinControl;
+
+        public override void onObjectCreated()
+        {
+            myComponentPanelName = "LabelComponent";
+            myPanel = (UIWindowBaseObject)global::App.GameContext.windowManager.createAsControl<UIWindowBaseObject>(myComponentPanelName);
+            myPanel.loadFromFile(strEditorLabelComponentPanelPath);
+            addChild(myPanel, default(UnityEngine.Vector3), isPositionWorld: false);
+            // The base setup runs after the panel is loaded and added, so it can see the loaded
+            // children.
+            base.onObjectCreated();
+            mySelectorScaleXSpinControl = findChildByNameAndTypeDeep<NISpinControl>("ScaleXSpin");
+            mySelectorScaleXSpinControl.setOnValueChangeDelegate(delegate(float value)
+            {
+                // Objects without a BlackboardComponent are left alone.
+                global::Spots.BlackboardComponent obj = global::App.SelectionManager.GetSingleSelected().B<global::Spots.BlackboardComponent>(global::Spots.BlackboardComponent.index);
+                if (obj != null)
+                {
+                    obj.a(value);
+                }
+            });
+            mySelectorScaleYSpinControl = findChildByNameAndTypeDeep<NISpinControl>("ScaleYSpin");
+            mySelectorScaleYSpinControl.setOnValueChangeDelegate(delegate(float value)
+            {
+                global::Spots.BlackboardComponent obj = global::App.SelectionManager.GetSingleSelected().B<global::Spots.BlackboardComponent>(global::Spots.BlackboardComponent.index);
+                if (obj != null)
+                {
+                    obj.B(value);
+                }
+            });
+        }
+
+        /// <summary>
+        /// Returns true when the panel has dealt with the entity, either folded or filled in, and
+        /// false when the entity has no BlackboardComponent.
+        /// </summary>
+        public bool RefreshScales(global::Animation2.Entity entity)
+        {
+            if (ApplyFoldState())
+            {
+                return true;
+            }
+
+            global::Spots.BlackboardComponent blackboard = entity.B<global::Spots.BlackboardComponent>(global::Spots.BlackboardComponent.index);
+            if (blackboard != null)
+            {
+                // Values are set without sending change events so that showing them does not write
+                // them back to the object.
+                mySelectorScaleXSpinControl.setValue(blackboard.G(), sendEventChange: false);
+                mySelectorScaleYSpinControl.setValue(blackboard.g(), sendEventChange: false);
+                if (blackboard.onSelectorScaleChangedDelegate != null)
+                {
+                    // The component's own scale-changed callback runs after the panel shows the
+                    // values.
+                    blackboard.onSelectorScaleChangedDelegate();
+                }
+
+                return true;
+            }
+
+            return false;
+        }
+    }
+}

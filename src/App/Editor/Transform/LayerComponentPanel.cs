@@ -1,0 +1,59 @@
+using App.Coloring;
+using ni.game.based.ui;
+using ni.ui;
+using ni.utils.str;
+
+namespace App.Editor.Transform
+{
+    /// <summary>
+    /// Foldable panel whose spinner moves the selected object to another drawing layer.
+    /// </summary>
+    public class LayerComponentPanel : FoldableComponent
+    {
+        private static readonly Str strEditorLayerComponentPanelPath =
+            Str.create("Data/windows/EditorLayerComponentPanel");
+
+        private NISpinControl myLayerSpinControl;
+
+        public override void onObjectCreated()
+        {
+            myComponentPanelName = "LayerComponent";
+            myPanel = (UIWindowBaseObject)global::App.GameContext.windowManager.createAsControl<UIWindowBaseObject>(myComponentPanelName);
+            myPanel.loadFromFile(strEditorLayerComponentPanelPath);
+            addChild(myPanel, default(UnityEngine.Vector3), isPositionWorld: false);
+            base.onObjectCreated();
+            myLayerSpinControl = findChildByNameAndTypeDeep<NISpinControl>("LayerSpinControl");
+            // Layers are numbered from 0, so the highest index is LayersNumber() - 1.
+            myLayerSpinControl.setMaxValue(global::App.ConfigConstants.LayersNumber() - 1);
+            myLayerSpinControl.setOnValueChangeDelegate(delegate(float value)
+            {
+                int num = (int)value;
+                global::Core.Entity levelObject = global::App.SelectionManager.GetSingleSelected();
+                // The moved object takes on the target layer's frozen and visible states, and that
+                // layer becomes the current one.
+                global::App.LayerManager.SetCurrentLayer(num);
+                (ni.game.based.LevelObject.getLevelObject() as ni.game.based.EELevelObject).changeEntityLayer(num, levelObject);
+                global::App.LayerManager.SetEntityFrozen(levelObject, global::App.LayerManager.IsLayerFrozen(num));
+                global::App.LayerManager.SetEntityVisible(levelObject, global::App.LayerManager.IsLayerVisible(num));
+            });
+        }
+
+        public bool RefreshLayer(global::Animation2.Entity entity)
+        {
+            if (ApplyFoldState())
+            {
+                return true;
+            }
+
+            global::Components.EntityTransform transform = entity.B<global::Components.EntityTransform>(global::Components.EntityTransform.index);
+            if (transform != null)
+            {
+                // Set without a change event so that showing the layer does not move the object.
+                myLayerSpinControl.setValue(transform.GetLayer(), sendEventChange: false);
+                return true;
+            }
+
+            return false;
+        }
+    }
+}

@@ -1,0 +1,24 @@
+using ni.animation;
+using ni.game.based;
+using ni.utils.str;
+using ni.ui.alignment;
+using ni.animation.mesh;
+using App.Coloring;
+
+namespace App.Editor.Transform
+{
+    public abstract class LayoutWindowFactory : LayoutWindow
+    {
+        /// <summary>
+        /// Loads the layout window template, wires its checkboxes, then binds it to t1.
+        /// </summary>
+        public static LayoutWindow Create(BaseObject t1, BaseObject scanRoot)
+        {
+            LayoutWindow window = AnimatorRegistry.createFromJson<LayoutWindow>(Str.create("layout.window"));
+            window.onObjectCreated();
+	        window.bind(t1, scanRoot);
+	        window.layout();
+	        return window;
+        }
+    }
+}

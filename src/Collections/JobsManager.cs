@@ -1,0 +1,79 @@
+using System.Collections.Generic;
+using Events;
+
+namespace Collections
+{
+    /// <summary>
+    /// Tracks live jobs by Id and recycles released ones. Every method takes myLock, so both
+    /// processors and callers on other threads may use it.
+    /// </summary>
+    public class JobsManager
+    {
+        private readonly SyncLock myLock = new SyncLock();
+        private readonly HashMap<int, Job> myJobs = new HashMap<int, Job>(false, "");
+        private readonly PooledList<Job> myJobsCache = new PooledList<Job>(100, false, "");
+        private int count = 0;
+
+        public Job Create(long inTime, JobCallback job, string jobName, bool repeat = false, int repeatCount = 0) {
+            try {
+                myLock.Enter();
+                Job DD;
+                // A() is read as the cache size and a(index) as taking the entry at that index.
+                // These are inferred from this use only.
+                int cachedJobsNumber = myJobsCache.A();
+                if (cachedJobsNumber == 0) {
+                    // myRepeatIn is 0 for a one-shot job. Both processors use that 0 to decide
+                    // whether to re-queue.
+                    DD = new Job(job, jobName, repeat ? ((long)inTime) : 0L, repeatCount);
+                    ++count;
+                } else {
+                    DD = myJobsCache.a(cachedJobsNumber - 1);
+                    DD.Reset(job, jobName, repeat ? ((long)inTime) : 0L, repeatCount);
+                }
+                myJobs.Put(DD.Id, DD);
+                return DD;
+            } finally {
+                myLock.Exit();
+            }
+        }
+
+        public void Release(Job job) {
+            try {
+                myLock.Enter();
+                // The ContainsKey check makes a double release harmless, so the job is cached only
+                // once.
+                if (myJobs.ContainsKey(job.Id)) {
+                    myJobs.Remove(job.Id);
+                    myJobsCache.a(job);
+                }
+            } finally {
+                myLock.Exit();
+            }
+        }
+
+        public Job GetById(int jobId) {
+            try {
+                myLock.Enter();
+                return myJobs.B(jobId);
+            } finally {
+                myLock.Exit();
+            }
+        }
+
+        public void Clear() {
+            try {
+                myLock.Enter();
+                // Loops over indices 0..Count-1 and looks each up as a key. Jobs whose Ids fall
+                // outside that range are not returned to the cache.
+                for (int i = 0; i < myJobs.Count; ++i) {
+                    if (myJobs.B(i) != null) {
+                        myJobsCache.a(myJobs.B(i));
+                    }
+                }
+                myJobs.Clear();
+            } finally {
+                myLock.Exit();
+            }
+        }
+    }
+}

@@ -1,0 +1,16 @@
+using Core;
+
+namespace Components
+{
+    /// <summary>
+    /// Holds no state; Reset has nothing to clear.
+    /// </summary>
+    public class NoOpComponent : ComponentKey
+    {
+        public static readonly int index = Animation2.TypeRegistry.A(typeof(NoOpComponent)).A();
+
+        public override void Reset()
+        {
+        }
+    }
+}

@@ -1,0 +1,232 @@
+using System;
+using App;
+using Core;
+using ni.algo.graph;
+using ni.serialization;
+using ni.utils.math;
+using ni.utils.str;
+using Spots;
+
+namespace Components
+{
+    /// <summary>
+    /// Saves and restores colour, tint, hue-change, blend and tiling settings of the attached
+    /// object.
+    /// </summary>
+    public class RendererComponent : ComponentKey
+    {
+        public static readonly int index = Animation2.TypeRegistry.A(typeof(RendererComponent)).A();
+
+        public ni.game.based.BaseObject baseObject;
+
+        public override void Reset()
+        {
+            baseObject = null;
+        }
+
+        public override void serialize(JsonSerializer k)
+        {
+            base.serialize(k);
+            // Without a renderer holder nothing is written, and on load nothing is read.
+            if (baseObject == null || baseObject.rendererHolder == null)
+            {
+                return;
+            }
+
+            // Each value is written only when it differs from the default that unSerialize falls
+            // back to. Defaults: collider alpha true, HSB 0, alpha 100, tints 1, alpha tint 0, src
+            // 5, dst 1, tiling scale 1.
+            if (!baseObject.rendererHolder.useAlphaWithCollider)
+            {
+                k.add("useAlphaWithCollider", false);
+            }
+
+            var hsba = baseObject.HSBA;
+            if (hsba.x != 0.0f)
+            {
+                k.add("hue", ni.utils.color.ColorUtil.unityHueToEditorHue(hsba.x));
+            }
+
+            if (hsba.y != 0.0f)
+            {
+                k.add("saturation",
+                    ni.utils.color.ColorUtil.unitySaturationToEditorSaturation(hsba.y));
+            }
+
+            if (hsba.z != 0.0f)
+            {
+                k.add("lightness",
+                    ni.utils.color.ColorUtil.unityLightnessToEditorLightness(hsba.z));
+            }
+
+            if (hsba.w < 1.0f)
+            {
+                k.add("alpha", ni.utils.color.ColorUtil.unityAlphaToEditorAlpha(hsba.w));
+            }
+
+            var rgbt = baseObject.RGBT;
+            if (rgbt.x != 1.0f)
+            {
+                k.add("redTint", rgbt.x);
+            }
+
+            if (rgbt.y != 1.0f)
+            {
+                k.add("greenTint", rgbt.y);
+            }
+
+            if (rgbt.z != 1.0f)
+            {
+                k.add("blueTint", rgbt.z);
+            }
+
+            if (rgbt.w != 0.0f)
+            {
+                k.add("alphaTint", rgbt.w);
+            }
+
+            var hueChanges = baseObject.HueChangeList;
+            if (hueChanges != null)
+            {
+                var array = k.addArray("hueChanges");
+
+                for (var index = 0; index < hueChanges.Count; index++)
+                {
+                    var item = array.addItem();
+                    hueChanges[index].serialize(item);
+                }
+            }
+
+            if (baseObject.isBlending)
+            {
+                k.add("isBlending", true);
+            }
+
+            if (baseObject.SrcMode != 5)
+            {
+                k.add("srcMode", baseObject.SrcMode);
+            }
+
+            if (baseObject.DstMode != 1)
+            {
+                k.add("dstMode", baseObject.DstMode);
+            }
+
+            if (baseObject.rendererHolder.isTiled())
+            {
+                k.add("useTiling", true);
+
+                var scaleX = baseObject.rendererHolder.getTilingScaleX();
+                var scaleY = baseObject.rendererHolder.getTilingScaleY();
+                if (scaleX != 1.0f)
+                {
+                    k.add("tilingScaleX", scaleX);
+                }
+
+                if (scaleY != 1.0f)
+                {
+                    k.add("tilingScaleY", scaleY);
+                }
+            }
+        }
+
+        public override void unSerialize(JsonSerializer k)
+        {
+            base.unSerialize(k);
+            if (baseObject == null || baseObject.rendererHolder == null)
+            {
+                return;
+            }
+
+            var flag = k.getBool("useAlphaWithCollider", true);
+
+            baseObject.rendererHolder.useAlphaWithCollider = flag;
+
+            var hueInInt =
+                k.getInt("hue", 0);
+            var saturationInInt =
+                k.getInt("saturation", 0);
+            var lightnessInInt =
+                k.getInt("lightness", 0);
+            var alphaInInt =
+                k.getInt("alpha", 100);
+
+            var num = ni.utils.color.ColorUtil.editorHueToUnityHue(hueInInt);
+            var num2 = ni.utils.color.ColorUtil.editorSaturationToUnitySaturation(saturationInInt);
+            var num3 = ni.utils.color.ColorUtil.editorLightnessToUnityLightness(lightnessInInt);
+            var num4 = ni.utils.color.ColorUtil.editorAlphaToUnityAlpha(alphaInInt);
+
+            baseObject.HSBA = new UnityEngine.Vector4(num, num2, num3, num4);
+
+            var redTint = k.getFloat("redTint", 1.0f);
+            var greenTint = k.getFloat("greenTint", 1.0f);
+            var blueTint = k.getFloat("blueTint", 1.0f);
+            var alphaTint = k.getFloat("alphaTint", 0.0f);
+
+            baseObject.RGBT = new UnityEngine.Vector4(redTint, greenTint, blueTint, alphaTint);
+
+            var jsonSerializerArray = k.getJsonSerializerArray("hueChanges");
+            // Cleared first so that loaded hue changes replace the old list instead of adding to
+            // it.
+            baseObject.HueChangeList = null;
+            if (jsonSerializerArray != null && jsonSerializerArray.size() > 0)
+            {
+                for (var index = 0; index < jsonSerializerArray.size(); index++)
+                {
+                    var item = jsonSerializerArray.getItem(index);
+                    var hueChange = new ni.animation.HueChange();
+                    hueChange.unSerialize(item);
+                    baseObject.addHueChange(hueChange);
+                }
+            }
+
+            baseObject.isBlending = k.getBool("isBlending", false);
+
+            baseObject.SrcMode = k.getInt("srcMode", 5);
+            baseObject.DstMode = k.getInt("dstMode", 1);
+            if (k.getBool("useTiling"))
+            {
+                var scaleX = k.getFloat("tilingScaleX", 1);
+                var scaleY = k.getFloat("tilingScaleY", 1);
+                baseObject.rendererHolder.tiling(scaleX, scaleY);
+            }
+
+            // Called last, after every field is set, so the shader is built once from the finished
+            // state.
+            baseObject.updateShader();
+        }
+
+        /// <summary>
+        /// Logs only the first duplicate pair it finds, then stops. It needs HueChangeList to be
+        /// non-null.
+        /// </summary>
+        private void CheckDuplicateHueChanges()
+        {
+            var hueChangeList = baseObject.HueChangeList;
+            for (var num = 0; num < hueChangeList.Count; num++)
+            {
+                for (var num2 = num + 1; num2 < hueChangeList.Count; num2++)
+                {
+                    if (hueChangeList[num].Equals(hueChangeList[num2]))
+                    {
+                        GameContext.B(LogLevel.error)?.A("red",
+                            "Duplicate HueChange parameters. Entity name: " +
+                            base.C().B<BlackboardComponent>(BlackboardComponent.index).E()?.ToString(),
+                            Array.Empty<object>());
+                        return;
+                    }
+                }
+            }
+        }
+
+        public static bool IsValid(RendererComponent k)
+        {
+            if (k == null || k.baseObject == null || k.baseObject.rendererHolder == null)
+            {
+                return false;
+            }
+
+            return true;
+        }
+    }
+}

@@ -1,0 +1,182 @@
+using ni.serialization;
+using ni.utils.math;
+using ni.utils.str;
+using App;
+using Collections;
+using Core;
+
+namespace Components
+{
+    /// <summary>
+    /// Gives the movement speed, either a fixed value or one taken from the role, plus a combined
+    /// speed coefficient.
+    /// </summary>
+    public class SpeedComponent : ComponentKey
+    {
+        public static readonly int index = Animation2.TypeRegistry.A(typeof(SpeedComponent)).A();
+
+        private float mySpeedCoefficientFromSpot = 1f;
+
+        private float mySpeedCoefficientSelf = 1f;
+
+        private float myExactSpeed;
+
+        private bool myUseExactSpeed;
+
+        private SpeedProvider myRoleSpeed;
+
+        private Str myRole;
+
+        public override void Reset()
+        {
+            myExactSpeed = 0f;
+            myUseExactSpeed = false;
+            myRoleSpeed = null;
+            myRole = null;
+            SetSpeedCoefficientFromSpot(1f);
+            SetSpeedCoefficientSelf(1f);
+        }
+
+        /// <summary>
+        /// Picking a role switches off any exact speed.
+        /// </summary>
+        public void SetRole(Str k)
+        {
+            DisableExactSpeed();
+            myRole = k;
+            myRoleSpeed = GameContext.G().getSpeed(k);
+        }
+
+        public void SetExactSpeed(float k)
+        {
+            myUseExactSpeed = true;
+            myExactSpeed = k;
+        }
+
+        public float GetExactSpeed()
+        {
+            return myExactSpeed;
+        }
+
+        public void DisableExactSpeed()
+        {
+            myUseExactSpeed = false;
+        }
+
+        /// <summary>
+        /// Order of precedence: exact speed first, then the role speed. The role falls back to the
+        /// descriptor, and the result is 0 when no role or provider exists.
+        /// </summary>
+        [System.Runtime.CompilerServices.SpecialName]
+        public float GetSpeed()
+        {
+            if (myUseExactSpeed)
+            {
+                return myExactSpeed;
+            }
+
+            if (myRole == null)
+            {
+                GameObjectDescriptorComponent descriptor = base.C().B<GameObjectDescriptorComponent>(GameObjectDescriptorComponent.index);
+                if (descriptor != null)
+                {
+                    myRole = descriptor.C().getRole();
+                }
+
+                if (myRole == null)
+                {
+                    return 0f;
+                }
+            }
+
+            if (myRoleSpeed == null)
+            {
+                myRoleSpeed = GameContext.G().getSpeed(myRole);
+            }
+
+            if (myRoleSpeed == null)
+            {
+                return 0f;
+            }
+
+            return myRoleSpeed();
+        }
+
+        [System.Runtime.CompilerServices.SpecialName]
+        public float GetSpeedCoefficientFromSpot()
+        {
+            return mySpeedCoefficientFromSpot;
+        }
+
+        [System.Runtime.CompilerServices.SpecialName]
+        public void SetSpeedCoefficientFromSpot(float k)
+        {
+            mySpeedCoefficientFromSpot = k;
+        }
+
+        [System.Runtime.CompilerServices.SpecialName]
+        public void SetSpeedCoefficientSelf(float k)
+        {
+            mySpeedCoefficientSelf = k;
+        }
+
+        /// <summary>
+        /// The spot and self factors are multiplied, e.g. 0.5 * 1.2 = 0.6.
+        /// </summary>
+        [System.Runtime.CompilerServices.SpecialName]
+        public float GetSpeedCoefficient()
+        {
+            return mySpeedCoefficientFromSpot * mySpeedCoefficientSelf;
+        }
+
+        private void OnRoleChanged(Str k)
+        {
+        }
+
+        public override void serialize(JsonSerializer k)
+        {
+            base.serialize(k);
+            var jsonSerializer = k.addObject("SpeedComponent");
+            if (!Str.isNullOrEmpty(myRole))
+            {
+                jsonSerializer.add("myRole", myRole);
+            }
+
+            if (myUseExactSpeed)
+            {
+                jsonSerializer.add("myUseExactSpeed", true);
+                jsonSerializer.add("speed", myExactSpeed);
+            }
+
+            // Only coefficients that differ from 1 are saved, because 1 is the load default.
+            if (NIMathUtils.notEqual(mySpeedCoefficientFromSpot, 1f))
+            {
+                jsonSerializer.add("mySpeedCoefficientFromSpot", mySpeedCoefficientFromSpot);
+            }
+
+            if (NIMathUtils.notEqual(mySpeedCoefficientSelf, 1f))
+            {
+                jsonSerializer.add("mySpeedCoefficientSelf", mySpeedCoefficientSelf);
+            }
+        }
+
+        public override void unSerialize(JsonSerializer k)
+        {
+            // Reset comes first so that fields missing from the data keep their defaults.
+            Reset();
+            base.unSerialize(k);
+            var jsonSerializer = k.getObject("SpeedComponent");
+            myUseExactSpeed = jsonSerializer.getBool("myUseExactSpeed");
+            myExactSpeed = jsonSerializer.getFloat("speed");
+            // These values are read and then thrown away, so both coefficients stay at 1 after
+            // Reset.
+            jsonSerializer.getFloat("mySpeedCoefficientFromSpot", 1f);
+            jsonSerializer.getFloat("mySpeedCoefficientSelf", 1f);
+            myRole = jsonSerializer.getStr("myRole");
+            if (!Str.isNullOrEmpty(myRole))
+            {
+                myRoleSpeed = GameContext.G().getSpeed(myRole);
+            }
+        }
+    }
+}

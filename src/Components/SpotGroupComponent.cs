@@ -1,0 +1,41 @@
+using Core;
+using ni.game.spots;
+using Collections;
+
+namespace Components
+{
+    /// <summary>
+    /// Spots in this group all share one speed coefficient.
+    /// </summary>
+    public class SpotGroupComponent : ComponentKey
+    {
+        public static readonly int index = Animation2.TypeRegistry.A(typeof(SpotGroupComponent)).A();
+
+        private readonly ItemList<SpotNode> mySpots = new ItemList<SpotNode>(8);
+
+        private float mySpeedCoefficient = 1f;
+
+        public void AddSpot(SpotNode k)
+        {
+            mySpots.b(k);
+            // A spot added to the group takes on the group's current coefficient right away.
+            k.SpeedCoefficient = mySpeedCoefficient;
+        }
+
+        public void SetSpeedCoefficient(float k)
+        {
+            mySpeedCoefficient = k;
+            for (var i = 0; i < mySpots.A(); i++)
+            {
+                mySpots.b(i).SpeedCoefficient = k;
+            }
+        }
+
+        public override void Reset()
+        {
+            // Only the group list is cleared. The spots keep the coefficient they were last given.
+            mySpots.b();
+            mySpeedCoefficient = 1f;
+        }
+    }
+}

@@ -1,0 +1,34 @@
+using Core;
+using ni.game.based;
+using ni.serialization;
+
+namespace Components
+{
+    /// <summary>
+    /// Keeps the type of the attached spot. Saving and loading both need mySpot to be set.
+    /// </summary>
+    public class SpotTypeComponent : ComponentKey
+    {
+        public static readonly int index = Animation2.TypeRegistry.A(typeof(SpotTypeComponent)).A();
+
+        public Spot mySpot;
+
+        public override void Reset()
+        {
+            mySpot = null;
+        }
+
+        public override void serialize(JsonSerializer n)
+        {
+            base.serialize(n);
+            n.add("type", "spot");
+            n.add("t", mySpot.myType);
+        }
+
+        public override void unSerialize(JsonSerializer n)
+        {
+            base.unSerialize(n);
+            mySpot.myType = n.getInt("t");
+        }
+    }
+}

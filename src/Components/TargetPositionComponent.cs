@@ -1,0 +1,20 @@
+using Core;
+using UnityEngine;
+
+namespace Components
+{
+    /// <summary>
+    /// A world position target; Reset puts it at the origin.
+    /// </summary>
+    public class TargetPositionComponent : ComponentKey
+    {
+        public static int index = Animation2.TypeRegistry.A(typeof(TargetPositionComponent)).A();
+
+        public Vector3 myTarget;
+
+        public override void Reset()
+        {
+            myTarget = Vector3.zero;
+        }
+    }
+}

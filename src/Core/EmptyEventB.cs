@@ -1,0 +1,14 @@
+using ni.events;
+
+namespace Core
+{
+    /// <summary>
+    /// Event that carries no data; its type alone is the signal.
+    /// </summary>
+    public class EmptyEventB : AbstractEvent
+    {
+        public EmptyEventB()
+        {
+        }
+    }
+}

@@ -1,0 +1,33 @@
+using App;
+using Components;
+using Spots;
+using ni.ai.b3;
+using ni.game.gameresources.events;
+using ni.game.logic.features;
+
+namespace Core
+{
+    public class RestartItemProductionNode : Node   {
+        public RestartItemProductionNode() : base("RestartItemProduction") { }
+ 
+        /// <summary>
+        /// Waits in Running until the workplace has its production feature. Having no workplace at
+        /// all counts as Success.
+        /// </summary>
+        public override NodeResult doJob(Entity worker, Thought t, BlackboardComponent d,
+                                         NodeResult currentResult = NodeResult.Running) {
+            var wp = worker.getComponent<GameObjectDescriptorComponent>(GameObjectDescriptorComponent.index).GetWorkplaceEntity();
+ 
+            if (wp != null) {
+                var b = (ProductionFeature) wp.getComponent<GameObjectDescriptorComponent>(GameObjectDescriptorComponent.index).getDescriptor().getFeature(GameContext.getData().productionFeatureName);
+                if (b == null) {
+                    return NodeResult.Running;
+                }
+ 
+                GameContext.eventRouter.fireEvent(new RestartItemProductionEvent(wp));
+            }
+ 
+            return NodeResult.Success;
+        }
+    }
+}

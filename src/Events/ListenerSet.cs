@@ -1,0 +1,33 @@
+namespace Events {
+    using App;
+    using App.Processing;
+    using Collections;
+
+    public class ListenerSet {
+        private readonly ItemList<ActionHandler> myListeners = new ItemList<ActionHandler>(8);
+
+        public void AddListener(ActionHandler listener) {
+            this.myListeners.b(listener);
+        }
+
+        public void RemoveListener(ActionHandler listener) {
+            this.myListeners.A(listener);
+        }
+
+        /// <summary>
+        /// Runs from the last listener to the first, so a listener that removes itself does not
+        /// shift the ones not yet called.
+        /// </summary>
+        public void InvokeAll() {
+            int num = this.myListeners.A() - 1;
+            while (num >= 0) {
+                try {
+                    this.myListeners.b(num)();
+                } catch (System.Exception ex) {
+                    GameContext.errorManager.registerException(ex, "");
+                }
+                num--;
+            }
+        }
+    }
+}

@@ -1,0 +1,27 @@
+using ni.events;
+using App;
+
+namespace Events
+{
+    public class LocaleChangedEvent : AbstractEvent
+    {
+        public readonly ResourceGroup locale;
+
+        public LocaleChangedEvent(ResourceGroup locale) {
+            { this.locale = locale; }
+        }
+        
+        public static void AddListener(EventCallback<LocaleChangedEvent> a1) {
+            GameContext.eventRouter.registerListener(a1);
+        }
+
+        /// <summary>
+        /// Carries the locale that is current when it fires, so it must be called after the locale
+        /// is switched.
+        /// </summary>
+        public static void Publish() {
+            GameContext.eventRouter.fireEvent<LocaleChangedEvent>(new LocaleChangedEvent(GameContext.locale.GetValue()));
+        }
+    }
+
+}

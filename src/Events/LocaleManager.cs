@@ -1,0 +1,152 @@
+using System;
+using System.Collections.Generic;
+using System.Text;
+using UnityEngine;
+using ni.utils.str;
+using App;
+using Animation2;
+
+namespace Events
+{
+    public class LocaleManager : IPropertyStore
+    {
+        private readonly Dictionary<Str, ResourceGroup> myLocalesMap = new Dictionary<Str, ResourceGroup>();
+        private ResourceGroup myLocaleId;
+        private readonly Dictionary<ResourceGroup, Dictionary<Str, string>> myLocales = new Dictionary<ResourceGroup, Dictionary<Str, string>>();
+        private bool myInitialized;
+        private Dictionary<Str, string> myCurrentLoc;
+
+        public LocaleManager() {
+            GameContext.GetLog(LogLevel.core)?.Log("blue", "LocaleTSV is up");
+        }
+
+        public bool IsReady() {
+            return myInitialized;
+        }
+
+        /// <summary>
+        /// The table is loaded lazily on the first switch. An id missing from the header makes the
+        /// indexer throw.
+        /// </summary>
+        public void SetKey(Str localeId) {
+            if (!myInitialized) {
+                LoadLocales();
+                myInitialized = true;
+            }
+            ApplyLocale(myLocalesMap[localeId]);
+        }
+        
+        public ResourceGroup GetValue() {
+            return myLocaleId;
+        }
+        
+        /// <summary>
+        /// Until SetKey has run, the current table is null, so lookups throw.
+        /// </summary>
+        public bool HasKey(Str a1) {
+            return myCurrentLoc.ContainsKey(a1);
+        }
+
+        public string Resolve(string a1) {
+            if (!global::ni.utils.str.StringUtils.isValidLocalizationKey(a1)) 
+                return a1;
+            // Keys are stored lower-cased, so lookups lower-case too. A string with no existing
+            // Str is returned unchanged.
+            Str str = Str.get(a1.ToLower());
+            if (str != null) 
+                return LookupLocalized(str);
+            return a1;
+        }
+
+        public string GetString(Str a1) {
+            if (!a1.isValidLocalizationKey()) 
+                return a1.String;
+            return LookupLocalized(a1);
+        }
+
+        public string LookupLocalized(Str a1) {
+            myCurrentLoc.TryGetValue(a1.toLower(), out string text);
+            // An unknown key falls back to the key text itself.
+            if (text == null) return a1.String;
+            return text;
+        }
+        private static string LoadLocalizationText() {
+            string result;
+            // A local file, when present, takes precedence over the bundled resource.
+            TextFileWriter tsvRu = new TextFileWriter("Assets/DontCommit/Resources/Common/Config/Localization.txt", Encoding.UTF8);
+            if (tsvRu.Exists()) result = tsvRu.ReadAll(Encoding.UTF8);
+            else result = Resources.Load<TextAsset>("Common/Config/Localization").text;
+            return result;
+        }
+
+
+        protected void LoadLocales() {
+            myLocales.Clear();
+            myLocalesMap.Clear();
+            // Rows split only on CRLF, so a file with bare LF line endings is read as one row.
+            string[] array = LoadLocalizationText().Split(new[] {"\r\n"}, StringSplitOptions.None);
+            // Header row: column 0 holds the keys and each later column is a locale. Empty and
+            // repeated locale names are skipped, and positions in list follow the kept columns.
+            string[] array2 = array[0].Split('\t');
+            List<Dictionary<Str, string>> list = new List<Dictionary<Str, string>>();
+            for (int i = 1; i < array2.Length; i++) {
+                Str ruu = Str.create(array2[i]);
+                ResourceGroup localeOut = new ResourceGroup(ruu);
+                if (!string.IsNullOrEmpty(ruu.String) && !myLocales.ContainsKey(localeOut))
+                {
+                    Dictionary<Str, string> hashtable = new Dictionary<Str, string>();
+                    myLocales.Add(localeOut, hashtable);
+                    list.Add(hashtable);
+
+                    myLocalesMap.Add(ruu, localeOut);
+                }
+            }
+            for (int j = 1; j < array.Length; j++) {
+                string[] array3 = array[j].Split('\t');
+                // Index k assumes no header column was skipped; after a skip, later locales read
+                // the wrong column.
+                for (int k = 0; k < list.Count; k++)
+                {
+                    Str key = Str.create(array3[0].Trim().ToLower());
+                    // For a duplicate key the first row wins, and the duplicate is logged once for
+                    // each locale.
+                    if (list[k].ContainsKey(key))
+                        GameContext.GetLogger(LogLevel.error)?.Log("red", "Дубликат ключа локализации: " + key);
+                    else if (array3.Length <= k + 1)
+                    {
+                        Debug.LogError("missing locale entry: " + key);
+                        list[k].Add(key, string.Empty);
+                    }
+                    else list[k].Add(key, array3[k + 1]);
+                }
+            }
+        }
+        
+        protected void ApplyLocale(ResourceGroup aLocale) {
+            // An unknown locale is ignored silently, keeping the previous one and publishing no
+            // event.
+            if (myLocales.ContainsKey(aLocale)) {
+                myLocaleId = aLocale;
+                myCurrentLoc = myLocales[aLocale];
+                GameContext.GetLog(LogLevel.core)?.Log("blue", "LocaleChangedEvent (" + aLocale + ") fire");
+                LocaleChangedEvent.Publish();
+            }
+        }
+
+        public void Reset() {
+            // Exports the current locale's texts under a header that always says "ru", whatever
+            // the locale, using LF line endings.
+            Dictionary<Str, string> ruLocale = myLocales[myLocaleId];
+            TextFileWriter tsvRu = new TextFileWriter("Assets/exportLocale.txt", Encoding.UTF8);
+            StringBuilder strBuilder = new StringBuilder();
+            strBuilder.Append("LocalizationId\tru\n");
+            foreach(var e in ruLocale) {
+                strBuilder.Append(e.Key);
+                strBuilder.Append("\t");
+                strBuilder.Append(e.Value);
+                strBuilder.Append("\n");
+            }
+            tsvRu.Write(strBuilder.ToString());
+        }
+    }
+}

@@ -1,0 +1,106 @@
+using ni.debug;
+
+using ni.ui;
+
+using ni.ui.windows.notification;
+
+using ni.game;
+using ni.game.console;
+using ni.game.based;
+using ni.game.components;
+using ni.game.flow;
+using ni.game.gameresources;
+using ni.game.gameresources.events;
+using ni.game.logic.features;
+using ni.game.logic.workqueue;
+using ni.utils;
+using ni.utils.math;
+using ni.utils.attr;
+using ni.math;
+using ni.algo.graph;
+using ni.utils.str;
+using ni.utils.func;
+
+using Entitas;
+using UnityEngine;
+using ni.game.locations;
+using ni.game.system.achievements;
+using ni.serialization;
+using ni.algo;
+using ni.algo.enums;
+using ni.animation;
+using ni.animation.mesh;
+using ni.events;
+using ni.utils.cls;
+using ni.utils.pool;
+using ni.utils.update;
+using ni.line;
+using NodeCanvas.BehaviourTrees;
+using ni.game.logic.actions.pathFinding;
+using ni.tween;
+using ni.utils.color;
+using ni.utils.gizmos;
+using ni.utils.res;
+using NodeState = ni.utils.func.NodeState;
+using App;
+using App.Processing;
+using Entity = Core.Entity;
+
+
+namespace ni.game.logic.actions
+{
+	/// <summary>
+	/// Фаерит событие TriggerCompletedEvent
+	/// </summary>
+	public class FireTriggerEventAction : ActionBase
+	{
+		private Str myEvent;
+		private Str myMessage;
+
+		/// <summary>
+		/// Both the event and the message are copied, so a new instance fires the same
+		/// TriggerCompletedEvent.
+		/// </summary>
+		public override ActionBase createInstance()
+		{
+			return new FireTriggerEventAction()
+				{ myEvent = this.myEvent, myMessage = this.myMessage };
+		}
+
+		protected override void saveToJson(JsonSerializer actionJson)
+		{
+			base.saveToJson(actionJson);
+			actionJson.addNotEmpty("event", myEvent);
+			actionJson.addNotEmpty("message", myMessage);
+		}
+
+		public override void loadFromJson(JsonSerializer actionJson)
+		{
+			base.loadFromJson(actionJson);
+			myEvent = actionJson.getStr("event");
+			myMessage = actionJson.getStr("message");
+		}
+
+		protected override bool process(FeatureBase feature, Entity entity, ActionHandler complete)
+		{
+			GameContext.log(LogLevel.debug)
+				?.trace("red", "Process FireTriggerEventAction, event = " + myEvent + ", message = " + myMessage + ", feature:" + feature.getName());
+			base.process(feature, entity, complete);
+			if (checkAllConditions(entity))
+			{
+				// The event is queued with a zero delay and fired from the callback, so listeners
+				// see it after completion has been signalled.
+				GameContext.jobProcessor.addCallback(0, on_complete, "FireTriggerEventAction");
+
+				void on_complete()
+				{
+					GameContext.eventRouter.fireEvent(new TriggerCompletedEvent(myEvent, myMessage));
+				}
+			}
+
+			// The action completes at once whether or not the conditions passed.
+			complete();
+			return true;
+		}
+	}
+}

@@ -1,0 +1,137 @@
+using ni.debug;
+
+using ni.ui;
+
+using ni.ui.windows.notification;
+
+using ni.game;
+using ni.game.console;
+using ni.game.based;
+using ni.game.components;
+using ni.game.flow;
+using ni.game.gameresources;
+using ni.game.gameresources.events;
+using ni.game.logic.features;
+using ni.game.logic.workqueue;
+using ni.utils;
+using ni.utils.math;
+using ni.utils.attr;
+using ni.math;
+using ni.algo.graph;
+using ni.utils.str;
+using ni.utils.func;
+
+using Entitas;
+using UnityEngine;
+using ni.game.locations;
+using ni.game.system.achievements;
+using ni.serialization;
+using ni.algo;
+using ni.algo.enums;
+using ni.animation;
+using ni.animation.mesh;
+using ni.events;
+using ni.utils.cls;
+using ni.utils.pool;
+using ni.utils.update;
+using ni.line;
+using NodeCanvas.BehaviourTrees;
+using ni.game.logic.actions.pathFinding;
+using ni.tween;
+using ni.utils.color;
+using ni.utils.gizmos;
+using ni.utils.res;
+using NodeState = ni.utils.func.NodeState;
+using App;
+using App.Processing;
+using Components;
+using Spots;
+using Entity = Core.Entity;
+
+
+namespace ni.game.logic.actions
+{
+	/// <summary>
+	/// Pans the camera with a cinematic effect, either to the first entity named myObjName or to
+	/// the acting entity.
+	/// </summary>
+	public class MoveLevelAction : ActionBase
+	{
+		private bool unlockScrollAtPlace;
+		private bool useGameplayTime;
+
+		public override ActionBase createInstance()
+		{
+			return new MoveLevelAction();
+		}
+
+		protected override void saveToJson(JsonSerializer actionJson)
+		{
+			base.saveToJson(actionJson);
+			actionJson.add("unlockScrollAtPlace", unlockScrollAtPlace);
+			actionJson.add("useGameplayTime", useGameplayTime);
+		}
+
+		public override void loadFromJson(JsonSerializer actionJson)
+		{
+			base.loadFromJson(actionJson);
+			// Both flags default to true when missing from JSON, although the fields start as
+			// false in a freshly created instance.
+			unlockScrollAtPlace = actionJson.getBool("unlockScrollAtPlace", true);
+			useGameplayTime = actionJson.getBool("useGameplayTime", true);
+		}
+
+		protected override bool process(FeatureBase feature, Entity entity, ActionHandler complete)
+		{
+			GameContext.log(LogLevel.debug)?.trace("red", "Process MoveLevelAction");
+			base.process(feature, entity, complete);
+			// A configured object name takes priority over the acting entity, and no conditions
+			// are checked on this path.
+			if (!Str.isNullOrEmpty(myObjName))
+			{
+				var entitiesByObjName = BlackboardComponent.GetNamedEntities(myObjName);
+				if (entitiesByObjName.Count > 0)
+				{
+					// If several entities share the name, only the first is used. Returning false
+					// hands completion to the tween, which calls complete when it finishes.
+					TweenEffects.moveLevelWithCinemaEffect(entitiesByObjName[0].getComponent<EntityTransform>(EntityTransform.index).GetPosition2D(), complete,
+						useGameplayTime, !unlockScrollAtPlace);
+					return false;
+				}
+				else
+				{
+					GameContext.logger(LogLevel.debug)
+						?.trace("red", "Process MoveLevelAction, entity: " + EntityUtils.getEntityNameForLog(entity) +
+							" . Can't found entities with objName=" + myObjName);
+					complete();
+					return true;
+				}
+			}
+
+			// The entity validity check applies only when no object name is set.
+			if (EntityUtils.isEntityValid(entity) == false)
+			{
+				GameContext.logger(LogLevel.debug)
+					?.trace("red", "MoveLevelAction error : entity is null or dead or marked as destroyed, entity : " + EntityUtils.getEntityNameForLog(entity));
+				complete();
+				return true;
+			}
+
+			if (checkAllConditions(entity))
+			{
+				// base.process runs a second time on this path.
+				base.process(feature, entity, complete);
+				TweenEffects.moveLevelWithCinemaEffect(entity.getComponent<EntityTransform>(EntityTransform.index).GetPosition2D(), complete,
+					useGameplayTime, !unlockScrollAtPlace);
+			}
+			else
+			{
+				complete();
+				return true;
+			}
+
+			// Completion is left to the tween callback here.
+			return false;
+		}
+	}
+}

@@ -1,0 +1,131 @@
+using ni.debug;
+
+using ni.ui;
+
+using ni.ui.windows.notification;
+
+using ni.game;
+using ni.game.console;
+using ni.game.based;
+using ni.game.components;
+using ni.game.flow;
+using ni.game.gameresources;
+using ni.game.gameresources.events;
+using ni.game.logic.features;
+using ni.game.logic.workqueue;
+using ni.utils;
+using ni.utils.math;
+using ni.utils.attr;
+using ni.math;
+using ni.algo.graph;
+using ni.utils.str;
+using ni.utils.func;
+
+using Entitas;
+using UnityEngine;
+using ni.game.locations;
+using ni.game.system.achievements;
+using ni.serialization;
+using ni.algo;
+using ni.algo.enums;
+using ni.animation;
+using ni.animation.mesh;
+using ni.events;
+using ni.utils.cls;
+using ni.utils.pool;
+using ni.utils.update;
+using ni.line;
+using NodeCanvas.BehaviourTrees;
+using ni.game.logic.actions.pathFinding;
+using ni.tween;
+using ni.utils.color;
+using ni.utils.gizmos;
+using ni.utils.res;
+using NodeState = ni.utils.func.NodeState;
+using App;
+using App.Processing;
+using Components;
+using Spots;
+using ComponentKey = Core.ComponentKey;
+using Entity = Core.Entity;
+
+
+namespace ni.game.logic.actions
+{
+	/// <summary>
+	/// Takes a mesh animator from the pool, places it at a dot on the acting entity, and names it
+	/// with myObjName.
+	/// </summary>
+	public class PopCreateObjectAction : ActionBase
+	{
+		private Str myResName;
+		private Str myDot;
+
+		public override ActionBase createInstance()
+		{
+			// The resource name and dot are not copied, so they must be set again through
+			// loadFromJson.
+			return new PopCreateObjectAction();
+		}
+
+		protected override void saveToJson(JsonSerializer actionJson)
+		{
+			base.saveToJson(actionJson);
+			actionJson.addNotEmpty("meshName", myResName);
+			actionJson.addNotEmpty("dot", myDot);
+		}
+
+		public override void loadFromJson(JsonSerializer actionJson)
+		{
+			base.loadFromJson(actionJson);
+			myResName = actionJson.getStr("meshName");
+			myDot = actionJson.getStr("dot");
+		}
+
+		protected override bool process(FeatureBase feature, Entity entity, ActionHandler complete)
+		{
+			GameContext.log(LogLevel.debug)
+				?.trace("red", "Process PopCreateObjectAction, entity: " + EntityUtils.getEntityNameForLog(entity));
+			base.process(feature, entity, complete);
+			if (EntityUtils.isEntityValid(entity) == false)
+			{
+				GameContext.log(LogLevel.debug)?.trace("red", "PopCreateObjectAction error : entity is null or dead or marked as destroyed, " +
+																"entity : " + EntityUtils.getEntityNameForLog(entity));
+				complete();
+				return true;
+			}
+
+			if (checkAllConditions(entity))
+			{
+				var meshAnimator = MeshAnimatorPool.popMeshAnimator(myResName);
+				// A pooled animator may keep a previous sequence, so the default sequence is set
+				// again.
+				meshAnimator.setSequence(meshAnimator.getDefaultSequence());
+				var popEntity = meshAnimator.getEntity();
+				var meshComponent = popEntity.getComponent<MeshAnimatorComponent>(MeshAnimatorComponent.index);
+				if (meshComponent != null)
+				{
+					var gameMesh = meshComponent.GetMeshAnimator();
+					gameMesh.drawGizmos(Color.red);
+					((EELevelObject)LevelObject.getLevelObject()).addChild(gameMesh);
+					var transform = popEntity.getComponent<EntityTransform>(EntityTransform.index);
+					transform.SetPosition(DotsComponent.GetDotPosition(entity, myDot));
+					// The object is moved 0.005 closer on Z so it draws in front of the source
+					// entity.
+					transform.SetZ(transform.GetZ() - 0.005f);
+					transform.ApplyChanges();
+					// Pooled entities get a fresh BlackboardComponent here;
+					// PushDestroyObjectAction removes it again before returning the animator to
+					// the pool.
+					popEntity.addComponent((ComponentKey)GameContext.entityEngine.createComponent<BlackboardComponent>());
+					popEntity.getComponent<BlackboardComponent>(BlackboardComponent.index).SetNameComponentData(myObjName);
+					// Binding happens last, after position and name are set.
+					GameContext.gameObjectDescriptorManager.bindEntity(popEntity);
+				}
+			}
+
+			complete();
+			return true;
+		}
+	}
+}

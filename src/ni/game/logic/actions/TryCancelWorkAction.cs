@@ -1,0 +1,29 @@
+using App;
+using App.Processing;
+using ni.events;
+using ni.game.based;
+using ni.game.logic.features;
+using ni.game.logic.workqueue;
+using ni.game.units;
+using ni.utils;
+using ni.serialization;
+using UnityEngine;
+
+namespace ni.game.logic.actions {
+    /// <summary>
+    /// Asks the work queue to cancel the entity's current work item, and always completes.
+    /// </summary>
+    public class TryCancelWorkAction : ActionBase {
+        public override ActionBase createInstance() {
+            return new TryCancelWorkAction();
+        }
+
+        protected override bool process(FeatureBase feature, Core.Entity entity, ActionHandler complete) {
+            GameContext.logger(LogLevel.debug)?.log("red", "Process TryCancelWorkAction action, , feature:" + feature.getName());
+            base.process(feature, entity, complete);
+            UnitWorkQueue.tryCancelWorkOnItem(entity);
+            complete.Invoke();
+            return true;
+        }
+    }
+}

@@ -1,0 +1,10 @@
+using ni.ui;
+namespace rescueteam.ui.extra;
+
+/// <summary>
+/// Container typed to guide items.
+/// </summary>
+public class BaseGuideItemContainer: ItemContainer<BaseGuideItemControl>
+{
+    
+}
