@@ -11,7 +11,7 @@ namespace Animation2
 
         public static void Load()
         {
-            global::App.GameContext.A(global::App.LogLevel.core)?.A("blue", "Load level editor config: " + filePath?.ToString());
+            global::App.GameContext.GetLogger(global::App.LogLevel.core)?.Log("blue", "Load level editor config: " + filePath?.ToString());
             // A missing file is treated as an empty JSON object, so every getter falls back to its
             // default.
             var config = new global::Animation2.TextFileWriter(filePath.String, System.Text.Encoding.UTF8);

@@ -18,6 +18,7 @@ using ni.ui.controls.scroll;
 using ni.utils.math;
 using ni.utils.str;
 using UnityEngine;
+using Entity = Core.Entity;
 
 namespace AnimatorPartsEditor
 {

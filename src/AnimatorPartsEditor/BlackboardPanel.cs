@@ -27,7 +27,7 @@ namespace AnimatorPartsEditor
 		{
 			base.onObjectCreated();
 			myTitle.setTextAsIs("BlackBoard");
-			EntityList<Core.ComponentKey> componentKeys = ((Animation2.Entity)myEntity).e();
+			EntityList<Core.ComponentKey> componentKeys = ((Core.Entity)myEntity).e();
 			for (int i = 0;i < componentKeys.A();i++)
 			{
 				Debug.LogError(i.ToString() + " : " + componentKeys.b(i));

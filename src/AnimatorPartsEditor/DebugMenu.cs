@@ -65,7 +65,7 @@ namespace AnimatorPartsEditor
 
         private void C03_DebugStats()
         {
-            AddCheckboxItem("Debug stats", GameContext.G().isDebugStatsShown(), B47_ShowDebugStats);
+            AddCheckboxItem("Debug stats", GameContext.GetBootManager().isDebugStatsShown(), B47_ShowDebugStats);
         }
 
         private void C07_ChangeScale()
@@ -143,8 +143,8 @@ namespace AnimatorPartsEditor
 
         private void C09_EnableLogs()
         {
-            // With no stored value, the log checkbox falls back to GameContext.K().
-            AddCheckboxItem("Enable Logs", DebugConfig.getBool("EnableLogs", GameContext.K()), B43_EnableLogs);
+            // With no stored value, the log checkbox falls back to GameContext.IsLogEnabled().
+            AddCheckboxItem("Enable Logs", DebugConfig.getBool("EnableLogs", GameContext.IsLogEnabled()), B43_EnableLogs);
         }
 
         /// <summary>
@@ -211,7 +211,7 @@ namespace AnimatorPartsEditor
         {
             bool logsOn = ((CheckboxControl) checkbox).isChecked();
             DebugConfig.setBool("EnableLogs", logsOn, true);
-            GameContext.b(logsOn);
+            GameContext.SetLogEnabled(logsOn);
         }
 
         /// <summary>
@@ -234,7 +234,7 @@ namespace AnimatorPartsEditor
         private void B47_ShowDebugStats(ButtonBaseControl checkbox)
         {
             bool isChecked = ((CheckboxControl) checkbox).isChecked();
-            GameContext.G().showDebugStats(isChecked);
+            GameContext.GetBootManager().showDebugStats(isChecked);
         }
 
         private void B48_ChangeScale(ButtonBaseControl checkbox)

@@ -8,6 +8,7 @@ namespace AnimatorPartsEditor {
     using ni.ui;
     using UnityEngine;
     using ni.utils.debug;
+    using Entity = Core.Entity;
 
     /// <summary>
     /// Developer context menu; most checkboxes write a persistent DebugConfig flag and have no
@@ -125,7 +126,7 @@ namespace AnimatorPartsEditor {
 			}
 
 			internal void AddGlobalResource(ni.ui.controls.ButtonBaseControl j) {
-				GameContext.G().addGlobalResource();
+				GameContext.GetBootManager().addGlobalResource();
 			}
 
 			internal void CompleteNextLevel(ni.ui.controls.ButtonBaseControl j) {

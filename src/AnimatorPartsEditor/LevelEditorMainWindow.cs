@@ -13,6 +13,7 @@ using ni.ui;
 using ni.utils;
 using ni.utils.str;
 using UnityEngine;
+using Entity = Core.Entity;
 
 namespace AnimatorPartsEditor
 {
@@ -133,13 +134,13 @@ namespace AnimatorPartsEditor
 						}
 						else
 						{
-							GameContext.showInformationMessage("Нужно выбрать объект в списке");
+							GameContext.PostStatusMessage("Нужно выбрать объект в списке");
 						}
 					}
 					else
 					{
-						GameContext.showInformationMessage("Не выбран разрешенный слой");
-						GameContext.getLogger(LogLevel.debug)?.log("Cannot place object due to no enabled layers", Array.Empty<object>());
+						GameContext.PostStatusMessage("Не выбран разрешенный слой");
+						GameContext.GetLogger(LogLevel.debug)?.Log("Cannot place object due to no enabled layers", Array.Empty<object>());
 					}
 				}
 			});
@@ -205,7 +206,7 @@ namespace AnimatorPartsEditor
 			if (BaseObject.isMoving)
 			{
 				LevelEditorController.myRubberBand.enabled = false;
-				Vector2 vector = GameContext.getMainCamera().ScreenToWorldPoint(ni.ui.WindowManager.getMousePoint());
+				Vector2 vector = GameContext.MainCamera.ScreenToWorldPoint(ni.ui.WindowManager.getMousePoint());
 				// The first frame of a drag only records the mouse point. Later frames move the
 				// level by the world-space delta; for example, a previous point of (1, 2) and a
 				// current one of (1.5, 1) shift the level by (0.5, -1). z is left unchanged.

@@ -273,7 +273,7 @@ namespace AnimatorPartsEditor
                 {
                     // Shown when saving is not allowed. The text tells the user to reload the
                     // level or re-enter the editor first.
-                    var infoWindow = GameContext.GetUI().createInfoWindow();
+                    var infoWindow = GameContext.GetBootManager().createInfoWindow();
                     infoWindow.setTitleText("Уровень не может быть сохранен!");
                     infoWindow.setDescription("Необходимо перезагрузить уровень или заново зайти в редактор");
                 }

@@ -143,7 +143,7 @@ namespace	AnimatorPartsEditor
 				string														fileName					= "bbc_"+goc.GetBaseObject().getName()?.ToString()+"_"+_rootEditorPanel.getEntityId().ToString();
 
 				Spots.BlackboardComponent									blackBoard					= _rootEditorPanel.getComponent<Spots.BlackboardComponent>(Spots.BlackboardComponent.index);
-				string														path						= global::App.GameContext.getFullConfigPath();
+				string														path						= Animation2.ProjectPaths.ConfigFolder();
 				// Creates the config folder if absent so the writer below has a directory to write
 				// into.
 				System.IO.Directory.CreateDirectory(path);
@@ -186,7 +186,7 @@ namespace	AnimatorPartsEditor
 
 				// Assumes the entity has this component; without it serialize is called on null.
 				Spots.ThoughtComponent										aicbCalstack				= _rootEditorPanel.getComponent<Spots.ThoughtComponent>(Spots.ThoughtComponent.index);
-				string														path						= global::App.GameContext.getFullConfigPath();
+				string														path						= Animation2.ProjectPaths.ConfigFolder();
 				System.IO.Directory.CreateDirectory(path);
 
 				ni.serialization.JsonSerializer								json						= new ni.serialization.JsonSerializer();
@@ -203,7 +203,7 @@ namespace	AnimatorPartsEditor
 
 			global::App.GameContext.windowManager.addWindow(menu,WindowType.SystemTopNoModal);
 			Vector3							pos1			= menu.transform.position;
-			Vector3							pos			= global::App.GameContext.getMainCamera().ScreenToWorldPoint(WindowManager.getMousePoint());
+			Vector3							pos			= global::App.GameContext.MainCamera.ScreenToWorldPoint(WindowManager.getMousePoint());
 			// Only x and y follow the mouse in world space; z keeps the menu's own depth so its
 			// draw order does not change.
 			menu.transform.position			= new Vector3(pos.x, pos.y, pos1.z);

@@ -8,6 +8,7 @@ using ni.game.based.text;
 using ni.utils.str;
 using UnityEngine;
 using ni.animation;
+using Entity = Core.Entity;
 
 namespace AnimatorPartsEditor
 {
@@ -33,7 +34,7 @@ namespace AnimatorPartsEditor
 
         /// <summary>
         /// SetEntity must be called before creation, since the rows read myEntity here. The entity
-        /// also needs a MeshAnimatorComponent and must be an Animation2.Entity or the cast throws.
+        /// also needs a MeshAnimatorComponent and must be an Core.Entity or the cast throws.
         /// </summary>
         public override void onObjectCreated()
         {
@@ -55,7 +56,7 @@ namespace AnimatorPartsEditor
             
             AddTextRow(strTitleFont, "ma= " + animator.getName(), out _);
             AddTextRow(strTitleFont, "name= " + animator.name, out _);
-            AddTextRow(strTitleFont, "ver= " + ((global::Animation2.Entity)myEntity).GetVersion().ToString(), out _);
+            AddTextRow(strTitleFont, "ver= " + ((global::Core.Entity)myEntity).GetVersion().ToString(), out _);
             AddTextRow(strTitleFont, "e= " + myEntity.getEntityIndex().ToString(), out _);
             addCheckboxItem(strNormalFont, "Break by change", itemWidth, itemHeight, false,
                             onBreakCheckboxPressed);

@@ -5,6 +5,7 @@ using ni.game.based.text;
 using ni.ui;
 using ni.ui.controls;
 using UnityEngine;
+using Entity = Core.Entity;
 
 namespace	AnimatorPartsEditor
 {

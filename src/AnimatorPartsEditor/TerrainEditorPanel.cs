@@ -16,6 +16,7 @@ using ni.ui.controls.scroll;
 using ni.utils.str;
 using UnityEngine;
 using ButtonBaseControl = ni.ui.controls.ButtonBaseControl;
+using Entity = Core.Entity;
 
 #pragma warning disable 0109
 namespace AnimatorPartsEditor

@@ -17,6 +17,7 @@ using ni.ui.controls;
 using ni.utils.math;
 using ni.utils.str;
 using UnityEngine;
+using Entity = Core.Entity;
 
 namespace AnimatorPartsEditor;
 
@@ -26,7 +27,7 @@ public class TweenAnimationPanel : VerticalLayoutPanel
 
 	private static string yPositionConfigKey = "TweenAnimationPanelPositionY";
 
-	private static readonly IIndexedCollection<Animation2.Entity> allTransforms = GameContext.entityEngine.a(GameContext.entityEngine.a(typeof(EntityTransform)).a());
+	private static readonly IIndexedCollection<Core.Entity> allTransforms = GameContext.entityEngine.a(GameContext.entityEngine.a(typeof(EntityTransform)).a());
 
 	private EditBoxControl myPosAXControl;
 

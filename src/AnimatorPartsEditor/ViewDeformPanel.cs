@@ -12,6 +12,7 @@ using App;
 using Core;
 using Components;
 using Animation2;
+using Entity = Core.Entity;
 
 
 namespace AnimatorPartsEditor

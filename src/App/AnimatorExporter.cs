@@ -229,7 +229,7 @@ namespace App {
             string atlasImageName = meta.getString("image", "");
 
             if (wmods != 0 || hmods != 0) {
-                GameContext.a(LogLevel.debug)?.A("red", atlasImageName + " атлас имеет неэффективные размеры " + width.ToString() + "x" + height.ToString());
+                GameContext.GetLogger(LogLevel.debug)?.Log("red", atlasImageName + " атлас имеет неэффективные размеры " + width.ToString() + "x" + height.ToString());
             }
 
             ni.serialization.JsonSerializer.Array frames = atlasJson.getJsonSerializerArray("frames");
@@ -1739,13 +1739,13 @@ namespace App {
                 }
             }
 
-            Logger logger = GameContext.a(LogLevel.debug);
+            Logger logger = GameContext.GetLogger(LogLevel.debug);
 
             if (logger == null) {
                 return;
             }
 
-            logger.A("blue", "Подозрительное имя сиквенса: " + sequenceName.String + " для объекта " + objectName + (" в атласе ") + atlasName);
+            logger.Log("blue", "Подозрительное имя сиквенса: " + sequenceName.String + " для объекта " + objectName + (" в атласе ") + atlasName);
         }
 
         public static void LoadConfigRegistries() {

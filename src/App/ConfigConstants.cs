@@ -278,7 +278,7 @@ namespace App
                 // extra keys are missing. Lookups for them return their defaults.
                 if (additionalJson == null)
                 {
-                    GameContext.B(global::App.LogLevel.error)?.A("red", "additionalJson not founded");
+                    GameContext.GetLogger(global::App.LogLevel.error)?.Log("red", "additionalJson not founded");
                     return;
                 }
             }
@@ -434,13 +434,13 @@ namespace App
 
             if (nameNode == null || nameNode.Value == null)
             {
-                GameContext.A(global::App.LogLevel.debug)?.A(name);
+                GameContext.GetLogger(global::App.LogLevel.debug)?.Log(name);
                 return 0;
             }
 
             int retInt;
 
-            if (!NIMathUtils.TryParse(nameNode.Value, out retInt)) GameContext.B(global::App.LogLevel.debug)?.A("Error parsing Int! Key: \"" + name + "\"");
+            if (!NIMathUtils.TryParse(nameNode.Value, out retInt)) GameContext.GetLogger(global::App.LogLevel.debug)?.Log("Error parsing Int! Key: \"" + name + "\"");
 
             _intHashMap.Put(Str.create(name), retInt);
 
@@ -457,13 +457,13 @@ namespace App
 
             if (nameNode == null || nameNode.Value == null)
             {
-                GameContext.A(global::App.LogLevel.debug)?.A(name);
+                GameContext.GetLogger(global::App.LogLevel.debug)?.Log(name);
                 return 0;
             }
 
             float retFloat;
 
-            if (!NIMathUtils.TryParse(nameNode.Value, out retFloat)) GameContext.B(global::App.LogLevel.debug)?.A("Error parsing Float! Key: \"" + name + "\"");
+            if (!NIMathUtils.TryParse(nameNode.Value, out retFloat)) GameContext.GetLogger(global::App.LogLevel.debug)?.Log("Error parsing Float! Key: \"" + name + "\"");
 
             _floatHashMap.Put(Str.create(name), retFloat);
 
@@ -480,7 +480,7 @@ namespace App
 
             if (nameNode == null || nameNode.Value == null)
             {
-                GameContext.A(global::App.LogLevel.debug)?.A(name);
+                GameContext.GetLogger(global::App.LogLevel.debug)?.Log(name);
                 return false;
             }
 
@@ -501,7 +501,7 @@ namespace App
 
             if (nameNode == null || nameNode.Value == null)
             {
-                GameContext.A(global::App.LogLevel.debug)?.A(name);
+                GameContext.GetLogger(global::App.LogLevel.debug)?.Log(name);
                 return null;
             }
 
@@ -529,7 +529,7 @@ namespace App
         {
             if (!_intHashMap.ContainsKey(key))
             {
-                GameContext.A(global::App.LogLevel.debug)?.A("red", "Can't find int constant by key: " + key);
+                GameContext.GetLogger(global::App.LogLevel.debug)?.Log("red", "Can't find int constant by key: " + key);
                 return defaultValue;
             }
 
@@ -549,7 +549,7 @@ namespace App
         {
             if (!_floatHashMap.ContainsKey(key))
             {
-                GameContext.A(global::App.LogLevel.debug)?.A("red", "Can't find float constant by key: " + key);
+                GameContext.GetLogger(global::App.LogLevel.debug)?.Log("red", "Can't find float constant by key: " + key);
                 return defaultValue;
             }
 
@@ -565,7 +565,7 @@ namespace App
         {
             if (!_boolHashMap.ContainsKey(key))
             {
-                GameContext.A(global::App.LogLevel.debug)?.A("red", "Can't find bool constant by key: " + key);
+                GameContext.GetLogger(global::App.LogLevel.debug)?.Log("red", "Can't find bool constant by key: " + key);
                 return defaultValue;
             }
 
@@ -585,7 +585,7 @@ namespace App
         {
             if (!_strHashMap.ContainsKey(key))
             {
-                GameContext.A(global::App.LogLevel.debug)?.A("red", "Can't find Str constant by key: " + key);
+                GameContext.GetLogger(global::App.LogLevel.debug)?.Log("red", "Can't find Str constant by key: " + key);
                 return defaultValue != null ? defaultValue : Str.Empty;
             }
 
@@ -605,7 +605,7 @@ namespace App
         {
             if (!_intHashMap.ContainsKey(key))
             {
-                GameContext.A(global::App.LogLevel.debug)?.A("red", "Can't find int constant by key:" + key);
+                GameContext.GetLogger(global::App.LogLevel.debug)?.Log("red", "Can't find int constant by key:" + key);
                 value = defaultValue;
                 return false;
             }
@@ -627,7 +627,7 @@ namespace App
         {
             if (!_floatHashMap.ContainsKey(key))
             {
-                GameContext.A(global::App.LogLevel.debug)?.A("red", "Can't find float constant by key: " + key);
+                GameContext.GetLogger(global::App.LogLevel.debug)?.Log("red", "Can't find float constant by key: " + key);
                 value = defaultValue;
                 return false;
             }
@@ -649,7 +649,7 @@ namespace App
         {
             if (!_boolHashMap.ContainsKey(key))
             {
-                GameContext.A(global::App.LogLevel.debug)?.A("red", "Can't find bool constant by key: " + key);
+                GameContext.GetLogger(global::App.LogLevel.debug)?.Log("red", "Can't find bool constant by key: " + key);
                 value = defaultValue;
                 return false;
             }
@@ -671,7 +671,7 @@ namespace App
         {
             if (!_strHashMap.ContainsKey(key))
             {
-                GameContext.A(global::App.LogLevel.debug)?.A("red", "Can't find Str constant by key: " + key);
+                GameContext.GetLogger(global::App.LogLevel.debug)?.Log("red", "Can't find Str constant by key: " + key);
                 value = defaultValue != null ? defaultValue : Str.Empty;
                 return false;
             }

@@ -87,19 +87,19 @@ namespace App
                 if (fireEvent) {
                     GameContext.eventRouter.fireEvent<SerializerEventOne>(new SerializerEventOne());
                 }
-            } else if (GameContext.G() != null) {
+            } else if (GameContext.GetBootManager() != null) {
                 this.SetResolution(fullscreen, width, height);
             }
         }
 
         /// <summary>
-        /// The camera is adjusted only when configuration allows it and GameContext.e() is false.
+        /// The camera is adjusted only when configuration allows it and GameContext.EditorMode is false.
         /// </summary>
         public void AdjustAspectRatio()
         {
-            if (ConfigConstants.AdjustCamera() && !GameContext.e())
+            if (ConfigConstants.AdjustCamera() && !GameContext.EditorMode)
             {
-                ni.camera.CameraUtils.adjustBetween_21x9_And_4x3(GameContext.d(), 5.4f);
+                ni.camera.CameraUtils.adjustBetween_21x9_And_4x3(GameContext.MainCamera, 5.4f);
             }
         }
     }

@@ -21,7 +21,7 @@ namespace App
     /// <summary>
     /// Enabling creates a collider when none exists; disabling with no collider does nothing.
     /// </summary>
-    public static void SetColliderEnabled(Animation2.Entity entity, bool enabled)
+    public static void SetColliderEnabled(Core.Entity entity, bool enabled)
     {
       SpotTypeComponent spotType = entity.B<SpotTypeComponent>(SpotTypeComponent.index);
       if (spotType != null)
@@ -58,7 +58,7 @@ namespace App
       }
     }
 
-    public static void AddSpotChild(Animation2.Entity entity, Spot spot)
+    public static void AddSpotChild(Core.Entity entity, Spot spot)
     {
       SpotTypeComponent spotType = entity.B<SpotTypeComponent>(SpotTypeComponent.index);
       if (spotType != null)
@@ -78,7 +78,7 @@ namespace App
     /// Click listeners replace earlier ones (set), but hover listeners are added, so binding twice
     /// doubles the hover callbacks.
     /// </summary>
-    public static void BindSpotListeners(Animation2.Entity entity, ValueCallback<IEvent> onLeftClick, ValueCallback<IEvent> onRightClick, ActionHandler onDragStart, DragDelegate onDrag, ActionHandler onDragEnd, ValueCallback<IEvent> onHoverEnter, ValueCallback<IEvent> onHoverLeave)
+    public static void BindSpotListeners(Core.Entity entity, ValueCallback<IEvent> onLeftClick, ValueCallback<IEvent> onRightClick, ActionHandler onDragStart, DragDelegate onDrag, ActionHandler onDragEnd, ValueCallback<IEvent> onHoverEnter, ValueCallback<IEvent> onHoverLeave)
     {
       SpotTypeComponent spotType = entity.B<SpotTypeComponent>(SpotTypeComponent.index);
       if (spotType != null)
@@ -248,7 +248,7 @@ namespace App
     {
       Core.Entity clone = EntityUtils.cloneEntity(entity);
       // Clones get a collider enabled, one being created if missing, so they can be picked.
-      EntityHelpers.SetColliderEnabled((Animation2.Entity) clone, true);
+      EntityHelpers.SetColliderEnabled((Core.Entity) clone, true);
       EntityTransform source = entity.B<EntityTransform>(EntityTransform.index);
       EntityTransform target = clone.B<EntityTransform>(EntityTransform.index);
       target.SetX(source.GetX() + offset.x);

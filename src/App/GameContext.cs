@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.Diagnostics;
 using Animation2;
 using App.Processing;
@@ -35,10 +36,33 @@ namespace App
     {
         private static bool myLogEnabled = true;
         private static readonly LoggerSet myCommonLogger = new LoggerSet(Str.Empty);
-        public static Logger GetLogger(Str channel = null) {return null;}
-        public static Logger GetChannelLogger(Str channel = null) {return null;}
-        public static Logger GetWarningLogger(Str channel = null) {return null;}
-        public static Logger GetErrorLogger(Str channel = null) {return null;}
+        private static readonly Dictionary<Str, LoggerSet> myChannelLoggers = new Dictionary<Str, LoggerSet>();
+        /// <summary>
+        /// Each channel has one LoggerSet, made on first use; a null channel is the common one.
+        /// While logging is off they return null, so callers' ?. skip building the message.
+        /// </summary>
+        public static Logger GetLogger(Str channel = null) {return myLogEnabled ? GetLoggerSet(channel).GetMessageLogger() : null;}
+        public static Logger GetChannelLogger(Str channel = null) {return myLogEnabled ? GetLoggerSet(channel).GetMessageLogger() : null;}
+        public static Logger GetWarningLogger(Str channel = null) {return myLogEnabled ? GetLoggerSet(channel).GetWarningLogger() : null;}
+        public static Logger GetErrorLogger(Str channel = null) {return myLogEnabled ? GetLoggerSet(channel).GetErrorLogger() : null;}
+
+        private static LoggerSet GetLoggerSet(Str channel)
+        {
+            if (channel == null)
+            {
+                return myCommonLogger;
+            }
+            lock (myChannelLoggers)
+            {
+                LoggerSet loggers;
+                if (!myChannelLoggers.TryGetValue(channel, out loggers))
+                {
+                    loggers = new LoggerSet(channel);
+                    myChannelLoggers.Add(channel, loggers);
+                }
+                return loggers;
+            }
+        }
         private static bool USE_POST_PROCESSING = true;
         private static readonly CalcVar levelTime;
         public static readonly string buildVersion = ReadBuildVersion();
@@ -82,6 +106,9 @@ namespace App
         private static Camera myMainCamera;
         private static bool myEditorMode;
         private static bool myDebugMode;
+        private static bool myClickDebug;
+        private static bool myMeshAnimatorEditor;
+        private static bool myInitTutorial;
         private static FontStyleRegistry fontStyles;
 
         static GameContext()
@@ -219,13 +246,13 @@ namespace App
                 if (descriptor != null)
                 {
                     ni.game.logic.workqueue.UnitWorkQueue.tryCancelWorkOnItem(entity);
-                    descriptor.C().unbind(entity);
+                    descriptor.GetGameObjectDescriptor().unbind(entity);
                 }
 
                 BlackboardComponent blackboard = entity.B<BlackboardComponent>(BlackboardComponent.index);
                 if (blackboard != null)
                 {
-                    BlackboardComponent.RemoveNamedEntity(blackboard.d(), entity);
+                    BlackboardComponent.RemoveNamedEntity(blackboard.GetName(), entity);
                 }
 
                 baseObject.destroy();
@@ -313,6 +340,89 @@ namespace App
         public static void PostStatusMessage(string message)
         {
             StatusMessageEvent.Post(message);
+        }
+
+        /// <summary>
+        /// Touching any member runs the static constructor, which makes every manager; the boot
+        /// calls this first so that this happens at a known point.
+        /// </summary>
+        public static void init()
+        {
+        }
+
+        /// <summary>
+        /// True while the loading screen shows: from showPreloader until hidePreloader.
+        /// </summary>
+        public static bool IsLoading()
+        {
+            return BaseBootManager.isPreloaderShowingNow;
+        }
+
+        /// <summary>
+        /// Running with no graphics device, as in batch mode.
+        /// </summary>
+        public static bool nogui()
+        {
+            return Application.isBatchMode;
+        }
+
+        public static bool isMobilePlatform()
+        {
+            return Application.isMobilePlatform;
+        }
+
+        public static bool isCameraReady()
+        {
+            return Camera.main != null;
+        }
+
+        /// <summary>
+        /// Click debugging: the debug menu's probe checkbox sets it.
+        /// </summary>
+        public static bool F()
+        {
+            return myClickDebug;
+        }
+
+        public static void a(bool clickDebug)
+        {
+            myClickDebug = clickDebug;
+        }
+
+        public static bool isMeshAnimatorEditor()
+        {
+            return myMeshAnimatorEditor;
+        }
+
+        public static void setMeshAnimatorEditor(bool value)
+        {
+            myMeshAnimatorEditor = value;
+        }
+
+        /// <summary>
+        /// Set when the level editor opens, so the tutorial starts afresh.
+        /// </summary>
+        public static void setInitTutorial(bool value)
+        {
+            myInitTutorial = value;
+        }
+
+        /// <summary>
+        /// The home base level is the current level.
+        /// </summary>
+        public static bool isMainBase()
+        {
+            return LevelObject.getLevelObject() is rescueteam.RescueTeamBaseLevel;
+        }
+
+        public static string GetProfilesDirectory()
+        {
+            return ApplicationSavesPath + "/" + "profiles";
+        }
+
+        public static string GetLevelDataDirectory()
+        {
+            return ApplicationSavesPath + "/" + "levels";
         }
 
         public static void AddTickListener(ActionHandler listener)
@@ -429,7 +539,7 @@ namespace App
             windowManager._tick();
             jobProcessor.Update();
             gameplayProcessor.Update();
-            entityEngine.update(TimeManager.DeltaTime());
+            entityEngine.update(TimeManager.DeltaTime);
             screenManager.CheckDisplayChanges();
         }
 

@@ -139,7 +139,7 @@ namespace App
 				{
 					if( NAMES.Contains( myName ) == true )
 					{
-						GameContext.a( LogLevel.debug )?.A( "red", "duplicate name: " +  myName );
+						GameContext.GetLogger( LogLevel.debug )?.Log( "red", "duplicate name: " +  myName );
 					} else {
 						NAMES.Add( myName );
 					}
@@ -779,7 +779,7 @@ namespace App
 		{
 			// The ray is cast from the screen point of the position pushed to z = 1000. Only the
 			// first 10 hits are kept, since the hit buffer is shared and fixed in size.
-			int numHits = UnityEngine.Physics.RaycastNonAlloc( GameContext.d().ScreenPointToRay( GameContext.d().WorldToScreenPoint( new UnityEngine.Vector3( position.x, position.y, 1000 ) )) , myRaycastHits, float.PositiveInfinity );
+			int numHits = UnityEngine.Physics.RaycastNonAlloc( GameContext.MainCamera.ScreenPointToRay( GameContext.MainCamera.WorldToScreenPoint( new UnityEngine.Vector3( position.x, position.y, 1000 ) )) , myRaycastHits, float.PositiveInfinity );
 			for( int i = 0; i < numHits; i++ )
 			{
 				ni.utils.colliders.BaseCollider collider = GameContext.windowManager.getRegisteredCollider( myRaycastHits[ i ].collider );
@@ -824,7 +824,7 @@ namespace App
 
 			myBotJob = GameContext.gameplayProcessor.A( 3000, ()=>
 			{      
-				IIndexedCollection<Animation2.Entity> clickables = GameContext.entityEngine.a( GameContext.entityEngine.A( new System.Type[]{ typeof( MeshAnimatorComponent ), typeof( BlackboardComponent ), typeof( GameObjectDescriptorComponent ) } ).a() );
+				IIndexedCollection<Core.Entity> clickables = GameContext.entityEngine.a( GameContext.entityEngine.A( new System.Type[]{ typeof( MeshAnimatorComponent ), typeof( BlackboardComponent ), typeof( GameObjectDescriptorComponent ) } ).a() );
 				// Entities are walked from last to first; each pass gathers left-click listeners
 				// from every visible, non-decor animator.
 				for( int i = clickables.GetCount()-1; i>= 0; --i )

@@ -24,7 +24,7 @@ namespace App
         /// </summary>
         public ResourceManager()
         {
-            GameContext.A(LogLevel.core)?.A("blue", "ResManager is up");
+            GameContext.GetLogger(LogLevel.core)?.Log("blue", "ResManager is up");
         }
 
         /// <summary>

@@ -29,8 +29,8 @@ namespace App
     /// <summary>
     /// Holds each entity at most once, because Select checks Contains before adding.
     /// </summary>
-    private static readonly List<Entity> mySelectedObjects = new List<Entity>();
-    private static readonly PooledList<Entity> myBlockedSelectionObjects = new PooledList<Entity>(4, false, "");
+    private static readonly List<Core.Entity> mySelectedObjects = new List<Core.Entity>();
+    private static readonly PooledList<Core.Entity> myBlockedSelectionObjects = new PooledList<Core.Entity>(4, false, "");
 
     public static void ClearSelection()
     {
@@ -57,7 +57,7 @@ namespace App
     /// <summary>
     /// Passing false bars the entity from CanSelect; passing true lifts the bar.
     /// </summary>
-    public static void SetBlockedState(Entity entity, bool selectable)
+    public static void SetBlockedState(Core.Entity entity, bool selectable)
     {
       if (!selectable)
       {
@@ -74,7 +74,7 @@ namespace App
       return mySelectedObjects.Count;
     }
 
-    public static bool IsSelected(Entity entity)
+    public static bool IsSelected(Core.Entity entity)
     {
       return mySelectedObjects.Contains(entity);
     }
@@ -83,19 +83,19 @@ namespace App
     /// Returns a copy, so callers can deselect while iterating over it without changing the list
     /// they are walking.
     /// </summary>
-    public static List<Entity> GetSelectedList()
+    public static List<Core.Entity> GetSelectedList()
     {
-      return new List<Entity>(mySelectedObjects);
+      return new List<Core.Entity>(mySelectedObjects);
     }
 
-    public static PooledList<Entity> GetSelectedGroup()
+    public static PooledList<Core.Entity> GetSelectedGroup()
     {
-      var group = new PooledList<Entity>(4, false, "");
+      var group = new PooledList<Core.Entity>(4, false, "");
       group.A(mySelectedObjects);
       return group;
     }
 
-    public static Entity GetFirstSelected()
+    public static Core.Entity GetFirstSelected()
     {
       if (mySelectedObjects.Count == 0)
       {
@@ -109,7 +109,7 @@ namespace App
     /// Returns null unless exactly one entity is selected, so a multi-selection never reads as a
     /// single object.
     /// </summary>
-    public static Entity GetSingleSelected()
+    public static Core.Entity GetSingleSelected()
     {
       if (mySelectedObjects.Count != 1)
       {
@@ -124,22 +124,22 @@ namespace App
     /// can be picked only while the global spot checkbox is on, and an entity is selectable only on
     /// a visible, unfrozen layer and when it is not blocked.
     /// </summary>
-    public static bool CanSelect(Entity entity)
+    public static bool CanSelect(Core.Entity entity)
     {
       if (!entity.isAlive())
-        throw new Animation2.GameLoadException("Entity not alive: " + ((Animation2.Entity) entity).D());
+        throw new Animation2.GameLoadException("Entity not alive: " + ((Core.Entity) entity).D());
       
       if (entity.B<SpotTypeComponent>(SpotTypeComponent.index) != null && !Animation2.LevelEditorConfig.GetBool("GlobalShowSpotsCheckbox", true))
         return false;
 
       var entityTransform = entity.B<EntityTransform>(EntityTransform.index);
       if (entityTransform == null)
-        throw new Animation2.GameLoadException("TDC == NULL for entity: " + ((Animation2.Entity) entity).D());
+        throw new Animation2.GameLoadException("TDC == NULL for entity: " + ((Core.Entity) entity).D());
 
       return !LayerManager.IsLayerFrozen(entityTransform.GetLayer()) && LayerManager.IsLayerVisible(entityTransform.GetLayer()) && !myBlockedSelectionObjects.A(entity);
     }
 
-    public static void SetHoverOutline(Entity entity, bool visible, Color color = default)
+    public static void SetHoverOutline(Core.Entity entity, bool visible, Color color = default)
     {
       // The "AllShowHoverHotzone" config forces the outline on, so passing false cannot hide it
       // while that option is set.
@@ -181,7 +181,7 @@ namespace App
     /// force skips CanSelect. Reselecting an entity that is already selected still refreshes its
     /// visuals but reports false and fires no event.
     /// </summary>
-    private static bool Select(Entity entity, IDotSpotController controller, bool force = false, bool notify = true)
+    private static bool Select(Core.Entity entity, IDotSpotController controller, bool force = false, bool notify = true)
     {
       var added = false;
 
@@ -221,7 +221,7 @@ namespace App
     /// An entity in a group selects the whole group instead. No SelectionChangedEvent is fired
     /// here, because notify is false.
     /// </summary>
-    public static void SelectWithGroup(Entity entity, IDotSpotController controller, bool force = false)
+    public static void SelectWithGroup(Core.Entity entity, IDotSpotController controller, bool force = false)
     {
       var groups = entity.B<GroupsComponent>(GroupsComponent.index);
 
@@ -243,7 +243,7 @@ namespace App
     /// Each element is expanded through its group, so a collection can select more entities than it
     /// holds.
     /// </summary>
-    public static void SelectCollection(EntityList2<Entity> entities, IDotSpotController controller, bool force = false)
+    public static void SelectCollection(EntityList2<Core.Entity> entities, IDotSpotController controller, bool force = false)
     {
       for (var i = entities.A() - 1; i >= 0; i--)
       {
@@ -251,7 +251,7 @@ namespace App
       }
     }
 
-    public static bool Deselect(Entity entity, IDotSpotController controller, bool notify = true)
+    public static bool Deselect(Core.Entity entity, IDotSpotController controller, bool notify = true)
     {
       EntityHelpers.SetSelectorVisible(entity, false, controller);
 
@@ -368,7 +368,7 @@ namespace App
 
       if (selected.A() > 1)
       {
-        var groupId = GameContext.I();
+        var groupId = GameContext.GetNanoseconds();
 
         for (var i = 0; i < selected.A(); i++)
         {
@@ -385,11 +385,11 @@ namespace App
       }
     }
 
-    public static void AddToGroup(long groupId, Entity entity)
+    public static void AddToGroup(long groupId, Core.Entity entity)
     {
       if (Animation2.P.myGroups.B(groupId) == null)
       {
-        Animation2.P.myGroups.A(groupId, new PooledList<Entity>(4, false, ""));
+        Animation2.P.myGroups.A(groupId, new PooledList<Core.Entity>(4, false, ""));
       }
 
       var groups = entity.B<GroupsComponent>(GroupsComponent.index);

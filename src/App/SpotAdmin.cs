@@ -21,17 +21,17 @@ namespace App
         void updateSpotForDotColor(Dot dot);
         int GetDotIndex(Dot dot);
         /// <summary>
-        /// Overloads take an Animation2.Entity or a Core.Entity; they are distinct types despite
+        /// Overloads take an Core.Entity or a Core.Entity; they are distinct types despite
         /// the shared name.
         /// </summary>
-        void AttachDot(global::Animation2.Entity entity, Dot dot);
+        void AttachDot(global::Core.Entity entity, Dot dot);
         void AttachDotToEntity(global::Core.Entity entity, Dot dot);
-        void LinkSpotDot(global::Animation2.Entity entity, Spot spot, Dot dot);
+        void LinkSpotDot(global::Core.Entity entity, Spot spot, Dot dot);
         void RemoveDot(Dot dot);
         /// <summary>
         /// Returns a parameterless callback that performs the spot link when invoked.
         /// </summary>
-        global::App.Processing.ActionHandler CreateSpotLink(global::Animation2.Entity entity, Dot dot, Spot spot);
+        global::App.Processing.ActionHandler CreateSpotLink(global::Core.Entity entity, Dot dot, Spot spot);
     }
     /// <summary>
     /// Key-driven store: SetKey selects a key, and GetValue returns the resource group for it.

@@ -13,6 +13,7 @@ using ni.animation.mesh;
 using ni.animation;
 using Collections;
 using Animation2;
+using Entity = Core.Entity;
 
 namespace BoundsEditing
 {

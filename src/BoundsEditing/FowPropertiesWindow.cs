@@ -71,7 +71,7 @@ namespace BoundsEditing
                 return;
             }
 
-            global::UnityEngine.Vector2 reverceDragPos = global::App.GameContext.d().ScreenToWorldPoint(global::ni.ui.WindowManager.getMousePoint());
+            global::UnityEngine.Vector2 reverceDragPos = global::App.GameContext.MainCamera.ScreenToWorldPoint(global::ni.ui.WindowManager.getMousePoint());
             var x = reverceDragPos.x;
             if (x > ni.camera.CameraUtils.getRightTopPoint().x)
             {

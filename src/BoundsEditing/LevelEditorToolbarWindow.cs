@@ -66,7 +66,7 @@ namespace BoundsEditing
 
             // The window follows the mouse horizontally only, clamped between the left and right
             // edges of the camera view at the top.
-            var x = global::App.GameContext.d().ScreenToWorldPoint(ni.ui.WindowManager.getMousePoint()).x;
+            var x = global::App.GameContext.MainCamera.ScreenToWorldPoint(ni.ui.WindowManager.getMousePoint()).x;
             if (x > ni.camera.CameraUtils.getRightTopPoint().x)
             {
                 x = ni.camera.CameraUtils.getRightTopPoint().x;

@@ -8,6 +8,7 @@ namespace BoundsEditing
     using ni.ui.controls;
     using ni.ui.controls.scroll;
     using UnityEngine;
+    using Entity = Core.Entity;
 
     public abstract class WorkerPanelFactory : WorkerPanel
     {
@@ -46,7 +47,7 @@ namespace BoundsEditing
 
             this.myTitle.setTextAsIs("WorkerBase");
 
-            var components = ((global::Animation2.Entity)this.myEntity).e();
+            var components = ((global::Core.Entity)this.myEntity).e();
             // Logs every component of the entity with its index, at error level, each time the
             // panel is created.
             for(var index = 0; index < components.A(); index++)

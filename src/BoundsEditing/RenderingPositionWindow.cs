@@ -7,6 +7,7 @@ using App.Editor.Transform;
 using ni.camera;
 using ni.ui;
 using UnityEngine;
+using Entity = Core.Entity;
 
 namespace BoundsEditing {
     /// <summary>
@@ -72,7 +73,7 @@ namespace BoundsEditing {
             if (k.getTarget() != this) {
                 return;
             }
-            Vector2 lvRelativePosition = GameContext.d().ScreenToWorldPoint(WindowManager.getMousePoint());
+            Vector2 lvRelativePosition = GameContext.MainCamera.ScreenToWorldPoint(WindowManager.getMousePoint());
             float lvPosX = lvRelativePosition.x;
             // Clamps the window's anchor inside the camera's visible rectangle on both axes, then
             // saves the new position.

@@ -3,6 +3,7 @@ using Components;
 using Spots;
 using ni.game.based.text;
 using ni.ui.controls;
+using Entity = Core.Entity;
 
 namespace BoundsEditing {
     public partial class SelectionPropertiesWindow {

@@ -9,6 +9,7 @@ using ni.game.spots;
 using ni.leveleditor;
 using ni.ui;
 using ni.ui.controls;
+using Entity = Core.Entity;
 
 namespace BoundsEditing {
     public partial class SelectionPropertiesWindow : LevelEditorToolbarWindow {

@@ -59,14 +59,14 @@ namespace Collections
             // The time source returns seconds, stored here as milliseconds.
             myLastTimeStamp = TimeManager.GetRealtimeSinceStartup(myIsGameplayTime) * 1000f;
             myAwaitingTime = FLOAT_MAX_VALUE;
-            GameContext.A(LogLevel.core)?.A("blue", "JobProcessor is up");
+            GameContext.GetLogger(LogLevel.core)?.Log("blue", "JobProcessor is up");
             if (exceptionHandler != null) {
                 myExceptionHandler = exceptionHandler;
             } else {
                 myExceptionHandler = (System.Exception error) => {
-                    GameContext.B(LogLevel.core)?.A("red", "Exception = " + error.Message + "\n");
-                    GameContext.B(LogLevel.core)?.A("red", "stackTrace = " + error.StackTrace + "\n");
-                    GameContext.B(LogLevel.core)?.A("red", "type = " + error.GetType().ToString() + "\n");
+                    GameContext.GetLogger(LogLevel.core)?.Log("red", "Exception = " + error.Message + "\n");
+                    GameContext.GetLogger(LogLevel.core)?.Log("red", "stackTrace = " + error.StackTrace + "\n");
+                    GameContext.GetLogger(LogLevel.core)?.Log("red", "type = " + error.GetType().ToString() + "\n");
                 };
             }
         }
@@ -132,7 +132,7 @@ namespace Collections
         public int GetPendingCount() {
             // Not locked. This is only valid on the owning thread.
             if ((object)THREAD != (object)Thread.CurrentThread) {
-                GameContext.B(LogLevel.core)?.A("red", "Wrong thread used to access method");
+                GameContext.GetLogger(LogLevel.core)?.Log("red", "Wrong thread used to access method");
             }
             return myJobsQueue.Count();
         }
@@ -143,7 +143,7 @@ namespace Collections
         /// </summary>
         public void AddFrameListener(ProgressHandler frameListener) {
             if ((object)THREAD != (object)Thread.CurrentThread) {
-                GameContext.B(LogLevel.core)?.A("red", "Wrong thread used to access method");
+                GameContext.GetLogger(LogLevel.core)?.Log("red", "Wrong thread used to access method");
             }
             if (myFrameListeners.Contains(frameListener)) {
                 throw new GameDataException("Such listener already registered");
@@ -159,7 +159,7 @@ namespace Collections
 
         public void RemoveFrameListener(ProgressHandler frameListener) {
             if ((object)THREAD != (object)Thread.CurrentThread) {
-                GameContext.B(LogLevel.core)?.A("red", "Wrong thread used to access method");
+                GameContext.GetLogger(LogLevel.core)?.Log("red", "Wrong thread used to access method");
             }
             // Also deferred. It is applied after additions queued earlier, in order.
             myFrameListenersOperations.Add(new FrameListenerOperation(false, frameListener));
@@ -167,7 +167,7 @@ namespace Collections
 
         public int GetFrameListenerCount() {
             if ((object)THREAD != (object)Thread.CurrentThread) {
-                GameContext.B(LogLevel.core)?.A("red", "Wrong thread used to access method");
+                GameContext.GetLogger(LogLevel.core)?.Log("red", "Wrong thread used to access method");
             }
             return myFrameListeners.Count;
         }
@@ -177,7 +177,7 @@ namespace Collections
         /// </summary>
         public List<Job> GetJobs() {
             if ((object)THREAD != (object)Thread.CurrentThread) {
-                GameContext.B(LogLevel.core)?.A("red", "Wrong thread used to access method");
+                GameContext.GetLogger(LogLevel.core)?.Log("red", "Wrong thread used to access method");
             }
             var jobList = new List<Job>();
             TreeNode node = myJobsQueue.MaxNode();
@@ -233,12 +233,12 @@ namespace Collections
 
         public void Update() {
             if ((object)THREAD != (object)Thread.CurrentThread) {
-                GameContext.B(LogLevel.core)?.A("red", "Wrong thread used to access method");
+                GameContext.GetLogger(LogLevel.core)?.Log("red", "Wrong thread used to access method");
             }
             if (myIsGameplayTime) {
                 // With gameplay time, a pause skips the whole frame, including frame listeners and
                 // timestamp updates.
-                if (TimeManager.IsPaused() || GameContext.e()) {
+                if (TimeManager.IsPaused() || GameContext.EditorMode) {
                     return;
                 }
             }
@@ -317,7 +317,7 @@ namespace Collections
                             try {
                                 job.Execute();
                             } catch(JobException e) {
-                                GameContext.B(null)?.A(e.Message);
+                                GameContext.GetLogger(null)?.Log(e.Message);
                                 myExceptionHandler(e.InnerException);
                                 GameContext.errorManager.registerException(e.InnerException, "");
                             } catch(System.Exception e) {

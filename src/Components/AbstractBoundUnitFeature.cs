@@ -17,6 +17,8 @@ using Spots;
 using System;
 using System.Collections.Generic;
 using UnityEngine;
+using Entity = Core.Entity;
+using ComponentKey = Core.ComponentKey;
 
 namespace Components {
     /// <summary>
@@ -515,7 +517,7 @@ namespace Components {
 
             // Editor saves skip all runtime state. unSerialize matches this by skipping in the
             // editor too.
-            if (GameContext.IsEditor())
+            if (GameContext.EditorMode)
                 return;
 
             JsonSerializer jsonA = jsonSerializer.addObject("GameObjectDescriptorComponent");
@@ -563,7 +565,7 @@ namespace Components {
         public override void unSerialize(JsonSerializer jsonSerializer) {
             base.unSerialize(jsonSerializer);
 
-            if (GameContext.IsEditor())
+            if (GameContext.EditorMode)
                 return;
 
             JsonSerializer json = jsonSerializer.getObject("GameObjectDescriptorComponent");

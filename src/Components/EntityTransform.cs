@@ -117,7 +117,7 @@ namespace Components
 		
 		private void checkIsTerrain()
 		{
-			if (GameContext.isEditor() && !Constants.processTerrainFlag && myBaseObject as TerrainPolygons != null)
+			if (GameContext.EditorMode && !Constants.processTerrainFlag && myBaseObject as TerrainPolygons != null)
 			{
 				Constants.processTerrainFlag = true;
 			}
@@ -1219,7 +1219,7 @@ namespace Components
 			// The layer is always written, even when it is -1, unlike the other keys.
 			serializer.add("layerNumber", myLayer);
 			
-			if (!GameContext.isEditor() && myBaseObject != null)
+			if (!GameContext.EditorMode && myBaseObject != null)
 			{
 				serializer.addIfTrue("inactive", !myBaseObject.isActive());
 			}

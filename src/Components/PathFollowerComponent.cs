@@ -11,6 +11,8 @@ using ni.terrain;
 using ni.utils.str;
 using Spots;
 using UnityEngine;
+using Entity = Core.Entity;
+using ComponentKey = Core.ComponentKey;
 
 namespace Components
 {
@@ -242,7 +244,7 @@ namespace Components
             {
                 if (GameContext.F())
                 {
-                    GameContext.A(LogLevel.debug)?.A((Entity) base.C().E(), "isFollowing: " + n, Array.Empty<object>());
+                    GameContext.GetLogger(LogLevel.debug)?.Log((Entity) base.C().E(), "isFollowing: " + n, Array.Empty<object>());
                 }
 
                 myIsFollowing = n;
@@ -429,7 +431,7 @@ namespace Components
             if (descriptor.C() != null && descriptor.C().isIgnoreSpots())
             {
                 a();
-                Vector2 vector = DotsComponent.GetDotPosition((Animation2.Entity) n, (Str) null);
+                Vector2 vector = DotsComponent.GetDotPosition((Core.Entity) n, (Str) null);
                 int num = n.B<EntityTransform>(EntityTransform.index).GetLayer();
                 myCheckpoints.a(new SpotNode(-1, vector.x, vector.y, 0.1f, num, null, true));
                 return;

@@ -209,7 +209,7 @@ namespace Components
                 {
                     if (hueChangeList[num].Equals(hueChangeList[num2]))
                     {
-                        GameContext.B(LogLevel.error)?.A("red",
+                        GameContext.GetLogger(LogLevel.error)?.Log("red",
                             "Duplicate HueChange parameters. Entity name: " +
                             base.C().B<BlackboardComponent>(BlackboardComponent.index).E()?.ToString(),
                             Array.Empty<object>());

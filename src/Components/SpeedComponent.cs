@@ -44,7 +44,7 @@ namespace Components
         {
             DisableExactSpeed();
             myRole = k;
-            myRoleSpeed = GameContext.G().getSpeed(k);
+            myRoleSpeed = GameContext.GetBootManager().getSpeed(k);
         }
 
         public void SetExactSpeed(float k)
@@ -91,7 +91,7 @@ namespace Components
 
             if (myRoleSpeed == null)
             {
-                myRoleSpeed = GameContext.G().getSpeed(myRole);
+                myRoleSpeed = GameContext.GetBootManager().getSpeed(myRole);
             }
 
             if (myRoleSpeed == null)
@@ -175,7 +175,7 @@ namespace Components
             myRole = jsonSerializer.getStr("myRole");
             if (!Str.isNullOrEmpty(myRole))
             {
-                myRoleSpeed = GameContext.G().getSpeed(myRole);
+                myRoleSpeed = GameContext.GetBootManager().getSpeed(myRole);
             }
         }
     }

@@ -12,6 +12,8 @@ using ni.game.spots;
 using ni.serialization;
 using ni.utils.str;
 using UnityEngine;
+using Entity = Core.Entity;
+using ComponentKey = Core.ComponentKey;
 
 namespace Components
 {

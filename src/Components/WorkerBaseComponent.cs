@@ -7,6 +7,7 @@ using ni.game.logic;
 using ni.game.logic.Indicators;
 using ni.serialization;
 using ni.utils.str;
+using Entity = Core.Entity;
 
 namespace Components
 {
@@ -67,7 +68,7 @@ namespace Components
         }
 
         static WorkerBaseComponent() {
-            GameContext.getInfoLog(LogLevel.core)?.log("blue", "WorkerJobManager is up");
+            GameContext.GetLogger(LogLevel.core)?.Log("blue", "WorkerJobManager is up");
             GameContext.eventRouter.registerListener<LevelUnLoadedEvent>(onLevelUnloaded);
         }
 

@@ -489,7 +489,7 @@ namespace Core
 		/// divided by the level scale, so at scale 2 a world offset of (4, 2) becomes (2, 1).
 		/// </summary>
 		private void createPolygon(IEvent e) {
-			Vector2 pos = GameContext.d().ScreenToWorldPoint((WindowManager.getMousePoint()));
+			Vector2 pos = GameContext.MainCamera.ScreenToWorldPoint((WindowManager.getMousePoint()));
 			LevelObject levelObject = LevelObject.getLevelObject();
 			Vector2 vector2 = levelObject.transform.localPosition;
 			pos -= vector2;
@@ -703,7 +703,7 @@ namespace Core
 		/// </summary>
 		public void update() {
 			if (myCurrentLine != null) {
-				Vector2 pos = GameContext.d().ScreenToWorldPoint((WindowManager.getMousePoint()));
+				Vector2 pos = GameContext.MainCamera.ScreenToWorldPoint((WindowManager.getMousePoint()));
 				LevelObject levelObject = LevelObject.getLevelObject();
 				Vector2 vector = levelObject.transform.localPosition;
 				pos -= vector;
@@ -730,8 +730,8 @@ namespace Core
 			}
 
 			if (mouseOverObj != myFogObject) {
-				GameContext.a(LogLevel.debug)
-					?.A("Cannot place rubber square due to object: " + mouseOverObj.name + " type: " +
+				GameContext.GetLogger(LogLevel.debug)
+					?.Log("Cannot place rubber square due to object: " + mouseOverObj.name + " type: " +
 					    mouseOverObj.GetType());
 
 				return false;

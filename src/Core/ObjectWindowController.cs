@@ -28,7 +28,7 @@ public class ObjectWindowController : IContextMenuHost
     private static void placeWindowByMousePosition(BaseObject obj, BaseObject parent)
     {
         var objectPosition = obj.transform.position;
-        var mouseWorldPos = GameContext.d().ScreenToWorldPoint(WindowManager.getMousePoint());
+        var mouseWorldPos = GameContext.MainCamera.ScreenToWorldPoint(WindowManager.getMousePoint());
         Vector3 newPosition = new Vector3(mouseWorldPos.x,mouseWorldPos.y, objectPosition.z);
         obj.TransformDataComponent.A(newPosition - parent.transform.position);
         obj.TransformDataComponent.x();

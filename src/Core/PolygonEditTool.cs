@@ -123,7 +123,7 @@ namespace Core
 			}
 			myFogObject.setBubbleListener(ni.ui.EventDispatcher._leftClickEvent, delegate
 			{
-				Vector2 vector = GameContext.d().ScreenToWorldPoint(ni.ui.WindowManager.getMousePoint());
+				Vector2 vector = GameContext.MainCamera.ScreenToWorldPoint(ni.ui.WindowManager.getMousePoint());
 				// A click on the overlay inserts a point at the mouse, turned from screen to world
 				// and then into polygon-local space.
 				PolyPoint polyPoint2 = meshPolygon.insertPoint(vector - meshPolygon.TransformDataComponent.GetPosition2D());

@@ -103,7 +103,7 @@ namespace Core
         {
             // The mouse position is turned into level space: the level offset is subtracted, then
             // the result is divided by the level scale.
-            Vector2 clickPoint = GameContext.d().ScreenToWorldPoint(WindowManager.getMousePoint());
+            Vector2 clickPoint = GameContext.MainCamera.ScreenToWorldPoint(WindowManager.getMousePoint());
 
             LevelObject level = LevelObject.getLevelObject();
             Vector2 levelPosition = level.transform.localPosition;
@@ -175,7 +175,7 @@ namespace Core
             // midpoint.
             if (myCurrentLine != null)
             {
-                Vector2 mousePoint = GameContext.d().ScreenToWorldPoint(WindowManager.getMousePoint());
+                Vector2 mousePoint = GameContext.MainCamera.ScreenToWorldPoint(WindowManager.getMousePoint());
                 LevelObject level = LevelObject.getLevelObject();
                 mousePoint -= (Vector2)level.transform.localPosition;
                 mousePoint /= LevelObject.levelScale;

@@ -405,7 +405,7 @@ namespace Core
 		{
 			// Converting the mouse position gives level-local, unscaled coordinates, the same
 			// space the pen points use.
-			Vector2 gamePosition = (Vector2)GameContext.camera.ScreenToWorldPoint(WindowManager.getMousePoint());
+			Vector2 gamePosition = (Vector2)GameContext.MainCamera.ScreenToWorldPoint(WindowManager.getMousePoint());
 			var levelObject = LevelObject.getLevelObject();
 			var levelObjectPosition = (Vector2)levelObject.transform.localPosition;
 			gamePosition -= levelObjectPosition;
@@ -635,7 +635,7 @@ namespace Core
 		{
 			if (myCurrentLine != null)
 			{
-				Vector2 gamePosition = (Vector2)GameContext.camera.ScreenToWorldPoint(WindowManager.getMousePoint());
+				Vector2 gamePosition = (Vector2)GameContext.MainCamera.ScreenToWorldPoint(WindowManager.getMousePoint());
 				var currentLevelObject = LevelObject.getLevelObject();
 				gamePosition -= (Vector2)currentLevelObject.transform.localPosition;
 				gamePosition /= LevelObject.levelScale;

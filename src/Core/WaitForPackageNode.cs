@@ -31,7 +31,7 @@ public class WaitForPackageNode : Node {
                 }
                 else if (centerEventRouter.GetItemCreated() == null) {
                     string str = $"created item is removed, but still blocking production!; entity: + {EntityUtils.getEntityNameForLog(centerEntity, true)}";
-                    GameContext.loge(str);
+                    GameContext.GetErrorLogger()?.Log(str);
                 }
             }
         }

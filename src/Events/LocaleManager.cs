@@ -17,7 +17,7 @@ namespace Events
         private Dictionary<Str, string> myCurrentLoc;
 
         public LocaleManager() {
-            GameContext.GetLog(LogLevel.core)?.Log("blue", "LocaleTSV is up");
+            GameContext.GetLogger(LogLevel.core)?.Log("blue", "LocaleTSV is up");
         }
 
         public bool IsReady() {
@@ -128,7 +128,7 @@ namespace Events
             if (myLocales.ContainsKey(aLocale)) {
                 myLocaleId = aLocale;
                 myCurrentLoc = myLocales[aLocale];
-                GameContext.GetLog(LogLevel.core)?.Log("blue", "LocaleChangedEvent (" + aLocale + ") fire");
+                GameContext.GetLogger(LogLevel.core)?.Log("blue", "LocaleChangedEvent (" + aLocale + ") fire");
                 LocaleChangedEvent.Publish();
             }
         }

@@ -19,7 +19,7 @@ namespace Events
 		{
 			// Logs every pause flag, so the log shows the whole state after the change and not
 			// only the flag that changed.
-			GameContext.getLogger(LogLevel.event_)?.log("black",
+			GameContext.GetLogger(LogLevel.event_)?.Log("black",
 				"Fire GameplayPauseEvent, pauseByApplicationPause: " + TimeManager.PauseByApplicationPause +
 				", pauseByApplicationFocus: "   + TimeManager.PauseByApplicationFocus +
 				", pauseByTutorial: "           + TimeManager.PauseByTutorial +
@@ -181,7 +181,7 @@ namespace App
 
 		public static void SetPauseByApplicationPause(bool value)
 		{
-			GameContext.getLogger(LogLevel.player)?.log("blue",
+			GameContext.GetLogger(LogLevel.player)?.Log("blue",
 				"setPauseByApplicationPause, " +
 				"old value = " + myPauseByApplicationPause + ", " +
 				"new value = " + value);
@@ -197,7 +197,7 @@ namespace App
 
 		public static void SetPauseByApplicationFocus(bool value)
 		{
-			GameContext.getLogger(LogLevel.player)?.log("blue",
+			GameContext.GetLogger(LogLevel.player)?.Log("blue",
 				"setPauseByApplicationFocus, " +
 				"old value = " + myPauseByApplicationFocus + ", " +
 				"new value = " + value);
@@ -211,7 +211,7 @@ namespace App
 
 		public static void SetPauseByTutorial(bool value)
 		{
-			GameContext.getLogger(LogLevel.player)?.log("blue",
+			GameContext.GetLogger(LogLevel.player)?.Log("blue",
 				"setPauseByTutorial, " +
 				"old value = " + myPauseByTutorial + ", " +
 				"new value = " + value);
@@ -225,7 +225,7 @@ namespace App
 
 		public static void SetPauseBySystemTopWindow(bool value)
 		{
-			GameContext.getLogger(LogLevel.player)?.log("blue",
+			GameContext.GetLogger(LogLevel.player)?.Log("blue",
 				"setPauseBySystemTopWindow, " +
 				"old value = " + myPauseBySystemTopWindow + ", " +
 				"new value = " + value);
@@ -239,7 +239,7 @@ namespace App
 
 		public static void SetPauseByLevelLogic(bool value)
 		{
-			GameContext.getLogger(LogLevel.player)?.log("blue",
+			GameContext.GetLogger(LogLevel.player)?.Log("blue",
 				"setPauseByLevelLogic, " +
 				"old value = " + myPauseByLevelLogic + ", " +
 				"new value = " + value);
@@ -253,7 +253,7 @@ namespace App
 
 		public static void SetPauseByPauseWindow(bool value)
 		{
-			GameContext.getLogger(LogLevel.player)?.log("blue",
+			GameContext.GetLogger(LogLevel.player)?.Log("blue",
 				"setPauseByPauseWindow, " +
 				"old value = " + myPauseByPauseWindow + ", " +
 				"new value = " + value);
@@ -267,7 +267,7 @@ namespace App
 
 		public static void SetPauseByCheatManager(bool value)
 		{
-			GameContext.getLogger(LogLevel.player)?.log("blue",
+			GameContext.GetLogger(LogLevel.player)?.Log("blue",
 				"setPauseByCheatManager, " +
 				"old value = " + myPauseByCheatManager + ", " +
 				"new value = " + value);

@@ -11,6 +11,7 @@ using Animation2;
 using Collections;
 using Components;
 using Core;
+using Entity = Core.Entity;
 
 namespace Spots
 {

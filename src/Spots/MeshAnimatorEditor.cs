@@ -147,7 +147,7 @@ namespace Spots
         /// With exactly one selected object that object is returned; with none or several the main
         /// entity is returned.
         /// </summary>
-        public Animation2.Entity GetSelectedEntity()
+        public Core.Entity GetSelectedEntity()
         {
             if (mySelectedObjects.Count == 1)
             {
@@ -360,7 +360,7 @@ namespace Spots
         /// against parts already in the composite, and the new part is registered in all three part
         /// collections.
         /// </summary>
-        public Animation2.Entity AddPart(Str meshAnimatorPath, Str newEntityName, PartTypeEnum typeOfPart, bool isPositionAsMousePoint = true) {
+        public Core.Entity AddPart(Str meshAnimatorPath, Str newEntityName, PartTypeEnum typeOfPart, bool isPositionAsMousePoint = true) {
             if (myMainEntity != null) {
                 Core.Entity mediaEntity = EntityUtils.createEntityWithCommonComponents();
                 MeshAnimatorComponent meshAnimatorComponent = mediaEntity.getComponent<MeshAnimatorComponent> (GameContext.entityEngine.getIndexOf<MeshAnimatorComponent> ());
@@ -406,7 +406,7 @@ namespace Spots
             if (isPositionAsMousePoint)
             {
                 var mousePoint = WindowManager.getMousePoint ();
-                mousePoint = GameContext.d().ScreenToWorldPoint(mousePoint);
+                mousePoint = GameContext.MainCamera.ScreenToWorldPoint(mousePoint);
                 return new Vector3 (mousePoint.x, mousePoint.y, CalculateZLocalPosition ());
             }
             // With mouse placement off the part sits at the origin with z 0, not at
@@ -577,7 +577,7 @@ namespace Spots
         /// Moves by (x, y), times 10 when the flag is set. Auto-update is on only for the move, so
         /// only that change is pushed to the object.
         /// </summary>
-        private void UpdatePositionForMediaEntity(Animation2.Entity mediaEntity, bool tenTimesFaster,float x, float y)
+        private void UpdatePositionForMediaEntity(Core.Entity mediaEntity, bool tenTimesFaster,float x, float y)
         {
             if (tenTimesFaster)
             {
@@ -628,7 +628,7 @@ namespace Spots
         /// </summary>
         public void ResetEditor() {
             for (int i = 0; i < myEntities.Count; i++) {
-                Animation2.Entity mediaEntity = myEntities[i];
+                Core.Entity mediaEntity = myEntities[i];
                 if (mediaEntity.isAlive()) {
                     var positionComponent = mediaEntity.getComponent<EntityTransform>(EntityTransform.index);
                     if (positionComponent.GetBaseObject () != null) {
@@ -1077,7 +1077,7 @@ namespace Spots
         private int compareByPartZOrder(Str first, Str second)
         {
             Core.Entity firstEntity = myParts.getOrNull(first);
-            Animation2.Entity secondEntity = myParts.getOrNull(second);
+            Core.Entity secondEntity = myParts.getOrNull(second);
             BaseObject firstPart = firstEntity.getComponent<EntityTransform>(EntityTransform.index).GetBaseObject();
             BaseObject secondPart = secondEntity.getComponent<EntityTransform>(EntityTransform.index).GetBaseObject();
             if (NIMathUtils.equal (firstPart.transform.localPosition.z, secondPart.transform.localPosition.z))

@@ -9,6 +9,8 @@ using ni.game.logic.features;
 using ni.utils.math;
 using ni.utils.str;
 using UnityEngine;
+using Entity = Core.Entity;
+using ComponentKey = Core.ComponentKey;
 
 namespace Spots
 {
@@ -65,17 +67,17 @@ namespace Spots
         private void NotifyListeners(Str key, object value, bool removed) {
             if (GameContext.F() && base.C() != null) {
                 if (removed) {
-                    App.Logger logger = GameContext.A(LogLevel.debug);
+                    App.Logger logger = GameContext.GetLogger(LogLevel.debug);
                     if (logger != null)
-                        logger.A((Entity)base.C().E(), "BB removed: " + (key == null ? (string)null : key.ToString()));
+                        logger.Log((Entity)base.C().E(), "BB removed: " + (key == null ? (string)null : key.ToString()));
                 } else if (this.myBlackboard.ContainsKey(key)) {
-                    App.Logger logger = GameContext.A(LogLevel.debug);
+                    App.Logger logger = GameContext.GetLogger(LogLevel.debug);
                     if (logger != null)
-                        logger.A((Entity)base.C().E(), "BB set: " + (key == null ? (string)null : key.ToString()) + " = " + (value == null ? (string)null : value.ToString()));
+                        logger.Log((Entity)base.C().E(), "BB set: " + (key == null ? (string)null : key.ToString()) + " = " + (value == null ? (string)null : value.ToString()));
                 } else {
-                    App.Logger logger = GameContext.A(LogLevel.debug);
+                    App.Logger logger = GameContext.GetLogger(LogLevel.debug);
                     if (logger != null)
-                        logger.A((Entity)base.C().E(), "BB added: " + (key == null ? (string)null : key.ToString()) + " = " + (value == null ? (string)null : value.ToString()));
+                        logger.Log((Entity)base.C().E(), "BB added: " + (key == null ? (string)null : key.ToString()) + " = " + (value == null ? (string)null : value.ToString()));
                 }
             }
             // Listeners run from last to first, so one that removes itself during the callback
@@ -468,7 +470,7 @@ namespace Spots
                 return;
             System.Collections.Generic.List<Str> labels = component.myLabels;
             for (int i = 0; i < labels.Count; ++i)
-                BlackboardComponent.GetLabeledEntities(labels[i]).Remove((Entity)((Animation2.Entity)entity).E());
+                BlackboardComponent.GetLabeledEntities(labels[i]).Remove((Entity)((Core.Entity)entity).E());
         }
 
         /// <summary>

@@ -2,6 +2,7 @@ using Core;
 using Events;
 using ni.ai.b3;
 using ni.utils.str;
+using ComponentKey = Core.ComponentKey;
 
 namespace Spots
 {

@@ -5,6 +5,7 @@ using Collections;
 using Components;
 using Core;
 using Spots;
+using Entity = Core.Entity;
 
 namespace WorkNodes {
 /// <summary>

@@ -7,6 +7,7 @@ using App;
 using Components;
 using Core;
 using Spots;
+using Entity = Core.Entity;
 
 namespace WorkNodes
 {

@@ -10,6 +10,7 @@ using Components;
 using Core;
 using Events;
 using Spots;
+using Entity = Core.Entity;
 
 namespace WorkNodes {
 /// <summary>

@@ -13,6 +13,7 @@ using Components;
 using Core;
 using Events;
 using Spots;
+using Entity = Core.Entity;
 
 namespace WorkNodes {
 /// <summary>
@@ -41,7 +42,7 @@ public class GetNearestBaseNode : Node {
         // search that never started.
         if (workers.Count == 0) {
             pathFollowerComponent.SetFindingProcess(PathFindingProcess.None);
-            GameContext.logDebug($"Путь не найден. Нет баз. Версия рабочего{((Animation2.Entity) worker).getVersion()}");
+            GameContext.GetLogger()?.Log($"Путь не найден. Нет баз. Версия рабочего{((Core.Entity) worker).getVersion()}");
             return _failResult;
         }
             
@@ -56,9 +57,9 @@ public class GetNearestBaseNode : Node {
             Vector2 pos;
             // Each base is measured at its spawn dot for this worker, or at the base origin when
             // the dot is absent.
-            Dot dot = DotsComponent.FindDot((Animation2.Entity) baseEntity, spawnDot);
+            Dot dot = DotsComponent.FindDot((Core.Entity) baseEntity, spawnDot);
             if (dot != null) {
-                pos = (Vector2) DotsComponent.ComputeWorldPosition((Animation2.Entity) baseEntity, dot, wp, false);
+                pos = (Vector2) DotsComponent.ComputeWorldPosition((Core.Entity) baseEntity, dot, wp, false);
             }
             else {
                 pos = wp.GetPosition2D();
@@ -116,7 +117,7 @@ public class GetNearestBaseNode : Node {
             // No usable base: the tree is switched to the return-to-base root task instead of
             // failing.
             if (firstWorkerData == null) {
-                GameContext.logDebug("firstWorkerData == null, BUG! WE can't destroying main base. firstWorkerData can't be null.JDOE(C)");
+                GameContext.GetLogger()?.Log("firstWorkerData == null, BUG! WE can't destroying main base. firstWorkerData can't be null.JDOE(C)");
                 pathFollowerComponent.SetFindingProcess(PathFindingProcess.None);
                 thought.setRootTaskByName(SystemStrings.str_returnToBaseSwitch, null);
                 return;

@@ -8,6 +8,7 @@ using ni.ai.b3;
 using Components;
 using Core;
 using Spots;
+using Entity = Core.Entity;
 
 namespace WorkNodes {
     /// <summary>

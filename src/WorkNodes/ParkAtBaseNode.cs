@@ -4,6 +4,7 @@ using ni.game.logic.workqueue;
 using ni.ai.b3;
 using Core;
 using Spots;
+using Entity = Core.Entity;
 
 namespace WorkNodes {
     /// <summary>

@@ -62,7 +62,7 @@ namespace WorkNodes
 			var log = GameContext.GetLogger(LogLevel.db);
 			if (log != null)
 			{
-				log.Info("blue", "DBIndex - "
+				log.Log("blue", "DBIndex - "
 					+ name + ": ");
 			}
 			_dbKeyFactory = dbKeyFactory;
@@ -271,7 +271,7 @@ namespace WorkNodes
 			var log = GameContext.GetLogger(LogLevel.db);
 			if (log != null)
 			{
-				log.Info("blue", "Load structure");
+				log.Log("blue", "Load structure");
 			}
 			try
 			{

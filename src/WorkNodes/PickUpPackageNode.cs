@@ -12,6 +12,7 @@ using ni.game.logic.workqueue;
 using ni.utils;
 using ni.utils.str;
 using Spots;
+using Entity = Core.Entity;
 
 namespace WorkNodes
 {

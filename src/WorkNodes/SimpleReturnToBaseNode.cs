@@ -7,6 +7,7 @@ using App;
 using Components;
 using Core;
 using Spots;
+using Entity = Core.Entity;
 
 namespace WorkNodes
 {
@@ -33,15 +34,15 @@ namespace WorkNodes
                     return NodeResult.Running;
                 }
 
-                GameContext.B(LogLevel.debug)?.A(
-                    "Путь на базу НЕ найден. Запуск поиска пути с игнором блокеров! Версия рабочего = ver." + ((Animation2.Entity) entity).D(),
+                GameContext.GetLogger(LogLevel.debug)?.Log(
+                    "Путь на базу НЕ найден. Запуск поиска пути с игнором блокеров! Версия рабочего = ver." + ((Core.Entity) entity).D(),
                     Array.Empty<object>());
                 // The state is set to Finding before the job is queued, so later ticks wait on the
                 // running search instead of queueing a second one.
                 pfc.SetFindingProcess(PathFindingProcess.Finding);
 
-                var fromPosition = DotsComponent.GetDotPosition((Animation2.Entity) entity, null);
-                var toPosition = DotsComponent.GetDotPosition((Animation2.Entity) entity.B<UnitWorkComponent>(UnitWorkComponent.index).TargetBase, Str.create("spawn.character"));
+                var fromPosition = DotsComponent.GetDotPosition((Core.Entity) entity, null);
+                var toPosition = DotsComponent.GetDotPosition((Core.Entity) entity.B<UnitWorkComponent>(UnitWorkComponent.index).TargetBase, Str.create("spawn.character"));
                 GameContext.pathFinder.queueAsyncJob(() =>
                 {
                     // This runs on the path finder's async queue, so the worker reads the new path

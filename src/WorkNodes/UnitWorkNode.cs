@@ -12,6 +12,7 @@ using Collections;
 using Components;
 using Core;
 using Spots;
+using Entity = Core.Entity;
 
 namespace WorkNodes
 {
@@ -91,7 +92,7 @@ namespace WorkNodes
                 // Stopped here.
                 if ((object) meshAnimator.getCurrentSequenceName(true) != (object) currentSequenceOnWorkstr)
                 {
-                    GameContext.B()?.A(
+                    GameContext.GetLogger()?.Log(
                         "worker" + meshAnimator.getName() + " was working in sequence " + meshAnimator.getCurrentSequenceName(true) + " expected sequence: " + currentSequenceOnWorkstr);
 
                     RestorePreWorkFps(entity);
@@ -133,7 +134,7 @@ namespace WorkNodes
                 // Stores the feature key so DropPackage can find the returned-to-base feature
                 // later.
                 bb.SetBindKeyChain(SystemStrings.str_actorWorkFeatureKey, actorWorkFeature.BindingKey);
-                GameContext.A(LogLevel.debug)?.A("red",
+                GameContext.GetLogger(LogLevel.debug)?.Log("red",
                     "FinishWorkOnItem: " + EntityUtils.getEntityNameForLog(targetEntity, true) + ", currentTime: " + TimeManager.RealtimeSinceStartup(),
                     Array.Empty<object>());
 
@@ -202,7 +203,7 @@ namespace WorkNodes
             {
                 if (!workerBlackboard.HasValue(SystemStrings.str_actorSequenceOnWork))
                 {
-                    GameContext.B()?.A(
+                    GameContext.GetLogger()?.Log(
                         "worker: " + EntityUtils.getEntityNameForLog(worker, false) +
                         " has no actorSequenceOnWork in his BB for PreworkFPS restoration.");
                     workerBlackboard.RemoveValue(SystemStrings.str_preWorkFps);

@@ -6,6 +6,7 @@ using App;
 using Components;
 using Core;
 using Spots;
+using Entity = Core.Entity;
 
 namespace WorkNodes
 {
@@ -37,12 +38,12 @@ namespace WorkNodes
                 // A null path counts as success here; only an empty list starts a retry.
                 if (shortestPath != null && shortestPath.GetCount() == 0)
                 {
-                    GameContext.B(LogLevel.debug)?.A(
-                        "Путь НЕ найден. Запуск поиска пути с игнором блокеров! Версия рабочего = ver." + ((Animation2.Entity) entity).D(),
+                    GameContext.GetLogger(LogLevel.debug)?.Log(
+                        "Путь НЕ найден. Запуск поиска пути с игнором блокеров! Версия рабочего = ver." + ((Core.Entity) entity).D(),
                         Array.Empty<object>());
                     pfc.SetFindingProcess(PathFindingProcess.Finding);
 
-                    var fromPosition = DotsComponent.GetDotPosition((Animation2.Entity) entity, null);
+                    var fromPosition = DotsComponent.GetDotPosition((Core.Entity) entity, null);
                     var toPosition = (Vector3) pfc.GetTempTargetSpot().Position;
                     GameContext.pathFinder.queueAsyncJob(() =>
                     {

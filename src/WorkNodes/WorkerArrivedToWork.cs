@@ -12,6 +12,7 @@ using App;
 using Components;
 using Core;
 using Spots;
+using Entity = Core.Entity;
 
 namespace WorkNodes
 {
@@ -121,7 +122,7 @@ namespace WorkNodes
                         actorWorkFeature.getProgressBarResourceName(), true, showProgressBar);
                 }
 
-                GameContext.A(LogLevel.debug)?.A("red",
+                GameContext.GetLogger(LogLevel.debug)?.Log("red",
                     "StartWorkOnItem: " + EntityUtils.getEntityNameForLog(workerCurrentInteraction, true) +
                     ", worker: " + EntityUtils.getEntityNameForLog(entity, true) +
                     ", expected workTime: " + workTotalTime +

@@ -25,6 +25,7 @@ using ni.utils.math;
 using ni.utils.str;
 using ni.utils;
 using ni.game.logic.reactions.events;
+using Entity = Core.Entity;
 
 namespace rescueteam
 {
@@ -88,7 +89,7 @@ namespace rescueteam
 			});
 			base.listenEvents<LevelInitializedEvent>(delegate (LevelInitializedEvent evt)
 			{
-				bool flag = !GameContext.IsEditorMode();
+				bool flag = !GameContext.EditorMode;
 				if (flag)
 				{
 					TimeManager.SetPauseByLevelLogic(false);
@@ -103,21 +104,21 @@ namespace rescueteam
 			base.onLoaded();
 			GameContext.userProfile.SetLevelActive(true);
 			base.enableDD(true);
-			bool flag2 = GameContext.IsEditorMode();
+			bool flag2 = GameContext.EditorMode;
 			if (!flag2)
 			{
 				GameContext.logicManager.getVariable(SystemStrings.str_IsTutorialActive, 0f).setValue(0);
 				GameContext.logicManager.setVariableValue(SystemStrings.str_IsGamePlayStarted, 0);
 				// Once the foreword closes, a pending briefing callback takes priority. Each
 				// callback is cleared before it is invoked, so it runs only once.
-				GameContext.GetGameUI().processForeword(this.myLevelName, delegate ()
+				GameContext.GetBootManager().processForeword(this.myLevelName, delegate ()
 				{
-					JobCallback briefingCompletedDelegate = GameContext.GetGameUI().getBriefingCompletedDelegate();
+					JobCallback briefingCompletedDelegate = GameContext.GetBootManager().getBriefingCompletedDelegate();
 					bool flag3 = briefingCompletedDelegate != null;
 					if (flag3)
 					{
 						JobCallback function = briefingCompletedDelegate;
-						GameContext.GetGameUI().setBriefingCompletedDelegate(null);
+						GameContext.GetBootManager().setBriefingCompletedDelegate(null);
 						function();
 					}
 					else
@@ -177,7 +178,7 @@ namespace rescueteam
 				});
 				GameContext.jobProcessor.AddJob(0L, delegate ()
 				{
-					GameContext.GetGameUI().getBaseLevelMainUIWindow().showUI(true);
+					GameContext.GetBootManager().getBaseLevelMainUIWindow().showUI(true);
 				}, "ShowLevelUIJob");
 				GameContext.userProfile.SetInt("_LAST_PLAYED_LEVEL", this.getLevelNum());
 				base.addDestroyHandler(new HookHandler(delegate ()
@@ -193,7 +194,7 @@ namespace rescueteam
 					RescueTeamBaseLevel.myEagleHolder.deactivate();
 					RescueTeamBaseLevel.myGullHolder.deactivate();
 					RescueTeamBuildingCreationManager.sys_reset();
-					GameContext.GetGameUI().getBaseLevelMainUIWindow().showUI(false);
+					GameContext.GetBootManager().getBaseLevelMainUIWindow().showUI(false);
 				}));
 				this.addSoundListeners();
 			}

@@ -59,6 +59,7 @@ using rescueteam.ui.extra;
 using tile_map.logic;
 using tile_map.ui;
 using UnityEngine;
+using Entity = Core.Entity;
 
 namespace rescueteam
 {
@@ -321,7 +322,7 @@ namespace rescueteam
             isPreloaderShowingNow = false;
 
             // The unshading tween is skipped in editor mode, where no level fade is applied.
-            if (!GameContext.isEditorMode())
+            if (!GameContext.EditorMode)
             {
                 GameContext.levelManager.createUnshadingTween(0.5f);
             }
@@ -415,7 +416,7 @@ namespace rescueteam
                         levelObject.setCompleted(true);
                         int levelTime = 0;
                         int levelNum = levelObject.getLevelNum();
-                        levelTime = (int) GameContext.getLevelTime();
+                        levelTime = (int) GameContext.GetLevelTime();
                         GameContext.userProfile.increasePlayedLevelsCount(LevelObject.getLevelObject().getLevelNum());
                         GameContext.eventRouter.fireEvent(new ActionEvent("levelCompleted", null));
                         startFireworks(true);
@@ -460,7 +461,7 @@ namespace rescueteam
                             stopAndHideFireworks();
                             processAfterword(levelObject.getWindowName(), delegate()
                             {
-                                GameContext.log(LogLevel.core)
+                                GameContext.GetLogger(LogLevel.core)
                                 ?.write("red", "LEVEL COMPLETED FOR: " + levelTime);
                                 AchieveManager.stopListen();
                                 myLevelWinPopup.initialize();
@@ -994,7 +995,7 @@ namespace rescueteam
             {
                 // Every window state change re-applies the border visibility. The borders stay
                 // hidden in editor mode.
-                setOuterBordersVisible(!GameContext.isEditorMode());
+                setOuterBordersVisible(!GameContext.EditorMode);
             });
         }
 
@@ -1030,9 +1031,9 @@ namespace rescueteam
 
             // Camera fitting between 21:9 and 4:3 runs every frame when enabled, except in editor
             // mode.
-            if (ConfigConstants.AdjustCamera() && !GameContext.isEditorMode())
+            if (ConfigConstants.AdjustCamera() && !GameContext.EditorMode)
             {
-                CameraUtils.adjustBetween_21x9_And_4x3(GameContext.getMainCamera(), 5.4f);
+                CameraUtils.adjustBetween_21x9_And_4x3(GameContext.MainCamera, 5.4f);
             }
         }
 
@@ -1099,7 +1100,7 @@ namespace rescueteam
             if (myLevelMainUIWindow == null || !myLevelMainUIWindow.isAlive())
             {
                 myLevelMainUIWindow = LevelUIBaseClass<RescueTeamLevelMainUIWindow>.build();
-                myLevelMainUIWindow.transform.parent = GameContext.getUIRoot().transform;
+                myLevelMainUIWindow.transform.parent = GameContext.GetBootManager().transform;
                 myLevelMainUIWindow.setActive(false);
             }
             return myLevelMainUIWindow;

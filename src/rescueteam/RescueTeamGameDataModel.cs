@@ -137,7 +137,7 @@ namespace rescueteam
                 JsonSerializer jWorker = jsonDataArray.getItem(i);
                 if (Str.isNullOrEmpty(jWorker.getStr("specialization")))
                 {
-                    GameContext.getLogger(LogLevel.error)?.log("Внимание, обязательно должна быть специализация у рабочего");
+                    GameContext.GetLogger(LogLevel.error)?.Log("Внимание, обязательно должна быть специализация у рабочего");
                     continue;
                 }
                 TrainWorkersData.loadTrainWorkersData(jWorker, jWorker.getEnum<WorkerType>("workerType", WorkerType.People));
@@ -190,7 +190,7 @@ namespace rescueteam
                     allResearchData.Add(rData.myType, list);
                 }
                 if (!Str.isNullOrEmpty(rData.myVarName))
-                    GameContext.getGame().getGameDataModel<RescueTeamGameDataModel>().addGlobalResourceNameTitleEntry(rData.myVarName, rData.myName);
+                    GameContext.GetBootManager().getGameDataModel<RescueTeamGameDataModel>().addGlobalResourceNameTitleEntry(rData.myVarName, rData.myName);
 
                 list.Add(rData);
             }

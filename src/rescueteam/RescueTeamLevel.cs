@@ -23,6 +23,7 @@ using Components;
 using Core;
 using Spots;
 using WorkNodes;
+using Entity = Core.Entity;
 
 namespace rescueteam
 {
@@ -113,7 +114,7 @@ namespace rescueteam
             enableDD(true);
             // In editor mode the level only loads; no birds, reminders, listeners, rockfall or
             // sounds are set up.
-            if (GameContext.isEditorMode()) return;
+            if (GameContext.EditorMode) return;
 
             if (myEagleHolder == null)
             {
@@ -243,7 +244,7 @@ namespace rescueteam
         /// </summary>
         private static void fireCommonNotification(ni.utils.str.Str notificationName)
         {
-            ni.ui.windows.notification.NotificationData data = GameContext.getGame().getGameDataModel().getGenericNotificationData().GetEntry(notificationName);
+            ni.ui.windows.notification.NotificationData data = GameContext.GetBootManager().getGameDataModel().getGenericNotificationData().GetEntry(notificationName);
             if (data != null)
                 NotificationManager.tryInitializeNotificationWindow(data, null);
         }
@@ -251,7 +252,7 @@ namespace rescueteam
         protected override void onEntityLoaded(int layer, Entity entity)
         {
             base.onEntityLoaded(layer, entity);
-            if (GameContext.isEditorMode()) return;
+            if (GameContext.EditorMode) return;
         }
 
         /// <summary>
@@ -327,7 +328,7 @@ namespace rescueteam
         /// It stays stopped until the tween ends, then takes speedDelegateOnFinish. landingDistance
         /// only shifts the end x.
         /// </summary>
-        public static void helicopterLanding(Animation2.Entity helicopter, float speedDelegateOnFinish, Animation2.Entity target, Str dotName = null,
+        public static void helicopterLanding(Core.Entity helicopter, float speedDelegateOnFinish, Core.Entity target, Str dotName = null,
                                              float landingDistance = 0, ActionHandler complete = null)
         {
             MeshAnimatorComponent meshAnimatorComponent = helicopter.getComponent<MeshAnimatorComponent>(MeshAnimatorComponent.index);
@@ -487,7 +488,7 @@ namespace rescueteam
 
         protected override void createLevelUI()
         {
-            myLevelMainUIWindow = GameContext.getGame().getLevelMainUIWindow();
+            myLevelMainUIWindow = GameContext.GetBootManager().getLevelMainUIWindow();
             // The main UI window is shared from the game, and this level destroys it when the
             // level itself is destroyed.
             addDestroyHandler(() => myLevelMainUIWindow.destroy(), null);

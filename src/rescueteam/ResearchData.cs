@@ -215,7 +215,7 @@ namespace rescueteam {
 		{
 			if(!isEnoughResInProfile())
 			{
-				App.GameContext.A(App.LogLevel.debug)?.A("red", "Попытка потратить ресы, хотя их не хватает");
+				App.GameContext.GetLogger(App.LogLevel.debug)?.Log("red", "Попытка потратить ресы, хотя их не хватает");
 				return false;
 			}
 			App.UserProfileManager profile = App.GameContext.userProfile;

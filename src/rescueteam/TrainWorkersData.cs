@@ -125,7 +125,7 @@ namespace rescueteam {
 			if (!Str.isNullOrEmpty(trainWorkersData.WorkerRole))
 			{
 				//грузим локализацию
-				App.GameContext.G().getGameDataModel<RescueTeamGameDataModel>().addGlobalResourceNameTitleEntry(
+				App.GameContext.GetBootManager().getGameDataModel<RescueTeamGameDataModel>().addGlobalResourceNameTitleEntry(
 					trainWorkersData.WorkerRole, trainWorkersData.Title);
 			}
 

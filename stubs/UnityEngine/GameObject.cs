@@ -83,6 +83,11 @@ namespace UnityEngine
 
         public Component AddComponent(Type componentType)
         {
+            // As in Unity, the components that the type requires come first.
+            foreach (RequireComponent required in componentType.GetCustomAttributes(typeof(RequireComponent), true))
+            {
+                if (GetComponent(required.m_Type0) == null) AddComponent(required.m_Type0);
+            }
             Component component = (Component) Activator.CreateInstance(componentType, true);
             if (component is Transform newTransform)
             {
@@ -92,6 +97,10 @@ namespace UnityEngine
                 myTransform = newTransform;
             }
             attach(component);
+            // What Unity does on adding these: the particle system brings its renderer, the
+            // mesh collider takes the object's mesh.
+            (component as MeshCollider)?.onAdded();
+            (component as ParticleSystem)?.onAdded();
             EngineLoop.componentAdded(component);
             return component;
         }

@@ -268,7 +268,7 @@ namespace App.Coloring {
 		public static float PickHueUnderCursor() {
 			int k;
 			// Hits go into a shared buffer of 100, so at most 100 hits are counted.
-			k = Physics.RaycastNonAlloc(GameContext.d().ScreenPointToRay(WindowManager.getMousePoint()), raycastHitsBuffer, float.PositiveInfinity);
+			k = Physics.RaycastNonAlloc(GameContext.MainCamera.ScreenPointToRay(WindowManager.getMousePoint()), raycastHitsBuffer, float.PositiveInfinity);
 			RaycastHit s;
 			s = default(RaycastHit);
 			if (k > 0) {

@@ -6,6 +6,7 @@ using UnityEngine;
 
 namespace	App.Coloring
 {
+    using Entity = Core.Entity;
     /// <summary>
     /// Three swatches show whether descriptors exist for the base name, for name#sequence, and for
     /// name#sequence$go: green and clickable when found, red with no collider when missing.
@@ -32,7 +33,7 @@ namespace	App.Coloring
 		//-----------------------------------------------------------------------------------------
 		public void GetPanelWidth()
 		{
-			global::Animation2.Entity									dotEntity				= global::App.SelectionManager.GetSingleSelected();
+			global::Core.Entity									dotEntity				= global::App.SelectionManager.GetSingleSelected();
 			if (dotEntity==null)
 				return;
 
@@ -63,7 +64,7 @@ namespace	App.Coloring
 				// descriptor's txt file under the data path.
 				myDescriptorIndicatorObjName.addCollider(null);
 				{
-					string				@file											= global::App.GameContext.getGame().getGameDataModel().getGameObjectDescriptorFileName(descriptor);
+					string				@file											= global::App.GameContext.GetBootManager().getGameDataModel().getGameObjectDescriptorFileName(descriptor);
 					myDescriptorIndicatorObjName.setBubbleListener(EventDispatcher._leftClickEvent, (_) => { global::Animation2.PathUtils.openFile(Application.dataPath+"/"+@file+".txt");});
 				}
             } else
@@ -87,7 +88,7 @@ namespace	App.Coloring
 				myDescriptorIndicatorSequence.updateShader();
 				myDescriptorIndicatorSequence.addCollider(null);
 				{
-					string				@file											= global::App.GameContext.getGame().getGameDataModel().getGameObjectDescriptorFileName(descriptor);
+					string				@file											= global::App.GameContext.GetBootManager().getGameDataModel().getGameObjectDescriptorFileName(descriptor);
 					myDescriptorIndicatorSequence.setBubbleListener(EventDispatcher._leftClickEvent, (_) => { global::Animation2.PathUtils.openFile(Application.dataPath+"/"+@file+".txt");});
 				}
             } else
@@ -109,7 +110,7 @@ namespace	App.Coloring
 				myDescriptorIndicatorName.updateShader();
 				myDescriptorIndicatorName.addCollider(null);
 				{
-					string				@file											= global::App.GameContext.getGame().getGameDataModel().getGameObjectDescriptorFileName(descriptor);
+					string				@file											= global::App.GameContext.GetBootManager().getGameDataModel().getGameObjectDescriptorFileName(descriptor);
 					myDescriptorIndicatorName.setBubbleListener(EventDispatcher._leftClickEvent, (_) => { global::Animation2.PathUtils.openFile(Application.dataPath+"/"+@file+".txt");});
 				}
             } else

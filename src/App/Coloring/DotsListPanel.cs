@@ -7,6 +7,7 @@ using ni.leveleditor;
 
 namespace	App.Coloring
 {
+    using Entity = Core.Entity;
     /// <summary>
     /// Dropdown of the selected object's dots; entry 0 is the Select dot placeholder, so dropdown
     /// index is dot index plus one.

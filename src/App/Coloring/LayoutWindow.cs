@@ -71,7 +71,7 @@ namespace App.Coloring
             MeshAnimator parent = myBaseObject.Parent as MeshAnimator;
             if(parent == null || parent.getMode()  != MeshAnimator.Mode.Window)
             {
-                GameContext.B(LogLevel.error)?.A("Родитель контейнер(не мешаниматор) динамически наполняется");
+                GameContext.GetLogger(LogLevel.error)?.Log("Родитель контейнер(не мешаниматор) динамически наполняется");
                 return;
             }
 
@@ -192,7 +192,7 @@ namespace App.Coloring
                     (v[i] is Top) ||
                     (v[i] is Bottom))
                     {
-                        GameContext.B(LogLevel.error)?.A("Пока нету возможности регулировать данный тип привязок ретур LT");
+                        GameContext.GetLogger(LogLevel.error)?.Log("Пока нету возможности регулировать данный тип привязок ретур LT");
                         return defaultLayout;
                     }
 
@@ -215,14 +215,14 @@ namespace App.Coloring
                     (v[i] is Top) ||
                     (v[i] is Bottom))
                 {
-                    GameContext.B(LogLevel.error)?.A("Пока нету возможности регулировать данный тип привязок ретур LT");
+                    GameContext.GetLogger(LogLevel.error)?.Log("Пока нету возможности регулировать данный тип привязок ретур LT");
                     return defaultLayout;
                 }
 
                 if (v[i].What.Equals(target))
                     return v[i];
             }
-            GameContext.B(LogLevel.error)?.A("Привязка не найдена, установка верхней левой привязки к паренту ретур LT");
+            GameContext.GetLogger(LogLevel.error)?.Log("Привязка не найдена, установка верхней левой привязки к паренту ретур LT");
             // When nothing is found, a left-top layout at offset 0,0 is added to the parent so
             // later edits have a layout to replace.
             replaceLayout(x, null, defaultLayout);
@@ -243,7 +243,7 @@ namespace App.Coloring
                 case 7: return Anchor.BOTTOM;
                 case 8: return Anchor.RIGHT_BOTTOM;
             }
-            GameContext.B(LogLevel.error)?.A("Некорректный индекс якоря для чекбокса");
+            GameContext.GetLogger(LogLevel.error)?.Log("Некорректный индекс якоря для чекбокса");
             // Only indexes 0..8 are valid.
             throw new ArgumentOutOfRangeException();
         }
@@ -262,7 +262,7 @@ namespace App.Coloring
                 case 7: return new CB(what, relative, withWhat.Anchor, withWhat.OffsetX, withWhat.OffsetY);
                 case 8: return new RB(what, relative, withWhat.Anchor, withWhat.OffsetX, withWhat.OffsetY);
             }
-            GameContext.B(LogLevel.error)?.A("Некорректный индекс привязки для чекбокса");
+            GameContext.GetLogger(LogLevel.error)?.Log("Некорректный индекс привязки для чекбокса");
             throw new ArgumentOutOfRangeException();
         }
 

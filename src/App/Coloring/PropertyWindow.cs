@@ -626,7 +626,7 @@ public class PropertyWindow : MeshAnimator, B
         var fullPath = AnimatorExporter.GetEmptyPath(path.String);
         if (string.IsNullOrEmpty(fullPath))
         {
-            GameContext.B(LogLevel.error)?.A("red", "Путь к МА: " + path + " не найден");
+            GameContext.GetLogger(LogLevel.error)?.Log("red", "Путь к МА: " + path + " не найден");
             return;
         }
         var json = JsonSerializer.create(fullPath, false);
@@ -634,7 +634,7 @@ public class PropertyWindow : MeshAnimator, B
         var jsonObject = json.getJsonSerializerArray("objects").getItem(0);
         if (jsonObject == null)
         {
-            GameContext.B(LogLevel.error)?.A("red", "item = null");
+            GameContext.GetLogger(LogLevel.error)?.Log("red", "item = null");
             return; 
         }
         var spriteAnimator = (MeshAnimator)baseObject;

@@ -73,7 +73,7 @@ namespace App.Coloring
             if (tree.getNodesCount() == 0)
             {
                 // An empty graph is only logged, and nothing is built.
-                GameContext.B(LogLevel.error)?.A(
+                GameContext.GetLogger(LogLevel.error)?.Log(
                     "red", "Ошибка. Пустое дерево данных");
                 return;
             }

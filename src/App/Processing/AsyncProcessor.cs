@@ -39,14 +39,14 @@ namespace App.Processing
             myProcessorThread = new Thread(Loop);
             // A background thread does not keep the process alive on exit.
             myProcessorThread.IsBackground = true;
-            GameContext.A(LogLevel.core)?.A("blue", "AsyncProcessor is up");
+            GameContext.GetLogger(LogLevel.core)?.Log("blue", "AsyncProcessor is up");
             if (exceptionHandler != null) {
                 myExceptionHandler = exceptionHandler;
             } else {
                 myExceptionHandler = (System.Exception error) => {
-                    GameContext.B(null)?.A("red", "Exception = " + error.Message + "\n");
-                    GameContext.B(null)?.A("red", "stackTrace = " + error.StackTrace + "\n");
-                    GameContext.B(null)?.A("red", "type = " + error.GetType().ToString() + "\n");
+                    GameContext.GetLogger(null)?.Log("red", "Exception = " + error.Message + "\n");
+                    GameContext.GetLogger(null)?.Log("red", "stackTrace = " + error.StackTrace + "\n");
+                    GameContext.GetLogger(null)?.Log("red", "type = " + error.GetType().ToString() + "\n");
                 };
             }
         }
@@ -247,7 +247,7 @@ namespace App.Processing
                     try {
                         job.Execute();
                     } catch(JobException e) {
-                        GameContext.B(null)?.A(e.Message);
+                        GameContext.GetLogger(null)?.Log(e.Message);
                         myExceptionHandler(e.InnerException);
                         GameContext.errorManager.registerException(e.InnerException, "");
                     } catch(System.Exception e) {

@@ -65,13 +65,13 @@ namespace App.Processing
         /// </summary>
         public AudioManager()
         {
-            GameContext.A(LogLevel.audio)?.A("blue", "AudioManager started");
+            GameContext.GetLogger(LogLevel.audio)?.Log("blue", "AudioManager started");
 
             // _settings has no initializer, so this branch is always taken and settings always
             // start from a fresh instance.
             if (_settings == null)
             {
-                GameContext.A(LogLevel.audio)?.A("blue", "AudioManagerSettings not found. Using default settings");
+                GameContext.GetLogger(LogLevel.audio)?.Log("blue", "AudioManagerSettings not found. Using default settings");
                 _settings = ScriptableObject.CreateInstance<AudioManagerSettings>();
             }
 
@@ -81,7 +81,7 @@ namespace App.Processing
             GameContext.eventRouter.registerListener<GameplayPauseEvent>(onGameplayPause);
             myRegistry.LoadRegistry();
 
-            GameContext.A(LogLevel.audio)?.A("blue", "AudioManager is up");
+            GameContext.GetLogger(LogLevel.audio)?.Log("blue", "AudioManager is up");
         }
 
         private void onGameplayPause(GameplayPauseEvent evt)
@@ -192,14 +192,14 @@ namespace App.Processing
 
             if (Str.isNullOrEmpty(configAudio))
             {
-                GameContext.a(LogLevel.audio)?.A("blue", "Имя для звука пустое или отстуствует в гугл доке.Имя звука:" + name);
+                GameContext.GetLogger(LogLevel.audio)?.Log("blue", "Имя для звука пустое или отстуствует в гугл доке.Имя звука:" + name);
                 return null;
             }
 
             // The check is "> 16", so up to 17 effects can be active at once.
             if (activeSoundSources.Count > 16)
             {
-                GameContext.A(LogLevel.audio)?.A("blue", "Full active sound list");
+                GameContext.GetLogger(LogLevel.audio)?.Log("blue", "Full active sound list");
                 return null;
             }
 
@@ -301,7 +301,7 @@ namespace App.Processing
                 name = stake.myFiles[index];
                 volume = stake.myVolume;
                 path = stake.myPathMap.B(name);
-                GameContext.A(LogLevel.audio)?.A("blue", "from registry: " + name);
+                GameContext.GetLogger(LogLevel.audio)?.Log("blue", "from registry: " + name);
 
                 return name;
             }
@@ -318,7 +318,7 @@ namespace App.Processing
 
             if (Str.isNullOrEmpty(s))
             {
-                GameContext.a(LogLevel.audio)?.A("blue", "Имя для звука пустое или отстуствует в гугл доке.Имя звука:" + name);
+                GameContext.GetLogger(LogLevel.audio)?.Log("blue", "Имя для звука пустое или отстуствует в гугл доке.Имя звука:" + name);
                 return;
             }
 
@@ -328,7 +328,7 @@ namespace App.Processing
             // registry hands back the same Str instance.
             if (ReferenceEquals(_currentMusicName, name))
             {
-                GameContext.A(LogLevel.audio)?.A("blue", "Music already playing: " + name);
+                GameContext.GetLogger(LogLevel.audio)?.Log("blue", "Music already playing: " + name);
                 return;
             }
 
@@ -375,7 +375,7 @@ namespace App.Processing
 
             if (Str.isNullOrEmpty(name))
             {
-                GameContext.A(LogLevel.audio)?.A("blue", "Background music is empty or null");
+                GameContext.GetLogger(LogLevel.audio)?.Log("blue", "Background music is empty or null");
                 return;
             }
 
@@ -386,7 +386,7 @@ namespace App.Processing
                 // sets that name, so do not rely on this check to block duplicates.
                 if (backMusicSource != null && backMusicSource.name == "Background music: " + name)
                 {
-                    GameContext.A(LogLevel.audio)?.A("blue", "Background music is already playing: " + name);
+                    GameContext.GetLogger(LogLevel.audio)?.Log("blue", "Background music is already playing: " + name);
                     return;
                 }
             }
@@ -693,7 +693,7 @@ namespace App.Processing
             ResourceHandle<AudioClip> requestPersistent = GameContext.resourceManager.b<AudioClip>(path);
             if (requestPersistent == null || requestPersistent.Asset() == null)
             {
-                GameContext.a(LogLevel.audio)?.A("blue", " AudioClip \"" + path.String + "\" not found");
+                GameContext.GetLogger(LogLevel.audio)?.Log("blue", " AudioClip \"" + path.String + "\" not found");
                 return false;
             }
 
@@ -713,7 +713,7 @@ namespace App.Processing
         {
             if (Str.isNullOrEmpty(path))
             {
-                GameContext.B(LogLevel.audio)?.A("blue", "Путь к звуку пустой или null");
+                GameContext.GetLogger(LogLevel.audio)?.Log("blue", "Путь к звуку пустой или null");
                 return null;
             }
 

@@ -21,6 +21,7 @@ using Animation2;
 using Collections;
 using Core;
 using Spots;
+using Entity = Core.Entity;
 
 namespace ni.animation
 {

@@ -748,7 +748,7 @@ public class RendererHolder {
 
 		// A duplicate push is only logged.
 		if(!allStencilMasks.add(stencilMask)) {
-			App.GameContext.getLogger(App.LogLevel.debug)?.log("allStencilMasks, try add duplicated mask in list:" + stencilMask.ToString());
+			App.GameContext.GetLogger(App.LogLevel.debug)?.Log("allStencilMasks, try add duplicated mask in list:" + stencilMask.ToString());
 		}
 	}
 

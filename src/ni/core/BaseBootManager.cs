@@ -39,6 +39,7 @@ using System.Runtime.InteropServices;
 using System.Threading;
 using UnityEngine;
 using UnityEngine.EventSystems;
+using Entity = Core.Entity;
 
 namespace ni.core {
     public abstract class BaseBootManager : MonoBehaviour {
@@ -97,7 +98,7 @@ namespace ni.core {
         private static readonly Str strCheatSaveLevelProgress = Str.create("cheat.savelevelprogress");
         private static bool myCameraFilterOn = true;
 
-        protected static bool isPreloaderShowingNow = true;
+        public static bool isPreloaderShowingNow = true;
 
         public readonly FlyingResourcesManager myFlyingResourcesManager = new FlyingResourcesManager();
 
@@ -182,11 +183,11 @@ namespace ni.core {
             // mutex.
             myMutexWasTested = true;
 
-            App.Logger console = GameContext.getLogger(LogLevel.core);
+            App.Logger console = GameContext.GetLogger(LogLevel.core);
             if(console != null) {
                 // The listeners and the system report below run once per process, because this
                 // method is only ever queued as a loading job from Start.
-                console.log("blue", "BaseBootManager.Awake");
+                console.Log("blue", "BaseBootManager.Awake");
             }
 
             GameObject eventSystem = new GameObject("EventSystem") {
@@ -205,9 +206,9 @@ namespace ni.core {
             // logs an error and does not fail to load.
             Type logConsoleType = Type.GetType("ni.utils.log.ui.NILoggerAppWindow");
             if(logConsoleType == null) {
-                App.Logger consoleError = GameContext.getErrorLogger(LogLevel.core);
+                App.Logger consoleError = GameContext.GetErrorLogger(LogLevel.core);
                 if(consoleError != null) {
-                    consoleError.log("red", "Console class cannot be found");
+                    consoleError.Log("red", "Console class cannot be found");
                 }
             }
 
@@ -221,9 +222,9 @@ namespace ni.core {
             LocaleChangedEvent.AddListener(delegate(LocaleChangedEvent evt) {
                 GameContext.COMPANY_NAME = GameContext.locale.getString(SystemStrings.str_companyNameKey);
                 GameContext.PRODUCT_NAME = GameContext.locale.getString(SystemStrings.str_productNameKey);
-                App.Logger console2 = GameContext.getLogger(LogLevel.core);
+                App.Logger console2 = GameContext.GetLogger(LogLevel.core);
                 if(console2 != null) {
-                    console2.log("blue", "LocaleChangedEvent(" + evt.locale + ") callback invoked");
+                    console2.Log("blue", "LocaleChangedEvent(" + evt.locale + ") callback invoked");
                 }
             });
             // On level unload, input handlers are unbound and achievements and the profile are
@@ -265,97 +266,97 @@ namespace ni.core {
         /// Each line looks up the logger again, so a null logger at any point only drops that line.
         /// </summary>
         public static void reportSystemInfo() {
-            App.Logger console = GameContext.getLogger(LogLevel.core);
+            App.Logger console = GameContext.GetLogger(LogLevel.core);
             if(console != null) {
-                console.log("blue", "************************");
+                console.Log("blue", "************************");
             }
-            console = GameContext.getLogger(LogLevel.core);
+            console = GameContext.GetLogger(LogLevel.core);
             if(console != null) {
-                console.log("blue", "build.version: " + GameContext.buildVersion);
+                console.Log("blue", "build.version: " + GameContext.buildVersion);
             }
-            console = GameContext.getLogger(LogLevel.core);
+            console = GameContext.GetLogger(LogLevel.core);
             if(console != null) {
-                console.log("blue", "************************");
+                console.Log("blue", "************************");
             }
-            console = GameContext.getLogger(LogLevel.core);
+            console = GameContext.GetLogger(LogLevel.core);
             if(console != null) {
-                console.log("blue", "System Info");
+                console.Log("blue", "System Info");
             }
-            console = GameContext.getLogger(LogLevel.core);
+            console = GameContext.GetLogger(LogLevel.core);
             if(console != null) {
-                console.log("blue", "deviceUniqueIdentifier = " + SystemInfo.deviceUniqueIdentifier);
+                console.Log("blue", "deviceUniqueIdentifier = " + SystemInfo.deviceUniqueIdentifier);
             }
-            console = GameContext.getLogger(LogLevel.core);
+            console = GameContext.GetLogger(LogLevel.core);
             if(console != null) {
-                console.log("blue", "deviceName = " + SystemInfo.deviceName);
+                console.Log("blue", "deviceName = " + SystemInfo.deviceName);
             }
-            console = GameContext.getLogger(LogLevel.core);
+            console = GameContext.GetLogger(LogLevel.core);
             if(console != null) {
-                console.log("blue", "deviceModel = " + SystemInfo.deviceModel);
+                console.Log("blue", "deviceModel = " + SystemInfo.deviceModel);
             }
-            console = GameContext.getLogger(LogLevel.core);
+            console = GameContext.GetLogger(LogLevel.core);
             if(console != null) {
-                console.log("blue", "deviceType = " + SystemInfo.deviceType);
+                console.Log("blue", "deviceType = " + SystemInfo.deviceType);
             }
-            console = GameContext.getLogger(LogLevel.core);
+            console = GameContext.GetLogger(LogLevel.core);
             if(console != null) {
-                console.log("blue", "graphicsDeviceVendor = " + SystemInfo.graphicsDeviceVendor);
+                console.Log("blue", "graphicsDeviceVendor = " + SystemInfo.graphicsDeviceVendor);
             }
-            console = GameContext.getLogger(LogLevel.core);
+            console = GameContext.GetLogger(LogLevel.core);
             if(console != null) {
-                console.log("blue", "graphicsDeviceName = " + SystemInfo.graphicsDeviceName);
+                console.Log("blue", "graphicsDeviceName = " + SystemInfo.graphicsDeviceName);
             }
-            console = GameContext.getLogger(LogLevel.core);
+            console = GameContext.GetLogger(LogLevel.core);
             if(console != null) {
-                console.log("blue", "graphicsDeviceType = " + SystemInfo.graphicsDeviceType);
+                console.Log("blue", "graphicsDeviceType = " + SystemInfo.graphicsDeviceType);
             }
-            console = GameContext.getLogger(LogLevel.core);
+            console = GameContext.GetLogger(LogLevel.core);
             if(console != null) {
-                console.log("blue", "graphicsDeviceVersion = " + SystemInfo.graphicsDeviceVersion);
+                console.Log("blue", "graphicsDeviceVersion = " + SystemInfo.graphicsDeviceVersion);
             }
-            console = GameContext.getLogger(LogLevel.core);
+            console = GameContext.GetLogger(LogLevel.core);
             if(console != null) {
-                console.log("blue", "graphicsMemorySize = " + SystemInfo.graphicsMemorySize);
+                console.Log("blue", "graphicsMemorySize = " + SystemInfo.graphicsMemorySize);
             }
-            console = GameContext.getLogger(LogLevel.core);
+            console = GameContext.GetLogger(LogLevel.core);
             if(console != null) {
-                console.log("blue", "graphicsShaderLevel = " + SystemInfo.graphicsShaderLevel);
+                console.Log("blue", "graphicsShaderLevel = " + SystemInfo.graphicsShaderLevel);
             }
-            console = GameContext.getLogger(LogLevel.core);
+            console = GameContext.GetLogger(LogLevel.core);
             if(console != null) {
-                console.log("blue", "graphicsMultiThreaded = " + SystemInfo.graphicsMultiThreaded);
+                console.Log("blue", "graphicsMultiThreaded = " + SystemInfo.graphicsMultiThreaded);
             }
-            console = GameContext.getLogger(LogLevel.core);
+            console = GameContext.GetLogger(LogLevel.core);
             if(console != null) {
-                console.log("blue", "maxTextureSize = " + SystemInfo.maxTextureSize);
+                console.Log("blue", "maxTextureSize = " + SystemInfo.maxTextureSize);
             }
-            console = GameContext.getLogger(LogLevel.core);
+            console = GameContext.GetLogger(LogLevel.core);
             if(console != null) {
-                console.log("blue", "operatingSystemFamily = " + SystemInfo.operatingSystemFamily);
+                console.Log("blue", "operatingSystemFamily = " + SystemInfo.operatingSystemFamily);
             }
-            console = GameContext.getLogger(LogLevel.core);
+            console = GameContext.GetLogger(LogLevel.core);
             if(console != null) {
-                console.log("blue", "operatingSystem = " + SystemInfo.operatingSystem);
+                console.Log("blue", "operatingSystem = " + SystemInfo.operatingSystem);
             }
-            console = GameContext.getLogger(LogLevel.core);
+            console = GameContext.GetLogger(LogLevel.core);
             if(console != null) {
-                console.log("blue", "processorType = " + SystemInfo.processorType);
+                console.Log("blue", "processorType = " + SystemInfo.processorType);
             }
-            console = GameContext.getLogger(LogLevel.core);
+            console = GameContext.GetLogger(LogLevel.core);
             if(console != null) {
-                console.log("blue", "processorCount = " + SystemInfo.processorCount);
+                console.Log("blue", "processorCount = " + SystemInfo.processorCount);
             }
-            console = GameContext.getLogger(LogLevel.core);
+            console = GameContext.GetLogger(LogLevel.core);
             if(console != null) {
-                console.log("blue", "processorFrequency = " + SystemInfo.processorFrequency);
+                console.Log("blue", "processorFrequency = " + SystemInfo.processorFrequency);
             }
-            console = GameContext.getLogger(LogLevel.core);
+            console = GameContext.GetLogger(LogLevel.core);
             if(console != null) {
-                console.log("blue", "systemMemorySize = " + SystemInfo.systemMemorySize);
+                console.Log("blue", "systemMemorySize = " + SystemInfo.systemMemorySize);
             }
-            console = GameContext.getLogger(LogLevel.core);
+            console = GameContext.GetLogger(LogLevel.core);
             if(console != null) {
-                console.log("blue", "************************");
+                console.Log("blue", "************************");
             }
         }
 
@@ -367,7 +368,7 @@ namespace ni.core {
         public static void tryToChangePlayer(int playerIndex, ActionHandler complete = null) {
             if(GameContext.userProfile.GetUserCount() == 0) {
                 GameContext.jobProcessor.addJob(100, delegate {
-                    GameContext.getBootManager().openChangePlayerWindow(false);
+                    GameContext.GetBootManager().openChangePlayerWindow(false);
                 }, "OpenCreatePlayerWindowJob");
             } else {
                 try {
@@ -377,7 +378,7 @@ namespace ni.core {
                     }
                 } catch(GameLoadException) {
                     GameContext.jobProcessor.addJob(100, delegate {
-                        ConfirmationWindowBase confirmationWindowBase = GameContext.getBootManager().createInfoWindow();
+                        ConfirmationWindowBase confirmationWindowBase = GameContext.GetBootManager().createInfoWindow();
                         // The user name is read before DeleteUser on the next line, because after
                         // deletion the index no longer refers to that user.
                         confirmationWindowBase.setDescription(string.Format(GameContext.locale.getString(PROFILE_ERROR), GameContext.userProfile.GetUserName(playerIndex)));
@@ -447,7 +448,7 @@ namespace ni.core {
                     CameraUtils.setMainCameraSaturation(ConfigConstants.MainCameraSaturation());
                 } else if(GameContext.isCameraReady()) {
                     HsbaEffect hsbaEffect =
-                        GameContext.getMainCamera().GetComponent<HsbaEffect>();
+                        GameContext.MainCamera.GetComponent<HsbaEffect>();
                     if(hsbaEffect != null) {
                         BaseObject.staticDestroy(hsbaEffect, 0f);
                     }
@@ -456,9 +457,9 @@ namespace ni.core {
                 return true;
             }, false);
             GameContext.shortcutManager.registerShortcutAction(str_AppFPS, delegate {
-                FpsStats fpsStats = GameContext.getMainCamera().GetComponent<FpsStats>();
+                FpsStats fpsStats = GameContext.MainCamera.GetComponent<FpsStats>();
                 if(fpsStats == null) {
-                    PositionUtils.addComponent<FpsStats>(GameContext.getMainCamera());
+                    PositionUtils.addComponent<FpsStats>(GameContext.MainCamera);
                 } else {
                     BaseObject.staticDestroy(fpsStats, 0f);
                 }
@@ -477,10 +478,10 @@ namespace ni.core {
             GameContext.locale.setLocale(ConfigConstants.Locale());
             // Camera.backgroundColor returns a struct copy, so the changed value has to be
             // assigned back.
-            Color backgroundColor = GameContext.getMainCamera().backgroundColor;
+            Color backgroundColor = GameContext.MainCamera.backgroundColor;
             backgroundColor = Color.black;
             backgroundColor.a = 1.0f;
-            GameContext.getMainCamera().backgroundColor = backgroundColor;
+            GameContext.MainCamera.backgroundColor = backgroundColor;
 
             // The landing place is the parking object for windows. It also listens to hover, hide
             // and check-mark events, so that any of these removes a stale hover selector.
@@ -502,8 +503,8 @@ namespace ni.core {
             myLandingPlace.listenEvents<CheckMarkEvent>(delegate(CheckMarkEvent evt) {
                 processLeaveHover(evt.targetEntity);
             });
-            // This must stay the first job, because later jobs call GameContext.getBootManager().
-            addLoadingJob(() => { GameContext.setBootManager(this); });
+            // This must stay the first job, because later jobs call GameContext.GetBootManager().
+            addLoadingJob(() => { GameContext.SetBootManager(this); });
             addLoadingJob(delegate {
                 AnimatorRegistry.loadRegistry();
             });
@@ -523,7 +524,7 @@ namespace ni.core {
                 getGameDataModel();
             });
             addLoadingJob(delegate {
-                GameContext.getBootManager().showPreloader(false);
+                GameContext.GetBootManager().showPreloader(false);
             });
             // The culture is set synchronously, before any queued job parses numbers or formats
             // text.
@@ -572,13 +573,13 @@ namespace ni.core {
                 FutureInterval = LastInterval + UpdateInterval;
 
                 {
-                    App.Logger console = GameContext.getLogger(LogLevel.core);
+                    App.Logger console = GameContext.GetLogger(LogLevel.core);
                     if(console != null) {
-                        console.log("green", "BootManager Start");
+                        console.Log("green", "BootManager Start");
                     }
                     if(ConfigConstants.DebugMode()) {
                         showDebugStats(ConfigConstants.ShowFps());
-                        GameContext.showLogger(false);
+                        GameContext.SHOW_LOGGER = false;
                     }
                 }
                 // The screen is refreshed before saturation is applied, so the camera is in its
@@ -678,7 +679,7 @@ namespace ni.core {
             myLoadingText.setActive(false);
             isPreloaderShowingNow = false;
             // The unshading tween over 0.5 is skipped in editor mode.
-            if(!GameContext.isEditorMode()) {
+            if(!GameContext.EditorMode) {
                 LevelManager levelManager = GameContext.levelManager;
                 levelManager.createUnshadingTween(0.5f);
             }
@@ -852,7 +853,7 @@ namespace ni.core {
                         rapidReloadLevel();
                     }, "firstRapidReload");
                 } else {
-                    GameContext.getBootManager().playLevel(ConfigConstants.FastRunLevelNumber().ToString());
+                    GameContext.GetBootManager().playLevel(ConfigConstants.FastRunLevelNumber().ToString());
                 }
             }
         }
@@ -865,9 +866,9 @@ namespace ni.core {
         /// </summary>
         private void rapidReloadLevel() {
             if(ConfigConstants.RapidReloadCount() > 0 && ConfigConstants.RapidReloadCount() == myRapidReloadCompletedCount) {
-                App.Logger rapidReload = GameContext.getLogger(LogLevel.debug);
+                App.Logger rapidReload = GameContext.GetLogger(LogLevel.debug);
                 if(rapidReload != null) {
-                    rapidReload.log("red", "RapidReload completed after " + myRapidReloadCompletedCount);
+                    rapidReload.Log("red", "RapidReload completed after " + myRapidReloadCompletedCount);
                 }
                 if(myRapidReloadRestartListener != null) {
                     myRapidReloadRestartListener.unlisten();
@@ -875,16 +876,16 @@ namespace ni.core {
                 }
             } else {
                 myRapidReloadCompletedCount++;
-                App.Logger console = GameContext.getLogger(LogLevel.debug);
+                App.Logger console = GameContext.GetLogger(LogLevel.debug);
                 if(console != null) {
-                    console.log("red", "RapidReload number " + myRapidReloadCompletedCount);
+                    console.Log("red", "RapidReload number " + myRapidReloadCompletedCount);
                 }
                 // The in-progress flag drops as the last reload starts, not when it finishes
                 // loading.
                 if(ConfigConstants.RapidReloadCount() == myRapidReloadCompletedCount) {
                     myIsRapidReloadInProgress = false;
                 }
-                GameContext.getBootManager().playLevel(ConfigConstants.FastRunLevelNumber().ToString());
+                GameContext.GetBootManager().playLevel(ConfigConstants.FastRunLevelNumber().ToString());
 
                 int reloadDelay = ConfigConstants.RapidReloadDelay();
                 if(reloadDelay < 0) {
@@ -1076,7 +1077,7 @@ namespace ni.core {
                 }
             }
 
-            GameContext.update();
+            GameContext.Tick();
             EntityHoverState.update();
 
             // Update the tweener
@@ -1085,8 +1086,8 @@ namespace ni.core {
 
             // The world corners are compared every frame, so any change of resolution, window size
             // or camera view makes the screen layout update.
-            Vector3 rightTop = GameContext.getMainCamera().ScreenToWorldPoint(new Vector3(Screen.width, Screen.height));
-            Vector3 leftBottom = GameContext.getMainCamera().ScreenToWorldPoint(Vector3.zero);
+            Vector3 rightTop = GameContext.MainCamera.ScreenToWorldPoint(new Vector3(Screen.width, Screen.height));
+            Vector3 leftBottom = GameContext.MainCamera.ScreenToWorldPoint(Vector3.zero);
             if(rightTop != myRightTopPoint || leftBottom != myLeftBottomPoint) {
                 myRightTopPoint = rightTop;
                 myLeftBottomPoint = leftBottom;
@@ -1178,17 +1179,17 @@ namespace ni.core {
 
                     if(isDebugLoadRules) {
                         if(((EELevelObject)levelObject).IsLoadedFromSnapshot && wasWatched) {
-                            App.Logger debug = GameContext.getLogger(LogLevel.debug);
+                            App.Logger debug = GameContext.GetLogger(LogLevel.debug);
                             if(debug != null) {
-                                debug.log("red", "Диалог был просмотрен.Имя диалога=" + dialogName);
+                                debug.Log("red", "Диалог был просмотрен.Имя диалога=" + dialogName);
                             }
                             completed();
                             return;
                         }
                     } else if(wasWatched) {
-                        App.Logger debug = GameContext.getLogger(LogLevel.debug);
+                        App.Logger debug = GameContext.GetLogger(LogLevel.debug);
                         if(debug != null) {
-                            debug.log("red", "Диалог был просмотрен.Имя диалога=" + dialogName);
+                            debug.Log("red", "Диалог был просмотрен.Имя диалога=" + dialogName);
                         }
                         completed();
                         return;
@@ -1225,7 +1226,7 @@ namespace ni.core {
         }
 
         public void processComics(Comics comics, JobCallback completed) {
-            if(GameContext.isEditorMode()) {
+            if(GameContext.EditorMode) {
                 completed();
             } else {
                 processComics(comics, true, completed);
@@ -1237,7 +1238,7 @@ namespace ni.core {
         /// called at once.
         /// </summary>
         public void processForeword(Str levelName, JobCallback completed) {
-            if(GameContext.isEditorMode()) {
+            if(GameContext.EditorMode) {
                 completed();
             } else {
                 Comics comics = Comics.getForewordComics(levelName);
@@ -1254,7 +1255,7 @@ namespace ni.core {
         /// An afterword runs in reverse order: the dialog first, then the final comics.
         /// </summary>
         public void processAfterword(Str levelName, JobCallback completed) {
-            if(GameContext.isEditorMode()) {
+            if(GameContext.EditorMode) {
                 completed();
             } else {
                 Comics comics = Comics.getAfterwordComics(levelName);
@@ -1369,7 +1370,7 @@ namespace ni.core {
             if(GameContext.isCameraReady()) {
                 float saturation = GameContext.userProfile.GetUserFloat(GameContext.userProfile.GetCurrentUserIndex(), "HSBA.saturation", 0.0f);
                 if(NIMathUtils.notZero(saturation)) {
-                    HsbaEffect filter = PositionUtils.addComponent<HsbaEffect>(GameContext.getMainCamera().gameObject);
+                    HsbaEffect filter = PositionUtils.addComponent<HsbaEffect>(GameContext.MainCamera.gameObject);
                     filter._HSLAAdjust = new Vector4(0, saturation, 0, 1);
                     filter.enabled = true;
                     filter.updateCameraShader();
@@ -1392,12 +1393,12 @@ namespace ni.core {
         }
 
         public virtual SpeedProvider getSpeed(Str role) {
-            GameContext.getErrorLogger(LogLevel.error)?.log("getSpeed not implemented");
+            GameContext.GetErrorLogger(LogLevel.error)?.Log("getSpeed not implemented");
             return null;
         }
 
         public virtual SpeedProvider myJobSpeedCoeff(Str role) {
-            GameContext.getErrorLogger(LogLevel.error)?.log("myJobSpeedCoeff not implemented");
+            GameContext.GetErrorLogger(LogLevel.error)?.Log("myJobSpeedCoeff not implemented");
             return null;
         }
 
@@ -1415,7 +1416,7 @@ namespace ni.core {
         private static void setJobSpeedCoeff(Entity character, Str role) {
             UnitWorkComponent component = character.getComponent<UnitWorkComponent>(UnitWorkComponent.index);
             if(component != null) {
-                component.myJobSpeedCoeff = GameContext.getBootManager().myJobSpeedCoeff(role);
+                component.myJobSpeedCoeff = GameContext.GetBootManager().myJobSpeedCoeff(role);
             }
         }
 

@@ -488,7 +488,7 @@ namespace ni.core
 				serializerForLevelData = JsonSerializer.createFromCommonTextFile(shortPath, false);
 				if(serializerForLevelData == null)
 				{
-					GameContext.log(LogLevel.error)?.add("red", "file " + fullPath + " не создан");
+					GameContext.GetLogger(LogLevel.error)?.Log("red", "file " + fullPath + " не создан");
 				}
 			}
 			return serializerForLevelData;
@@ -670,7 +670,7 @@ namespace ni.core
 		        var levelData = _getLevelData(key, false);
 		        if (levelData == null)
 		        {
-			        GameContext.log(LogLevel.error)?.add("red", "LevelData для уровня" + key + " не создан");
+			        GameContext.GetLogger(LogLevel.error)?.Log("red", "LevelData для уровня" + key + " не создан");
 			        continue;
 		        }
 	            
@@ -698,7 +698,7 @@ namespace ni.core
 				        var kvp = pair.split('=');
 				        if (kvp.Length != 2)
 				        {
-					        GameContext.log(LogLevel.error)?.add("red", "conditions для уровня" + key + " не верный");
+					        GameContext.GetLogger(LogLevel.error)?.Log("red", "conditions для уровня" + key + " не верный");
 					        continue;
 				        }
 				        levelData.Conditions.gPut(kvp[0], NIMathUtils.ParseToInt(kvp[1].String));
@@ -715,7 +715,7 @@ namespace ni.core
 				        var kvp = pair.split('=');
 				        if (kvp.Length != 2)
 				        {
-					        GameContext.log(LogLevel.error)?.add("red", "cost для уровня" + key + " не верный");
+					        GameContext.GetLogger(LogLevel.error)?.Log("red", "cost для уровня" + key + " не верный");
 					        continue;
 				        }
 				        levelData.Cost.gPut(kvp[0], NIMathUtils.ParseToInt(kvp[1].String));
@@ -732,7 +732,7 @@ namespace ni.core
 				        }
 				        else
 				        {
-					        GameContext.log(LogLevel.error)?.add("Неизвестный формат:" + name);
+					        GameContext.GetLogger(LogLevel.error)?.Log("Неизвестный формат:" + name);
 				        }
 				        levelData.CostParamNames.Add(paramName);
 			        }
@@ -748,7 +748,7 @@ namespace ni.core
 				        var kvp = pair.split('+');
 				        if (kvp.Length != 2)
 				        {
-					        GameContext.log(LogLevel.error)?.add("red", "profit для уровня" + key + " не верный");
+					        GameContext.GetLogger(LogLevel.error)?.Log("red", "profit для уровня" + key + " не верный");
 					        continue;
 				        }
 				        levelData.Profit.gPut((SpecialResource)System.Enum.Parse(typeof(SpecialResource), kvp[0].String), NIMathUtils.ParseToInt(kvp[1].String));

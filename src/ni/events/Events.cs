@@ -31,10 +31,10 @@ namespace ni.events
     /// </summary>
     public class ChangeObjNameEvent : AbstractEvent
     {
-        public readonly global::Animation2.Entity myEntity;
+        public readonly global::Core.Entity myEntity;
         public readonly Str myObjName;
 
-        public ChangeObjNameEvent(global::Animation2.Entity entity, Str objName)
+        public ChangeObjNameEvent(global::Core.Entity entity, Str objName)
         {
             myEntity = entity;
             myObjName = objName;

@@ -45,6 +45,7 @@ using tutorial;
 namespace ni.leveleditor
 {
     using ni.tween;
+    using Entity = Core.Entity;
 
     public static class CheatManager
     {
@@ -138,7 +139,7 @@ namespace ni.leveleditor
             });
             
             WindowManager.isDarkenMode = false;
-            string levelEditorPath = GameContext.getDocumentsPath() + "/editor/tempLevel";
+            string levelEditorPath = GameContext.ApplicationSavesPath + "/editor/tempLevel";
             // The temporary editor folder is deleted recursively before each open so data from a
             // previous session cannot leak into the new one.
             if (Directory.Exists(levelEditorPath))
@@ -146,7 +147,7 @@ namespace ni.leveleditor
                 Directory.Delete(levelEditorPath,true);
             }
             
-            GameContext.getLogger(null)?.info("Open Level Editor for level: " + path);
+            GameContext.GetLogger(null)?.Log("Open Level Editor for level: " + path);
             // clean up previous LevelEditor if exists
             if (myLevelEditor != null)
             {
@@ -154,7 +155,7 @@ namespace ni.leveleditor
             }
 
             createLevelEditor(levelMode);
-            GameContext.switchGameplayMode(false);
+            GameContext.SetEditorMode(true);
 
             GameContext.setInitTutorial(true);
 #pragma warning disable 618
@@ -212,7 +213,7 @@ namespace ni.leveleditor
         {
             GameContext.eventRouter.registerListener<LevelLoadedEvent>(aa =>
             {
-                if (!GameContext.isLabMode())
+                if (!GameContext.EditorMode)
                     showAllBounds(DebugConfig.getBool("Show all bounds", false));
             });
 
@@ -316,7 +317,7 @@ namespace ni.leveleditor
             GameContext.shortcutManager.registerShortcutAction(strShortcutSpotVisibilityToggle, () =>
             {
                 SpotManager.showSpots(!SpotManager.isSpotsVisible());
-            }, () => !GameContext.isLabMode(), false);
+            }, () => !GameContext.EditorMode, false);
         }
 
         private static void registerShortcutToggleBot()
@@ -326,7 +327,7 @@ namespace ni.leveleditor
                     KeyCode.T, strShortcutCheatToggleBot, true, false, false, () =>
                     {
                         myBotPlayer.Tick();
-                    }, () => !GameContext.isLabMode(), false
+                    }, () => !GameContext.EditorMode, false
                 )
             );
         }
@@ -347,9 +348,9 @@ namespace ni.leveleditor
                 TimeManager.SetPauseByTutorial(false);
             }
             
-            GameContext.getLogger(null)?.info ("Open Level Editor");
+            GameContext.GetLogger(null)?.Log("Open Level Editor");
             LevelEditorController.ClearUndoHistory();
-            GameContext.getWorkWindow().showDebugStats(false);
+            GameContext.GetBootManager().showDebugStats(false);
 
             LevelObject o = LevelObject.getLevelObject();
             // When checkLevelObject is set and no level object exists, the editor is not opened,
@@ -369,14 +370,14 @@ namespace ni.leveleditor
             GameContext.shortcutManager.registerShortcutAction(strShortcutEditorOpenLevelEditor, () =>
             {
                 openEditor(GameContext.levelManager.getPreviousStatePath());
-            }, () => !GameContext.isLabMode(), false);
+            }, () => !GameContext.EditorMode, false);
         }
 
         static void registerShortcutReloadAnimators()
         {
             GameContext.shortcutManager.registerShortcutAction(strShortcutReloadAnimators, () =>
             {
-                GameContext.getLogger(null)?.info ("Reloading Animators");
+                GameContext.GetLogger(null)?.Log("Reloading Animators");
                 AnimatorRegistry.loadRegistry();
                 AnimatorRegistry.loadObjectsData();
             }, () => true, false);
@@ -386,20 +387,20 @@ namespace ni.leveleditor
         {
             GameContext.shortcutManager.registerShortcutAction(strShortcutEditorOpenWindowEditor, () =>
             {
-                GameContext.getLogger(null)?.info ("Open Window Editor");
-                GameContext.getWorkWindow().showDebugStats(false);
+                GameContext.GetLogger(null)?.Log("Open Window Editor");
+                GameContext.GetBootManager().showDebugStats(false);
                 GameContext.jobProcessor.queueAsyncJob(500, () =>
                 {
                     editMeshAnimator();
                 }, "edit window");
-            }, () => !GameContext.isLabMode(), false);
+            }, () => !GameContext.EditorMode, false);
         }
 
         static void registerShortcutEditorUpgradeBuildings()
         {
             GameContext.shortcutManager.registerShortcutAction(strShortcutEditorUpgradeBuildings, () =>
             {
-                GameContext.getLogger(null)?.info ("Upgrade Buildings");
+                GameContext.GetLogger(null)?.Log("Upgrade Buildings");
                 EELevelObject levelObject = LevelObject.getLevelObject() as EELevelObject;
                 // Saving is blocked only when at least one building was upgraded.
                 if (levelObject != null && levelObject.upgradeAllBuildings())
@@ -412,7 +413,7 @@ namespace ni.leveleditor
                         // после этих изменений
                     }
                 }
-            }, () => GameContext.isLabMode(), false);
+            }, () => GameContext.EditorMode, false);
         }
 
         static void registerShortcutGameplayPause()
@@ -420,11 +421,11 @@ namespace ni.leveleditor
             GameContext.shortcutManager.registerShortcutAction(
                 strShortcutGameplayPause, () =>
                 {
-                    GameContext.getLogger(null)?.info("gameplay pause: " + !TimeManager.IsPaused());
+                    GameContext.GetLogger(null)?.Log("gameplay pause: " + !TimeManager.IsPaused());
                     // Only the cheat pause flag is toggled; other pause sources keep their own
                     // flags, so the game may stay paused.
                     TimeManager.SetPauseByCheatManager(!TimeManager.PauseByCheatManager());
-                }, () => !GameContext.isLabMode(), false);
+                }, () => !GameContext.EditorMode, false);
         }
 
         static void registerShortcutCheatEmptyResources()
@@ -432,7 +433,7 @@ namespace ni.leveleditor
             GameContext.shortcutManager.registerShortcutAction(strShortcutCheatEmptyResources, () =>
             {
                 cheatEmptyResources();
-            }, () => !GameContext.isLabMode(), false);
+            }, () => !GameContext.EditorMode, false);
         }
 
         static void registerShortcutCheatAddGlobalResource()
@@ -440,8 +441,8 @@ namespace ni.leveleditor
             GameContext.shortcutManager.registerShortcutAction(strShortcutCheatAddGlobalResource, () =>
             {
                 TimeManager.LogPauseFlags();
-                GameContext.getWorkWindow().addGlobalResource();
-            }, () => !GameContext.isLabMode(), false);
+                GameContext.GetBootManager().addGlobalResource();
+            }, () => !GameContext.EditorMode, false);
         }
 
         static void registerShortcutCheatToggleUI()
@@ -449,7 +450,7 @@ namespace ni.leveleditor
             GameContext.shortcutManager.registerShortcutAction(strShortcutCheatToggleUI, () =>
             {
                 cheatToggleUI();
-            }, () => !GameContext.isLabMode(), false);
+            }, () => !GameContext.EditorMode, false);
         }
 
         static void registerShortcutCheatOpenCheatWindow()
@@ -476,7 +477,7 @@ namespace ni.leveleditor
                 }
                 else
                     myCheatPropertiesContextMenu.setActive(false);
-            }, () => !GameContext.isLabMode(), false);
+            }, () => !GameContext.EditorMode, false);
         }
 
         static void registerShortcutCheatOpenDebugWindow()
@@ -500,7 +501,7 @@ namespace ni.leveleditor
                 }
                 else
                     myDebugContextMenu.setActive(false);
-            }, () => !GameContext.isLabMode(), false);
+            }, () => !GameContext.EditorMode, false);
         }
 
         static void registerShortcutCheatOpenResourcesBalanceWindow()
@@ -508,7 +509,7 @@ namespace ni.leveleditor
             GameContext.shortcutManager.registerShortcutAction(strShortcutCheatOpenResourcesBalanceWindow, () =>
             {                
                 cheatLevelResourceBalance();
-            }, () => !GameContext.isLabMode(), false);
+            }, () => !GameContext.EditorMode, false);
         }
 
         static void registerShortcutCheatOpenWeatherParametersWindow()
@@ -516,7 +517,7 @@ namespace ni.leveleditor
             GameContext.shortcutManager.registerShortcutAction(strShortcutCheatOpenWeatherParametersWindow, () =>
             {                
                 cheatWeatherParams();
-            }, () => !GameContext.isLabMode(), false);
+            }, () => !GameContext.EditorMode, false);
         }
 
         static void registerShortcutCheatChangeCameraSaturation()
@@ -532,15 +533,15 @@ namespace ni.leveleditor
                     desat = 0;
 
                 CameraUtils.setMainCameraSaturation(desat);
-            }, () => !GameContext.isLabMode(), false);
+            }, () => !GameContext.EditorMode, false);
         }
 
         static void registerShortcutCheatReturnZoom()
         {
             GameContext.shortcutManager.registerShortcutAction(strShortcutCheatReturnZoom, () =>
             {
-                CameraUtils.adjustBetween_21x9_And_4x3(GameContext.getMainCamera(), 5.4f);
-            }, () => GameContext.isLabMode(), false);
+                CameraUtils.adjustBetween_21x9_And_4x3(GameContext.MainCamera, 5.4f);
+            }, () => GameContext.EditorMode, false);
         }
 
         const float halfScreenHeight = 5.4f;
@@ -554,7 +555,7 @@ namespace ni.leveleditor
                       // Over 1.5 seconds the multiplier eases from 1 down to 0, slowing gameplay
                       // to a stop.
                       TweenEngine.addTween(new Tween(1.5f, 1, 0, EaseQuadratic.easeIn, h => { TimeManager.SetGameplayMultiplier(h); }, false));
-                    }, () => !GameContext.isLabMode(), false
+                    }, () => !GameContext.EditorMode, false
                 );
         }
 
@@ -567,7 +568,7 @@ namespace ni.leveleditor
                         // Over 1.5 seconds the multiplier eases from 0 up to 1.
                         TweenEngine.addTween(new Tween(1.5f, 0, 1, EaseQuadratic.easeOut,
                             h => { TimeManager.SetGameplayMultiplier(h); }, false));
-                    }, () => !GameContext.isLabMode(), false
+                    }, () => !GameContext.EditorMode, false
                 );
         }
 
@@ -584,7 +585,7 @@ namespace ni.leveleditor
                         // 2.05.
                         if (speed <= 1) TimeManager.SetGameplayMultiplier(speed + 0.05f);
                         else TimeManager.SetGameplayMultiplier(speed + 0.5f);
-                    }, () => !GameContext.isLabMode(), false
+                    }, () => !GameContext.EditorMode, false
                 );
         }
 
@@ -606,7 +607,7 @@ namespace ni.leveleditor
                        speed = TimeManager.GetGameplayMultiplier();
                        if (speed < 0)
                            TimeManager.SetGameplayMultiplier(0);
-                    }, () => !GameContext.isLabMode(), false
+                    }, () => !GameContext.EditorMode, false
                 );
         }
 
@@ -617,7 +618,7 @@ namespace ni.leveleditor
                     strShortcutGameplayTimeNormal, () =>
                     {
                         TimeManager.SetGameplayMultiplier(1);
-                    }, () => !GameContext.isLabMode(), false
+                    }, () => !GameContext.EditorMode, false
                 );
         }
 
@@ -641,7 +642,7 @@ namespace ni.leveleditor
                         {
                             TimeManager.SetGameplayMultiplier(0);
                         }, "gameplay step");
-                    }, () => !GameContext.isLabMode(), false
+                    }, () => !GameContext.EditorMode, false
                 );
         }
 
@@ -654,7 +655,7 @@ namespace ni.leveleditor
                         // Spots are unblocked through the path finder's job queue rather than
                         // directly.
                         GameContext.pathFinder.queueAsyncJob(SpotManager.unblockAllSpots);
-                    }, () => !GameContext.isLabMode(), false
+                    }, () => !GameContext.EditorMode, false
                 );
         }
 
@@ -665,7 +666,7 @@ namespace ni.leveleditor
                     strShortcutCheatLevelCompleted, () =>
                     {
                         cheatLevelCompleted();
-                    }, () => !GameContext.isLabMode(), false
+                    }, () => !GameContext.EditorMode, false
                 );
         }
 
@@ -674,7 +675,7 @@ namespace ni.leveleditor
             GameContext.shortcutManager.registerShortcutAction(strShortcutCheatAddResources, () =>
             {
                 cheatAddResources();
-            }, () => !GameContext.isLabMode(), false);
+            }, () => !GameContext.EditorMode, false);
         }
 
         static void registerEditorProcessShortcuts()
@@ -684,7 +685,7 @@ namespace ni.leveleditor
                 {
                     // Editor key handling is forwarded only in lab mode and once an editor has
                     // been created.
-                    if (GameContext.isLabMode() && myLevelEditor != null)
+                    if (GameContext.EditorMode && myLevelEditor != null)
                         myLevelEditor.HandleKeyDownShortcuts(aa);
                 });
         }
@@ -805,7 +806,7 @@ namespace ni.leveleditor
         private static void cheatToggleUI()
         {
             LevelUIBase baseLevelMainUIWindow =
-                GameContext.getWorkWindow().getBaseLevelMainUIWindow();
+                GameContext.GetBootManager().getBaseLevelMainUIWindow();
             if (baseLevelMainUIWindow != null) baseLevelMainUIWindow.toggleShowUI();
         }
 
@@ -820,7 +821,7 @@ namespace ni.leveleditor
 
         public static void updateGameData()
         {
-            GameContext.getWorkWindow().prepareGameResourcesInformation();
+            GameContext.GetBootManager().prepareGameResourcesInformation();
             ShopManager.loadShopData();
         }
         

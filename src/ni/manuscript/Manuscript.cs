@@ -11,6 +11,7 @@ using App.Processing;
 using Core;
 using ni.game.logic;
 using UnityEngine;
+using Entity = Core.Entity;
 
 namespace ni.manuscript
 {
@@ -312,7 +313,7 @@ namespace ni.manuscript
       JsonSerializer.Array scriptArray = serializer.getJsonSerializerArray("script");
       if (scriptArray == null)
       {
-        GameContext.B(LogLevel.error)?.A("script array = null");
+        GameContext.GetLogger(LogLevel.error)?.Log("script array = null");
         return;
       }
       for (int ii = 0; ii < scriptArray.size(); ii++)
@@ -399,7 +400,7 @@ namespace ni.manuscript
       myClasses.TryGetValue(cmd, out var result);
       if (result == null)
       {
-        GameContext.B(LogLevel.debug)?.A("red", "комманда: " + cmd + ", не найдена");
+        GameContext.GetLogger(LogLevel.debug)?.Log("red", "комманда: " + cmd + ", не найдена");
         return new NOPExpression();
       }
       return result.create();

@@ -42,7 +42,7 @@ namespace ni.manuscript
       myEngineScriptsByName.TryGetValue(name, out result);
       if (result == null)
       {
-        GameContext.a(LogLevel.manuscript)?.A("yellow", "ManuscriptEngine: cannot find manuscript with name = " + name);
+        GameContext.GetLogger(LogLevel.manuscript)?.Log("yellow", "ManuscriptEngine: cannot find manuscript with name = " + name);
         return null;
       }
       return result.clone();
@@ -180,7 +180,7 @@ namespace ni.manuscript
     /// </summary>
     public static void update()
     {
-      if (!myExecutionAllowed || GameContext.e())
+      if (!myExecutionAllowed || GameContext.EditorMode)
       {
         return;
       }
@@ -218,9 +218,9 @@ namespace ni.manuscript
         catch (Exception e)
         {
           GameContext.errorManager.registerException(e, "");
-          GameContext.B(LogLevel.manuscript)?.A("red", e.Message);
-          GameContext.B(LogLevel.manuscript)?.A("red", e.StackTrace);
-          GameContext.B(LogLevel.manuscript)?.A("red", e.GetType().ToString());
+          GameContext.GetLogger(LogLevel.manuscript)?.Log("red", e.Message);
+          GameContext.GetLogger(LogLevel.manuscript)?.Log("red", e.StackTrace);
+          GameContext.GetLogger(LogLevel.manuscript)?.Log("red", e.GetType().ToString());
         }
       }
     }

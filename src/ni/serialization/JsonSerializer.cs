@@ -551,8 +551,8 @@ namespace ni.serialization
             // The builder is cleared before each call because it is shared and still holds the
             // text from the last call.
             staticBuilder.Clear();
-            GameContext.getLogger(LogLevel.debug)?.log("blue", staticBuilder.Capacity.ToString() + "Capacity");
-            GameContext.getLogger(LogLevel.debug)?.log("blue", staticBuilder.MaxCapacity.ToString() + "MaxCapacity");
+            GameContext.GetLogger(LogLevel.debug)?.Log("blue", staticBuilder.Capacity.ToString() + "Capacity");
+            GameContext.GetLogger(LogLevel.debug)?.Log("blue", staticBuilder.MaxCapacity.ToString() + "MaxCapacity");
             return myObject.ToString(staticBuilder, str_aIndent.String).ToString();
         }
 

@@ -17,6 +17,7 @@ using ni.utils.math;
 using ni.utils.str;
 using Spots;
 using UnityEngine;
+using Entity = Core.Entity;
 
 namespace ni.terrain
 {
@@ -494,12 +495,12 @@ namespace ni.terrain
 
             if (GameContext.isEcs())
             {
-                IIndexedCollection<Animation2.Entity> allTerrainEntities = GameContext.entityEngine.getEntitiesFor(GameContext.entityEngine.EGetBuilder(typeof(MeshAnimatorComponent)).get());
+                IIndexedCollection<Core.Entity> allTerrainEntities = GameContext.entityEngine.getEntitiesFor(GameContext.entityEngine.EGetBuilder(typeof(MeshAnimatorComponent)).get());
                 // In ECS mode only the terrain list and connectors are rebuilt. No spots are
                 // created and no objects are repositioned.
                 for (int index = allTerrainEntities.GetCount() - 1; index >= 0; index--)
                 {
-                    Animation2.Entity entity = allTerrainEntities.GetItem(index);
+                    Core.Entity entity = allTerrainEntities.GetItem(index);
                     TerrainPolygons outerBoundsOrHole = entity.getComponent<MeshAnimatorComponent>(MeshAnimatorComponent.index).GetMeshAnimator() as TerrainPolygons;
                     if (outerBoundsOrHole != null)
                     {

@@ -658,7 +658,7 @@ namespace ni.tween
         //------------------------------------
         /// Remove effect
         //------------------------------------
-        public static ITween removeEntityEffect( Animation2.Entity entity, bool useGameplayTime )
+        public static ITween removeEntityEffect( Core.Entity entity, bool useGameplayTime )
         {   
             if( entity == null || !entity.isAlive() ) return Tween.Empty;
 
@@ -696,7 +696,7 @@ namespace ni.tween
                     useGameplayTime );
         }
 
-        public static ITween createEntityTween( Animation2.Entity entity, float startValue, float finishValue, bool useAlpha, bool useGameplayTime )
+        public static ITween createEntityTween( Core.Entity entity, float startValue, float finishValue, bool useAlpha, bool useGameplayTime )
         {   
             if( entity == null || !entity.isAlive() ) return Tween.Empty;
 
@@ -817,7 +817,7 @@ namespace ni.tween
         //------------------------------------
         // Pulse Scale Effect
         //------------------------------------
-        public static ITween pulseScaleForSelectorEntityEffect( Animation2.Entity entity, bool useGameplayTime )
+        public static ITween pulseScaleForSelectorEntityEffect( Core.Entity entity, bool useGameplayTime )
         {   
             if( entity == null || !entity.isAlive() ) return Tween.Empty;
 
@@ -908,7 +908,7 @@ namespace ni.tween
         // Pulse Scale Effect
         //------------------------------------
         public static readonly ni.utils.str.Str str_pulseScaleForBlockerEntityEffect = ni.utils.str.Str.create( "pulseScaleForBlockerEntityEffect" );
-        public static ITween pulseScaleForBlockerEntityEffect( Animation2.Entity entity, bool useGameplayTime )
+        public static ITween pulseScaleForBlockerEntityEffect( Core.Entity entity, bool useGameplayTime )
         {   
             if( entity == null || !entity.isAlive() ) return Tween.Empty;
 
@@ -937,7 +937,7 @@ namespace ni.tween
         //------------------------------------
         // Pulse Scale Effect
         //------------------------------------
-        public static ITween pulseScaleForClickedEntityEffect( Animation2.Entity entity, bool useGameplayTime )
+        public static ITween pulseScaleForClickedEntityEffect( Core.Entity entity, bool useGameplayTime )
         {   
             if( entity == null || !entity.isAlive() ) return Tween.Empty;
 
@@ -1049,7 +1049,7 @@ namespace ni.tween
     //------------------------------------
         private static float bounceDelta = 0.1f;
         private static float bounceDuration = 1.5f;
-        public static ITween bounceScaleEffect( Animation2.Entity entity, bool useGameplayTime )
+        public static ITween bounceScaleEffect( Core.Entity entity, bool useGameplayTime )
         {   
             if( entity == null || !entity.isAlive() ) return Tween.Empty;
 

@@ -8,6 +8,7 @@ using ni.game.based;
 using ni.utils.math;
 using ni.utils.str;
 using UnityEngine;
+using Entity = Core.Entity;
 
 namespace ni.ui
 {

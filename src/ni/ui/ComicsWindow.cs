@@ -66,7 +66,7 @@ namespace ni.ui
                 }
                 else
                 {
-                    ConfirmationWindowBase confirmationWindow = GameContext.getUIManager().createConfirmationWindow();
+                    ConfirmationWindowBase confirmationWindow = GameContext.GetBootManager().createConfirmationWindow();
                     confirmationWindow.setDescription("%EXIT_COMICS?%");
                     confirmationWindow.setAcceptButtonText("%YES_BTN%");
                     confirmationWindow.setCancelButtonText("%NO_BTN%");

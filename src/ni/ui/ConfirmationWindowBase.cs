@@ -116,7 +116,7 @@ namespace ni.ui
             }
             else
             {
-                GameContext.getLogger(LogLevel.error)?.log("red","setActionButtonText(), button not founded");
+                GameContext.GetLogger(LogLevel.error)?.Log("red","setActionButtonText(), button not founded");
                 return;
             }
             // Both buttons keep the width of the widest label seen so far. Example: if Accept
@@ -148,7 +148,7 @@ namespace ni.ui
             }
             else
             {
-                GameContext.getLogger(LogLevel.error)?.log("red","setCancelButtonText(), button not founded");
+                GameContext.GetLogger(LogLevel.error)?.Log("red","setCancelButtonText(), button not founded");
                 return;
             }
             // Mirrors setAcceptButtonText and assumes the accept button exists.

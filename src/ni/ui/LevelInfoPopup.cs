@@ -32,6 +32,7 @@ using Core;
 using Components;
 using Spots;
 using Events;
+using Entity = Core.Entity;
 
 namespace ni.ui {
     public class LevelInfoPopup : MeshAnimator {
@@ -73,7 +74,7 @@ namespace ni.ui {
 
         virtual protected Str Trader {
             get {
-                GameContext.B(LogLevel.debug)?.A("LevelInfoPopup, Не указано имя торговца");
+                GameContext.GetLogger(LogLevel.debug)?.Log("LevelInfoPopup, Не указано имя торговца");
                 return Str.Empty;
             }
         }
@@ -91,11 +92,11 @@ namespace ni.ui {
         const float testDeltaX = 0.5f;
 
         virtual protected void listenEvents() {
-            // After a level load, events are handled only when GameContext.e() is false. After an
+            // After a level load, events are handled only when GameContext.EditorMode is false. After an
             // unload, they are always ignored.
             listenEvents<LevelLoadedEvent>((LevelLoadedEvent evt) => {
                 cleanUp();
-                this.myListenEvents = GameContext.e() == false;
+                this.myListenEvents = GameContext.EditorMode == false;
             });
 
             listenEvents<LevelUnLoadedEvent>((LevelUnLoadedEvent evt) => {
@@ -104,7 +105,7 @@ namespace ni.ui {
             });
 
             listenEvents<CheckMarkEvent>((CheckMarkEvent evt) => {
-                if (this.myListenEvents == true && ((Animation2.Entity)evt.targetEntity).E().Equals(myLastEntity)) {
+                if (this.myListenEvents == true && ((Core.Entity)evt.targetEntity).E().Equals(myLastEntity)) {
                     hidePopup(true);
                 }
             });
@@ -116,7 +117,7 @@ namespace ni.ui {
             });
 
             listenEvents<EntityBindEvent>((EntityBindEvent evt) => {
-                if (this.myListenEvents == true && evt.myIsBind == false && ((Animation2.Entity)evt.myEntity).E().Equals(myLastEntity)) {
+                if (this.myListenEvents == true && evt.myIsBind == false && ((Core.Entity)evt.myEntity).E().Equals(myLastEntity)) {
                     hidePopup(true);
                 }
             });
@@ -150,7 +151,7 @@ namespace ni.ui {
 
                 // Only a click on the entity currently shown recomputes the view type. A refresh
                 // is queued for every other unmarked click too.
-                if (this.myListenEvents == true && ((Animation2.Entity)evt.myEntity).E().Equals(myLastEntity)) {
+                if (this.myListenEvents == true && ((Core.Entity)evt.myEntity).E().Equals(myLastEntity)) {
                     setPopupType();
                 }
 
@@ -698,7 +699,7 @@ namespace ni.ui {
             }
 
             updatePopupInfo();
-            GameContext.B(LogLevel.debug)?.A("Не выполнился кондишен:" + type.ToString());
+            GameContext.GetLogger(LogLevel.debug)?.Log("Не выполнился кондишен:" + type.ToString());
         }
 
         bool isEnoughSpace() {
@@ -734,7 +735,7 @@ namespace ni.ui {
                 if (hotzone != null) {
                     entityFrameBounds = hotzone.calculateFrameAABB();
                 } else {
-                    GameContext.a(LogLevel.debug)?.A("red", "У объекта:" + bo.getName() + " нету хотзоны");
+                    GameContext.GetLogger(LogLevel.debug)?.Log("red", "У объекта:" + bo.getName() + " нету хотзоны");
                     entityFrameBounds = bo.calculateMaxAABB();
                 }
 

@@ -44,7 +44,7 @@ namespace ni.ui
                 {
                     IsSelecting = false;
                     // Bounds span the press point and the release point in the viewport.
-                    GameContext.eventRouter.fireEvent(new RubberBandSelectionEvent(CameraUtils.getViewportBounds(GameContext.getCamera(), mousePosition1, Input.mousePosition)));
+                    GameContext.eventRouter.fireEvent(new RubberBandSelectionEvent(CameraUtils.getViewportBounds(GameContext.MainCamera, mousePosition1, Input.mousePosition)));
                 }
             }
             else

@@ -39,7 +39,7 @@ namespace ni.ui
         {
             if (index > myItems.Count - 1)
             {
-                GameContext.logDebug(LogLevel.debug)?.log("TabContainer, out of range. Return");
+                GameContext.GetLogger(LogLevel.debug)?.Log("TabContainer, out of range. Return");
                 return;
             }
 
@@ -67,7 +67,7 @@ namespace ni.ui
         {
             if (index > myItems.Count - 1)
             {
-                GameContext.logDebug(LogLevel.debug)?.log("TabContainer, out of range. Return");
+                GameContext.GetLogger(LogLevel.debug)?.Log("TabContainer, out of range. Return");
                 return;
             }
 
@@ -107,7 +107,7 @@ namespace ni.ui
         {
             if (index > myItems.Count - 1)
             {
-                GameContext.logDebug(LogLevel.debug)?.log("TabContainer, selectTabByIndex out of range. Return");
+                GameContext.GetLogger(LogLevel.debug)?.Log("TabContainer, selectTabByIndex out of range. Return");
                 return;
             }
 

@@ -25,7 +25,7 @@ namespace ni.ui
         private void onWindowLoadedHandler(UIWindowLoadedEvent anEvent)
         {
             unSerializeScenarios();
-            GameContext.gameController().processForeword(brifingName, delegate { GameContext.gameController().getBriefingCompletedDelegate()(); GameContext.gameController().setBriefingCompletedDelegate(null); });
+            GameContext.GetBootManager().processForeword(brifingName, delegate { GameContext.GetBootManager().getBriefingCompletedDelegate()(); GameContext.GetBootManager().setBriefingCompletedDelegate(null); });
             // Unlisten after the first event makes the handler run once per instance.
             listener.unlisten();
         }

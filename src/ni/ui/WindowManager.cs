@@ -25,6 +25,7 @@ using System.Collections.Generic;
 using UnityEngine;
 using UnityEngine.EventSystems;
 using static ni.ui.EventDispatcher;
+using Entity = Core.Entity;
 
 namespace ni.ui
 {
@@ -185,7 +186,7 @@ namespace ni.ui
             }
             else
             {
-                GameContext.getLogger(LogLevel.core)?.error("ParkingPlace is null, object " + baseObject.name + " is not parked");
+                GameContext.GetLogger(LogLevel.core)?.Log("ParkingPlace is null, object " + baseObject.name + " is not parked");
             }
         }
         public static bool isParked(BaseObject baseObject)
@@ -294,7 +295,7 @@ namespace ni.ui
             Vector2 viewPoint = new Vector2(1, 1);
             // The viewport corner (1,1) gives the half extents of a centred camera, so doubling
             // them gives the full visible size.
-            Vector2 worldPoint = GameContext.camera().ViewportToWorldPoint(viewPoint);
+            Vector2 worldPoint = GameContext.MainCamera.ViewportToWorldPoint(viewPoint);
             myMainVisibleAppWindow.setWindowWidth(worldPoint.x * 2);
             myMainVisibleAppWindow.setWindowHeight(worldPoint.y * 2);
             Anchor.AlignCenter(myMainVisibleAppWindow.getAlignmentHolder(), myMainAppWindow.getAlignmentHolder(), 0, 0, Anchor.CENTER);
@@ -567,7 +568,7 @@ namespace ni.ui
             int width = Screen.width;
             int height = Screen.height;
 
-            Camera camera = GameContext.camera();
+            Camera camera = GameContext.MainCamera;
             RapidBlurEffect rapidBlurEffect = PositionUtils.addComponent<RapidBlurEffect>(camera.gameObject);
             rapidBlurEffect.DownSampleNum = 3;
             rapidBlurEffect.BlurSpreadSize = 0;
@@ -1070,7 +1071,7 @@ namespace ni.ui
 			loadAncestorsStack(myLeftMouseObject, myTempStack);
 			dispatch(myTempStack, ddStartEvent(), true);
 			myDraggedObject = myLeftMouseObject;
-			myDragMousesPosition = GameContext.camera().ScreenToWorldPoint(getMousePoint());
+			myDragMousesPosition = GameContext.MainCamera.ScreenToWorldPoint(getMousePoint());
 		}
 
 		#endregion
@@ -1192,7 +1193,7 @@ namespace ni.ui
             // and not under a mask.
             myHoveredColliders.Clear();
 
-            Ray ray = GameContext.camera().ScreenPointToRay(getMousePoint());
+            Ray ray = GameContext.MainCamera.ScreenPointToRay(getMousePoint());
 
             // At most 100 hits are kept because the shared buffer holds 100; hits beyond that are
             // dropped without notice.
@@ -1218,7 +1219,7 @@ namespace ni.ui
 
                         if (baseObject != null)
                         {
-                            if (!GameContext.wysiwygEditor() || (baseObject.rendererHolder == null || !baseObject.rendererHolder.useAlphaWithCollider || baseObject.testAlphaForHit(ray0)))
+                            if (!GameContext.EditorMode || (baseObject.rendererHolder == null || !baseObject.rendererHolder.useAlphaWithCollider || baseObject.testAlphaForHit(ray0)))
                             {
                                 myHoveredColliders.Add(ray0.collider, ray0);
                                 myRaycastObjects.push(baseObject);
@@ -1309,7 +1310,7 @@ namespace ni.ui
                 {
                     myLeftMouseObject = myHoveredStack.get(0);
                     dispatch(myHoveredStack, mousePressEvent(true, true), true);
-                    myDragMousesPosition = GameContext.camera().ScreenToWorldPoint(getMousePoint());
+                    myDragMousesPosition = GameContext.MainCamera.ScreenToWorldPoint(getMousePoint());
                 }
                 else
                 if (myLBPressed && !lbPressed)
@@ -1358,7 +1359,7 @@ namespace ni.ui
             {
                 // The world difference is cast to Vector2, so z is dropped before the distance is
                 // measured.
-                Vector2 vector = GameContext.camera().ScreenToWorldPoint(getMousePoint()) - myDragMousesPosition;
+                Vector2 vector = GameContext.MainCamera.ScreenToWorldPoint(getMousePoint()) - myDragMousesPosition;
                 float sqrMagnitude = vector.sqrMagnitude;
 
                 // Drag starts once the squared world distance passes 0.005, which is about 0.07
@@ -1380,7 +1381,7 @@ namespace ni.ui
 
             if (myLBClicked)
             {
-                GameContext.log(LogLevel.player)?.player("blue", "left mouse click " + ray.origin);
+                GameContext.GetLogger(LogLevel.player)?.Log("blue", "left mouse click " + ray.origin);
                 // The click event is queued on the job processor and not fired straight away, so
                 // listeners run after this tick's dispatch has finished.
                 GameContext.jobProcessor.push(0, delegate { staticEventRouter.fireEvent(new MouseClickEvent(true)); }, "FireMouseClickEvent");
@@ -1388,7 +1389,7 @@ namespace ni.ui
             else
             if (myRBClicked)
             {
-                GameContext.log(LogLevel.player)?.player("blue", "right mouse click " + ray.origin);
+                GameContext.GetLogger(LogLevel.player)?.Log("blue", "right mouse click " + ray.origin);
                 GameContext.jobProcessor.push(0, delegate { staticEventRouter.fireEvent(new MouseClickEvent(false)); }, "FireMouseClickEvent");
             }
 
@@ -1403,13 +1404,13 @@ namespace ni.ui
                 if (pressed && (!isPressed))
                 {
                     myPressedKeys.setItem(keyCodeIndex, false);
-                    GameContext.log(LogLevel.player)?.player("blue", "KeyUp: " + keyCode.ToString());
+                    GameContext.GetLogger(LogLevel.player)?.Log("blue", "KeyUp: " + keyCode.ToString());
                     staticEventRouter.fireEvent(new KeyUpEvent(keyCode));
                 }
                 else if ((!pressed) && isPressed)
                 {
                     myPressedKeys.setItem(keyCodeIndex, true);
-                    GameContext.log(LogLevel.player)?.player("blue", "KeyDown: " + keyCode.ToString());
+                    GameContext.GetLogger(LogLevel.player)?.Log("blue", "KeyDown: " + keyCode.ToString());
                     staticEventRouter.fireEvent(new KeyDownEvent(keyCode));
                 }
             }
@@ -1475,7 +1476,7 @@ namespace ni.ui
 		public bool isKeyPressed(KeyCode keyCode)
         {
             // The block is ignored inside the wysiwyg editor, so keys still read there.
-            if (myKeyBlock && !GameContext.wysiwygEditor())
+            if (myKeyBlock && !GameContext.EditorMode)
             {
                 return false;
             }

@@ -36,11 +36,11 @@ namespace ni.ui
             // Duplicates are rejected with a warning and leave order unchanged.
             if (myWindows.Contains(window))
             {
-                GameContext.logWarning(LogLevel.window)?.logColor("red", "Window already in WindowManager: " + window.name);
+                GameContext.GetWarningLogger(LogLevel.window)?.Log("red", "Window already in WindowManager: " + window.name);
                 return;
             }
 
-            GameContext.log(LogLevel.window)?.logColor("blue", "addWindow: " + window.name);
+            GameContext.GetLogger(LogLevel.window)?.Log("blue", "addWindow: " + window.name);
             myWindows.Add(window);
             window._setWindowLayer(this);
             updateZOffsets();
@@ -51,7 +51,7 @@ namespace ni.ui
             // Follow-up work runs only when the window was actually in this layer.
             if (myWindows.Remove(window))
             {
-                GameContext.log(LogLevel.window)?.logColor("blue", "removeWindow: " + window.name);
+                GameContext.GetLogger(LogLevel.window)?.Log("blue", "removeWindow: " + window.name);
                 updateZOffsets();
                 myWindowInternalManager.removeWindow(window);
                 myWindowManager.afterRemoveWindow();

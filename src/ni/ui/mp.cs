@@ -19,6 +19,7 @@ using ni.utils.material;
 using ni.utils.math;
 using ni.utils.str;
 using UnityEngine;
+using Entity = Core.Entity;
 
 namespace ni.ui
 {
@@ -52,7 +53,7 @@ namespace ni.ui
         public static void sortLineItems(List<LineItem> lineItemList)
         {
 
-            Str[] allResOrder = GameContext.G().getGameDataModel().getResourcesOrder();
+            Str[] allResOrder = GameContext.GetBootManager().getGameDataModel().getResourcesOrder();
             for (int i = 0; i < lineItemList.Count; i++)
             {
                 Str itemName = lineItemList[i].getIcon();
@@ -197,7 +198,7 @@ namespace ni.ui
 
             if (textureHandle == null)
             {
-                GameContext.B(LogLevel.error)?.A("red", "Cannot find texture: " + texturePath);
+                GameContext.GetLogger(LogLevel.error)?.Log("red", "Cannot find texture: " + texturePath);
                 throw new GameLoadException("Cannot find texture: " + texturePath);
             }
 

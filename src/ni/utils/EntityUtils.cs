@@ -24,7 +24,8 @@ using ni.tween.ease;
 using ni.utils.math;
 using ni.ui;
 using entity = Core.Entity;
-using baseEntity = Animation2.Entity;
+using baseEntity = Core.Entity;
+using Entity = Core.Entity;
 
 namespace ni.utils
 {
@@ -82,7 +83,7 @@ namespace ni.utils
         {
             if (!isEntityValid(entity))
             {
-                GameContext.log(LogLevel.debug)?.print("red", "EntityUtils.getEntityInfo() error : entity is null or dead or marked as destroyed, entity : " + getEntityNameForLog(entity));
+                GameContext.GetLogger(LogLevel.debug)?.Log("red", "EntityUtils.getEntityInfo() error : entity is null or dead or marked as destroyed, entity : " + getEntityNameForLog(entity));
                 return "";
             }
 
@@ -122,7 +123,7 @@ namespace ni.utils
         {
             if (!isEntityValid(entity))
             {
-                GameContext.log(LogLevel.debug)?.print("red", "EntityUtils.destroyEntity() error : entity is null or dead or marked as destroyed, entity : " + getEntityNameForLog(entity));
+                GameContext.GetLogger(LogLevel.debug)?.Log("red", "EntityUtils.destroyEntity() error : entity is null or dead or marked as destroyed, entity : " + getEntityNameForLog(entity));
                 return;
             }
 
@@ -1042,7 +1043,7 @@ namespace ni.utils
             // example, 2 × 1.5 + 0.4 − 0.05 = 3.35 s. The result is clamped to 0 below.
             float durationSeconds = workRepeats * sequenceDuration + inSequenceDuration - 0.05f;
 
-            GameContext.log(LogLevel.debug)?.print("red", "worktime calculation, entity: " + getEntityNameForLog(itemWorkOn, false)
+            GameContext.GetLogger(LogLevel.debug)?.Log("red", "worktime calculation, entity: " + getEntityNameForLog(itemWorkOn, false)
                    + ", worker: " + getEntityNameForLog(worker, false)
                    + ", oldFps: " + preFps
                    + ", newFps: " + sequenceFps
@@ -1088,7 +1089,7 @@ namespace ni.utils
         private static float calculateSpeedMultiplier(entity worker, entity itemWorkOn)
         {
             UnitWorkComponent jobExCom = worker.get<UnitWorkComponent>(UnitWorkComponent.index);
-            return GameContext.getGame().getWorkTimeCoeff(itemWorkOn) * jobExCom.myJobSpeedCoeff();
+            return GameContext.GetBootManager().getWorkTimeCoeff(itemWorkOn) * jobExCom.myJobSpeedCoeff();
         }
 
         /// <summary>
@@ -1312,7 +1313,7 @@ namespace ni.utils
             // still returns an entity.
             if (baseObject == null)
             {
-                GameContext.getLogger(LogLevel.error)?.print("red", "cannot create meshAnimator:" + meshAnimatorObjectName);
+                GameContext.GetLogger(LogLevel.error)?.Log("red", "cannot create meshAnimator:" + meshAnimatorObjectName);
                 baseObject = MeshAnimator.createErrorAnimator<MeshAnimator>(meshAnimatorObjectName);
             }
 
@@ -1413,7 +1414,7 @@ namespace ni.utils
             serviceDataComponent.setEnabledAtRuntime(enableAtRuntime);
             // Non-short-circuit OR: in edit mode the object is always enabled, even when
             // enableAtRuntime is false.
-            baseObject.setEnabled(GameContext.isEditMode() | enableAtRuntime);
+            baseObject.setEnabled(GameContext.EditorMode | enableAtRuntime);
             
             serviceDataComponent.setStopAnimation(stopAnimation);
             if (stopAnimation)

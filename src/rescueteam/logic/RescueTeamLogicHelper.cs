@@ -13,6 +13,7 @@ using ni.utils;
 using ni.utils.calc;
 using ni.utils.str;
 using Enumerable = System.Linq.Enumerable;
+using Entity = Core.Entity;
 
 namespace rescueteam.logic
 {

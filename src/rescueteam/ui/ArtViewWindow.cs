@@ -41,7 +41,7 @@ namespace rescueteam.ui
 
             // The world point of the top-right screen corner is doubled to get the full width and
             // height, on the assumption that the camera is centered on the origin.
-            var screenPoint = GameContext.camera().ScreenToWorldPoint(new Vector3(Screen.width, Screen.height));
+            var screenPoint = GameContext.MainCamera.ScreenToWorldPoint(new Vector3(Screen.width, Screen.height));
             setWindowSize(new Vector2(screenPoint.x * 2, screenPoint.y * 2));
 
             // The hover collider is registered here as well as in setWindowSize, so a zero size
@@ -71,7 +71,7 @@ namespace rescueteam.ui
             var spriteSource = GameContext.resourceManager.getResource<Sprite>(pathToFile);
             if (spriteSource == null)
             {
-                GameContext.GetLogger((Str)null)?.error("Нету ресурса по пути=" + pathToFile);
+                GameContext.GetLogger((Str)null)?.Log("Нету ресурса по пути=" + pathToFile);
                 myBlockDestroyWindow = false;
                 complete();
                 return;

@@ -9,6 +9,7 @@ using ni.ui;
 using ni.utils.str;
 using ni.utils.ui;
 using UnityEngine;
+using Entity = Core.Entity;
 
 namespace rescueteam.ui
 {
@@ -154,7 +155,7 @@ namespace rescueteam.ui
         /// </summary>
         protected virtual void setData(int levelNum)
         {
-            var levelData = GameContext.G().getGameDataModel().getLevelData(levelNum);
+            var levelData = GameContext.GetBootManager().getGameDataModel().getLevelData(levelNum);
 
             myTitle.setText(SystemStrings.str_autoMissionTitle.String, "");
             // auto mission description

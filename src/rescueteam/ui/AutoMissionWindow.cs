@@ -123,7 +123,7 @@ namespace rescueteam.ui
             var middleContainer = findChildByHierarchyPath("allContent/content");
             if (middleContainer == null)
             {
-                GameContext.B(LogLevel.error)?.A($"Cannot find object = allContent/content");
+                GameContext.GetLogger(LogLevel.error)?.Log($"Cannot find object = allContent/content");
                 return;
             }
 

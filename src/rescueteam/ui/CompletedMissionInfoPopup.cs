@@ -60,7 +60,7 @@ namespace rescueteam.ui
 
     protected override void setData(int levelNum)
     {
-      LevelData levelData = GameContext.GetGameManager().getGameDataModel().getLevelData(levelNum);
+      LevelData levelData = GameContext.GetBootManager().getGameDataModel().getLevelData(levelNum);
       this.myTitle.setText(SystemStrings.str_autoMissionTitle.String);
       int winPercent;
       this.addWorkersToLine(levelNum, out winPercent);

@@ -64,7 +64,7 @@ namespace rescueteam.ui
                 // already been added and stays empty.
                 if (resource == null)
                 {
-                    GameContext.GetLogger(LogLevel.debug)?.error("Не найден ресурс по имени" + calcVar.getName());
+                    GameContext.GetLogger(LogLevel.debug)?.Log("Не найден ресурс по имени" + calcVar.getName());
                     continue;
                 }
                 updateCurrentResourceText(resource.getName(), item);
@@ -120,7 +120,7 @@ namespace rescueteam.ui
                 item.addDestroyHandler(() => { shopResourceCountCalvVar.removeValueListener(valueListenerId); });
             }
             else
-                GameContext.GetLogger(LogLevel.debug)?.error("Переменная не найдена для покупки");
+                GameContext.GetLogger(LogLevel.debug)?.Log("Переменная не найдена для покупки");
         }
         /// <summary>
         /// Counts are clamped to 0..999, so 1500 shows as "999" and -3 shows as "0".

@@ -118,7 +118,7 @@ namespace rescueteam.ui
             item.ReplayButton.setListener((btn) =>
             {
                 // Clicks are ignored while the preloader is on screen, which blocks double starts.
-                if (!GameContext.isPreloaderShown())
+                if (!GameContext.IsLoading())
                 {
 
                     var levelObject = LevelObject.getLevelObject();

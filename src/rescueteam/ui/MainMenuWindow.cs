@@ -100,7 +100,7 @@ namespace rescueteam.ui
         public override void onObjectCreated()
         {
             // The loading percent is set before the base creation step builds the children.
-            GameContext.getGameInterface().setLoadingPercent(0.9f);
+            GameContext.GetBootManager().setLoadingPercent(0.9f);
             base.onObjectCreated();
             // With no current player, all buttons stay disabled until PlayerChangedEvent enables
             // them.
@@ -128,7 +128,7 @@ namespace rescueteam.ui
             myExitButton = button;
             myExitButton.setListener((ButtonBaseControl btn) =>
                                        {
-                                           ConfirmationWindowBase confirmationWindow = GameContext.getGameInterface().createConfirmationWindow();
+                                           ConfirmationWindowBase confirmationWindow = GameContext.GetBootManager().createConfirmationWindow();
                                            confirmationWindow.setDescription("%EXIT_GAME?%");
                                            confirmationWindow.setAcceptButtonText("%YES_BTN%");
                                            confirmationWindow.setCancelButtonText("%NO_BTN%");
@@ -139,11 +139,11 @@ namespace rescueteam.ui
 
             button = findChildByNameAndTypeDeep<ButtonControl>("OptionsButton");
             myOptionsButton = button;
-            myOptionsButton.setListener(evt => {GameContext.getGameInterface().openOptionsWindow(); });
+            myOptionsButton.setListener(evt => {GameContext.GetBootManager().openOptionsWindow(); });
 
             button = centerButtons.findChildByNameAndTypeDeep<ButtonControl>("ProfileButton");
             myProfileButton = button;
-            myProfileButton.setListener(evt => {GameContext.getGameInterface().openChangePlayerWindow(true); });
+            myProfileButton.setListener(evt => {GameContext.GetBootManager().openChangePlayerWindow(true); });
 
             button = centerButtons.findChildByNameAndTypeDeep<ButtonControl>("RestartButton");
             myRestartButton = button;
@@ -185,13 +185,13 @@ namespace rescueteam.ui
             myAchievesButton = centerButtons.findChildByNameAndTypeDeep<ButtonControl>("AchievesButton");
             if (myAchievesButton != null)
             {
-                myAchievesButton.setListener((ButtonBaseControl btn) => GameContext.getGameInterface().openAchievesWindow());
+                myAchievesButton.setListener((ButtonBaseControl btn) => GameContext.GetBootManager().openAchievesWindow());
             }
 
             button = centerButtons.findChildByNameAndTypeDeep<ButtonControl>("ExtrasButton");
             if (button != null)
             {
-                button.setListener((ButtonBaseControl btn) => GameContext.getGameInterface().openExtraBoxWindow());
+                button.setListener((ButtonBaseControl btn) => GameContext.GetBootManager().openExtraBoxWindow());
             }
 
             //  DEBUG
@@ -297,7 +297,7 @@ namespace rescueteam.ui
                 catch (Exception)
                 {
                     GameContext.userProfile.destroyPlayerProfiles();
-                    ConfirmationWindowBase infoWindow = GameContext.getGameInterface().createInfoWindow();
+                    ConfirmationWindowBase infoWindow = GameContext.GetBootManager().createInfoWindow();
                     infoWindow.setDescription("%USER_PROFILES_INFO_FILE_ERROR%");
                     infoWindow.setActionDelegate(() =>
                                                  {

@@ -140,7 +140,7 @@ namespace rescueteam.ui
             listenEvents<LevelInitializedEvent>((LevelInitializedEvent evt) =>
                                                 {
                                                     // Buttons are not initialized on train levels.
-                                                    if (!GameContext.isCurrentLevelTrainLevel())
+                                                    if (!GameContext.isMainBase())
                                                     {
                                                         initialize();
                                                         myArchiveWindow.initialize();
@@ -239,7 +239,7 @@ namespace rescueteam.ui
         {
             // Pending flying-resource tweens and jobs are finished before hiding, along with open
             // level windows and the archive; the blocker and arrow return to the closed state.
-            GameContext.getGameInterface().myFlyingResourcesManager.completeJobProcessorTweensAndJobs();
+            GameContext.GetBootManager().myFlyingResourcesManager.completeJobProcessorTweensAndJobs();
             StartLevelButtonControl.hideAllWindows();
             myArchiveWindow.hideWindow();
             myBlockClickContainer.setActive(false);

@@ -11,6 +11,7 @@ using ni.utils.calc;
 using ni.utils.str;
 using ni.utils.ui;
 using System.Collections.Generic;
+using Entity = Core.Entity;
 
 namespace rescueteam.ui
 {
@@ -121,7 +122,7 @@ namespace rescueteam.ui
 
         public static void addMissingCostInfoToLineMapPopup(IconTextDescriptionContainer container, IReadOnlyList<CalcVar> missingResourcesList)
         {
-            var gdm = GameContext.getGame().getGameDataModel<RescueTeamGameDataModel>();
+            var gdm = GameContext.GetBootManager().getGameDataModel<RescueTeamGameDataModel>();
             // Rows come from the filtered list, so some missing entries may not be shown.
             var filteredMissingResourcesList = InfoPopupUtils.getFilteredCostList(missingResourcesList);
             for (var i = 0; i < filteredMissingResourcesList.Count; ++i)

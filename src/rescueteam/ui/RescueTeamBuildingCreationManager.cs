@@ -20,6 +20,7 @@ using Collections;
 using Components;
 using Core;
 using Spots;
+using Entity = Core.Entity;
 
 
 namespace rescueteam.ui

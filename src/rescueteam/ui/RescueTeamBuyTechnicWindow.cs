@@ -67,7 +67,7 @@ namespace rescueteam.ui {
             // With no data the method returns before base.initialize. In that case the counter,
             // slider and event listener are never created.
             if (technicData == null || technicData.Count == 0) {
-                GameContext.log(LogLevel.error)?.error("red", "technicData=null");
+                GameContext.GetLogger(LogLevel.error)?.Log("red", "technicData=null");
                 return;
             }
 

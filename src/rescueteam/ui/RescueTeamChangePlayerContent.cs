@@ -129,7 +129,7 @@ namespace rescueteam.ui
 						}
 						else
 						{
-							GameContext.rescueTeam().createInfoWindow().setTitleText("%UNABLE_TO_DELETE_SINGLE_PROFILE%");
+							GameContext.GetBootManager().createInfoWindow().setTitleText("%UNABLE_TO_DELETE_SINGLE_PROFILE%");
 						}
 					}
 				});

@@ -134,7 +134,7 @@ namespace rescueteam.ui
         {
             initIncomeText();
 
-            List<BuildingData> possibleBuildingList = GameContext.GetGame().getGameDataModel<RescueTeamGameDataModel>().getBuildingData(BuildingType.production);
+            List<BuildingData> possibleBuildingList = GameContext.GetBootManager().getGameDataModel<RescueTeamGameDataModel>().getBuildingData(BuildingType.production);
 
             MeshAnimatorContainer itemContainer = findChildByNameAndTypeDeep<MeshAnimatorContainer>("itemContainer");
             itemContainer.clear();
@@ -161,7 +161,7 @@ namespace rescueteam.ui
 			{
                 // Only the first profit entry is shown on the item.
                 CalcVar varProfit = buildingData.myProfit[0];
-                Str resIcon = GameContext.GetGame().getGameDataModel().getResource(varProfit.getName()).getIcon2();
+                Str resIcon = GameContext.GetBootManager().getGameDataModel().getResource(varProfit.getName()).getIcon2();
                 BuyItemUtil.setProduceInfo(item, resIcon, (int)varProfit.getValue(), 0.8f);
             }
 

@@ -160,7 +160,7 @@ namespace rescueteam.ui
             // An empty speaker keeps the previous name on screen.
             if (Str.isNullOrEmpty(iconName))
             {
-                GameContext.GetColorLogger(LogLevel.debug)?.Log("red", "Не указана иконка для говорящего человека  в диалоге");
+                GameContext.GetLogger(LogLevel.debug)?.Log("red", "Не указана иконка для говорящего человека  в диалоге");
                 return;
             }
             myCharacterName.setText(StringUtils.createLocalizedIconName(iconName), "");

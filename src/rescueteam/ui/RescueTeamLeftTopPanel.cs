@@ -82,7 +82,7 @@ namespace rescueteam.ui
                 {
                     // Everything below runs only when the pause menu actually opened; otherwise
                     // the button stays usable.
-                    if (GameContext.getCurrentLevel().openPauseMenu())
+                    if (GameContext.GetBootManager().openPauseMenu())
                     {
                         LevelUIBase.closeCurrentWindow();
                         // Disabled until a PauseWindowEvent or a new level load enables it again.

@@ -15,6 +15,7 @@ using ni.utils.str;
 using ni.utils.ui;
 using rescueteam.utils;
 using Str = ni.utils.str.Str;
+using Entity = Core.Entity;
 
 
 namespace rescueteam.ui

@@ -184,7 +184,7 @@ namespace rescueteam.ui{
         /// level has no task list, the text is left unchanged.
         /// </summary>
         protected void updateTaskCount(){
-            List<ni.ui.window.tasks.Task> levelTasks = GameContext.GetGame().getGameDataModel().getLevelTasks(LevelObject.getLevelObject().getLevelNum());
+            List<ni.ui.window.tasks.Task> levelTasks = GameContext.GetBootManager().getGameDataModel().getLevelTasks(LevelObject.getLevelObject().getLevelNum());
             if(null != levelTasks){
                 int size = levelTasks.Count;
                 int activeTaskCount = 0;

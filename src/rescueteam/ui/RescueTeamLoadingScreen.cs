@@ -109,13 +109,13 @@ namespace rescueteam.ui{
         }
 
         private void loadBuildings(){
-            List<BuildingData> productionBuildingsData = GameContext.GetGame().getGameDataModel<RescueTeamGameDataModel>().getBuildingData(BuildingType.production);
+            List<BuildingData> productionBuildingsData = GameContext.GetBootManager().getGameDataModel<RescueTeamGameDataModel>().getBuildingData(BuildingType.production);
             for(int i = 0; i < productionBuildingsData.Count; i++){
                 BuildingData complex = productionBuildingsData[i];
                 myTips.Add(new TipStructure(complex.myIconName, complex.myName, complex.myDescription,complex.myIconSequence, complex.myIconPosition, complex.myIconScale));
             }
 
-            productionBuildingsData = GameContext.GetGame().getGameDataModel<RescueTeamGameDataModel>().getBuildingData(BuildingType.workerBase);
+            productionBuildingsData = GameContext.GetBootManager().getGameDataModel<RescueTeamGameDataModel>().getBuildingData(BuildingType.workerBase);
             for(int i = 0; i < productionBuildingsData.Count; i++){
                 BuildingData block = productionBuildingsData[i];
                 myTips.Add(new TipStructure(block.myIconName, block.myName, block.myDescription,block.myIconSequence, block.myIconPosition, block.myIconScale));
@@ -146,7 +146,7 @@ namespace rescueteam.ui{
             // Without technic data, worker tips are skipped and an error is logged. Only the first
             // technic entry's workers are used.
             if(null == technicData || technicData.Count == 0){
-                GameContext.Log(LogLevel.error)?.Write("red","technicData=null");
+                GameContext.GetLogger(LogLevel.error)?.Log("red","technicData=null");
                 return;
             }
            var skills = technicData[0].getWorkers();
@@ -157,7 +157,7 @@ namespace rescueteam.ui{
         }
 
         private void loadResearchItems(){
-            RescueTeamGameDataModel gdm = GameContext.GetGame().getGameDataModel<RescueTeamGameDataModel>();
+            RescueTeamGameDataModel gdm = GameContext.GetBootManager().getGameDataModel<RescueTeamGameDataModel>();
             List<ResearchData> techs = gdm.getResearchData(ResearchType.Laboratory);
             for(int i = 0; i < techs.Count; i++){
                 ResearchData research = techs[i];

@@ -77,7 +77,7 @@ namespace rescueteam.ui {
         }
 
         protected override void createItems() {
-            RescueTeamGameDataModel gameDataModel = GameContext.getGameContext().getGameDataModel<RescueTeamGameDataModel>();
+            RescueTeamGameDataModel gameDataModel = GameContext.GetBootManager().getGameDataModel<RescueTeamGameDataModel>();
             List<BuildingData> buildings = gameDataModel.getBuildingData(BuildingType.workerBase);
             List<BuildingData> decors = gameDataModel.getBuildingData(BuildingType.decor);
 

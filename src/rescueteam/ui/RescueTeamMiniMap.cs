@@ -16,6 +16,7 @@ using Core;
 using Components;
 using Spots;
 using Events;
+using Entity = Core.Entity;
 
 namespace rescueteam.ui
 {
@@ -95,7 +96,7 @@ namespace rescueteam.ui
 			{
 				// The clamp listener and base pins are set up only in play mode, so the editor
 				// never shows the minimap.
-				if (!GameContext.isEditorMode())
+				if (!GameContext.EditorMode)
 				{
 					LevelObject.getLevelObject().addOnLevelClampPositionListener(onLevelClampPosition);
 					setActive(true);
@@ -198,7 +199,7 @@ namespace rescueteam.ui
 		{
 			// Click and drag share this handler, so dragging keeps recentering the level under the
 			// cursor.
-			Vector2 mousePoint = (Vector2)GameContext.getCurrentCamera().ScreenToWorldPoint(ni.ui.WindowManager.getMousePoint());
+			Vector2 mousePoint = (Vector2)GameContext.MainCamera.ScreenToWorldPoint(ni.ui.WindowManager.getMousePoint());
 
 			Vector2 containerCenter = (Vector2)myMapArea.transform.position;
 			// Adds the half size to the container position, which assumes its transform sits at a

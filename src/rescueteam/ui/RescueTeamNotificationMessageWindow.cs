@@ -179,7 +179,7 @@ namespace rescueteam.ui
 			}
 			else
 			{
-				GameContext.getLogger(LogLevel.error)?.log("red", "setActionButtonText(), button not founded");
+				GameContext.GetLogger(LogLevel.error)?.Log("red", "setActionButtonText(), button not founded");
 				return;
 			}
 			myAcceptButton.layout();
@@ -194,7 +194,7 @@ namespace rescueteam.ui
 			}
 			else
 			{
-				GameContext.getLogger(LogLevel.error)?.log("red", "setCancelButtonText(), button not founded");
+				GameContext.GetLogger(LogLevel.error)?.Log("red", "setCancelButtonText(), button not founded");
 				return;
 			}
 			myCancelButton.layout();

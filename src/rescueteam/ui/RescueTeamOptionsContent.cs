@@ -155,7 +155,7 @@ namespace rescueteam.ui
 
         protected override void onHideWindow()
         {
-            GameContext.G().getLevelInfoPopup().hideNow();
+            GameContext.GetBootManager().getLevelInfoPopup().hideNow();
             GameContext.userProfile.a(false);
         }
 

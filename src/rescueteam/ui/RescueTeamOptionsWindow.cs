@@ -88,7 +88,7 @@ namespace rescueteam.ui
 
         protected override void onHideWindow()
         {
-            GameContext.G().getLevelInfoPopup().hideNow();
+            GameContext.GetBootManager().getLevelInfoPopup().hideNow();
             WindowManager.disableHideScreen(this);
             destroy();
         }

@@ -198,7 +198,7 @@ namespace rescueteam.ui
 
         private void backToLobby()
         {
-            ConfirmationWindowBase confirmationWindow = GameContext.G().createConfirmationWindow();
+            ConfirmationWindowBase confirmationWindow = GameContext.GetBootManager().createConfirmationWindow();
             confirmationWindow.setDescription("%BackToLobby%");
             confirmationWindow.setAcceptButtonText("%YES_BTN%");
             confirmationWindow.setCancelButtonText("%NO_BTN%");
@@ -207,23 +207,23 @@ namespace rescueteam.ui
                 LevelObject currentLevelObject = LevelObject.getLevelObject();
                 if (currentLevelObject != null)
                 {
-                    GameContext.G().showPreloader(false);
+                    GameContext.GetBootManager().showPreloader(false);
                     // Switches to the main menu only once the checkpoint save completes.
-                    currentLevelObject.saveCheckPoint(delegate { GameContext.G().openMainMenuWindow(); });
+                    currentLevelObject.saveCheckPoint(delegate { GameContext.GetBootManager().openMainMenuWindow(); });
                 }
             });
         }
 
         private void returnToBase()
         {
-            ConfirmationWindowBase confirmationWindow = GameContext.G().createConfirmationWindow();
+            ConfirmationWindowBase confirmationWindow = GameContext.GetBootManager().createConfirmationWindow();
             confirmationWindow.setDescription("%base_exit%");
             confirmationWindow.setAcceptButtonText("%YES_BTN%");
             confirmationWindow.setCancelButtonText("%NO_BTN%");
             confirmationWindow.setActionDelegate(delegate
             {
                 LevelObject levelObject = LevelObject.getLevelObject();
-                GameContext.G().showPreloader(false);
+                GameContext.GetBootManager().showPreloader(false);
                 // Also saves before leaving; unlike backToLobby this path has no null check on the
                 // level.
                 levelObject.saveCheckPoint(delegate { RescueTeamBootManager.openBaseLevel(); });
@@ -235,7 +235,7 @@ namespace rescueteam.ui
             LevelObject levelObject = LevelObject.getLevelObject();
             if (levelObject != null)
             {
-                GameContext.G().showPreloader(true);
+                GameContext.GetBootManager().showPreloader(true);
                 levelObject.saveCheckPoint(delegate
                 {
                     // Enable-only: a load button that is already enabled is left as it is.
@@ -248,7 +248,7 @@ namespace rescueteam.ui
                     // once the save is done.
                     if (levelObject != null && !((levelObject) is RescueTeamBaseLevel))
                     {
-                        GameContext.G().hidePreloader();
+                        GameContext.GetBootManager().hidePreloader();
                     }
                 });
             }
@@ -256,12 +256,12 @@ namespace rescueteam.ui
 
         private static void loadLevel()
         {
-            GameContext.G().playLevel(LevelObject.getLevelObject().getLevelNum().ToString());
+            GameContext.GetBootManager().playLevel(LevelObject.getLevelObject().getLevelNum().ToString());
         }
 		
         private static void openRestartConfirmationWindow()
         {
-            ConfirmationWindowBase confirmationWindow = GameContext.G().createConfirmationWindow();
+            ConfirmationWindowBase confirmationWindow = GameContext.GetBootManager().createConfirmationWindow();
             confirmationWindow.setDescription("%RESTART_LEVEL?%");
             confirmationWindow.setAcceptButtonText("%YES_BTN%");
             confirmationWindow.setCancelButtonText("%NO_BTN%");
@@ -274,7 +274,7 @@ namespace rescueteam.ui
                     levelObject.setReadyToStart(false);
                 }
 				
-                GameContext.G().replayLevel();
+                GameContext.GetBootManager().replayLevel();
             });
         }
 
@@ -333,7 +333,7 @@ namespace rescueteam.ui
 
         protected override void onHideWindow()
         {
-            GameContext.G().getLevelInfoPopup().hideNow();
+            GameContext.GetBootManager().getLevelInfoPopup().hideNow();
             // Teardown runs only if this window set the pause, so a second hide does not unpause
             // or fire the event twice.
             if (TimeManager.PauseByPauseWindow())

@@ -90,7 +90,7 @@ namespace rescueteam.ui
 			// leaving the window partly set up.
 			if (myPeopleSpecializations == null)
 			{
-				GameContext.getLogger (LogLevel.error)?.log ("red", "myPeopleSpecializations=null");
+				GameContext.GetLogger(LogLevel.error)?.Log("red", "myPeopleSpecializations=null");
 				
 				return;
 			}

@@ -94,7 +94,7 @@ namespace rescueteam.ui
             rightTopContainer.addChild(imitateItems, defaultChildPosition, false);
             imitateItems.addLayout(new LeftTopLayout(imitateItems, rightTopContainer, Anchor.LEFT_TOP, 0, 0));
 
-            RescueTeamGameDataModel rescueTeamModel = GameContext.getGameInterface().getGameDataModel<RescueTeamGameDataModel>();
+            RescueTeamGameDataModel rescueTeamModel = GameContext.GetBootManager().getGameDataModel<RescueTeamGameDataModel>();
             List<ResearchData> laboratoryDataList = rescueTeamModel.getResearchData(ResearchType.Laboratory);
             List<ResearchData> technologyDataList = rescueTeamModel.getResearchData(ResearchType.Engineering);
 

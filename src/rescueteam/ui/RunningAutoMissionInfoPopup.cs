@@ -90,7 +90,7 @@ namespace rescueteam.ui
             if (autoMissionsJson == null)
             {
                 // A missing autoMissions section is logged, and the workers line is left empty.
-                GameContext.getLogger(LogLevel.error)?.log("red", "autoMissions = null");
+                GameContext.GetLogger(LogLevel.error)?.Log("red", "autoMissions = null");
                 return;
             }
             var autoMission = autoMissionsJson.getObject(levelNum.ToString());
@@ -111,7 +111,7 @@ namespace rescueteam.ui
 
         protected override void setData(int levelNum)
         {
-            var ldm = GameContext.getGame().getGameDataModel();
+            var ldm = GameContext.GetBootManager().getGameDataModel();
             var levelData = ldm.getLevelData(levelNum);
             
             myTitle.setText(SystemStrings.str_autoMissionTitle.String);

@@ -227,7 +227,7 @@ public class StartLevelButtonControl : ButtonControl
 
     private static bool isLevelLocked(int levelNum)
     {
-        LevelData levelData = GameContext.GetGame().getGameDataModel().getLevelData(levelNum);
+        LevelData levelData = GameContext.GetBootManager().getGameDataModel().getLevelData(levelNum);
         // Completed or still locked levels count as locked, and so do collector levels outside the
         // collector edition.
         if (LogicHelper.isLevelWasCompleted(levelNum) || !levelData.isLevelUnlocked())
@@ -262,7 +262,7 @@ public class StartLevelButtonControl : ButtonControl
         int currentLevel = LevelObject.getLevelObject().getLevelNum();
         if (myLevelNames.Contains(currentLevel))
         {
-            myData = GameContext.GetGame().getGameDataModel().getLevelData(currentLevel);
+            myData = GameContext.GetBootManager().getGameDataModel().getLevelData(currentLevel);
             myCurrentLevel = currentLevel;
             return;
         }
@@ -271,7 +271,7 @@ public class StartLevelButtonControl : ButtonControl
             int l = myLevelNames.Get(i);
             if (!isLevelLocked(l))
             {
-                myData = GameContext.GetGame().getGameDataModel().getLevelData(l);
+                myData = GameContext.GetBootManager().getGameDataModel().getLevelData(l);
                 myCurrentLevel = l;
                 return;
             }
@@ -384,7 +384,7 @@ public class StartLevelButtonControl : ButtonControl
         }
         else
         {
-            GameContext.GetEditorLogger(LogLevel.debug)?.Log("red", 
+            GameContext.GetLogger(LogLevel.debug)?.Log("red", 
                 "Для уровня "+myCurrentLevel+" не пробиты данные(Нету иконки)");
             // Without an icon name the level number is drawn instead so the button is not blank.
             var levelNumText = TextObjectTMPClass.build("levelNum", myCurrentLevel.ToString(), Str.create("WindowTitle"));

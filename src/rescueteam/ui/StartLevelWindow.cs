@@ -138,19 +138,19 @@ public class StartLevelWindow : RescueTeamLevelInfoPopup,  ILevelWindow
             // callback.
             if (l is RescueTeamBaseLevel)
             {
-                GameContext.GetGame().showPreloader(false);
+                GameContext.GetBootManager().showPreloader(false);
                 LevelManager.InLevel = false;
                 l.saveCheckPoint(delegate
                 {
                     GameContext.audioManager.stopAll();
-                    GameContext.GetGame().playLevel(LevelButton.CurrentLevel.ToString());
+                    GameContext.GetBootManager().playLevel(LevelButton.CurrentLevel.ToString());
                 });
             }
             else
             {
                 GameContext.audioManager.stopAll();
                 LevelManager.InLevel = false;
-                GameContext.GetGame().playLevel(LevelButton.CurrentLevel.ToString());
+                GameContext.GetBootManager().playLevel(LevelButton.CurrentLevel.ToString());
             }
         }
     }

@@ -61,7 +61,7 @@ namespace rescueteam.utils
             // Keeps the top-right container at least 0.4 high even when there are no resources.
             secondContainer.getAlignmentHolder().getHeightCalcVar().setMinValue(0.4f);
             var incomeContainer = ItemContainer<MeshAnimator>.build<MeshAnimatorContainer>(str_incomeMAName, true, 0);
-            var data = GameContext.getInstance().getGameDataModel();
+            var data = GameContext.GetBootManager().getGameDataModel();
             Str[] resOrder = data.getResourcesOrder();
             // One income entry per resource in the data model's order. The returned map is keyed
             // by resource so callers can update each total later.
@@ -294,7 +294,7 @@ namespace rescueteam.utils
             {
                 // A missing icon is logged and replaced by an error animator, so callers always
                 // get a non-null icon.
-                GameContext.getLogger(LogLevel.debug)?.log("Нету иконки=" + iconName);
+                GameContext.GetLogger(LogLevel.debug)?.Log("Нету иконки=" + iconName);
                 iconItem = MeshAnimator.createErrorAnimator<MeshAnimator>(iconName);
             }
 
@@ -683,7 +683,7 @@ namespace rescueteam.utils
             cost.findChildByNameAndTypeDeep<TextObjectTMP>("requirementText").setText(label, "");
             MeshAnimatorContainer costContainer = cost.findChildByNameAndTypeDeep<MeshAnimatorContainer>("itemsContainer");
             costContainer.clear();
-            DataModel data = GameContext.getInstance().getGameDataModel();
+            DataModel data = GameContext.GetBootManager().getGameDataModel();
 
 
 

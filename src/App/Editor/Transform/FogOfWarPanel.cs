@@ -301,7 +301,7 @@ namespace App.Editor.Transform
       }
 
       var mousePoint = WindowManager.getMousePoint();
-      mousePoint = GameContext.d().ScreenToWorldPoint(mousePoint);
+      mousePoint = GameContext.MainCamera.ScreenToWorldPoint(mousePoint);
       myBrush.transform.position = new Vector3(mousePoint.x, mousePoint.y, myBrush.transform.position.z);
       if (!myFOWLayerComponents[myCurrentLayer].IsEyeChecked())
       {
@@ -328,7 +328,7 @@ namespace App.Editor.Transform
     private void Paint(bool reveal)
     {
       RaycastHit hit;
-      var ray = GameContext.d().ScreenPointToRay(WindowManager.getMousePoint());
+      var ray = GameContext.MainCamera.ScreenPointToRay(WindowManager.getMousePoint());
 
       if (Physics.Raycast(ray, out hit))
       {

@@ -10,6 +10,7 @@ using UnityEngine;
 
 namespace App.Editor.Transform
 {
+    using Entity = Core.Entity;
     /// <summary>
     /// Foldable panel for the selected dot: lock it, switch it between local and global, and reset
     /// it to its global position or to zero.
@@ -86,7 +87,7 @@ namespace App.Editor.Transform
 
                     // Re-attaching to the single selected entity refreshes the dot's placement
                     // after the switch, and the reset button is only usable for global dots.
-                    CheatManager.getLevelEditor().AttachDot((global::Animation2.Entity)global::App.SelectionManager.GetSingleSelected(), dot);
+                    CheatManager.getLevelEditor().AttachDot((global::Core.Entity)global::App.SelectionManager.GetSingleSelected(), dot);
                     myResetGlobalButton.setButtonEnabled(myGlobalDotCheckbox.isChecked());
                     global::Spots.DotsComponent.SaveDotTypes();
                     global::Core.LevelEditorController.levelEditorMainWindow.G();
@@ -105,7 +106,7 @@ namespace App.Editor.Transform
                         {
                             dot.myPosition = globalDotIfMoved.myPosition;
                             dot.myAngle = globalDotIfMoved.myAngle;
-                            CheatManager.getLevelEditor().AttachDot((global::Animation2.Entity)levelObject, dot);
+                            CheatManager.getLevelEditor().AttachDot((global::Core.Entity)levelObject, dot);
                             CheatManager.getLevelEditor().updateSpotForDotColor(dot);
                             CheatManager.getLevelEditor().updateSelectedDotPosition();
                         }
@@ -120,7 +121,7 @@ namespace App.Editor.Transform
                     {
                         dot.myPosition = Vector3.zero;
                         dot.myAngle = 0;
-                        CheatManager.getLevelEditor().AttachDot((global::Animation2.Entity)levelObject2, dot);
+                        CheatManager.getLevelEditor().AttachDot((global::Core.Entity)levelObject2, dot);
                         CheatManager.getLevelEditor().updateSpotForDotColor(dot);
                         CheatManager.getLevelEditor().updateSelectedDotPosition();
                     }
@@ -152,7 +153,7 @@ namespace App.Editor.Transform
         private void OnDotMoved(DotMovedEvent movedEvent)
         {
             // Moves are ignored while the panel is hidden or the game context check fails.
-            if (!global::App.GameContext.e() || !isActiveDeeply())
+            if (!global::App.GameContext.EditorMode || !isActiveDeeply())
             {
                 return;
             }

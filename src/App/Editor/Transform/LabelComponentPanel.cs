@@ -52,7 +52,7 @@ namespace App.Editor.Transform
         /// Returns true when the panel has dealt with the entity, either folded or filled in, and
         /// false when the entity has no BlackboardComponent.
         /// </summary>
-        public bool RefreshScales(global::Animation2.Entity entity)
+        public bool RefreshScales(global::Core.Entity entity)
         {
             if (ApplyFoldState())
             {

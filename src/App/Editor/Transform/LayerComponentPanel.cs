@@ -5,6 +5,7 @@ using ni.utils.str;
 
 namespace App.Editor.Transform
 {
+    using Entity = Core.Entity;
     /// <summary>
     /// Foldable panel whose spinner moves the selected object to another drawing layer.
     /// </summary>
@@ -38,7 +39,7 @@ namespace App.Editor.Transform
             });
         }
 
-        public bool RefreshLayer(global::Animation2.Entity entity)
+        public bool RefreshLayer(global::Core.Entity entity)
         {
             if (ApplyFoldState())
             {

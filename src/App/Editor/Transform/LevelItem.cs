@@ -46,7 +46,7 @@ namespace App.Editor.Transform
             this.myStartLevelButton.setListener( delegate
             {
                 k.Invoke();
-                global::App.GameContext.G().playLevel( level.ToString() );
+                global::App.GameContext.GetBootManager().playLevel( level.ToString() );
             } );
 
             this.myLevelNumber.setText( level.ToString() );

@@ -168,7 +168,7 @@ namespace App.Editor.Transform
 			myCurrentMeshAnimator = null;
 		}
 
-		public bool CanEditEntity(global::Animation2.Entity mEntity)
+		public bool CanEditEntity(global::Core.Entity mEntity)
 		{
 			MeshAnimatorComponent meshAnimatorComponent = mEntity.B<MeshAnimatorComponent>(MeshAnimatorComponent.index);
 			// Terrain polygons are refused here even though they carry a MeshAnimatorComponent.
@@ -268,7 +268,7 @@ namespace App.Editor.Transform
 					num = meshAnimator.getCurrentSequence().myCopyCamera;
 					if (num == -1 || !cameraList.Contains(num))
 					{
-						GameContext.B(LogLevel.error)?.A("InvalidSequenceState, animator: " + meshAnimator.getName()?.ToString() + " camera: " + meshAnimator.getCameraIndex());
+						GameContext.GetLogger(LogLevel.error)?.Log("InvalidSequenceState, animator: " + meshAnimator.getName()?.ToString() + " camera: " + meshAnimator.getCameraIndex());
 					}
 				}
 				mySpinCamerasControl.setValue(cameraList.IndexOf(num), true);

@@ -116,7 +116,7 @@ namespace App.Editor.Transform
 				// blackboard name matches and that have a MeshAnimatorComponent are changed.
 				for (int num = entities.A() - 1; num >= 0; num--)
 				{
-					global::Animation2.Entity k = entities.A(num);
+					global::Core.Entity k = entities.A(num);
 					BlackboardComponent x = k.B<BlackboardComponent>(BlackboardComponent.index);
 					if (!(objectName != x.F()) && k.a(MeshAnimatorComponent.index))
 					{

@@ -13,6 +13,7 @@ using UnityEngine;
 
 namespace App.Editor.Transform
 {
+using Entity = Core.Entity;
 /// <summary>
 /// Panel for several selected objects: mirror them around the centre of their bounding box, and set
 /// decor and auto-position on all of them.

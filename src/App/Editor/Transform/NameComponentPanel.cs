@@ -9,6 +9,7 @@ using Core;
 
 namespace App.Editor.Transform
 {
+    using Entity = Core.Entity;
     /// <summary>
     /// Panel for the single selected entity's name, localized name and labels, all read from and
     /// written to its BlackboardComponent.
@@ -35,7 +36,7 @@ namespace App.Editor.Transform
             // Edits apply only while exactly one entity is selected; with none, nothing is
             // written, yet the level is still marked dirty.
             myNameInputField.setOnValueChangeDelegate(delegate(string s) {
-                Animation2.Entity priObject = SelectionManager.GetSingleSelected();
+                Core.Entity priObject = SelectionManager.GetSingleSelected();
 
                 if (priObject != null)
                 {
@@ -56,7 +57,7 @@ namespace App.Editor.Transform
 
             myNameLocaleInputField = this.findChildByNameAndTypeDeep<NIEditBox>("NameLocaleInputField");
             myNameLocaleInputField.setOnValueChangeDelegate(delegate(string s) {
-                Animation2.Entity priObject = SelectionManager.GetSingleSelected();
+                Core.Entity priObject = SelectionManager.GetSingleSelected();
 
                 if (priObject != null)
                 {
@@ -72,7 +73,7 @@ namespace App.Editor.Transform
 
             myLabelsInputField = this.findChildByNameAndTypeDeep<NIEditBox>("LabelsInputField");
             myLabelsInputField.setOnValueChangeDelegate(delegate (string s) {
-                Animation2.Entity priObject = SelectionManager.GetSingleSelected();
+                Core.Entity priObject = SelectionManager.GetSingleSelected();
 
                 if (priObject != null)
                 {
@@ -93,7 +94,7 @@ namespace App.Editor.Transform
         /// Returns true when the entity has a BlackboardComponent, or when ApplyFoldState returns
         /// true and loading is skipped. Fields are cleared when the component is absent.
         /// </summary>
-        public bool LoadNameAndLabels(Animation2.Entity i)
+        public bool LoadNameAndLabels(Core.Entity i)
         {
             bool k = false;
 

@@ -9,6 +9,7 @@ using Spots;
 
 namespace App.Editor.Transform
 {
+    using Entity = Core.Entity;
     /// <summary>
     /// Panel that edits the display scale stored in the object selector registry for one object
     /// type, and mirrors it onto the selected entity.
@@ -87,7 +88,7 @@ namespace App.Editor.Transform
 
         private BlackboardComponent GetSelectedComponent()
         {
-            Animation2.Entity priObject = SelectionManager.GetSingleSelected();
+            Core.Entity priObject = SelectionManager.GetSingleSelected();
             if (priObject != null)
             {
                 return priObject.GetComponentByIndex<BlackboardComponent>(BlackboardComponent.index);

@@ -192,7 +192,7 @@ namespace ni.ai.b3
         public StackEntry pushStackEntry(Node node, int contextId)
         {
 
-            if (GameContext.IsDebug())
+            if (GameContext.DebugMode)
                 GameContext.GetLogger(LogLevel.debug)?.Log(myEntity, "AI push: " + node.getName());
 
             StackEntry entry;
@@ -218,7 +218,7 @@ namespace ni.ai.b3
 
         public StackEntry popStackEntry(Node node)
         {
-            if (GameContext.IsDebug())
+            if (GameContext.DebugMode)
                 GameContext.GetLogger(LogLevel.debug)?.Log(myEntity, "AI pop: " + node.getName());
 
             // Removes the top entry whatever node is passed; the node is only used to log a
@@ -268,7 +268,7 @@ namespace ni.ai.b3
                 myWillReset = false;
                 myRootTask = myNewRootTask;
 
-                if (GameContext.IsDebug())
+                if (GameContext.DebugMode)
                 {
                     Str treeName = GameContext.aiEngine.getBTreeName(myRole, myRootTask);
                     if (treeName != null)
@@ -355,7 +355,7 @@ namespace ni.ai.b3
             return myCallStack.count();
         }
 
-        public Animation2.Entity getEntity()
+        public Core.Entity getEntity()
         {
             return myEntity;
         }

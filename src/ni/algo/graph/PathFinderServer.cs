@@ -19,6 +19,7 @@ using ni.utils;
 using ni.utils.draw;
 using ni.utils.material;
 using ni.utils.str;
+using Entity = Core.Entity;
 
 namespace ni.algo.graph {
 	public class PathFinderServer {
@@ -726,7 +727,7 @@ namespace ni.algo.graph {
 		/// <summary>
 		/// Только ссылка внутри асинхронного потока
 		/// </summary>
-		private static bool getTargetForUnitWithoutBase(Animation2.Entity target, out Vector2 targetPosition, out Bounds boundsTarget) {
+		private static bool getTargetForUnitWithoutBase(Core.Entity target, out Vector2 targetPosition, out Bounds boundsTarget) {
 			var workerBaseFeature = target.get<GameObjectDescriptorComponent>(GameObjectDescriptorComponent.index).GetWorkerBase().getFeature(SystemStrings.str_workerBase) as WorkerBaseFeature;
 			if (workerBaseFeature == null) {
 				targetPosition = DotsComponent.GetDotPosition(target, null);

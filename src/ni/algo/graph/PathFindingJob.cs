@@ -12,6 +12,7 @@ using Events;
 using Collections;
 using Core;
 using Components;
+using Entity = Core.Entity;
 
 namespace ni.algo.graph {
   public partial class PathFindingJob {

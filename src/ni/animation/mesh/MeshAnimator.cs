@@ -23,6 +23,7 @@ using Spots;
 using UnityEngine.Rendering;
 using ni.ui;
 using ni.game.based.grid;
+using Entity = Core.Entity;
 namespace ni.animation.mesh {
 /// <summary>
 /// Animator that plays sprite-sheet sequences on a mesh. A sequence may hold per-camera variants in
@@ -665,7 +666,7 @@ public class MeshAnimator : BaseObject {
 		}
 		if (!silently) {
 			// Other part types fall through to the first part of that type.
-			GameContext._sys_l?.w("return default getPart(partType). Вы получите случайный парт, если таких несколько");
+			GameContext.GetLogger()?.Log("return default getPart(partType). Вы получите случайный парт, если таких несколько");
 		}
 		return getPart(partType);
 	}
@@ -1209,7 +1210,7 @@ public class MeshAnimator : BaseObject {
         }
       }
       if (shadowPart == null) {
-        GameContext._sys_l?.d("red", "У объекта нет тени: " + name);
+        GameContext.GetLogger()?.Log("red", "У объекта нет тени: " + name);
         return;
       }
       
@@ -2384,7 +2385,7 @@ public class MeshAnimator : BaseObject {
           what = getPart(whatName);
         }
         if (what == null) {
-          GameContext._sys_l?.e("Cannot find part = " + whatName + " for MA: " + getName());
+          GameContext.GetLogger()?.Log("Cannot find part = " + whatName + " for MA: " + getName());
           continue;
         }
         var relativeName = item.getStr("relative");
@@ -2395,7 +2396,7 @@ public class MeshAnimator : BaseObject {
           relative = getPart(relativeName);
         }
         if (relative == null) {
-          GameContext._sys_l?.e("Cannot find part = " + relativeName + " for MA: " + getName());
+          GameContext.GetLogger()?.Log("Cannot find part = " + relativeName + " for MA: " + getName());
           continue;
         }
 			  var layout = Layout.create(what, relative, item);
@@ -3200,7 +3201,7 @@ public class MeshAnimator : BaseObject {
   public void reloadFromResource(Str objectName, Str? newSequence= null) {
     var jsonSerializer = AnimatorRegistry.getJson(objectName);
     if (jsonSerializer == null) {
-      GameContext._sys_l?.d("Не найден объект с именем:" + objectName);
+      GameContext.GetLogger()?.Log("Не найден объект с именем:" + objectName);
       return;
     }
     this.forEachChildren<MeshAnimator>((ma) =>

@@ -13,6 +13,7 @@ using ni.utils.str;
 using Spine;
 using Spine.Unity;
 using UnityEngine;
+using Entity = Core.Entity;
 
 namespace ni.animation.mesh {
 	/// <summary>

@@ -11,6 +11,7 @@ using ni.utils.mesh;
 using ni.utils.str;
 using UnityEngine;
 using Vector4 = UnityEngine.Vector4;
+using Entity = Core.Entity;
 
 namespace ni.animation.mesh {
 	/// <summary>

@@ -25,6 +25,8 @@ using TMPro;
 using UnityEngine;
 using UnityEngine.Rendering;
 using ni.utils.debug;
+using Entity = Core.Entity;
+using ComponentKey = Core.ComponentKey;
 
 namespace ni.game.based
 {
@@ -2032,7 +2034,7 @@ public class BaseObject : MonoBehaviour, ISerializable, IAliveObject, IWindowCon
     }
     protected void _report(string msg)
     {
-        GameContext.GetLogger(LogLevel.debug)?.debug("blue", msg);
+        GameContext.GetLogger(LogLevel.debug)?.Log("blue", msg);
     }
     public virtual void report()
     {

@@ -29,6 +29,7 @@ using ni.utils;
 using ni.utils.calc;
 using ni.utils.math;
 using ni.utils.str;
+using Entity = Core.Entity;
 
 namespace ni.game.based
 {
@@ -39,11 +40,11 @@ namespace ni.game.based
 		private readonly List<Task> myTasks = new List<Task>();
 		private class NamedObjects : Animation2.SpecialEntityHolder
 		{
-			public void entityAdded(Animation2.Entity entity)
+			public void entityAdded(Core.Entity entity)
 			{
 			}
 
-			public void entityRemoved(Animation2.Entity entity)
+			public void entityRemoved(Core.Entity entity)
 			{
 				BlackboardComponent levelEntityComponent = entity.getComponent<BlackboardComponent>(BlackboardComponent.index);
 				if (!Str.isNullOrEmpty(levelEntityComponent.GetName()))
@@ -132,18 +133,18 @@ namespace ni.game.based
 			return myLevelObjects.getAllGameObjects();
 		}
 
-		public void addEntity(int layer, Animation2.Entity entity)
+		public void addEntity(int layer, Core.Entity entity)
 		{
 			EntityTransform transformComponent = myLevelObjects.addEntity(layer, entity);
 			addChild(transformComponent.GetBaseObject(), transformComponent.GetPosition(), false);
 		}
 
-		public void removeEntity(Animation2.Entity entity)
+		public void removeEntity(Core.Entity entity)
 		{
 			myLevelObjects.removeEntity(entity);
 		}
 
-		public void changeEntityLayer(int layer, Animation2.Entity entity)
+		public void changeEntityLayer(int layer, Core.Entity entity)
 		{
 			myLevelObjects.changeEntityLayer(layer, entity);
 		}
@@ -221,12 +222,12 @@ namespace ni.game.based
 			PerfTimer timeCounter = new PerfTimer("checkTimes");
 			timeCounter.Start();
 			GameContext.terrainManager.initTerrain(this, myLevelObjects);
-			GameContext.getMainUIHandler().setLoadingPercent(0.7f);
-			GameContext.debugLog(LogLevel.debug)?.addLine("terrainTime=" + timeCounter.StopAndLog("terrainTime"));
+			GameContext.GetBootManager().setLoadingPercent(0.7f);
+			GameContext.GetLogger(LogLevel.debug)?.Log("terrainTime=" + timeCounter.StopAndLog("terrainTime"));
 			buildGraph();
 			processDeferredNavigationLinks();
-			GameContext.getMainUIHandler().setLoadingPercent(0.8f);
-			GameContext.debugLog(LogLevel.debug)?.addLine("GraphTime=" + timeCounter.StopAndLog("GraphTime"));
+			GameContext.GetBootManager().setLoadingPercent(0.8f);
+			GameContext.GetLogger(LogLevel.debug)?.Log("GraphTime=" + timeCounter.StopAndLog("GraphTime"));
 			updateUpPositions();
 
 
@@ -258,13 +259,13 @@ namespace ni.game.based
 			});
 			// Every animator is updated once with zero time, so it shows its first frame before
 			// the level is revealed.
-			IIndexedCollection<Animation2.Entity> animatedEntities = GameContext.entityEngine.collectEntities(GameContext.entityEngine.createFetcher(new Type[] { typeof(AnimationComponent) }).build());
+			IIndexedCollection<Core.Entity> animatedEntities = GameContext.entityEngine.collectEntities(GameContext.entityEngine.createFetcher(new Type[] { typeof(AnimationComponent) }).build());
 			for (int i = animatedEntities.GetCount() - 1; i >= 0; --i)
 			{
 				animatedEntities.GetItem(i).getComponent<AnimationComponent>(AnimationComponent.index).update(0, 1);
 			}
 			// The editor stops here and gets no scroll zone, start position or weather.
-			if (GameContext.isEditor())
+			if (GameContext.EditorMode)
 			{
 				return;
 			}
@@ -284,7 +285,7 @@ namespace ni.game.based
 				myLevelBounds = sysLevelBounds.calculateMaxAABB();
 				applyMarginToBounds();
 				initializeScrollZone(myLevelBounds.min.x, myLevelBounds.min.y, myLevelBounds.max.x, myLevelBounds.max.y, centerOfBounds);
-				if (!GameContext.isEditor())
+				if (!GameContext.EditorMode)
 				{
 					sysLevelBounds.setActive(false);
 				}
@@ -344,7 +345,7 @@ namespace ni.game.based
 		/// </summary>
 		public override void onLoaded()
 		{
-			if (!GameContext.isEditor())
+			if (!GameContext.EditorMode)
 			{
 				listenEvents<Core.LayerChangedEvent>((Core.LayerChangedEvent evt) =>
 				{
@@ -369,10 +370,10 @@ namespace ni.game.based
 			{
 				initAfterLoading();
 
-				GameContext.getMainUIHandler().setLoadingPercent(1.0f);
+				GameContext.GetBootManager().setLoadingPercent(1.0f);
 				GameContext.jobProcessor.callActionAfterDelayMS(500, new JobCallback(() =>
 				{
-					GameContext.getMainUIHandler().hidePreloader();
+					GameContext.GetBootManager().hidePreloader();
 					isLevelLoaded = true;
 					LevelInitializedEvent.fire(this);
 				}), "showLevel", false, 0);
@@ -407,7 +408,7 @@ namespace ni.game.based
 			{
 				removeLevelLoadedBlock(level, mouseClickEventHolder);
 			});
-			if (ConfigConstants.RapidReload() && GameContext.getMainUIHandler().isRapidReloadInProgress())
+			if (ConfigConstants.RapidReload() && GameContext.GetBootManager().isRapidReloadInProgress())
 			{
 				GameContext.jobProcessor.callActionAfterDelayMS(0, new JobCallback(() => { removeLevelLoadedBlock(level,mouseClickEventHolder); }), "remove levelLoaded Block");
 			}
@@ -454,7 +455,7 @@ namespace ni.game.based
 
 		private void updateUpPositions()
 		{
-			IIndexedCollection<Animation2.Entity> entities = GameContext.entityEngine.collectEntities(GameContext.entityEngine.createCombinedFetcher(new Type[] { typeof(MeshAnimatorComponent), typeof(BlackboardComponent) }).build());
+			IIndexedCollection<Core.Entity> entities = GameContext.entityEngine.collectEntities(GameContext.entityEngine.createCombinedFetcher(new Type[] { typeof(MeshAnimatorComponent), typeof(BlackboardComponent) }).build());
 			for (int i = entities.GetCount() - 1; i >= 0; --i)
 			{
 				EntityTransform transformDataComponent = ((Core.Entity)entities.GetItem(i).getCoreEntity()).getComponent<EntityTransform>(EntityTransform.index);
@@ -537,7 +538,7 @@ namespace ni.game.based
 			PathFindingJob.waitForFinish(new ActionHandler(delegate
 			{
 				JsonSerializer serializer = new JsonSerializer();
-				serializer.add("levelTime", GameContext.getLevelTime());
+				serializer.add("levelTime", GameContext.GetLevelTime());
 
 				UnitWorkQueue.serialize(serializer);
 
@@ -605,7 +606,7 @@ namespace ni.game.based
 			// source. If it fails to parse, the level code stream is tried next, and if that fails
 			// too the original serializer is used.
 			JsonSerializer inputSerializer = serializer;
-			if (!GameContext.isEditor())
+			if (!GameContext.EditorMode)
 			{
 				string savedLvl = getSavedLvl();
 				if (savedLvl != null)
@@ -665,7 +666,7 @@ namespace ni.game.based
 						// Outside the editor a spot becomes only a navigation spot and gets no
 						// entity. In the editor it falls through to createEntity, which builds a
 						// visible spot entity.
-						if (!GameContext.isEditor() && levelObject.getStr("type") == SystemStrings.str_spot)
+						if (!GameContext.EditorMode && levelObject.getStr("type") == SystemStrings.str_spot)
 						{
 							float positionX = levelObject.getFloat("x", 0.0f);
 							float positionY = levelObject.getFloat("y", 0.0f);
@@ -749,7 +750,7 @@ namespace ni.game.based
 
 		private bool isMainBase(Core.Entity entity)
 		{
-			if (entity.getComponent<BlackboardComponent>(BlackboardComponent.index).GetObjectName() != GameContext.getMainUIHandler().str_baseName)
+			if (entity.getComponent<BlackboardComponent>(BlackboardComponent.index).GetObjectName() != GameContext.GetBootManager().str_baseName)
 			{
 				return false;
 			}
@@ -858,7 +859,7 @@ namespace ni.game.based
 				// This overrides whatever unSerialize wrote.
 				transformDataComponent.SetX(entityJson.getFloatRounded2("x", 0));
 				transformDataComponent.SetY(entityJson.getFloatRounded2("y", 0));
-				if (!GameContext.isEditor() && needToBind)
+				if (!GameContext.EditorMode && needToBind)
 				{
 					myEntitiesForBinding.Add(newEntity);
 				}
@@ -884,7 +885,7 @@ namespace ni.game.based
 				}
 				else
 				{
-					GameContext.coloredLog(LogLevel.error)?.addLine("red", "Missing DeltaTimeUpdaterComponent for SpecialSelector");
+					GameContext.GetLogger(LogLevel.error)?.Log("red", "Missing DeltaTimeUpdaterComponent for SpecialSelector");
 				}
 				mySpecialSelector.setActive(false);
 			}
@@ -918,7 +919,7 @@ namespace ni.game.based
 		private static MeshAnimator mySpecialSelector;
 		private ITween mySpecialSelectorTween;
 
-		private void addSpecialSelector(Animation2.Entity targetEntity)
+		private void addSpecialSelector(Core.Entity targetEntity)
 		{
 			TweenEngine.removeTween(mySpecialSelectorTween);
 			if (mySpecialSelector == null)
@@ -984,7 +985,7 @@ namespace ni.game.based
 			myStartPosition = position;
 		}
 
-		public Animation2.Entity myWorkerBase;
+		public Core.Entity myWorkerBase;
 
 
 		public void registerDemolishable(Core.Entity entity, FeatureBase featureBase)

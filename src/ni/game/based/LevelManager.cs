@@ -105,7 +105,7 @@ namespace ni.game.based
 
 		public LevelManager()
 		{
-			GameContext.GetLogger(LogLevel.core)?.log("blue", "LevelManager is up");
+			GameContext.GetLogger(LogLevel.core)?.Log("blue", "LevelManager is up");
 
 			GameContext.eventRouter.registerListener<LevelLoadedEvent>(onLevelLoadedHandler);
 			GameContext.eventRouter.registerListener<LevelUnLoadedEvent>(onLevelUnLoadedHandler);
@@ -293,7 +293,7 @@ namespace ni.game.based
 		void _loadLevelAsync(Str levelPath, int timeoutInMilliSeconds, bool directFile)
 		{
 			GameContext.eventRouter.fireEvent(new LevelUnLoadedEvent());
-			GameContext.GetInstance().showPreloader(false);
+			GameContext.GetBootManager().showPreloader(false);
 
 			GameContext.jobProcessor.addJobWithTimeout(timeoutInMilliSeconds, () =>
 			{
@@ -342,7 +342,7 @@ namespace ni.game.based
 				PathFindingJob.waitForFinish(() =>
 				{
 					GameContext.eventRouter.fireEvent(new LevelUnLoadedEvent());
-					GameContext.GetInstance().showPreloader(false);
+					GameContext.GetBootManager().showPreloader(false);
 
 					GameContext.jobProcessor.addJobWithTimeout(timeoutInMilliSeconds, () =>
 					{
@@ -375,10 +375,10 @@ namespace ni.game.based
 			node.TransformDataComponent.setDepth(900f);
 			
 			GameContext.windowManager.addWindow(node, WindowType.Main);
-			GameContext.GetLogger(LogLevel.debug)?.log("blue", "Window loaded: " + windowPath);
+			GameContext.GetLogger(LogLevel.debug)?.Log("blue", "Window loaded: " + windowPath);
 			GameContext.eventRouter.fireEvent(new UIWindowLoadedEvent(windowPath, node));
 			GameContext.eventRouter.fireEvent(sceneLoadedEvent);
-			GameContext.GetInstance().hidePreloader();
+			GameContext.GetBootManager().hidePreloader();
 		}
 
 		public void loadMAWindowAsync<T>(Str windowName, int timeoutInMilliSeconds = 0)
@@ -390,7 +390,7 @@ namespace ni.game.based
 			createShadingTween(() =>
 			{
 				GameContext.eventRouter.fireEvent(new LevelUnLoadedEvent());
-				GameContext.GetInstance().showPreloader(false);
+				GameContext.GetBootManager().showPreloader(false);
 
 				GameContext.jobProcessor.addJobWithTimeout(timeoutInMilliSeconds, () =>
 				{
@@ -408,10 +408,10 @@ namespace ni.game.based
 				<T> (windowName);
 			
 			GameContext.windowManager.addWindow(mesh_animator, WindowType.Main);
-			GameContext.GetLogger(LogLevel.debug)?.log("blue", "Window loaded: " + windowName);
+			GameContext.GetLogger(LogLevel.debug)?.Log("blue", "Window loaded: " + windowName);
 			GameContext.eventRouter.fireEvent(new UIWindowLoadedEvent(windowName, null));
 			GameContext.eventRouter.fireEvent(sceneLoadedEvent);
-			GameContext.GetInstance().hidePreloader();
+			GameContext.GetBootManager().hidePreloader();
 		}
 
 		/// <summary>
@@ -486,13 +486,13 @@ namespace ni.game.based
 				{
 					levelObject.setLevelNum(myPrevLevelNum);
 				}
-				GameContext.PrepareLevelStart();
+				GameContext.ResetLevelTime();
 
 				GameContext.eventRouter.fireEvent(new LevelPreLoadEvent());
-				GameContext.GetLog(LogLevel.debug)?.log("stamp1=" + timeWatcher.StopAndLog("stamp1"));
+				GameContext.GetLogger(LogLevel.debug)?.log("stamp1=" + timeWatcher.StopAndLog("stamp1"));
 
 				levelObject.loadLevelParameters();
-				GameContext.GetLog(LogLevel.debug)?.log("stamp2=" + timeWatcher.StopAndLog("stamp2"));
+				GameContext.GetLogger(LogLevel.debug)?.log("stamp2=" + timeWatcher.StopAndLog("stamp2"));
 
 				// onPreLoaded and the file load run as two separate zero-timeout jobs, so window
 				// creation finishes before deserialization starts and the two stages report 0.2
@@ -500,8 +500,8 @@ namespace ni.game.based
 				GameContext.jobProcessor.addJobWithTimeout(0, () =>
 				{
 					levelObject.onPreLoaded();
-					GameContext.GetInstance().setLoadingPercent(0.2f);
-					GameContext.GetLog(LogLevel.debug)?.log("Создание окон на уровне(onPreLoaded)=" + timeWatcher.StopAndLog("stamp3"));
+					GameContext.GetBootManager().setLoadingPercent(0.2f);
+					GameContext.GetLogger(LogLevel.debug)?.log("Создание окон на уровне(onPreLoaded)=" + timeWatcher.StopAndLog("stamp3"));
 				}, "createWindows");
 				
 				GameContext.jobProcessor.addJobWithTimeout(0, () => 
@@ -524,10 +524,10 @@ namespace ni.game.based
 					PositionUtils.SetZ(levelObject.transform, 900f);
 					levelObject.TransformDataComponent.setDepth(900f);
 
-					GameContext.GetLog(LogLevel.debug)?.log("Десериализация объектов на уровне=" + timeWatcher.StopAndLog("stamp4"));
+					GameContext.GetLogger(LogLevel.debug)?.log("Десериализация объектов на уровне=" + timeWatcher.StopAndLog("stamp4"));
 					
 					levelObject.onLoaded();
-					GameContext.GetInstance().setLoadingPercent(0.5f);
+					GameContext.GetBootManager().setLoadingPercent(0.5f);
 					variables = GameContext.logicManager.getVariables(GameResource.str_clearAfterLevelLoading);
 					for (int i = 0; i < variables.Count; i++)
 						variables[i].setDefaultValue();
@@ -535,7 +535,7 @@ namespace ni.game.based
 					GameContext.windowManager.addWindow(levelObject, WindowType.Main);
 					GameContext.eventRouter.fireEvent(new LevelLoadedEvent(levelObject));
 					GameContext.eventRouter.fireEvent(sceneLoadedEvent);
-					GameContext.GetLog(LogLevel.debug)?.log("stamp6=" + timeWatcher.StopAndLog("stamp6"));
+					GameContext.GetLogger(LogLevel.debug)?.log("stamp6=" + timeWatcher.StopAndLog("stamp6"));
 					GameContext.GetLogger(LogLevel.debug)?.log("blue", "Level loaded: " + levelPath);
 				}, "createObject");
 			}, "__system_loadLevel");

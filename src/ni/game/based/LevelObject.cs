@@ -30,6 +30,7 @@ using ni.utils.mesh;
 using ni.utils.str;
 using UnityEngine;
 using Variable = ni.utils.calc.Variable;
+using Entity = Core.Entity;
 
 namespace ni.game.based
 {
@@ -204,7 +205,7 @@ namespace ni.game.based
         
         public override void bubbleDDDragEvent(Vector2 offsetValue, IEvent ddDragEvent)
         {
-            if (GameContext.shouldIgnoreAllEvents() || isScrollLocked())
+            if (GameContext.EditorMode || isScrollLocked())
             {
                 return;
             }
@@ -391,7 +392,7 @@ namespace ni.game.based
 
         public override void bubbleWheelEvent(float wheelValue, IEvent evt)
         {
-            if (GameContext.shouldIgnoreAllEvents())
+            if (GameContext.EditorMode)
             {
                 return;
             }
@@ -565,7 +566,7 @@ namespace ni.game.based
 
         public void createWeatherEffects()
         {
-            if (GameContext.shouldIgnoreAllEvents())
+            if (GameContext.EditorMode)
             {
                 return;
             }
@@ -723,7 +724,7 @@ namespace ni.game.based
 
             // The darkness plane is sized from the world point at the screen's top-right corner,
             // using the camera as it is at the time of creation.
-            Vector3 darknessPlaneBounds = GameContext.getMainCamera().ScreenToWorldPoint(new Vector3(screenWidth, screenHeight));
+            Vector3 darknessPlaneBounds = GameContext.MainCamera.ScreenToWorldPoint(new Vector3(screenWidth, screenHeight));
 
             MeshUtils.createPlaneMesh(myDarknessObject, darknessPlaneBounds.x, darknessPlaneBounds.y);
 
@@ -795,7 +796,7 @@ namespace ni.game.based
          */
         private void pixelEffect(Entity entity)
         {
-            LevelUIBase ui = GameContext.getGame().getLevelMainUIWindow();
+            LevelUIBase ui = GameContext.GetBootManager().getLevelMainUIWindow();
             var blackscreen = AnimatorRegistry.createFromJson<MeshAnimator>(str_blackPixelPath);
             ui.addChild(blackscreen);
             
@@ -887,7 +888,7 @@ namespace ni.game.based
             return  new Tween(duration, startValue, finishValue, EaseBounce.easeInOut,
                 value =>
                 {
-                    HsbaEffect shaderHSLA = PositionUtils.getComponent<HsbaEffect>(GameContext.getMainCamera());
+                    HsbaEffect shaderHSLA = PositionUtils.getComponent<HsbaEffect>(GameContext.MainCamera);
                     Vector4 hsla = shaderHSLA._HSLAAdjust;
                     shaderHSLA._HSLAAdjust = new Vector4(hsla.x, hsla.y, value, hsla.w);
                     shaderHSLA.updateCameraShader();
@@ -904,7 +905,7 @@ namespace ni.game.based
             // The zoom is reset before any early return, so every level starts at scale 1.
             levelScale = 1;
 
-            if (GameContext.shouldIgnoreAllEvents())
+            if (GameContext.EditorMode)
             {
                 return;
             }
@@ -917,7 +918,7 @@ namespace ni.game.based
         {
             listenEvents<GameplayPauseEvent>(evt =>
             {
-                if (GameContext.shouldIgnoreAllEvents())
+                if (GameContext.EditorMode)
                 {
                     return;
                 }
@@ -928,12 +929,12 @@ namespace ni.game.based
                 {
                     if (!isCompleted() && !TutorialManager.isTutorialActive() && isReadyToStart() && openPauseOnFocusLost)
                     {
-                        GameContext.getGame().openPauseMenu();
+                        GameContext.GetBootManager().openPauseMenu();
                     }
                 }
             });
 
-            if (GameContext.shouldIgnoreAllEvents())
+            if (GameContext.EditorMode)
             {
                 return;
             }
@@ -1089,12 +1090,12 @@ namespace ni.game.based
 
         public void loadLevelParameters()
         {
-            if (GameContext.shouldIgnoreAllEvents())
+            if (GameContext.EditorMode)
             {
                 return;
             }
 
-            DataModel model = GameContext.getGame().getGameDataModel();
+            DataModel model = GameContext.GetBootManager().getGameDataModel();
             myLevelStrings = model.getLevelStrings(myLevelNum);
             myStartValues = model.getLevelData(myLevelNum);
             // Start values are applied right after loading, so achievement counters and resources

@@ -5,6 +5,7 @@ using Components;
 using Core;
 using ni.events;
 using UnityEngine;
+using Entity = Core.Entity;
 
 namespace ni.game.based
 {
@@ -128,7 +129,7 @@ namespace ni.game.based
       }
     }
 
-    public EntityTransform addEntity(int layer, Animation2.Entity entity)
+    public EntityTransform addEntity(int layer, Core.Entity entity)
     {
       var transformComponent = entity.GetComponent<EntityTransform>(EntityTransform.index);
       // The list is picked before SetLayer, using the given layer, not the one stored on the
@@ -142,7 +143,7 @@ namespace ni.game.based
       return transformComponent;
     }
 
-    public void removeEntity(Animation2.Entity entity)
+    public void removeEntity(Core.Entity entity)
     {
       var transformComponent = entity.GetComponent<EntityTransform>(EntityTransform.index);
       // Uses the stored layer, so it must still match the list holding the entity.
@@ -150,7 +151,7 @@ namespace ni.game.based
       SpotManager.removeSpot(entity);
     }
 
-    public void changeEntityLayer(int layer, Animation2.Entity entity)
+    public void changeEntityLayer(int layer, Core.Entity entity)
     {
       var transformComponent = entity.GetComponent<EntityTransform>(EntityTransform.index);
       // Must remove from the old list before addEntity overwrites the stored layer.
@@ -158,7 +159,7 @@ namespace ni.game.based
       addEntity(layer, entity);
     }
 
-    public void moveEntityUpOnLayer(Animation2.Entity entity)
+    public void moveEntityUpOnLayer(Core.Entity entity)
     {
       var transformComponent = entity.GetComponent<EntityTransform>(EntityTransform.index);
       int layer = transformComponent.GetLayer();
@@ -178,7 +179,7 @@ namespace ni.game.based
         refreshDecorIndexes(layer);
     }
 
-    public void moveEntityDownOnLayer(Animation2.Entity entity)
+    public void moveEntityDownOnLayer(Core.Entity entity)
     {
       var transformComponent = entity.GetComponent<EntityTransform>(EntityTransform.index);
       int layer = transformComponent.GetLayer();

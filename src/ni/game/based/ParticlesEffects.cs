@@ -1418,7 +1418,7 @@ namespace ni.game.based
             // The same upward orientation as upwardSpray.
             particlesObject.transform.localRotation = Quaternion.Euler(-90, 90, 0);
 
-            particlesObject.setTextureFromMA(GameContext.G().particleTexture, SystemStrings.str_idle0, 0, 5, 10);
+            particlesObject.setTextureFromMA(GameContext.GetBootManager().particleTexture, SystemStrings.str_idle0, 0, 5, 10);
 
             var main = particlesObject.ParticleSystem.main;
             // 0.3 s at 50 per second is about 15 particles. maxParticles at 1000 is far above

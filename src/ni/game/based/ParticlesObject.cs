@@ -117,7 +117,7 @@ namespace ni.game.based {
                 // 0.5) and size (0.25, 0.25) give (0.25, 0.5) to (0.5, 0.75).
                 rendererHolder.setUVs(frame.myUV.x, frame.myUV.y, frame.myUV.x + frame.myUVSize.x, frame.myUV.y + frame.myUVSize.y);
             } else
-                GameContext.a(LogLevel.debug)?.A("red", "Cannot find serializer for " + maName);
+                GameContext.GetLogger(LogLevel.debug)?.Log("red", "Cannot find serializer for " + maName);
 
             SrcMode = srcMode;
             DstMode = dstMode;

@@ -163,7 +163,7 @@ namespace ni.game.based
 
         public virtual Str getWindowName()
         {
-            GameContext.B(LogLevel.debug)?.A("Method 'getWindowName' not Overrided");
+            GameContext.GetLogger(LogLevel.debug)?.Log("Method 'getWindowName' not Overrided");
             return Str.Empty;
         }
 
@@ -174,7 +174,7 @@ namespace ni.game.based
         protected void unSerializeScenarios() {
             Str windowName = getWindowName();
             if (!Str.isNullOrEmpty(windowName)) {
-                var scenarios = GameContext.G().getGameDataModel().getLevelScenarios(windowName);
+                var scenarios = GameContext.GetBootManager().getGameDataModel().getLevelScenarios(windowName);
                 if (scenarios != null) {
                     for (int i = 0; i < scenarios.Count; i++) {
                         JsonSerializer scenariosSerializer = scenarios[i];
@@ -248,7 +248,7 @@ namespace ni.game.based
         {
             var transformDataComponentForScale = getTransformDataComponentForScale();
             var previousScale = transformDataComponentForScale.GetScaleX();
-            var cameraPosition = (Vector2) GameContext.d().ScreenToWorldPoint(Input.mousePosition);
+            var cameraPosition = (Vector2) GameContext.MainCamera.ScreenToWorldPoint(Input.mousePosition);
             var position = transformDataComponentForScale.GetPosition2D();
 
             // Offset is in unscaled layer units, measured from the layer origin to the cursor.
@@ -272,7 +272,7 @@ namespace ni.game.based
             }
 
             var window = GameContext.windowManager.MainVisibleAppWindow;
-            var mousePos = (Vector2) GameContext.d().ScreenToWorldPoint(Input.mousePosition);
+            var mousePos = (Vector2) GameContext.MainCamera.ScreenToWorldPoint(Input.mousePosition);
 
             // Compares against half the window size, which assumes the window is centred on the
             // world origin.

@@ -16,6 +16,8 @@
     using Collections;
     using Components;
     using Core;
+    using Entity = Core.Entity;
+    using ComponentKey = Core.ComponentKey;
     
     namespace ni.game.based
     {
@@ -255,11 +257,11 @@
                     float distance = float.MaxValue;
                     for (int i = 0; i < candidates.Count; i++)
                     {
-                        Animation2.Entity spotEntity = candidates[i].getValue().myEntity;
+                        Core.Entity spotEntity = candidates[i].getValue().myEntity;
 
                         // In editor mode each candidate is first reset to its type's frame, so an
                         // earlier highlight is cleared.
-                        if (GameContext.isEditorMode())
+                        if (GameContext.EditorMode)
                         {
                             SpotTypeComponent sc = spotEntity.get<SpotTypeComponent>(SpotTypeComponent.index);
                             sc.mySpot.setFrame(sc.mySpot.getType());
@@ -300,7 +302,7 @@
                 }
             }
 
-            public static void removeSpot(Animation2.Entity entity)
+            public static void removeSpot(Core.Entity entity)
             {
                 SpotTypeComponent component = entity.get<SpotTypeComponent>(SpotTypeComponent.index);
                 if (component != null)
@@ -337,12 +339,12 @@
             {
                 Spot spot = SpotClass.build("spot");
                 LevelObject.getLevelObject().addChild(spot);
-                bool isEditorMode = GameContext.isEditorMode();
+                bool isEditorMode = GameContext.EditorMode;
                 spot.rendererHolder.Enabled = isEditorMode;
                 Entity entity = EntityUtils.createEntityWithCommonComponents(spot.getEntity());
                 SpotTypeComponent spotComponent = entity.get<SpotTypeComponent>((ComponentKey)GameContext.entityEngine.getComponent<SpotTypeComponent>());
                 spotComponent.mySpot = spot;
-                spotComponent.mySpot.setup(radius, GameContext.isEditorMode());
+                spotComponent.mySpot.setup(radius, GameContext.EditorMode);
                 spotComponent.mySpot.setType(type);
                 BlackboardComponent linkComponent = entity.get<BlackboardComponent>(BlackboardComponent.index);
                 linkComponent.set(str_Spot);
@@ -361,7 +363,7 @@
                 // The spot is placed at z 0.001.
                 spotComponent.mySpot.transform.position = new Vector3(x, y, 0.001f);
 
-                if (GameContext.isEditorMode())
+                if (GameContext.EditorMode)
                 {
                     spotComponent.mySpot.addBubbleListener(EventDispatcher._hoverEnterEvent, delegate (IEvent evt)
                     {
@@ -1054,7 +1056,7 @@
 
             public static bool isSpotsVisible()
             {
-                return GameContext.isEditorMode() || DebugConfig.getBool("DebugShowSpots", true);
+                return GameContext.EditorMode || DebugConfig.getBool("DebugShowSpots", true);
             }
 
             public static void unblockAllSpots()
@@ -1115,7 +1117,7 @@
                         Dot dot = array.Get(i);
                         if (object.ReferenceEquals(dot.myData, SystemStrings.str_interaction) && toTC.IsBusy(dot.myId) == false)
                         {
-                            SpotNode spotNode = findNearestSpot(DotsComponent.ComputeWorldPosition((Animation2.Entity)toEntity, dot, toTDC, false));
+                            SpotNode spotNode = findNearestSpot(DotsComponent.ComputeWorldPosition((Core.Entity)toEntity, dot, toTDC, false));
                             if (spotNode != null && _sys_isPathExist(fromSpot, spotNode, thresholdIndex))
                             {
                                 if (toLC != null)
@@ -1339,7 +1341,7 @@
 
                 public int Compare(Entity a, Entity b)
                 {
-                    return ((Animation2.Entity)a).getID().CompareTo(((Animation2.Entity)b).getID());
+                    return ((Core.Entity)a).getID().CompareTo(((Core.Entity)b).getID());
                 }
             }
         }

@@ -40,6 +40,7 @@ using Spots;
 using Collections;
 using Core;
 using Components;
+using Entity = Core.Entity;
     public class TimeManagerLevel : EELevelObject {
         private bool myStartGameplay;
         private static IListenerHolder myGameplayPauseEventListenerHolder;
@@ -106,7 +107,7 @@ using Components;
             base._unSerializeImpl(serializer);
             // In the editor only the base data is loaded; titles, destroy handlers and scripts are
             // set up for play only.
-            if (GameContext.isEditor()) return;
+            if (GameContext.EditorMode) return;
 
             int levelNum = getLevelNum();
             myLevelWindowTitle = serializer.getString("levelWindowTitle", "");
@@ -162,17 +163,17 @@ using Components;
             myCharacterJobSpeedCoeff = 1;
 
             base.onLoaded();
-            if (GameContext.isEditor()) return;
+            if (GameContext.EditorMode) return;
 
             GameContext.logicManager.getVariable(SystemStrings.str_IsTutorialActive).setValue(0);
             GameContext.logicManager.setVariableValue(SystemStrings.str_IsGamePlayStarted, 0);
             // If a briefing completion callback is set, it is cleared before being called so it
             // runs only once, and the normal start sequence is skipped.
-            GameContext.gameWindow().processForeword(myLevelName, () => {
-                var callback = GameContext.gameWindow().getBriefingCompletedDelegate();
+            GameContext.GetBootManager().processForeword(myLevelName, () => {
+                var callback = GameContext.GetBootManager().getBriefingCompletedDelegate();
                 if (callback != null) {
                     var func = callback;
-                    GameContext.gameWindow().setBriefingCompletedDelegate(null);
+                    GameContext.GetBootManager().setBriefingCompletedDelegate(null);
                     func();
                     return;
                 }
@@ -259,7 +260,7 @@ using Components;
         }
 
         protected void addRepeatingSounds() {
-            List<SoundCue> sounds = GameContext.gameWindow().getGameDataModel().getRepeatingLevelSounds();
+            List<SoundCue> sounds = GameContext.GetBootManager().getGameDataModel().getRepeatingLevelSounds();
             for (int i = 0; i < sounds.Count; i++) {
                 SoundCue levelSound = sounds[i];
                 List<Entity> entities;
@@ -271,8 +272,8 @@ using Components;
                     entities = BlackboardComponent.GetLabeledEntities(levelSound.Label);
                     targetValueForVariable = entities.Count;
                 } else {
-                    App.Logger? traceControl = GameContext.getLogger(LogLevel.debug);
-                    traceControl?.trace("red", "Не указана role или label для звука");
+                    App.Logger? traceControl = GameContext.GetLogger(LogLevel.debug);
+                    traceControl?.Log("red", "Не указана role или label для звука");
                     continue;
                 }
                 // Sounds whose role or label has no entities are skipped.
@@ -312,7 +313,7 @@ using Components;
         /// object and tween.
         /// </summary>
         private void showStartLevelText() {
-            GameContext.tryGetLogger(LogLevel.debug)?.trace("red", "Called showStartLevelText(), (myStartLevelText == null) == " + (myStartLevelText == null));
+            GameContext.GetLogger(LogLevel.debug)?.Log("red", "Called showStartLevelText(), (myStartLevelText == null) == " + (myStartLevelText == null));
 
             addFog();
 
@@ -733,7 +734,7 @@ using Components;
 
         private List<Entity> getUpgradableObjects() {
             List<Entity> entities = new List<Entity>();
-            IIndexedCollection<Animation2.Entity> tAllOfT = GameContext.entityEngine.getEntitiesFor(
+            IIndexedCollection<Core.Entity> tAllOfT = GameContext.entityEngine.getEntitiesFor(
                 GameContext.entityEngine.allOf(new System.Type[] { typeof(GameObjectDescriptorComponent), typeof(BlackboardComponent) }).build());
             // Every entity with a descriptor and blackboard has its darkening removed, whether or
             // not it can be upgraded.
@@ -741,7 +742,7 @@ using Components;
                 Entity entity = (Entity)tAllOfT.GetItem(i).getEntity();
                 if (isUpgradableObject(entity) && !EntityUtils.isUnderConstruction(entity))
                     entities.Add(entity);
-                WindowManager.removeDarken((Entity)((Animation2.Entity)entity).getEntity());
+                WindowManager.removeDarken((Entity)((Core.Entity)entity).getEntity());
             }
             return entities;
         }

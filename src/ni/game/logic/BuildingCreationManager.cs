@@ -18,6 +18,7 @@ using ni.utils.calc;
 using ni.utils.str;
 using Spots;
 using UnityEngine;
+using Entity = Core.Entity;
 
 namespace ni.game.logic
 {
@@ -110,8 +111,8 @@ namespace ni.game.logic
 
             if (newEntity == null)
             {
-                GameContext.B(LogLevel.debug)
-                    ?.A("Не удалась найти дескриптор:" + buildingData.myRole,
+                GameContext.GetLogger(LogLevel.debug)
+                    ?.Log("Не удалась найти дескриптор:" + buildingData.myRole,
                         System.Array.Empty<object>());
                 return false;
             }
@@ -762,7 +763,7 @@ namespace ni.game.logic
             // Screen point to level space: subtract the level's position, then divide by its x
             // scale. This assumes the level is scaled evenly on x and y.
             var newPosition =
-                (Vector2)((GameContext.d().ScreenToWorldPoint(WindowManager.getMousePoint()) -
+                (Vector2)((GameContext.MainCamera.ScreenToWorldPoint(WindowManager.getMousePoint()) -
                           levelObject.TransformDataComponent.GetPosition()) / levelObject.transform.localScale.x);
 
             var newBuildingDataComponent = newEntity.B<BlackboardComponent>(BlackboardComponent.index);

@@ -263,7 +263,7 @@ namespace ni.game.logic
 			FlyingResourceCountWindow tooltip = FlyingResourceCountWindowClass.build();
 			Str resName = resource.getName();
 			tooltip.setResourceName(resName);
-			GameResource gameRes = GameContext.getGame().getGameDataModel().getResource(resName);
+			GameResource gameRes = GameContext.GetBootManager().getGameDataModel().getResource(resName);
 			Str iconName = gameRes.getIcon2();
 			if (Str.isNullOrEmpty(iconName))
 			{

@@ -12,6 +12,7 @@ using Core;
 using Spots;
 using System;
 using System.Collections.Generic;
+using Entity = Core.Entity;
 
 namespace ni.game.logic
 {
@@ -177,7 +178,7 @@ namespace ni.game.logic
 		/** Bind game object to entity. GameObjectDescriptor adds some feature to GameObject. */
 		public void bind(Entity entity)
 		{
-			GameContext.getLogger(LogLevel.debug)?.print("red",
+			GameContext.GetLogger(LogLevel.debug)?.Log("red",
 				"Called GameObjectDescriptor.bind() for entity " + EntityUtils.getEntityNameForLog(entity)
 				+ ", myRole = " + myRole + ", myBindingKey = " + myBindingKey);
 			if (this == emptyDescriptor)
@@ -233,7 +234,7 @@ namespace ni.game.logic
 			removeEntityFromMap(myBindingKey, entity);
 			if (entity == null)
 			{
-				GameContext.getChannel(LogLevel.gameLogic)?.print("red",
+				GameContext.GetChannelLogger(LogLevel.gameLogic)?.Log("red",
 					"Called GameObjectDescriptor.unbind() for null or unbinded entity " + EntityUtils.getEntityNameForLog(entity));
 				return;
 			}
@@ -243,13 +244,13 @@ namespace ni.game.logic
 			if (blackboard == null
 				|| blackboard.GetStr(myBindingKey) == SystemStrings.str_unbinded)
 			{
-				GameContext.getChannel(LogLevel.gameLogic)?.print("red",
+				GameContext.GetChannelLogger(LogLevel.gameLogic)?.Log("red",
 					"Called GameObjectDescriptor.unbind() for null or unbinded entity " + EntityUtils.getEntityNameForLog(entity));
 				return;
 			}
 			if (this == emptyDescriptor) return;
 
-			GameContext.getLogger(LogLevel.debug)?.print("red",
+			GameContext.GetLogger(LogLevel.debug)?.Log("red",
 				"Called GameObjectDescriptor.unbind() for entity " + EntityUtils.getEntityNameForLog(entity)
 				+ ", myFeatures.Count = " + myFeatures.Count + ", myRole = " + myRole + ", myBindingKey = " + myBindingKey);
 

@@ -16,6 +16,7 @@ namespace ni.game.logic {
 	using ni.animation.mesh;
 	using ni.game.logic.features;
 	using ni.game.logic.craft;
+	using Entity = Core.Entity;
 
 	/// <summary>
 	/// Registry that maps roles and binding keys to descriptors, roles to factories, role types to
@@ -89,12 +90,12 @@ namespace ni.game.logic {
 		public EntityFunction getRoleTypeHandler(Str roleType, bool safe = true) {
 			var handler = myRoleTypeHandlers.B(roleType);
 			if (safe && handler == null) {
-				App.Logger log = App.GameContext.B(App.LogLevel.error);
+				App.Logger log = App.GameContext.GetLogger(App.LogLevel.error);
 				if (log != null)
-					log.A("red", "roleTypeHandler for roleType: " + roleType + "is missing, defaulting for worker");
+					log.Log("red", "roleTypeHandler for roleType: " + roleType + "is missing, defaulting for worker");
 				handler = App.GameContext.gameObjectDescriptorManager.getRoleTypeHandler(SystemStrings.str_worker, false);
 				if (handler == null) {
-					App.GameContext.B(App.LogLevel.error)?.A("red", "worker roleTypeHandler is missing");
+					App.GameContext.GetLogger(App.LogLevel.error)?.Log("red", "worker roleTypeHandler is missing");
 				}
 			}
 			return handler;
@@ -160,9 +161,9 @@ namespace ni.game.logic {
 				entityBase = fabric.Invoke(layer);
 			} else {
 				if (descriptor == null) {
-					App.Logger dlog = App.GameContext.B(App.LogLevel.debug);
+					App.Logger dlog = App.GameContext.GetLogger(App.LogLevel.debug);
 					if (dlog != null)
-						dlog.A("Cannot find gameDescriptor for role = " + role);
+						dlog.Log("Cannot find gameDescriptor for role = " + role);
 					entityBase = MeshAnimator.createErrorEntityWithText(role);
 					descriptor = GameObjectDescriptor.emptyDescriptor;
 				} else {
@@ -216,11 +217,11 @@ namespace ni.game.logic {
 		/// </summary>
 		public void bindEntity(Entity entity, Str targetSignature = null) {
 			if (!entity.isAlive()) {
-				throw new Animation2.GameLoadException("Attempt to bind not alive entity: " + ((Animation2.Entity)entity).D());
+				throw new Animation2.GameLoadException("Attempt to bind not alive entity: " + ((Core.Entity)entity).D());
 			}
 			GameObjectDescriptorComponent agent = entity.B<GameObjectDescriptorComponent>(GameObjectDescriptorComponent.index);
 			if (agent == null) {
-				string cause = "Attempt to bind entity: " + ((Animation2.Entity)entity).D();
+				string cause = "Attempt to bind entity: " + ((Core.Entity)entity).D();
 				BlackboardComponent transformer = entity.B<BlackboardComponent>(BlackboardComponent.index);
 				if (transformer != null) {
 					cause += " object name = " + transformer.E();
@@ -243,7 +244,7 @@ namespace ni.game.logic {
 				agent.SetGameObjectDescriptor(gameObjectDescriptor);
 			} else {
 				if (gameObjectDescriptor == null) {
-					App.GameContext.B(App.LogLevel.debug)?.A("Cannot find gameDescriptor for entity = " + entity.E());
+					App.GameContext.GetLogger(App.LogLevel.debug)?.Log("Cannot find gameDescriptor for entity = " + entity.E());
 					gameObjectDescriptor = GameObjectDescriptor.emptyDescriptor;
 				}
 				agent.wasLoadedFromSnapshot = false;
@@ -262,7 +263,7 @@ namespace ni.game.logic {
 			MeshAnimator meshAnimator = entity.B<MeshAnimatorComponent>(MeshAnimatorComponent.index).GetMeshAnimator();
 			// Matches building data by icon name against the descriptor name; the first match
 			// wins.
-			List<BuildingData> allBuildings = App.GameContext.G().getGameDataModel().getAllBuildingData();
+			List<BuildingData> allBuildings = App.GameContext.GetBootManager().getGameDataModel().getAllBuildingData();
 			BuildingData foundBuilding = null;
 			for (int i = 0; i < allBuildings.Count; i++) {
 				if (allBuildings[i].myIconName == name) {
@@ -323,10 +324,10 @@ namespace ni.game.logic {
 			}
 			// Stores the result of E() on the entity rather than the passed reference; _removeRole
 			// removes by the same call so the two stay matched.
-			roleEntities.Add((Entity)((Animation2.Entity)entity).E());
+			roleEntities.Add((Entity)((Core.Entity)entity).E());
 		}
 
-		public void _removeRole(Str role, Animation2.Entity entity) {
+		public void _removeRole(Str role, Core.Entity entity) {
 			List<Entity> roleEntities = myEntityRoles.B(role);
 			if (roleEntities != null) {
 				roleEntities.Remove((Entity)entity.E());

@@ -14,6 +14,7 @@ using ni.utils;
 using ni.utils.str;
 using System.Collections.Generic;
 using UnityEngine;
+using Entity = Core.Entity;
 
 namespace ni.game.logic
 {
@@ -213,7 +214,7 @@ namespace ni.game.logic
                         // to release its lock below. The order stays in the queue.
                         Core.Entity worker = evt.myEntity;
                         role = worker.B<GameObjectDescriptorComponent>(GameObjectDescriptorComponent.index).C().getRole();
-                        GameContext.B(LogLevel.debug)?.A("red", "Путь не найден для " + EntityUtils.getEntityNameForLog(worker, true));
+                        GameContext.GetLogger(LogLevel.debug)?.Log("red", "Путь не найден для " + EntityUtils.getEntityNameForLog(worker, true));
                     }
                     
                     freeArray(requestWorkers);
@@ -224,14 +225,14 @@ namespace ni.game.logic
                     {
                         if (!locked.b(role))
                         {
-                            App.Logger logger = GameContext.B(LogLevel.core);
+                            App.Logger logger = GameContext.GetLogger(LogLevel.core);
                             if (logger == null)
                             {
                                 // Returning inside the lock block still releases the lock. Only
                                 // the log message is skipped.
                                 return;
                             }
-                            logger.A("red", "Удаление неизвестной роли: role=" + role.String);
+                            logger.Log("red", "Удаление неизвестной роли: role=" + role.String);
                         }
                     }
                 }
@@ -322,7 +323,7 @@ namespace ni.game.logic
             // cleared and the worker is asked again.
             if (bbcWorker.HasValue(SystemStrings.str_pathFindingRequestAccepted))
             {
-                GameContext.B(LogLevel.debug)?.A("Повторный запрос на поиск пути для рабочего: " + EntityUtils.getEntityNameForLog(worker, true));
+                GameContext.GetLogger(LogLevel.debug)?.Log("Повторный запрос на поиск пути для рабочего: " + EntityUtils.getEntityNameForLog(worker, true));
                 Core.Entity targetEntityFromBB = bbcWorker.GetEntity(SystemStrings.str_pathFinding_targetEntity);
                 if (targetEntityFromBB == null || !CheckMarks.isEntityMarked(targetEntityFromBB))
                 {

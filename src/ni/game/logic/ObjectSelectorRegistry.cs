@@ -17,6 +17,7 @@ using ni.utils.str;
 using System.Collections.Generic;
 using System.Text;
 using UnityEngine;
+using Entity = Core.Entity;
 
 namespace ni.game.logic
 {
@@ -194,9 +195,9 @@ namespace ni.game.logic
         /// An entity can have a selector only while it is alive, has a descriptor, and the
         /// descriptor's selector type is not "no".
         /// </summary>
-        private static bool isObjectValid(Animation2.Entity entity)
+        private static bool isObjectValid(Core.Entity entity)
         {
-            if (GameContext.e() || !entity.isAlive())
+            if (GameContext.EditorMode || !entity.isAlive())
             {
                 return false;
             }
@@ -589,13 +590,13 @@ namespace ni.game.logic
                     return true;
                 }
 
-                App.Logger logger = GameContext.B(LogLevel.error);
+                App.Logger logger = GameContext.GetLogger(LogLevel.error);
                 if (logger == null)
                 {
                     return false;
                 }
                 
-                logger.A("red", "Incorrect selector color: " + selectorColor, new object[]
+                logger.Log("red", "Incorrect selector color: " + selectorColor, new object[]
                 {
                     ", entity : " + EntityUtils.getEntityNameForLog(((ComponentKey) gdc).C(), true)
                 });

@@ -9,6 +9,7 @@ using App.Processing;
 using Core;
 using Spots;
 using Components;
+using Entity = Core.Entity;
 
 namespace ni.game.logic
 {

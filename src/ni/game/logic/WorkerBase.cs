@@ -9,6 +9,7 @@ using App;
 using Collections;
 using Components;
 using Core;
+using Entity = Core.Entity;
 
 namespace ni.game.logic {
 	/// <summary>

@@ -54,7 +54,7 @@ namespace ni.game.spots
         /// </summary>
         private readonly CostProvider mySearchKey = new CostProvider(null, 0f, false);
 
-        public Animation2.Entity myEntity;
+        public Core.Entity myEntity;
         private Vector3 myPosition;
         
         public readonly int myType;
@@ -84,7 +84,7 @@ namespace ni.game.spots
         private readonly SearchableList<CostProvider> myCostProviders = new SearchableList<CostProvider>(4);
         
         
-        public SpotNode(int type, float x, float y, float radius, int layer, Animation2.Entity entity, bool isPathTerminator = false)
+        public SpotNode(int type, float x, float y, float radius, int layer, Core.Entity entity, bool isPathTerminator = false)
 		{
             myRadius = radius;
             myType = type;

@@ -8,6 +8,7 @@ using ni.ui;
 using ni.ui.alignment;
 using ni.utils.str;
 using UnityEngine;
+using Entity = Core.Entity;
 
 namespace ni.game.tutorial
 {
@@ -26,7 +27,7 @@ namespace ni.game.tutorial
 		{
 			if (myTutorialFogScreen != null)
 			{
-				GameContext.Warning(LogLevel.tutorial)?.Log("red", "Trying to create second FogScreen for tutorial");
+				GameContext.GetWarningLogger(LogLevel.tutorial)?.Log("red", "Trying to create second FogScreen for tutorial");
 			}
 			
 			// Tears down any existing fog first, so a repeated open replaces it instead of
@@ -124,7 +125,7 @@ namespace ni.game.tutorial
 		
 		public static void addObject(Entity entity, bool allowTween = true)
 		{
-			GameContext.Info(LogLevel.tutorial)?.Log("red", "addObject");
+			GameContext.GetLogger(LogLevel.tutorial)?.Log("red", "addObject");
 			
 			EntityTransform transform = entity.GetComponent<EntityTransform>(EntityTransform.index);
 			// Entities without a transform or base object are skipped and never tracked, so
@@ -181,7 +182,7 @@ namespace ni.game.tutorial
 		
 		public static void removeObject(Entity entity)
 		{
-			GameContext.Info(LogLevel.tutorial)?.Log("red", "removeObject");
+			GameContext.GetLogger(LogLevel.tutorial)?.Log("red", "removeObject");
 			
 			if (entity != null)
 			{
@@ -210,13 +211,13 @@ namespace ni.game.tutorial
 			}
 			else
 			{
-				GameContext.Warning(LogLevel.tutorial)?.Log("red", "TutorialObject.removeObject() called with NULL argument (Entity entity == null)");
+				GameContext.GetWarningLogger(LogLevel.tutorial)?.Log("red", "TutorialObject.removeObject() called with NULL argument (Entity entity == null)");
 			}
 		}
 		
 		public static void removeAllObjects(bool closing = false)
 		{
-			GameContext.Info(LogLevel.tutorial)?.Log("red", "removeAllObjects");
+			GameContext.GetLogger(LogLevel.tutorial)?.Log("red", "removeAllObjects");
 			
 			// Object and entity lists are cleared separately because an entity's object may have
 			// been removed while the entity stays tracked.

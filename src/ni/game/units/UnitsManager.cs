@@ -4,6 +4,7 @@ using ni.utils.str;
 using UnityEngine;
 using ni.events;
 using ni.animation.mesh;
+using Entity = Core.Entity;
 
 namespace ni.game.units
 {
@@ -56,7 +57,7 @@ namespace ni.game.units
 
 			// Speed Coefficients
 			var speedComponent = character.GetOrAddComponent<Components.UnitWorkComponent>(Components.UnitWorkComponent.index);
-			speedComponent.myJobSpeedCoeff = App.GameContext.GetUnitsConfig().myJobSpeedCoeff(role);
+			speedComponent.myJobSpeedCoeff = App.GameContext.GetBootManager().myJobSpeedCoeff(role);
 			speedComponent.myRole = role;
 
 			var shaderComponent = character.GetOrAddComponent<Components.SpeedComponent>(Components.SpeedComponent.index);
@@ -79,7 +80,7 @@ namespace ni.game.units
 		/// Moves the entity onto a dot of the base entity; dead entities or ones without a
 		/// transform are left alone.
 		/// </summary>
-		public static void placeEntityAtDot(Animation2.Entity entity, Str dotName, Animation2.Entity baseEntity, bool superposePivots = false, float offsetX = 0, float offsetY = 0, float offsetZ = 0)
+		public static void placeEntityAtDot(Core.Entity entity, Str dotName, Core.Entity baseEntity, bool superposePivots = false, float offsetX = 0, float offsetY = 0, float offsetZ = 0)
 		{
 			if (!entity.isAlive())
 			{
@@ -109,7 +110,7 @@ namespace ni.game.units
 		/// Paths asynchronously from the unit's next spot to the spot nearest the dot; an explicit
 		/// dot takes precedence over the dot name.
 		/// </summary>
-		public static void sendCharacterToFollowTarget(Animation2.Entity character, Animation2.Entity target, Str dotName, Dot dot = null, App.Processing.ActionHandler afterPathFinding = null)
+		public static void sendCharacterToFollowTarget(Core.Entity character, Core.Entity target, Str dotName, Dot dot = null, App.Processing.ActionHandler afterPathFinding = null)
 		{
 			Vector3 pos;
 			if (dot != null)
@@ -147,10 +148,10 @@ namespace ni.game.units
 
 	public class SendCharacterToBaseEvent : AbstractEvent
 	{
-		public readonly Animation2.Entity myEntity;
-		public readonly Animation2.Entity myTarget;
+		public readonly Core.Entity myEntity;
+		public readonly Core.Entity myTarget;
 
-		public SendCharacterToBaseEvent(Animation2.Entity entity, Animation2.Entity target)
+		public SendCharacterToBaseEvent(Core.Entity entity, Core.Entity target)
 		{
 			myEntity = entity;
 			myTarget = target;

@@ -42,7 +42,7 @@ namespace ni.manuscript.expressions
       override public bool execute( Manuscript script, float deltaTime )
       {
          // The null-conditional skips printing when no debug logger is returned.
-         GameContext.GetLogger(LogLevel.debug)?.Print( "red", "TRACE: " + script.getVar( myVar1 ).getValue() );
+         GameContext.GetLogger(LogLevel.debug)?.Log( "red", "TRACE: " + script.getVar( myVar1 ).getValue() );
          return true;
       }
    }

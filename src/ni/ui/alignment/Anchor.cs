@@ -131,7 +131,7 @@ namespace ni.ui.alignment
                 case AnchorType.error:
                     // The null-conditional skips logging when no logger is returned, but the
                     // fallback to LEFT_TOP still happens.
-                    GameContext.B(LogLevel.error)?.A(
+                    GameContext.GetLogger(LogLevel.error)?.Log(
                         "red",
                         $"Unknown anchor name: {anchorName}, defaulting to LT");
                     return LEFT_TOP;

@@ -138,7 +138,7 @@ namespace ni.ui.alignment
                 case LayoutType.error:
                     // Logs the raw text, because the parsed value is only error. The layout still
                     // gets built, as left-top.
-                    GameContext.B(LogLevel.error)?.A(
+                    GameContext.GetLogger(LogLevel.error)?.Log(
                         "red",
                         $"Unknown anchor name: {serializer.getString("anchor", "")}, defaulting to LT");
                     return new LeftTopLayout(what, relative, basis, offsetX, offsetY);

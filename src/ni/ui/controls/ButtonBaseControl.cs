@@ -322,7 +322,7 @@ namespace ni.ui.controls
         /// </summary>
         public void createClickJob()
         {
-            GameContext.getLogger(LogLevel.player)?.print("blue","button action name: " + BUTTON_ACTION + " type: " + GetType());
+            GameContext.GetLogger(LogLevel.player)?.Log("blue","button action name: " + BUTTON_ACTION + " type: " + GetType());
 
             if (myBlockRepeatedClick)
             {
@@ -420,7 +420,7 @@ namespace ni.ui.controls
         /// </summary>
         public void setDisabledInfoOnHover(Str titleKey,  Str descriptionKey)
         {
-            LevelInfoPopup popup = GameContext.getGameScreen().getLevelInfoPopup();
+            LevelInfoPopup popup = GameContext.GetBootManager().getLevelInfoPopup();
             var entity = getEntity();
             var blackboard = entity.getComponent<BlackboardComponent>(BlackboardComponent.index);
             setDisabledDescriptionOnHover(titleKey, descriptionKey);

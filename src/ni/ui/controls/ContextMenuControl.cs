@@ -95,7 +95,7 @@ namespace ni.ui.controls
             Anchor.AlignRightBottom(getAlignmentHolder(), GameContext.windowManager.MainVisibleAppWindow.getAlignmentHolder(),0,0, Anchor.RIGHT_BOTTOM);
            
             Vector3 popupPos = transform.position;
-            Vector3 mos = GameContext.getCamera().ScreenToWorldPoint(WindowManager.getMousePoint());
+            Vector3 mos = GameContext.MainCamera.ScreenToWorldPoint(WindowManager.getMousePoint());
             mos.x -= 100f * 0.001f;
             mos.y += 100f * 0.001f;
 

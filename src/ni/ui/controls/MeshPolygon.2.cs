@@ -518,7 +518,7 @@ namespace ni.ui.controls {
                 PolyPoint polyPoint = myPolyPoints[i];
                 points.Add(polyPoint.Position);
 
-                if (GameContext.isEditor()) {
+                if (GameContext.EditorMode) {
                     if (ShowGizmoLines) {
                         LineRenderer lineRenderer = polyPoint.LineRenderer;
                         if (lineRenderer == null) {

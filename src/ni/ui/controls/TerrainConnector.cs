@@ -46,7 +46,7 @@ namespace ni.ui.controls
         /// </summary>
         private void createSpots()
         {
-            if (GameContext.IsEditorMode() && myPolyPoints.Count >= 2)
+            if (GameContext.EditorMode && myPolyPoints.Count >= 2)
             {
                 if (mySpotStart == null && mySpotFinish == null)
                 {
@@ -290,7 +290,7 @@ namespace ni.ui.controls
             renderer.useWorldSpace = false;
 
             // In editor mode the line is drawn at 0.5 alpha; outside it the alpha is 0.
-            setColor(ni.terrain.TerrainManager.myConnectorColor, GameContext.IsEditorMode() ? 0.5f : 0f);
+            setColor(ni.terrain.TerrainManager.myConnectorColor, GameContext.EditorMode ? 0.5f : 0f);
         }
 
         /// <summary>
@@ -416,10 +416,10 @@ namespace ni.ui.controls
             {
                 mesh = new Mesh();
                 meshCollider.sharedMesh = mesh;
-                getLineRenderer().BakeMesh(mesh, GameContext.GetCamera(), false);
+                getLineRenderer().BakeMesh(mesh, GameContext.MainCamera, false);
             }
 
-            if (GameContext.IsEditorMode() && (myPolyPoints.Count >= 2))
+            if (GameContext.EditorMode && (myPolyPoints.Count >= 2))
             {
                 createSpots();
                 testConnection();

@@ -72,7 +72,7 @@ namespace ni.ui.controls
             if (roundCorners)
                 obj.roundCorners(radius, isometric);
 
-            obj.setEditorMode(GameContext.isEditorMode(), terrainType);
+            obj.setEditorMode(GameContext.EditorMode, terrainType);
             obj.applyModifications();
             return obj;
         }

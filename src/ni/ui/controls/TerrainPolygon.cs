@@ -32,7 +32,7 @@ namespace ni.ui.controls
 
             // The terrain type is stored before editor mode, which looks up a colour for it.
             obj.myTerrainType = terrainType;
-            obj.setEditorMode(GameContext.isEditorMode(), terrainType);
+            obj.setEditorMode(GameContext.EditorMode, terrainType);
             obj.applyModifications();
             return obj;
         }

@@ -141,7 +141,7 @@ namespace ni.ui.controls
         {
             myPolygons.Add(polygon);
             addChild(polygon, new Vector3(0f, 0f, 0f), false);
-            if (GameContext.IsEditorMode())
+            if (GameContext.EditorMode)
             {
                 polygon.transform.position = PositionUtils.SetZ(polygon.transform.position, Z_FOR_GIZMO);
             }
@@ -201,7 +201,7 @@ namespace ni.ui.controls
                 TerrainPolygon polygon = AnimatorRegistry.createFromJson<TerrainPolygon>(SystemStrings.strsyswhitepixel);
                 polygon.setSequence(0);
                 polygon.unSerializeExtra(item);
-                polygon.setEditorMode(GameContext.IsEditorMode(), (TerrainType)Enum.Parse(typeof(TerrainType), item.getString("mode", TerrainType.Single.ToString())));
+                polygon.setEditorMode(GameContext.EditorMode, (TerrainType)Enum.Parse(typeof(TerrainType), item.getString("mode", TerrainType.Single.ToString())));
                 polygon.applyModifications();
                 newBaseObject = polygon;
             }

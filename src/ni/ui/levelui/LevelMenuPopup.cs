@@ -12,6 +12,7 @@ using ni.ui.controls;
 using ni.utils.math;
 using ni.utils.str;
 using UnityEngine;
+using Entity = Core.Entity;
 
 namespace ni.ui.levelui {
 /// <summary>
@@ -166,7 +167,7 @@ public class LevelMenuPopup : UIWindowBase {
                     butthis.removeAllListeners();
                     feature.doActions(showFeaturesMenuEvent.myEntity);
                 } else {
-                    var levelInfoPopup = GameContext.getGUI().getLevelInfoPopup();
+                    var levelInfoPopup = GameContext.GetBootManager().getLevelInfoPopup();
                     levelInfoPopup.setPopupType();
                     levelInfoPopup.requeueUpdate();
                 }
@@ -191,7 +192,7 @@ public class LevelMenuPopup : UIWindowBase {
     }
 
     protected override void onShow() {
-        GameContext.getGUI().getLevelInfoPopup().hidePopup(true);
+        GameContext.GetBootManager().getLevelInfoPopup().hidePopup(true);
     }
 }
 }

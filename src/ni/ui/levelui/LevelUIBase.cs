@@ -50,7 +50,7 @@ namespace ni.ui.levelui
         }
         else
         {
-          GameContext.getInstance().openPauseMenu();
+          GameContext.GetBootManager().openPauseMenu();
         }
       });
       // On level unload, close the pop-up first so pause and focus are released, then drop every
@@ -175,7 +175,7 @@ namespace ni.ui.levelui
       // Only logs. Layout still runs without a parent.
       if (window.Parent == null)
       {
-        GameContext.getConsole((Str)null)?.addLog("red", "У окна должен быть парент, перед вызовом layout. WindowName:" + window.getName()?.ToString());
+        GameContext.GetLogger((Str)null)?.Log("red", "У окна должен быть парент, перед вызовом layout. WindowName:" + window.getName()?.ToString());
       }
       MaxRuler rulerX = new MaxRuler();
       Layout layout = addCorrectLeftLayout(window, xOffset, yOffset);
@@ -229,7 +229,7 @@ namespace ni.ui.levelui
     {
       if (window.Parent == null)
       {
-        GameContext.getConsole((Str)null)?.addLog("red", "У окна должен быть парент, перед вызовом layout. WindowName:" + window.getName()?.ToString());
+        GameContext.GetLogger((Str)null)?.Log("red", "У окна должен быть парент, перед вызовом layout. WindowName:" + window.getName()?.ToString());
       }
       MinRuler rulerX = new MinRuler();
       // addCorrectRightLayout already attaches the layout, so the next line attaches it a second
@@ -259,7 +259,7 @@ namespace ni.ui.levelui
     {
       if (window.Parent == null)
       {
-        GameContext.getConsole((Str)null)?.addLog("red", "У окна должен быть парент, перед вызовом layout. WindowName:" + window.getName()?.ToString());
+        GameContext.GetLogger((Str)null)?.Log("red", "У окна должен быть парент, перед вызовом layout. WindowName:" + window.getName()?.ToString());
       }
       MinRuler rulerX = new MinRuler();
       Layout layout = addCorrectRight(window, xOffset, yOffset, toMainVisibleWindow);
@@ -333,7 +333,7 @@ namespace ni.ui.levelui
     {
       if (window.Parent == null)
       {
-        GameContext.getConsole((Str)null)?.addLog("red", "У окна должен быть парент, перед вызовом layout. WindowName:" + window.getName()?.ToString());
+        GameContext.GetLogger((Str)null)?.Log("red", "У окна должен быть парент, перед вызовом layout. WindowName:" + window.getName()?.ToString());
       }
       MaxRuler rulerCenter = new MaxRuler();
       rulerCenter.watchLeftX(GameContext.windowManager.MainAppWindow);
@@ -353,7 +353,7 @@ namespace ni.ui.levelui
     {
       if (window.Parent == null)
       {
-        GameContext.getConsole((Str)null)?.addLog("red", "У окна должен быть парент, перед вызовом layout. WindowName:" + window.getName()?.ToString());
+        GameContext.GetLogger((Str)null)?.Log("red", "У окна должен быть парент, перед вызовом layout. WindowName:" + window.getName()?.ToString());
       }
       MaxRuler rulerTop = new MaxRuler();
       rulerTop.watchLeftX(GameContext.windowManager.MainAppWindow);
@@ -373,7 +373,7 @@ namespace ni.ui.levelui
     {
       if (window.Parent == null)
       {
-        GameContext.getConsole((Str)null)?.addLog("red", "У окна должен быть парент, перед вызовом layout. WindowName:" + window.getName()?.ToString());
+        GameContext.GetLogger((Str)null)?.Log("red", "У окна должен быть парент, перед вызовом layout. WindowName:" + window.getName()?.ToString());
       }
       MinRuler rulerX = new MinRuler();
       Layout layout = addCorrectRightTop(window, xOffset, yOffset);
@@ -418,7 +418,7 @@ namespace ni.ui.levelui
     {
       if (window.Parent == null)
       {
-        GameContext.getConsole((Str)null)?.addLog("red", "У окна должен быть парент, перед вызовом layout. WindowName:" + window.getName()?.ToString());
+        GameContext.GetLogger((Str)null)?.Log("red", "У окна должен быть парент, перед вызовом layout. WindowName:" + window.getName()?.ToString());
       }
       MinRuler rulerX = new MinRuler();
       Layout layout = addCorrectRightBot(window, xOffset, yOffset);
@@ -463,7 +463,7 @@ namespace ni.ui.levelui
     {
       if (window.Parent == null)
       {
-        GameContext.getConsole((Str)null)?.addLog("red", "У окна должен быть парент, перед вызовом layout. WindowName:" + window.getName()?.ToString());
+        GameContext.GetLogger((Str)null)?.Log("red", "У окна должен быть парент, перед вызовом layout. WindowName:" + window.getName()?.ToString());
       }
       MaxRuler rulerX = new MaxRuler();
       // addCorrectLeftTop attaches the layout itself, so unlike the right-side helpers no second
@@ -508,7 +508,7 @@ namespace ni.ui.levelui
     {
       if (window.Parent == null)
       {
-        GameContext.getConsole((Str)null)?.addLog("red", "У окна должен быть парент, перед вызовом layout. WindowName:" + window.getName()?.ToString());
+        GameContext.GetLogger((Str)null)?.Log("red", "У окна должен быть парент, перед вызовом layout. WindowName:" + window.getName()?.ToString());
       }
       MaxRuler rulerX = new MaxRuler();
       Layout layout = addCorrectLeftBot(window, xOffset, yOffset);

@@ -10,7 +10,7 @@ public abstract class LevelUIBaseClass<T> where T : LevelUIBase{
         var levelBaseUI = (LevelUIBase) BaseObject.startObjectCreation<T>();
         levelBaseUI.name = typeof(T).ToString();
         levelBaseUI.onObjectCreated();
-        levelBaseUI.transform.parent = GameContext.getGUI().transform;
+        levelBaseUI.transform.parent = GameContext.GetBootManager().transform;
         levelBaseUI.setActive(false);
         return levelBaseUI;
     }

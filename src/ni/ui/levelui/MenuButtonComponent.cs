@@ -11,6 +11,7 @@ using ni.game.logic.features;
 using ni.ui.controls;
 using ni.utils.str;
 using UnityEngine;
+using Entity = Core.Entity;
 
 namespace ni.ui.levelui{
 /// <summary>
@@ -68,11 +69,11 @@ class MenuButtonComponent : UIWindowBase {
                 }
             });
             myButtonMesh.addBubbleListener(EventDispatcher._hoverEnterEvent, (IEvent evt) => {
-                GameContext.getGUI().getLevelInfoPopup().showPopup(entity);
+                GameContext.GetBootManager().getLevelInfoPopup().showPopup(entity);
                 EntityHoverState.A();
             });
             myButtonMesh.addBubbleListener(EventDispatcher._hoverLeaveEvent, (IEvent evt) => {
-                GameContext.getGUI().getLevelInfoPopup().hidePopup();
+                GameContext.GetBootManager().getLevelInfoPopup().hidePopup();
             });
         }
     }

@@ -135,7 +135,7 @@ namespace ni.ui.shortcuts {
         /// handling.
         /// </summary>
         public void doAction() {
-            GameContext.getLogger(LogLevel.player)?.log("blue", "shortcut: " + myActionName);
+            GameContext.GetLogger(LogLevel.player)?.Log("blue", "shortcut: " + myActionName);
             try {
                 myAction();
             } catch (Exception e) {

@@ -21,7 +21,7 @@ namespace ni.utils.calc
 				case "<": return new LessCalcCondition( logicManager );
 			}
 			// Unknown ops are logged and fall back to ">=" instead of failing.
-			GameContext.getLogger( null )?.error( "BAD CALC CONDITION:" + op );
+			GameContext.GetLogger( null )?.Log( "BAD CALC CONDITION:" + op );
 			return new MoreOrEqualCalcCondition( logicManager );
 		}
 	}

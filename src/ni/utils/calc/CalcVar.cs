@@ -219,8 +219,8 @@ namespace ni.utils.calc
 					catch( Exception e )
 					{
 						GameContext.errorManager.registerException( e, "" );
-						var logger = GameContext.getLogger( null );
-						logger?.error( "Error in CalcVar( " + myName + " ).OnSetValue ( " + myValue + " ): " + e );
+						var logger = GameContext.GetLogger( null );
+						logger?.Log( "Error in CalcVar( " + myName + " ).OnSetValue ( " + myValue + " ): " + e );
 					}
 				}
 				else

@@ -133,7 +133,7 @@ namespace ni.utils.debug
 		{
 			GUI.Label( myBuildVersionRect, "Build: " + GameContext.buildVersion, getStyle() );
 
-			if (!GameContext.EditorMode () && LevelManager.InLevel) {
+			if (!GameContext.EditorMode && LevelManager.InLevel) {
 				if (GUI.Button (PrevRect, "Prev")) {
 					openPrevLevel ();
 				}

@@ -15,7 +15,7 @@ namespace ni.utils.math {
                 // is rethrown.
                 return (int) value;
             } catch (InvalidCastException ) {
-                GameContext.B(LogLevel.error)?.A("red", "type = " + value.GetType());
+                GameContext.GetLogger(LogLevel.error)?.Log("red", "type = " + value.GetType());
                 throw;
             }
         }

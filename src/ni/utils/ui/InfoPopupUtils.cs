@@ -11,6 +11,7 @@ using ni.ui.controls;
 using ni.ui.levelui;
 using ni.utils.calc;
 using ni.utils.str;
+using Entity = Core.Entity;
 
 namespace ni.utils.ui
 {

@@ -274,8 +274,8 @@ namespace ni.utils.ui
             MeshAnimator icon = AnimatorRegistry.createFromJson<MeshAnimator>(iconName);
             if (icon == null)
             {
-                App.Logger logger = GameContext.getLogger(LogLevel.debug);
-                logger?.log("Нету иконки=" + iconName);
+                App.Logger logger = GameContext.GetLogger(LogLevel.debug);
+                logger?.Log("Нету иконки=" + iconName);
                 return MeshAnimator.createErrorAnimator<MeshAnimator>(iconName);
             }
 
@@ -315,7 +315,7 @@ namespace ni.utils.ui
                 AnimationComponent animationComponent = control.getEntity().getComponent<AnimationComponent>(AnimationComponent.index);
                 animationComponent?.setVisible(true);
                 
-                addIconToContainer(control.getIconContainer(), GameContext.getGame().getGameDataModel().getResource(costList[i].getName()).getIcon());
+                addIconToContainer(control.getIconContainer(), GameContext.GetBootManager().getGameDataModel().getResource(costList[i].getName()).getIcon());
                 // Shows the raw value from getValue, not a formatted one.
                 control.getText().setText(costList[i].getValue().ToString(), "");
 
@@ -571,7 +571,7 @@ namespace ni.utils.ui
         /// </summary>
         public static void addShowInfoPopupForButtons(ButtonControl button, BaseObject window, Str title, Str description)
         {
-            LevelInfoPopup levelInfoPopup = GameContext.getGame().getLevelInfoPopup();
+            LevelInfoPopup levelInfoPopup = GameContext.GetBootManager().getLevelInfoPopup();
             button.setTitle(title);
             if (window != null)
             {

@@ -15,6 +15,7 @@ using ni.ui;
 using ni.utils;
 using ni.utils.math;
 using ni.utils.str;
+using Entity = Core.Entity;
 
 namespace rescueteam.logic.actions
 {

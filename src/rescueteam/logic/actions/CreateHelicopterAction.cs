@@ -14,6 +14,7 @@ using ni.utils;
 using ni.utils.math;
 using ni.utils.str;
 using UnityEngine;
+using Entity = Core.Entity;
 
 namespace rescueteam.logic.actions
 {
@@ -29,14 +30,14 @@ namespace rescueteam.logic.actions
 
         protected override bool process(FeatureBase feature, Entity entity, ActionHandler complete)
         {
-            GameContext.GetLogger(LogLevel.debug)?.Write("red", "Process ThrowObject action, , feature:" + feature.getName().String);
+            GameContext.GetLogger(LogLevel.debug)?.Log("red", "Process ThrowObject action, , feature:" + feature.getName().String);
             base.process(feature, entity, complete);
 
             if (checkAllConditions(entity))
             {
                 Str parkingPointName = Str.create("parking.point");
                 
-                Vector3 targetPosition = DotsComponent.GetDotPosition((Animation2.Entity)entity, parkingPointName);
+                Vector3 targetPosition = DotsComponent.GetDotPosition((Core.Entity)entity, parkingPointName);
                 // The spawn point is derived from the parking point in 2D; its depth is discarded.
                 Vector2 spawnPosition = (Vector2)getHeliSpawnPosition((Vector2)targetPosition);
                 Entity heliEntity = createHeliEntity(spawnPosition);

@@ -22,6 +22,7 @@ using ni.utils.calc;
 using ni.utils.math;
 using ni.utils.str;
 using UnityEngine;
+using Entity = Core.Entity;
 
 namespace rescueteam.logic.actions
 {
@@ -69,13 +70,13 @@ namespace rescueteam.logic.actions
                 return;
 
             myIconsToShow.Clear ();
-            IIndexedCollection<Animation2.Entity> entities = GameContext.entityEngine.getEntitiesFor (
+            IIndexedCollection<Core.Entity> entities = GameContext.entityEngine.getEntitiesFor (
                 GameContext.entityEngine.createFilterBuilder (new[] { typeof (MeshAnimatorComponent), typeof (BlackboardComponent) }).build ());
             // Walks every entity that has both a mesh animator and a blackboard. Entities under
             // construction, marked entities and entities without a mesh animator are skipped.
             for (int i = entities.GetCount() - 1; i >= 0; i--)
             {
-                Animation2.Entity boardEntity = entities.GetItem(i);
+                Core.Entity boardEntity = entities.GetItem(i);
                 if ( EntityUtils.isUnderConstruction(boardEntity) || CheckMarks.isEntityMarked ((Entity)boardEntity.getEntity()) || boardEntity.GetComponent<MeshAnimatorComponent>( MeshAnimatorComponent.index ) == null )
                     continue;
 

@@ -13,6 +13,7 @@ using ni.tween.ease;
 using ni.utils;
 using ni.utils.str;
 using UnityEngine;
+using Entity = Core.Entity;
 
 
 namespace rescueteam.logic.actions
@@ -41,7 +42,7 @@ namespace rescueteam.logic.actions
             base.process(feature, entity, complete);
             if ( entity == null || !entity.isAlive() )
             {
-                GameContext.LOG(LogLevel.error)?.add("red", "HarvestEffectAction action called for entity == null");
+                GameContext.GetLogger(LogLevel.error)?.Log("red", "HarvestEffectAction action called for entity == null");
 
                 complete();
                 return true;
@@ -51,7 +52,7 @@ namespace rescueteam.logic.actions
             Str iconResourceName = getResourceName(EntityUtils.getRole(entity));
             // The target UI child is looked up by the resource name plus the suffix "Icon". If no
             // such child exists, the action completes at once and nothing moves.
-            var finishIcon = GameContext.getLevelUIControl().getLevelMainUIWindow().findChildByNameAndTypeDeep<MeshAnimator>(iconResourceName + "Icon");
+            var finishIcon = GameContext.GetBootManager().getLevelMainUIWindow().findChildByNameAndTypeDeep<MeshAnimator>(iconResourceName + "Icon");
 
             if (finishIcon == null)
             {

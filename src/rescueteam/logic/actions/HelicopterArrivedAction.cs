@@ -11,6 +11,7 @@ using ni.utils;
 using Core;
 using Components;
 using ni.utils.math;
+using Entity = Core.Entity;
 
 namespace rescueteam.logic.actions
 {

@@ -14,6 +14,7 @@ using ni.serialization;
 using ni.utils;
 using ni.utils.str;
 using UnityEngine;
+using Entity = Core.Entity;
 
 
 namespace rescueteam.logic.actions 

@@ -10,6 +10,7 @@ using ni.serialization;
 using ni.ui;
 using ni.ui.controls;
 using UnityEngine;
+using Entity = Core.Entity;
 
 namespace rescueteam.logic.actions
 {
@@ -47,7 +48,7 @@ namespace rescueteam.logic.actions
             GameContext.audioManager.playSound("level_failed", false, 8, false);
 
             TimeManager.SetPauseByLevelLogic(true);
-            ConfirmationWindowBase confirmationWindow = GameContext.getLevelUIControl().createConfirmationWindow();
+            ConfirmationWindowBase confirmationWindow = GameContext.GetBootManager().createConfirmationWindow();
             confirmationWindow.setDescription(myDescription);
             confirmationWindow.setAcceptButtonText("%restart_btn%");
             confirmationWindow.setCancelButtonText("%map_btn%");
@@ -57,7 +58,7 @@ namespace rescueteam.logic.actions
                                                  {
                                                      if(confirmationWindow != null)
                                                          confirmationWindow.destroy();
-                                                     GameContext.getLevelUIControl().replayLevel();
+                                                     GameContext.GetBootManager().replayLevel();
                                                  });
             // Any close of the window other than accept returns to the map.
             confirmationWindow.setClosedDelegate(delegate { BaseBootManager.returnToMap(); } );

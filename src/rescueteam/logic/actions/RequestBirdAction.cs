@@ -16,6 +16,7 @@ using ni.utils.str;
 using UnityEngine;
 using Vector2 = UnityEngine.Vector2;
 using Vector3 = UnityEngine.Vector3;
+using Entity = Core.Entity;
 
 namespace rescueteam.logic.actions 
 {
@@ -56,13 +57,13 @@ namespace rescueteam.logic.actions
 		
 		protected override bool process (FeatureBase feature, Entity entity, ActionHandler complete)
 		{
-            GameContext.DEBUG_LOG(LogLevel.debug)?.add( "red", "Process RequestBirdAction action, , feature:" + feature.getName().String );
+            GameContext.GetLogger(LogLevel.debug)?.Log( "red", "Process RequestBirdAction action, , feature:" + feature.getName().String );
 
             base.process(feature, entity, complete);
 		    if (checkAllConditions(entity))
 		    {
 		        Str dotName = Str.create("bird.dot");
-		        Vector2 dotPosition = (Vector2)DotsComponent.GetDotPosition((Animation2.Entity)entity, dotName);
+		        Vector2 dotPosition = (Vector2)DotsComponent.GetDotPosition((Core.Entity)entity, dotName);
 		        Vector2 spawnPosition = (Vector2)getBirdSpawnPosition(dotPosition);
 
 		        // The building is flagged under the bird role before the bird is created.
@@ -74,7 +75,7 @@ namespace rescueteam.logic.actions
 		        stateComponent.SetVector3(SimpleAirDeliveryFeature.str_path_targetPosition, (Vector3)dotPosition);
 		        stateComponent.SetStr(SimpleAirDeliveryFeature.str_path_customVars, myCustomVar);
 		        stateComponent.SetString(SimpleAirDeliveryFeature.str_path_variablesString, myVariablesString);
-		        stateComponent.SetEntity(SimpleAirDeliveryFeature.str_path_building, (Entity)((Animation2.Entity)entity).getEntity());
+		        stateComponent.SetEntity(SimpleAirDeliveryFeature.str_path_building, (Entity)((Core.Entity)entity).getEntity());
 		        // 29 is the same layer the bird entity is created on.
 		        SimpleAirDeliveryFeature.sendObject(birdEntity, dotPosition, ConfigConstants.BirdSpeed(), 29);
             }

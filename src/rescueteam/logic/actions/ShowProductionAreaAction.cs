@@ -14,6 +14,7 @@ using ni.utils.math;
 using ni.utils.str;
 using UnityEngine;
 using rescueteam.ui;
+using Entity = Core.Entity;
 
 namespace rescueteam.logic.actions 
 {

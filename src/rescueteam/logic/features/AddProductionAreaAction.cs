@@ -13,6 +13,7 @@ using ni.utils;
 using ni.utils.str;
 using ni.ui.controls;
 using UnityEngine;
+using Entity = Core.Entity;
 
 
 namespace rescueteam.logic.features 

@@ -10,6 +10,7 @@ using App;
 using Components;
 using Core;
 using Spots;
+using Entity = Core.Entity;
 
 namespace rescueteam.logic.features
 {

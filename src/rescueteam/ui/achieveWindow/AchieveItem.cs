@@ -53,7 +53,7 @@ namespace rescueteam.ui.achieveWindow
             // A missing small icon is only logged; the row is still filled in.
             if (Str.isNullOrEmpty(iconName))
             {
-                GameContext.GetWarningLogger(LogLevel.debug)?.Write("red", "Не указано имя иконки для ачивки=" + achieve.getNameKey());
+                GameContext.GetWarningLogger(LogLevel.debug)?.Log("red", "Не указано имя иконки для ачивки=" + achieve.getNameKey());
             }
 
             myAchieveName.setText(achieve.getNameKey());

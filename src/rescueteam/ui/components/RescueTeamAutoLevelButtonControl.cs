@@ -300,7 +300,7 @@ namespace rescueteam.ui.components {
                         // The start point of the flying-resource animation is the button
                         // background's position shifted by fixPositionVector, which moves it 0.16
                         // units to the right.
-                        GameContext.GetGameInstance().myFlyingResourcesManager.createFlyingResourcesUseJobProcessor(Parent, profitList, transform.localPosition + myBack.transform.localPosition - fixPositionVector, "+");
+                        GameContext.GetBootManager().myFlyingResourcesManager.createFlyingResourcesUseJobProcessor(Parent, profitList, transform.localPosition + myBack.transform.localPosition - fixPositionVector, "+");
                     }
 
                     LogicHelper.completeLevel(levelNum);

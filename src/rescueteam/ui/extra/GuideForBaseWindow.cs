@@ -55,7 +55,7 @@ namespace rescueteam.ui.extra
             myBuildContainer.setActive(false);
             myCallContainer.setActive(false);
 
-            RescueTeamGameDataModel model = GameContext.G().getGameDataModel<RescueTeamGameDataModel>();
+            RescueTeamGameDataModel model = GameContext.GetBootManager().getGameDataModel<RescueTeamGameDataModel>();
 
             createItems(myPersonContainer, model.getGuideForBase(GuideForBaseTabType.Person));
             createItems(myBuildContainer, model.getGuideForBase(GuideForBaseTabType.Build));

@@ -143,7 +143,7 @@ namespace rescueteam.ui.extra
             myTimes.setActive(true);
 
             int time = 0;
-            LevelData level = GameContext.G().getGameDataModel().getLevelData(levelNumber);
+            LevelData level = GameContext.GetBootManager().getGameDataModel().getLevelData(levelNumber);
             if (level != null)
             {
                 time = level.ThreeStarsLevelTime;

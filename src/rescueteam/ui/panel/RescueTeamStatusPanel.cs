@@ -34,7 +34,7 @@ public class RescueTeamStatusPanel : MeshAnimator
 
     public void initialize()
     {
-        Str[] allResources = GameContext.GetGame().getGameDataModel().getResourcesOrder();
+        Str[] allResources = GameContext.GetBootManager().getGameDataModel().getResourcesOrder();
         var itemContainer = findChildByNameAndTypeDeep<MeshAnimatorContainer>("itemsContainer");
         for (var i = 0; i < allResources.Length; i++)
         {

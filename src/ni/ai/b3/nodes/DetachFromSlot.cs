@@ -6,6 +6,7 @@ using Spots;
 using UnityEngine;
 using ni.animation.mesh;
 using ni.ai.b3;
+using Entity = Core.Entity;
 
 namespace ni.ai.b3.nodes
 {

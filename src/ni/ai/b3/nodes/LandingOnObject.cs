@@ -7,6 +7,7 @@ using ni.utils.math;
 using ni.utils.str;
 using Spots;
 using UnityEngine;
+using Entity = Core.Entity;
 
 namespace ni.ai.b3.nodes {
     /// <summary>

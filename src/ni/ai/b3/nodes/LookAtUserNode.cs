@@ -7,6 +7,7 @@ using ni.utils.math;
 using ni.utils.str;
 using Spots;
 using UnityEngine;
+using Entity = Core.Entity;
 namespace ni.ai.b3.nodes {
     /// <summary>
     /// Turns the unit toward the camera direction (3pi/2) in steps of pi/8, waiting the configured

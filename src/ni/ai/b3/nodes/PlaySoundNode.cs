@@ -5,6 +5,7 @@ using ni.utils.log;
 using ni.utils.str;
 using Spots;
 using UnityEngine;
+using Entity = Core.Entity;
 namespace ni.ai.b3.nodes {
     /// <summary>
     /// Plays the sound named by the variable, then succeeds straight away.

@@ -4,6 +4,7 @@ using ni.game.logic;
 using ni.utils.log;
 using ni.utils.math;
 using Spots;
+using Entity = Core.Entity;
 
 namespace ni.ai.b3.nodes {
     /// <summary>

@@ -6,6 +6,7 @@ using ni.utils.log;
 using ni.utils.math;
 using Spots;
 using UnityEngine;
+using Entity = Core.Entity;
 
 namespace ni.ai.b3.nodes {
     /// <summary>

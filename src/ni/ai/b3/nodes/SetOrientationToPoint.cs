@@ -7,6 +7,7 @@ using Spots;
 using UnityEngine;
 using ni.ai.steering;
 using ni.utils.math;
+using Entity = Core.Entity;
 
 namespace ni.ai.b3.nodes {
     /// <summary>

@@ -5,6 +5,7 @@ using ni.game.logic;
 using ni.utils.log;
 using ni.utils.str;
 using Spots;
+using Entity = Core.Entity;
 
 namespace ni.ai.b3.nodes {
     /// <summary>

@@ -77,7 +77,7 @@ namespace ni.animation.mesh.Patch {
 			var name = commandJson.getStr("patch");
 			PatchFabricDelegate commandFabric = myPatchMap.Get(name);
 			if (commandFabric == null) {
-				GameContext.getLogger(LogLevel.error)?.log("red", "Cannot find patchName: " + name);
+				GameContext.GetLogger(LogLevel.error)?.Log("red", "Cannot find patchName: " + name);
 			}
 			
 			// Runs even when no factory was found, so an unknown patch name fails here after it

@@ -671,7 +671,7 @@ namespace ni.game.based.text
 			FontStyle.value = fontStyle.String;
 			myOldFontStyle = fontStyle;
 			// The font asset name is the style's font name with " SDF" appended.
-			myFontStyle = GameContext.axw().getAttributes(fontStyle);
+			myFontStyle = GameContext.FontStyles.GetFontStyle(fontStyle);
 
 			myFontAsset = getFontAssetByName(myFontStyle.myFont.name + " SDF");
 

@@ -191,7 +191,7 @@ namespace ni.game.based.ui
         {
             base.onUpdateEvent();
 
-            var uiCenter = GameContext.d().ScreenToWorldPoint(new Vector3(Screen.width, Screen.height));
+            var uiCenter = GameContext.MainCamera.ScreenToWorldPoint(new Vector3(Screen.width, Screen.height));
             uiCenter *= 100;
             var canvasTransform = ((RectTransform)myCanvas.transform);
             Vector2 sizeDelta = canvasTransform.sizeDelta;
@@ -334,7 +334,7 @@ namespace ni.game.based.ui
             if (fontStyle != myOldFontStyle)
             {
                 myOldFontStyle = fontStyle;
-                myFontStyle = GameContext.axw().LoadFont(Str.create(fontStyle));
+                myFontStyle = GameContext.FontStyles.GetFontStyle(Str.create(fontStyle));
                 // The TMP asset is found by the style font's name with " SDF" appended.
                 myFontAsset = getFontAssetByName(Str.create(myFontStyle.myFont.name + " SDF"));
             }

@@ -414,7 +414,7 @@ namespace ni.game.based.ui
             if (myVisibleItem == 0)
             {
                 // With zero visible items, no buttons are built.
-                GameContext.B(LogLevel.debug)?.A("Error, visibleItemCount = 0 for NIDropDownList");
+                GameContext.GetLogger(LogLevel.debug)?.Log("Error, visibleItemCount = 0 for NIDropDownList");
             }
         }
 

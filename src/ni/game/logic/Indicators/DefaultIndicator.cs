@@ -12,6 +12,7 @@ using ni.game.logic.workqueue;
 using ni.tween;
 using ni.utils.str;
 using ni.algo.graph;
+using Entity = Core.Entity;
 
 namespace ni.game.logic.Indicators
 {

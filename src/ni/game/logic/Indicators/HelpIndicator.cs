@@ -7,6 +7,7 @@ using ni.tween.ease;
 using ni.utils.math;
 using ni.utils.str;
 using UnityEngine;
+using Entity = Core.Entity;
 
 namespace ni.game.logic.Indicators
 {

@@ -10,6 +10,7 @@ using UnityEngine;
 using Dot = ni.game.spots.Dot;
 using ni.events;
 using ni.game.based;
+using Entity = Core.Entity;
 
 namespace ni.game.logic.Indicators
 {
@@ -114,7 +115,7 @@ namespace ni.game.logic.Indicators
             Vector3 resultPosition = Vector3.zero;
             var parentTdc = parentEntity.get<EntityTransform>(EntityTransform.index);
             var parentTransform = parentTdc.GetBaseObject().transform;
-            Dot dot = DotsComponent.FindDot((Animation2.Entity)parentEntity, indicatorDotName);
+            Dot dot = DotsComponent.FindDot((Core.Entity)parentEntity, indicatorDotName);
             if (dot != null)
             {
                 // Depth is computed for the indicator layer at the dot's world height and made

@@ -4,6 +4,7 @@ using Components;
 using Core;
 using ni.game.logic.features;
 using ni.utils.str;
+using Entity = Core.Entity;
 
 namespace ni.game.logic.Indicators
 {
@@ -71,7 +72,7 @@ namespace ni.game.logic.Indicators
             {
                 return myDelegateMap.Get(indicatorType)(entity, featureBase, indicatorName, indicatorDot, workerRole);
             }
-            GameContext.getLogger(LogLevel.debug)?.print("indicatorType:" + indicatorType?.ToString() + ", not found");
+            GameContext.GetLogger(LogLevel.debug)?.Log("indicatorType:" + indicatorType?.ToString() + ", not found");
             return myDelegateMap.Get(SystemStrings.str_default)(entity, featureBase, indicatorName, indicatorDot, workerRole);
         }
     }

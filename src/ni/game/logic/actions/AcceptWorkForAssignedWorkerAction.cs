@@ -4,6 +4,7 @@ using Components;
 using Core;
 using Spots;
 using ni.utils;
+using Entity = Core.Entity;
 
 namespace ni.game.logic.actions
 {
@@ -20,12 +21,12 @@ namespace ni.game.logic.actions
 
 		protected override bool process(features.FeatureBase feature, Entity entityToWorkOn, ActionHandler complete)
 		{
-			GameContext.getLogger(LogLevel.debug)?.log("red", "Process AcceptWorkForAssignedWorkerAction, entity: " +  EntityUtils.getEntityNameForLog(entityToWorkOn, true) + ", feature:" + feature.getName().String);
+			GameContext.GetLogger(LogLevel.debug)?.Log("red", "Process AcceptWorkForAssignedWorkerAction, entity: " +  EntityUtils.getEntityNameForLog(entityToWorkOn, true) + ", feature:" + feature.getName().String);
 			base.process(feature, entityToWorkOn, complete);
 			// An invalid entity still completes, so the action chain keeps going.
 			if (!EntityUtils.isEntityValid(entityToWorkOn))
 			{
-				GameContext.getLogger(LogLevel.debug)?.log("red", "AcceptWorkForAssignedWorkerAction error : entity is null or dead or marked as destroyed, entity : " + EntityUtils.getEntityNameForLog(entityToWorkOn, true));
+				GameContext.GetLogger(LogLevel.debug)?.Log("red", "AcceptWorkForAssignedWorkerAction error : entity is null or dead or marked as destroyed, entity : " + EntityUtils.getEntityNameForLog(entityToWorkOn, true));
 				complete();
 				return true;
 			}

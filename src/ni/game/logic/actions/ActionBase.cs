@@ -10,6 +10,7 @@ using ni.game.logic.conditions;
 using ni.serialization;
 using ni.utils;
 using ni.utils.str;
+using Entity = Core.Entity;
 namespace ni.game.logic.actions
 {
 	/// <summary>
@@ -192,7 +193,7 @@ namespace ni.game.logic.actions
 						}
 						else
 						{
-							GameContext.getLogger(LogLevel.debug)?.log("red", "BB doesn't contain var:" + varName + ", defaulting to 0");
+							GameContext.GetLogger(LogLevel.debug)?.Log("red", "BB doesn't contain var:" + varName + ", defaulting to 0");
 						}
 					}
 				}
@@ -201,7 +202,7 @@ namespace ni.game.logic.actions
 					ni.utils.calc.CalcVar calcVar = GameContext.logicManager.tryGetVariable(varName);
 					if (calcVar == null)
 					{
-						GameContext.findLogger(LogLevel.debug)?.log("red", "CalcVar doesn't exist: " + varName);
+						GameContext.GetLogger(LogLevel.debug)?.Log("red", "CalcVar doesn't exist: " + varName);
 						return false;
 					}
 
@@ -239,7 +240,7 @@ namespace ni.game.logic.actions
 					}
 				}
 
-				GameContext.findLogger(LogLevel.debug)?.log("red", "op is invalid: " + op);
+				GameContext.GetLogger(LogLevel.debug)?.Log("red", "op is invalid: " + op);
 
 				return false;
 			}).type = conditionType;
@@ -312,7 +313,7 @@ namespace ni.game.logic.actions
 				}
 				else
 				{
-					GameContext.findLogger(LogLevel.error)?.log("red", "ActionBase error: can't add blackboard value (blackboardComponent is null), entity: " + EntityUtils.getEntityNameForLog(forCreatedObject ? newEntity : caller, true));
+					GameContext.GetLogger(LogLevel.error)?.Log("red", "ActionBase error: can't add blackboard value (blackboardComponent is null), entity: " + EntityUtils.getEntityNameForLog(forCreatedObject ? newEntity : caller, true));
 				}
 			}
 		}

@@ -186,7 +186,7 @@ namespace ni.game.logic.actions {
                     action.ActionName = actionName;
                 }
                 else {
-                    GameContext.GetWarningLog(LogLevel.debug)?.trace("red", "ActionFabric: cannot find action = "+ actionName.String);
+                    GameContext.GetWarningLogger(LogLevel.debug)?.Log("red", "ActionFabric: cannot find action = "+ actionName.String);
                     // An unknown or missing action name still yields an object that can run, so
                     // one bad entry does not stop the level from loading.
                     action = new NoAction();

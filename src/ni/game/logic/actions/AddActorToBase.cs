@@ -6,6 +6,7 @@ using Core;
 using ni.game.logic.workqueue;
 using ni.utils.config;
 using ni.utils.str;
+using Entity = Core.Entity;
 
 namespace ni.game.logic.actions {
     /// <summary>

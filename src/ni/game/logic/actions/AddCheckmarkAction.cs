@@ -3,6 +3,7 @@ using ni.utils;
 using App;
 using App.Processing;
 using Core;
+using Entity = Core.Entity;
 
 namespace ni.game.logic.actions {
     /// <summary>
@@ -17,12 +18,12 @@ namespace ni.game.logic.actions {
         {
             // This log reads feature.getName() before any null check, so the feature must not be
             // null.
-            GameContext.GetDebugLog(LogLevel.debug)?.trace("red", "Process AddCheckmarkAction, entity: " +
+            GameContext.GetLogger(LogLevel.debug)?.Log("red", "Process AddCheckmarkAction, entity: " +
                                         EntityUtils.getEntityNameForLog(entity) + "\", feature:"+feature.getName());
             base.process(feature, entity, complete);
             if (!EntityUtils.isEntityValid(entity))
             {
-                GameContext.GetDebugLog(LogLevel.debug)?.trace("red", "AddCheckmarkAction error : entity is null or dead or marked as destroyed, entity : " + EntityUtils.getEntityNameForLog(entity));
+                GameContext.GetLogger(LogLevel.debug)?.Log("red", "AddCheckmarkAction error : entity is null or dead or marked as destroyed, entity : " + EntityUtils.getEntityNameForLog(entity));
                 // An invalid entity still completes, so the chain goes on without the checkmark.
                 complete();
                 return true;

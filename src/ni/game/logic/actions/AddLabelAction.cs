@@ -5,6 +5,7 @@ using ni.utils.str;
 using App;
 using App.Processing;
 using Core;
+using Entity = Core.Entity;
 
 namespace ni.game.logic.actions {
     /// <summary>
@@ -35,12 +36,12 @@ namespace ni.game.logic.actions {
 
         protected override bool process(FeatureBase feature, Entity entity, ActionHandler complete)
         {
-            GameContext.GetDebugLog(LogLevel.debug)?.trace("red", "Process AddLabelAction, entity: " +
+            GameContext.GetLogger(LogLevel.debug)?.Log("red", "Process AddLabelAction, entity: " +
                                         EntityUtils.getEntityNameForLog(entity) + ", label =\""+myLabel + "\", feature:"+feature.getName());
             base.process(feature, entity, complete);
             if (!EntityUtils.isEntityValid(entity))
             {
-                GameContext.GetDebugLog(LogLevel.debug)?.trace("red", "AddLabelAction error : entity is null or dead or marked as destroyed, entity : " + EntityUtils.getEntityNameForLog(entity));
+                GameContext.GetLogger(LogLevel.debug)?.Log("red", "AddLabelAction error : entity is null or dead or marked as destroyed, entity : " + EntityUtils.getEntityNameForLog(entity));
                 complete();
                 return true;
             }

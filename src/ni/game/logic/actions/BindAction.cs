@@ -5,6 +5,7 @@ using ni.utils.str;
 using App;
 using App.Processing;
 using Core;
+using Entity = Core.Entity;
 
 namespace ni.game.logic.actions
 {
@@ -44,7 +45,7 @@ namespace ni.game.logic.actions
 
         protected override bool process(FeatureBase feature, Entity entity, ActionHandler complete)
         {
-            GameContext.GetDebugLog(LogLevel.debug)?.trace("red", "Process BindAction, entity: " +
+            GameContext.GetLogger(LogLevel.debug)?.Log("red", "Process BindAction, entity: " +
                                         EntityUtils.getEntityNameForLog(entity)+", myIsBind = "+myIsBind + ", feature:"+feature.getName());
 
             base.process(feature, entity, complete);
@@ -71,7 +72,7 @@ namespace ni.game.logic.actions
             }
             else
             {
-                GameContext.GetDebugLog(LogLevel.debug)?.trace("red", "BindAction error : entity is null or dead or marked as destroyed, entity : " + EntityUtils.getEntityNameForLog(entity));
+                GameContext.GetLogger(LogLevel.debug)?.Log("red", "BindAction error : entity is null or dead or marked as destroyed, entity : " + EntityUtils.getEntityNameForLog(entity));
             }
 
             // Completes in every branch, whether the entity was invalid or the conditions failed.

@@ -4,6 +4,7 @@ using ni.utils.str;
 using App;
 using App.Processing;
 using Core;
+using Entity = Core.Entity;
 
 namespace ni.game.logic.actions {
     /// <summary>
@@ -39,13 +40,13 @@ namespace ni.game.logic.actions {
 
         protected override bool process(FeatureBase feature, Entity entity, ActionHandler complete)
         {
-            GameContext.GetDebugLog(LogLevel.debug)?.trace("red", "Process BindFeatureAction, entity: " +
+            GameContext.GetLogger(LogLevel.debug)?.Log("red", "Process BindFeatureAction, entity: " +
                                         EntityUtils.getEntityNameForLog(entity)+", myIsBind=" + myIsBind + ", featureName=\"" + myFeatureName + "\", feature:"+feature.getName());
             
             base.process(feature, entity, complete);
             if (!EntityUtils.isEntityValid(entity))
             {
-                GameContext.GetDebugLog(LogLevel.debug)?.trace("red", "BindFeatureAction error : entity is null or dead or marked as destroyed, entity : " + EntityUtils.getEntityNameForLog(entity));
+                GameContext.GetLogger(LogLevel.debug)?.Log("red", "BindFeatureAction error : entity is null or dead or marked as destroyed, entity : " + EntityUtils.getEntityNameForLog(entity));
                 complete();
                 return true;
             }

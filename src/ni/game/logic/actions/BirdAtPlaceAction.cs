@@ -4,6 +4,7 @@ using ni.utils;
 using App;
 using App.Processing;
 using Core;
+using Entity = Core.Entity;
 
 namespace ni.game.logic.actions {
     /// <summary>
@@ -18,7 +19,7 @@ namespace ni.game.logic.actions {
 
         protected override bool process(FeatureBase feature, Entity entity, ActionHandler complete)
         {
-            GameContext.GetDebugLog(LogLevel.debug)?.trace("red", "Process BirdAtPlaceAction action, , feature:"+feature.getName());
+            GameContext.GetLogger(LogLevel.debug)?.Log("red", "Process BirdAtPlaceAction action, , feature:"+feature.getName());
             base.process(feature, entity, complete);
             
 

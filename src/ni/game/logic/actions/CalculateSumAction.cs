@@ -6,6 +6,7 @@ using ni.utils.str;
 using App;
 using App.Processing;
 using Core;
+using Entity = Core.Entity;
 
 namespace ni.game.logic.actions {
     /// <summary>
@@ -57,7 +58,7 @@ namespace ni.game.logic.actions {
 
         protected override bool process(FeatureBase feature, Entity entity, ActionHandler complete)
         {
-            GameContext.GetDebugLog(LogLevel.debug)?.trace("red", "Process CalculateVariableAction, entity: " + EntityUtils.getEntityNameForLog(entity));
+            GameContext.GetLogger(LogLevel.debug)?.Log("red", "Process CalculateVariableAction, entity: " + EntityUtils.getEntityNameForLog(entity));
          
             base.process(feature, entity, complete);
 
@@ -75,7 +76,7 @@ namespace ni.game.logic.actions {
                 else  if (!Str.isNullOrEmpty(myVariablesString)) { calculateSum(levelObject, myVariablesString.ToString()); }
             }
             else
-            { GameContext.GetErrorLog(LogLevel.debug)?.trace("red", "Process CalculateVariableAction, entity: " + EntityUtils.getEntityNameForLog(entity) + " . VarName = null");}
+            { GameContext.GetErrorLogger(LogLevel.debug)?.Log("red", "Process CalculateVariableAction, entity: " + EntityUtils.getEntityNameForLog(entity) + " . VarName = null");}
 
             complete();
             return true;

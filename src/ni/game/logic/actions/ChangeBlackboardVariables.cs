@@ -7,6 +7,7 @@ using App;
 using App.Processing;
 using Core;
 using ni.utils.math;
+using Entity = Core.Entity;
 
 namespace ni.game.logic.actions {
     /// <summary>
@@ -34,7 +35,7 @@ namespace ni.game.logic.actions {
 
         protected override bool process(FeatureBase feature, Entity entity, ActionHandler complete)
         {
-            GameContext.GetDebugLog(LogLevel.debug)?.trace("red", "Process ChangeBlackboardVariable, entity: " +
+            GameContext.GetLogger(LogLevel.debug)?.Log("red", "Process ChangeBlackboardVariable, entity: " +
                                         EntityUtils.getEntityNameForLog(entity) + ", variables=\"" + myVariablesString + "\", feature:"+feature.getName());
 
             base.process(feature, entity, complete);
@@ -73,7 +74,7 @@ namespace ni.game.logic.actions {
             Str key = Str.create(splitted[0]);
             int result;
             if (!NIMathUtils.TryParse(splitted[1], out result)) {
-                GameContext.GetErrorLog(LogLevel.debug)?.trace("red", "value is invalid in expression: " + expression);
+                GameContext.GetErrorLogger(LogLevel.debug)?.Log("red", "value is invalid in expression: " + expression);
                 return;
             }
             int value = 0;

@@ -5,6 +5,7 @@ using App;
 using App.Processing;
 using Core;
 using ni.utils.config;
+using Entity = Core.Entity;
 
 namespace ni.game.logic.actions {
     /// <summary>
@@ -34,13 +35,13 @@ namespace ni.game.logic.actions {
 
         protected override bool process(FeatureBase feature, Entity entity, ActionHandler complete)
         {
-            GameContext.GetDebugLog(LogLevel.debug)?.trace("red", "Process changeDarknessAlphaAction, entity: " +
+            GameContext.GetLogger(LogLevel.debug)?.Log("red", "Process changeDarknessAlphaAction, entity: " +
                                         EntityUtils.getEntityNameForLog(entity) + ", alpha=\"" + myAlpha + "\", feature:"+feature.getName());
             base.process(feature, entity, complete);
             
             if (!EntityUtils.isEntityValid(entity))
             {
-                GameContext.GetDebugLog(LogLevel.debug)?.trace("red", "changeDarknessAlphaAction error : entity is null or dead or marked as destroyed, entity : " + EntityUtils.getEntityNameForLog(entity));
+                GameContext.GetLogger(LogLevel.debug)?.Log("red", "changeDarknessAlphaAction error : entity is null or dead or marked as destroyed, entity : " + EntityUtils.getEntityNameForLog(entity));
                 complete();
                 return true;
             }

@@ -5,6 +5,7 @@ using ni.utils.str;
 using App;
 using App.Processing;
 using Core;
+using Entity = Core.Entity;
 
 namespace ni.game.logic.actions {
     /// <summary>
@@ -35,12 +36,12 @@ namespace ni.game.logic.actions {
 
         protected override bool process(FeatureBase feature, Entity entity, ActionHandler complete)
         {
-            GameContext.GetDebugLog(LogLevel.debug)?.trace("red", "Process ChangeDescriptionAction, entity: " +EntityUtils.getEntityNameForLog(entity) + ", description=\"" + myDescription + "\", feature:"+feature.getName());
+            GameContext.GetLogger(LogLevel.debug)?.Log("red", "Process ChangeDescriptionAction, entity: " +EntityUtils.getEntityNameForLog(entity) + ", description=\"" + myDescription + "\", feature:"+feature.getName());
             
             base.process(feature, entity, complete);
             if (!EntityUtils.isEntityValid(entity))
             {
-                GameContext.GetDebugLog(LogLevel.debug)?.trace("red", "ChangeDescriptionAction error : entity is null or dead or marked as destroyed, entity : " + EntityUtils.getEntityNameForLog(entity));
+                GameContext.GetLogger(LogLevel.debug)?.Log("red", "ChangeDescriptionAction error : entity is null or dead or marked as destroyed, entity : " + EntityUtils.getEntityNameForLog(entity));
                 complete();
                 return true;
             }

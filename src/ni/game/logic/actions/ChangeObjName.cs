@@ -3,6 +3,7 @@ using ni.utils;
 using App;
 using App.Processing;
 using Core;
+using Entity = Core.Entity;
 
 namespace ni.game.logic.actions {
     /// <summary>
@@ -24,12 +25,12 @@ namespace ni.game.logic.actions {
         
         protected override bool process(FeatureBase feature, Entity entity, ActionHandler complete)
         {
-            GameContext.GetDebugLog(LogLevel.debug)?.trace("red", "Process ChangeObjName action, entity: " +EntityUtils.getEntityNameForLog(entity) + ", objName=\"" + myObjName + "\", feature:"+feature.getName());
+            GameContext.GetLogger(LogLevel.debug)?.Log("red", "Process ChangeObjName action, entity: " +EntityUtils.getEntityNameForLog(entity) + ", objName=\"" + myObjName + "\", feature:"+feature.getName());
           
             base.process(feature, entity, complete);
             if (!EntityUtils.isEntityValid(entity))
             {
-                GameContext.GetDebugLog(LogLevel.debug)?.trace("red", "ChangeObjName action error : entity is null or dead or marked as destroyed, entity : " + EntityUtils.getEntityNameForLog(entity));
+                GameContext.GetLogger(LogLevel.debug)?.Log("red", "ChangeObjName action error : entity is null or dead or marked as destroyed, entity : " + EntityUtils.getEntityNameForLog(entity));
                 complete();
                 return true;
             }

@@ -6,6 +6,7 @@ using App;
 using App.Processing;
 using Core;
 using ni.utils.config;
+using Entity = Core.Entity;
 
 namespace ni.game.logic.actions
 {
@@ -20,12 +21,12 @@ namespace ni.game.logic.actions
        
         protected override bool process(FeatureBase feature, Entity entity, ActionHandler complete)
         {
-            GameContext.GetDebugLog(LogLevel.debug)?.trace("red", "Process ChangeObjNameLocale action, entity: " +EntityUtils.getEntityNameForLog(entity) + ", objName=\"" + myObjName + "\", feature:"+feature.getName());
+            GameContext.GetLogger(LogLevel.debug)?.Log("red", "Process ChangeObjNameLocale action, entity: " +EntityUtils.getEntityNameForLog(entity) + ", objName=\"" + myObjName + "\", feature:"+feature.getName());
           
             base.process(feature, entity, complete);
             if (!EntityUtils.isEntityValid(entity))
             {
-                GameContext.GetDebugLog(LogLevel.debug)?.trace("red", "ChangeObjNameLocale action error : entity is null or dead or marked as destroyed, entity : " + EntityUtils.getEntityNameForLog(entity));
+                GameContext.GetLogger(LogLevel.debug)?.Log("red", "ChangeObjNameLocale action error : entity is null or dead or marked as destroyed, entity : " + EntityUtils.getEntityNameForLog(entity));
                 complete();
                 return true;
             }

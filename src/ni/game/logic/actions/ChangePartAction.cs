@@ -12,6 +12,7 @@ using App.Processing;
 using Components;
 using Core;
 using Str = ni.utils.str.Str;
+using Entity = Core.Entity;
 
 namespace ni.game.logic.actions
 {
@@ -58,7 +59,7 @@ namespace ni.game.logic.actions
 
         protected override bool process(FeatureBase feature, Entity entity, ActionHandler complete)
         {
-            GameContext.GetLogger(LogLevel.debug)?.DebugLog("red", "Process ChangePartAction action, partName: " + myPartName + ", feature:" + feature.getName().String);
+            GameContext.GetLogger(LogLevel.debug)?.Log("red", "Process ChangePartAction action, partName: " + myPartName + ", feature:" + feature.getName().String);
             
             base.process(feature, entity, complete);
             // Completion is always signalled below, even when the conditions fail, so a failed

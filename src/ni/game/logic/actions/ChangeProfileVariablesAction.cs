@@ -15,6 +15,7 @@ using App;
 using App.Processing;
 using Core;
 using Str = ni.utils.str.Str;
+using Entity = Core.Entity;
 
 namespace ni.game.logic.actions
 {
@@ -111,7 +112,7 @@ namespace ni.game.logic.actions
                 };
             }
             
-            GameContext.GetErrorLogger(LogLevel.gameLogic)?.DebugLog($"ChangeProfileVariablesAction, wrong expression formet:{expression}");
+            GameContext.GetErrorLogger(LogLevel.gameLogic)?.Log($"ChangeProfileVariablesAction, wrong expression formet:{expression}");
             // Unknown expressions become empty delegates so that process can run the list without
             // checking for null.
             return () => {};
@@ -124,7 +125,7 @@ namespace ni.game.logic.actions
             if (checkAllConditions(entity))
             {
                 base.process(feature, entity, complete);
-                GameContext.GetLogger(LogLevel.gameLogic)?.DebugLog("Process ChangeProfileVariablesAction, entity: " + EntityUtils.getEntityNameForLog(entity, true) + ", feature name: " + feature.getName().String);
+                GameContext.GetLogger(LogLevel.gameLogic)?.Log("Process ChangeProfileVariablesAction, entity: " + EntityUtils.getEntityNameForLog(entity, true) + ", feature name: " + feature.getName().String);
                 for (int i = 0; i < myDelegates.Count; i++)
                 {
                     myDelegates[i]();

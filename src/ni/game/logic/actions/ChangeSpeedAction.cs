@@ -7,6 +7,7 @@ using App.Processing;
 using Components;
 using Core;
 using Str = ni.utils.str.Str;
+using Entity = Core.Entity;
 
 namespace ni.game.logic.actions
 {

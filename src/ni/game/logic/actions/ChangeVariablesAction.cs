@@ -20,6 +20,7 @@ using Components;
 using Core;
 using Spots;
 using Str = ni.utils.str.Str;
+using Entity = Core.Entity;
 
 namespace ni.game.logic.actions
 {
@@ -73,7 +74,7 @@ namespace ni.game.logic.actions
 
         protected override bool process(FeatureBase feature, Entity entity, ActionHandler complete)
         {
-            GameContext.GetLogger(LogLevel.debug)?.DebugLog("red", "Process ChangeVariablesAction, entity: " + EntityUtils.getEntityNameForLog(entity, true) + ", variables=\"" + myVariablesString + "\", feature:" + feature.getName().String);
+            GameContext.GetLogger(LogLevel.debug)?.Log("red", "Process ChangeVariablesAction, entity: " + EntityUtils.getEntityNameForLog(entity, true) + ", variables=\"" + myVariablesString + "\", feature:" + feature.getName().String);
 
             base.process(feature, entity, complete);
             // The refresh runs before the condition check, so the parsed expressions change even

@@ -10,6 +10,7 @@ using Collections;
 using Core;
 using Spots;
 using Str = ni.utils.str.Str;
+using Entity = Core.Entity;
 
 namespace ni.game.logic.actions
 {
@@ -57,7 +58,7 @@ namespace ni.game.logic.actions
 
         protected override bool process(FeatureBase feature, Entity entity, ActionHandler complete)
         {
-            GameContext.GetLogger(LogLevel.debug)?.DebugLog("red",
+            GameContext.GetLogger(LogLevel.debug)?.Log("red",
                 "Process CheckBlackboardAction, entity: " + EntityUtils.getEntityNameForLog(entity, true) + ", actionTarget=\"" + myActionTarget.String
                 + "\", var =\"" + myVar.String + "\", feature:" + feature.getName().String
                 + "; isClear: " + myIsClear + "; revert:" + myRevert);
@@ -65,7 +66,7 @@ namespace ni.game.logic.actions
             base.process(feature, entity, complete);
             if (!EntityUtils.isEntityValid(entity))
             {
-                GameContext.GetLogger(LogLevel.debug)?.DebugLog("red", $"CheckBlackboardAction error : entity is null or dead or marked as destroyed, entity : {EntityUtils.getEntityNameForLog(entity, true)}");
+                GameContext.GetLogger(LogLevel.debug)?.Log("red", $"CheckBlackboardAction error : entity is null or dead or marked as destroyed, entity : {EntityUtils.getEntityNameForLog(entity, true)}");
                 complete();
                 return true;
             }
@@ -87,12 +88,12 @@ namespace ni.game.logic.actions
                         else
                         {
                             var logString = "CheckBlackboardAction, entity: " + EntityUtils.getEntityNameForLog(entity, true) + "; targetEntity is null";
-                            GameContext.GetLogger(LogLevel.debug)?.DebugLog("red", logString);
+                            GameContext.GetLogger(LogLevel.debug)?.Log("red", logString);
                         }
                     }
                     else
                     {
-                        GameContext.GetLogger(LogLevel.debug)?.DebugLog("red", "CheckBlackboardAction, entity: " + EntityUtils.getEntityNameForLog(entity, true) + "; blackboardComponent is null");
+                        GameContext.GetLogger(LogLevel.debug)?.Log("red", "CheckBlackboardAction, entity: " + EntityUtils.getEntityNameForLog(entity, true) + "; blackboardComponent is null");
                     }
                 }
                 else
@@ -101,7 +102,7 @@ namespace ni.game.logic.actions
                     targetBlackboardComponent = currentBlackboardComponent;
                 }
 
-                GameContext.GetLogger(LogLevel.debug)?.DebugLog("red", "CheckBlackboardAction, entity: " + EntityUtils.getEntityNameForLog(entity, true) + "; targetEntity: " + EntityUtils.getEntityNameForLog(target, true));
+                GameContext.GetLogger(LogLevel.debug)?.Log("red", "CheckBlackboardAction, entity: " + EntityUtils.getEntityNameForLog(entity, true) + "; targetEntity: " + EntityUtils.getEntityNameForLog(target, true));
                 if (myRevert)
                 {
                     // Returning false means the nested actions now own completion; complete is
@@ -115,7 +116,7 @@ namespace ni.game.logic.actions
                     {
                         // This branch is reached when the target is alive, which, with revert set,
                         // means nothing runs.
-                        GameContext.GetLogger(LogLevel.debug)?.DebugLog("red", "CheckBlackboardAction, entity: " + EntityUtils.getEntityNameForLog(entity, true) + "; targetEntity is null");
+                        GameContext.GetLogger(LogLevel.debug)?.Log("red", "CheckBlackboardAction, entity: " + EntityUtils.getEntityNameForLog(entity, true) + "; targetEntity is null");
                     }
                 }
                 else
@@ -135,13 +136,13 @@ namespace ni.game.logic.actions
                     }
                     else
                     {
-                        GameContext.GetLogger(LogLevel.debug)?.DebugLog("red", "CheckBlackboardAction, entity: " + EntityUtils.getEntityNameForLog(entity, true) + "; targetEntity is null");
+                        GameContext.GetLogger(LogLevel.debug)?.Log("red", "CheckBlackboardAction, entity: " + EntityUtils.getEntityNameForLog(entity, true) + "; targetEntity is null");
                     }
                 }
             }
             else
             {
-                GameContext.GetLogger(LogLevel.debug)?.DebugLog("red", "CheckBlackboardAction, entity: " + EntityUtils.getEntityNameForLog(entity, true) + "; Conditions were false");
+                GameContext.GetLogger(LogLevel.debug)?.Log("red", "CheckBlackboardAction, entity: " + EntityUtils.getEntityNameForLog(entity, true) + "; Conditions were false");
             }
 
             // Completion is called here only on paths that did not hand it to the nested actions.

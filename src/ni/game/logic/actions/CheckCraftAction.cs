@@ -13,6 +13,7 @@ using Collections;
 using Core;
 using Str = ni.utils.str.Str;
 using ni.utils.math;
+using Entity = Core.Entity;
 
 namespace ni.game.logic.actions
 {
@@ -65,7 +66,7 @@ namespace ni.game.logic.actions
             // loads constant "x".
             if (costString.StartsWith("#"))
             {
-                costString = GameContext.GetSoul().getStrSourceConstant(costString.Substring(1)).String;
+                costString = GameContext.GetBootManager().getStrSourceConstant(costString.Substring(1)).String;
             }
             if (!string.IsNullOrEmpty(costString))
             {
@@ -85,7 +86,7 @@ namespace ni.game.logic.actions
             resultString = json.getString("result", "");
             if (resultString.StartsWith("#"))
             {
-                resultString = GameContext.GetSoul().getStrSourceConstant(resultString.Substring(1)).String;
+                resultString = GameContext.GetBootManager().getStrSourceConstant(resultString.Substring(1)).String;
             }
             if (!string.IsNullOrEmpty(resultString))
             {
@@ -116,7 +117,7 @@ namespace ni.game.logic.actions
 
             if (!EntityUtils.isEntityValid(entity))
             {
-                GameContext.GetErrorLogger(LogLevel.error)?.DebugLog("red", "CheckCraftAction action error : invalid entity : " + EntityUtils.getEntityNameForLog(entity, true));
+                GameContext.GetErrorLogger(LogLevel.error)?.Log("red", "CheckCraftAction action error : invalid entity : " + EntityUtils.getEntityNameForLog(entity, true));
                 complete();
                 return true;
             }

@@ -9,6 +9,7 @@ using Collections;
 using Core;
 using Spots;
 using Str = ni.utils.str.Str;
+using Entity = Core.Entity;
 
 namespace ni.game.logic.actions
 {
@@ -49,14 +50,14 @@ namespace ni.game.logic.actions
 
         protected override bool process(FeatureBase feature, Entity entity, ActionHandler complete)
         {
-            GameContext.GetLogger(LogLevel.debug)?.DebugLog("red", "Process CheckLabelAction, entity: " + EntityUtils.getEntityNameForLog(entity, true)
+            GameContext.GetLogger(LogLevel.debug)?.Log("red", "Process CheckLabelAction, entity: " + EntityUtils.getEntityNameForLog(entity, true)
                 + ", actionTarget=\"" + myActionTarget.String + "\", var =\"" + myVar.String + "\", label =\"" + myLabel.String + "\", feature:" + feature.getName().String);
 
             base.process(feature, entity, complete);
             
             if (!EntityUtils.isEntityValid(entity))
             {
-                GameContext.GetLogger(LogLevel.debug)?.DebugLog("red", $"CheckLabelAction error : entity is null or dead or marked as destroyed, entity : {EntityUtils.getEntityNameForLog(entity, true)}");
+                GameContext.GetLogger(LogLevel.debug)?.Log("red", $"CheckLabelAction error : entity is null or dead or marked as destroyed, entity : {EntityUtils.getEntityNameForLog(entity, true)}");
                 complete();
                 return true;
             }
@@ -74,7 +75,7 @@ namespace ni.game.logic.actions
                     }
                     else
                     {
-                        GameContext.GetLogger(LogLevel.debug)?.DebugLog("red", $"CheckLabelAction error : blackboardComponent == null, entity: {EntityUtils.getEntityNameForLog(entity, true)}");
+                        GameContext.GetLogger(LogLevel.debug)?.Log("red", $"CheckLabelAction error : blackboardComponent == null, entity: {EntityUtils.getEntityNameForLog(entity, true)}");
                     }
                 }
                 else

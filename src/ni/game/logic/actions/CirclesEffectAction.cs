@@ -8,6 +8,7 @@ using App.Processing;
 using Core;
 using Str = ni.utils.str.Str;
 using ni.utils.ui;
+using Entity = Core.Entity;
 
 namespace ni.game.logic.actions
 {

@@ -15,6 +15,7 @@ using Components;
 using Core;
 using Spots;
 using Str = ni.utils.str.Str;
+using Entity = Core.Entity;
 
 namespace ni.game.logic.actions
 {
@@ -48,13 +49,13 @@ namespace ni.game.logic.actions
 
         protected override bool process(FeatureBase feature, Entity entity, ActionHandler complete)
         {
-            GameContext.GetLogger(LogLevel.debug)?.DebugLog("red", "Process clearFOWAction, entity: " + EntityUtils.getEntityNameForLog(entity, true) + ", feature name: " + feature.getName().String);
+            GameContext.GetLogger(LogLevel.debug)?.Log("red", "Process clearFOWAction, entity: " + EntityUtils.getEntityNameForLog(entity, true) + ", feature name: " + feature.getName().String);
             base.process(feature, entity, complete);
             MeshAnimator fow;
             
             if (!EntityUtils.isEntityValid(entity))
             {
-                GameContext.GetLogger(LogLevel.debug)?.DebugLog("red", $"clearFOWAction error : entity is null or dead or marked as destroyed, entity : {EntityUtils.getEntityNameForLog(entity, true)}");
+                GameContext.GetLogger(LogLevel.debug)?.Log("red", $"clearFOWAction error : entity is null or dead or marked as destroyed, entity : {EntityUtils.getEntityNameForLog(entity, true)}");
                 complete();
                 return true;
             }

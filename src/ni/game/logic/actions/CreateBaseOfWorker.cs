@@ -14,6 +14,7 @@ using Components;
 using Core;
 using Spots;
 using Str = ni.utils.str.Str;
+using Entity = Core.Entity;
 
 
 namespace ni.game.logic.actions

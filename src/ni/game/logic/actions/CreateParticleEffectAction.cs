@@ -20,6 +20,7 @@ using App.Processing;
 using Core;
 using Components;
 using Spots;
+using Entity = Core.Entity;
 
 namespace ni.game.logic.actions
 {

@@ -10,6 +10,7 @@ using ni.utils;
 using App;
 using App.Processing;
 using Core;
+using Entity = Core.Entity;
 
 namespace ni.game.logic.actions
 {

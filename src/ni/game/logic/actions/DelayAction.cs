@@ -8,6 +8,7 @@ using ni.utils;
 using App;
 using App.Processing;
 using Core;
+using Entity = Core.Entity;
 
 namespace ni.game.logic.actions
 {

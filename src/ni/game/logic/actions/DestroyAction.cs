@@ -13,6 +13,7 @@ using EntityManager = ni.game.entities.EntityManager;
 using App;
 using App.Processing;
 using Core;
+using Entity = Core.Entity;
 
 namespace ni.game.logic.actions
 {

@@ -10,6 +10,7 @@ using Collections;
 using Components;
 using Core;
 using Spots;
+using Entity = Core.Entity;
 
 namespace ni.game.logic.actions
 {

@@ -88,8 +88,8 @@ namespace ni.game.logic.actions
 
 		protected override bool process(FeatureBase feature, Entity entity, ActionHandler complete)
 		{
-			GameContext.log(LogLevel.debug)
-				?.trace("red", "Process FireEventAction, event = " + myEvent + ", myParameter1 = " + myParameter1 + ", myParameter2 = " + myParameter2 + ", feature:" + feature.getName());
+			GameContext.GetLogger(LogLevel.debug)
+				?.Log("red", "Process FireEventAction, event = " + myEvent + ", myParameter1 = " + myParameter1 + ", myParameter2 = " + myParameter2 + ", feature:" + feature.getName());
 			if (checkAllConditions(entity))
 			{
 				// The event is fired from a job callback queued with a zero delay, not inline, so
@@ -127,7 +127,7 @@ namespace ni.game.logic.actions
 							}
 							else
 							{
-								GameContext.getLogger(null)?.trace(
+								GameContext.GetLogger(null)?.Log(
 									"FireEventAction warning: can't parse parameter2 as int, BoosterAddEvent was not fired");
 							}
 

@@ -83,8 +83,8 @@ namespace ni.game.logic.actions
 
 		protected override bool process(FeatureBase feature, Entity entity, ActionHandler complete)
 		{
-			GameContext.log(LogLevel.debug)
-				?.trace("red", "Process FireTriggerEventAction, event = " + myEvent + ", message = " + myMessage + ", feature:" + feature.getName());
+			GameContext.GetLogger(LogLevel.debug)
+				?.Log("red", "Process FireTriggerEventAction, event = " + myEvent + ", message = " + myMessage + ", feature:" + feature.getName());
 			base.process(feature, entity, complete);
 			if (checkAllConditions(entity))
 			{

@@ -83,7 +83,7 @@ namespace ni.game.logic.actions
 
 		protected override bool process(FeatureBase feature, Entity entity, ActionHandler complete)
 		{
-			GameContext.log(LogLevel.debug)?.trace("red", "Process MoveLevelAction");
+			GameContext.GetLogger(LogLevel.debug)?.Log("red", "Process MoveLevelAction");
 			base.process(feature, entity, complete);
 			// A configured object name takes priority over the acting entity, and no conditions
 			// are checked on this path.
@@ -100,8 +100,8 @@ namespace ni.game.logic.actions
 				}
 				else
 				{
-					GameContext.logger(LogLevel.debug)
-						?.trace("red", "Process MoveLevelAction, entity: " + EntityUtils.getEntityNameForLog(entity) +
+					GameContext.GetLogger(LogLevel.debug)
+						?.Log("red", "Process MoveLevelAction, entity: " + EntityUtils.getEntityNameForLog(entity) +
 							" . Can't found entities with objName=" + myObjName);
 					complete();
 					return true;
@@ -111,8 +111,8 @@ namespace ni.game.logic.actions
 			// The entity validity check applies only when no object name is set.
 			if (EntityUtils.isEntityValid(entity) == false)
 			{
-				GameContext.logger(LogLevel.debug)
-					?.trace("red", "MoveLevelAction error : entity is null or dead or marked as destroyed, entity : " + EntityUtils.getEntityNameForLog(entity));
+				GameContext.GetLogger(LogLevel.debug)
+					?.Log("red", "MoveLevelAction error : entity is null or dead or marked as destroyed, entity : " + EntityUtils.getEntityNameForLog(entity));
 				complete();
 				return true;
 			}

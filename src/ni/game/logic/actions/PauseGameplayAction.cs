@@ -69,7 +69,7 @@ namespace ni.game.logic.actions
 
 		protected override bool process(FeatureBase feature, Entity entity, ActionHandler complete)
 		{
-			GameContext.log(LogLevel.debug)?.trace("red",
+			GameContext.GetLogger(LogLevel.debug)?.Log("red",
 				"Process PauseGameplayAction action, pauseGameplay = " + pauseGameplay + ", feature:" + feature.getName());
 			// Only the level-logic pause is changed here; other pause sources are left alone.
 			TimeManager.SetPauseByLevelLogic(pauseGameplay);

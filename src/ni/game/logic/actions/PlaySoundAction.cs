@@ -162,7 +162,7 @@ namespace ni.game.logic.actions
 
 		protected override bool process(FeatureBase feature, Entity entity, ActionHandler complete)
 		{
-			GameContext.log(LogLevel.debug)?.trace("red",
+			GameContext.GetLogger(LogLevel.debug)?.Log("red",
 				"Process PlaySoundAction, soundPath = \"" + soundPath + "\", soundLabel = \"" + mySoundLabel + "\", soundCount = " + mySoundCount +
 				", feature:" + feature.getName());
 			base.process(feature, entity, complete);
@@ -190,7 +190,7 @@ namespace ni.game.logic.actions
 			return true;
 		}
 
-		public static void stopAudioSource(Animation2.Entity entity, Str soundLabel)
+		public static void stopAudioSource(Core.Entity entity, Str soundLabel)
 		{
 			var unitAudioSources = entity.getComponent<AudioComponent>(AudioComponent.index);
 			unitAudioSources.removeSource(soundLabel);
@@ -201,7 +201,7 @@ namespace ni.game.logic.actions
 		/// label. A positive count plays the sound count times.
 		/// </summary>
 		public static void processAudioSource(
-			Animation2.Entity entity, Str soundPath, int count, int delayBetweenSounds, Str soundLabel, int sameCountLimit = -1)
+			Core.Entity entity, Str soundPath, int count, int delayBetweenSounds, Str soundLabel, int sameCountLimit = -1)
 		{
 			if (count <= 0)
 			{

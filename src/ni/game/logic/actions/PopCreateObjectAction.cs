@@ -84,12 +84,12 @@ namespace ni.game.logic.actions
 
 		protected override bool process(FeatureBase feature, Entity entity, ActionHandler complete)
 		{
-			GameContext.log(LogLevel.debug)
-				?.trace("red", "Process PopCreateObjectAction, entity: " + EntityUtils.getEntityNameForLog(entity));
+			GameContext.GetLogger(LogLevel.debug)
+				?.Log("red", "Process PopCreateObjectAction, entity: " + EntityUtils.getEntityNameForLog(entity));
 			base.process(feature, entity, complete);
 			if (EntityUtils.isEntityValid(entity) == false)
 			{
-				GameContext.log(LogLevel.debug)?.trace("red", "PopCreateObjectAction error : entity is null or dead or marked as destroyed, " +
+				GameContext.GetLogger(LogLevel.debug)?.Log("red", "PopCreateObjectAction error : entity is null or dead or marked as destroyed, " +
 																"entity : " + EntityUtils.getEntityNameForLog(entity));
 				complete();
 				return true;

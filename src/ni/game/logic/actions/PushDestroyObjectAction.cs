@@ -64,12 +64,12 @@ namespace ni.game.logic.actions
 
 		protected override bool process(FeatureBase feature, Entity entity, ActionHandler complete)
 		{
-			GameContext.log(LogLevel.debug)
-				?.trace("red", "Process PushDestroyObjectAction, entity: " + EntityUtils.getEntityNameForLog(entity));
+			GameContext.GetLogger(LogLevel.debug)
+				?.Log("red", "Process PushDestroyObjectAction, entity: " + EntityUtils.getEntityNameForLog(entity));
 			base.process(feature, entity, complete);
 			if (EntityUtils.isEntityValid(entity) == false)
 			{
-				GameContext.log(LogLevel.debug)?.trace("red",
+				GameContext.GetLogger(LogLevel.debug)?.Log("red",
 					"PushDestroyObjectAction error : entity is null or dead or marked as destroyed, " +
 					"entity : " + EntityUtils.getEntityNameForLog(entity));
 				complete();

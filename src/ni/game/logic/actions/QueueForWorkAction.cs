@@ -81,13 +81,13 @@ namespace ni.game.logic.actions
 
 		protected override bool process(FeatureBase feature, Entity entityToWorkOn, ActionHandler complete)
 		{
-			GameContext.log(LogLevel.debug)?.trace("red",
+			GameContext.GetLogger(LogLevel.debug)?.Log("red",
 				"Process QueueForWorkAction, entity: " + EntityUtils.getEntityNameForLog(entityToWorkOn) + ", feature:" +
 				feature.getName());
 			base.process(feature, entityToWorkOn, complete);
 			if (EntityUtils.isEntityValid(entityToWorkOn) == false)
 			{
-				GameContext.log(LogLevel.debug)?.trace("red", "QueueForWorkAction error : entity is null or dead or marked as destroyed, " +
+				GameContext.GetLogger(LogLevel.debug)?.Log("red", "QueueForWorkAction error : entity is null or dead or marked as destroyed, " +
 					"entity : " + EntityUtils.getEntityNameForLog(entityToWorkOn));
 				complete();
 				return true;
@@ -155,7 +155,7 @@ namespace ni.game.logic.actions
 						bool result1 = feature.canDoActions(null);
 						bool path_exist = PathFinderServer.isPathExist(workerEntity, entityToWorkOn, threshold);
 						
-						GameContext.log(LogLevel.debug)?.trace("red", 
+						GameContext.GetLogger(LogLevel.debug)?.Log("red", 
 							"QueueForWorkAction условия запуска: canDoActions=" + result1 + " ,hasFreePath=" + path_exist);
 						
 						// The job is queued only if the feature can act and a path exists; in
@@ -172,7 +172,7 @@ namespace ni.game.logic.actions
 					}
 					else
 					{
-						GameContext.logger(LogLevel.debug)?.trace("QueueForWorkAction, actorRoles.Count = 0");
+						GameContext.GetLogger(LogLevel.debug)?.Log("QueueForWorkAction, actorRoles.Count = 0");
 					}
 				}
 			}

@@ -78,7 +78,7 @@ namespace ni.game.logic.actions
 
 		protected override bool process(FeatureBase feature, Entity entity, ActionHandler complete)
 		{
-			GameContext.log(LogLevel.debug)?.trace("red", "Process RandomAction, feature:" + feature.getName());
+			GameContext.GetLogger(LogLevel.debug)?.Log("red", "Process RandomAction, feature:" + feature.getName());
 			base.process(feature, entity, complete);
 			if (checkAllConditions(entity))
 			{

@@ -3,6 +3,7 @@ using ni.utils;
 using App;
 using App.Processing;
 using Core;
+using Entity = Core.Entity;
 
 namespace ni.game.logic.actions {
     /// <summary>
@@ -17,12 +18,12 @@ namespace ni.game.logic.actions {
 
         protected override bool process(FeatureBase feature, Entity entity, ActionHandler complete)
         {
-            GameContext.GetDebugLog(LogLevel.debug)?.trace("red", "Process RemoveCheckmarkAction, entity: " +
+            GameContext.GetLogger(LogLevel.debug)?.Log("red", "Process RemoveCheckmarkAction, entity: " +
                                         EntityUtils.getEntityNameForLog(entity) + "\", feature:"+feature.getName());
             base.process(feature, entity, complete);
             if (!EntityUtils.isEntityValid(entity))
             {
-                GameContext.GetDebugLog(LogLevel.debug)?.trace("red", "RemoveCheckmarkAction error : entity is null or dead or marked as destroyed, entity : " + EntityUtils.getEntityNameForLog(entity));
+                GameContext.GetLogger(LogLevel.debug)?.Log("red", "RemoveCheckmarkAction error : entity is null or dead or marked as destroyed, entity : " + EntityUtils.getEntityNameForLog(entity));
                 // An invalid entity still completes, so the chain is never left waiting.
                 complete();
                 return true;

@@ -82,14 +82,14 @@ namespace ni.game.logic.actions
 
 		protected override bool process(FeatureBase feature, Entity entity, ActionHandler complete)
 		{
-			GameContext.log(LogLevel.debug)?.trace("red",
+			GameContext.GetLogger(LogLevel.debug)?.Log("red",
 				"Process RemoveLabelAction, entity: " + EntityUtils.getEntityNameForLog(entity) + ", actionTarget=\"" + myActionTarget.String + "\", var =\"" + myVar.String + "\", label =\"" +
 				myLabel.String + "\", feature:" + feature.getName());
 			base.process(feature, entity, complete);
 			if (EntityUtils.isEntityValid(entity) == false)
 			{
-				GameContext.log(LogLevel.debug)
-					?.trace("red", "RemoveLabelAction error : entity is null or dead or marked as destroyed, entity : " + EntityUtils.getEntityNameForLog(entity));
+				GameContext.GetLogger(LogLevel.debug)
+					?.Log("red", "RemoveLabelAction error : entity is null or dead or marked as destroyed, entity : " + EntityUtils.getEntityNameForLog(entity));
 				complete();
 				return true;
 			}

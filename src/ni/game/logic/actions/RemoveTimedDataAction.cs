@@ -76,7 +76,7 @@ namespace ni.game.logic.actions
 
 		protected override bool process(FeatureBase feature, Entity entity, ActionHandler complete)
 		{
-			GameContext.log(LogLevel.debug)?.trace("red",
+			GameContext.GetLogger(LogLevel.debug)?.Log("red",
 				"Process RemoveTimedDataAction, entity: " + EntityUtils.getEntityNameForLog(entity) + ", key=" + myKey + ", feature:" + feature.getName());
 			base.process(feature, entity, complete);
 			if (checkAllConditions(entity))

@@ -3,6 +3,7 @@ using App.Processing;
 using Components;
 using ni.game.logic.features;
 using ni.serialization;
+using Entity = Core.Entity;
 
 namespace ni.game.logic.actions {
     /// <summary>
@@ -41,7 +42,7 @@ namespace ni.game.logic.actions {
                     workerBase.RemoveAllBases();
                 }
                 else {
-                    GameContext.reporter(LogLevel.debug)?.log("red", "RemoveWorkerBaseAction error : workerBase == null" + ni.utils.EntityUtils.getEntityNameForLog(entity));
+                    GameContext.GetLogger(LogLevel.debug)?.Log("red", "RemoveWorkerBaseAction error : workerBase == null" + ni.utils.EntityUtils.getEntityNameForLog(entity));
                 }
             }
             complete.Invoke();

@@ -13,6 +13,7 @@ using ni.utils.str;
 using ni.serialization;
 using ni.utils.math;
 using UnityEngine;
+using Entity = Core.Entity;
 
 namespace ni.game.logic.actions {
     /// <summary>

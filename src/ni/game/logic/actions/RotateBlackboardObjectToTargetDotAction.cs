@@ -11,6 +11,7 @@ using ni.utils;
 using ni.utils.str;
 using ni.serialization;
 using UnityEngine;
+using Entity = Core.Entity;
 
 namespace ni.game.logic.actions {
     /// <summary>
@@ -37,14 +38,14 @@ namespace ni.game.logic.actions {
         }
 
         protected override bool process(FeatureBase feature, Core.Entity entity, ActionHandler complete) {
-            GameContext.logger(LogLevel.debug)?.log("red", "Process RotateBlackboardObjectToTargetDotAction, entity: " + EntityUtils.getEntityNameForLog(entity) +
+            GameContext.GetLogger(LogLevel.debug)?.Log("red", "Process RotateBlackboardObjectToTargetDotAction, entity: " + EntityUtils.getEntityNameForLog(entity) +
                                 ", var=\"" + myVar.String + "\", dot =\"" + myDot.String + "\", feature:" + feature.getName().String);
 
             base.process(feature, entity, complete);
 
             // A null, dead or destroyed entity skips all work, but the chain is still completed.
             if (!EntityUtils.isEntityValid(entity)) {
-                GameContext.logger(LogLevel.debug)?.log("red", "RotateBlackboardObjectToTargetDotAction error : entity is null or dead or marked as destroyed, entity : " + EntityUtils.getEntityNameForLog(entity));
+                GameContext.GetLogger(LogLevel.debug)?.Log("red", "RotateBlackboardObjectToTargetDotAction error : entity is null or dead or marked as destroyed, entity : " + EntityUtils.getEntityNameForLog(entity));
                 complete.Invoke();
                 return true;
             }

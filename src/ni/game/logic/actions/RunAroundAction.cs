@@ -14,6 +14,7 @@ using ni.utils.str;
 using ni.serialization;
 using UnityEngine;
 using ni.utils.math;
+using Entity = Core.Entity;
 
 namespace ni.game.logic.actions {
     /// <summary>
@@ -50,7 +51,7 @@ namespace ni.game.logic.actions {
         }
 
         protected override bool process(FeatureBase feature, Core.Entity entity, ActionHandler complete) {
-            GameContext.logger(LogLevel.debug)?.log("red", "Process RunAroundAction, entity: " + EntityUtils.getEntityNameForLog(entity));
+            GameContext.GetLogger(LogLevel.debug)?.Log("red", "Process RunAroundAction, entity: " + EntityUtils.getEntityNameForLog(entity));
             base.process(feature, entity, complete);
 
             if (isSpeedChanged) {

@@ -17,6 +17,7 @@ using ni.utils.calc;
 using ni.utils.str;
 using ni.serialization;
 using UnityEngine;
+using Entity = Core.Entity;
 
 namespace ni.game.logic.actions {
     /// <summary>
@@ -63,7 +64,7 @@ namespace ni.game.logic.actions {
             PathFollowerComponent pfc = entity.getOrAdd<PathFollowerComponent>(PathFollowerComponent.index);
             IIndexedCollection<SpotNode> checkPoints = pfc.GetCheckpoints();
             if (checkPoints.GetCount() == 0) {
-                GameContext.reporter(LogLevel.debug)?.log("red", "no checkpoints to revert for DeprecatedOnFinishAction2");
+                GameContext.GetLogger(LogLevel.debug)?.Log("red", "no checkpoints to revert for DeprecatedOnFinishAction2");
                 pfc.removeAll();
                 pfc.SetIsFollowing(true);
                 EntityTransform transformComponent = entity.get<EntityTransform>(EntityTransform.index);
@@ -207,7 +208,7 @@ namespace ni.game.logic.actions {
                     }
                 }
                 else {
-                    GameContext.reporter(LogLevel.debug)?.log("workRequest = null, RunCreatedObjectAction");
+                    GameContext.GetLogger(LogLevel.debug)?.Log("workRequest = null, RunCreatedObjectAction");
                 }
             }
             complete.Invoke();

@@ -8,6 +8,7 @@ using ni.game.spots;
 using ni.utils;
 using ni.utils.str;
 using UnityEngine;
+using Entity = Core.Entity;
 
 namespace ni.game.logic.actions {
     /// <summary>
@@ -22,7 +23,7 @@ namespace ni.game.logic.actions {
         }
 
         protected override bool process(FeatureBase feature, Core.Entity entity, ActionHandler complete) {
-            GameContext.logger(LogLevel.debug)?.log("red", "Process SaveDotPositionsToBlackBoardAction action, feature:" + feature.getName().String);
+            GameContext.GetLogger(LogLevel.debug)?.Log("red", "Process SaveDotPositionsToBlackBoardAction action, feature:" + feature.getName().String);
             base.process(feature, entity, complete);
 
             if (checkAllConditions(entity)) {

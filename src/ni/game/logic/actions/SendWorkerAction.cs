@@ -13,6 +13,7 @@ using ni.utils;
 using ni.utils.str;
 using ni.serialization;
 using UnityEngine;
+using Entity = Core.Entity;
 
 namespace ni.game.logic.actions {
     /// <summary>
@@ -40,7 +41,7 @@ namespace ni.game.logic.actions {
         }
 
         protected override bool process(FeatureBase feature, Core.Entity entity, ActionHandler complete) {
-            GameContext.logger(LogLevel.debug)?.log("red", "Process SendWorker action, , feature:" + feature.getName().String);
+            GameContext.GetLogger(LogLevel.debug)?.Log("red", "Process SendWorker action, , feature:" + feature.getName().String);
             base.process(feature, entity, complete);
 
             if (checkAllConditions(entity)) {

@@ -6,6 +6,7 @@ using ni.utils;
 using ni.utils.str;
 using ni.serialization;
 using UnityEngine;
+using Entity = Core.Entity;
 
 namespace ni.game.logic.actions {
     /// <summary>
@@ -37,7 +38,7 @@ namespace ni.game.logic.actions {
         }
 
         protected override bool process(FeatureBase feature, Core.Entity entity, ActionHandler complete) {
-            GameContext.logger(LogLevel.debug)?.log("red", "Process SetCustomVar, entity: " + EntityUtils.getEntityNameForLog(entity));
+            GameContext.GetLogger(LogLevel.debug)?.Log("red", "Process SetCustomVar, entity: " + EntityUtils.getEntityNameForLog(entity));
 
             base.process(feature, entity, complete);
 
@@ -60,7 +61,7 @@ namespace ni.game.logic.actions {
             }
             else {
                 // Without a result name nothing is written, and the step is only logged.
-                GameContext.reporter(LogLevel.debug)?.log("red", "Process SetCustomVar, entity: " + EntityUtils.getEntityNameForLog(entity) + " . ResultVar = null");
+                GameContext.GetLogger(LogLevel.debug)?.Log("red", "Process SetCustomVar, entity: " + EntityUtils.getEntityNameForLog(entity) + " . ResultVar = null");
             }
 
             complete.Invoke();

@@ -8,6 +8,7 @@ using ni.utils;
 using ni.utils.str;
 using ni.serialization;
 using UnityEngine;
+using Entity = Core.Entity;
 
 namespace ni.game.logic.actions {
     /// <summary>

@@ -37,7 +37,7 @@ namespace ni.game.logic.actions {
         }
 
         protected override bool process(FeatureBase feature, Core.Entity entity, ActionHandler complete) {
-            GameContext.logger(LogLevel.debug)?.log("red", "SetTerrainSpeedCoefficientAction");
+            GameContext.GetLogger(LogLevel.debug)?.Log("red", "SetTerrainSpeedCoefficientAction");
 
             var terrainEntity = BlackboardComponent.GetFirstNamedEntity(myObjName);
             if (terrainEntity != null) {
@@ -47,10 +47,10 @@ namespace ni.game.logic.actions {
                     // Marks the terrain for update so the new coefficient takes effect.
                     GameContext.entityEngine.notifyMarkForUpdate(terrainEntity);
                 } else {
-                    GameContext.reporter(LogLevel.debug)?.log("red", "SetTerrainSpeedCoefficientAction, Объект не является террейном! Поиск велся по objName = " + myObjName);
+                    GameContext.GetLogger(LogLevel.debug)?.Log("red", "SetTerrainSpeedCoefficientAction, Объект не является террейном! Поиск велся по objName = " + myObjName);
                 }
             } else {
-                GameContext.reporter(LogLevel.debug)?.log("red", "SetTerrainSpeedCoefficientAction, Не найден объект с objName = " + myObjName);
+                GameContext.GetLogger(LogLevel.debug)?.Log("red", "SetTerrainSpeedCoefficientAction, Не найден объект с objName = " + myObjName);
             }
 
             complete.Invoke();

@@ -10,6 +10,7 @@ using ni.game.units;
 using ni.game.workshop;
 using ni.utils;
 using UnityEngine;
+using Entity = Core.Entity;
 
 namespace ni.game.logic.actions {
     /// <summary>
@@ -22,7 +23,7 @@ namespace ni.game.logic.actions {
         }
 
         protected override bool process(FeatureBase feature, Core.Entity entity, ActionHandler complete) {
-            GameContext.logger(LogLevel.debug)?.log("red", "Process BirdAtPlaceAction action, , feature:" + feature.getName().String);
+            GameContext.GetLogger(LogLevel.debug)?.Log("red", "Process BirdAtPlaceAction action, , feature:" + feature.getName().String);
             base.process(feature, entity, complete);
 
             if (checkAllConditions(entity)) {

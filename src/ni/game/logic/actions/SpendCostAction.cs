@@ -21,7 +21,7 @@ namespace ni.game.logic.actions {
         }
 
         protected override bool process(FeatureBase feature, Core.Entity entity, ActionHandler complete) {
-            GameContext.logger(LogLevel.debug)?.log("red", "Process SpendResourcesAction, entity: " + EntityUtils.getEntityNameForLog(entity));
+            GameContext.GetLogger(LogLevel.debug)?.Log("red", "Process SpendResourcesAction, entity: " + EntityUtils.getEntityNameForLog(entity));
             feature.spendCost();
             EntityTransform posComp = entity.get<EntityTransform>(EntityTransform.index);
             var cost = feature.getCost();

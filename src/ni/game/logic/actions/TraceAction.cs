@@ -4,6 +4,7 @@ using ni.game.logic.features;
 using ni.utils;
 using ni.serialization;
 using UnityEngine;
+using Entity = Core.Entity;
 
 namespace ni.game.logic.actions {
     /// <summary>

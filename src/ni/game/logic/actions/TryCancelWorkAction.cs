@@ -8,6 +8,7 @@ using ni.game.units;
 using ni.utils;
 using ni.serialization;
 using UnityEngine;
+using Entity = Core.Entity;
 
 namespace ni.game.logic.actions {
     /// <summary>
@@ -19,7 +20,7 @@ namespace ni.game.logic.actions {
         }
 
         protected override bool process(FeatureBase feature, Core.Entity entity, ActionHandler complete) {
-            GameContext.logger(LogLevel.debug)?.log("red", "Process TryCancelWorkAction action, , feature:" + feature.getName());
+            GameContext.GetLogger(LogLevel.debug)?.Log("red", "Process TryCancelWorkAction action, , feature:" + feature.getName());
             base.process(feature, entity, complete);
             UnitWorkQueue.tryCancelWorkOnItem(entity);
             complete.Invoke();

@@ -37,7 +37,7 @@ namespace ni.game.logic.actions {
         }
 
         protected override bool process(FeatureBase feature, Core.Entity entity, ActionHandler complete) {
-            GameContext.logger(LogLevel.debug)?.log("red", "Process DoActionsAndSpendAction, entity: " + EntityUtils.getEntityNameForLog(entity));
+            GameContext.GetLogger(LogLevel.debug)?.Log("red", "Process DoActionsAndSpendAction, entity: " + EntityUtils.getEntityNameForLog(entity));
 
             var can_do_action_and_spend = feature.canDoActionsAndSpend();
             if (can_do_action_and_spend) {

@@ -10,6 +10,7 @@ using ni.game.units;
 using ni.utils;
 using ni.serialization;
 using UnityEngine;
+using Entity = Core.Entity;
 
 namespace ni.game.logic.actions {
     /// <summary>
@@ -23,11 +24,11 @@ namespace ni.game.logic.actions {
         }
 
         protected override bool process(FeatureBase feature, Core.Entity entity, ActionHandler complete) {
-            GameContext.logger(LogLevel.debug)?.log("red", "Process UnblockSpotAction, entity: " + EntityUtils.getEntityNameForLog(entity) + ", feature:" + feature.getName().String);
+            GameContext.GetLogger(LogLevel.debug)?.Log("red", "Process UnblockSpotAction, entity: " + EntityUtils.getEntityNameForLog(entity) + ", feature:" + feature.getName().String);
             base.process(feature, entity, complete);
 
             if (!EntityUtils.isEntityValid(entity)) {
-                GameContext.logger(LogLevel.debug)?.log("red", "UnblockSpotAction error : entity is null or dead or marked as destroyed, entity : " + EntityUtils.getEntityNameForLog(entity));
+                GameContext.GetLogger(LogLevel.debug)?.Log("red", "UnblockSpotAction error : entity is null or dead or marked as destroyed, entity : " + EntityUtils.getEntityNameForLog(entity));
                 complete.Invoke();
                 return true;
             }

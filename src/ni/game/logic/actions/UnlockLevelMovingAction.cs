@@ -3,6 +3,7 @@ using ni.game.based;
 using ni.game.logic.features;
 using ni.serialization;
 using UnityEngine;
+using Entity = Core.Entity;
 
 namespace ni.game.logic.actions {
     /// <summary>

@@ -7,6 +7,7 @@ using ni.game.logic.features;
 using ni.game.logic.workqueue;
 using ni.serialization;
 using ni.utils.str;
+using Entity = Core.Entity;
 
 namespace ni.game.logic.actions
 {

@@ -10,6 +10,7 @@ using ni.utils;
 using ni.utils.json;
 using ni.utils.str;
 using Spots;
+using Entity = Core.Entity;
 
 namespace ni.game.logic.actions
 {

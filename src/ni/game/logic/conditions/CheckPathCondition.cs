@@ -10,6 +10,7 @@ using ni.game.gameresources.events;
 using ni.game.logic.features;
 using ni.serialization;
 using ni.utils.str;
+using Entity = Core.Entity;
 
 namespace ni.game.logic.conditions
 {

@@ -3,6 +3,7 @@ using Core;
 using ni.game.logic.features;
 using ni.serialization;
 using ni.utils.str;
+using Entity = Core.Entity;
 
 namespace ni.game.logic.conditions
 {

@@ -41,7 +41,7 @@ namespace ni.game.logic.conditions
 			// The popup is touched only while a level object exists.
 			if (LevelObject.getLevelObject() != null)
 			{
-				ni.ui.levelui.LevelUIBase levelMainUIWindow = GameContext.getGame().getLevelMainUIWindow();
+				ni.ui.levelui.LevelUIBase levelMainUIWindow = GameContext.GetBootManager().getLevelMainUIWindow();
 				if (levelMainUIWindow != null && levelMainUIWindow.myLevelInfoPopup != null)
 				{
 					levelMainUIWindow.myLevelInfoPopup.updatePopupInfo(entity, conditionType);

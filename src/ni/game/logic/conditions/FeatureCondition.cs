@@ -6,6 +6,7 @@ using Spots;
 using ni.serialization;
 using ni.game.logic.features;
 using ni.utils.str;
+using Entity = Core.Entity;
 
 namespace ni.game.logic.conditions
 {
@@ -264,7 +265,7 @@ namespace ni.game.logic.conditions
 				ni.utils.calc.CalcVar calcVar = GameContext.logicManager.tryGetVariable(myVarName);
 				if (calcVar == null)
 				{
-					GameContext.findLogger(LogLevel.debug)?.log("red", "CalcVar doesn't exist: " + myVarName);
+					GameContext.GetLogger(LogLevel.debug)?.Log("red", "CalcVar doesn't exist: " + myVarName);
 					return false;
 				}
 
@@ -305,7 +306,7 @@ namespace ni.game.logic.conditions
 					}
 				}
 
-				GameContext.findLogger(LogLevel.debug)?.log("red", "op is invalid: " + myOp);
+				GameContext.GetLogger(LogLevel.debug)?.Log("red", "op is invalid: " + myOp);
 
 				return false;
 			}).type = ConditionType.isStatementValid;

@@ -10,6 +10,7 @@ using ni.utils.str;
 using ni.serialization;
 using ni.game.based;
 using ni.game.logic.actions;
+using Entity = Core.Entity;
 
 namespace ni.game.logic.features
 {
@@ -451,7 +452,7 @@ public class ActorWorkFeature : FeatureBase
     /// Besides the base checks, requires the minimum-worker rule and, for every role, at least as
     /// many available workers as that role needs.
     /// </summary>
-    public override bool canDoActions(Animation2.Entity entity = null)
+    public override bool canDoActions(Core.Entity entity = null)
     {
         if (base.canDoActions(entity))
         {

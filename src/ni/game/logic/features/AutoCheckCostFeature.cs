@@ -9,6 +9,7 @@ using ni.game.logic.state;
 using ni.serialization;
 using ni.utils.calc;
 using ni.utils.str;
+using Entity = Core.Entity;
 
 namespace ni.game.logic.features
 {

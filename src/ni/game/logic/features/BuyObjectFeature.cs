@@ -7,6 +7,7 @@ using ni.serialization;
 using ni.game.logic.components;
 using ni.game.based;
 using ni.game.logic.workqueue;
+using Entity = Core.Entity;
 
 namespace ni.game.logic.features
 {

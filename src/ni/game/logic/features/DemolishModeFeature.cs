@@ -3,6 +3,7 @@ using ni.utils.str;
 using ni.serialization;
 using ni.game.logic.components;
 using ni.game.based;
+using Entity = Core.Entity;
 
 namespace ni.game.logic.features
 {

@@ -23,6 +23,7 @@ using ni.utils.calc;
 using ni.utils.math;
 using ni.utils.str;
 using UnityEngine;
+using Entity = Core.Entity;
 
 namespace ni.game.logic.features
 {
@@ -37,7 +38,7 @@ namespace ni.game.logic.features
 		/// Passed the result of checkAllConditions, so a hook can react to a click whose conditions
 		/// failed.
 		/// </summary>
-		public delegate void FeatureHookDelegate (Animation2.Entity entity, FeatureBase feature, bool allConditionsCheckState);
+		public delegate void FeatureHookDelegate (Core.Entity entity, FeatureBase feature, bool allConditionsCheckState);
 
 		/// <summary>
 		/// Replaced by the JSON "id" when present, so timers, progress bars and the stored
@@ -271,7 +272,7 @@ namespace ni.game.logic.features
 			}
 
 			if (debugLogErrorFlag) {
-				GameContext.B (LogLevel.debug)?.A ("red",
+				GameContext.GetLogger(LogLevel.debug)?.Log("red",
 									 "Invalid action sequence found! Check Feature: " + BindingKey?.ToString (),
 									 Array.Empty<object> ());
 			}
@@ -396,7 +397,7 @@ namespace ni.game.logic.features
 		/// Compares each cost against its variable's current value and spends nothing. An empty
 		/// cost list passes. The entity argument is not used here, but overrides may use it.
 		/// </summary>
-		public virtual bool canDoActions (Animation2.Entity entity = null)
+		public virtual bool canDoActions (Core.Entity entity = null)
 		{
 			var costs = getCost ();
 
@@ -579,7 +580,7 @@ namespace ni.game.logic.features
 						conditionBlock.checkAllConditions (entity, () => doActions (entity));
 					break;
 				default:
-					GameContext.B (LogLevel.debug)?.A ("ActivatorType:" + type + ", not found");
+					GameContext.GetLogger(LogLevel.debug)?.Log("ActivatorType:" + type + ", not found");
 					break;
 				}
 			}
@@ -740,7 +741,7 @@ namespace ni.game.logic.features
 			{
 				if (EntityUtils.isClickActionsDisabled (entity))
 					return;
-				GameContext.A (LogLevel.player)?.A ("blue",
+				GameContext.GetLogger(LogLevel.player)?.Log("blue",
 				                      "feature click " + getName () + " : " + GetType () + " - " + meshAnimator.name +
 				                      " sequence " + meshAnimator.getSequenceName (meshAnimator.getCurrentSequenceIndex ()),
 				                      Array.Empty<object> ());
@@ -836,13 +837,13 @@ namespace ni.game.logic.features
 
 		private ValueCallback<IEvent> createHidePopupDelegate ()
 		{
-			return evt => { GameContext.G ().getLevelInfoPopup ().hidePopup(false, -1); };
+			return evt => { GameContext.GetBootManager().getLevelInfoPopup ().hidePopup(false, -1); };
 		}
 
 		protected virtual void showLevelPopup (Entity entity)
 		{
 			if (canShowPopup (entity)) {
-				GameContext.G ().getLevelInfoPopup ().showPopup (entity, default (Vector3));
+				GameContext.GetBootManager().getLevelInfoPopup ().showPopup (entity, default (Vector3));
 			}
 		}
 

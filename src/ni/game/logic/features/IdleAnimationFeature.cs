@@ -7,6 +7,7 @@ using ni.animation.mesh;
 using ni.serialization;
 using ni.utils.str;
 using Spots;
+using Entity = Core.Entity;
 
 namespace ni.game.logic.features
 {
@@ -125,7 +126,7 @@ namespace ni.game.logic.features
                         Sequence targetSequence = mac.GetMeshAnimator().getSequence(animation.name);
                         if (targetSequence == null)
                         {
-                            GameContext.log(LogLevel.error)
+                            GameContext.GetLogger(LogLevel.error)
                                 ?.error("red", "Ошибка! У объекта: " + mac.GetMeshAnimator().getName() + " не существует сиквенса-анимации:" + animation.name);
                             return;
                         }

@@ -10,6 +10,7 @@ using ni.serialization;
 using ni.utils.math;
 using ni.utils.str;
 using Spots;
+using Entity = Core.Entity;
 
 namespace ni.game.logic.features
 {
@@ -40,12 +41,12 @@ namespace ni.game.logic.features
             MeshAnimator meshAnimator = entity.get<MeshAnimatorComponent>(MeshAnimatorComponent.index).GetMeshAnimator();
             // The sequence current at bind becomes the base that is played between idles.
             myBaseSequence = meshAnimator.getCurrentSequenceName(true);
-            IdleAnimation animation = GameContext.getGame().getGameDataModel().getIdleAnimation(meshAnimator.getName(), myAnimationKey);
+            IdleAnimation animation = GameContext.GetBootManager().getGameDataModel().getIdleAnimation(meshAnimator.getName(), myAnimationKey);
             if (animation == null) return;
             LinkedList<Str> sequences = animation.getSequenses();
             if (sequences.Count == 0)
             {
-                GameContext.log(LogLevel.debug)?.info("IdleFeature, sequences.Count == 0");
+                GameContext.GetLogger(LogLevel.debug)?.Log("IdleFeature, sequences.Count == 0");
                 return;
             }
 
@@ -110,10 +111,10 @@ namespace ni.game.logic.features
                     // idle playback stops.
                     if (repeatsLeft == 0)
                     {
-                        animation = GameContext.getGame().getGameDataModel().getIdleAnimation(meshAnimator.getName(), animation.NextAnimation);
+                        animation = GameContext.GetBootManager().getGameDataModel().getIdleAnimation(meshAnimator.getName(), animation.NextAnimation);
                         if (animation == null)
                         {
-                            GameContext.log(LogLevel.debug)?.info("IdleFeature, Конец проигрывания анимаций");
+                            GameContext.GetLogger(LogLevel.debug)?.Log("IdleFeature, Конец проигрывания анимаций");
                             return;
                         }
 
@@ -121,8 +122,8 @@ namespace ni.game.logic.features
                         endless = animation.RepeatsCount == -1;
                         if (currentSequences.Count == 0)
                         {
-                            GameContext.log(LogLevel.debug)
-                                ?.info("IdleFeature, Ошибка, не указанны сиквенсы для анимации " + animation.NextAnimation);
+                            GameContext.GetLogger(LogLevel.debug)
+                                ?.Log("IdleFeature, Ошибка, не указанны сиквенсы для анимации " + animation.NextAnimation);
                             return;
                         }
                     }

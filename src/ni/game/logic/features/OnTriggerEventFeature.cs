@@ -3,6 +3,7 @@ using Components;
 using Core;
 using ni.serialization;
 using ni.utils.str;
+using Entity = Core.Entity;
 
 namespace ni.game.logic.features
 {
@@ -85,7 +86,7 @@ namespace ni.game.logic.features
                     }));
                     break;
                 default:
-                    GameContext.log(LogLevel.debug)?.info("OnTriggerEventFeature, listener=" + myListener + ", not implemented");
+                    GameContext.GetLogger(LogLevel.debug)?.Log("OnTriggerEventFeature, listener=" + myListener + ", not implemented");
                     break;
             }
         }

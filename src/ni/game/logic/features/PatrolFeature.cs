@@ -13,6 +13,7 @@ using ni.utils.math;
 using ni.utils.str;
 using Spots;
 using UnityEngine;
+using Entity = Core.Entity;
 
 namespace ni.game.logic.features
 {

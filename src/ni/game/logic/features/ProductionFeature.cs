@@ -21,6 +21,7 @@ using ni.serialization;
 using ni.utils.str;
 using Spots;
 using UnityEngine;
+using Entity = Core.Entity;
 
 namespace ni.game.logic.features
 {
@@ -313,7 +314,7 @@ namespace ni.game.logic.features
                 return atw.isPaused();
             }
 
-            GameContext.getLogger(LogLevel.debug)?.log("Can't find timerTween for productionFeature");
+            GameContext.GetLogger(LogLevel.debug)?.Log("Can't find timerTween for productionFeature");
             return false;
         }
 
@@ -457,7 +458,7 @@ namespace ni.game.logic.features
             // Only one owner per building; a second request is logged and ignored.
             if (goComponent.HasValue(SystemStrings.str_owner))
             {
-                GameContext.getLogger(LogLevel.error)?.log("red", $"attempt to create another owner from production, entity: {EntityUtils.getEntityNameForLog(entity, true)}");
+                GameContext.GetLogger(LogLevel.error)?.Log("red", $"attempt to create another owner from production, entity: {EntityUtils.getEntityNameForLog(entity, true)}");
                 return;
             }
 
@@ -512,7 +513,7 @@ namespace ni.game.logic.features
 
         private void bindItemProduction(Entity entity)
         {
-            GameContext.getVerboseLogger(LogLevel.debug)?.log("red", $"ProductionFeature, entity: {EntityUtils.getEntityNameForLog(entity, true)}; bindItemProduction");
+            GameContext.GetLogger(LogLevel.debug)?.Log("red", $"ProductionFeature, entity: {EntityUtils.getEntityNameForLog(entity, true)}; bindItemProduction");
             BlackboardComponent storageComponent = entity.get<BlackboardComponent>(BlackboardComponent.index);
             var snapshot = storageComponent.GetBool(str_snapshot);
             // The non-short-circuit & evaluates both sides; a started run is not restarted unless

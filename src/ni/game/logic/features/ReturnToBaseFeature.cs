@@ -8,6 +8,7 @@ using ni.utils;
 using ni.utils.calc;
 using ni.utils.str;
 using Spots;
+using Entity = Core.Entity;
 
 namespace ni.game.logic.features
 {

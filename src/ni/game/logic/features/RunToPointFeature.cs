@@ -14,6 +14,7 @@ using ni.utils;
 using ni.utils.debug;
 using ni.utils.str;
 using UnityEngine;
+using Entity = Core.Entity;
 
 namespace ni.game.logic.features
 {
@@ -90,10 +91,10 @@ namespace ni.game.logic.features
             Transform target = LevelObject.getLevelObject().transform;
             SpotNode nearestSpot =
                 SpotManager.findNearestSpot(
-                    GameContext.getMainCamera().ScreenToWorldPoint(WindowManager.getMousePoint()) - target.localPosition);
+                    GameContext.MainCamera.ScreenToWorldPoint(WindowManager.getMousePoint()) - target.localPosition);
             if (nearestSpot == null)
             {
-                GameContext.getLogger(LogLevel.debug)?.log("Не существует такого пути");
+                GameContext.GetLogger(LogLevel.debug)?.Log("Не существует такого пути");
                 return;
             }
 
@@ -106,7 +107,7 @@ namespace ni.game.logic.features
             else if (!SpotManager._sys_isPathExist(spotStart, nearestSpot, pathFollowerComponent.GetThresholdIndex(), null)
                 || !SpotManager._sys_isPathExist(nearestSpot, spotStart, pathFollowerComponent.GetThresholdIndex(), null))
             {
-                GameContext.getLogger(LogLevel.debug)?.log("Путь заблокирован или отсутствует");
+                GameContext.GetLogger(LogLevel.debug)?.Log("Путь заблокирован или отсутствует");
                 return;
             }
 

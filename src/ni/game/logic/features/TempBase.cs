@@ -5,6 +5,7 @@ using ni.game.logic.Indicators;
 using ni.game.logic.workqueue;
 using ni.serialization;
 using ni.utils.str;
+using Entity = Core.Entity;
 
 namespace ni.game.logic.features
 {

@@ -77,8 +77,8 @@ namespace ni.game.logic.features
 
     void initTween(float initialValue = 0f)
     {
-      GameContext.getLog(str_debugTimerChannel)
-        ?.trace("TimerTween init, myBaseTime " + myBaseTime + ", mySpeedCoeff " + mySpeedCoeff +
+      GameContext.GetLogger(str_debugTimerChannel)
+        ?.Log("TimerTween init, myBaseTime " + myBaseTime + ", mySpeedCoeff " + mySpeedCoeff +
                 ", initialValue " + initialValue);
       // Only the remaining fraction is timed. Example: base 2 s, coeff 1, start at 0.25 gives 1.5
       // s from 0.25 to 1.
@@ -134,8 +134,8 @@ namespace ni.game.logic.features
     public void setSpeedCoeff(float coeff)
     {
       mySpeedCoeff = coeff;
-      GameContext.getLog(LogLevel.debug)
-        ?.trace("TimerTween setSpeedCoeff, mySpeedCoeff " + mySpeedCoeff);
+      GameContext.GetLogger(LogLevel.debug)
+        ?.Log("TimerTween setSpeedCoeff, mySpeedCoeff " + mySpeedCoeff);
       TweenEngine.removeTween(myTween);
       // The tween restarts from the current value, so progress is kept while the remaining time is
       // rescaled.

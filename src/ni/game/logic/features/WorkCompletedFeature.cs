@@ -7,6 +7,7 @@ using ni.game.logic.actions;
 using ni.serialization;
 using ni.utils.str;
 using UnityEngine;
+using Entity = Core.Entity;
 
 namespace ni.game.logic.features
 {
@@ -43,8 +44,8 @@ namespace ni.game.logic.features
           {
             // When the entity has no named effect, a new upward spray is made; an existing one is
             // stopped so it restarts from the beginning.
-            particlesObj = ParticlesEffects.upwardSpray(GameContext.getResourceService().particleTexture,
-              GameContext.getResourceService().particleSequence);
+            particlesObj = ParticlesEffects.upwardSpray(GameContext.GetBootManager().particleTexture,
+              GameContext.GetBootManager().particleSequence);
           }
           else
           {

@@ -6,6 +6,7 @@ using ni.game.logic.actions;
 using ni.serialization;
 using ni.utils.str;
 using Spots;
+using Entity = Core.Entity;
 
 namespace ni.game.logic.features
 {

@@ -11,6 +11,7 @@ using Collections;
 using Components;
 using Core;
 using Spots;
+using Entity = Core.Entity;
 
 namespace ni.game.logic.workqueue {
 	/// <summary>

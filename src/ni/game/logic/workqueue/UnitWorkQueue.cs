@@ -29,6 +29,7 @@ using ni.utils;
 using ni.utils.calc;
 using ni.utils.str;
 using ni.utils.ecs;
+using Entity = Core.Entity;
 
 
 namespace ni.game.logic.workqueue
@@ -74,7 +75,7 @@ namespace ni.game.logic.workqueue
 				Entity newEntity = GameContext.gameObjectDescriptorManager.createAndBindEntity(role, 0, true);
 				if (newEntity == null)
 				{ 
-					GameContext.GetLogChannel(LogLevel.debug)?.Error("Cannot create worker role = " + role);
+					GameContext.GetChannelLogger(LogLevel.debug)?.Log("Cannot create worker role = " + role);
 					return;
 				}
 				EntityTransform entityTransform = newEntity.get<EntityTransform>(EntityTransform.index);
@@ -104,7 +105,7 @@ namespace ni.game.logic.workqueue
 		{
 			WorkerBase mainWB = WorkerBaseComponent.FindMainWorkerBase(role);
 			if(mainWB == null) {
-				GameContext.GetLogChannel(LogLevel.debug)?.Error("Не найдена база для рабочего : " + role);
+				GameContext.GetChannelLogger(LogLevel.debug)?.Log("Не найдена база для рабочего : " + role);
 				return;
 			}
 			for(int i=0; i<count; i++) {
@@ -132,7 +133,7 @@ namespace ni.game.logic.workqueue
 					parkWorkerAtBase(newWorker);
 					newWorker.get<ThoughtComponent>(ThoughtComponent.index).GetMainThought().setRootTaskByName(SystemStrings.str_idle, null);
 				} else {
-					GameContext.GetLogChannel(LogLevel.debug)?.Error("Cannot create worker role = " + role);
+					GameContext.GetChannelLogger(LogLevel.debug)?.Log("Cannot create worker role = " + role);
 					return;
 				}
 			}
@@ -287,7 +288,7 @@ namespace ni.game.logic.workqueue
 				queue.remove(min);
 			}
 
-			GameContext.GetLog(LogLevel.debug)?.Log("red", "WorkAccepted for item: " + EntityUtils.getEntityNameForLog(workOrder.TargetEntity, true) + ", currentTime: " + TimeManager.RealtimeSinceStartup().ToString() + "workerVersion=" + ((Animation2.Entity)worker).GetVersion().ToString());
+			GameContext.GetLogger(LogLevel.debug)?.Log("red", "WorkAccepted for item: " + EntityUtils.getEntityNameForLog(workOrder.TargetEntity, true) + ", currentTime: " + TimeManager.RealtimeSinceStartup().ToString() + "workerVersion=" + ((Core.Entity)worker).GetVersion().ToString());
 			processActorWorkRequest(role, worker, path, workOrder);
 		}
 
@@ -800,7 +801,7 @@ namespace ni.game.logic.workqueue
 
 		public override void bind(Entity entity)
 		{
-			GameContext.GetLog(null)?.Error("Called WorkerBaseFeature.bind() for entity " + EntityUtils.getEntityNameForLog(entity, true) + ", myRole = " + myRole);
+			GameContext.GetLogger(null)?.Log("Called WorkerBaseFeature.bind() for entity " + EntityUtils.getEntityNameForLog(entity, true) + ", myRole = " + myRole);
 			createWorkerBase(entity);
 			base.bind(entity);
 		}

@@ -11,6 +11,7 @@ using ni.game.logic.features;
 using ni.serialization;
 using ni.utils.str;
 using ni.events;
+using Entity = Core.Entity;
 
 namespace ni.game.logic.workqueue
 {

@@ -51,7 +51,7 @@ namespace ni.manuscript.expressions.functions
          // An unknown name is logged and skipped, and the result variable is left unchanged.
          if (calcVar == null)
          {
-            GameContext.GetChannelLogger(LogLevel.manuscript)?.Print("cyan", ("Cannot find CalcVar:" + var1.getValue()));
+            GameContext.GetChannelLogger(LogLevel.manuscript)?.Log("cyan", ("Cannot find CalcVar:" + var1.getValue()));
             return true;
          }
 

@@ -55,7 +55,7 @@ namespace ni.manuscript.expressions.functions
          // A missing or dead entity is logged and skipped, so the script is not blocked.
          if (entity == null || entity.isAlive() == false)
          {
-            GameContext.GetChannelLogger(LogLevel.manuscript)?.Print("red", "AddTutorialArrow. Entity = null");
+            GameContext.GetChannelLogger(LogLevel.manuscript)?.Log("red", "AddTutorialArrow. Entity = null");
             return true;
          }
 

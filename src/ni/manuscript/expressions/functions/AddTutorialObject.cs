@@ -1,6 +1,7 @@
 using Core;
 using ni.game.tutorial;
 using ni.serialization;
+using Entity = Core.Entity;
 
 namespace ni.manuscript.expressions.functions
 {

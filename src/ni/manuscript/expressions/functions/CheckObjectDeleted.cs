@@ -96,7 +96,7 @@ namespace ni.manuscript.expressions.functions
                return script.gotoLabel( varExp.getValue() );
             } else
             {
-               GameContext.GetChannelLogger(LogLevel.manuscript)?.Print("red", "CheckObjectDeleted: cannot find object by objName - " + var1.getValue());
+               GameContext.GetChannelLogger(LogLevel.manuscript)?.Log("red", "CheckObjectDeleted: cannot find object by objName - " + var1.getValue());
                clear();
                return true;
             }

@@ -6,6 +6,7 @@ using ni.game.logic;
 using ni.serialization;
 using ni.utils.str;
 using ni.events;
+using Entity = Core.Entity;
 
 namespace ni.manuscript.expressions.functions
 {
@@ -116,7 +117,7 @@ namespace ni.manuscript.expressions.functions
          } else
          {
             // With no targets it logs and finishes rather than waiting forever.
-            GameContext.GetChannelLogger(LogLevel.debug)?.Print("red", "CheckPathToEntity: не найдена цель или база рабочего");
+            GameContext.GetChannelLogger(LogLevel.debug)?.Log("red", "CheckPathToEntity: не найдена цель или база рабочего");
             return true;
          }
 

@@ -106,7 +106,7 @@ namespace ni.manuscript.expressions.functions
             {
                // Without a goto target, the timeout is logged and the expression finishes, so the
                // script is not stuck.
-               GameContext.GetChannelLogger(LogLevel.manuscript)?.Print("red", "CheckSequence: cannot find object by objName - " + var1.getValue());
+               GameContext.GetChannelLogger(LogLevel.manuscript)?.Log("red", "CheckSequence: cannot find object by objName - " + var1.getValue());
                clear();
                return true;
             }

@@ -10,6 +10,7 @@ using ni.animation.mesh;
 using UnityEngine;
 using ni.utils.str;
 using ni.utils;
+using Entity = Core.Entity;
 
 namespace ni.manuscript.expressions.functions
 {

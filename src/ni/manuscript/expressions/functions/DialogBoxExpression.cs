@@ -11,6 +11,7 @@ using ni.utils.math;
 using ni.utils.str;
 using ni.manuscript;
 using ni.serialization;
+using Entity = Core.Entity;
 
 namespace ni.manuscript.expressions.functions
 {
@@ -310,7 +311,7 @@ namespace ni.manuscript.expressions.functions
 	    /// </summary>
 	    protected virtual void createMessageBox()
 	    {
-	        myMessageWindow = GameContext.getGameLogic().createTutorialWindow();   		
+	        myMessageWindow = GameContext.GetBootManager().createTutorialWindow();   		
 	    }
 	}
 
@@ -436,7 +437,7 @@ namespace ni.manuscript.expressions.functions
 
         public override bool execute(Manuscript script, float deltaTime)
         {
-            var allNotifications = GameContext.getGameLogic().getGameDataModel().getLevelNotificationData();
+            var allNotifications = GameContext.GetBootManager().getGameDataModel().getLevelNotificationData();
             if (allNotifications != null)
             {
                 var nd = allNotifications.get(Str.create(myVar2));

@@ -68,7 +68,7 @@ namespace ni.manuscript.expressions.functions
             // continues.
             if (calcVar == null)
             {
-                GameContext.getLogger( LogLevel.manuscript )?.log( "red", "Cannot find CalcVar:" + calcVarExp.getValue() );
+                GameContext.GetLogger( LogLevel.manuscript )?.Log( "red", "Cannot find CalcVar:" + calcVarExp.getValue() );
                 return true;
             }
 

@@ -108,7 +108,7 @@ namespace ni.manuscript.expressions.functions
             BaseObject baseOb = var1.getValueAsObject() as BaseObject;
             if (baseOb == null)
             {
-                Animation2.Entity entity = var1.getValueAsObject() as Animation2.Entity;
+                Core.Entity entity = var1.getValueAsObject() as Core.Entity;
                 if (entity != null)
                 {
                     baseOb = entity.getComponent<EntityTransform>(EntityTransform.index).GetBaseObject();

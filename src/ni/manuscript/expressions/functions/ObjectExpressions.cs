@@ -8,6 +8,7 @@ using ni.manuscript;
 using ni.utils.time;
 using ni.game.tutorial;
 using ni.serialization;
+using Entity = Core.Entity;
 
 namespace ni.manuscript.expressions.functions
 {
@@ -95,7 +96,7 @@ namespace ni.manuscript.expressions.functions
 
             if (calcVar == null)
             {
-                GameContext.getLogger( LogLevel.manuscript )?.log( "red", "Cannot find CalcVar:" + calcVarExp.getValue() );
+                GameContext.GetLogger( LogLevel.manuscript )?.Log( "red", "Cannot find CalcVar:" + calcVarExp.getValue() );
                 return true;
             }
 

@@ -4,6 +4,7 @@ using App;
 using ni.game.helpers;
 using ni.utils;
 using ni.manuscript;
+using Entity = Core.Entity;
 
 namespace ni.manuscript.expressions.functions
 {
@@ -58,7 +59,7 @@ namespace ni.manuscript.expressions.functions
             // destroyed entity is skipped.
             if (EntityUtils.isEntityValid( entity ))
             {
-                GameContext.entityEngine.destroyEntity( (Animation2.Entity)entity );
+                GameContext.entityEngine.destroyEntity( (Core.Entity)entity );
             }
 
             return true;

@@ -59,7 +59,7 @@ namespace ni.manuscript.expressions.functions {
 
 					GameContext.logicManager.getVariable(SystemStrings.str_IsTutorialActive).setValue(1);
 
-					GameContext.getHudManager().processComics(
+					GameContext.GetBootManager().processComics(
 						Comics.getComics(level.getWindowName(), myComicsName),
 						() => {
 							TimeManager.SetPauseByLevelLogic(false);

@@ -60,7 +60,7 @@ namespace ni.manuscript.expressions.functions {
 					// A missing dialog is logged and the step completes so the script is not
 					// stuck.
 					if (dialog == null) {
-						GameContext.getLogger(LogLevel.error)?.log("Диалог для уровня" + level.getWindowName() + ", не найден.Имя диалога=" + myDialogName);
+						GameContext.GetLogger(LogLevel.error)?.Log("Диалог для уровня" + level.getWindowName() + ", не найден.Имя диалога=" + myDialogName);
 
 						return true;
 					}//if
@@ -70,7 +70,7 @@ namespace ni.manuscript.expressions.functions {
 					
 					GameContext.logicManager.getVariable(SystemStrings.str_IsTutorialActive).setValue(1);
 
-					GameContext.getHudManager().processDialog(
+					GameContext.GetBootManager().processDialog(
 						dialog,
 						() => {
 							myIsDialogWorking = false;

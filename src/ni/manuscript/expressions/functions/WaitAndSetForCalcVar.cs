@@ -160,7 +160,7 @@ namespace ni.manuscript.expressions.functions {
 			}//if
 
 			if (calcVar == null) {
-				GameContext.getLogger(LogLevel.manuscript)?.log("red", "Cannot find CalcVar:" + varCalcVarName.getValue());
+				GameContext.GetLogger(LogLevel.manuscript)?.Log("red", "Cannot find CalcVar:" + varCalcVarName.getValue());
 			}//if
 
 			// The new value is written only on the step where the condition holds.

@@ -6,6 +6,7 @@ using ni.game.tutorial;
 using ni.serialization;
 using ni.ui.controls;
 using ni.utils.math;
+using Entity = Core.Entity;
 
 namespace ni.manuscript.expressions.functions {
 
@@ -107,7 +108,7 @@ namespace ni.manuscript.expressions.functions {
 				Entity buttonEntity = script.getVarAsEntity("tutorialObj");
 				ButtonControl button = getButtonFromEntity(buttonEntity);
 				if (button == null) {
-					GameContext.getLogger(LogLevel.manuscript)?.log("red", "Кнопка в туториале на найдена");
+					GameContext.GetLogger(LogLevel.manuscript)?.Log("red", "Кнопка в туториале на найдена");
 					return true;
 				}//if
 

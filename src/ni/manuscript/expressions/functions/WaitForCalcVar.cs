@@ -103,7 +103,7 @@ namespace ni.manuscript.expressions.functions {
 			}//if
 
 			if (calcVar == null) {
-				GameContext.getLogger(LogLevel.manuscript)?.log("red", "Cannot find CalcVar:" + varCalcVarName.getValue());
+				GameContext.GetLogger(LogLevel.manuscript)?.Log("red", "Cannot find CalcVar:" + varCalcVarName.getValue());
 			}//if
 			
 			VarExpression value = script.getVar(myValue);

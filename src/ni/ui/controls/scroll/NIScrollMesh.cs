@@ -233,7 +233,7 @@ namespace ni.ui.controls.scroll
 				// The mouse is converted to world space and clamped between this object's y +
 				// TOP_OR_LEFT and y - BOTTOM_OR_RIGHT. For example, a center y of 0, limits 1 and
 				// 1 and a mouse y of 0.5 give a percentage of 0.75.
-				Vector3 mouseWorld = GameContext.GetCamera().ScreenToWorldPoint(WindowManager.getMousePoint());
+				Vector3 mouseWorld = GameContext.MainCamera.ScreenToWorldPoint(WindowManager.getMousePoint());
 				if (!SCROLL_HORIZONTAL)
 				{
 					float py = transform.position.y;

@@ -308,7 +308,7 @@ namespace ni.ui.window.tasks
             Trigger lTriggerToFinish = task.TriggerToFinish;
             if (lTriggerToFinish == null)
             {
-                GameContext.A(LogLevel.debug)?.A("blue", "Не указано условие завершения таска:" + task.Name);
+                GameContext.GetLogger(LogLevel.debug)?.Log("blue", "Не указано условие завершения таска:" + task.Name);
                 return "";
             }
 

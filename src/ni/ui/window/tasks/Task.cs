@@ -10,6 +10,7 @@ using ni.utils.math;
 using ni.utils.str;
 using System;
 using System.Collections.Generic;
+using Entity = Core.Entity;
 
 namespace ni.ui.window.tasks
 {
@@ -237,7 +238,7 @@ namespace ni.ui.window.tasks
                         rewardStr = honorPointsStr;
                         break;
                     default:
-                        GameContext.B((Str)null)?.A("red", "Неизвестный вид переменной");
+                        GameContext.GetLogger((Str)null)?.Log("red", "Неизвестный вид переменной");
                         return 0;
                 }
 
@@ -295,7 +296,7 @@ namespace ni.ui.window.tasks
                 }
                 else
                 {
-                    GameContext.B(LogLevel.error)?.A("Ошибка в данных таска. condition=" + condition);
+                    GameContext.GetLogger(LogLevel.error)?.Log("Ошибка в данных таска. condition=" + condition);
                 }
             }
 
@@ -434,7 +435,7 @@ namespace ni.ui.window.tasks
         public static void serializeTasks(JsonSerializer serializer, int levelNum)
         {
             var serializeTasks = serializer.addObject("tasks");
-            var levelTasks = GameContext.G().getGameDataModel().getLevelTasks(levelNum);
+            var levelTasks = GameContext.GetBootManager().getGameDataModel().getLevelTasks(levelNum);
             if (levelTasks != null)
             {
                 for (var i = levelTasks.Count - 1; i >= 0; i--)
@@ -454,7 +455,7 @@ namespace ni.ui.window.tasks
         public static void unSerializeTasks(JsonSerializer serializer, int levelNum)
         {
             var unserializeTasks = serializer.getObject("tasks");
-            var levelTasks = GameContext.G().getGameDataModel().getLevelTasks(levelNum);
+            var levelTasks = GameContext.GetBootManager().getGameDataModel().getLevelTasks(levelNum);
             if (unserializeTasks != null && levelTasks != null)
             {
                 for (var i = levelTasks.Count - 1; i >= 0; i--)

@@ -70,7 +70,7 @@ namespace ni.ui.window.tasks
         private void createTaskControls()
         {
             int levelNum = LevelObject.getLevelObject().getLevelNum();
-            var levelTasks = GameContext.G().getGameDataModel().getLevelTasks(levelNum);
+            var levelTasks = GameContext.GetBootManager().getGameDataModel().getLevelTasks(levelNum);
 
             if (levelTasks != null)
             {

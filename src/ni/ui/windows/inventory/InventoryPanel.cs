@@ -31,7 +31,7 @@ namespace ni.ui.windows.inventory {
       base.onObjectCreated();
       // Every slot is made up front and parked hidden in the pool. Later they are only reused,
       // never made again.
-      for(int i = GameContext.getLogicController().maxInventoryButtonsCount - 1; i >= 0; --i) {
+      for(int i = GameContext.GetBootManager().maxInventoryButtonsCount - 1; i >= 0; --i) {
         pushComponentToPool(addItem());
       }
     }

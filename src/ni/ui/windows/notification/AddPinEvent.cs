@@ -1,5 +1,6 @@
 using App;
 using Core;
+using Entity = Core.Entity;
 
 namespace ni.ui.windows.notification
 {

@@ -3,6 +3,7 @@ using ni.events;
 using App;
 using Core;
 using Events;
+using Entity = Core.Entity;
 
 namespace ni.ui.windows.notification
 {

@@ -73,7 +73,7 @@ namespace ni.ui.windows.notification
                     }
                     else
                     {
-                        GameContext.getLogger(LogLevel.error)?.log("Ошибка в данных  condition=" + condition);
+                        GameContext.GetLogger(LogLevel.error)?.Log("Ошибка в данных  condition=" + condition);
                         // A malformed pair leaves the notification with no trigger at all.
                         return;
                     }
@@ -97,7 +97,7 @@ namespace ni.ui.windows.notification
             switch (myActionType)
             {
                 case NotificationActionType.CreateMessage:
-                    INotificationMessageWindow notificationMessageWindow = GameContext.getUIFactory().createNotificationWindow();
+                    INotificationMessageWindow notificationMessageWindow = GameContext.GetBootManager().createNotificationWindow();
                     notificationMessageWindow.initialize(this, completeDelegate);
                     notificationWindow.addChild((BaseObject)notificationMessageWindow, Vector3.zero, true);
                     notificationMessageWindow.showWindow();
@@ -121,7 +121,7 @@ namespace ni.ui.windows.notification
                 case NotificationActionType.CreateLevelTask:
                     break;
                 default:
-                    GameContext.getLogger(LogLevel.debug)?.logColored("red", "Неизвестный тип нотификации:" + myActionType);
+                    GameContext.GetLogger(LogLevel.debug)?.Log("red", "Неизвестный тип нотификации:" + myActionType);
                     break;
             }
         }

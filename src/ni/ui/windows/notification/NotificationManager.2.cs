@@ -6,6 +6,7 @@ using Core;
 using Events;
 using ni.events;
 using ni.utils.str;
+using Entity = Core.Entity;
 
 #endregion
 

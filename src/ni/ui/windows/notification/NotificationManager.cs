@@ -14,6 +14,7 @@ using ni.game.tutorial;
 using ni.utils;
 using ni.utils.str;
 using UnityEngine;
+using Entity = Core.Entity;
 
 #endregion
 
@@ -102,7 +103,7 @@ namespace ni.ui.windows.notification {
         /// notification windows on screen across all types.
         /// </summary>
         static NotificationManager() {
-            notificationPanel = GameContext.GetGame().getNotificationPanel();
+            notificationPanel = GameContext.GetBootManager().getNotificationPanel();
             notificationContainer = notificationPanel.NotificationContainer;
             initializePool(maxVisibleItems);
 

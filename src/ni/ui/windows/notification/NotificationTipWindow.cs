@@ -15,6 +15,7 @@ using ni.tween;
 using ni.ui.controls;
 using ni.utils.str;
 using UnityEngine;
+using Entity = Core.Entity;
 
 #endregion
 

@@ -2,6 +2,7 @@ using App;
 using Core;
 using ni.events;
 using UnityEngine;
+using Entity = Core.Entity;
 
 namespace ni.ui.windows.notification {
     /// <summary>

@@ -12,6 +12,7 @@ using ni.utils.math;
 using ni.utils.str;
 using Spots;
 using UnityEngine;
+using Entity = Core.Entity;
 
 namespace ni.game.logic.actions.animation
 {
@@ -93,7 +94,7 @@ namespace ni.game.logic.actions.animation
 			base.process(feature, entity, complete);
 			if (entity == null || !entity.isAlive())
 			{
-				GameContext.GetGeneralLogger(LogLevel.debug)?.Log("AddPartAction, Ентити=null");
+				GameContext.GetLogger(LogLevel.debug)?.Log("AddPartAction, Ентити=null");
 				complete();
 				return true;
 			}

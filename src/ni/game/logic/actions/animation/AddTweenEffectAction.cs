@@ -7,6 +7,7 @@ using ni.serialization;
 using ni.tween;
 using ni.utils;
 using ni.utils.str;
+using Entity = Core.Entity;
 
 namespace ni.game.logic.actions.animation
 {

@@ -105,10 +105,10 @@ namespace ni.game.logic.actions.animation
 
     public class EntityShowHideEvent : AbstractEvent
     {
-        public Animation2.Entity myEntity;
+        public Core.Entity myEntity;
         public bool myIsShow;
 
-        public EntityShowHideEvent(Animation2.Entity entity, bool isShow)
+        public EntityShowHideEvent(Core.Entity entity, bool isShow)
         {
             this.myEntity = entity;
             this.myIsShow = isShow;

@@ -13,6 +13,7 @@ using ni.utils;
 using ni.utils.str;
 using Spots;
 using UnityEngine;
+using Entity = Core.Entity;
 
 namespace ni.game.logic.actions.movement
 {
@@ -159,7 +160,7 @@ namespace ni.game.logic.actions.movement
                 }
             }
 
-            Dot dot = DotsComponent.FindDot((Animation2.Entity) destinationE, myTargetDot);
+            Dot dot = DotsComponent.FindDot((Core.Entity) destinationE, myTargetDot);
             if (dot != null)
             {
                 // Accumulates into the field, so every run adds the dot's z again to the layer
@@ -167,7 +168,7 @@ namespace ni.game.logic.actions.movement
                 myDeltaLayer += (int)dot.myPosition.z;
             }
 
-            return DotsComponent.GetDotPosition((Animation2.Entity) destinationE, myTargetDot);
+            return DotsComponent.GetDotPosition((Core.Entity) destinationE, myTargetDot);
         }
 
         public void forceMoveToPosition(FeatureBase feature, Entity entity, ActionHandler complete,

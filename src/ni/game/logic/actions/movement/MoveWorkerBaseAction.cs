@@ -14,6 +14,7 @@ using ni.utils;
 using ni.utils.str;
 using Spots;
 using UnityEngine;
+using Entity = Core.Entity;
 
 namespace ni.game.logic.actions.movement
 {
@@ -155,7 +156,7 @@ namespace ni.game.logic.actions.movement
 
                     //change position of all workers in base
                     Vector3 workersSpawnPosition =
-                        DotsComponent.GetDotPosition((Animation2.Entity) workerBaseEntity, wbf.getSpawnDotRaw());
+                        DotsComponent.GetDotPosition((Core.Entity) workerBaseEntity, wbf.getSpawnDotRaw());
                     EntityList<Entity> workers = workerBase.Workers;
                     // Iterates backwards because non-parked workers are removed from this same
                     // list.

@@ -12,6 +12,7 @@ using ni.serialization;
 using ni.utils;
 using ni.utils.str;
 using Spots;
+using Entity = Core.Entity;
 
 namespace ni.game.logic.actions.movement
 {
@@ -108,7 +109,7 @@ namespace ni.game.logic.actions.movement
             return true;
         }
 
-        private void sendCharacter(Entity character, Animation2.Entity target, FeatureBase feature)
+        private void sendCharacter(Entity character, Core.Entity target, FeatureBase feature)
         {
             // getRequired calls make sure these components exist before the character is sent.
             character.getRequired<PathFollowerComponent>(PathFollowerComponent.index).isCharacterStopped();

@@ -19,6 +19,7 @@ using ni.utils.math;
 using ni.utils.str;
 using Spots;
 using UnityEngine;
+using Entity = Core.Entity;
 
 namespace ni.game.logic.actions.movement
 {
@@ -281,7 +282,7 @@ namespace ni.game.logic.actions.movement
 			{
 				if (alternativeTargets == null || alternativeTargets.Count == 0)
 				{
-					GameContext.GetGeneralLogger(LogLevel.debug)?.Log("SendCharacter cannot find target object with "  + mySearchBy +": " +myTarget + " or with "  + mySearchBy +": "  + myAlternative);
+					GameContext.GetLogger(LogLevel.debug)?.Log("SendCharacter cannot find target object with "  + mySearchBy +": " +myTarget + " or with "  + mySearchBy +": "  + myAlternative);
 					return false;
 				}
 
@@ -338,7 +339,7 @@ namespace ni.game.logic.actions.movement
 
 					if (targets.Count == 0)
 					{
-						GameContext.GetGeneralLogger(LogLevel.debug)?.Log("Не найдены цели для бега");
+						GameContext.GetLogger(LogLevel.debug)?.Log("Не найдены цели для бега");
 						return;
 					}
 
@@ -389,11 +390,11 @@ namespace ni.game.logic.actions.movement
 
 	public class SendCharacterActionEvent : AbstractEvent
 	{
-		public readonly Animation2.Entity myEntity;
-		public readonly Animation2.Entity myTarget;
+		public readonly Core.Entity myEntity;
+		public readonly Core.Entity myTarget;
 		public readonly SendCharacter myAction;
 
-		public SendCharacterActionEvent(Animation2.Entity entity, Animation2.Entity target, SendCharacter action)
+		public SendCharacterActionEvent(Core.Entity entity, Core.Entity target, SendCharacter action)
 		{
 			this.myEntity = entity;
 			this.myTarget = target;

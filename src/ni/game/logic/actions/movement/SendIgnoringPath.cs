@@ -12,6 +12,7 @@ using ni.utils;
 using ni.utils.str;
 using Spots;
 using UnityEngine;
+using Entity = Core.Entity;
 
 namespace ni.game.logic.actions.movement
 {
@@ -128,7 +129,7 @@ namespace ni.game.logic.actions.movement
 			return targets[targetIndex];
 		}
 
-		private void sendIgnoringSpots(Animation2.Entity character, Animation2.Entity target, Str dotName, Dot dot = null)
+		private void sendIgnoringSpots(Core.Entity character, Core.Entity target, Str dotName, Dot dot = null)
 		{
 			Vector2 pos;
 			int layer = 0;

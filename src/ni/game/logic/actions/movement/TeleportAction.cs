@@ -11,6 +11,7 @@ using ni.utils;
 using ni.utils.str;
 using Spots;
 using UnityEngine;
+using Entity = Core.Entity;
 
 namespace ni.game.logic.actions.movement
 {
@@ -92,7 +93,7 @@ namespace ni.game.logic.actions.movement
 
 				if (targets == null || targets.Count == 0)
 				{
-					GameContext.GetGeneralLogger(LogLevel.debug)?.Log("TeleportAction cannot find target object with "  + mySearchBy +": "  + myTarget);
+					GameContext.GetLogger(LogLevel.debug)?.Log("TeleportAction cannot find target object with "  + mySearchBy +": "  + myTarget);
 					complete();
 					return true;
 				}

@@ -7,6 +7,7 @@ using ni.game.units;
 using ni.utils;
 using ni.utils.str;
 using Spots;
+using Entity = Core.Entity;
 
 namespace ni.game.logic.features.deferred
 {
@@ -39,7 +40,7 @@ namespace ni.game.logic.features.deferred
 
     private static void writeBlackBoardInfo(Entity entity, Entity newEntity)
     {
-      GameContext.getLog(LogLevel.debug)?.trace("red",
+      GameContext.GetLogger(LogLevel.debug)?.Log("red",
         "ProductionFeature, writing info entity: " + EntityUtils.getEntityNameForLog(entity) + "; newEntity: " + EntityUtils.getEntityNameForLog(newEntity) );
       BlackboardComponent blackboard = entity.get<BlackboardComponent>(BlackboardComponent.index);
       BlackboardComponent newEntityBlackboard = newEntity.get<BlackboardComponent>(BlackboardComponent.index);

@@ -3,6 +3,7 @@ using Core;
 using ni.utils.str;
 using Spots;
 using System.Collections.Generic;
+using Entity = Core.Entity;
 
 namespace ni.manuscript.expressions.functions.searchfunctions {
 
@@ -40,7 +41,7 @@ namespace ni.manuscript.expressions.functions.searchfunctions {
 		}//tryFinding
 
 		protected override void logFindFailure(string varName) {
-			GameContext.getLogger(LogLevel.manuscript)?.log("red", "FindByLabelComponentExpression: cannot find object by label - " + varName);
+			GameContext.GetLogger(LogLevel.manuscript)?.Log("red", "FindByLabelComponentExpression: cannot find object by label - " + varName);
 		}//logFindFailure
 
 	}//class FindByLabelComponentExpression

@@ -4,6 +4,7 @@ using ni.serialization;
 using ni.utils.str;
 using Spots;
 using System.Collections.Generic;
+using Entity = Core.Entity;
 
 namespace ni.manuscript.expressions.functions.searchfunctions {
 
@@ -57,7 +58,7 @@ namespace ni.manuscript.expressions.functions.searchfunctions {
 				}//if
 			}
 			else {
-				Animation2.Entity entity = BlackboardComponent.GetFirstNamedEntity(Str.create(var1.getValue()));
+				Core.Entity entity = BlackboardComponent.GetFirstNamedEntity(Str.create(var1.getValue()));
 				if (entity != null) {
 					script.getVar(myResultVarName).setObjectValue(entity);
 					clear();
@@ -68,7 +69,7 @@ namespace ni.manuscript.expressions.functions.searchfunctions {
 		}//tryFinding
 
 		protected override void logFindFailure(string varName) {
-			GameContext.getLogger(LogLevel.manuscript)?.log("red", "FindByObjNameExpression: cannot find entity by name " + varName);
+			GameContext.GetLogger(LogLevel.manuscript)?.Log("red", "FindByObjNameExpression: cannot find entity by name " + varName);
 		}//logFindFailure
 
 	}//class FindByNameComponentExpression

@@ -37,7 +37,7 @@ namespace ni.manuscript.expressions.functions.searchfunctions {
 		}//tryFinding
 
 		protected override void logFindFailure(string varName) {
-			GameContext.getLogger(LogLevel.manuscript)?.log("red", "FindByNameExpression: cannot find object by name - " + varName);
+			GameContext.GetLogger(LogLevel.manuscript)?.Log("red", "FindByNameExpression: cannot find object by name - " + varName);
 		}//logFindFailure
 	}//class FindByNameExpression
 }//namespace ni.manuscript.expressions.functions.searchfunctions

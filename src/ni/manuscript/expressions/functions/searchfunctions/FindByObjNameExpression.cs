@@ -3,6 +3,7 @@ using Core;
 using ni.utils.str;
 using Spots;
 using System.Collections.Generic;
+using Entity = Core.Entity;
 
 namespace ni.manuscript.expressions.functions.searchfunctions {
 
@@ -40,7 +41,7 @@ namespace ni.manuscript.expressions.functions.searchfunctions {
 		}//tryFinding
 
 		protected override void logFindFailure(string varName) {
-			GameContext.getLogger(LogLevel.manuscript)?.log("red", "FindByObjNameExpression: cannot find object by name - " + varName);
+			GameContext.GetLogger(LogLevel.manuscript)?.Log("red", "FindByObjNameExpression: cannot find object by name - " + varName);
 		}//logFindFailure
 
 	}//class FindByObjNameExpression

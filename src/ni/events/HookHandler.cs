@@ -1,0 +1,7 @@
+namespace ni.events
+{
+    /// <summary>
+    /// A hook with no arguments, such as a destroy handler.
+    /// </summary>
+    public delegate void HookHandler();
+}

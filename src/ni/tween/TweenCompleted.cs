@@ -1,0 +1,7 @@
+namespace ni.tween
+{
+    /// <summary>
+    /// Called once when a tween completes.
+    /// </summary>
+    public delegate void TweenCompleted();
+}

@@ -1,0 +1,40 @@
+// Stand-in for Unity's UnityEngine.Application (Unity can't be had here): a player built as
+// "Program" whose data folder is "Assets" under the current directory; OpenURL opens nothing.
+namespace UnityEngine
+{
+    public static class Application
+    {
+        public static string dataPath
+        {
+            get { return "Assets"; }
+        }
+
+        public static bool isEditor
+        {
+            get { return false; }
+        }
+
+        /// <summary>The host runs the game as a desktop player with graphics.</summary>
+        public static bool isBatchMode
+        {
+            get { return false; }
+        }
+
+        public static bool isMobilePlatform
+        {
+            get { return false; }
+        }
+
+        public static string productName
+        {
+            get { return "Program"; }
+        }
+
+        /// <summary>-1: the platform's default rate. Held only; the frame loop runs at its own fixed step.</summary>
+        public static int targetFrameRate { get; set; } = -1;
+
+        public static void OpenURL(string url)
+        {
+        }
+    }
+}

@@ -1,0 +1,16 @@
+// Stand-in for Unity's UnityEngine.GUI (Unity can't be had here): the immediate-mode GUI draws
+// nothing, and no click ever reaches it, so a button reads as not pressed.
+namespace UnityEngine
+{
+    public static class GUI
+    {
+        public static void Label(Rect position, string text, GUIStyle style)
+        {
+        }
+
+        public static bool Button(Rect position, string text)
+        {
+            return false;
+        }
+    }
+}
