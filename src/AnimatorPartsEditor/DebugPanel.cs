@@ -54,8 +54,8 @@ namespace AnimatorPartsEditor
 			// The panel writes the descriptor's binding key and every feature name to the error
 			// log each time it is created.
 			GameObjectDescriptorComponent j2_component = myEntity.B<GameObjectDescriptorComponent>(global::Components.GameObjectDescriptorComponent.index);
-			IReadOnlyList<FeatureBase> j3_features = j2_component.C().getAllFeatures();
-			Debug.LogError("*********** " + j2_component.C().getBindingKey());
+			IReadOnlyList<FeatureBase> j3_features = j2_component.GetGameObjectDescriptor().getAllFeatures();
+			Debug.LogError("*********** " + j2_component.GetGameObjectDescriptor().getBindingKey());
 			for (int i = 0;i < j3_features.Count;i++)
 			{
 				Debug.LogError("feature: " + j3_features[i].getName());

@@ -82,7 +82,7 @@ namespace	AnimatorPartsEditor
 			Components.GameObjectDescriptorComponent	godc						= _rootEditorPanel.getComponent<Components.GameObjectDescriptorComponent>(Components.GameObjectDescriptorComponent.index);
 			if (godc!=null)
 			{
-				ni.game.logic.features.ActorWorkFeature		actorWorkFeature			= (ni.game.logic.features.ActorWorkFeature)godc.getGameObjectDescriptor().getFeature(ni.game.logic.SystemStrings.str_actorWork);
+				ni.game.logic.features.ActorWorkFeature		actorWorkFeature			= (ni.game.logic.features.ActorWorkFeature)godc.GetGameObjectDescriptor().getFeature(ni.game.logic.SystemStrings.str_actorWork);
 				if (actorWorkFeature!=null)
 				{
 					// Adds each cost entry to the global variable of the same name, created at 0
@@ -101,10 +101,10 @@ namespace	AnimatorPartsEditor
 
 				// This check comes after getFeature has already been called on the same descriptor
 				// above.
-				if (godc.getGameObjectDescriptor()!=null)
+				if (godc.GetGameObjectDescriptor()!=null)
 				{
-					menu.AddButton("Copy BindKey",pressed: delegate(ButtonBaseControl _) { GUIUtility.systemCopyBuffer	= godc.getGameObjectDescriptor().getBindingKey().String; });
-					menu.AddButton("Copy AnimName",pressed: delegate(ButtonBaseControl _) { GUIUtility.systemCopyBuffer	= godc.getGameObjectDescriptor().getName().String; });
+					menu.AddButton("Copy BindKey",pressed: delegate(ButtonBaseControl _) { GUIUtility.systemCopyBuffer	= godc.GetGameObjectDescriptor().getBindingKey().String; });
+					menu.AddButton("Copy AnimName",pressed: delegate(ButtonBaseControl _) { GUIUtility.systemCopyBuffer	= godc.GetGameObjectDescriptor().getName().String; });
 				}
 
 				menu.AddButton("Free busy spots"		,pressed		:delegate

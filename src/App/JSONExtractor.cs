@@ -898,9 +898,9 @@ namespace App
 			if( clickable && !ni.utils.EntityUtils.isUnderConstruction( entity ) )
 			{
 				GameObjectDescriptorComponent descriptor = entity.B<GameObjectDescriptorComponent>(GameObjectDescriptorComponent.index );
-				if( descriptor != null && GameContext.gameObjectDescriptorManager.isEntityBindedToRole( descriptor.C().getRole(), entity ) )
+				if( descriptor != null && GameContext.gameObjectDescriptorManager.isEntityBindedToRole( descriptor.GetGameObjectDescriptor().getRole(), entity ) )
 				{
-					ni.game.logic.features.FeaturesMenuFeature menuFeature =  descriptor.C().getFeature( ni.game.logic.SystemStrings.str_featuresMenu ) as ni.game.logic.features.FeaturesMenuFeature;
+					ni.game.logic.features.FeaturesMenuFeature menuFeature =  descriptor.GetGameObjectDescriptor().getFeature( ni.game.logic.SystemStrings.str_featuresMenu ) as ni.game.logic.features.FeaturesMenuFeature;
 					if( menuFeature != null )
 					{
 						System.Collections.Generic.List<ni.game.logic.features.FeatureBase> validFeatures = menuFeature.getValidFeatures( entity );

@@ -428,7 +428,7 @@ namespace Components
             GameObjectDescriptorComponent descriptor = base.C().B<GameObjectDescriptorComponent>(GameObjectDescriptorComponent.index);
             // Entities that ignore spots get one terminator checkpoint at the target's dot
             // position, on the target's layer.
-            if (descriptor.C() != null && descriptor.C().isIgnoreSpots())
+            if (descriptor.GetGameObjectDescriptor() != null && descriptor.GetGameObjectDescriptor().isIgnoreSpots())
             {
                 a();
                 Vector2 vector = DotsComponent.GetDotPosition((Core.Entity) n, (Str) null);

@@ -80,7 +80,7 @@ namespace Components
                 GameObjectDescriptorComponent descriptor = base.C().B<GameObjectDescriptorComponent>(GameObjectDescriptorComponent.index);
                 if (descriptor != null)
                 {
-                    myRole = descriptor.C().getRole();
+                    myRole = descriptor.GetGameObjectDescriptor().getRole();
                 }
 
                 if (myRole == null)

@@ -59,7 +59,7 @@ namespace Components
         /// </summary>
         public WorkerBaseFeature GetWorkerBaseFeature() {
             if (CurrentBase   != null && CurrentBase.isAlive()) {
-                var wb = (WorkerBaseFeature) CurrentBase.getComponent<GameObjectDescriptorComponent>(GameObjectDescriptorComponent.index).getDescriptor().getFeature(SystemStrings.str_workerBase);
+                var wb = (WorkerBaseFeature) CurrentBase.getComponent<GameObjectDescriptorComponent>(GameObjectDescriptorComponent.index).GetGameObjectDescriptor().getFeature(SystemStrings.str_workerBase);
                 if (wb != null) {
                     return wb;
                 }

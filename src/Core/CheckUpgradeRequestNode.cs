@@ -20,7 +20,7 @@ namespace Core
             
             if (!string.IsNullOrEmpty(strGuid)) {
                 var workOrder = WorkOrder.getWorkOrder(Guid.Parse(strGuid));
-                UnitWorkQueue.processActorWorkRequest(worker.getComponent<GameObjectDescriptorComponent>(GameObjectDescriptorComponent.index).getDescriptor().getRole(), worker, null, workOrder);
+                UnitWorkQueue.processActorWorkRequest(worker.getComponent<GameObjectDescriptorComponent>(GameObjectDescriptorComponent.index).GetGameObjectDescriptor().getRole(), worker, null, workOrder);
                 worker.getComponent<ThoughtComponent>(ThoughtComponent.index).GetMainThought().setRootTaskByName(SystemStrings.str_runToWork);
                 return NodeResult.Success;
             }

@@ -1,3 +1,4 @@
+using App;
 using ni.serialization;
 
 namespace Core
@@ -30,6 +31,12 @@ namespace Core
             {
                 myOwner.removeComponent(this);
             }
+        }
+
+        /// <summary>Writes the component's type to the debug log, for BaseObject.report.</summary>
+        public virtual void report()
+        {
+            GameContext.GetLogger(LogLevel.debug)?.Log("blue", GetType().Name);
         }
 
         public virtual void Reset() { }

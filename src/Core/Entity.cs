@@ -62,6 +62,13 @@ namespace Core
         public Entity getCoreEntity() { return this; }
         public Entity getTarget() { return this; }
         public Entity E() { return this; }
+        public Entity getEntityNodeObject() { return this; }
+
+        /// <summary>Hands the entity to the engine, so families see it with its components.</summary>
+        public void enableComponents()
+        {
+            myEngine.addEntity(this);
+        }
 
         // Components.
 
@@ -107,6 +114,8 @@ namespace Core
         public T GetOrAddComponent<T>(int index) where T : ComponentKey, new() { return getOrAdd<T>(index); }
         public T getOrAddComponent<T>(int index) where T : ComponentKey, new() { return getOrAdd<T>(index); }
         public T getOrAddObject<T>(int index) where T : ComponentKey, new() { return getOrAdd<T>(index); }
+        public T addUnique<T>(int index) where T : ComponentKey, new() { return getOrAdd<T>(index); }
+        public T b<T>(int index) where T : ComponentKey, new() { return getOrAdd<T>(index); }
 
         /// <summary>
         /// Puts the component at its type's index, in place of any component already there, and
@@ -165,6 +174,7 @@ namespace Core
         }
 
         public void A(Type type) { removeComponent(type); }
+        public void removeObject(Type type) { removeComponent(type); }
 
         /// <summary>The entity's components in the order they were added.</summary>
         public EntityList<ComponentKey> getUsedComponents() { return myUsedComponents; }
@@ -183,6 +193,7 @@ namespace Core
         }
 
         public Guid GetGuid() { return getGuid(); }
+        public Guid getDesignId() { return getGuid(); }
 
         private void setGuid(Guid guid)
         {

@@ -19,7 +19,7 @@ namespace Core
             var wp = worker.getComponent<GameObjectDescriptorComponent>(GameObjectDescriptorComponent.index).GetWorkplaceEntity();
  
             if (wp != null) {
-                var b = (ProductionFeature) wp.getComponent<GameObjectDescriptorComponent>(GameObjectDescriptorComponent.index).getDescriptor().getFeature(GameContext.GetBootManager().productionFeatureName);
+                var b = (ProductionFeature) wp.getComponent<GameObjectDescriptorComponent>(GameObjectDescriptorComponent.index).GetGameObjectDescriptor().getFeature(GameContext.GetBootManager().productionFeatureName);
                 if (b == null) {
                     return NodeResult.Running;
                 }

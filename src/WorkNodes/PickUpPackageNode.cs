@@ -47,14 +47,14 @@ namespace WorkNodes
             }
 
             GameObjectDescriptorComponent actorGC = itemWorkOn.B<GameObjectDescriptorComponent>(GameObjectDescriptorComponent.index);
-            ActorWorkFeature actorWorkFeature = (ActorWorkFeature)actorGC.C().getFeature(SystemStrings.str_actorWork);
+            ActorWorkFeature actorWorkFeature = (ActorWorkFeature)actorGC.GetGameObjectDescriptor().getFeature(SystemStrings.str_actorWork);
 
             var actorRoles = actorWorkFeature.getActorRoles();
             BlackboardComponent itemBlackboard = itemWorkOn.B<BlackboardComponent>(BlackboardComponent.index);
             MeshAnimatorComponent workerBC = source.B<MeshAnimatorComponent>(MeshAnimatorComponent.index);
             MeshAnimator workerMA = workerBC.GetMeshAnimator();
 
-            var workerRole = itemGC.C().getRole();
+            var workerRole = itemGC.GetGameObjectDescriptor().getRole();
             GameObjectDescriptorComponent itemActor = itemWorkOn.B<GameObjectDescriptorComponent>(GameObjectDescriptorComponent.index);
 
             // Recomputed every tick so the target time follows animation fps changes made during
@@ -95,7 +95,7 @@ namespace WorkNodes
 
                 if (!actorWorkFeature.isUnbindBlocked())
                 {
-                    itemActor.C().unbind(itemWorkOn);
+                    itemActor.GetGameObjectDescriptor().unbind(itemWorkOn);
                 }
 
                 actorWorkFeature.doActionsBeforeWorkTarget(itemWorkOn, null);

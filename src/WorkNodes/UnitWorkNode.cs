@@ -113,7 +113,7 @@ namespace WorkNodes
                 vc.RemoveValue(SystemStrings.str_acceptedForWork);
                 targetDescriptor.StopWorkProgress();
 
-                Str str1 = Str.create(targetDescriptor.C().getBindingKey().String + SystemStrings.str_WorkCompletedPostfix.String);
+                Str str1 = Str.create(targetDescriptor.GetGameObjectDescriptor().getBindingKey().String + SystemStrings.str_WorkCompletedPostfix.String);
                 // Raises a counter named after the target's binding key plus the completed
                 // postfix.
                 GameContext.logicManager.getVariable(str1, 0.0f).inc();

@@ -49,7 +49,7 @@ namespace WorkNodes
 
             BlackboardComponent bbForTarget = workerCurrentInteraction.B<BlackboardComponent>(BlackboardComponent.index);
             ni.animation.mesh.MeshAnimator meshAnimator = entity.B<MeshAnimatorComponent>(MeshAnimatorComponent.index).GetMeshAnimator();
-            Str role = entity.B<GameObjectDescriptorComponent>(GameObjectDescriptorComponent.index).C().getRole();
+            Str role = entity.B<GameObjectDescriptorComponent>(GameObjectDescriptorComponent.index).GetGameObjectDescriptor().getRole();
             GameObjectDescriptorComponent entityreferenceholder = workerCurrentInteraction.B<GameObjectDescriptorComponent>(GameObjectDescriptorComponent.index);
 
             // Clears any leader flag left from earlier work; it is set again only for the final
@@ -101,7 +101,7 @@ namespace WorkNodes
 
                 if (!actorWorkFeature.isUnbindBlocked())
                 {
-                    entityreferenceholder.C().unbind(workerCurrentInteraction);
+                    entityreferenceholder.GetGameObjectDescriptor().unbind(workerCurrentInteraction);
                 }
 
                 float workTotalTime = EntityUtils.getWorkTotalTimeWithFpsChanges(entity, workerCurrentInteraction, actorWorkFeature);
@@ -130,7 +130,7 @@ namespace WorkNodes
                     Array.Empty<object>());
                 GameContext.eventRouter.fireEvent(new StartWorkOnItemEvent(workerCurrentInteraction, entity));
 
-                Str str1 = Str.create(entityreferenceholder.C().getBindingKey().String + SystemStrings.str_WorkStartedPostfix.String);
+                Str str1 = Str.create(entityreferenceholder.GetGameObjectDescriptor().getBindingKey().String + SystemStrings.str_WorkStartedPostfix.String);
                 GameContext.logicManager.getVariable(str1, 0.0f).inc();
             }
 

@@ -197,7 +197,7 @@ namespace ni.ui {
                 return;
             }
 
-            GameObjectDescriptor gameObjectDescriptor = noa_bindComponent.C();
+            GameObjectDescriptor gameObjectDescriptor = noa_bindComponent.GetGameObjectDescriptor();
 
             ActorWorkFeature actorWorkFeature = (ActorWorkFeature)gameObjectDescriptor.getFeature(SystemStrings.str_actorWork);
 
@@ -929,7 +929,7 @@ namespace ni.ui {
         protected bool isEnoughResourcesAndWorkersToWorkWithMyLastEntity() {
             GameObjectDescriptorComponent bindComponent = myLastEntity.B<GameObjectDescriptorComponent>(GameObjectDescriptorComponent.index);
             if (bindComponent != null) {
-                ActorWorkFeature actorWork = (ActorWorkFeature)bindComponent.C().getFeature(SystemStrings.str_actorWork);
+                ActorWorkFeature actorWork = (ActorWorkFeature)bindComponent.GetGameObjectDescriptor().getFeature(SystemStrings.str_actorWork);
                 if (actorWork != null) {
                     IReadOnlyList<CalcVar> costList = InfoPopupUtils.getFilteredCostList(actorWork.getCost());
 

@@ -542,7 +542,7 @@ namespace ni.utils
             GameObjectDescriptorComponent descriptorComponent = entity.get<GameObjectDescriptorComponent>(GameObjectDescriptorComponent.index);
             if (descriptorComponent != null)
             {
-                return descriptorComponent.getDescriptor();
+                return descriptorComponent.GetGameObjectDescriptor();
             }
             return null;
         }
@@ -593,16 +593,16 @@ namespace ni.utils
             
             if (tagComponent != null && !Str.isNullOrEmpty(tagComponent.getDisplayName()))
             {
-                if (descriptorComponent != null && !string.IsNullOrEmpty(descriptorComponent.getDescriptor().LocalizedName))
+                if (descriptorComponent != null && !string.IsNullOrEmpty(descriptorComponent.GetGameObjectDescriptor().LocalizedName))
                 {
-                    return descriptorComponent.getDescriptor().LocalizedName;
+                    return descriptorComponent.GetGameObjectDescriptor().LocalizedName;
                 }
                 return tagComponent.getDisplayName().String;
             }
 
             if (descriptorComponent != null)
             {
-                return descriptorComponent.getDescriptor().getLocalizedName();
+                return descriptorComponent.GetGameObjectDescriptor().getLocalizedName();
             }
 
             return string.Empty;
@@ -799,7 +799,7 @@ namespace ni.utils
             GameObjectDescriptorComponent workerCom = entity.get<GameObjectDescriptorComponent>(GameObjectDescriptorComponent.index);
             if (workerCom != null)
             {
-                return getTimerTween(entity, workerCom.getDescriptor().getFeature(featureName));
+                return getTimerTween(entity, workerCom.GetGameObjectDescriptor().getFeature(featureName));
             }
 
             return null;
@@ -988,7 +988,7 @@ namespace ni.utils
             MeshAnimator mesh = worker.get<MeshAnimatorComponent>(MeshAnimatorComponent.index).GetMeshAnimator();
             BlackboardComponent workerBlackboardComponent = worker.get<BlackboardComponent>(BlackboardComponent.index);
             BlackboardComponent itemWorkOnBlackboardComponent = itemWorkOn.get<BlackboardComponent>(BlackboardComponent.index);
-            Str workerRole = worker.get<GameObjectDescriptorComponent>(GameObjectDescriptorComponent.index).getDescriptor().getRole();
+            Str workerRole = worker.get<GameObjectDescriptorComponent>(GameObjectDescriptorComponent.index).GetGameObjectDescriptor().getRole();
 
             float speedMultiplier = calculateSpeedMultiplier(worker, itemWorkOn);
             // This must be read before the SetFloat below overwrites the stored multiplier;
@@ -1127,7 +1127,7 @@ namespace ni.utils
             BlackboardComponent workerBlackboardComponent = worker.get<BlackboardComponent>(BlackboardComponent.index);
             BlackboardComponent itemWorkOnBlackboardComponent = itemWorkOn.get<BlackboardComponent>(BlackboardComponent.index);
             MeshAnimator mesh = worker.get<MeshAnimatorComponent>(MeshAnimatorComponent.index).GetMeshAnimator();
-            Str workerRole = worker.get<GameObjectDescriptorComponent>(GameObjectDescriptorComponent.index).getDescriptor().getRole();
+            Str workerRole = worker.get<GameObjectDescriptorComponent>(GameObjectDescriptorComponent.index).GetGameObjectDescriptor().getRole();
             int actorIndex = getActorIndex(itemWorkOnBlackboardComponent, workerRole);
             Str sequenceName = actorWorkFeature.getActorData(workerRole, actorIndex).myActorSequence;
             int workRepeats = actorWorkFeature.myWorkRepeats;
@@ -1464,7 +1464,7 @@ namespace ni.utils
                 GameObjectDescriptorComponent descComp = entity.get<GameObjectDescriptorComponent>(GameObjectDescriptorComponent.index);
                 if (descComp != null)
                 {
-                    return descComp.getDescriptor().getBindingKey();
+                    return descComp.GetGameObjectDescriptor().getBindingKey();
                 }
             }
 
@@ -1480,7 +1480,7 @@ namespace ni.utils
             if (entity.isAlive())
             {
                 MeshAnimator currentMesh = entity.get<MeshAnimatorComponent>(MeshAnimatorComponent.index).GetMeshAnimator();
-                GameObjectDescriptor desc = entity.get<GameObjectDescriptorComponent>(GameObjectDescriptorComponent.index).getDescriptor();
+                GameObjectDescriptor desc = entity.get<GameObjectDescriptorComponent>(GameObjectDescriptorComponent.index).GetGameObjectDescriptor();
                 return GameObjectDescriptorManager.createBindingKey(currentMesh.getName().String, currentMesh.getCurrentSequenceName(false).String, desc.getObjName().String);
             }
 

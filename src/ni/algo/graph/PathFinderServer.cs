@@ -314,7 +314,7 @@ namespace ni.algo.graph {
 			workerBaseFeature = null;
 			if (workerRole == null)
 			{
-				var actorWorkFeature = itemToWorkOn.getActorWorkFeature();
+				var actorWorkFeature = EntityUtils.getActorWorkFeature(itemToWorkOn);
 				if (actorWorkFeature == null)
 				{
 					return false;
@@ -446,7 +446,7 @@ namespace ni.algo.graph {
 			}
 
 			{
-				Debug.LogWarning("ПЛохой способ проверки наличия пути для:"+ to.getEntityNameForLog(true));
+				Debug.LogWarning("ПЛохой способ проверки наличия пути для:"+ EntityUtils.getEntityNameForLog(to, true));
 				Dot interactionDot = DotsComponent.FindDot(to, interactionDotName);
 
 				Vector3 finishPosition;

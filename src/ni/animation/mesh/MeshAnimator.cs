@@ -2017,7 +2017,7 @@ public class MeshAnimator : BaseObject {
     if (folderSourcecameraIndex == -1) {
       folderSourcecameraIndex = tryGetOriginalCamera();
     }
-    getEntity().setCamera(folderSourcecameraIndex);
+    EntityUtils.setCamera(getEntity(), folderSourcecameraIndex);
     setMinMaxSize(
         serializer.getFloat("minWidth", -1.0f),
         serializer.getFloat("minHeight", -1.0f),

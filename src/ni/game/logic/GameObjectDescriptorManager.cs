@@ -65,7 +65,7 @@ namespace ni.game.logic {
 		public static void bindFeature(Entity entity, Str featureName, bool isBind = true) {
 			var agent = entity.B<GameObjectDescriptorComponent>(GameObjectDescriptorComponent.index);
 			if (agent != null) {
-				var feature = agent.C().getFeature(featureName);
+				var feature = agent.GetGameObjectDescriptor().getFeature(featureName);
 				if (feature != null) {
 					feature.unbind(entity);
 					if (isBind) {
@@ -228,7 +228,7 @@ namespace ni.game.logic {
 				}
 				throw new Animation2.GameLoadException(cause);
 			}
-			GameObjectDescriptor gameObjectDescriptor = agent.C();
+			GameObjectDescriptor gameObjectDescriptor = agent.GetGameObjectDescriptor();
 			if (!agent.wasLoadedFromSnapshot) {
 				gameObjectDescriptor = null;
 				if (targetSignature != null && targetSignature != Str.Empty) {
@@ -240,7 +240,7 @@ namespace ni.game.logic {
 				if (gameObjectDescriptor == null) {
 					gameObjectDescriptor = GameObjectDescriptor.emptyDescriptor;
 				}
-				agent.C().unbind(entity);
+				agent.GetGameObjectDescriptor().unbind(entity);
 				agent.SetGameObjectDescriptor(gameObjectDescriptor);
 			} else {
 				if (gameObjectDescriptor == null) {

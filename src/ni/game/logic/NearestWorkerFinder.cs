@@ -198,7 +198,7 @@ namespace ni.game.logic
                     if (nearestWorkerIndex != -1)
                     {
                         Core.Entity worker = requestWorkers.A(nearestWorkerIndex);
-                        role = worker.B<GameObjectDescriptorComponent>(GameObjectDescriptorComponent.index).C().getRole();
+                        role = worker.B<GameObjectDescriptorComponent>(GameObjectDescriptorComponent.index).GetGameObjectDescriptor().getRole();
 
                         UnitWorkComponent unitWorkComponent = worker.B<UnitWorkComponent>(UnitWorkComponent.index);
                         PathFollowerComponent pathFollowerComponent = worker.B<PathFollowerComponent>(PathFollowerComponent.index);
@@ -213,7 +213,7 @@ namespace ni.game.logic
                         // No one found a path, so the role is taken from the answering worker only
                         // to release its lock below. The order stays in the queue.
                         Core.Entity worker = evt.myEntity;
-                        role = worker.B<GameObjectDescriptorComponent>(GameObjectDescriptorComponent.index).C().getRole();
+                        role = worker.B<GameObjectDescriptorComponent>(GameObjectDescriptorComponent.index).GetGameObjectDescriptor().getRole();
                         GameContext.GetLogger(LogLevel.debug)?.Log("red", "Путь не найден для " + EntityUtils.getEntityNameForLog(worker, true));
                     }
                     

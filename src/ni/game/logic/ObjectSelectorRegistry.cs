@@ -208,12 +208,12 @@ namespace ni.game.logic
                 return false;
             }
             
-            if (gdc.C() == null)
+            if (gdc.GetGameObjectDescriptor() == null)
             {
                 return false;
             }
 
-            if (gdc.C().getSelectorType() == "no")
+            if (gdc.GetGameObjectDescriptor().getSelectorType() == "no")
             {
                 return false;
             }
@@ -238,7 +238,7 @@ namespace ni.game.logic
             {
                 return;
             }
-            if (gdc.C().isEmptyDescriptor())
+            if (gdc.GetGameObjectDescriptor().isEmptyDescriptor())
             {
                 return;
             }
@@ -468,7 +468,7 @@ namespace ni.game.logic
             hasSelectors.Put(entity, objectSelector);
             
             GameObjectDescriptorComponent gdc = entity.B<GameObjectDescriptorComponent>(GameObjectDescriptorComponent.index);
-            bool isSmall = gdc.C().getSelectorType() != "big";
+            bool isSmall = gdc.GetGameObjectDescriptor().getSelectorType() != "big";
             objectSelector.createSelectorMA(SystemStrings.str_idle0, isSmall);
         }
         
@@ -514,7 +514,7 @@ namespace ni.game.logic
         private void checkPathAndAction(Core.Entity entity, CheckPathAndActionResult checkPathAndActionResult)
         {
             GameObjectDescriptorComponent gdc = entity.B<GameObjectDescriptorComponent>(GameObjectDescriptorComponent.index);
-            bool isSmall = gdc.C().getSelectorType() != "big";
+            bool isSmall = gdc.GetGameObjectDescriptor().getSelectorType() != "big";
                 
             if (checkForPredefinedSelectorColor(gdc, checkPathAndActionResult))
             {
@@ -568,10 +568,10 @@ namespace ni.game.logic
         /// </summary>
         private bool checkForPredefinedSelectorColor(GameObjectDescriptorComponent gdc, CheckPathAndActionResult checkPathAndActionResult)
         {
-            Str selectorColor = gdc.C().getSelectorColor();
+            Str selectorColor = gdc.GetGameObjectDescriptor().getSelectorColor();
             if (!Str.isNullOrEmpty(selectorColor))
             {
-                bool isSmall = gdc.C().getSelectorType() != "big";
+                bool isSmall = gdc.GetGameObjectDescriptor().getSelectorType() != "big";
                 if (selectorColor == SystemStrings.str_red)
                 {
                     checkPathAndActionResult(SystemStrings.str_idle2, isSmall);
@@ -613,14 +613,14 @@ namespace ni.game.logic
         {
             GameObjectDescriptorComponent gdc = entity.B<GameObjectDescriptorComponent>(GameObjectDescriptorComponent.index);
             actorWorkFeature = null;
-            bool isSmall = gdc.C().getSelectorType() != "big";
+            bool isSmall = gdc.GetGameObjectDescriptor().getSelectorType() != "big";
             
             // ReSharper disable once SuspiciousTypeConversion.Global
-            FeaturesMenuFeature featuresMenuFeature = gdc.C().getFeature(SystemStrings.str_featuresMenu) as FeaturesMenuFeature;
+            FeaturesMenuFeature featuresMenuFeature = gdc.GetGameObjectDescriptor().getFeature(SystemStrings.str_featuresMenu) as FeaturesMenuFeature;
             if (featuresMenuFeature == null)
             {
                 // ReSharper disable once SuspiciousTypeConversion.Global
-                BuyObjectFeature feature = gdc.C().getFeature(SystemStrings.str_buyObject) as BuyObjectFeature;
+                BuyObjectFeature feature = gdc.GetGameObjectDescriptor().getFeature(SystemStrings.str_buyObject) as BuyObjectFeature;
                 if (feature != null)
                 {
                     checkPathAndActionResult(feature.canDoActions(null) ? SystemStrings.str_idle0 : SystemStrings.str_idle1, isSmall);

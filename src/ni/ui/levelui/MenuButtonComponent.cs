@@ -130,7 +130,7 @@ class MenuButtonComponent : UIWindowBase {
         transformD.SetPosition(transform.position);
         // Each initialize adds the feature to the descriptor again, since pooled buttons are
         // reused.
-        var objectDescriptor = button.B<GameObjectDescriptorComponent>(GameObjectDescriptorComponent.index).C();
+        var objectDescriptor = button.B<GameObjectDescriptorComponent>(GameObjectDescriptorComponent.index).GetGameObjectDescriptor();
         objectDescriptor.addFeature(feature);
 
         var levelObjectData = targetEntity.B<MeshAnimatorComponent>(MeshAnimatorComponent.index);

@@ -509,7 +509,7 @@ namespace ni.game.logic.features
 			// check.
 			if (!Str.isNullOrEmpty (myIndicator)) {
 				Str workerRole = null;
-				var wbf = component.C ().getFeature (SystemStrings.str_workerBase) as WorkerBaseFeature;
+				var wbf = component.GetGameObjectDescriptor ().getFeature (SystemStrings.str_workerBase) as WorkerBaseFeature;
 				if (wbf != null) {
 					workerRole = wbf.myRole;
 				}

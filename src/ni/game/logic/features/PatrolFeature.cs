@@ -106,8 +106,8 @@ namespace ni.game.logic.features
             base.bind(entity);
             
             GameObjectDescriptorComponent gameObjectDescriptorComponent = entity.get<GameObjectDescriptorComponent>(GameObjectDescriptorComponent.index);
-            UnitsManager.insertBrain(entity, Str.create("patrol"), gameObjectDescriptorComponent.getGameObjectDescriptor().getRole());
-            entity.get<ThoughtComponent>(ThoughtComponent.index).SetupThought(ThoughtComponent.SECOND_THOUGHT, gameObjectDescriptorComponent.getGameObjectDescriptor().getRole(), Str.create("stopPatrol"));
+            UnitsManager.insertBrain(entity, Str.create("patrol"), gameObjectDescriptorComponent.GetGameObjectDescriptor().getRole());
+            entity.get<ThoughtComponent>(ThoughtComponent.index).SetupThought(ThoughtComponent.SECOND_THOUGHT, gameObjectDescriptorComponent.GetGameObjectDescriptor().getRole(), Str.create("stopPatrol"));
             
             // Cleared first so a speed set by an earlier binding does not survive when this config
             // sets none.

@@ -498,7 +498,7 @@ namespace ni.game.logic.features
             // The duration is the period scaled by the role's production coefficient, e.g. a
             // period of 10000 with coefficient 0.5 gives 5000; the timer repeats, committing every
             // expression on each cycle.
-            var timerTween = new TimerTween(GameplayCoefficientsManager.getProductionTimeCoefficient(goComponent.getGameObjectDescriptor().getRole()) * myAutoProductionPeriod, null, () =>
+            var timerTween = new TimerTween(GameplayCoefficientsManager.getProductionTimeCoefficient(goComponent.GetGameObjectDescriptor().getRole()) * myAutoProductionPeriod, null, () =>
             {
                 for (var j = 0; j < myAutoProductionExpressions.count(); j++)
                 {
@@ -526,7 +526,7 @@ namespace ni.game.logic.features
             storageComponent.SetBool(str_startItemProduction, true);
 
             GameObjectDescriptorComponent goComponent = entity.get<GameObjectDescriptorComponent>(GameObjectDescriptorComponent.index);
-            float timerLength = GameplayCoefficientsManager.getProductionTimeCoefficient(goComponent.getGameObjectDescriptor().getRole()) * myItemProductionPeriod;
+            float timerLength = GameplayCoefficientsManager.getProductionTimeCoefficient(goComponent.GetGameObjectDescriptor().getRole()) * myItemProductionPeriod;
             float progress = 0;
 
             // On restore, the saved length, coefficient and progress are used so the timer
@@ -583,7 +583,7 @@ namespace ni.game.logic.features
             completedPercent = 0;
             GameObjectDescriptorComponent goComponent = entity.get<GameObjectDescriptorComponent>(GameObjectDescriptorComponent.index);
             TimerTween tw = goComponent.GetTimer(myItemProductionId);
-            float productionTimeCoefficient = GameplayCoefficientsManager.getProductionTimeCoefficient(goComponent.getGameObjectDescriptor().getRole()); 
+            float productionTimeCoefficient = GameplayCoefficientsManager.getProductionTimeCoefficient(goComponent.GetGameObjectDescriptor().getRole()); 
             
             float fullTime = itemProductionPeriod * productionTimeCoefficient;
             

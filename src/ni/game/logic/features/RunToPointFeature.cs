@@ -83,7 +83,7 @@ namespace ni.game.logic.features
         
         private void sendCharacterToPoint(Entity character)
         {
-            GameObjectDescriptor goc = character.get<GameObjectDescriptorComponent>(GameObjectDescriptorComponent.index).getGameObjectDescriptor();
+            GameObjectDescriptor goc = character.get<GameObjectDescriptorComponent>(GameObjectDescriptorComponent.index).GetGameObjectDescriptor();
             UnitWorkComponent unitWorkComponent = character.get<UnitWorkComponent>(UnitWorkComponent.index);
             MeshAnimator meshAnimator = character.get<MeshAnimatorComponent>(MeshAnimatorComponent.index).GetMeshAnimator();
 

@@ -139,7 +139,7 @@ namespace ni.game.logic.actions.movement
 
         private static void setPositionToWorkerBase(Entity workerBaseEntity, Vector3 newPosition)
         {
-            GameObjectDescriptor godWorkerBase = workerBaseEntity.get<GameObjectDescriptorComponent>(GameObjectDescriptorComponent.index).getGameObjectDescriptor();
+            GameObjectDescriptor godWorkerBase = workerBaseEntity.get<GameObjectDescriptorComponent>(GameObjectDescriptorComponent.index).GetGameObjectDescriptor();
 
             EntityTransform tcWorkerBase = workerBaseEntity.get<EntityTransform>(EntityTransform.index);
             System.Collections.Generic.IReadOnlyList<FeatureBase>

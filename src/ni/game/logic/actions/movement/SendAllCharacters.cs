@@ -128,7 +128,7 @@ namespace ni.game.logic.actions.movement
                     return;
                 }
 
-                GameObjectDescriptor god = character.getRequired<GameObjectDescriptorComponent>(GameObjectDescriptorComponent.index).getGameObjectDescriptor();
+                GameObjectDescriptor god = character.getRequired<GameObjectDescriptorComponent>(GameObjectDescriptorComponent.index).GetGameObjectDescriptor();
                 character.getRequired<ThoughtComponent>(ThoughtComponent.index).SetupMainThought(god.getRole(),
                     SystemStrings.str_pathFollowing);
                 MeshAnimator meshAnimatorCharacter = character.get<MeshAnimatorComponent>(MeshAnimatorComponent.index).GetMeshAnimator();
