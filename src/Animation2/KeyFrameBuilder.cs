@@ -4,6 +4,7 @@ using ni.animation.mesh;
 using ni.game.based;
 using ni.game.based.text;
 using Spots;
+using Entity = Core.Entity;
 
 namespace Animation2
 {

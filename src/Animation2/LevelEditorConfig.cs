@@ -16,10 +16,10 @@ namespace Animation2
             // default.
             var config = new global::Animation2.TextFileWriter(filePath.String, System.Text.Encoding.UTF8);
             string saveData;
-            if (!config.A())
+            if (!config.Exists())
                 saveData = "{}";
             else
-                saveData = config.a().Trim();
+                saveData = config.ReadAll().Trim();
 
             // The serializer is created once and reused, so a second Load parses into the same
             // instance.
@@ -45,7 +45,7 @@ namespace Animation2
         public static void Save()
         {
             var config = new global::Animation2.TextFileWriter(filePath.String, global::System.Text.Encoding.UTF8);
-            config.B(mySerializer.serialize());
+            config.WriteAll(mySerializer.serialize());
         }
 
         static ni.serialization.JsonSerializer GetSerializer()

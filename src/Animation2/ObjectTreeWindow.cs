@@ -6,7 +6,6 @@ using ni.ui.alignment;
 using ni.ui;
 using App.Coloring;
 using ni.ui.controls;
-using ni.utils.pool;
 using ni.algo.graph;
 using ni.game.based;
 using ni.game.based.text;
@@ -17,7 +16,7 @@ namespace Animation2
 {
 	public class ObjectTreeWindow : TreeWindowBase<BaseObject>
 	{
-		public void OnItemSelected(B b)
+		public void OnItemSelected(IPropertyWindow b)
 		{
 			propertyWindows.a(b);
 		}
@@ -30,7 +29,7 @@ namespace Animation2
 			IIndexedCollection<BaseObject> children = baseObject.getChildren();
 			for(int i = 0; i < children.GetCount(); i++)
 			{
-				myTreeControl.A(baseObject, children.GetItem(i));
+				myTreeControl.LinkNodes(baseObject, children.GetItem(i));
 				((TreeWindowBase<BaseObject>)this).OnItemSelected(children.GetItem(i));
 			}
 		}
@@ -39,10 +38,10 @@ namespace Animation2
 		{
 			// Every registered property window is told about the clicked object together with the
 			// current one.
-			BaseObject currentObject = myTreeControl.a();
+			BaseObject currentObject = myTreeControl.GetRootValue();
 			for (int i = 0; i < propertyWindows.GetCount(); i++)
 			{
-				propertyWindows.GetItem(i).A(baseObject, currentObject);
+				propertyWindows.GetItem(i).BindObject(baseObject, currentObject);
 			}
 
 			GetParentWindow().layout();
@@ -90,6 +89,6 @@ namespace Animation2
 			return "";
 		}
 
-		readonly PooledList<B> propertyWindows = new PooledList<B>(4, false);
+		readonly PooledList<IPropertyWindow> propertyWindows = new PooledList<IPropertyWindow>(4, false);
 	}
 }

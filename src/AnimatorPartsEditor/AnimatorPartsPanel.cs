@@ -19,6 +19,7 @@ using ni.utils.math;
 using ni.utils.str;
 using UnityEngine;
 using Entity = Core.Entity;
+using SequenceData = App.Editor.Transform.SequenceButton.SequenceData;
 
 namespace AnimatorPartsEditor
 {
@@ -77,8 +78,8 @@ namespace AnimatorPartsEditor
 			this.addLayout(new LeftTopLayout(saveButton, this, Anchor.LEFT_TOP, 0f, 0f));
 			MeshAnimator saveIcon = AnimatorRegistry.createFromJson<MeshAnimator>(Str.create("saveicon"), false, false, null, null, null, false, false);
 			saveIcon.setCalcVars(this);
-			saveIcon.DeltaTimeUpdaterComponent.c(true);
-			saveIcon.DeltaTimeUpdaterComponent.A(false);
+			saveIcon.DeltaTimeUpdaterComponent.SetPaused(true);
+			saveIcon.DeltaTimeUpdaterComponent.SetUpdateEnabled(false);
 			this.addChild(saveIcon, new Vector3(0f, 0f, -0.002f), false);
 			this.addLayout(new CenterLayout(saveIcon, saveButton, Anchor.CENTER, 0f, 0f));
 			ButtonControl closeButton = AnimatorRegistry.createFromJson<ButtonControl>(Str.create("rsmallbtn12"), false, false, null, null, null, false, false);

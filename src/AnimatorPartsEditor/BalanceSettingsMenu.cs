@@ -110,21 +110,21 @@ namespace AnimatorPartsEditor
         /// </summary>
         string OnProductionSpeedValueChanged(float f)
         {
-            f = f.roundXdigits(0);
+            f = NIMathUtils.roundXdigits(f, 0);
             GameplayCoefficientsManager.myProductionTimeBalanceCoefficient = f / 100;
             return f.ToString("f0");
         }
 
         string OnWorkingSpeedValueChanged(float f)
         {
-            f = f.roundXdigits(0);
+            f = NIMathUtils.roundXdigits(f, 0);
             GameplayCoefficientsManager.myCharacterWorkTimeBalanceCoefficient = f / 100;
             return f.ToString("f0");
         }
 
         string OnRunSpeedValueChanged(float f)
         {
-            f = f.roundXdigits(0);
+            f = NIMathUtils.roundXdigits(f, 0);
             GameplayCoefficientsManager.myCharacterRunSpeedBalanceCoefficient = f / 100;
             return f.ToString("f0");
         }

@@ -63,8 +63,8 @@ namespace AnimatorPartsEditor
 			myPause = addCheckboxItem(BaseObject.strNormalFont, "Pause AI", 2.2f, 0.2f, myBrain.Pause, this.OnPauseToggled);	
 			// These listeners are removed again in OnDestroyed, so the brain does not keep calling
 			// a destroyed panel.
-			myBrain.getListeners().A(this.OnBrainChanged);
-			myBrain.getCallStackListeners().A(this.OnCallStackChanged);
+			myBrain.getListeners().AddListener(this.OnBrainChanged);
+			myBrain.getCallStackListeners().AddListener(this.OnCallStackChanged);
 			addDestroyHandler(this.OnDestroyed, null);
 			Node j2_t = myBrain.getRootTask();
 			Str j2_name = global::App.GameContext.aiEngine.getBTreeName(myBrain.getRole(), j2_t);
@@ -132,8 +132,8 @@ namespace AnimatorPartsEditor
 
 		private void OnDestroyed()
 		{
-			myBrain.getListeners().a(this.OnBrainChanged);
-			myBrain.getCallStackListeners().a(this.OnCallStackChanged);	
+			myBrain.getListeners().RemoveListener(this.OnBrainChanged);
+			myBrain.getCallStackListeners().RemoveListener(this.OnCallStackChanged);	
 		}
 		
 		private global::ni.ai.b3.Thought myBrain;

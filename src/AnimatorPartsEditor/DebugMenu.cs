@@ -274,7 +274,7 @@ namespace AnimatorPartsEditor
             base.onSetActive(isActive);
             // The listen flag is set through the job processor rather than directly, so it changes
             // on a later pass and not during this activation call.
-            GameContext.jobProcessor.A(0, () => { myIsListen = isActive; }, "isActive", false, 0, null);
+            GameContext.jobProcessor.Schedule(0, () => { myIsListen = isActive; }, "isActive", false, 0, null);
         }
     }
 }

@@ -150,12 +150,12 @@ namespace AnimatorPartsEditor {
 				m.enableDD(true);
 				// The window is placed at the saved position, 0,0 by default, and the position is
 				// saved again when a drag ends.
-				m.TransformDataComponent.a(LevelEditorConfig.GetFloat("TimeControlPanelPositionX", 0f));
-				m.TransformDataComponent.B(LevelEditorConfig.GetFloat("TimeControlPanelPositionY", 0f));
-				m.TransformDataComponent.x();
+				m.TransformDataComponent.SetX(LevelEditorConfig.GetFloat("TimeControlPanelPositionX", 0f));
+				m.TransformDataComponent.SetY(LevelEditorConfig.GetFloat("TimeControlPanelPositionY", 0f));
+				m.TransformDataComponent.ApplyChanges();
 				m.setDDListeners(null, null, delegate() {
-					LevelEditorConfig.SetFloat("TimeControlPanelPositionX", m.TransformDataComponent.D(), true);
-					LevelEditorConfig.SetFloat("TimeControlPanelPositionY", m.TransformDataComponent.d(), true);
+					LevelEditorConfig.SetFloat("TimeControlPanelPositionX", m.TransformDataComponent.GetX(), true);
+					LevelEditorConfig.SetFloat("TimeControlPanelPositionY", m.TransformDataComponent.GetY(), true);
 				});
 				// Centering runs after the saved position is applied.
 				ni.ui.alignment.Anchor.AlignCenter(m.getAlignmentHolder(), GameContext.windowManager.MainVisibleAppWindow.getAlignmentHolder(), 0f, 0f, ni.ui.alignment.Anchor.CENTER);

@@ -66,10 +66,10 @@ namespace AnimatorPartsEditor
 			
 			BlackboardComponent j2_nameComponent = myEntity.B<BlackboardComponent>(global::Spots.BlackboardComponent.index);
 			// These rows are filled once and are not refreshed later.
-			AddTextRow(BaseObject.strNormalFont, "Name = " + j2_nameComponent.E(), out myNameField);
-			AddTextRow(BaseObject.strNormalFont, "LocName = " + j2_nameComponent.e(), out myNameLocaleField);
-			AddTextRow(BaseObject.strNormalFont, "GOType = " + j2_nameComponent.F(), out myGameObjectTypeField);
-			AddTextRow(BaseObject.strNormalFont, "NameData = " + j2_nameComponent.d(), out myNameComponentDataField);
+			AddTextRow(BaseObject.strNormalFont, "Name = " + j2_nameComponent.GetName(), out myNameField);
+			AddTextRow(BaseObject.strNormalFont, "LocName = " + j2_nameComponent.GetNameLocale(), out myNameLocaleField);
+			AddTextRow(BaseObject.strNormalFont, "GOType = " + j2_nameComponent.GetGameObjectType(), out myGameObjectTypeField);
+			AddTextRow(BaseObject.strNormalFont, "NameData = " + j2_nameComponent.GetNameComponentData(), out myNameComponentDataField);
 			
 			addDestroyHandler(this.OnDestroyed, null);
 			// myData refers to the component's log list itself, so counts read later show clears

@@ -49,7 +49,7 @@ namespace AnimatorPartsEditor
       closeButton.addListener(new ButtonBaseControl.onButtonPressed(this.OnCloseButtonPressed));
       closeButton.initialize();
       // Negative z draws the close button in front of the menu; it is also kept out of resizing.
-      this.addChild((UIWindowBaseObject) closeButton, new Vector3(0.0f, 0.0f, -0.001f), false);
+      this.addChild(closeButton, new Vector3(0.0f, 0.0f, -0.001f), false);
       closeButton.IgnoredChildForResize = true;
       this.addTailLayout(new RightTopLayout(closeButton, this, Anchor.RIGHT_TOP, 0.0f, 0.0f));
     }
@@ -61,7 +61,7 @@ namespace AnimatorPartsEditor
 
     public void ShowAt(Vector2 position)
     {
-      GameContext.windowManager.addWindow((UIWindowBaseObject) this, WindowType.SystemTopNoModal);
+      GameContext.windowManager.addWindow(this, WindowType.SystemTopNoModal);
       Vector3 current = this.transform.position;
       // Put 0.1 below the requested point, keeping the current depth.
       this.transform.position = new Vector3(position.x, position.y - 0.1f, current.z);
@@ -121,7 +121,7 @@ namespace AnimatorPartsEditor
     {
       // Compares references, so this relies on Str.create returning the same instance for the same
       // text; only "electrohouse" entities are handled.
-      if ((object) entity.B<BlackboardComponent>(BlackboardComponent.index).E() != (object) Str.create("electrohouse"))
+      if ((object) entity.B<BlackboardComponent>(BlackboardComponent.index).GetName() != (object) Str.create("electrohouse"))
         return;
       MeshAnimatorComponent animatorComponent = entity.B<MeshAnimatorComponent>(MeshAnimatorComponent.index);
       BaseObject productionArea = animatorComponent.GetMeshAnimator().getPartByType(PartTypeEnum.productionArea, false);

@@ -129,7 +129,7 @@ namespace AnimatorPartsEditor
 							// in a background job instead of inside the click handler.
 							if (EELevelObject.getSpotTypeNames().IndexOf(text) != -1)
 							{
-								GameContext.jobProcessor.startJob(0L, () => ((EELevelObject)LevelObject.getLevelObject()).buildGraph(), "BuildGraphJob", false, 0, null);
+								GameContext.jobProcessor.Schedule(0L, () => ((EELevelObject)LevelObject.getLevelObject()).buildGraph(), "BuildGraphJob", false, 0, null);
 							}
 						}
 						else
@@ -252,7 +252,7 @@ namespace AnimatorPartsEditor
 						GroupsComponent component = this.myLastHoveredObject.getEntity().getComponent<GroupsComponent>(GroupsComponent.index);
 						if (component != null)
 						{
-							PooledList<Entity> myList = CustomLevelController.myGroups.get(component.PopGroup());
+							PooledList<Entity> myList = P.myGroups.get(component.PopGroup());
 							for (int i = 0; i < myList.count(); i++)
 							{
 								SelectionManager.SetHoverOutline(myList.get(i), false, default(Color));
@@ -268,7 +268,7 @@ namespace AnimatorPartsEditor
 						GroupsComponent component2 = hoveredObject.getEntity().getComponent<GroupsComponent>(GroupsComponent.index);
 						if (component2 != null)
 						{
-							PooledList<Entity> myList2 = CustomLevelController.myGroups.get(component2.PopGroup());
+							PooledList<Entity> myList2 = P.myGroups.get(component2.PopGroup());
 							for (int j = 0; j < myList2.count(); j++)
 							{
 								SelectionManager.SetHoverOutline(myList2.get(j), true, LevelEditorMainWindow.myHoveredColor);
@@ -320,10 +320,10 @@ namespace AnimatorPartsEditor
 					// popup after its 100 ms delay.
 					if (this.myShowObjectInfoPopupJob > 0)
 					{
-						GameContext.jobProcessor.stopJob(this.myShowObjectInfoPopupJob);
+						GameContext.jobProcessor.Cancel(this.myShowObjectInfoPopupJob);
 						this.myShowObjectInfoPopupJob = 0;
 					}
-					this.myShowObjectInfoPopupJob = GameContext.jobProcessor.startJob(100L, delegate
+					this.myShowObjectInfoPopupJob = GameContext.jobProcessor.Schedule(100L, delegate
 					{
 						// The job runs later, so the popup is checked again before it is shown.
 						if (myObjectInfoPopup != null)
@@ -474,22 +474,22 @@ namespace AnimatorPartsEditor
 
 		public void ClearMeshAnimatorPanel()
 		{
-			myPropertiesWindow.myMeshAnimatorComponentPanel.clear();
+			myPropertiesWindow.myMeshAnimatorComponentPanel.GetPanelHeight();
 		}
 
 		public void RebuildMeshAnimatorPanel()
 		{
-			myPropertiesWindow.myMeshAnimatorComponentPanel.rebuild();
+			myPropertiesWindow.myMeshAnimatorComponentPanel.DecrementCamera();
 		}
 
 		public void RefreshMeshAnimatorPanel()
 		{
-			myPropertiesWindow.myMeshAnimatorComponentPanel.refresh();
+			myPropertiesWindow.myMeshAnimatorComponentPanel.PreviousSequence();
 		}
 
 		public void ShowMeshAnimatorPanel()
 		{
-			myPropertiesWindow.myMeshAnimatorComponentPanel.show();
+			myPropertiesWindow.myMeshAnimatorComponentPanel.NextSequence();
 		}
 
 		private static readonly Color myHoveredColor = StringUtils.fromHex("33ffff");

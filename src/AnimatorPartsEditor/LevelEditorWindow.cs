@@ -11,7 +11,6 @@ using ni.game.based.ui;
 using ni.camera;
 using ni.events;
 using ni.serialization;
-using ni.geom;
 using App;
 using App.Editor.Transform;
 using Animation2;
@@ -29,6 +28,14 @@ namespace AnimatorPartsEditor
     /// </summary>
     public class LevelEditorWindow : UIWindowBase
     {
+        /// <summary>
+        /// Tells what happened in the editor through the status message event.
+        /// </summary>
+        public void publishEvent(string message)
+        {
+            GameContext.PostStatusMessage(message);
+        }
+
         private ButtonControl myExitButton;
         private ButtonControl mySaveButton;
         private ButtonControl myReloadButton;
@@ -376,7 +383,7 @@ namespace AnimatorPartsEditor
             myShowPropertiesCheckbox = findChildByNameAndTypeDeep<CheckboxControl>("ShowPropertiesCheckbox");
             // Setting up the properties checkbox is deferred by one job tick. The click listener
             // below is still attached right away.
-            GameContext.jobProcessor.executeDelayed(0, delegate
+            GameContext.jobProcessor.Schedule(0, delegate
             {
                 myShowPropertiesCheckbox.initialize();
                 if (LevelEditorConfig.GetBool("ShowAdditionalWindow", true))
@@ -446,7 +453,7 @@ namespace AnimatorPartsEditor
             myDefaultDecorCheckbox.initialize();
             // The decor checkbox state is restored one tick later, as with the properties
             // checkbox.
-            GameContext.jobProcessor.executeDelayed(0, delegate
+            GameContext.jobProcessor.Schedule(0, delegate
             {
                 myDefaultDecorCheckbox.setChecked(LevelEditorConfig.GetBool("DefaultDecor", true));
             }, "InitDefaultDecorCheckboxJob");
@@ -626,7 +633,7 @@ namespace AnimatorPartsEditor
             }
             if (myAdditionalWindow != null)
             {
-                myAdditionalWindow.updateState();
+                myAdditionalWindow.ResetProperties();
             }
         }
 
@@ -638,7 +645,7 @@ namespace AnimatorPartsEditor
             }
             if (myAdditionalWindow != null)
             {
-                myAdditionalWindow.updateTransform();
+                myAdditionalWindow.ClearProperties();
             }
         }
 

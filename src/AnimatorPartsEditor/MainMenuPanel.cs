@@ -40,7 +40,7 @@ namespace AnimatorPartsEditor
 			// layout in the top-right corner.
 			j2_exitBtn.IgnoredChildForResize = true;
 			addTailLayout(new RightTopLayout(j2_exitBtn, this, Anchor.RIGHT_TOP, 0, 0));
-			myPause = addCheckboxItem(BaseObject.strNormalFont, "Pause", 2.2f, 0.2f, App.TimeManager.PauseByCheatManager(), (btn) =>
+			myPause = addCheckboxItem(BaseObject.strNormalFont, "Pause", 2.2f, 0.2f, App.TimeManager.PauseByCheatManager, (btn) =>
 			{
 				CheckboxControl j2_checkbox = (CheckboxControl) btn;
 				// This checkbox drives the cheat-manager pause, not the AI pause.
@@ -61,14 +61,14 @@ namespace AnimatorPartsEditor
 					myErrorManagerPanel.setWindowY(0f);
 					myErrorManagerPanel.enableDD(true);
 					// The saved X and Y positions are restored, with 0 as the default for each.
-					myErrorManagerPanel.TransformDataComponent.a(Animation2.LevelEditorConfig.GetFloat("ErrorManagerPanelPositionX", 0f));
-					myErrorManagerPanel.TransformDataComponent.B(Animation2.LevelEditorConfig.GetFloat("ErrorManagerPanelPositionY", 0f));
-					myErrorManagerPanel.TransformDataComponent.x();
+					myErrorManagerPanel.TransformDataComponent.SetX(Animation2.LevelEditorConfig.GetFloat("ErrorManagerPanelPositionX", 0f));
+					myErrorManagerPanel.TransformDataComponent.SetY(Animation2.LevelEditorConfig.GetFloat("ErrorManagerPanelPositionY", 0f));
+					myErrorManagerPanel.TransformDataComponent.ApplyChanges();
 					myErrorManagerPanel.setDDListeners(null, null, () =>
 					{
 						// When a drag ends, the panel's position is saved to the config.
-						Animation2.LevelEditorConfig.SetFloat("ErrorManagerPanelPositionX", myErrorManagerPanel.TransformDataComponent.D(), true);
-						Animation2.LevelEditorConfig.SetFloat("ErrorManagerPanelPositionY", myErrorManagerPanel.TransformDataComponent.d(), true);
+						Animation2.LevelEditorConfig.SetFloat("ErrorManagerPanelPositionX", myErrorManagerPanel.TransformDataComponent.GetX(), true);
+						Animation2.LevelEditorConfig.SetFloat("ErrorManagerPanelPositionY", myErrorManagerPanel.TransformDataComponent.GetY(), true);
 					});
 					App.GameContext.windowManager.addWindow(myErrorManagerPanel, WindowType.SystemTopNoModal);
 				}
@@ -78,7 +78,7 @@ namespace AnimatorPartsEditor
 			layout();
 			// The checkbox is synced when the pause changes from elsewhere, and the listener is
 			// removed when the menu is destroyed.
-			IListenerHolder listenerHolder = App.GameContext.eventRouter.registerListener<GameplayPauseEvent>((pauseEvent) => { myPause.setChecked(App.TimeManager.PauseByCheatManager()); });
+			IListenerHolder listenerHolder = App.GameContext.eventRouter.registerListener<GameplayPauseEvent>((pauseEvent) => { myPause.setChecked(App.TimeManager.PauseByCheatManager); });
 			addDestroyHandler(() => { listenerHolder.unlisten(); }, null);
 		}
 

@@ -33,7 +33,7 @@ namespace	AnimatorPartsEditor
 					// Alignment needs the form already parented and registered, and
 					// layoutPreservingPosition keeps the aligned spot instead of re-laying it out
 					// elsewhere.
-					Anchor.AlignRightTop(form.getAlignmentHolder(), _.getAlignmentHolder());
+					Anchor.AlignRightTop(form.getAlignmentHolder(), _.getAlignmentHolder(), 0, 0, Anchor.RIGHT_TOP);
 					form.layoutPreservingPosition();
 				});
 			if (_rootEditorPanel.getComponent<Spots.BlackboardComponent>(Spots.BlackboardComponent.index)!=null)
@@ -43,7 +43,7 @@ namespace	AnimatorPartsEditor
 					control.setCalcVars(global::App.GameContext.windowManager.MainVisibleAppWindow);
 					global::App.GameContext.windowManager.MainVisibleAppWindow.addChild(control);
 					global::App.GameContext.windowManager.addWindow(control, WindowType.Form);
-					Anchor.AlignRightTop(control.getAlignmentHolder(), _.getAlignmentHolder());
+					Anchor.AlignRightTop(control.getAlignmentHolder(), _.getAlignmentHolder(), 0, 0, Anchor.RIGHT_TOP);
 					control.layoutPreservingPosition();
 				});
 			if (_rootEditorPanel.getComponent<Spots.ThoughtComponent>(Spots.ThoughtComponent.index)!=null)
@@ -53,7 +53,7 @@ namespace	AnimatorPartsEditor
 					control.setCalcVars(global::App.GameContext.windowManager.MainVisibleAppWindow);
 					global::App.GameContext.windowManager.MainVisibleAppWindow.addChild(control);
 					global::App.GameContext.windowManager.addWindow(control, WindowType.Form);
-					Anchor.AlignRightTop(control.getAlignmentHolder(), _.getAlignmentHolder());
+					Anchor.AlignRightTop(control.getAlignmentHolder(), _.getAlignmentHolder(), 0, 0, Anchor.RIGHT_TOP);
 					control.layoutPreservingPosition();
 				});
 			if (_rootEditorPanel.getComponent<Components.PathFollowerComponent>(Components.PathFollowerComponent.index)!=null)
@@ -63,7 +63,7 @@ namespace	AnimatorPartsEditor
 					control.setCalcVars(global::App.GameContext.windowManager.MainVisibleAppWindow);
 					global::App.GameContext.windowManager.MainVisibleAppWindow.addChild(control);
 					global::App.GameContext.windowManager.addWindow(control, WindowType.Form);
-					Anchor.AlignRightTop(control.getAlignmentHolder(), _.getAlignmentHolder());
+					Anchor.AlignRightTop(control.getAlignmentHolder(), _.getAlignmentHolder(), 0, 0, Anchor.RIGHT_TOP);
 					control.layoutPreservingPosition();
 				});
 			if (_rootEditorPanel.getComponent<Spots.LogComponent>(Spots.LogComponent.index)!=null)
@@ -74,7 +74,7 @@ namespace	AnimatorPartsEditor
 					control.setCalcVars(global::App.GameContext.windowManager.MainVisibleAppWindow);
 					global::App.GameContext.windowManager.MainVisibleAppWindow.addChild(control);
 					global::App.GameContext.windowManager.addWindow(control, WindowType.Form);
-					Anchor.AlignRightTop(control.getAlignmentHolder(), _.getAlignmentHolder());
+					Anchor.AlignRightTop(control.getAlignmentHolder(), _.getAlignmentHolder(), 0, 0, Anchor.RIGHT_TOP);
 					control.layoutPreservingPosition();
 				});
 			}
@@ -128,7 +128,7 @@ namespace	AnimatorPartsEditor
 					UnityEngine.Debug.LogError("---------------------------------------------------------");
 					for (int i=0, n=busyZones.GetCount(); i<n; ++i)
                     {
-						ni.game.logic.resource.IZone					zone1						= ni.game.based.SpotManager.getRoom(busyZones.GetItem(i), soloCapacity);
+						ni.algo.graph.Node<ni.game.spots.SpotNode.Room>					zone1						= ni.game.based.SpotManager.getRoom(busyZones.GetItem(i), soloCapacity);
 						ni.game.based.SpotManager.report(zone1);
                     }
 					UnityEngine.Debug.LogError("---------------------------------------------------------");
@@ -176,7 +176,7 @@ namespace	AnimatorPartsEditor
                 }
 
 				global::Animation2.TextFileWriter							fos							= new global::Animation2.TextFileWriter(path+"/"+fileName+".txt", System.Text.Encoding.UTF8);
-				fos.write(json.serialize());
+				fos.WriteAll(json.serialize());
             });
 
 			menu.AddButton("Save AI Callstack To File",pressed: delegate
@@ -193,7 +193,7 @@ namespace	AnimatorPartsEditor
 				aicbCalstack.serialize(json);
 
 				global::Animation2.TextFileWriter							fos							= new global::Animation2.TextFileWriter(path+"/"+fileName+".txt", System.Text.Encoding.UTF8);
-				fos.write(json.serialize());
+				fos.WriteAll(json.serialize());
             });
 
 			// Parked and laid out first so the menu has its size before it is registered and

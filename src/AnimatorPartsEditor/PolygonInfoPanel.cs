@@ -44,7 +44,7 @@ namespace AnimatorPartsEditor
             base.onObjectCreated();
             enableDD(true);
             // fon
-            ni.animation.mesh.MeshAnimator vf = AnimatorRegistry.createFromJson<ni.animation.mesh.MeshAnimator>("rbg3".Str());
+            ni.animation.mesh.MeshAnimator vf = AnimatorRegistry.createFromJson<ni.animation.mesh.MeshAnimator>(Str.create("rbg3"));
             vf.RGBT = new Vector4(0.5f, 0.5f,  0.5f,0.5f);
             vf.updateShader();
             vf.setSequence(0,ni.animation.mesh.SequenceSwitchType.Normal);

@@ -26,7 +26,7 @@ namespace	AnimatorPartsEditor
 							// The third argument true is passed on every SetBool call in this
 							// menu.
 							global::Animation2.LevelEditorConfig.SetBool("ShowInfoPanel", (_ as CheckboxControl).isChecked(), true);
-							global::Core.LevelEditorController.levelEditorMainWindow.getInfoPanel().setActive((_ as CheckboxControl).isChecked());
+							global::Core.LevelEditorController.levelEditorMainWindow.GetInfoPanel().setActive((_ as CheckboxControl).isChecked());
 						});
 
 			ni.game.based.text.TextObjectTMP							textObject;
@@ -140,7 +140,7 @@ namespace	AnimatorPartsEditor
                 {
 					MeshAnimator																	ma							= go.GetMeshAnimator();
 					if (!ma.isComposite())
-	                    if (ma.getMode()==ModeOfVision.oneSequenceKey)
+	                    if (ma.getMode()==MeshAnimator.Mode.Normal)
 		                {
 							// The menu closes after converting so it does not keep offering a
 							// conversion that has already been applied.
@@ -182,7 +182,7 @@ namespace	AnimatorPartsEditor
 		//-----------------------------------------------------------------------------------------
 		void _boundsReportPressed(ButtonBaseControl _)
 		{
-			ReportPanelControl			reportPanel			= BaseObject.createObject<ReportPanelControl>();
+			ReportPanel			reportPanel			= BaseObject.createObject<ReportPanel>();
 			{
 				reportPanel.setWindowWidth(2.4f);
                 reportPanel.setWindowHeight(9.22f);
@@ -196,7 +196,7 @@ namespace	AnimatorPartsEditor
 				reportPanel.TransformDataComponent.ApplyChanges();
 
 				reportPanel.setDDListeners(null, null,
-												onDragEnd: delegate
+												stopDD: delegate
 													{
 														// Position is saved only when a drag ends, not while
 														// it moves.

@@ -8,7 +8,6 @@ using ni.serialization;
 using ni.utils.str;
 using ni.camera;
 using ni.ui;
-using ni.@base;
 using ni;
 using ni.game.based.text;
 

@@ -76,7 +76,7 @@ namespace AnimatorPartsEditor
             base.onObjectCreated();
             // Item heights are fixed constants, so repacking is switched off here.
             NeedRepack = false;
-            MeshAnimator back = AnimatorRegistry.createFromJson<MeshAnimator>("rbg3".Str());
+            MeshAnimator back = AnimatorRegistry.createFromJson<MeshAnimator>(Str.create("rbg3"));
             back.RGBT = new Vector4(0.5f, 0.5f,0.5f, 0.5f);
             back.updateShader();
             back.setSequence(0,SequenceSwitchType.Normal);
@@ -106,7 +106,7 @@ namespace AnimatorPartsEditor
             
             SliderControl scroll = SliderControlClass.build("slider", 2.2f, 3.0f, false, new Vector3(2.14f, 3.0f  ));
             this.addChild(scroll, new Vector3(0,0,-0.001f));
-            this.addLayout(new CB(scroll, container, Anchor.TOP, 0f, 0f));
+            this.addLayout(new CenterBottomLayout(scroll, container, Anchor.TOP, 0f, 0f));
             myGridLayoutControl = scroll.getContentContainer();
             myGridLayoutControl.setGridItemType(typeof(TerrainPolygonItem));
             myGridLayoutControl.setParameters(1, 0, 0, 0, new Vector2());
@@ -118,7 +118,7 @@ namespace AnimatorPartsEditor
             global::App.GameContext.eventRouter.registerListener<KeyDownEvent>(onKeyDown);
         }
 
-        private static readonly Vector4 myModeColor = "598FBF".vector4ColorFromHex();
+        private static readonly Vector4 myModeColor = StringUtils.vector4ColorFromHex("598FBF");
 
         private void onPenModePressed(ButtonBaseControl control)
         {
@@ -426,11 +426,11 @@ namespace AnimatorPartsEditor
         
         protected override void addCloseButton()
         {
-            ButtonControl but = AnimatorRegistry.createFromJson<ButtonControl>("rsmallbtn12".Str());
+            ButtonControl but = AnimatorRegistry.createFromJson<ButtonControl>(Str.create("rsmallbtn12"));
             but.addListener(onCloseButtonPressed);
             but.initialize();
             this.addChild(but, new Vector3(0,0,-0.001f));
-            this.addLayout(new RT(but, this, Anchor.RIGHT_TOP, 0, 0));
+            this.addLayout(new RightTopLayout(but, this, Anchor.RIGHT_TOP, 0, 0));
         }
         
         public ButtonControl AddButtonItem(Str bk, string str, ButtonBaseControl.onButtonPressed listener)
@@ -445,14 +445,14 @@ namespace AnimatorPartsEditor
         private CheckboxControl addTerrainTypeCheckbox(string str, bool state, Vector4 color, ButtonBaseControl.onButtonPressed listener)        {
             NIContainer con = addCheckboxItem(BaseObject.strButtonFont, str, polygonWindowWidth, polygonWindowHeight, state, listener, out CheckboxControl check);
 
-            ButtonControl color2 = AnimatorRegistry.createFromJson<ButtonControl>("rbtn1".Str());
+            ButtonControl color2 = AnimatorRegistry.createFromJson<ButtonControl>(Str.create("rbtn1"));
             color2.initialize();
             color2.setWindowWidth(0.24f);
             color2.RGBT = color;
             color2.updateShader();
             con.addChild(color2, new Vector3(0,0,-0.001f));
             color2.setBubbleListener(EventDispatcher._leftClickEvent, ev => { });
-            con.addLayout(new RC(color2,con, Anchor.RIGHT, -0.1f, 0f));
+            con.addLayout(new RightCenterLayout(color2,con, Anchor.RIGHT, -0.1f, 0f));
             return check;
         }
 

@@ -38,7 +38,7 @@ namespace AnimatorPartsEditor
 
             // The initial label reflects the pause state at creation time: "Resume" when the game
             // is already paused, "Pause" otherwise.
-            buttonItem = this.addButtonItem(strButtonFont, global::App.TimeManager.PauseByCheatManager() ? "Resume" : "Pause", 2.2f, 0.28f, TogglePause, out _);
+            buttonItem = this.addButtonItem(strButtonFont, global::App.TimeManager.PauseByCheatManager ? "Resume" : "Pause", 2.2f, 0.28f, TogglePause, out _);
 
             this.addButtonItem(strButtonFont, "0.1", 2.2f, 0.28f, SetSpeedPointOne, out _);
 
@@ -73,8 +73,8 @@ namespace AnimatorPartsEditor
             {
                 // The label is re-read from the time manager after the toggle, so it shows the
                 // state that actually took effect.
-                global::App.TimeManager.SetPauseByCheatManager(!global::App.TimeManager.PauseByCheatManager());
-                buttonItem.getTextObject().setText(global::App.TimeManager.PauseByCheatManager() ? "Resume" : "Pause", "");
+                global::App.TimeManager.SetPauseByCheatManager(!global::App.TimeManager.PauseByCheatManager);
+                buttonItem.getTextObject().setText(global::App.TimeManager.PauseByCheatManager ? "Resume" : "Pause", "");
             }
 
             void SetSpeedPointOne(ButtonBaseControl h)

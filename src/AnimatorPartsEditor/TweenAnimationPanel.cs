@@ -148,7 +148,7 @@ public class TweenAnimationPanel : VerticalLayoutPanel
 	{
 		HideAllControls();
 		LevelEditorConfig.SetBool("ShowTweenAnimationPanel", false, true);
-		setActive(active: false);
+		setActive(isActive: false);
 	}
 
 	/// <summary>
@@ -372,7 +372,7 @@ public class TweenAnimationPanel : VerticalLayoutPanel
 		name = "TweenAnimationPanel";
 		setWindowX(0f);
 		setWindowY(0f);
-		enableDD(value: true);
+		enableDD(true);
 		TransformDataComponent.SetX(LevelEditorConfig.GetFloat(xPositionConfigKey, 0f));
 		TransformDataComponent.SetY(LevelEditorConfig.GetFloat(yPositionConfigKey, 0f));
 		TransformDataComponent.ApplyChanges();
@@ -393,8 +393,8 @@ public class TweenAnimationPanel : VerticalLayoutPanel
 		addLayout(new LeftTopLayout(buttonControl, this, Anchor.LEFT_TOP, 0f, 0f));
 		MeshAnimator meshAnimator = AnimatorRegistry.createFromJson<MeshAnimator>(Str.create("saveicon"));
 		meshAnimator.setCalcVars(this);
-		meshAnimator.DeltaTimeUpdaterComponent.c(true);
-		meshAnimator.DeltaTimeUpdaterComponent.A(value: false);
+		meshAnimator.DeltaTimeUpdaterComponent.SetPaused(true);
+		meshAnimator.DeltaTimeUpdaterComponent.SetUpdateEnabled(false);
 		addChild(meshAnimator, new Vector3(0f, 0f, -0.002f));
 		addLayout(new CenterLayout(meshAnimator, buttonControl, Anchor.CENTER, 0f, 0f));
 		return buttonControl;
@@ -458,15 +458,15 @@ public class TweenAnimationPanel : VerticalLayoutPanel
 		addLayout(new LeftBottomLayout(myPosBAngleControl, myPosBScaleXControl, Anchor.LEFT_TOP, 0f, -0.25f));
 		NIContainer nIContainer3 = CreateTextItem(BaseObject.strTitleFont, "Tween Type", out tmpComponent);
 		addLayout(new LeftBottomLayout(nIContainer3, myPosBAngleControl, Anchor.LEFT_TOP, 0f, -0.25f));
-		myTweenTypeControl = EditBoxControlClass.build("myTweenTypeControl", 2.2f, 0.28f, showLabel: true, hasInputField: false);
+		myTweenTypeControl = EditBoxControlClass.build("myTweenTypeControl", 2.2f, 0.28f, true, false);
 		myTweenTypeControl.HasInputField = false;
 		myTweenTypeControl.setEditBoxFondStyle(Str.create("EditorFont2Small"));
 		myTweenTypeControl.dropdownMenuItemWidth = 2.2f;
 		myTweenTypeControl.HasInputField = false;
-		myTweenTypeControl.setMinValue(0f, withLimit: true);
+		myTweenTypeControl.setMinValue(0f, true);
 		// The range runs from 0 to count minus 1, and it is cycled, so stepping past the last
 		// function wraps back to the first.
-		myTweenTypeControl.setMaxValue(EaseFunctions.getTweenEaseFuncCount() - 1, withLimit: true);
+		myTweenTypeControl.setMaxValue(EaseFunctions.getTweenEaseFuncCount() - 1, true);
 		myTweenTypeControl.IsCycled = true;
 		myTweenTypeControl.NeedRepack = false;
 		addChild(myTweenTypeControl, new Vector3(0f, 0f, -0.0001f));
@@ -477,7 +477,7 @@ public class TweenAnimationPanel : VerticalLayoutPanel
 		myTimeControl = CreateEditBox(Str.create("Time"), "TimeControl");
 		myTimeControl.IsCycled = false;
 		// The lower limit of 0.01 keeps the duration above zero.
-		myTimeControl.setMinValue(0.01f, withLimit: true);
+		myTimeControl.setMinValue(0.01f, true);
 		myTimeControl.setRoundValue(2);
 		myTimeControl.setStep(0.01f);
 		myTimeControl.NeedRepack = false;
@@ -486,8 +486,8 @@ public class TweenAnimationPanel : VerticalLayoutPanel
 		addLayout(new LeftBottomLayout(myTimeControl, myTweenTypeControl, Anchor.LEFT_TOP, 0f, -0.25f));
 		myTimeRandom = CreateEditBox(Str.create("Random"), "TimeRandomControl");
 		myTimeRandom.IsCycled = false;
-		myTimeRandom.setMinValue(0f, withLimit: true);
-		myTimeRandom.setMaxValue(100f, withLimit: true);
+		myTimeRandom.setMinValue(0f, true);
+		myTimeRandom.setMaxValue(100f, true);
 		myTimeRandom.setRoundValue(0);
 		myTimeRandom.setStep(1f);
 		myTimeRandom.NeedRepack = false;
@@ -526,7 +526,7 @@ public class TweenAnimationPanel : VerticalLayoutPanel
 	/// </summary>
 	private EditBoxControl CreateEditBox(Str title, [CanBeNull] string containerName, out TextObjectTMP tmpComponent)
 	{
-		EditBoxControl editBoxControl = EditBoxControlClass.build(containerName, 1f, 0.28f, showLabel: false, hasInputField: true);
+		EditBoxControl editBoxControl = EditBoxControlClass.build(containerName, 1f, 0.28f, false, true);
 		editBoxControl.IsCycled = false;
 		editBoxControl.setStep(0.01f);
 		editBoxControl.setRoundValue(2);
@@ -565,26 +565,26 @@ public class TweenAnimationPanel : VerticalLayoutPanel
 
 	public void HideAllControls()
 	{
-		myPosAXControl.setActive(active: false);
-		myPosAYControl.setActive(active: false);
-		myPosAScaleXControl.setActive(active: false);
-		myPosAScaleYControl.setActive(active: false);
-		myPosAAngleControl.setActive(active: false);
-		myPosBXControl.setActive(active: false);
-		myPosBYControl.setActive(active: false);
-		myPosBScaleXControl.setActive(active: false);
-		myPosBScaleYControl.setActive(active: false);
-		myPosBAngleControl.setActive(active: false);
-		myCheckboxOriginalPos.setActive(active: false);
-		myCheckboxPosA.setActive(active: false);
-		myCheckboxPosB.setActive(active: false);
-		myTweenTypeControl.setActive(active: false);
-		myTimeControl.setActive(active: false);
-		myTimeRandom.setActive(active: false);
-		myLoopCheckbox.setActive(active: false);
-		myOnceCheckbox.setActive(active: false);
-		myPlayButton.setActive(active: false);
-		myStopButton.setActive(active: false);
+		myPosAXControl.setActive(isActive: false);
+		myPosAYControl.setActive(isActive: false);
+		myPosAScaleXControl.setActive(isActive: false);
+		myPosAScaleYControl.setActive(isActive: false);
+		myPosAAngleControl.setActive(isActive: false);
+		myPosBXControl.setActive(isActive: false);
+		myPosBYControl.setActive(isActive: false);
+		myPosBScaleXControl.setActive(isActive: false);
+		myPosBScaleYControl.setActive(isActive: false);
+		myPosBAngleControl.setActive(isActive: false);
+		myCheckboxOriginalPos.setActive(isActive: false);
+		myCheckboxPosA.setActive(isActive: false);
+		myCheckboxPosB.setActive(isActive: false);
+		myTweenTypeControl.setActive(isActive: false);
+		myTimeControl.setActive(isActive: false);
+		myTimeRandom.setActive(isActive: false);
+		myLoopCheckbox.setActive(isActive: false);
+		myOnceCheckbox.setActive(isActive: false);
+		myPlayButton.setActive(isActive: false);
+		myStopButton.setActive(isActive: false);
 	}
 
 	/// <summary>
@@ -640,26 +640,26 @@ public class TweenAnimationPanel : VerticalLayoutPanel
 			myTDC = selected.B<EntityTransform>(EntityTransform.index);
 			if (myTDC.IsUseTweenAnim())
 			{
-				myPosAXControl.setActive(active: true);
-				myPosAYControl.setActive(active: true);
-				myPosAScaleXControl.setActive(active: true);
-				myPosAScaleYControl.setActive(active: true);
-				myPosAAngleControl.setActive(active: true);
-				myPosBXControl.setActive(active: true);
-				myPosBYControl.setActive(active: true);
-				myPosBScaleXControl.setActive(active: true);
-				myPosBScaleYControl.setActive(active: true);
-				myPosBAngleControl.setActive(active: true);
-				myCheckboxOriginalPos.setActive(active: true);
-				myCheckboxPosA.setActive(active: true);
-				myCheckboxPosB.setActive(active: true);
-				myTweenTypeControl.setActive(active: true);
-				myTimeControl.setActive(active: true);
-				myTimeRandom.setActive(active: true);
-				myLoopCheckbox.setActive(active: true);
-				myOnceCheckbox.setActive(active: true);
-				myPlayButton.setActive(active: true);
-				myStopButton.setActive(active: true);
+				myPosAXControl.setActive(isActive: true);
+				myPosAYControl.setActive(isActive: true);
+				myPosAScaleXControl.setActive(isActive: true);
+				myPosAScaleYControl.setActive(isActive: true);
+				myPosAAngleControl.setActive(isActive: true);
+				myPosBXControl.setActive(isActive: true);
+				myPosBYControl.setActive(isActive: true);
+				myPosBScaleXControl.setActive(isActive: true);
+				myPosBScaleYControl.setActive(isActive: true);
+				myPosBAngleControl.setActive(isActive: true);
+				myCheckboxOriginalPos.setActive(isActive: true);
+				myCheckboxPosA.setActive(isActive: true);
+				myCheckboxPosB.setActive(isActive: true);
+				myTweenTypeControl.setActive(isActive: true);
+				myTimeControl.setActive(isActive: true);
+				myTimeRandom.setActive(isActive: true);
+				myLoopCheckbox.setActive(isActive: true);
+				myOnceCheckbox.setActive(isActive: true);
+				myPlayButton.setActive(isActive: true);
+				myStopButton.setActive(isActive: true);
 				myAnimatorName = myTDC.GetBaseObject().getName();
 				myTweenAnimDataContainer = myTDC.GetTweenDataContainer();
 				myCheckboxOriginalPos.setBubbleListener(EventDispatcher._leftClickEvent, OnOriginalPosClicked);
@@ -708,26 +708,26 @@ public class TweenAnimationPanel : VerticalLayoutPanel
 				return;
 			}
 		}
-		myPosAXControl.setActive(active: false);
-		myPosAYControl.setActive(active: false);
-		myPosAScaleXControl.setActive(active: false);
-		myPosAScaleYControl.setActive(active: false);
-		myPosAAngleControl.setActive(active: false);
-		myPosBXControl.setActive(active: false);
-		myPosBYControl.setActive(active: false);
-		myPosBScaleXControl.setActive(active: false);
-		myPosBScaleYControl.setActive(active: false);
-		myPosBAngleControl.setActive(active: false);
-		myCheckboxOriginalPos.setActive(active: false);
-		myCheckboxPosA.setActive(active: false);
-		myCheckboxPosB.setActive(active: false);
-		myTweenTypeControl.setActive(active: false);
-		myTimeControl.setActive(active: false);
-		myTimeRandom.setActive(active: false);
-		myLoopCheckbox.setActive(active: false);
-		myOnceCheckbox.setActive(active: false);
-		myPlayButton.setActive(active: false);
-		myStopButton.setActive(active: false);
+		myPosAXControl.setActive(isActive: false);
+		myPosAYControl.setActive(isActive: false);
+		myPosAScaleXControl.setActive(isActive: false);
+		myPosAScaleYControl.setActive(isActive: false);
+		myPosAAngleControl.setActive(isActive: false);
+		myPosBXControl.setActive(isActive: false);
+		myPosBYControl.setActive(isActive: false);
+		myPosBScaleXControl.setActive(isActive: false);
+		myPosBScaleYControl.setActive(isActive: false);
+		myPosBAngleControl.setActive(isActive: false);
+		myCheckboxOriginalPos.setActive(isActive: false);
+		myCheckboxPosA.setActive(isActive: false);
+		myCheckboxPosB.setActive(isActive: false);
+		myTweenTypeControl.setActive(isActive: false);
+		myTimeControl.setActive(isActive: false);
+		myTimeRandom.setActive(isActive: false);
+		myLoopCheckbox.setActive(isActive: false);
+		myOnceCheckbox.setActive(isActive: false);
+		myPlayButton.setActive(isActive: false);
+		myStopButton.setActive(isActive: false);
 	}
 
 	private void UpdatePointControls()

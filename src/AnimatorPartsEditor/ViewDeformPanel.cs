@@ -107,7 +107,7 @@ namespace AnimatorPartsEditor
 			addChild(closeBtn, new Vector3(0, 0, -0.001f));
 
 			// Pins the close button to this panel's right-top corner.
-			addLayout(new RT(closeBtn, this, Anchor.RIGHT_TOP, 0, 0));
+			addLayout(new RightTopLayout(closeBtn, this, Anchor.RIGHT_TOP, 0, 0));
 		}
 
 		void setBackground()

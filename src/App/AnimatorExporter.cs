@@ -89,7 +89,7 @@ namespace App {
             AnimationObject animationObject = new AnimationObject(animatorName, "object", false, true);
             atlas.AddObject(animationObject);
             global::Animation2.TextFileWriter reader = new global::Animation2.TextFileWriter(filePath, System.Text.Encoding.UTF8);
-            string[] lines = reader.a().Split('\n');
+            string[] lines = reader.ReadAll().Split('\n');
 
             for (int lineIndex = 0; lineIndex < lines.Length; lineIndex++) {
                 if (lines[lineIndex].Trim().StartsWith(BEGIN_SEQUENCE)) {
@@ -105,7 +105,7 @@ namespace App {
             AnimationObject animationObject = new AnimationObject(animatorName, "object", false, true);
             atlas.AddObject(animationObject);
             global::Animation2.TextFileWriter reader = new global::Animation2.TextFileWriter(filePath, System.Text.Encoding.ASCII);
-            string[] lines = reader.a().Split('\n');
+            string[] lines = reader.ReadAll().Split('\n');
             System.Collections.Generic.Dictionary<string, ni.serialization.JsonSerializer.Array> sequenceFrames = new System.Collections.Generic.Dictionary<string, ni.serialization.JsonSerializer.Array>();
             // The atlas size defaults to 1 until a size line is read. Frames listed before that
             // line keep their u and v values in pixels.
@@ -676,7 +676,7 @@ namespace App {
             // Part-only sequences do not register the object name against this atlas.
             // BuildComposites uses this map to pick the atlas that receives the composite.
             if (sequenceName.String != "shadow" && sequenceName.String != "bounds" && sequenceName.String != "hotzone") {
-                animatorSerializerMap.A(objectName.String, atlas);
+                animatorSerializerMap.Put(objectName.String, atlas);
             }
 
             // The order of these calls matters. Each one may rewrite the object name to
@@ -706,7 +706,7 @@ namespace App {
             }
 
             CheckSequenceName(objectName, sequenceName, imageName);
-            sequenceSet = sequenceSets.B(objectName.String + sequenceName.String);
+            sequenceSet = sequenceSets[objectName.String + sequenceName.String];
             cameraIndex = -1;
 
             // The middle segments are joined onto the sequence name, and the second-to-last
@@ -727,7 +727,7 @@ namespace App {
                         // nameParts[1], the sequence name before any depth, shadow or side suffix
                         // was stripped.
                         sequenceSet = new AnimatorExporter.SequenceSet(animationObject, nameParts[1]);
-                        sequenceSets.A(objectName.String + baseSequenceName, sequenceSet);
+                        sequenceSets.Put(objectName.String + baseSequenceName, sequenceSet);
                     }
                 }
             }
@@ -845,13 +845,13 @@ namespace App {
 
         private static void BuildComposites() {
             ni.animation.RendererHolder.clearCache();
-            GameContext.locale.A(ConfigConstants.Locale);
+            GameContext.locale.SetKey(ConfigConstants.Locale());
             global::Spots.MeshAnimatorEditor editor = new global::Spots.MeshAnimatorEditor(null);
 
             for (int index = 0; index < animatorNameList.Count; index++) {
                 AtlasDocument atlas = animatorSerializerList[index];
                 ni.utils.str.Str animatorName = animatorNameList[index];
-                AtlasDocument mappedAtlas = animatorSerializerMap.B(animatorName.String);
+                AtlasDocument mappedAtlas = animatorSerializerMap[animatorName.String];
 
                 if (mappedAtlas != null) {
                     atlas = mappedAtlas;
@@ -979,7 +979,7 @@ namespace App {
 
                         revertSequence.IsOriginalSequence = sequence.IsOriginalSequence;
                         revertSequence.IsFlippedSequence = sequence.IsFlippedSequence;
-                        revertSequence.SetCompositeFrameCount(sequence.CompositeFrameCount);
+                        revertSequence.SetCompositeFrameCount(sequence.CompositeFrameCount());
                         ni.serialization.JsonSerializer.Array sourceKeyFrames = sequence.KeyFrames;
                         ni.serialization.JsonSerializer.Array targetKeyFrames = revertSequence.KeyFrames;
 
@@ -1175,7 +1175,7 @@ namespace App {
 
         private static void ImportJsonFile(string filePath, ni.utils.str.Str animatorName, string outputPath, string atlasPath) {
             global::Animation2.TextFileWriter reader = new global::Animation2.TextFileWriter(filePath, System.Text.Encoding.ASCII);
-            string text = reader.a();
+            string text = reader.ReadAll();
             ni.serialization.JsonSerializer json = new ni.serialization.JsonSerializer();
             json.unSerialize(text);
             AtlasDocument atlas;
@@ -1195,7 +1195,7 @@ namespace App {
 
         private static void AddAtlasEntry(string filePath, string localePath, ni.serialization.JsonSerializer.Array atlases) {
             global::Animation2.TextFileWriter reader = new global::Animation2.TextFileWriter(filePath, System.Text.Encoding.UTF8);
-            string text = reader.a();
+            string text = reader.ReadAll();
             ni.serialization.JsonSerializer json;
 
             json = new ni.serialization.JsonSerializer();
@@ -1410,9 +1410,9 @@ namespace App {
             }
 
             texturePath = folderPath.Replace(localePath + "/", string.Empty);
-            texture = GameContext.resourceManager.B<UnityEngine.Texture2D>(ni.utils.str.Str.create(texturePath + "/" + animatorName.String)).Asset;
+            texture = GameContext.resourceManager.Load<UnityEngine.Texture2D>(ni.utils.str.Str.create(texturePath + "/" + animatorName.String)).Asset();
             reader = new global::Animation2.TextFileWriter(filePath, System.Text.Encoding.ASCII);
-            text = reader.a();
+            text = reader.ReadAll();
             // With no resolver, external entities and DTDs are not fetched while the XML loads.
             document.XmlResolver = null;
             document.LoadXml(text);
@@ -1519,7 +1519,7 @@ namespace App {
             }
 
             global::Animation2.TextFileWriter writer = new global::Animation2.TextFileWriter(outputPath, System.Text.Encoding.UTF8);
-            writer.B(document.serialize());
+            writer.WriteAll(document.serialize());
         }
 
         private static void ImportFolder(string localePath, bool isGlobal, bool importFiles = true) {
@@ -1536,8 +1536,8 @@ namespace App {
             if (importFiles) {
                 foreach (string file in System.IO.Directory.GetFiles(job.path, "*.*", System.IO.SearchOption.AllDirectories)) {
                     string filePath = file.Replace("\\", "/");
-                    string folderPath = global::Animation2.PathUtils.a(filePath);
-                    ni.utils.str.Str animatorName = ni.utils.str.Str.create(global::Animation2.PathUtils.B(filePath));
+                    string folderPath = global::Animation2.PathUtils.GetDirectoryPath(filePath);
+                    ni.utils.str.Str animatorName = ni.utils.str.Str.create(global::Animation2.PathUtils.GetFileNameWithoutExtension(filePath));
                     string outputPath = folderPath + ("/") + animatorName.String + ("MA.txt");
                     string atlasPath = folderPath.Replace(job.localePath + ("/"), string.Empty) + ("/") + animatorName.String;
 
@@ -1585,8 +1585,8 @@ namespace App {
 
             foreach (string file in System.IO.Directory.GetFiles(animationPath, "*.png", System.IO.SearchOption.AllDirectories)) {
                 string imagePath = file.Replace("\\", "/");
-                string folderPath = global::Animation2.PathUtils.a(imagePath);
-                ni.utils.str.Str imageName = ni.utils.str.Str.create(global::Animation2.PathUtils.B(imagePath));
+                string folderPath = global::Animation2.PathUtils.GetDirectoryPath(imagePath);
+                ni.utils.str.Str imageName = ni.utils.str.Str.create(global::Animation2.PathUtils.GetFileNameWithoutExtension(imagePath));
 
                 // Images that come with an AML animation get no placeholder JSON.
                 if (System.IO.File.Exists(folderPath + "/" + imageName + ".aml")) {
@@ -1598,7 +1598,7 @@ namespace App {
 
                 if (!needsJson) {
                     global::Animation2.TextFileWriter reader = new global::Animation2.TextFileWriter(jsonPath, System.Text.Encoding.ASCII);
-                    string text = reader.a();
+                    string text = reader.ReadAll();
                     ni.serialization.JsonSerializer existingJson = new ni.serialization.JsonSerializer();
                     existingJson.unSerialize(text);
                     // Only a JSON marked with tempJson is regenerated. A hand-made atlas JSON is
@@ -1616,7 +1616,7 @@ namespace App {
 
                 string relativeFolder = folderPath.Replace(resourcesPath + "/", "");
                 ni.utils.str.Str texturePath = ni.utils.str.Str.create(relativeFolder + "/" + imageName);
-                global::Events.ResourceHandle<UnityEngine.Texture2D> texture = GameContext.resourceManager.b<UnityEngine.Texture2D>(texturePath);
+                global::Events.ResourceHandle<UnityEngine.Texture2D> texture = GameContext.resourceManager.Load<UnityEngine.Texture2D>(texturePath);
 
                 if (texture == null) {
                     UnityEngine.Debug.LogError("cannot load texture: " + texturePath);
@@ -1642,8 +1642,8 @@ namespace App {
                 }
 
                 frame.add("filename", frameName);
-                int width = texture.Asset.width;
-                int height = texture.Asset.height;
+                int width = texture.Asset().width;
+                int height = texture.Asset().height;
                 ni.serialization.JsonSerializer frameRect = frame.addObject("frame");
                 frameRect.add("x", 0);
                 frameRect.add("y", 0);
@@ -1666,7 +1666,7 @@ namespace App {
                 ni.serialization.JsonSerializer size = meta.addObject("size");
                 size.add("w", width);
                 size.add("h", height);
-                writer.B(json.serialize());
+                writer.WriteAll(json.serialize());
             }
         }
 

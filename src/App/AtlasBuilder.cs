@@ -33,7 +33,7 @@ namespace App
 			for (int i = 0; i < myFolders.Count; i++)
 			{
 				// Appends to the same list as AddFile, so a file added both ways is packed twice.
-				PathUtils.getFiles(myFiles, myFolders[i], "*.png", SearchOption.AllDirectories);
+				PathUtils.AppendFilesMatching(myFiles, myFolders[i], "*.png", SearchOption.AllDirectories);
 			}
 		}
 
@@ -44,16 +44,16 @@ namespace App
 			for (int i = 0; i < myFiles.Count; i++)
 			{
 				string fullName = myFiles[i];
-				string shortName = PathUtils.getPath(fullName);
+				string shortName = PathUtils.GetDirectoryPath(fullName);
 				// Paths must lie under "Assets/Resources/Common/"; a shorter path makes Substring
 				// throw.
 				shortName = shortName.Substring("Assets/Resources/Common/".Length);
-				string name = PathUtils.getName(fullName);
+				string name = PathUtils.GetFileNameWithoutExtension(fullName);
 
 				names[i] = name;
 				// The prefix is stripped because the resource manager loads by a path relative to
 				// that folder.
-				textures[i] = GameContext.resourceManager.get<Texture2D>(Str.create(shortName + "/" + name)).getResourceNE();
+				textures[i] = GameContext.resourceManager.Load<Texture2D>(Str.create(shortName + "/" + name)).Asset();
 			}
 
 			var serializer = new JsonSerializer();
@@ -80,7 +80,7 @@ namespace App
 			}
 
 			var writer1 = new TextFileWriter(folder + "/" + packedTexture.name + ".txt", System.Text.Encoding.UTF8);
-			writer1.write(serializer.serializeWithoutIndent());
+			writer1.WriteAll(serializer.serializeWithoutIndent());
 
 			// The enum members follow the names order, so each value matches the index of its
 			// entry in the uv array.

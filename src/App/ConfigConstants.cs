@@ -266,7 +266,7 @@ namespace App
             _levelInfoPopupOffsetY = getInt("levelInfoPopupOffsetY");
 
             //additional constants
-            JsonSerializer additionalJson = JsonSerializer.create(additionalConstantsPath);
+            JsonSerializer additionalJson = JsonSerializer.create(additionalConstantsPath, true);
 
             // The full asset path is tried first. The short resource path is the fallback, used
             // when the asset path yields no serializer.
@@ -533,7 +533,7 @@ namespace App
                 return defaultValue;
             }
 
-            return _intHashMap.Get(key);
+            return _intHashMap[key];
         }
 
         public static float GetFloat(string key, float defaultValue = 0f)
@@ -553,7 +553,7 @@ namespace App
                 return defaultValue;
             }
 
-            return _floatHashMap.Get(key);
+            return _floatHashMap[key];
         }
 
         public static bool GetBool(string key, bool defaultValue = false)
@@ -569,7 +569,7 @@ namespace App
                 return defaultValue;
             }
 
-            return _boolHashMap.Get(key);
+            return _boolHashMap[key];
         }
 
         public static Str GetString(string key, Str defaultValue = null)
@@ -589,7 +589,7 @@ namespace App
                 return defaultValue != null ? defaultValue : Str.Empty;
             }
 
-            return _strHashMap.Get(key);
+            return _strHashMap[key];
         }
 
         public static bool TryGetInt(string key, out int value, int defaultValue = 0)
@@ -610,7 +610,7 @@ namespace App
                 return false;
             }
 
-            value = _intHashMap.Get(key);
+            value = _intHashMap[key];
             return true;
         }
 
@@ -632,7 +632,7 @@ namespace App
                 return false;
             }
 
-            value = _floatHashMap.Get(key);
+            value = _floatHashMap[key];
             return true;
         }
 
@@ -654,7 +654,7 @@ namespace App
                 return false;
             }
 
-            value = _boolHashMap.Get(key);
+            value = _boolHashMap[key];
             return true;
         }
 
@@ -676,7 +676,7 @@ namespace App
                 return false;
             }
 
-            value = _strHashMap.Get(key);
+            value = _strHashMap[key];
             return true;
         }
     }

@@ -66,7 +66,7 @@ namespace App
       Core.Entity selected = SelectionManager.GetSingleSelected();
       if (selected != null)
         selectedObject = (BaseObject) selected.B<EntityTransform>(EntityTransform.index).GetBaseObject();
-      SceneOverlayMenu menu = BaseObject.createObject<SceneOverlayMenu>((string) null);
+      SceneOverlayMenu menu = BaseObject.createObject<SceneOverlayMenu>((System.Type) null);
       // The current tool adds its items first, so they appear before the per-object items from the
       // editors list.
       if (myCurrentEditor != null)
@@ -92,7 +92,7 @@ namespace App
       }
       else
       {
-        GameContext.windowManager.addWindow((UIWindowBaseObject) menu, WindowType.SystemTopNoModal);
+        GameContext.windowManager.addWindow((BaseObject) menu, WindowType.SystemTopNoModal);
         menu.setPositionUnderMouse();
       }
     }
@@ -107,7 +107,7 @@ namespace App
         return;
       // Passes the update callback to the job processor's a() method, paired with the A() call
       // used by every Edit* method when a tool opens.
-      GameContext.jobProcessor.a((PhasedFrameJob) new ProgressHandler(EditorController.UpdateCurrentEditor));
+      GameContext.jobProcessor.RemoveFrameListener(new ProgressHandler(EditorController.UpdateCurrentEditor));
       myCurrentEditor = (IContextMenuHost) null;
     }
 
@@ -141,16 +141,16 @@ namespace App
     {
       // Passes the update callback to the job processor on each open, and the selection is cleared
       // before the tool takes over.
-      GameContext.jobProcessor.A((PhasedFrameJob) new ProgressHandler(EditorController.UpdateCurrentEditor));
+      GameContext.jobProcessor.AddFrameListener(new ProgressHandler(EditorController.UpdateCurrentEditor));
       SelectionManager.ClearSelection();
-      CheatManager.getLevelEditor().A(animator.getEntity());
+      CheatManager.getLevelEditor().BindEntity(animator.getEntity());
       EditorController.myMultilineEditor.OpenEditor(animator);
       EditorController.myCurrentEditor = (IContextMenuHost) EditorController.myMultilineEditor;
     }
 
     public static void EditMeshPolygon(MeshPolygon polygon = null)
     {
-      GameContext.jobProcessor.A((PhasedFrameJob) new ProgressHandler(EditorController.UpdateCurrentEditor));
+      GameContext.jobProcessor.AddFrameListener(new ProgressHandler(EditorController.UpdateCurrentEditor));
       SelectionManager.ClearSelection();
       // With no polygon given, a fresh half-transparent white-pixel polygon is built and added to
       // the current layer before editing starts.
@@ -161,7 +161,7 @@ namespace App
         polygon.IgnoredChildForResize = true;
         polygon.TransformDataComponent.SetAutoUpdate(true);
         polygon.registerForUpdates();
-        polygon.registerHoverCollider(polygon.getCollider(), (DragDelegate) null);
+        polygon.registerHoverCollider(polygon.getCollider(), (BaseObject) null);
         // HSBA alpha 0.5 with zero hue, saturation and brightness; updateShader must follow for it
         // to take effect.
         polygon.HSBA = new Vector4(0.0f, 0.0f, 0.0f, 0.5f);
@@ -171,7 +171,7 @@ namespace App
       }
       // The entity is passed to the level editor before BeginEditing, so it is already in place
       // when the tool starts.
-      CheatManager.getLevelEditor().A(polygon.getEntity());
+      CheatManager.getLevelEditor().BindEntity(polygon.getEntity());
       EditorController.myMeshPolygonEditor.BeginEditing(polygon);
       // The current tool is switched without hiding the previous one; call CloseEditor first if
       // that matters.
@@ -180,7 +180,7 @@ namespace App
 
     public static void EditTerrainPolygons(TerrainPolygons polygons = null)
     {
-      GameContext.jobProcessor.A((PhasedFrameJob) new ProgressHandler(EditorController.UpdateCurrentEditor));
+      GameContext.jobProcessor.AddFrameListener(new ProgressHandler(EditorController.UpdateCurrentEditor));
       SelectionManager.ClearSelection();
       EditorController.myTerrainPolygonsEditor.OpenEditor(polygons);
       EditorController.myCurrentEditor = (IContextMenuHost) EditorController.myTerrainPolygonsEditor;
@@ -188,7 +188,7 @@ namespace App
 
     public static void EditBounds(Str name, int itemIndex, int polygonIndex)
     {
-      GameContext.jobProcessor.A((PhasedFrameJob) new ProgressHandler(EditorController.UpdateCurrentEditor));
+      GameContext.jobProcessor.AddFrameListener(new ProgressHandler(EditorController.UpdateCurrentEditor));
       SelectionManager.ClearSelection();
       EditorController.myBoundsEditor.Open(name, itemIndex, polygonIndex);
       EditorController.myCurrentEditor = (IContextMenuHost) EditorController.myBoundsEditor;
@@ -196,7 +196,7 @@ namespace App
 
     public static void EditRuler()
     {
-      GameContext.jobProcessor.A((PhasedFrameJob) new ProgressHandler(EditorController.UpdateCurrentEditor));
+      GameContext.jobProcessor.AddFrameListener(new ProgressHandler(EditorController.UpdateCurrentEditor));
       SelectionManager.ClearSelection();
       EditorController.myRuler.Open();
       EditorController.myCurrentEditor = (IContextMenuHost) EditorController.myRuler;

@@ -35,7 +35,7 @@ namespace App
         {
           if (!enabled)
             return;
-          spotType.mySpot.addCollider((string) null);
+          spotType.mySpot.addCollider((BaseObject) null);
         }
       }
       else
@@ -53,7 +53,7 @@ namespace App
         {
           if (!enabled)
             return;
-          baseObject.addCollider((string) null);
+          baseObject.addCollider((BaseObject) null);
         }
       }
     }
@@ -176,14 +176,14 @@ namespace App
         EntityUtils.setPartVisibility(entity, false, PartTypeEnum.blockerBounds);
         if (!LevelEditorConfig.GetBool("ShowMarkForNotDecor", false))
           return;
-        LevelEditorController.A(entity, false);
+        LevelEditorController.SetNotDecorMarkVisible(entity, false);
       }
       else
       {
         EntityUtils.setPartVisibility(entity, visible || LevelEditorConfig.GetBool("AllShowBlockerBoundsCheckbox", false), PartTypeEnum.blockerBounds);
         if (!LevelEditorConfig.GetBool("ShowMarkForNotDecor", false))
           return;
-        LevelEditorController.A(entity, true);
+        LevelEditorController.SetNotDecorMarkVisible(entity, true);
       }
     }
 
@@ -195,7 +195,7 @@ namespace App
         EntityUtils.setPartVisibility(entity, false, PartTypeEnum.gameLogicBounds);
         if (!LevelEditorConfig.GetBool("ShowMarkForNotDecor", false))
           return;
-        LevelEditorController.A(entity, false);
+        LevelEditorController.SetNotDecorMarkVisible(entity, false);
       }
       else
       {
@@ -205,7 +205,7 @@ namespace App
         EntityUtils.setPartVisibility(entity, (visible || LevelEditorConfig.GetBool("AllShowBoundsCheckbox", false)) && LevelEditorConfig.GetBool("ShowGameLogicBounds", false), PartTypeEnum.gameLogicBounds);
         if (!LevelEditorConfig.GetBool("ShowMarkForNotDecor", false))
           return;
-        LevelEditorController.A(entity, true);
+        LevelEditorController.SetNotDecorMarkVisible(entity, true);
       }
     }
 

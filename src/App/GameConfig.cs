@@ -473,7 +473,7 @@ namespace App
 			}
 			else
 			{
-				result = _intHashMap.Get(key);
+				result = _intHashMap[key];
 			}
 			return result;
 		}
@@ -495,7 +495,7 @@ namespace App
 			}
 			else
 			{
-				result = _floatHashMap.Get(key);
+				result = _floatHashMap[key];
 			}
 			return result;
 		}
@@ -517,7 +517,7 @@ namespace App
 			}
 			else
 			{
-				result = _boolHashMap.Get(key);
+				result = _boolHashMap[key];
 			}
 			return result;
 		}
@@ -551,7 +551,7 @@ namespace App
 			}
 			else
 			{
-				result = _strHashMap.Get(key);
+				result = _strHashMap[key];
 			}
 			return result;
 		}
@@ -578,7 +578,7 @@ namespace App
 			}
 			else
 			{
-				variable = _intHashMap.Get(key);
+				variable = _intHashMap[key];
 				result = true;
 			}
 			return result;
@@ -602,7 +602,7 @@ namespace App
 			}
 			else
 			{
-				variable = _floatHashMap.Get(key);
+				variable = _floatHashMap[key];
 				result = true;
 			}
 			return result;
@@ -626,7 +626,7 @@ namespace App
 			}
 			else
 			{
-				variable = _boolHashMap.Get(key);
+				variable = _boolHashMap[key];
 				result = true;
 			}
 			return result;
@@ -662,7 +662,7 @@ namespace App
 			}
 			else
 			{
-				variable = _strHashMap.Get(key);
+				variable = _strHashMap[key];
 				result = true;
 			}
 			return result;

@@ -351,6 +351,14 @@ namespace App
         }
 
         /// <summary>
+        /// The first line of the log: the product and its build.
+        /// </summary>
+        public static string getStartupMessage()
+        {
+            return PRODUCT_NAME + " " + buildVersion;
+        }
+
+        /// <summary>
         /// True while the loading screen shows: from showPreloader until hidePreloader.
         /// </summary>
         public static bool IsLoading()
@@ -413,6 +421,23 @@ namespace App
         public static bool isMainBase()
         {
             return LevelObject.getLevelObject() is rescueteam.RescueTeamBaseLevel;
+        }
+
+        /// <summary>
+        /// Whether terrain is gathered from the entity engine alone instead of from the level's
+        /// layers. No mode of this game sets it: levels always have their layers.
+        /// </summary>
+        public static bool isEcs()
+        {
+            return false;
+        }
+
+        /// <summary>
+        /// The level editor's panel, while the level editor is open; null otherwise.
+        /// </summary>
+        public static AnimatorPartsEditor.LevelEditorWindow getCurrentLevelEditorWindow(Str name)
+        {
+            return AnimatorPartsEditor.LevelEditorMainWindow.myMainPanel;
         }
 
         public static string GetProfilesDirectory()

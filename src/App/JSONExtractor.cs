@@ -44,11 +44,11 @@ namespace App
 			TextFileWriter writer = new TextFileWriter( path, Encoding.UTF8 );
 			if( indent == true )
 			{
-				writer.B( mySerializer.serialize() );					
+				writer.WriteAll( mySerializer.serialize() );					
 			} else {
 				// When not indenting, all CR and LF characters are removed, so the whole document
 				// is written on one line.
-				writer.B( mySerializer.serializeWithoutIndent().Replace( "\n", string.Empty ).Replace( "\r", string.Empty ) );				
+				writer.WriteAll( mySerializer.serializeWithoutIndent().Replace( "\n", string.Empty ).Replace( "\r", string.Empty ) );				
 			}
 		}		
 
@@ -807,8 +807,8 @@ namespace App
 
 		private void StartFullBot()
 		{
-			GameContext.userProfile.B( false );
-			myFullBotJob = GameContext.jobProcessor.A( 3000, UpdateState, "FullBotJob", true, 0, null);
+			GameContext.userProfile.SetHintCheckboxState( false );
+			myFullBotJob = GameContext.jobProcessor.Schedule( 3000, UpdateState, "FullBotJob", true, 0, null);
 		}
 
 		private void StartClickBot()
@@ -818,11 +818,11 @@ namespace App
 			// myBotJob.
 			if ( myBotJob > 0 )
 			{
-				 GameContext.gameplayProcessor.A(myBotJob);
+				 GameContext.gameplayProcessor.Cancel(myBotJob);
 				 myBotJob = 0;
 			}
 
-			myBotJob = GameContext.gameplayProcessor.A( 3000, ()=>
+			myBotJob = GameContext.gameplayProcessor.Schedule( 3000, ()=>
 			{      
 				IIndexedCollection<Core.Entity> clickables = GameContext.entityEngine.a( GameContext.entityEngine.A( new System.Type[]{ typeof( MeshAnimatorComponent ), typeof( BlackboardComponent ), typeof( GameObjectDescriptorComponent ) } ).a() );
 				// Entities are walked from last to first; each pass gathers left-click listeners
@@ -967,7 +967,7 @@ namespace App
 			if( myFullBotJob > 0 )
 			{
 				UnityEngine.Debug.LogError("stop full bot");
-				GameContext.jobProcessor.A( myFullBotJob );
+				GameContext.jobProcessor.Cancel( myFullBotJob );
 				myFullBotJob = 0;
 				myStarted = false;
 			}
@@ -984,7 +984,7 @@ namespace App
 
 			if( myBotJob > 0 )
 			{
-				GameContext.gameplayProcessor.A( myBotJob );
+				GameContext.gameplayProcessor.Cancel( myBotJob );
 				myBotJob = 0;
 			}
 
@@ -1075,7 +1075,7 @@ namespace App
 					startButton.createClickJob();
 					// The follow-up click, the click bot and the level timer start one delay after
 					// StartButton is pressed, so timing begins once the level has begun.
-					GameContext.jobProcessor.A( 1000, ()=>
+					GameContext.jobProcessor.Schedule( 1000, ()=>
 					{
 					
 						GameContext.eventRouter.fireEvent<ni.ui.MouseClickEvent>( new ni.ui.MouseClickEvent( true ) );
@@ -1112,7 +1112,7 @@ namespace App
 					// elapsed time of a finished level before moving on.
 					UnityEngine.Debug.Log( "Уровень " + bot.myCurrentLevel + " пройден за " + bot.watcher.Stop() );
 					nextButton.createClickJob();
-					GameContext.jobProcessor.A( 0, ()=>
+					GameContext.jobProcessor.Schedule( 0, ()=>
 					{
 						GameContext.eventRouter.fireEvent<ni.ui.MouseClickEvent>( new ni.ui.MouseClickEvent( true ) );
 					},"click");

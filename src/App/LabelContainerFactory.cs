@@ -11,7 +11,7 @@ namespace App
     {
       // startObjectCreation leaves setup to InitializeLabelContainer, which calls onObjectCreated
       // itself.
-      LabelContainer container = BaseObject.startObjectCreation<LabelContainer>((string) null);
+      LabelContainer container = BaseObject.startObjectCreation<LabelContainer>((System.Type) null);
       LabelContainerFactory.InitializeLabelContainer(container, name, textObject);
       return container;
     }
@@ -23,11 +23,11 @@ namespace App
       container.setWindowWidth(textObject.getWindowWidth());
       container.setWindowHeight(textObject.getWindowHeight());
       // The collider is added after sizing so it matches the label's size.
-      container.addCollider((string) null);
+      container.addCollider((BaseObject) null);
       container.applyModifications();
       container.TextObject = textObject;
       // Offset by half the width and half the height of the text object.
-      textObject.addChild((ni.ui.UIWindowBaseObject) container, (Vector3) new Vector2((float) (-(double) textObject.getWindowWidth() / 2.0), (float) (-(double) textObject.getWindowHeight() / 2.0)), false);
+      textObject.addChild((BaseObject) container, (Vector3) new Vector2((float) (-(double) textObject.getWindowWidth() / 2.0), (float) (-(double) textObject.getWindowHeight() / 2.0)), false);
     }
   }
 }

@@ -26,9 +26,9 @@ namespace App
         public static void SetCurrentLayer(int i, bool refreshCurrentLayerWindow = true)
         {
             _currentLayer = i;
-            if (refreshCurrentLayerWindow && global::Core.LevelEditorController.levelEditorMainWindow.f() == ni.leveleditor.AdditionalWindowType.LAYERS)
+            if (refreshCurrentLayerWindow && global::Core.LevelEditorController.levelEditorMainWindow.GetCurrentAdditionalWindowType() == ni.leveleditor.AdditionalWindowType.LAYERS)
             {
-                global::Core.LevelEditorController.levelEditorMainWindow.G();
+                global::Core.LevelEditorController.levelEditorMainWindow.RefreshAllPanels();
             }
         }
 
@@ -91,7 +91,7 @@ namespace App
             // The main window is redrawn only for a single moved entity.
             if (list.Count == 1)
             {
-                global::Core.LevelEditorController.levelEditorMainWindow.G();
+                global::Core.LevelEditorController.levelEditorMainWindow.RefreshAllPanels();
             }
         }
 

@@ -51,7 +51,7 @@ namespace App
         /// </summary>
         public void UnloadUnused()
         {
-            GameContext.locale.a().UnloadAll();
+            GameContext.locale.GetValue().UnloadAll();
             myCommonLocaleRes.UnloadAll();
             UnityEngine.Resources.UnloadUnusedAssets();
             System.GC.Collect();
@@ -64,7 +64,7 @@ namespace App
         public void UnloadSprite(Str path) {
             myResourceStub.SetType(typeof(UnityEngine.Sprite));
             myResourceStub.SetPath(path);
-            GameContext.locale.a().myPreloadedResources.Remove(myResourceStub);
+            GameContext.locale.GetValue().myPreloadedResources.Remove(myResourceStub);
             myCommonLocaleRes.myPreloadedResources.Remove(myResourceStub);
             UnityEngine.Resources.UnloadAsset(Load<UnityEngine.Sprite>(path).Asset());
         }
@@ -128,7 +128,7 @@ namespace App
         /// <returns> Array of resources. </returns>
         public ResourceHandle<T>[] LoadAll<T>(Str path) where T : UnityEngine.Object
         {
-            ResourceHandle<T>[] handles = LoadAllInLocale<T>(GameContext.locale.a(), path);
+            ResourceHandle<T>[] handles = LoadAllInLocale<T>(GameContext.locale.GetValue(), path);
             // Falls back to the common group only when the locale yields nothing.
             if (handles.Length == 0)
             {
@@ -198,7 +198,7 @@ namespace App
         /// <returns></returns>
         private ResourceHandle<T> LoadInternal<T>(Str path, int depth) where T : UnityEngine.Object
         {
-            ResourceGroup locale = GameContext.locale.a();
+            ResourceGroup locale = GameContext.locale.GetValue();
             // A missing locale or a locale with an empty base path is an error, not a fallback to
             // common resources.
             if (locale == null || locale.BasePath().String.Length == 0)

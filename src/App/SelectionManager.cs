@@ -12,7 +12,6 @@ using Core;
 using ni.events;
 using ni.game.based;
 using ni.game.logic;
-using ni.math;
 using ni.ui;
 using ni.ui.controls;
 using ni.utils;
@@ -207,7 +206,7 @@ namespace App
 
         if (Animation2.LevelEditorConfig.GetBool("ShowMarkForNotDecor", false))
         {
-          LevelEditorController.A(entity, true);
+          LevelEditorController.SetNotDecorMarkVisible(entity, true);
         }
       }
 
@@ -330,7 +329,7 @@ namespace App
       if (0 < myShowNearestSpotForSelectedEntityJob)
         return;
 
-      myShowNearestSpotForSelectedEntityJob = GameContext.jobProcessor.A(0, () =>
+      myShowNearestSpotForSelectedEntityJob = GameContext.jobProcessor.Schedule(0, () =>
       {
         if (GetSelectedCount() == 1)
         {

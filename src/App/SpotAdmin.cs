@@ -259,9 +259,9 @@ namespace App.Processing
         void SubscribeAdded(ChildEventHandler handler);
         void UnsubscribeAdded(ChildEventHandler handler);
     }
-    public delegate void PropertyEventHandler(object sender, N e);
-    public delegate void ChildEventHandler(object sender, O e);
-    public delegate void ResourceEventHandler(object sender, P e);
+    public delegate void PropertyEventHandler(object sender, ResourcePropertyArgs e);
+    public delegate void ChildEventHandler(object sender, ResourceChangedEventArgs e);
+    public delegate void ResourceEventHandler(object sender, ResourceUpdateArgs e);
     public delegate void ProgressHandler(float progress);
     public delegate bool ConditionCheck();
     /// <summary>
@@ -269,8 +269,8 @@ namespace App.Processing
     /// </summary>
     internal interface IValueFactory
     {
-        global::WorkNodes.t CreateValue(object value);
-        global::WorkNodes.t CreateDefault();
+        global::WorkNodes.IndexKey CreateValue(object value);
+        global::WorkNodes.IndexKey CreateDefault();
     }
     /// <summary>
     /// Count plus a non-generic iterator, for callers that need the size up front.
@@ -290,9 +290,9 @@ namespace App.Processing
         PropType GetPropType();
         object GetDefaultValue();
     }
-    public delegate void PropChangeHandler(object sender, m e);
-    public delegate void PropValueHandler(object sender, n e);
-    public delegate void PropListHandler(object sender, o e);
+    public delegate void PropChangeHandler(object sender, EventArgs e);
+    public delegate void PropValueHandler(object sender, ResourceEventArgs e);
+    public delegate void PropListHandler(object sender, EventArgs e);
     public delegate void ErrorHandler(Exception exception);
     public delegate void ActionHandler();
     public delegate int CountProvider();

@@ -74,7 +74,7 @@ namespace App
 			{
 				// Loaded setters are bound to the cube, so a file saved from any target drives
 				// this cube.
-				ITween loaded = TweenSerializer.LoadTween("Tweens/" + Animation2.PathUtils.GetResourceName(tweenName), cube);
+				ITween loaded = TweenSerializer.LoadTween("Tweens/" + Animation2.PathUtils.GetFileNameWithoutExtension(tweenName), cube);
 				// A loaded single tween replaces the panel values; a loaded chain replaces the
 				// chain list instead. Anything else leaves both unchanged.
 				Tween loadedTween = loaded as Tween;
@@ -110,7 +110,7 @@ namespace App
 			if (GUILayout.Button("load name to chain"))
 			{
 				// A missing or unrecognised file adds null to the chain.
-				iTweenList.Add(TweenSerializer.LoadTween("Tweens/" + Animation2.PathUtils.GetResourceName(tweenName), cube));
+				iTweenList.Add(TweenSerializer.LoadTween("Tweens/" + Animation2.PathUtils.GetFileNameWithoutExtension(tweenName), cube));
 			}
 			// Playing requires at least one entry, so an empty chain is never handed to the
 			// engine.

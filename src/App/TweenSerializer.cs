@@ -34,7 +34,7 @@ namespace App
 			// Writes under Assets/Resources/Tweens so LoadTween can find the file by name through
 			// "Tweens/" plus the resource name.
 			global::Animation2.TextFileWriter writer = new global::Animation2.TextFileWriter("Assets/Resources/Tweens/" + name + ".txt", System.Text.Encoding.UTF8);
-			writer.Write(serializer.serialize());
+			writer.WriteAll(serializer.serialize());
 		}
 
 		/// <summary>

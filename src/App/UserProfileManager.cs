@@ -32,7 +32,7 @@ namespace App
     private JsonSerializer.Array myUsers;
     private string myCurrentPlayerId = null;
     private bool isSaveBlocked;
-    private readonly SimpleCoder mySimpleCoder = new SimpleCoder();
+    private readonly Crypter mySimpleCoder = new Crypter();
 
     public void RemoveProfileValue(string key)
     {
@@ -66,6 +66,14 @@ namespace App
       lock (this)
       {
         return myCurrentUserProfile.getInt(key, 0);
+      }
+    }
+
+    public bool isPropertyExist(string key)
+    {
+      lock (this)
+      {
+        return myCurrentUserProfile.containsKey(key);
       }
     }
 
@@ -543,8 +551,8 @@ namespace App
         Str key = myCurrentTimedData.GetKeyAt(i);
         JsonSerializer item = new JsonSerializer();
         item.add("key", key);
-        item.add("lastUpdateTimeStamp", value.GetLastUpdateTimeStamp());
-        item.add("timeRemaining", value.GetTimeRemaining());
+        item.add("lastUpdateTimeStamp", value.LastUpdateTimeStamp);
+        item.add("timeRemaining", value.TimeRemaining);
         items.addItem(item);
       }
     }
@@ -632,7 +640,7 @@ namespace App
       }
       // A deferred save runs later on the async processor. It writes whatever state the profile
       // has at that time.
-      GameContext.asyncProcessor.AddJob(0L, new JobCallback(OnSaveJob), "save profile", false, 0, (ValueCallback<int>)null);
+      GameContext.asyncProcessor.Schedule(0L, new JobCallback(OnSaveJob), "save profile", false, 0, (ValueCallback<int>)null);
     }
 
     private void SaveProfileImmediately()
@@ -723,12 +731,12 @@ namespace App
 
     private void WriteFile(string path, string text)
     {
-      mySimpleCoder.WriteEncoded(path, text);
+      mySimpleCoder.EncryptToFile(path, text);
     }
 
     public string DecryptFile(TextFileWriter file)
     {
-      return mySimpleCoder.ReadDecoded(file);
+      return mySimpleCoder.DecryptStream(file);
     }
 
     public string ReadProfileText(TextFileWriter file)
@@ -801,6 +809,15 @@ namespace App
     public float GetProfileCompletion(int index)
     {
       return myUsers.getItem(index).getFloat(str_profileCompletionPercent.String, 0f);
+    }
+
+    /// <summary>
+    /// Counts one more play of the level under "_PLAY_TIMES_LEVEL_&lt;level&gt;", the counter a
+    /// failed level raises too.
+    /// </summary>
+    public void increasePlayedLevelsCount(int level)
+    {
+      IncrementInt("_PLAY_TIMES_LEVEL_" + level, 1);
     }
 
     public int GetStarsOnLevel(int level)

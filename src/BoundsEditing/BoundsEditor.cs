@@ -35,17 +35,17 @@ namespace BoundsEditing
 			panel.enableDD(true);
 			// The saved X and Y default to 0 the first time, before any drag has stored a
 			// position.
-			panel.TransformDataComponent.a(LevelEditorConfig.GetFloat("BoundsEditorPanelPositionX", 0.0f));
-			panel.TransformDataComponent.B(LevelEditorConfig.GetFloat("BoundsEditorPanelPositionY", 0.0f));
-			panel.TransformDataComponent.x();
+			panel.TransformDataComponent.SetX(LevelEditorConfig.GetFloat("BoundsEditorPanelPositionX", 0.0f));
+			panel.TransformDataComponent.SetY(LevelEditorConfig.GetFloat("BoundsEditorPanelPositionY", 0.0f));
+			panel.TransformDataComponent.ApplyChanges();
 			// The position is saved only when a drag ends, so a panel that is never dragged keeps
 			// its stored values.
 			panel.setDDListeners(null, null, SavePanelPosition);
 
 			void SavePanelPosition() 
 			{
-				LevelEditorConfig.SetFloat("BoundsEditorPanelPositionX", panel.TransformDataComponent.D(), true);
-				LevelEditorConfig.SetFloat("BoundsEditorPanelPositionY", panel.TransformDataComponent.d(), true);
+				LevelEditorConfig.SetFloat("BoundsEditorPanelPositionX", panel.TransformDataComponent.GetX(), true);
+				LevelEditorConfig.SetFloat("BoundsEditorPanelPositionY", panel.TransformDataComponent.GetY(), true);
 			}
 		}
 	}

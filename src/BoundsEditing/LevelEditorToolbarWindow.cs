@@ -17,8 +17,8 @@ namespace BoundsEditing
                 {
                     // Picks which side panel the main window should show; the following call runs
                     // after the type is set.
-                    global::Core.LevelEditorController.levelEditorMainWindow.A(global::ni.leveleditor.AdditionalWindowType.PROPERTIES);
-                    global::Core.LevelEditorController.levelEditorMainWindow.G();
+                    global::Core.LevelEditorController.levelEditorMainWindow.SetAdditionalWindowType(global::ni.leveleditor.AdditionalWindowType.PROPERTIES);
+                    global::Core.LevelEditorController.levelEditorMainWindow.RefreshAllPanels();
                 };
                 buttonControl.addListener(onButtonPressed);
             }
@@ -28,8 +28,8 @@ namespace BoundsEditing
                 global::ni.ui.controls.ButtonBaseControl.onButtonPressed onButtonPressed2;
                 onButtonPressed2 = delegate(global::ni.ui.controls.ButtonBaseControl obj)
                 {
-                    global::Core.LevelEditorController.levelEditorMainWindow.A(global::ni.leveleditor.AdditionalWindowType.GLOBALS);
-                    global::Core.LevelEditorController.levelEditorMainWindow.G();
+                    global::Core.LevelEditorController.levelEditorMainWindow.SetAdditionalWindowType(global::ni.leveleditor.AdditionalWindowType.GLOBALS);
+                    global::Core.LevelEditorController.levelEditorMainWindow.RefreshAllPanels();
                 };
                 buttonControl2.addListener(onButtonPressed2);
             }
@@ -39,8 +39,8 @@ namespace BoundsEditing
                 global::ni.ui.controls.ButtonBaseControl.onButtonPressed onButtonPressed3;
                 onButtonPressed3 = delegate(global::ni.ui.controls.ButtonBaseControl obj)
                 {
-                    global::Core.LevelEditorController.levelEditorMainWindow.A(global::ni.leveleditor.AdditionalWindowType.LAYERS);
-                    global::Core.LevelEditorController.levelEditorMainWindow.G();
+                    global::Core.LevelEditorController.levelEditorMainWindow.SetAdditionalWindowType(global::ni.leveleditor.AdditionalWindowType.LAYERS);
+                    global::Core.LevelEditorController.levelEditorMainWindow.RefreshAllPanels();
                 };
                 buttonControl3.addListener(onButtonPressed3);
             }

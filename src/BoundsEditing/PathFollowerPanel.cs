@@ -29,13 +29,13 @@ namespace BoundsEditing
 			AddTextRow(BaseObject.strNormalFont, "isFollowing = " + myComponent.GetIsFollowing().ToString(), out myIsFollowing);
 			AddTextRow(BaseObject.strNormalFont, "TargetPlaceName = " + myComponent.GetTargetPlaceName(), out myTargetPlaceName);
 			AddTextRow(BaseObject.strNormalFont, "CurrentCheckpoint = " + myComponent.GetCurrentCheckpointIndex().ToString(), out myCurrentCheckpoint);
-			AddTextRow(BaseObject.strNormalFont, "Checkpoints = " + myComponent.GetCheckpoints().A().ToString(), out myCheckpointsCount);
-			AddTextRow(BaseObject.strNormalFont, "Path = " + myComponent.GetPath().A().ToString(), out myPathCount);
+			AddTextRow(BaseObject.strNormalFont, "Checkpoints = " + myComponent.GetCheckpoints().GetCount().ToString(), out myCheckpointsCount);
+			AddTextRow(BaseObject.strNormalFont, "Path = " + myComponent.GetPath().GetCount().ToString(), out myPathCount);
 			// Finding-process changes refresh only their own row, while path changes refresh all
 			// the other rows.
 			myComponent.AddListener(this.OnFindingProcessChanged);
 			// The path listener is removed in OnDestroyed through the same accessor.
-			myComponent.CreateEmptyPath().A(this.OnPathChanged);
+			myComponent.CreateEmptyPath().AddListener(this.OnPathChanged);
 			addDestroyHandler(this.OnDestroyed, null);
 			layout();
 		}
@@ -47,8 +47,8 @@ namespace BoundsEditing
 	        myIsFollowing.setTextAsIs("isFollowing = " + myComponent.GetIsFollowing().ToString());
 	        myTargetPlaceName.setTextAsIs("TargetPlaceName = " + myComponent.GetTargetPlaceName());
 	        myCurrentCheckpoint.setTextAsIs("CurrentCheckpoint = " + myComponent.GetCurrentCheckpointIndex().ToString());
-			myCheckpointsCount.setTextAsIs("Checkpoints = " + myComponent.GetCheckpoints().A().ToString());
-			myPathCount.setTextAsIs("Path = " + myComponent.GetPath().A().ToString());
+			myCheckpointsCount.setTextAsIs("Checkpoints = " + myComponent.GetCheckpoints().GetCount().ToString());
+			myPathCount.setTextAsIs("Path = " + myComponent.GetPath().GetCount().ToString());
 			ReleaseBreakLock();
 		}
 
@@ -60,7 +60,7 @@ namespace BoundsEditing
 
 		private void OnDestroyed()
 		{
-			myComponent.CreateEmptyPath().a(this.OnPathChanged);
+			myComponent.CreateEmptyPath().RemoveListener(this.OnPathChanged);
 		}
 	
 		private global::Components.PathFollowerComponent myComponent;

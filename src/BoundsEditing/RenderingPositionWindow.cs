@@ -60,7 +60,7 @@ namespace BoundsEditing {
                 if (myRendererComponentPanel.LoadFromObjects(lvSelectedEntity)) {
                     AddProperty(myRendererComponentPanel);
                 }
-                if (myColoringPanel.A(lvSelectedEntity)) {
+                if (myColoringPanel.initEditorObject(lvSelectedEntity)) {
                     AddProperty(myColoringPanel);
                 }
             }

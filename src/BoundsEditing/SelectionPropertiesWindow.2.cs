@@ -20,7 +20,7 @@ namespace BoundsEditing {
             Core.Entity lvSelectedEntity = SelectionManager.GetSingleSelected();
             EntityTransform lvTranformDataComponent = lvSelectedEntity.B<EntityTransform>(EntityTransform.index);
             BlackboardComponent lvDescriptorComponent = lvSelectedEntity.B<BlackboardComponent>(BlackboardComponent.index);
-            setTextAsIs("TitleText", lvDescriptorComponent.F().String);
+            setTextAsIs("TitleText", lvDescriptorComponent.GetGameObjectType().String);
             myDecorCheckbox.setActive(true);
             myDecorLabel.setActive(true);
             myAutoPositionCheckbox.setActive(true);

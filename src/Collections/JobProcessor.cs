@@ -134,7 +134,7 @@ namespace Collections
             if ((object)THREAD != (object)Thread.CurrentThread) {
                 GameContext.GetLogger(LogLevel.core)?.Log("red", "Wrong thread used to access method");
             }
-            return myJobsQueue.Count();
+            return myJobsQueue.Count;
         }
 
         /// <summary>
@@ -238,7 +238,7 @@ namespace Collections
             if (myIsGameplayTime) {
                 // With gameplay time, a pause skips the whole frame, including frame listeners and
                 // timestamp updates.
-                if (TimeManager.IsPaused() || GameContext.EditorMode) {
+                if (TimeManager.IsPaused || GameContext.EditorMode) {
                     return;
                 }
             }
@@ -274,7 +274,7 @@ namespace Collections
             }
             // Recomputes the wake-up time only when operations changed the tree.
             if (isWorkingIJO) {
-                if (myJobsQueue.Count() == 0) {
+                if (myJobsQueue.Count == 0) {
                     myAwaitingTime = FLOAT_MAX_VALUE;
                 }
                 else {
@@ -293,7 +293,7 @@ namespace Collections
                     if (job.myExecutionTime <= now && myWatcher.Stop() < 0.01f) {
                         // A pause set by a job run earlier in this frame stops the remaining due
                         // jobs.
-                        if (myIsGameplayTime && TimeManager.IsPaused()) {
+                        if (myIsGameplayTime && TimeManager.IsPaused) {
                             myAwaitingTime = job.myExecutionTime;
                             break;
                         }

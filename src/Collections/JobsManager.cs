@@ -54,7 +54,7 @@ namespace Collections
         public Job GetById(int jobId) {
             try {
                 myLock.Enter();
-                return myJobs.B(jobId);
+                return myJobs[jobId];
             } finally {
                 myLock.Exit();
             }
@@ -66,8 +66,8 @@ namespace Collections
                 // Loops over indices 0..Count-1 and looks each up as a key. Jobs whose Ids fall
                 // outside that range are not returned to the cache.
                 for (int i = 0; i < myJobs.Count; ++i) {
-                    if (myJobs.B(i) != null) {
-                        myJobsCache.a(myJobs.B(i));
+                    if (myJobs[i] != null) {
+                        myJobsCache.a(myJobs[i]);
                     }
                 }
                 myJobs.Clear();

@@ -731,7 +731,7 @@ public class ObjectRedBlackTree
     /// </summary>
     void VisitAll(INodeVisitor visitor, TreeNode node)
     {
-        visitor.A(node);
+        visitor.Handle(node);
         if (node._left != _null)
         {
             VisitAll(visitor, node._left);
@@ -1574,7 +1574,7 @@ public class RankedSet
 
     void VisitAll(IRankedNodeVisitor visitor, RankNode node)
     {
-        visitor.A(node);
+        visitor.Handle(node);
         if (node._left != _null)
         {
             VisitAll(visitor, node._left);

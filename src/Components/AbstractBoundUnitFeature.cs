@@ -117,7 +117,7 @@ namespace Components {
         }
 
         public object GetObject(Str key) {
-            return myObjectsMap.Find(key);
+            return myObjectsMap[key];
         }
 
         public void RemoveObject(Str key) {
@@ -232,7 +232,7 @@ namespace Components {
             control.TransformDataComponent.SetConstantScale(true);
             control.setActive(true);
             // Set overwrites any earlier bar with this id without returning it to the pool.
-            myProgressBarsMap.Set(progressBarId, control);
+            myProgressBarsMap.Put(progressBarId, control);
 
             EntityTransform transformDataComponent = entity.Get<EntityTransform>(EntityTransform.index);
 
@@ -294,7 +294,7 @@ namespace Components {
         }
 
         public void RemoveListener(Str listenerId) {
-            IListenerHolder listener = myListenersMap.Find(listenerId);
+            IListenerHolder listener = myListenersMap[listenerId];
             if (listener != null) {
                 // The holder is unsubscribed before its entry is dropped, so removing the listener
                 // also detaches it from its source.
@@ -315,7 +315,7 @@ namespace Components {
         }
 
         public bool HideProgressBar(Str progressBarId) {
-            ProgressBarWindowControl control = myProgressBarsMap.Find(progressBarId);
+            ProgressBarWindowControl control = myProgressBarsMap[progressBarId];
             if (control != null) {
                 control.setActive(false);
                 ProgressBarWindowControl.pushToPool(control);
@@ -326,7 +326,7 @@ namespace Components {
         }
 
         public void updateProgressBar(float currentWorkPercentage, Str strWorkProgressBar) {
-            ProgressBarWindowControl window = myProgressBarsMap.Find(strWorkProgressBar);
+            ProgressBarWindowControl window = myProgressBarsMap[strWorkProgressBar];
             if (window != null) {
                 window.setValue(currentWorkPercentage, false);
             }
@@ -349,7 +349,7 @@ namespace Components {
 
         #region Timer
         public void AddTimer(Guid timerId, TimerTween timerTween) {
-            myTimers.Set(timerId, timerTween);
+            myTimers.Put(timerId, timerTween);
         }
 
         public void RemoveTimerAndHideBar(Guid timerId, Str progressBarId) {
@@ -370,7 +370,7 @@ namespace Components {
         }
 
         public TimerTween GetTimer(Guid timerId) {
-            return myTimers.Find(timerId);
+            return myTimers[timerId];
         }
         #endregion Timer
 
@@ -404,7 +404,7 @@ namespace Components {
                 myUnbindMap[featureInFeatures].Clear();
             }
 
-            RemoveListener(featureInFeatures.BindingKey);
+            RemoveListener(Str.create(featureInFeatures.BindingKey.ToString()));
         }
 
         public void AddUnbindCallback(FeatureBase featureInFeatures, ActionHandler onUnBind) {
@@ -500,7 +500,7 @@ namespace Components {
             // gameplay job, so listeners run after this frame's changes.
             SpotManager.removeBlocker((Entity)GetOwner().GetEntity(), myBusySpots);
             myBusySpots.Clear();
-            GameContext.gameplayProcessor.AddJob(0L, new JobCallback(delegate () {
+            GameContext.gameplayProcessor.Schedule(0L, new JobCallback(delegate () {
                 vd();
                 GameContext.eventRouter.fireEvent(mySpotUnblocked);
                 GameContext.eventRouter.fireEvent(mySpotUnblockedEvent);

@@ -1,5 +1,3 @@
-using ni.db;
-using ni.db.resources;
 
 namespace Components
 {

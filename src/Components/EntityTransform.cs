@@ -1139,7 +1139,7 @@ namespace Components
 			
 			if (!changeMatrix)
 			{
-				getParent().removeComponentFromEntity(ComponentMarker.index);
+				getParent().removeComponent(typeof(ComponentMarker));
 			}
 		}
 		
@@ -1446,7 +1446,7 @@ namespace Components
 			
 			TextFileWriter file = new TextFileWriter("Assets/Resources/Common/Config/transformDataRegistry.txt",
 				Encoding.UTF8);
-			file.write(serializer.serialize());
+			file.WriteAll(serializer.serialize());
 		}
 
 		/// <summary>

@@ -39,7 +39,7 @@ namespace Components {
             myMeshAnimator = value;
 
             if (myMeshAnimator != null)
-                GetOwner().Get<BlackboardComponent>(BlackboardComponent.index).SetAnimationName(myMeshAnimator.getName());
+                GetOwner().Get<BlackboardComponent>(BlackboardComponent.index).SetName(myMeshAnimator.getName());
         }
 
         /// <summary>

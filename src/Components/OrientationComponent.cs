@@ -30,7 +30,7 @@ namespace Components {
         }
 
         public void SetOrientationFromVector(Vector3 direction, bool isIsometric = false) {
-            myRealOrientation = SteeringVelocityUtils.vectorToOrientation(direction);
+            myRealOrientation = SteeringUtils.vectorToOrientation(direction);
             myIsIsometricOrientation = isIsometric;
         }
 
@@ -46,7 +46,7 @@ namespace Components {
         public void SetOrientationFromDirection(Vector3 from, Vector3 to) {
             // Direction runs from to towards from, not from towards to.
             Vector3 direction = from - to;
-            myRealOrientation = SteeringVelocityUtils.vectorToOrientation(direction);
+            myRealOrientation = SteeringUtils.vectorToOrientation(direction);
             myIsIsometricOrientation = false;
         }
 

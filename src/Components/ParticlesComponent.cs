@@ -41,7 +41,7 @@ namespace Components {
 
 		public ParticlesObject FindParticles(Str particleId) {
 			if (myParticlesMap != null) {
-				return myParticlesMap.Find(particleId);
+				return myParticlesMap[particleId];
 			}
 
 			return null;
@@ -50,7 +50,7 @@ namespace Components {
 		public void AddParticles(Str particleId, ParticlesObject particle) {
 			EnsureParticles();
 
-			ParticlesObject old_particle = myParticlesMap.Find(particleId);
+			ParticlesObject old_particle = myParticlesMap[particleId];
 			// The effect already under this id is destroyed and dropped from the list, so each id
 			// keeps one live effect.
 			if (old_particle != null) {
@@ -58,7 +58,7 @@ namespace Components {
 				myParticles.Remove(old_particle);
 			}
 
-			myParticlesMap.Set(particleId, particle);
+			myParticlesMap.Put(particleId, particle);
 			myParticles.Add(particle);
 		}
 	}

@@ -199,7 +199,7 @@ namespace Components
 
         }
 
-        private void ClearPath()
+        public void ClearPath()
         {
             myPath.b();
         }
@@ -287,7 +287,7 @@ namespace Components
             myThresholdIndex = n;
         }
 
-        private void ClearCheckpoints()
+        public void ClearCheckpoints()
         {
             myCheckpoints.b();
         }
@@ -615,7 +615,7 @@ namespace Components
 
         public void AddListener(ActionHandler n)
         {
-            pathFindingJob.getListeners().A(n);
+            pathFindingJob.getListeners().AddListener(n);
         }
 
 #endregion

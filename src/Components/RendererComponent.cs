@@ -211,7 +211,7 @@ namespace Components
                     {
                         GameContext.GetLogger(LogLevel.error)?.Log("red",
                             "Duplicate HueChange parameters. Entity name: " +
-                            base.C().B<BlackboardComponent>(BlackboardComponent.index).E()?.ToString(),
+                            base.C().B<BlackboardComponent>(BlackboardComponent.index).GetName()?.ToString(),
                             Array.Empty<object>());
                         return;
                     }

@@ -103,7 +103,7 @@ namespace Components
         /// </summary>
         public void ApplyWorkerStatus(WorkerStatus status) {
             myWorkerStatus = status;
-            var worker = (Entity) getDescriptor().getEntity();
+            var worker = (Entity) GetOwner().getEntity();
             switch (GetWorkerStatus()) {
                 // None only removes the worker from the at-base list. Its membership in the other
                 // two lists is left as it was.
@@ -244,10 +244,10 @@ namespace Components
         /// null.
         /// </summary>
         static PooledList<Entity> getFreeWorkersOutOfBaseQueue(Str workerRole) {
-            var list = myFreeWorkersOutOfBase.find(workerRole);
+            var list = myFreeWorkersOutOfBase[workerRole];
             if (list == null) {
                 list = new PooledList<Entity>(4, false, "");
-                myFreeWorkersOutOfBase.add(workerRole, list);
+                myFreeWorkersOutOfBase.Put(workerRole, list);
             }
 
             return list;
@@ -266,11 +266,11 @@ namespace Components
         }
 
         static PooledList<Entity> getWorkersAtBaseQueue(Str workerRole) {
-            var list = myWorkersAtBase.find(workerRole);
+            var list = myWorkersAtBase[workerRole];
 
             if (list == null) {
                 list = new PooledList<Entity>(4, false, "");
-                myWorkersAtBase.add(workerRole, list);
+                myWorkersAtBase.Put(workerRole, list);
             }
 
             return list;
@@ -281,7 +281,7 @@ namespace Components
         /// happens and no list is created.
         /// </summary>
         public static void ParkWorkersAtPosition(Str key, Vector3 sPos) {
-            var list = myWorkersAtBase.find(key);
+            var list = myWorkersAtBase[key];
 
             if (list != null) {
                 for (var i = 0; i < list.GetCount(); i++) {
@@ -299,11 +299,11 @@ namespace Components
         }
 
         static PooledList<Entity> getWorkersOutOfBaseQueue(Str workerRole) {
-            var list = myWorkersOutOfBase.find(workerRole);
+            var list = myWorkersOutOfBase[workerRole];
 
             if (list == null) {
                 list = new PooledList<Entity>(4, false, "");
-                myWorkersOutOfBase.add(workerRole, list);
+                myWorkersOutOfBase.Put(workerRole, list);
             }
 
             return list;
@@ -401,11 +401,11 @@ namespace Components
             var fw = GetWorkOrder().ActorWorkFeature.getWorkCompletedWorkerFeature(myRole);
 
             if (fw != null) {
-                fw.doActions((Entity) getDescriptor().getEntity(), null);
+                fw.doActions((Entity) GetOwner().getEntity(), null);
                 return;
             }
 
-            if (!getDescriptor().getComponent<BlackboardComponent>(BlackboardComponent.index)
+            if (!GetOwner().getComponent<BlackboardComponent>(BlackboardComponent.index)
                               .GetBool(SystemStrings.str_actorBagOnFinish)) {
                 SetWorkOrder(null);
             }

@@ -29,7 +29,7 @@ namespace Components
         /// not yet see it in the role lists.
         /// </summary>
         public WorkerBase CreateWorkerBase(Str role, int rad, bool isMainBase) {
-            var wb = new WorkerBase((Entity) getDescriptor().getEntity(), role, rad, isMainBase);
+            var wb = new WorkerBase((Entity) GetOwner().getEntity(), role, rad, isMainBase);
             
             WorkerBaseAddedEvent.Publish(wb);
             
@@ -73,7 +73,7 @@ namespace Components
         }
 
         public static WorkerBase FindMainWorkerBase(Str role) {
-            var list = workerBases.find(role);
+            var list = workerBases[role];
 
             if (list == null) {
                 return null;
@@ -95,11 +95,11 @@ namespace Components
         /// </summary>
         public static List<WorkerBase> GetBasesWithFreePlace(Str characterRole) {
             myBaseWithFreePlace.Clear();
-            var list = workerBases.find(characterRole);
+            var list = workerBases[characterRole];
 
             if (list == null) {
                 // Registers an empty list for an unknown role as a side effect.
-                workerBases.add(characterRole, new List<WorkerBase>());
+                workerBases.Put(characterRole, new List<WorkerBase>());
                 return myBaseWithFreePlace;
             }
 
@@ -126,7 +126,7 @@ namespace Components
         }
 
         public static IReadOnlyList<WorkerBase> GetBaseList(Str characterRole) {
-            return workerBases.find(characterRole);
+            return workerBases[characterRole];
         }
 
         /// <summary>
@@ -134,7 +134,7 @@ namespace Components
         /// no bases.
         /// </summary>
         public static Entity GetWorkerBaseEntity(Str roleName) {
-            var list = workerBases.find(roleName);
+            var list = workerBases[roleName];
             if (list == null || list.Count == 0) {
                 return null;
             }
@@ -144,11 +144,11 @@ namespace Components
 
         static void addWorkerByRole(WorkerBase wb) {
             var role = wb.WorkerRole;
-            var list = workerBases.find(role);
+            var list = workerBases[role];
 
             if (list == null) {
                 list = new List<WorkerBase>();
-                workerBases.add(role, list);
+                workerBases.Put(role, list);
             }
 
             list.Add(wb);
@@ -160,7 +160,7 @@ namespace Components
         /// </summary>
         public static void UnregisterWorkerBase(WorkerBase wb, bool removeIndicator = true) {
             if (wb != null) {
-                var list = workerBases.find(wb.WorkerRole);
+                var list = workerBases[wb.WorkerRole];
                 
                 if (list != null) {
                     if (removeIndicator) {
@@ -189,7 +189,7 @@ namespace Components
             
             myBases.clear();
             
-            GameContext.eventRouter.fireEvent(new WorkerBaseReadyForRemove((Entity) getDescriptor().getEntity()));
+            GameContext.eventRouter.fireEvent(new WorkerBaseReadyForRemove((Entity) GetOwner().getEntity()));
         }
 
         public override void serialize(JsonSerializer pool) {
@@ -229,7 +229,7 @@ namespace Components
 
                                                             if (wb.WorkerRole == workerBase.WorkerRole) {
                                                                 myBases.remove(j);
-                                                                workerBases.find(workerBase.WorkerRole).Remove(wb);
+                                                                workerBases[workerBase.WorkerRole].Remove(wb);
 
                                                                 if (wb.Indicator == null) {
                                                                     break;

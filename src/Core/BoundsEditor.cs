@@ -292,7 +292,7 @@ namespace Core
 			// mode.
 			myFogObject.setBubbleListener(EventDispatcher._leftClickEvent, createPolygon);
 
-			LevelEditorMainWindow.myMainPanel.GetSelectedObjectName();
+			LevelEditorMainWindow.myMainPanel.GetSelectedCategory();
 		}
 
 		/// <summary>
@@ -408,7 +408,7 @@ namespace Core
 			var item = new BoundsRegistryItem();
 			item.setCameraIndexForAuto(cameraIndex);
 			item.setSequence(str_sysSequenceName);
-			item.setPartType(myEditorPanel.PartMode());
+			item.setPartType(myEditorPanel.PartMode);
 			myBoundsRegistry.addItem(item);
 
 			return item;
@@ -481,7 +481,7 @@ namespace Core
 				myPolyPoints.Add(new PolyPoint(new Vector2(vector3.x, vector3.y / 2)));
 			}
 
-			BuildPolygon(myEditorPanel.PartMode(), makeNewItem(index));
+			BuildPolygon(myEditorPanel.PartMode, makeNewItem(index));
 		}
 
 		/// <summary>
@@ -565,7 +565,7 @@ namespace Core
 						// another point.
 						clickEvent.setStopPropagation(true);
 						if (myPolyPoints.Count >= 3 && myPolyPoints.IndexOf(polyPoint) == 0) {
-							BuildPolygon(myEditorPanel.PartMode(), makeNewItem(myMeshAnimator.getCameraIndex()));
+							BuildPolygon(myEditorPanel.PartMode, makeNewItem(myMeshAnimator.getCameraIndex()));
 
 							// The click handler is cleared after closing so a second click cannot
 							// build the same polygon twice.
@@ -664,7 +664,7 @@ namespace Core
 			myOpened = false;
 			
 			AnimatorRegistry.loadRegistry();
-			LevelEditorMainWindow.myMainPanel.E();
+			LevelEditorMainWindow.myMainPanel.RefreshObjectList();
 		}
 
 		private void destroyLines() {
@@ -712,7 +712,7 @@ namespace Core
 				myCurrentLine.getLineRenderer().SetPosition(1, new Vector3(pos.x, pos.y, Z_FOR_GIZMO));
 
 				if (canPlaceRubber(pos) == true) {
-					myCurrentLine.setColor(BoundsPolygonUtils.getColorByMode(myEditorPanel.PartMode()), 1f);
+					myCurrentLine.setColor(BoundsPolygonUtils.getColorByMode(myEditorPanel.PartMode), 1f);
 				}
 				else {
 					myCurrentLine.setColor(Color.red, 1f);
@@ -777,11 +777,11 @@ namespace Core
 		}
 
 		public PartTypeEnum GetPartType(BaseObject baseObject) {
-			return myPartTypes.B(baseObject);
+			return myPartTypes[baseObject];
 		}
 
 		public void SetPartType(BaseObject baseObject, PartTypeEnum type) {
-			myPartTypes.A(baseObject, type);
+			myPartTypes.Put(baseObject, type);
 		}
 
 		public void RemovePolygon(int index) {

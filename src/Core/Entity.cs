@@ -63,6 +63,7 @@ namespace Core
         public Entity getTarget() { return this; }
         public Entity E() { return this; }
         public Entity getEntityNodeObject() { return this; }
+        public Entity getCurrentItemWorkOn() { return this; }
 
         /// <summary>Hands the entity to the engine, so families see it with its components.</summary>
         public void enableComponents()

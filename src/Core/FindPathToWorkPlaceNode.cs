@@ -32,8 +32,8 @@ namespace Core
                                                          var path = PathFinderServer.runPathFinding(worker, startSpot, finishSpot, pathFollowerComponent.GetThresholdIndex()
                                                                                                                                                         , null, false, null, null, null);
 
-                                                         GameContext.gameplayProcessor.addJob(0, () => {
-                                                                                                                 pathFollowerComponent.clearPath();
+                                                         GameContext.gameplayProcessor.Schedule(0, () => {
+                                                                                                                 pathFollowerComponent.ClearPath();
 
                                                                                                                  // If no direct path exists, a second search targets
                                                                                                                  // a reachable spot near the workplace instead. This
@@ -62,7 +62,7 @@ namespace Core
                                                                                                                                                                                   // spot is used as the only checkpoint, so the worker
                                                                                                                                                                                   // still has somewhere to move.
                                                                                                                                                                                   if (path.GetCount() == 0) {
-                                                                                                                                                                                      GameContext.getErrorLog(LogLevel.debug)?.log("red", "RunToWorkPlace.cs, path.Count = 0");
+                                                                                                                                                                                      GameContext.GetErrorLogger(LogLevel.debug)?.Log("red", "RunToWorkPlace.cs, path.Count = 0");
                                                                                                                                                                                       pathFollowerComponent.AddCheckpoint(targetSpot);
                                                                                                                                                                                   }
 

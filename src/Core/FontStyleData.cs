@@ -82,7 +82,7 @@ namespace Core
     {
       if (name.String != "Arial")
       {
-        ResourceHandle<Font> d = GameContext.resourceManager.load<Font>(Str.create("Fonts/" + name.String));
+        ResourceHandle<Font> d = GameContext.resourceManager.Load<Font>(Str.create("Fonts/" + name.String));
         if (d != null)
           return d.Asset();
       }

@@ -4,7 +4,6 @@ using Components;
 using ni.animation;
 using ni.animation.mesh;
 using ni.events;
-using ni.exceptions;
 using ni.game.based;
 using ni.game.logic;
 using ni.ui;

@@ -30,8 +30,8 @@ public class ObjectWindowController : IContextMenuHost
         var objectPosition = obj.transform.position;
         var mouseWorldPos = GameContext.MainCamera.ScreenToWorldPoint(WindowManager.getMousePoint());
         Vector3 newPosition = new Vector3(mouseWorldPos.x,mouseWorldPos.y, objectPosition.z);
-        obj.TransformDataComponent.A(newPosition - parent.transform.position);
-        obj.TransformDataComponent.x();
+        obj.TransformDataComponent.SetPosition(newPosition - parent.transform.position);
+        obj.TransformDataComponent.ApplyChanges();
     }
 
     /// <summary>
@@ -40,8 +40,8 @@ public class ObjectWindowController : IContextMenuHost
     /// </summary>
     private static void createObjectWindow(BaseObject obj)
     {
-        obj.TransformDataComponent.x();
-        var objectWindow = map.B(obj);
+        obj.TransformDataComponent.ApplyChanges();
+        var objectWindow = map[obj];
 
         if (objectWindow == null)
         {
@@ -57,11 +57,11 @@ public class ObjectWindowController : IContextMenuHost
             // afterwards.
             objectWindow.layout();
             placeWindowByMousePosition(objectWindow, window);
-            map.A(obj, objectWindow);
+            map.Put(obj, objectWindow);
             obj.addDestroyHandler(() =>
             {
                 objectWindow.destroy();
-                map.b(obj);
+                map.Remove(obj);
             }, null);
         }
     }

@@ -1,10 +1,8 @@
 using ni.animation;
-using ni.algo.stateMachine;
 using ni.animation.mesh;
 using ni.events;
 using ni.game.based;
 using ni.game.based.ui;
-using ni.game.based.ui.contextMenu;
 using ni.game.logic;
 using ni.ui;
 using ni.ui.controls;
@@ -45,6 +43,15 @@ namespace Core
             strNormalFont = Str.create("editorNormalFont");
 
         public void Dismiss() { }
+
+        /// <summary>
+        /// The ruler is opened from the menu (EditorController.EditRuler), never for a selected
+        /// object, so it offers nothing in an object's context menu.
+        /// </summary>
+        public bool CanOpenFor(BaseObject baseObject)
+        {
+            return false;
+        }
 
         /// <summary>
         /// Puts a dimming overlay over the level that catches clicks for placing outline points.

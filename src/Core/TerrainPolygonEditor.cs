@@ -73,9 +73,9 @@ namespace Core
 					// fog.
 					polyPoint.Position = (myStartDDPoint - (Vector2)meshPolygon.transform.position) / LevelObject.levelScale;
 					meshPolygon.applyModifications();
-					rs.TransformDataComponent.position = new Vector3(myStartDDPoint.x,
-						myStartDDPoint.y, myFogObject.transform.localPosition.z - 0.1f);
-					rs.TransformDataComponent.UpdateMatrix();
+					rs.TransformDataComponent.SetPosition(new Vector3(myStartDDPoint.x,
+						myStartDDPoint.y, myFogObject.transform.localPosition.z - 0.1f));
+					rs.TransformDataComponent.ApplyChanges();
 				}
 			});
 			myRubberSquares.Add(rs);
@@ -89,8 +89,8 @@ namespace Core
 			Vector2 positionByMagnetPP = polyPoint.Position + (Vector2)(meshPolygon.transform.position - LevelObject.getLevelObject().transform.position) / LevelObject.levelScale;
 			// The handle's z is 0.1 in front of the fog, so it is hit before the overlay and
 			// receives clicks and hover.
-			rs.TransformDataComponent.position = new Vector3(positionByMagnetPP.x, positionByMagnetPP.y, myFogObject.transform.localPosition.z - 0.1f);
-			rs.TransformDataComponent.UpdateMatrix();
+			rs.TransformDataComponent.SetPosition(new Vector3(positionByMagnetPP.x, positionByMagnetPP.y, myFogObject.transform.localPosition.z - 0.1f));
+			rs.TransformDataComponent.ApplyChanges();
 			rs.setBubbleListener(EventDispatcher._leftClickEvent, evt =>
 			{
 				if (myTerrainPolygons.isLocked(meshPolygon) || myTerrainPolygons.isHidden(meshPolygon))
@@ -190,9 +190,9 @@ namespace Core
 				myEditorPanel.setWindowY(0f);
 				myEditorPanel.enableDD(true);
 				// The panel starts at the position saved by saveDDPosition and falls back to 0.
-				myEditorPanel.TransformDataComponent.x(LevelEditorConfig.GetFloat("TerrainPolygonEditorPanelPositionX", 0f));
-				myEditorPanel.TransformDataComponent.y(LevelEditorConfig.GetFloat("TerrainPolygonEditorPanelPositionY", 0f));
-				myEditorPanel.TransformDataComponent.UpdateMatrix();
+				myEditorPanel.TransformDataComponent.SetX(LevelEditorConfig.GetFloat("TerrainPolygonEditorPanelPositionX", 0f));
+				myEditorPanel.TransformDataComponent.SetY(LevelEditorConfig.GetFloat("TerrainPolygonEditorPanelPositionY", 0f));
+				myEditorPanel.TransformDataComponent.ApplyChanges();
 				myEditorPanel.setDDListeners(null, null, () => { this.saveDDPosition(); });
 				GameContext.eventRouter.registerListener<LevelObject.LevelScaleChangedEvent>((evt) => { onLevelScaleChange(evt); });
 			}
@@ -221,9 +221,9 @@ namespace Core
 			myFogObject.HSBA = new Vector4(0, 0, 0, 0f);
 			myFogObject.updateShader();
 			myFogObject.setSequence(0); //white pixel anim
-			myFogObject.TransformDataComponent.scale(100f, 100f);
-			myFogObject.TransformDataComponent.z = TerrainPolygons.Z_FOR_FOG;
-			myFogObject.TransformDataComponent.UpdateMatrix();
+			myFogObject.TransformDataComponent.SetScale(100f, 100f);
+			myFogObject.TransformDataComponent.SetZ(TerrainPolygons.Z_FOR_FOG);
+			myFogObject.TransformDataComponent.ApplyChanges();
 			myFogObject.registerForUpdates();
 			myFogObject.registerHoverCollider(myFogObject.getCollider());
 			
@@ -336,13 +336,13 @@ namespace Core
 				// The container is built lazily, on the first finished shape, when the editor was
 				// opened without one.
 				myTerrainPolygons = TerrainPolygonsClass.build();
-				myTerrainPolygons.getEntity().getComponent<BlackboardComponent>(BlackboardComponent.index).setString(Str.create("terrain"));
+				myTerrainPolygons.getEntity().getComponent<BlackboardComponent>(BlackboardComponent.index).AddLabel(Str.create("terrain"));
 				myTerrainPolygons.name = "terrain";
 				myTerrainPolygons.IgnoredChildForResize = true;
-				myTerrainPolygons.TransformDataComponent.setInEditor(true);
+				myTerrainPolygons.TransformDataComponent.SetAutoUpdate(true);
 				myTerrainPolygons.registerForUpdates();
 				((EELevelObject)(object)LevelObject.getLevelObject()).addEntity(LayerManager.GetCurrentLayer(), myTerrainPolygons.getEntity());
-				myTerrainPolygons.TransformDataComponent.UpdateMatrix();
+				myTerrainPolygons.TransformDataComponent.ApplyChanges();
 				myTerrainPolygons.transform.localScale = new Vector3(1, 1, 1);
 			}
 			myTerrainPolygons.addPolygon(baseObject);
@@ -359,7 +359,7 @@ namespace Core
 			newPoly.setSequence(0); //white pixel anim
 			// New points are made relative to the container, which stands at the origin when it
 			// does not exist yet.
-			Vector2 polyPosition = myTerrainPolygons != null ? myTerrainPolygons.TransformDataComponent.position : Vector2.zero;
+			Vector2 polyPosition = myTerrainPolygons != null ? myTerrainPolygons.TransformDataComponent.GetPosition2D() : Vector2.zero;
 			for (int i = 0; i < myPolyPoints.Count; i++)
 			{
 				PolyPoint polyPoint = myPolyPoints[i];
@@ -375,14 +375,14 @@ namespace Core
 			buildNewPolygon(newPoly);
 			// The z is set relative to the container so the new polygon's world z equals the gizmo
 			// depth. This needs the container, so it comes after buildNewPolygon.
-			newPoly.TransformDataComponent.z = TerrainPolygons.Z_FOR_GIZMO - myTerrainPolygons.TransformDataComponent.z;
-			newPoly.TransformDataComponent.UpdateMatrix();
+			newPoly.TransformDataComponent.SetZ(TerrainPolygons.Z_FOR_GIZMO - myTerrainPolygons.TransformDataComponent.GetZ());
+			newPoly.TransformDataComponent.ApplyChanges();
 			myEditorPanel.SelectItem(myTerrainPolygons.getPolygons().Count - 1);
 		}
 
 		private void createConnector()
 		{
-			Vector2 polyPosition = myTerrainPolygons != null ? myTerrainPolygons.TransformDataComponent.position : Vector2.zero;
+			Vector2 polyPosition = myTerrainPolygons != null ? myTerrainPolygons.TransformDataComponent.GetPosition2D() : Vector2.zero;
 			for (int i = 0; i < myPolyPoints.Count; i++)
 			{
 				myPolyPoints[i].Position -= polyPosition;
@@ -396,7 +396,7 @@ namespace Core
 			removeLines();
 			buildNewPolygon(terrainConnector);
 			terrainConnector.transform.localScale = Vector3.one;
-			terrainConnector.TransformDataComponent.UpdateMatrix();
+			terrainConnector.TransformDataComponent.ApplyChanges();
 			terrainConnector.applyModifications();
 			myEditorPanel.SelectItem(myTerrainPolygons.getPolygons().Count - 1);
 		}
@@ -482,7 +482,7 @@ namespace Core
 						new Vector3(polyPoint.Position.x, polyPoint.Position.y), 0.02f);
 					levelObject.addChild(myCurrentLine, Vector3.zero);
 					myCurrentLine.transform.localScale = new Vector3(1, 1, 1);
-					myCurrentLine.setColor(Color.red);
+					myCurrentLine.setColor(Color.red, 1f);
 					polyPoint.LineRenderer = myCurrentLine.getLineRenderer();
 
 					rs.setBubbleListener(EventDispatcher._leftClickEvent, evt =>
@@ -506,8 +506,8 @@ namespace Core
 						}
 					});
 					rs.name = "rubber square";
-					rs.TransformDataComponent.position = new Vector3(gamePosition.x, gamePosition.y, myFogObject.transform.localPosition.z - 0.1f);
-					rs.TransformDataComponent.UpdateMatrix();
+					rs.TransformDataComponent.SetPosition(new Vector3(gamePosition.x, gamePosition.y, myFogObject.transform.localPosition.z - 0.1f));
+					rs.TransformDataComponent.ApplyChanges();
 					break;
 				case Mode.AddPoint:
 					int polygonIndex2 = myEditorPanel.GetSelectedItem();
@@ -522,7 +522,7 @@ namespace Core
 						}
 						// Inserted points are relative to the container, unlike pen points, which
 						// are made relative only when the shape is created.
-						Vector2 pointPosition = gamePosition - myTerrainPolygons.TransformDataComponent.position;
+						Vector2 pointPosition = gamePosition - myTerrainPolygons.TransformDataComponent.GetPosition2D();
 						if (LevelObject.magnet)
 						{
 							pointPosition = BaseObject.positionByMagnet(pointPosition.x, pointPosition.y);
@@ -642,11 +642,11 @@ namespace Core
 				myCurrentLine.getLineRenderer().SetPosition(1, new Vector3(gamePosition.x, gamePosition.y, TerrainPolygons.Z_FOR_GIZMO));
 				if (isEndPolygon(gamePosition))
 				{
-					myCurrentLine.setColor(TerrainManager.getColorByMode(myEditorPanel.GetTerrainMode()));
+					myCurrentLine.setColor(TerrainManager.getColorByMode(myEditorPanel.GetTerrainMode()), 1f);
 				}
 				else
 				{
-					myCurrentLine.setColor(Color.red);
+					myCurrentLine.setColor(Color.red, 1f);
 				}
 			}
 		}
@@ -731,24 +731,24 @@ namespace Core
 			}
 		}
 
-		private static readonly Vector4 mySingleColor = TerrainManager.mySingleColor.vector4FromColor();
+		private static readonly Vector4 mySingleColor = StringUtils.vector4FromColor(TerrainManager.mySingleColor);
 
-		private static readonly Vector4 myBuildingColor = TerrainManager.myBuildingColor.vector4FromColor();
+		private static readonly Vector4 myBuildingColor = StringUtils.vector4FromColor(TerrainManager.myBuildingColor);
 
-		private static readonly Vector4 myDecorBuildingColor = TerrainManager.myDecorBuildingColor.vector4FromColor();
+		private static readonly Vector4 myDecorBuildingColor = StringUtils.vector4FromColor(TerrainManager.myDecorBuildingColor);
 
-		private static readonly Vector4 myExcludeColor = TerrainManager.myExcludeColor.vector4FromColor();
+		private static readonly Vector4 myExcludeColor = StringUtils.vector4FromColor(TerrainManager.myExcludeColor);
 
-		private static readonly Vector4 myWaterColor = TerrainManager.myWaterColor.vector4FromColor();
+		private static readonly Vector4 myWaterColor = StringUtils.vector4FromColor(TerrainManager.myWaterColor);
 		
-		private static readonly Vector4 myConnectorColor = TerrainManager.myConnectorColor.vector4FromColor();
+		private static readonly Vector4 myConnectorColor = StringUtils.vector4FromColor(TerrainManager.myConnectorColor);
 
-		private static readonly Vector4 myNoneColor = "".vector4ColorFromHex();
+		private static readonly Vector4 myNoneColor = StringUtils.vector4ColorFromHex("");
 
 		private void saveDDPosition()
 		{
-			LevelEditorConfig.SetFloat("TerrainPolygonEditorPanelPositionX", myEditorPanel.TransformDataComponent.x(), true);
-			LevelEditorConfig.SetFloat("TerrainPolygonEditorPanelPositionY", myEditorPanel.TransformDataComponent.y(), true);
+			LevelEditorConfig.SetFloat("TerrainPolygonEditorPanelPositionX", myEditorPanel.TransformDataComponent.GetX(), true);
+			LevelEditorConfig.SetFloat("TerrainPolygonEditorPanelPositionY", myEditorPanel.TransformDataComponent.GetY(), true);
 		}
 		
 		private void onLevelScaleChange(LevelObject.LevelScaleChangedEvent messageData)

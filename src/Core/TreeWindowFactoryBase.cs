@@ -23,7 +23,7 @@ namespace Core
 			treeWindow.onObjectCreated();
 			((TreeWindowBase<BaseObject>)treeWindow).OnItemSelected(baseObject);
 
-			Graph<BaseObject> graph = treeWindow.GetTreeControl().A();
+			Graph<BaseObject> graph = treeWindow.GetTreeControl().GetGraph();
 			// Falls back to baseObject as the only node when selection added no nodes.
 			if(graph.getNodesCount() == 0)
 			{

@@ -74,7 +74,7 @@ namespace Events
             string result;
             // A local file, when present, takes precedence over the bundled resource.
             TextFileWriter tsvRu = new TextFileWriter("Assets/DontCommit/Resources/Common/Config/Localization.txt", Encoding.UTF8);
-            if (tsvRu.Exists()) result = tsvRu.ReadAll(Encoding.UTF8);
+            if (tsvRu.Exists()) result = tsvRu.ReadAllWithEncoding(Encoding.UTF8);
             else result = Resources.Load<TextAsset>("Common/Config/Localization").text;
             return result;
         }
@@ -146,7 +146,7 @@ namespace Events
                 strBuilder.Append(e.Value);
                 strBuilder.Append("\n");
             }
-            tsvRu.Write(strBuilder.ToString());
+            tsvRu.WriteAll(strBuilder.ToString());
         }
     }
 }

@@ -61,13 +61,13 @@ namespace LevelEditorPropertyPanels
         /// </summary>
         public void SubscribeSceneLoaded()
         {
-	        ni.leveleditor.CheatManager.getLevelEditor().l();
-	        ni.leveleditor.CheatManager.getLevelEditor().L();
+	        ni.leveleditor.CheatManager.getLevelEditor().SaveTempLevel();
+	        ni.leveleditor.CheatManager.getLevelEditor().ReloadTempLevel();
 	        global::ni.events.IListenerHolder holder = null;
 	        holder = global::App.GameContext.eventRouter.registerListener((global::ni.game.based.SceneLoadedEvent _) =>
 	        {
 		        holder.unlisten();
-		        global::ni.leveleditor.CheatManager.getLevelEditor().M();
+		        global::ni.leveleditor.CheatManager.getLevelEditor().OnTempLevelLoaded();
 	        });
         }
 
@@ -83,7 +83,7 @@ namespace LevelEditorPropertyPanels
                 // Assumes every single-selected object has a BlackboardComponent; its result
                 // becomes the object type used by all panels below.
                 var gameComponent = global::App.SelectionManager.GetSingleSelected().B<global::Spots.BlackboardComponent>(global::Spots.BlackboardComponent.index);
-                myCurrentObjectType = gameComponent.F();
+                myCurrentObjectType = gameComponent.GetGameObjectType();
                 ShowMeshAnimatorPanel();
                 ShowTransformPanel();
                 ShowObjectSelectorPanel();

@@ -5,6 +5,7 @@ using ni.game.spots;
 using ni.serialization;
 using ni.utils.str;
 using ni.game.logic;
+using ni.game.based;
 using UnityEngine;
 using App;
 using Animation2;
@@ -142,7 +143,7 @@ namespace Spots
         /// </summary>
         public static EntityList<Dot> GetDotsByOwner( Str owner )
         {
-            return myGlobalDotsByOwner.Get( owner );
+            return myGlobalDotsByOwner[owner];
         }
 
         /// <summary>
@@ -245,20 +246,20 @@ namespace Spots
         static void registerDot( Dot dot )
         {
             myGlobalDots.add( dot );
-            myGlobalDotsById.Set( dot.myId, dot );
+            myGlobalDotsById.Put( dot.myId, dot );
 
-            ItemList<Dot> ownerDots = myGlobalDotsByOwner.Get( dot.myOwner );
+            ItemList<Dot> ownerDots = myGlobalDotsByOwner[dot.myOwner];
             if( ownerDots == null )
             {
                 ownerDots = new ItemList<Dot>( 8 );
-                myGlobalDotsByOwner.Set( dot.myOwner, ownerDots );
+                myGlobalDotsByOwner.Put( dot.myOwner, ownerDots );
             }
             ownerDots.add( dot );
         }
 
         static void registerLocalDot( Dot dot )
         {
-            myLocalDotsById.Set( dot.myId, dot );
+            myLocalDotsById.Put( dot.myId, dot );
         }
 
         /// <summary>
@@ -303,7 +304,7 @@ namespace Spots
             }
             
             var s = new TextFileWriter( dotsPath + dot.myId + ".txt", System.Text.Encoding.UTF8 );
-            s.write( y.serialize() );
+            s.WriteAll( y.serialize() );
             
             SaveDotsRegistry();
         }
@@ -320,7 +321,7 @@ namespace Spots
             }
 
             var writer = new TextFileWriter( "Assets/Resources/Common/Config/dotsConfig.txt", System.Text.Encoding.UTF8 );
-            writer.write( s.serialize() );
+            writer.WriteAll( s.serialize() );
         }
 
         /// <summary>
@@ -340,12 +341,12 @@ namespace Spots
 
         public static Dot GetGlobalDotById( Guid dotId )
         {
-            return myGlobalDotsById.Get( dotId );
+            return myGlobalDotsById[dotId];
         }
         
         public static Dot GetLocalDotById( Guid dotId )
         {
-            return myLocalDotsById.Get( dotId );
+            return myLocalDotsById[dotId];
         }
 
         /// <summary>
@@ -378,7 +379,7 @@ namespace Spots
         {
             myGlobalDotsById.Remove( dot.myId );
 
-            ItemList<Dot> ownerDots = myGlobalDotsByOwner.Get( dot.myOwner );
+            ItemList<Dot> ownerDots = myGlobalDotsByOwner[dot.myOwner];
             if( ownerDots != null )
             {
                 for(int i = ownerDots.size()-1; i >= 0; --i )
@@ -469,7 +470,7 @@ namespace Spots
             // Fallback key: the data with the camera index appended, e.g. "hand" with camera 2
             // gives "hand.2". The Str.create result must resolve to the instance stored on the
             // dot, because the comparison below is by reference.
-            MeshAnimatorComponent meshAnimatorComponent = getCore().getComponentByIndex<MeshAnimatorComponent>( MeshAnimatorComponent.index );
+            MeshAnimatorComponent meshAnimatorComponent = GetOwner().getComponentByIndex<MeshAnimatorComponent>( MeshAnimatorComponent.index );
             if(meshAnimatorComponent != null )
             {
                 Str cameraSuffixData = Str.create( StringUtils.createString( data.String, ".", meshAnimatorComponent.GetMeshAnimator().getCameraIndex().ToString() ) );
@@ -759,12 +760,12 @@ namespace Spots
                 {
                     // Paths are written relative to Resources so LoadConfig can open them through
                     // the common text loader.
-                    dotsJsons.addItem().add( "path", "Config/dots/" + PathUtils.getFileName( files[ i ] ) );
+                    dotsJsons.addItem().add( "path", "Config/dots/" + PathUtils.GetFileNameWithoutExtension( files[ i ] ) );
                 }
             }
 
             var writer = new TextFileWriter( full_cycle_build_file_path, System.Text.Encoding.UTF8 );
-            writer.write( serializer.serialize() );
+            writer.WriteAll( serializer.serialize() );
         }
     }
 }

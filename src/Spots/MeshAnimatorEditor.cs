@@ -158,7 +158,7 @@ namespace Spots
         }
 
         public Core.Entity GetPartEntity(Str partName) {
-            return myParts.getOrNull (partName);
+            return myParts[partName];
         }
 
         public void ApplyFrameToParts(int frameIndex) {
@@ -255,7 +255,7 @@ namespace Spots
                 Str partName = parts [i].mySequenceName;
                 seq.loadKeyFrames (ActiveFrameIndex, partName, keyFrames);
                 
-                if (keyFrames.isEmpty) {
+                if (keyFrames.isEmpty()) {
                     currentKeyFrame = KeyFrameBuilder.CreateKeyFrame (nameOfEntity, GetPartEntity (nameOfEntity), ActiveFrameIndex);
                     
                     if (seq.myKeyFrames == null) {
@@ -548,7 +548,7 @@ namespace Spots
             myMainMeshAnimator.transform.localPosition = new Vector3(myMainMeshAnimator.transform.localPosition.x, myMainMeshAnimator.transform.localPosition.y, 0);
             for (int i = mainIdx - 1; i >= 0; i--)
             {
-                BaseObject partOfMeshAnimator = myParts.getOrNull(myPartNames[i]).getComponent<EntityTransform>(EntityTransform.index).GetBaseObject();
+                BaseObject partOfMeshAnimator = myParts[myPartNames[i]].getComponent<EntityTransform>(EntityTransform.index).GetBaseObject();
                 Vector3 localPosition = new Vector3(partOfMeshAnimator.transform.localPosition.x, partOfMeshAnimator.transform.localPosition.y, 
                                                     zOffset * (mainIdx - i));
                 partOfMeshAnimator.transform.localPosition = localPosition;
@@ -556,7 +556,7 @@ namespace Spots
 
             for (int i = mainIdx; i < myPartNames.Count; i++)
             {
-                BaseObject part = myParts.getOrNull(myPartNames[i]).getComponent<EntityTransform>(EntityTransform.index).GetBaseObject();
+                BaseObject part = myParts[myPartNames[i]].getComponent<EntityTransform>(EntityTransform.index).GetBaseObject();
                 Vector3 localPosition = new Vector3(part.transform.localPosition.x, part.transform.localPosition.y,
                                                     -zOffset * (i - mainIdx));
                 part.transform.localPosition = localPosition;
@@ -982,7 +982,7 @@ namespace Spots
             if (myMainMeshAnimator != null) {
                 UpdateKeyframesForCompositeSequence ();
                 myActiveFrameIndex = index;
-                myMainMeshAnimator.getEntity ().getComponent<AnimationComponent> (AnimationComponent.index).select (true);
+                myMainMeshAnimator.getEntity ().getComponent<AnimationComponent> (AnimationComponent.index).SetPaused (true);
                 myMainMeshAnimator.setFrame (index);
                 ccs ();
             }
@@ -1076,8 +1076,8 @@ namespace Spots
         
         private int compareByPartZOrder(Str first, Str second)
         {
-            Core.Entity firstEntity = myParts.getOrNull(first);
-            Core.Entity secondEntity = myParts.getOrNull(second);
+            Core.Entity firstEntity = myParts[first];
+            Core.Entity secondEntity = myParts[second];
             BaseObject firstPart = firstEntity.getComponent<EntityTransform>(EntityTransform.index).GetBaseObject();
             BaseObject secondPart = secondEntity.getComponent<EntityTransform>(EntityTransform.index).GetBaseObject();
             if (NIMathUtils.equal (firstPart.transform.localPosition.z, secondPart.transform.localPosition.z))

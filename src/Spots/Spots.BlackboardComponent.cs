@@ -104,7 +104,7 @@ namespace Spots
             // Unregisters from the name registry before the name field is cleared, because the
             // field is the only record of which list holds this entity.
             if (!Str.isNullOrEmpty(this.myNameComponentData))
-                BlackboardComponent.myNamedEntities.B(this.myNameComponentData).Remove((Entity)base.C().E());
+                BlackboardComponent.myNamedEntities[this.myNameComponentData].Remove((Entity)base.C().E());
             this.myName = Str.Empty;
             this.myNameComponentData = Str.Empty;
             this.myNameLocale = Str.Empty;
@@ -116,30 +116,30 @@ namespace Spots
         }
 
         public BlackboardValue GetValue(Str key) {
-            object value = this.myBlackboard.B(key);
+            object value = this.myBlackboard[key];
             // A stored value that is not a BlackboardValue makes this cast throw instead of
             // returning null.
             return value == null ? (BlackboardValue)null : (BlackboardValue)value;
         }
 
         public Vector3 GetVector3(Str key) {
-            object value = this.myBlackboard.B(key);
+            object value = this.myBlackboard[key];
             return value == null ? new Vector3() : (Vector3)value;
         }
 
         public bool GetBool(Str key) {
-            object value = this.myBlackboard.B(key);
+            object value = this.myBlackboard[key];
             // A missing key reads as false. A key holding a non-bool value throws on the unbox.
             return value != null && (bool)value;
         }
 
         public int GetInt(Str key, int defaultValue = 0) {
-            object value = this.myBlackboard.B(key);
+            object value = this.myBlackboard[key];
             return value != null ? TypeConvert.asInt(value) : defaultValue;
         }
 
         public float GetFloat(Str key, float defaultValue = 0.0f) {
-            object value = this.myBlackboard.B(key);
+            object value = this.myBlackboard[key];
             return value != null ? TypeConvert.asFloat(value) : defaultValue;
         }
 
@@ -148,7 +148,7 @@ namespace Spots
         /// types under the same kind of key.
         /// </summary>
         public string GetString(Str key) {
-            object value = this.myBlackboard.B(key);
+            object value = this.myBlackboard[key];
             if (value != null) {
                 Str strValue = value as Str;
                 return strValue != null ? strValue.String : (string)value;
@@ -157,7 +157,7 @@ namespace Spots
         }
 
         public Str GetStr(Str key) {
-            object value = this.myBlackboard.B(key);
+            object value = this.myBlackboard[key];
             if (value != null) {
                 string stringValue = value as string;
                 return stringValue != null ? Str.create(stringValue) : (Str)value;
@@ -259,7 +259,7 @@ namespace Spots
         /// value is returned unchanged.
         /// </summary>
         private object ResolveValue(Str key) {
-            object obj = this.myBlackboard.B(key);
+            object obj = this.myBlackboard[key];
             if (!(obj is System.Guid))
                 return obj;
             System.Guid guid = (System.Guid)obj;
@@ -340,10 +340,10 @@ namespace Spots
         public static System.Collections.Generic.List<Entity> GetNamedEntities(Str name) {
             if (name == null)
                 throw new Animation2.GameDataException("name cannot be null");
-            System.Collections.Generic.List<Entity> objList = BlackboardComponent.myNamedEntities.B(name);
+            System.Collections.Generic.List<Entity> objList = BlackboardComponent.myNamedEntities[name];
             if (objList == null) {
                 objList = new System.Collections.Generic.List<Entity>();
-                BlackboardComponent.myNamedEntities.A(name, objList);
+                BlackboardComponent.myNamedEntities.Put(name, objList);
             }
             return objList;
         }
@@ -377,10 +377,10 @@ namespace Spots
         }
 
         public static System.Collections.Generic.List<Entity> GetLabeledEntities(Str label) {
-            System.Collections.Generic.List<Entity> objList = BlackboardComponent.myLabeledEntities.B(label);
+            System.Collections.Generic.List<Entity> objList = BlackboardComponent.myLabeledEntities[label];
             if (objList == null) {
                 objList = new System.Collections.Generic.List<Entity>();
-                BlackboardComponent.myLabeledEntities.A(label, objList);
+                BlackboardComponent.myLabeledEntities.Put(label, objList);
             }
             return objList;
         }
@@ -406,7 +406,7 @@ namespace Spots
                 return;
             Entity entity = (Entity)base.C().E();
             for (int index = 0; index < this.myLabels.Count; ++index)
-                BlackboardComponent.myLabeledEntities.B(this.myLabels[index]).Remove(entity);
+                BlackboardComponent.myLabeledEntities[this.myLabels[index]].Remove(entity);
             this.myLabels.Clear();
         }
 
@@ -505,14 +505,14 @@ namespace Spots
                 json.add("labelComponentData", empty);
             if (this.myBlackboard.Count == 0)
                 return;
-            ni.serialization.JsonSerializer.Array array = json.addArray("blackboard", (string[])null);
+            ni.serialization.JsonSerializer.Array array = json.addArray("blackboard", null);
             System.Collections.IEnumerator enumerator = this.myBlackboard.GetEnumerator();
             while (enumerator.MoveNext()) {
                 HashMap<Str, object>.Entry entry = enumerator.Current as HashMap<Str, object>.Entry;
                 if (entry != null) {
                     ni.serialization.JsonSerializer itemNoArray = array.addItem();
                     itemNoArray.add("key", entry.Key);
-                    BlackboardValue.A(itemNoArray, entry.Value);
+                    BlackboardValue.SerializeValue(itemNoArray, entry.Value);
                 }
             }
         }
@@ -541,7 +541,7 @@ namespace Spots
                 Str key = jsonSerializer.getStr("key");
                 Str type = jsonSerializer.getStr("type");
                 // Loaded values go straight into the map without notifying listeners.
-                this.myBlackboard.Put(key, BlackboardValue.A(type, jsonSerializer));
+                this.myBlackboard.Put(key, BlackboardValue.DeserializeValue(type, jsonSerializer));
             }
         }
     }

@@ -93,7 +93,7 @@ namespace Spots
 
         public override void serialize(ni.serialization.JsonSerializer json) {
             base.serialize(json);
-            ni.serialization.JsonSerializer.Array array = json.addArray("thoughts", (string[]) null);
+            ni.serialization.JsonSerializer.Array array = json.addArray("thoughts", null);
             for (int index = 0; index < this.myThoughts.A(); ++index) {
                 ni.serialization.JsonSerializer itemNoArray = array.addItem();
                 itemNoArray.add("thoughtName", this.myThoughts.A(index));

@@ -22,13 +22,13 @@ public class DelayNode : Node {
     }
     
     public override NodeResult doJob(Entity worker, Thought thought, BlackboardComponent blackboard, NodeResult result = NodeResult.Running) {
-        Str role = worker.getComponent<GameObjectDescriptorComponent>(GameObjectDescriptorComponent.index).GetActorRole().getRole();
-        float time = TimeManager.RealtimeSinceStartupForGameplay();
+        Str role = worker.getComponent<GameObjectDescriptorComponent>(GameObjectDescriptorComponent.index).GetGameObjectDescriptor().getRole();
+        float time = TimeManager.RealtimeSinceStartupForGameplay;
 
-        float lastTime = myLastWorker.get(role);
+        float lastTime = myLastWorker[role];
         // Example: a pass at 10.0 blocks others of that role until just after 10.25.
         if (time - lastTime > 0.25f) {
-            myLastWorker.set(role, time);
+            myLastWorker.Put(role, time);
             return NodeResult.Success;
         }
         return NodeResult.Running;

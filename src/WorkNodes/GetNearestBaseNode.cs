@@ -35,7 +35,7 @@ public class GetNearestBaseNode : Node {
     }
 
     public override NodeResult doJob(Core.Entity worker, Thought thought, BlackboardComponent blackboard, NodeResult result = NodeResult.Running) {
-        Str myRole = worker.getComponent<GameObjectDescriptorComponent>(GameObjectDescriptorComponent.index).GetActorRole().getRole();
+        Str myRole = worker.getComponent<GameObjectDescriptorComponent>(GameObjectDescriptorComponent.index).GetGameObjectDescriptor().getRole();
         PathFollowerComponent pathFollowerComponent = worker.getComponent<PathFollowerComponent>(PathFollowerComponent.index);
         List<WorkerBase> workers = WorkerBaseComponent.GetBasesWithFreePlace(myRole);
         // No candidate bases: the finding state is reset to None so waiters do not hang on a

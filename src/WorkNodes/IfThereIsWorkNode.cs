@@ -17,7 +17,7 @@ namespace WorkNodes {
             
             GameObjectDescriptorComponent descriptor = worker.getComponent<GameObjectDescriptorComponent>(GameObjectDescriptorComponent.index);
             // A worker without a descriptor never finds work.
-            if (descriptor!=null && UnitWorkQueue.isThereWork(descriptor.GetActorRole().getRole())) {
+            if (descriptor!=null && UnitWorkQueue.isThereWork(descriptor.GetGameObjectDescriptor().getRole())) {
                 return NodeResult.Success;
             }
 

@@ -20,7 +20,7 @@ public class IsWorkResultNode : Node {
     public override NodeResult doJob(Entity worker, Thought thought, BlackboardComponent blackboard, NodeResult result = NodeResult.Running) {
         UnitWorkComponent uwc =
             worker.getComponent<UnitWorkComponent>(UnitWorkComponent.index);
-        Str myRole = worker.getComponent<GameObjectDescriptorComponent>(GameObjectDescriptorComponent.index).GetActorRole().getRole();
+        Str myRole = worker.getComponent<GameObjectDescriptorComponent>(GameObjectDescriptorComponent.index).GetGameObjectDescriptor().getRole();
         WorkOrder workOrder = uwc.GetWorkOrder();
         if (workOrder != null) {
             // Comparison uses Str equality; a missing order always fails.

@@ -247,7 +247,7 @@ namespace WorkNodes
 			{
 				OpenForRead(_tableDesign, FileMode.Truncate);
 				_writer.Write(_count);
-				_writer.Write(_index.Count());
+				_writer.Write(_index.Count);
 				_index.VisitAll(this);
 			}
 			catch (Exception e)
@@ -279,7 +279,7 @@ namespace WorkNodes
 				// An empty file, or a table whose Mode() is None, loads nothing. Loaded keys are
 				// added to whatever the tree already holds.
 				if (_file.Length != 0 &&
-				(DatabaseStructureType)_tableDesign.Mode() != DatabaseStructureType.None)
+				_tableDesign.Mode() != DatabaseMode.None)
 				{
 					_count = _reader.ReadInt32();
 					// Files with a structure version below 3 hold one extra integer after the
@@ -342,7 +342,7 @@ namespace WorkNodes
 		/// </summary>  
 		public int Capacity()
 		{
-			return _index.Count();
+			return _index.Count;
 		}
 
 		/// <summary>  
@@ -358,7 +358,7 @@ namespace WorkNodes
 			{
 				return null;
 			}
-			return (IndexKey)node.Key();
+			return (IndexKey)node.Key;
 		}
 
 		/// <summary>  
@@ -485,7 +485,7 @@ namespace WorkNodes
 			RankNode node = _index.FindNode(key);
 			if (node != null)
 			{
-				IndexKey dbkey = (IndexKey)node.Key();
+				IndexKey dbkey = (IndexKey)node.Key;
 				dbkey.RemoveOffset(offset);
 				if (dbkey.OffsetCount() <= 0)
 				{
@@ -505,7 +505,7 @@ namespace WorkNodes
 			RankNode node;
 			if (_index.TryAdd(_searchDBKey, out node))
 			{
-				IndexKey dbkey = (IndexKey)node.Key();
+				IndexKey dbkey = (IndexKey)node.Key;
 				dbkey.AddOffset(offset);
 			}
 			else
@@ -514,7 +514,7 @@ namespace WorkNodes
 				// The probe must not stay in the tree, because the next call rewrites its value.
 				IndexKey dbkey = (IndexKey)_dbKeyFactory.CreateValue(value);
 				dbkey.AddOffset(offset);
-				node.Key(dbkey);
+				node.Key = dbkey;
 			}
 			return 0;
 		}
@@ -525,7 +525,7 @@ namespace WorkNodes
 		public void Handle(RankNode node)
 		{
 			// Writes one key in the order Clear reads it back: value, offset count, offsets.
-			IndexKey key = (IndexKey)node.Key();
+			IndexKey key = (IndexKey)node.Key;
 			_keyStore.Serialize(_writer, key.GetValue());
 			ICollection col = key.GetOffsets();
 			_writer.Write(col.Count);

@@ -5,7 +5,6 @@ using Components;
 using Core;
 using ni.ai.b3;
 using ni.animation.mesh;
-using ni.db;
 using ni.game.logic;
 using ni.game.logic.features;
 using ni.game.logic.workqueue;
@@ -100,7 +99,7 @@ namespace WorkNodes
 
                 actorWorkFeature.doActionsBeforeWorkTarget(itemWorkOn, null);
 
-                GameContext.GetLogger(LogLevel.debug)?.Log("red", $"StartWorkOnItem: {EntityUtils.getEntityNameForLog(itemWorkOn, true)} , expected workTime: {workTotalTimeMs}, currentTime: {TimeManager.RealtimeSinceStartup()}");
+                GameContext.GetLogger(LogLevel.debug)?.Log("red", $"StartWorkOnItem: {EntityUtils.getEntityNameForLog(itemWorkOn, true)} , expected workTime: {workTotalTimeMs}, currentTime: {TimeManager.RealtimeSinceStartup}");
                 GameContext.eventRouter.fireEvent(new StartWorkOnItemEvent(itemWorkOn, source));
 
                 workerMA.setSequence(actorData.myActorSequence);
@@ -200,7 +199,7 @@ namespace WorkNodes
                     wbbc.SetBindKeyChain(SystemStrings.str_actorWorkFeatureKey, actorWorkFeature.BindingKey);
                 }
 
-                GameContext.GetLogger(LogLevel.debug)?.Log("red", $"FinishWorkOnItem: {EntityUtils.getEntityNameForLog(itemWorkOn, true)}, currentTime: {TimeManager.RealtimeSinceStartup()}");
+                GameContext.GetLogger(LogLevel.debug)?.Log("red", $"FinishWorkOnItem: {EntityUtils.getEntityNameForLog(itemWorkOn, true)}, currentTime: {TimeManager.RealtimeSinceStartup}");
 
                 itemActor.StopWorkProgress();
 

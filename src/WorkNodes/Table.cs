@@ -207,12 +207,12 @@ namespace WorkNodes
 
 		internal void AddBlobStream(string name, Stream stream)
 		{
-			object obj = _blobStreams.Get(name);
+			object obj = _blobStreams[name];
 			ArrayList streams;
 			if (obj == null)
 			{
 				object item = (streams = new ArrayList());
-				_blobStreams.Add(name, item);
+				_blobStreams.Put(name, item);
 			}
 			else
 			{
@@ -231,7 +231,7 @@ namespace WorkNodes
 
 		internal void CloseBlobStreams(string name)
 		{
-			if (_blobStreams.Get(name) is ArrayList streams)
+			if (_blobStreams[name] is ArrayList streams)
 			{
 				CloseStreams(streams);
 				_blobStreams.Remove(name);
@@ -275,14 +275,14 @@ namespace WorkNodes
 
 		public void Put(string name, IStateHolder index)
 		{
-			object obj = _columns.Get(name);
+			object obj = _columns[name];
 			if (obj == null)
 			{
 				throw new ArgumentOrderException("Column does not exist", name);
 			}
 			((TableColumn)obj).SetIndex(index);
 			GameContext.GetLogger(LogLevel.db)?.Log("blue", "Add index: " + name);
-			_indexes.Add(name, index);
+			_indexes.Put(name, index);
 			// A new index must already hold as many entries as the existing ones, otherwise
 			// ColumnException is thrown.
 			CheckIndexCounts();
@@ -310,7 +310,7 @@ namespace WorkNodes
 
 		public TableColumn Get(string name)
 		{
-			object obj = _columns.Get(name);
+			object obj = _columns[name];
 			if (obj == null)
 			{
 				throw new ArgumentOrderException("Column does not exist", name);
@@ -329,10 +329,10 @@ namespace WorkNodes
 			{
 				_idColumn = column;
 			}
-			_columns.Add(column.GetName(), column);
+			_columns.Put(column.GetName(), column);
 			if (column.GetColumnType() == ColumnType.BLOB)
 			{
-				_BLOBcolumns.Add(column.GetName(), (BlobColumn)column);
+				_BLOBcolumns.Put(column.GetName(), (BlobColumn)column);
 			}
 		}
 
@@ -376,8 +376,8 @@ namespace WorkNodes
 			foreach (HashMap<string, object>.Entry entry in _compoundIndexes)
 			{
 				IStateHolder index = (IStateHolder)entry.Value;
-				TableColumn first = (TableColumn)_columns.Get(index.Tooltip());
-				TableColumn second = (TableColumn)_columns.Get(index.Key());
+				TableColumn first = (TableColumn)_columns[index.Tooltip()];
+				TableColumn second = (TableColumn)_columns[index.Key()];
 				object firstValue = first.GetValue();
 				object secondValue = second.GetValue();
 				CompoundKey key = new CompoundKey(first.CreateMetadata().CreateValue(firstValue), second.CreateMetadata().CreateValue(secondValue));
@@ -390,7 +390,7 @@ namespace WorkNodes
 
 		public void Set(string name, object value)
 		{
-			object obj = _columns.Get(name);
+			object obj = _columns[name];
 			if (obj != null)
 			{
 				TableColumn column = (TableColumn)obj;
@@ -420,7 +420,7 @@ namespace WorkNodes
 
 		internal object GetColumnValue(string name)
 		{
-			object obj = _columns.Get(name);
+			object obj = _columns[name];
 			if (obj != null)
 			{
 				return ((TableColumn)obj).GetValue();
@@ -494,13 +494,13 @@ namespace WorkNodes
 						foreach (HashMap<string, object>.Entry entry in _indexes)
 						{
 							IStateHolder index = (IStateHolder)entry.Value;
-							index.Lookup(((TableColumn)_columns.Get(index.Caption())).GetValue(), offset);
+							index.Lookup(((TableColumn)_columns[index.Caption()]).GetValue(), offset);
 						}
 						foreach (HashMap<string, object>.Entry entry in _compoundIndexes)
 						{
 							IStateHolder index = (IStateHolder)entry.Value;
-							object firstValue = ((TableColumn)_columns.Get(index.Tooltip())).GetValue();
-							object secondValue = ((TableColumn)_columns.Get(index.Key())).GetValue();
+							object firstValue = ((TableColumn)_columns[index.Tooltip()]).GetValue();
+							object secondValue = ((TableColumn)_columns[index.Key()]).GetValue();
 							CompoundKey key = new CompoundKey(index.GetPreviousState().CreateValue(firstValue), index.GetDefaultState().CreateValue(secondValue));
 							index.Lookup(key, offset);
 						}
@@ -623,7 +623,7 @@ namespace WorkNodes
 				resultSet = Query(name, value, SortOrder.Asc, Restriction.Equal);
 				if (((ICollection)resultSet).Count > 0)
 				{
-					result = resultSet.GetAt(0);
+					result = resultSet[0];
 				}
 			}
 			finally
@@ -699,7 +699,7 @@ namespace WorkNodes
 			}
 			else
 			{
-				if (!(_compoundIndexes.Get(firstName + "#" + secondName) is IStateHolder index))
+				if (!(_compoundIndexes[firstName + "#" + secondName] is IStateHolder index))
 				{
 					RowCursor first = null;
 					try
@@ -828,7 +828,7 @@ namespace WorkNodes
 		public IResultSet QueryRange(string firstName, object firstValue, string secondName, object lowValue, object highValue)
 		{
 			MonitorHelper.Lock(this);
-			if (!(_compoundIndexes.Get(firstName + "#" + secondName) is IStateHolder index))
+			if (!(_compoundIndexes[firstName + "#" + secondName] is IStateHolder index))
 			{
 				RowCursor first = null;
 				try
@@ -886,19 +886,19 @@ namespace WorkNodes
 		public IStateHolder GetIndex(string name, out bool byFirstColumn)
 		{
 			byFirstColumn = false;
-			object obj = _indexes.Get(name);
+			object obj = _indexes[name];
 			if (obj != null)
 			{
 				return (IStateHolder)obj;
 			}
-			obj = _compoundIndexes.Get(name);
+			obj = _compoundIndexes[name];
 			if (obj != null)
 			{
 				return (IStateHolder)obj;
 			}
 			// Falls back to a compound index whose first column matches. Only the last one
 			// registered for that column is kept.
-			obj = _compoundIndexesByFirstColumn.Get(name);
+			obj = _compoundIndexesByFirstColumn[name];
 			if (obj != null)
 			{
 				byFirstColumn = true;

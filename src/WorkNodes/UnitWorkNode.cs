@@ -116,7 +116,7 @@ namespace WorkNodes
                 Str str1 = Str.create(targetDescriptor.GetGameObjectDescriptor().getBindingKey().String + SystemStrings.str_WorkCompletedPostfix.String);
                 // Raises a counter named after the target's binding key plus the completed
                 // postfix.
-                GameContext.logicManager.getVariable(str1, 0.0f).inc();
+                GameContext.logicManager.getVariable(str1, 0.0f).inc(1);
 
                 FeatureBase workCompletedFeature = actorWorkFeature.getWorkCompletedFeature();
                 // Dots are released before the under-construction flag is cleared, so the target
@@ -135,7 +135,7 @@ namespace WorkNodes
                 // later.
                 bb.SetBindKeyChain(SystemStrings.str_actorWorkFeatureKey, actorWorkFeature.BindingKey);
                 GameContext.GetLogger(LogLevel.debug)?.Log("red",
-                    "FinishWorkOnItem: " + EntityUtils.getEntityNameForLog(targetEntity, true) + ", currentTime: " + TimeManager.RealtimeSinceStartup(),
+                    "FinishWorkOnItem: " + EntityUtils.getEntityNameForLog(targetEntity, true) + ", currentTime: " + TimeManager.RealtimeSinceStartup,
                     Array.Empty<object>());
 
                 vc.RemoveValue(SystemStrings.str_workTimeSpeedMultiplier);

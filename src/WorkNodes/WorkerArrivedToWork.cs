@@ -126,12 +126,12 @@ namespace WorkNodes
                     "StartWorkOnItem: " + EntityUtils.getEntityNameForLog(workerCurrentInteraction, true) +
                     ", worker: " + EntityUtils.getEntityNameForLog(entity, true) +
                     ", expected workTime: " + workTotalTime +
-                    ", currentTime: " + TimeManager.RealtimeSinceStartup(),
+                    ", currentTime: " + TimeManager.RealtimeSinceStartup,
                     Array.Empty<object>());
                 GameContext.eventRouter.fireEvent(new StartWorkOnItemEvent(workerCurrentInteraction, entity));
 
                 Str str1 = Str.create(entityreferenceholder.GetGameObjectDescriptor().getBindingKey().String + SystemStrings.str_WorkStartedPostfix.String);
-                GameContext.logicManager.getVariable(str1, 0.0f).inc();
+                GameContext.logicManager.getVariable(str1, 0.0f).inc(1);
             }
 
             // Every arriving worker, leader or not, starts its own work animation and resets its

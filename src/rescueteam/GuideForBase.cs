@@ -1,4 +1,3 @@
-using ni.defs;
 using ni.serialization;
 using ni.utils.str;
 using UnityEngine;

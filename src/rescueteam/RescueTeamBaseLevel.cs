@@ -2,7 +2,6 @@ using App;
 using App.Processing;
 using Collections;
 using Core;
-using ni.defs;
 using ni.events;
 using ni.game.based;
 using ni.game.gameresources.events;
@@ -14,17 +13,13 @@ using UnityEngine;
 using ni.utils.calc;
 using ni.manuscript;
 using ni.game.logic;
-using ni.game.scage;
 using rescueteam.ui;
 using rescueteam.events;
 using ni.game.logic.workqueue;
-using ni.guid;
-using ni.game.inventory;
 using ni.game.achievements;
 using ni.utils.math;
 using ni.utils.str;
 using ni.utils;
-using ni.game.logic.reactions.events;
 using Entity = Core.Entity;
 
 namespace rescueteam
@@ -57,8 +52,8 @@ namespace rescueteam
 		public override void saveCheckPoint(ActionHandler afterSaveDelegate = null)
 		{
 			RescueTeamBuildingCreationManager.cancelCreating(false);
-			GameContext.userProfile.SetLevelActive(false);
-			GameContext.userProfile.Save(false);
+			GameContext.userProfile.SetSaveBlocked(false);
+			GameContext.userProfile.SaveProfile(false);
 			base.saveCheckPoint(afterSaveDelegate);
 		}
 
@@ -66,7 +61,7 @@ namespace rescueteam
 		{
 			if (DebugConfig.getBool("LoadSavedMainBase", true))
 			{
-				return GameContext.userProfile.GetSavedLevel(this.getLevelNum());
+				return GameContext.userProfile.LoadLevelData(this.getLevelNum());
 			}
 			return null;
 		}
@@ -102,7 +97,7 @@ namespace rescueteam
 			EELevelObject.myCharacterRunSpeedCoeff = 1f;
 			EELevelObject.myCharacterJobSpeedCoeff = 1f;
 			base.onLoaded();
-			GameContext.userProfile.SetLevelActive(true);
+			GameContext.userProfile.SetSaveBlocked(true);
 			base.enableDD(true);
 			bool flag2 = GameContext.EditorMode;
 			if (!flag2)
@@ -125,14 +120,14 @@ namespace rescueteam
 					{
 						// Gameplay starts after a 100 ms delay. The job is cancelled if the level
 						// is destroyed before the delay ends.
-						int functionJob = GameContext.jobProcessor.AddJob(100L, delegate ()
+						int functionJob = GameContext.jobProcessor.Schedule(100L, delegate ()
 						{
 							AchieveManager.startListen(base.getLevelNum());
 							this.startGamePlay();
 						}, "gameplay:started");
 						base.addDestroyHandler(new HookHandler(delegate ()
 						{
-							GameContext.jobProcessor.CancelJob(functionJob);
+							GameContext.jobProcessor.Cancel(functionJob);
 						}));
 					}
 				});
@@ -158,7 +153,7 @@ namespace rescueteam
 					bool flag6 = calcVar != null;
 					if (flag6)
 					{
-						calcVar.inc(evt.AMOUNT, false);
+						calcVar.inc(evt.AMOUNT);
 					}
 				});
 				// Only tutorial-type scripts get the after-command hook. They are matched by
@@ -174,9 +169,9 @@ namespace rescueteam
 				}
 				base.listenEvents<CantDoActionsEvent>(delegate (CantDoActionsEvent evt)
 				{
-					GameContext.audioManager.PlaySound("path_blocked");
+					GameContext.audioManager.PlaySoundByName("path_blocked");
 				});
-				GameContext.jobProcessor.AddJob(0L, delegate ()
+				GameContext.jobProcessor.Schedule(0L, delegate ()
 				{
 					GameContext.GetBootManager().getBaseLevelMainUIWindow().showUI(true);
 				}, "ShowLevelUIJob");
@@ -189,7 +184,7 @@ namespace rescueteam
 					if (flag8)
 					{
 						AchieveManager.save("achieve");
-						GameContext.userProfile.Save(false);
+						GameContext.userProfile.SaveProfile(false);
 					}
 					RescueTeamBaseLevel.myEagleHolder.deactivate();
 					RescueTeamBaseLevel.myGullHolder.deactivate();
@@ -236,7 +231,7 @@ namespace rescueteam
 		{
 			EELevelObject.removeFog();
 			this.setScrollLocked(false);
-			TransformDataComponent.SetEnabled(true);
+			TransformDataComponent.SetAutoUpdate(true);
 			GameContext.eventRouter.fireEvent<ActionEvent>(new ActionEvent("gameplay:started", null));
 			GameContext.logicManager.setVariableValue(SystemStrings.str_IsGamePlayStarted, 1);
 		}

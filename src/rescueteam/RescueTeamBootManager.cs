@@ -14,25 +14,19 @@ using ni.core;
 using ni.events;
 using ni.game.achievements;
 using ni.game.based;
-using ni.game.based.objects;
 using ni.game.briefings;
-using ni.game.gameobjects;
 using ni.game.gameresources.events;
 using ni.game.logic;
 using ni.game.logic.actions;
-using ni.game.logic.aidescriptors;
 using ni.game.logic.craft;
 using ni.game.logic.features;
 using ni.game.logic.Indicators;
 using ni.game.logic.workqueue;
-using ni.game.spine.objects;
-using ni.game.spine.unit;
 using ni.game.tutorial;
 using ni.game.units;
-using ni.game.units.aidescribtors;
 using ni.manuscript;
+using ni.tween;
 using ni.ui;
-using ni.ui.button;
 using ni.ui.levelui;
 using ni.ui.window.tasks;
 using ni.ui.windows;
@@ -40,8 +34,6 @@ using ni.ui.windows.notification;
 using ni.utils;
 using ni.utils.calc;
 using ni.utils.debug;
-using ni.utils.entity;
-using ni.utils.logic.navmesh;
 using ni.utils.material;
 using ni.utils.mesh;
 using ni.utils.str;
@@ -49,15 +41,11 @@ using rescueteam.ai;
 using rescueteam.events;
 using rescueteam.logic;
 using rescueteam.logic.actions;
-using rescueteam.logic.entities;
 using rescueteam.logic.features;
 using rescueteam.logic.indicators;
-using rescueteam.logic.utils;
 using rescueteam.ui;
 using rescueteam.ui.achieveWindow;
 using rescueteam.ui.extra;
-using tile_map.logic;
-using tile_map.ui;
 using UnityEngine;
 using Entity = Core.Entity;
 
@@ -423,7 +411,7 @@ namespace rescueteam
                         // The clip name is built from the star count for this level time, so a
                         // "level_finish_joy_<n>" clip must exist for every star value
                         // getLevelStarsAmount can return.
-                        GameContext.audioManager.play("level_finish_joy_" + RescueTeamLogicHelper.getLevelStarsAmount(levelTime, levelObject), false);
+                        GameContext.audioManager.PlaySoundByName("level_finish_joy_" + RescueTeamLogicHelper.getLevelStarsAmount(levelTime, levelObject), false);
                         // There are two bursts of fireworks sounds, the second starting 3000 ms
                         // after the first. Each burst plays four clips across 2500 ms, so the
                         // bursts do not overlap.
@@ -451,7 +439,7 @@ namespace rescueteam
                         // The win popup, the pause, and the removal of the fog and fireworks all
                         // wait for this delayed job. The fog screen created above blocks input
                         // until then.
-                        int jobLevelCompleted = GameContext.gameplayProcessor.addDelayedEvent(remainingTime, delegate()
+                        int jobLevelCompleted = GameContext.gameplayProcessor.Schedule(remainingTime, delegate()
                         {
                             TimeManager.SetPauseByLevelLogic(true);
                             if (fogScreen != null)
@@ -462,13 +450,13 @@ namespace rescueteam
                             processAfterword(levelObject.getWindowName(), delegate()
                             {
                                 GameContext.GetLogger(LogLevel.core)
-                                ?.write("red", "LEVEL COMPLETED FOR: " + levelTime);
+                                ?.Log("red", "LEVEL COMPLETED FOR: " + levelTime);
                                 AchieveManager.stopListen();
                                 myLevelWinPopup.initialize();
                                 myLevelWinPopup.showWindow();
-                                GameContext.audioManager.stopBackgroundMusicTrack(false);
-                                GameContext.audioManager.stopAllSoundEffects();
-                                GameContext.audioManager.play("win_window");
+                                GameContext.audioManager.StopMusic(false);
+                                GameContext.audioManager.StopAllSounds();
+                                GameContext.audioManager.PlaySoundByName("win_window");
                             });
                         }, "LevelCompletedJob", false);
 
@@ -477,7 +465,7 @@ namespace rescueteam
                         // that no longer exists. The captured job id ties the two together.
                         levelObject.addDestroyHandler(new HookHandler(delegate()
                         {
-                            GameContext.gameplayProcessor.removeEvent(jobLevelCompleted);
+                            GameContext.gameplayProcessor.Cancel(jobLevelCompleted);
                         }));
                         break;
                     }
@@ -534,10 +522,10 @@ namespace rescueteam
             {
                 // Every pair adds its value to the named integer user data. Example: level 8
                 // raises worker_LIMIT by 3 and patrol_LIMIT by 2, along with three other limits.
-                List<ChildAlphaPair<Str, int>> list = myTrainLimitIncreasesByLevel.Get(levelNum);
+                List<ChildAlphaPair<Str, int>> list = myTrainLimitIncreasesByLevel[levelNum];
                 for (int x = 0; x < list.Count; x++)
                 {
-                    GameContext.userProfile.increaseIntUserData(list[x].getKey().String, list[x].getValue());
+                    GameContext.userProfile.IncrementInt(list[x].A().String, list[x].a());
                 }
             }
         }
@@ -548,36 +536,36 @@ namespace rescueteam
             {
                 if (evt.isAdded)
                 {
-                    GameContext.audioManager.play("queue_add");
+                    GameContext.audioManager.PlaySoundByName("queue_add");
                 }
                 else if (evt.isCanceled)
                 {
-                    GameContext.audioManager.play("queue_remove");
+                    GameContext.audioManager.PlaySoundByName("queue_remove");
                 }
             });
             GameContext.eventRouter.registerListener<WindowSoundEvent>(delegate(WindowSoundEvent evt)
             {
-                GameContext.audioManager.play("open_close_window");
+                GameContext.audioManager.PlaySoundByName("open_close_window");
             });
             GameContext.eventRouter.registerListener<CraftCompleteEvent>(delegate(CraftCompleteEvent evt)
             {
-                GameContext.audioManager.play("store_item_bought");
+                GameContext.audioManager.PlaySoundByName("store_item_bought");
             });
             GameContext.eventRouter.registerListener<MissionUnavailableEvent>(delegate(MissionUnavailableEvent evt)
             {
-                GameContext.audioManager.play(Str.create("mission_unavailable"));
+                GameContext.audioManager.PlaySound(Str.create("mission_unavailable"));
             });
             GameContext.eventRouter.registerListener<PopupSwitchSoundEvent>(delegate(PopupSwitchSoundEvent evt)
             {
-                GameContext.audioManager.play(Str.create("popup_switch"));
+                GameContext.audioManager.PlaySound(Str.create("popup_switch"));
             });
             GameContext.eventRouter.registerListener<NotificationSwitchSoundEvent>(delegate(NotificationSwitchSoundEvent evt)
             {
-                GameContext.audioManager.play(Str.create("notification_switch"));
+                GameContext.audioManager.PlaySound(Str.create("notification_switch"));
             });
             GameContext.eventRouter.registerListener<DialogSwitchSoundEvent>(delegate(DialogSwitchSoundEvent evt)
             {
-                GameContext.audioManager.play(Str.create("dialog_switch"));
+                GameContext.audioManager.PlaySound(Str.create("dialog_switch"));
             });
         }
 
@@ -666,14 +654,14 @@ namespace rescueteam
             // the generic character speed with the run coefficient and that role's own
             // coefficient. The delegate reads the coefficients when it is invoked, not when it is
             // created.
-            if (speeds.Get(role) == null)
+            if (speeds[role] == null)
             {
                 return delegate()
                        {
                            return GameConfig.CharacterSpeed() * EELevelObject.myCharacterRunSpeedCoeff * GameplayCoefficientsManager.getCharacterSpeedCoefficient(role);
                        };
             }
-            return speeds.Get(role);
+            return speeds[role];
         }
 
         /// <summary>
@@ -721,14 +709,14 @@ namespace rescueteam
         {
             // Roles without a dedicated entry fall back to the same formula the map uses: the job
             // speed coefficient times the role's work time coefficient.
-            if (jobSpeedCoeff.Get(role) == null)
+            if (jobSpeedCoeff[role] == null)
             {
                 return delegate()
                        {
                            return EELevelObject.myCharacterJobSpeedCoeff * GameplayCoefficientsManager.getCharacterWorkTimeCoefficient(role);
                        };
             }
-            return jobSpeedCoeff.Get(role);
+            return jobSpeedCoeff[role];
         }
 
         private static readonly Str str_setttingsWindowName = Str.create("settings.window");
@@ -950,24 +938,24 @@ namespace rescueteam
             // The four clips play at delay, delay+1500, delay+2250 and delay+2500 ms. With delay
             // 3000 they play at 3000, 4500, 5250 and 5500 ms. They are scheduled on jobProcessor
             // rather than gameplayProcessor.
-            GameContext.jobProcessor.addDelayedEvent(delay, delegate()
+            GameContext.jobProcessor.Schedule(delay, delegate()
             {
-                GameContext.audioManager.play("Fireworks1", false);
+                GameContext.audioManager.PlaySoundByName("Fireworks1", false);
             }, "FireLaunch", false);
 
-            GameContext.jobProcessor.addDelayedEvent(delay + 1500, delegate()
+            GameContext.jobProcessor.Schedule(delay + 1500, delegate()
             {
-                GameContext.audioManager.play("Fireworks2", false);
+                GameContext.audioManager.PlaySoundByName("Fireworks2", false);
             }, "FireBoom1", false);
 
-            GameContext.jobProcessor.addDelayedEvent(delay + 2250, delegate()
+            GameContext.jobProcessor.Schedule(delay + 2250, delegate()
             {
-                GameContext.audioManager.play("Fireworks3", false);
+                GameContext.audioManager.PlaySoundByName("Fireworks3", false);
             }, "FireBoom2", false);
 
-            GameContext.jobProcessor.addDelayedEvent(delay + 2500, delegate()
+            GameContext.jobProcessor.Schedule(delay + 2500, delegate()
             {
-                GameContext.audioManager.play("Fireworks3", false);
+                GameContext.audioManager.PlaySoundByName("Fireworks3", false);
             }, "FireAfter", false);
         }
 
@@ -1009,13 +997,13 @@ namespace rescueteam
         {
             // Each of the three global currencies is raised by 2000 and saved. An update event is
             // then fired for each one so the displays refresh.
-            int playerResearchCoins = GameContext.userProfile.loadIntUserData(SpecialResource.RESEARCH_POINTS.ToString());
-            GameContext.userProfile.saveIntUserData(SpecialResource.RESEARCH_POINTS.ToString(), playerResearchCoins + 2000);
-            int playerGlobalCoins = GameContext.userProfile.loadIntUserData(SpecialResource.GLOBAL_COINS.ToString());
-            GameContext.userProfile.saveIntUserData(SpecialResource.GLOBAL_COINS.ToString(), playerGlobalCoins + 2000);
-            int playerHonorCoins = GameContext.userProfile.loadIntUserData(SpecialResource.HONOR_POINTS.ToString());
-            GameContext.userProfile.saveIntUserData(SpecialResource.HONOR_POINTS.ToString(), playerHonorCoins + 2000);
-            GameContext.userProfile.saveProfile(false);
+            int playerResearchCoins = GameContext.userProfile.GetInt(SpecialResource.RESEARCH_POINTS.ToString());
+            GameContext.userProfile.SetInt(SpecialResource.RESEARCH_POINTS.ToString(), playerResearchCoins + 2000);
+            int playerGlobalCoins = GameContext.userProfile.GetInt(SpecialResource.GLOBAL_COINS.ToString());
+            GameContext.userProfile.SetInt(SpecialResource.GLOBAL_COINS.ToString(), playerGlobalCoins + 2000);
+            int playerHonorCoins = GameContext.userProfile.GetInt(SpecialResource.HONOR_POINTS.ToString());
+            GameContext.userProfile.SetInt(SpecialResource.HONOR_POINTS.ToString(), playerHonorCoins + 2000);
+            GameContext.userProfile.SaveProfile(false);
             GameContext.eventRouter.fireEvent(new GlobalResourceUpdateEvent(SpecialResource.GLOBAL_COINS));
             GameContext.eventRouter.fireEvent(new GlobalResourceUpdateEvent(SpecialResource.RESEARCH_POINTS));
             GameContext.eventRouter.fireEvent(new GlobalResourceUpdateEvent(SpecialResource.HONOR_POINTS));

@@ -7,7 +7,6 @@ using ni.core;
 using UnityEngine;
 using ni.game.logic;
 using ni.utils.debug;
-using game.ui.windows.notification.data;
 using App;
 using Collections;
 
@@ -77,7 +76,7 @@ namespace rescueteam
         public Str getGlobalResourceTitle(Str name)
         {
             if (myGlobalResourceNameTitleMap.ContainsKey(name))
-                return myGlobalResourceNameTitleMap.Get(name).myTitle;
+                return myGlobalResourceNameTitleMap[name].myTitle;
 
             Debug.LogError("Unlnown global res name: " + name);
             return null;
@@ -96,11 +95,11 @@ namespace rescueteam
         /// </summary>
         public List<ResearchData> getResearchData(ResearchType type)
         {
-            List<ResearchData> ret = allResearchData.Get(type);
+            List<ResearchData> ret = allResearchData[type];
             if (ret == null)
             {
                 ret = new List<ResearchData>();
-                allResearchData.Add(type, ret);
+                allResearchData.Put(type, ret);
             }
 
             return ret;
@@ -108,11 +107,11 @@ namespace rescueteam
 
         public List<GuideForBase> getGuideForBase(GuideForBaseTabType type)
         {
-            List<GuideForBase> ret = allGuideForBase.Get(type);
+            List<GuideForBase> ret = allGuideForBase[type];
             if (ret == null)
             {
                 ret = new List<GuideForBase>();
-                allGuideForBase.Add(type, ret);
+                allGuideForBase.Put(type, ret);
             }
 
             return ret;
@@ -158,11 +157,11 @@ namespace rescueteam
             for (int i = 0; i < jsonDataArray.size(); ++i)
             {
                 GuideForBase data = new GuideForBase(jsonDataArray.getItem(i));
-                List<GuideForBase> list = allGuideForBase.Get(data.myType);
+                List<GuideForBase> list = allGuideForBase[data.myType];
                 if (list == null)
                 {
                     list = new List<GuideForBase>();
-                    allGuideForBase.Add(data.myType, list);
+                    allGuideForBase.Put(data.myType, list);
                 }
                 list.Add(data);
             }
@@ -183,11 +182,11 @@ namespace rescueteam
             for (int i = 0; i < jsonDataArray.size(); ++i)
             {
                 ResearchData rData = new ResearchData(jsonDataArray.getItem(i));
-                List<ResearchData>list = allResearchData.Get(rData.myType);
+                List<ResearchData>list = allResearchData[rData.myType];
                 if (list == null)
                 {
                     list = new List<ResearchData>();
-                    allResearchData.Add(rData.myType, list);
+                    allResearchData.Put(rData.myType, list);
                 }
                 if (!Str.isNullOrEmpty(rData.myVarName))
                     GameContext.GetBootManager().getGameDataModel<RescueTeamGameDataModel>().addGlobalResourceNameTitleEntry(rData.myVarName, rData.myName);

@@ -134,7 +134,7 @@ namespace rescueteam
 
             // Fires every 20 s while any entity lacks power. If a power-loss notification was just
             // forced, that one tick is skipped and the flag is reset.
-            myElectricityReminderJob = GameContext.gameplayProcessor.addJob(20000, 
+            myElectricityReminderJob = GameContext.gameplayProcessor.Schedule(20000, 
                                                  delegate 
                                                   {
                                                       if (myNoElectricityList.Count > 0)
@@ -149,13 +149,13 @@ namespace rescueteam
                                                   }, "ElectricityReminder", true, 0, null);
             // The interval is drawn once here, in about 4 to 5 minutes, and the job then repeats
             // at that interval.
-            myReinforcementReminderJob = GameContext.gameplayProcessor.addJob(NIMathUtils.randomNormal(4 * 60000, 5 * 60000),
+            myReinforcementReminderJob = GameContext.gameplayProcessor.Schedule(NIMathUtils.randomNormal(4 * 60000, 5 * 60000),
                                                 delegate
                                                 {
                                                      if(RescueTeamBootManager.getAvailableWorkersCount() > 0)
                                                         fireCommonNotification(str_reminder_recruitment);
                                                 }, "ReinforcementReminder", true, 0, null);
-            myDeliveryReminderJob = GameContext.gameplayProcessor.addJob(NIMathUtils.randomNormal(5 * 60000, 6 * 60000),
+            myDeliveryReminderJob = GameContext.gameplayProcessor.Schedule(NIMathUtils.randomNormal(5 * 60000, 6 * 60000),
                                                 delegate
                                                 {
                                                     if (BlackboardComponent.GetLabeledEntities(str_deliveryarea).Count > 0)
@@ -163,7 +163,7 @@ namespace rescueteam
                                                 }, "DeliveryReminder", true, 0, null);
             // 270000 to 330000 ms is about 4.5 to 5.5 minutes. The reminder only shows after level
             // 8 while some production item exists.
-            myUpgradeReminderJob = GameContext.gameplayProcessor.addJob(NIMathUtils.randomNormal(270000, 330000),
+            myUpgradeReminderJob = GameContext.gameplayProcessor.Schedule(NIMathUtils.randomNormal(270000, 330000),
                                                 delegate
                                                 {
                                                     if (getLevelNum() > 8 && BlackboardComponent.GetLabeledEntities(SystemStrings.str_itemProduction).Count > 0)
@@ -202,10 +202,10 @@ namespace rescueteam
             // but are deactivated.
             addDestroyHandler( delegate
                                {
-                                  GameContext.gameplayProcessor.removeJob(myElectricityReminderJob);
-                                  GameContext.gameplayProcessor.removeJob(myReinforcementReminderJob);
-                                  GameContext.gameplayProcessor.removeJob(myDeliveryReminderJob);
-                                  GameContext.gameplayProcessor.removeJob(myUpgradeReminderJob);
+                                  GameContext.gameplayProcessor.Cancel(myElectricityReminderJob);
+                                  GameContext.gameplayProcessor.Cancel(myReinforcementReminderJob);
+                                  GameContext.gameplayProcessor.Cancel(myDeliveryReminderJob);
+                                  GameContext.gameplayProcessor.Cancel(myUpgradeReminderJob);
                                   myElectricityAddedListener.unlisten();
                                   myElectricityLostListener.unlisten();
                                   myNotificationUnbindListener.unlisten();
@@ -230,12 +230,12 @@ namespace rescueteam
             listenEvents(delegate(WorkerNameEvent evt)
             { 
                 if (workAcceptedSoundMap.ContainsKey(evt.worker)) 
-                    GameContext.audioManager.playSound(workAcceptedSoundMap.Get(evt.worker), false, 8, false); 
+                    GameContext.audioManager.QueueSound(workAcceptedSoundMap[evt.worker], false, 8, false); 
             });
 
-            listenEvents(delegate(BuildingPlacedEvent evt) { GameContext.audioManager.playSound(Str.create("building_placement_complete"), false, 8, false); });
+            listenEvents(delegate(BuildingPlacedEvent evt) { GameContext.audioManager.QueueSound(Str.create("building_placement_complete"), false, 8, false); });
 
-            listenEvents(delegate(TaskCompletedEvent evt) { GameContext.audioManager.playSound(Str.create("task_done"), false, 8, false); });
+            listenEvents(delegate(TaskCompletedEvent evt) { GameContext.audioManager.QueueSound(Str.create("task_done"), false, 8, false); });
         }
 
         /// <summary>
@@ -370,7 +370,7 @@ namespace rescueteam
             // Stored under a named tween so the landing is tied to the helicopter's tween
             // component.
             EntityUtils.addTweenToTweenComponent(helicopter, str_landingTween, t, false);
-            GameContext.audioManager.playSound("heli_stop", false, 0, false);
+            GameContext.audioManager.PlaySoundByName("heli_stop", false, 0, false);
         }
 
         /// <summary>
@@ -391,7 +391,7 @@ namespace rescueteam
                 GameObjectDescriptorManager.bindFeature(luggage, RescueTeamStrings.str_canGoHome, true);
                 entityVariablesComponent.RemoveValue(RescueTeamStrings.str_luggage);
                 
-                GameContext.jobProcessor.addJob(0, 
+                GameContext.jobProcessor.Schedule(0, 
                                                delegate
                                                {
                                                     EntityUtils.showEntity(true, luggage);
@@ -446,7 +446,7 @@ namespace rescueteam
             EntityTransform tdC = newEntity.getComponent<EntityTransform>(EntityTransform.index);
             tdC.SetBaseObject(animator);
             tdC.SetAutoUpdate(true);
-            newEntity.getComponent<AnimationComponent>(AnimationComponent.index).SetEnabled(true);
+            newEntity.getComponent<AnimationComponent>(AnimationComponent.index).SetUpdateEnabled(true);
 
             BlackboardComponent varC = newEntity.getComponent<BlackboardComponent>(BlackboardComponent.index);
             varC.SetEntity(RescueTeamStrings.str_meteorTarget, target);
@@ -469,7 +469,7 @@ namespace rescueteam
 
             UnityEngine.Vector2 pos = targetTdC.GetPosition2D();
             PathFollowerComponent pathFollowerComponent = newEntity.getComponent<PathFollowerComponent>(PathFollowerComponent.index);
-            pathFollowerComponent.reset();
+            pathFollowerComponent.a();
             pathFollowerComponent.SetIsFollowing(true);
             pathFollowerComponent.AddCheckpoint(new SpotNode(-1, pos.x, pos.y, 0.1f, 20, null, true));
 

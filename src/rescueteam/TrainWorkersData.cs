@@ -135,11 +135,11 @@ namespace rescueteam {
 				return trainWorkersData;
 			}
 
-			List <TrainWorkersData> dataByWorkerType = specializationsByWorkerType.B(workerType);
+			List <TrainWorkersData> dataByWorkerType = specializationsByWorkerType[workerType];
 			if(dataByWorkerType == null)
 			{
 				dataByWorkerType = new List <TrainWorkersData>();
-				specializationsByWorkerType.A(workerType, dataByWorkerType);
+				specializationsByWorkerType.Put(workerType, dataByWorkerType);
 			}
 			dataByWorkerType.Add(trainWorkersData);
 			return trainWorkersData;
@@ -150,7 +150,7 @@ namespace rescueteam {
 		/// </summary>
 		public static IReadOnlyList<TrainWorkersData> getTrainWorkersData(WorkerType workerType)
 		{
-			return specializationsByWorkerType.B(workerType);
+			return specializationsByWorkerType[workerType];
 		}
 
 		public IReadOnlyList<TrainWorkersData> getWorkers()

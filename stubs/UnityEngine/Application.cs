@@ -4,6 +4,17 @@ namespace UnityEngine
 {
     public static class Application
     {
+        public delegate void LogCallback(string condition, string stackTrace, LogType type);
+
+        /// <summary>Raised by Debug's Log calls for each message, whether or not it is printed.</summary>
+        public static event LogCallback logMessageReceived;
+
+        internal static void raiseLogMessageReceived(string condition, string stackTrace, LogType type)
+        {
+            LogCallback handler = logMessageReceived;
+            if (handler != null) handler(condition, stackTrace, type);
+        }
+
         public static string dataPath
         {
             get { return "Assets"; }

@@ -1,5 +1,6 @@
 // Stand-in for Unity's UnityEngine.Debug (Unity can't be had here): log lines go to standard
-// output while unityLogger.logEnabled is set; the drawing calls draw nothing.
+// output while unityLogger.logEnabled is set, and each message is handed to
+// Application.logMessageReceived; the drawing calls draw nothing.
 using System;
 
 namespace UnityEngine
@@ -8,29 +9,30 @@ namespace UnityEngine
     {
         public static readonly ILogger unityLogger = new Logger();
 
-        private static void write(string kind, object message)
+        private static void write(string kind, object message, LogType type)
         {
             if (unityLogger.logEnabled) Console.WriteLine(kind + (message ?? "Null"));
+            Application.raiseLogMessageReceived((message ?? "Null").ToString(), "", type);
         }
 
         public static void Log(object message)
         {
-            write("", message);
+            write("", message, LogType.Log);
         }
 
         public static void LogWarning(object message)
         {
-            write("Warning: ", message);
+            write("Warning: ", message, LogType.Warning);
         }
 
         public static void LogError(object message)
         {
-            write("Error: ", message);
+            write("Error: ", message, LogType.Error);
         }
 
         public static void LogException(Exception exception)
         {
-            write("Exception: ", exception);
+            write("Exception: ", exception, LogType.Exception);
         }
 
         public static void DrawLine(Vector3 start, Vector3 end)

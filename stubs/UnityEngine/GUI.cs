@@ -4,6 +4,13 @@ namespace UnityEngine
 {
     public static class GUI
     {
+        /// <summary>The tint of what is drawn next; kept, nothing is drawn with it.</summary>
+        public static Color color = Color.white;
+
+        public static void DrawTexture(Rect position, Texture image)
+        {
+        }
+
         public static void Label(Rect position, string text, GUIStyle style)
         {
         }

@@ -46,6 +46,11 @@ namespace UnityEngine
             myFloats[nameID] = value;
         }
 
+        public void SetFloat(string name, float value)
+        {
+            SetFloat(Shader.PropertyToID(name), value);
+        }
+
         public void SetInt(int nameID, int value)
         {
             SetFloat(nameID, value);
@@ -54,6 +59,11 @@ namespace UnityEngine
         public void SetColor(int nameID, Color value)
         {
             SetVector(nameID, value);
+        }
+
+        public void SetColor(string name, Color value)
+        {
+            SetColor(Shader.PropertyToID(name), value);
         }
 
         /// <summary>Black (all zeros) when the property was never set.</summary>

@@ -23,5 +23,18 @@ namespace UnityEngine
         {
             return GetInt(key, 0);
         }
+
+        private static readonly Dictionary<string, float> ourFloats = new Dictionary<string, float>();
+
+        public static void SetFloat(string key, float value)
+        {
+            ourFloats[key] = value;
+        }
+
+        public static float GetFloat(string key, float defaultValue)
+        {
+            float value;
+            return ourFloats.TryGetValue(key, out value) ? value : defaultValue;
+        }
     }
 }

@@ -9,6 +9,22 @@ namespace UnityEngine
         /// <summary>What Unity fills a new texture with: light grey, partly opaque.</summary>
         private static readonly Color ourBlank = new Color(205f / 255f, 205f / 255f, 205f / 255f, 205f / 255f);
 
+        private static Texture2D ourWhiteTexture;
+
+        /// <summary>Unity's shared 4x4 texture of white pixels.</summary>
+        public static Texture2D whiteTexture
+        {
+            get
+            {
+                if (ourWhiteTexture == null)
+                {
+                    ourWhiteTexture = new Texture2D(4, 4);
+                    for (int y = 0; y < 4; y++) for (int x = 0; x < 4; x++) ourWhiteTexture.SetPixel(x, y, Color.white);
+                }
+                return ourWhiteTexture;
+            }
+        }
+
         // Row by row from the bottom left, as Unity orders them; null while every pixel is blank.
         private Color[] myPixels;
 

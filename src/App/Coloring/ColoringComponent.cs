@@ -166,17 +166,17 @@ namespace App.Coloring {
 				// All layers are shown while picking so any visible mesh can be hit;
 				// LoadLayerStates puts them back after the click.
 				LayerManager.ShowAllLayers();
-				ni.leveleditor.CheatManager.getLevelEditor().c(true);
+				ni.leveleditor.CheatManager.getLevelEditor().MarkDirty(true);
 				// Repeating job that previews the hue under the cursor without firing the
 				// delegate; it is stopped on the left click.
-				this.myPipetteJob = GameContext.jobProcessor.A(40L, delegate() {
+				this.myPipetteJob = GameContext.jobProcessor.Schedule(40L, delegate() {
 					this.myFromHueSpinControl.setValue(ColoringComponent.PickHueUnderCursor(), false);
 				}, "PipetteJob", true, 0, (ValueCallback<int>) null);
 				// Only a left click ends picking; it commits the hue with true so the rule
 				// updates, then removes this listener so later clicks are ignored.
 				this.myPipetteMouseClickEventListenerHolder = GameContext.eventRouter.registerListener<MouseClickEvent>(delegate(MouseClickEvent clickEvent) {
 					if (clickEvent.isLeftButtonClick) {
-						GameContext.jobProcessor.A(this.myPipetteJob);
+						GameContext.jobProcessor.Cancel(this.myPipetteJob);
 						this.myFromHueSpinControl.setValue(ColoringComponent.PickHueUnderCursor(), true);
 						LayerManager.LoadLayerStates();
 						this.myPipetteMouseClickEventListenerHolder.unlisten();
@@ -185,13 +185,13 @@ namespace App.Coloring {
 			});
 			this.myToPipetteButton.addListener(delegate(ni.ui.controls.ButtonBaseControl k) {
 				LayerManager.ShowAllLayers();
-				ni.leveleditor.CheatManager.getLevelEditor().c(true);
-				this.myPipetteJob = GameContext.jobProcessor.A(40L, delegate() {
+				ni.leveleditor.CheatManager.getLevelEditor().MarkDirty(true);
+				this.myPipetteJob = GameContext.jobProcessor.Schedule(40L, delegate() {
 					this.myToHueSpinControl.setValue(ColoringComponent.PickHueUnderCursor(), false);
 				}, "PipetteJob", true, 0, (ValueCallback<int>) null);
 				this.myPipetteMouseClickEventListenerHolder = GameContext.eventRouter.registerListener<MouseClickEvent>(delegate(MouseClickEvent clickEvent) {
 					if (clickEvent.isLeftButtonClick) {
-						GameContext.jobProcessor.A(this.myPipetteJob);
+						GameContext.jobProcessor.Cancel(this.myPipetteJob);
 						this.myToHueSpinControl.setValue(ColoringComponent.PickHueUnderCursor(), true);
 						LayerManager.LoadLayerStates();
 						this.myPipetteMouseClickEventListenerHolder.unlisten();

@@ -9,6 +9,8 @@ using UnityEngine;
 
 namespace App.Coloring
 {
+	using Entity = Core.Entity;
+
 	/// <summary>
 	/// Foldable editor panel that lists the hue changes of the selected animated objects and writes
 	/// every edit back to all of them. The UI keeps hue values in degrees and percent; the objects

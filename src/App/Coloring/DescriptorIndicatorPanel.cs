@@ -49,15 +49,15 @@ namespace	App.Coloring
 			Str															baseName				= goComponent.GetBaseObject().getName();
 			// Key is name#sequence, with play0 used when the base object is not a MeshAnimator;
 			// e.g. Tree#idle or Tree#play0.
-			string														sourceName				= baseName.String+"#"+(goComponent.GetBaseObject() is MeshAnimator ? dotMarker.GetMeshAnimator().getCurrentSequenceName(loopSequence:false)?.ToString(): "play0");
+			string														sourceName				= baseName.String+"#"+(goComponent.GetBaseObject() is MeshAnimator ? dotMarker.GetMeshAnimator().getCurrentSequenceName(false)?.ToString(): "play0");
 			// Extends the sequence key with the blackboard go value, e.g. Tree#idle$Chop; a null
 			// go gives Tree#idle$.
-			string														name					= sourceName+"$"+blackboard.getGo()?.ToString();
+			string														name					= sourceName+"$"+blackboard.GetGameObjectType()?.ToString();
 			GameObjectDescriptor										descriptor				= global::App.GameContext.gameObjectDescriptorManager.getGameObjectDescriptor(Str.create(name));
 			if (descriptor!=null)
             {
 				myDescriptorIndicatorObjName.rendererHolder.setColor(Color.green);
-				global::Events.ResourceHandle<Texture>				@texture				= global::App.GameContext.resourceManager.getLoadSync<Texture>(SystemStrings.str_whitePixelPath);
+				global::Events.ResourceHandle<Texture>				@texture				= global::App.GameContext.resourceManager.Load<Texture>(SystemStrings.str_whitePixelPath);
 				myDescriptorIndicatorObjName.rendererHolder.setTexture(texture.Asset());
 				myDescriptorIndicatorObjName.updateShader();
 				// A collider is needed for the click to reach the listener that opens the
@@ -65,12 +65,12 @@ namespace	App.Coloring
 				myDescriptorIndicatorObjName.addCollider(null);
 				{
 					string				@file											= global::App.GameContext.GetBootManager().getGameDataModel().getGameObjectDescriptorFileName(descriptor);
-					myDescriptorIndicatorObjName.setBubbleListener(EventDispatcher._leftClickEvent, (_) => { global::Animation2.PathUtils.openFile(Application.dataPath+"/"+@file+".txt");});
+					myDescriptorIndicatorObjName.setBubbleListener(EventDispatcher._leftClickEvent, (_) => { global::Animation2.PathUtils.OpenFile(Application.dataPath+"/"+@file+".txt");});
 				}
             } else
             {
 				myDescriptorIndicatorObjName.rendererHolder.setColor(Color.red);
-				global::Events.ResourceHandle<Texture>				@texture				= global::App.GameContext.resourceManager.getLoadSync<Texture>(SystemStrings.str_whitePixelPath);
+				global::Events.ResourceHandle<Texture>				@texture				= global::App.GameContext.resourceManager.Load<Texture>(SystemStrings.str_whitePixelPath);
 				myDescriptorIndicatorObjName.rendererHolder.setTexture(texture.Asset());
 				myDescriptorIndicatorObjName.updateShader();
 				// Dropping the collider stops clicks on a red swatch from opening a file of a
@@ -83,18 +83,18 @@ namespace	App.Coloring
 			if (descriptor!=null)
             {
 				myDescriptorIndicatorSequence.rendererHolder.setColor(Color.green);
-				global::Events.ResourceHandle<Texture>				@texture				= global::App.GameContext.resourceManager.getLoadSync<Texture>(SystemStrings.str_whitePixelPath);
+				global::Events.ResourceHandle<Texture>				@texture				= global::App.GameContext.resourceManager.Load<Texture>(SystemStrings.str_whitePixelPath);
 				myDescriptorIndicatorSequence.rendererHolder.setTexture(texture.Asset());
 				myDescriptorIndicatorSequence.updateShader();
 				myDescriptorIndicatorSequence.addCollider(null);
 				{
 					string				@file											= global::App.GameContext.GetBootManager().getGameDataModel().getGameObjectDescriptorFileName(descriptor);
-					myDescriptorIndicatorSequence.setBubbleListener(EventDispatcher._leftClickEvent, (_) => { global::Animation2.PathUtils.openFile(Application.dataPath+"/"+@file+".txt");});
+					myDescriptorIndicatorSequence.setBubbleListener(EventDispatcher._leftClickEvent, (_) => { global::Animation2.PathUtils.OpenFile(Application.dataPath+"/"+@file+".txt");});
 				}
             } else
             {
 				myDescriptorIndicatorSequence.rendererHolder.setColor(Color.red);
-				global::Events.ResourceHandle<Texture>				@texture				= global::App.GameContext.resourceManager.getLoadSync<Texture>(SystemStrings.str_whitePixelPath);
+				global::Events.ResourceHandle<Texture>				@texture				= global::App.GameContext.resourceManager.Load<Texture>(SystemStrings.str_whitePixelPath);
 				myDescriptorIndicatorSequence.rendererHolder.setTexture(texture.Asset());
 				myDescriptorIndicatorSequence.updateShader();
 				myDescriptorIndicatorSequence.removeCollider();
@@ -105,18 +105,18 @@ namespace	App.Coloring
 			if (descriptor!=null)
             {
 				myDescriptorIndicatorName.rendererHolder.setColor(Color.green);
-				global::Events.ResourceHandle<Texture>				@texture				= global::App.GameContext.resourceManager.getLoadSync<Texture>(SystemStrings.str_whitePixelPath);
+				global::Events.ResourceHandle<Texture>				@texture				= global::App.GameContext.resourceManager.Load<Texture>(SystemStrings.str_whitePixelPath);
 				myDescriptorIndicatorName.rendererHolder.setTexture(texture.Asset());
 				myDescriptorIndicatorName.updateShader();
 				myDescriptorIndicatorName.addCollider(null);
 				{
 					string				@file											= global::App.GameContext.GetBootManager().getGameDataModel().getGameObjectDescriptorFileName(descriptor);
-					myDescriptorIndicatorName.setBubbleListener(EventDispatcher._leftClickEvent, (_) => { global::Animation2.PathUtils.openFile(Application.dataPath+"/"+@file+".txt");});
+					myDescriptorIndicatorName.setBubbleListener(EventDispatcher._leftClickEvent, (_) => { global::Animation2.PathUtils.OpenFile(Application.dataPath+"/"+@file+".txt");});
 				}
             } else
             {
 				myDescriptorIndicatorName.rendererHolder.setColor(Color.red);
-				global::Events.ResourceHandle<Texture>				@texture				= global::App.GameContext.resourceManager.getLoadSync<Texture>(SystemStrings.str_whitePixelPath);
+				global::Events.ResourceHandle<Texture>				@texture				= global::App.GameContext.resourceManager.Load<Texture>(SystemStrings.str_whitePixelPath);
 				myDescriptorIndicatorName.rendererHolder.setTexture(texture.Asset());
 				myDescriptorIndicatorName.updateShader();
 				myDescriptorIndicatorName.removeCollider();

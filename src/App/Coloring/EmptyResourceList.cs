@@ -1,5 +1,3 @@
-using ni.db.resources;
-
 namespace App.Coloring
 {
 	internal class EmptyResourceList : global::WorkNodes.ResourceList

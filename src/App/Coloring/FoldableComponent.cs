@@ -43,7 +43,7 @@ namespace App.Coloring
       this.myLabelContainer = this.CreateLabelContainer(label);
       // Offset shifts the label container left by half the label width and down by the label
       // height.
-      this.addChild((ni.ui.UIWindowBaseObject) this.myLabelContainer, (Vector3) new Vector2((float) (-(double) label.getWindowWidth() / 2.0), -label.getWindowHeight()), false);
+      this.addChild(this.myLabelContainer, (Vector3) new Vector2((float) (-(double) label.getWindowWidth() / 2.0), -label.getWindowHeight()), false);
     }
 
     public LabelContainer CreateLabelContainer(TextObjectTMP label)

@@ -2,8 +2,6 @@ using System;
 using ni.camera.effects;
 using ni.serialization;
 using ni.utils.material;
-using ni.utils.objects.declaration;
-using ni.utils.registered_types;
 using UnityEngine;
 
 namespace App.Coloring

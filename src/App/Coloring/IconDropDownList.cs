@@ -62,7 +62,7 @@ namespace App.Coloring
 				AnimationComponent component = meshAnimator.getEntity().getComponent<AnimationComponent>(AnimationComponent.index);
 				if (component != null)
 				{
-					component.setViewMode(true);
+					component.SetPaused(true);
 				}
 				nicontainer.addChild(meshAnimator, Vector3.zero, false);
 				// Subtracts the scaled bounds centre so the icon is centred on its container.

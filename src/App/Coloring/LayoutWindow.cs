@@ -6,7 +6,6 @@ using ni.animation;
 using ni.animation.mesh;
 using ni.ui.alignment;
 using ni.ui.controls;
-using ni.utils.pool;
 using ni.algo.graph;
 using ni.game.based;
 using ni.game.based.text;
@@ -19,7 +18,7 @@ namespace App.Coloring
     /// Edits the anchor and alignment kind of an object's layout inside its parent, through two
     /// groups of nine checkboxes in a 3x3 order from left-top to right-bottom.
     /// </summary>
-    public class LayoutWindow : ni.animation.mesh.MeshAnimator, Animation2.B
+    public class LayoutWindow : ni.animation.mesh.MeshAnimator, Animation2.IPropertyWindow
     { 
         CheckboxControl myAnchorCheckBox;
         CheckboxControl myLayoutCheckBox;
@@ -121,6 +120,11 @@ namespace App.Coloring
             }
         }
 
+        void Animation2.IPropertyWindow.BindObject(BaseObject target, BaseObject rootParent)
+        {
+            bind(target, rootParent);
+        }
+
         void setRelativeName(Layout x)
         {
             myRelativeName.setText("Привязан к: " + x.Relative.name, "");
@@ -176,7 +180,7 @@ namespace App.Coloring
             BaseObject x = target.Parent;
             List<Layout> v = x.getLayouts(true);
 
-            Layout defaultLayout = new LT(target, x, Anchor.LEFT_TOP, 0, 00);
+            Layout defaultLayout = new LeftTopLayout(target, x, Anchor.LEFT_TOP, 0, 00);
 
             for (int i = 0; i < v.Count; i++)
             {
@@ -252,15 +256,15 @@ namespace App.Coloring
         {
             switch (checkBoxIndex)
             {
-                case 0: return new LT(what, relative, withWhat.Anchor, withWhat.OffsetX, withWhat.OffsetY);
-                case 1: return new CT(what, relative, withWhat.Anchor, withWhat.OffsetX, withWhat.OffsetY);
-                case 2: return new RT(what, relative, withWhat.Anchor, withWhat.OffsetX, withWhat.OffsetY);
-                case 3: return new LC(what, relative, withWhat.Anchor, withWhat.OffsetX, withWhat.OffsetY);
-                case 4: return new CC(what, relative, withWhat.Anchor, withWhat.OffsetX, withWhat.OffsetY);
-                case 5: return new RC(what, relative, withWhat.Anchor, withWhat.OffsetX, withWhat.OffsetY);
-                case 6: return new LB(what, relative, withWhat.Anchor, withWhat.OffsetX, withWhat.OffsetY);
-                case 7: return new CB(what, relative, withWhat.Anchor, withWhat.OffsetX, withWhat.OffsetY);
-                case 8: return new RB(what, relative, withWhat.Anchor, withWhat.OffsetX, withWhat.OffsetY);
+                case 0: return new LeftTopLayout(what, relative, withWhat.Anchor, withWhat.OffsetX, withWhat.OffsetY);
+                case 1: return new CenterTopLayout(what, relative, withWhat.Anchor, withWhat.OffsetX, withWhat.OffsetY);
+                case 2: return new RightTopLayout(what, relative, withWhat.Anchor, withWhat.OffsetX, withWhat.OffsetY);
+                case 3: return new LeftCenterLayout(what, relative, withWhat.Anchor, withWhat.OffsetX, withWhat.OffsetY);
+                case 4: return new CenterLayout(what, relative, withWhat.Anchor, withWhat.OffsetX, withWhat.OffsetY);
+                case 5: return new RightCenterLayout(what, relative, withWhat.Anchor, withWhat.OffsetX, withWhat.OffsetY);
+                case 6: return new LeftBottomLayout(what, relative, withWhat.Anchor, withWhat.OffsetX, withWhat.OffsetY);
+                case 7: return new CenterBottomLayout(what, relative, withWhat.Anchor, withWhat.OffsetX, withWhat.OffsetY);
+                case 8: return new RightBottomLayout(what, relative, withWhat.Anchor, withWhat.OffsetX, withWhat.OffsetY);
             }
             GameContext.GetLogger(LogLevel.error)?.Log("Некорректный индекс привязки для чекбокса");
             throw new ArgumentOutOfRangeException();
@@ -285,15 +289,15 @@ namespace App.Coloring
 
         static int getCheckboxIndex(Layout anchoring)
         {
-            if (anchoring is LT) return 0;
-            if(anchoring is CT) return 1;
-            if(anchoring is RT) return 2;
-            if(anchoring is LC) return 3;
-            if(anchoring is CC) return 4;
-            if(anchoring is RC) return 5;
-            if(anchoring is LB) return 6;
-            if(anchoring is CB) return 7;
-            if(anchoring is RB) return 8;
+            if (anchoring is LeftTopLayout) return 0;
+            if(anchoring is CenterTopLayout) return 1;
+            if(anchoring is RightTopLayout) return 2;
+            if(anchoring is LeftCenterLayout) return 3;
+            if(anchoring is CenterLayout) return 4;
+            if(anchoring is RightCenterLayout) return 5;
+            if(anchoring is LeftBottomLayout) return 6;
+            if(anchoring is CenterBottomLayout) return 7;
+            if(anchoring is RightBottomLayout) return 8;
             // Unknown layout types fall back to the first checkbox.
             Debug.LogError("Не известный чекбокс для лайаута:" + anchoring);
             return 0;

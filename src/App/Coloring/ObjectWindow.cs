@@ -42,24 +42,24 @@ public class ObjectWindow : MeshAnimator
     /// </summary>
     public override void layout()
     {
-        var temp = TransformDataComponent.t();
+        var temp = TransformDataComponent.GetPosition();
         base.layout();
-        TransformDataComponent.A(temp);
-        TransformDataComponent.x();
+        TransformDataComponent.SetPosition(temp);
+        TransformDataComponent.ApplyChanges();
     }
 
     void createObjectPropertyWindow(BaseObject obj)
     {
         var window = TreeWindowFactoryBase.SetParentWindow(obj);
-        var parent = window.GetTreeControl().a();
-        var objPropertyWindow = ObjectPropertyWindowFactory.a(obj, parent);
+        var parent = window.GetTreeControl().GetRootValue();
+        var objPropertyWindow = ObjectPropertyWindowFactory.Create(obj, parent);
         var extraObjectPropertyWindow = LayoutWindowFactory.Create(obj, parent);
         var textObjectPropertyWindow = WindowFactory.CreatePropertyWindow(obj, parent);
 
 
-        window.OnItemSelected((B)objPropertyWindow);
-        window.OnItemSelected((B)extraObjectPropertyWindow);
-        window.OnItemSelected((B)textObjectPropertyWindow);
+        window.OnItemSelected((IPropertyWindow)objPropertyWindow);
+        window.OnItemSelected((IPropertyWindow)extraObjectPropertyWindow);
+        window.OnItemSelected((IPropertyWindow)textObjectPropertyWindow);
 
 
         ((TreeWindowBase<BaseObject>)window).SetParentWindow(this);

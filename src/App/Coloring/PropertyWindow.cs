@@ -24,7 +24,7 @@ using UnityEngine;
 /// size and offsets, draws bound markers and writes the result back to the element's definition
 /// file.
 /// </summary>
-public class PropertyWindow : MeshAnimator, B
+public class PropertyWindow : MeshAnimator, IPropertyWindow
 {
     private NISpinControlNew myMinWidthSpinControl;
     private NISpinControlNew myMinHeigtSpinControl;
@@ -641,7 +641,7 @@ public class PropertyWindow : MeshAnimator, B
         spriteAnimator.serializeLayouts(jsonObject);
         serializeParts(spriteAnimator, jsonObject.getJsonSerializerArray("parts"));
         var fw = new TextFileWriter(fullPath, Encoding.UTF8);
-        fw.B(json.serialize());
+        fw.WriteAll(json.serialize());
         AnimatorRegistry.reloadAddObjectJsonFromFile(path);
     }
 
@@ -672,7 +672,7 @@ public class PropertyWindow : MeshAnimator, B
                 jsonObject.add("IgnoredChildForResize", true);
             }
 
-            if (sprite.PartType != BaseObject.Type.BASE)
+            if (sprite.PartType != PartTypeEnum.normal)
             {
                 jsonObject.add("partType", sprite.PartType);
             }

@@ -1,8 +1,6 @@
 using ni.camera.effects;
 using ni.serialization;
 using ni.utils.material;
-using ni.utils.objects.declaration;
-using ni.utils.registered_types;
 using UnityEngine;
 
 namespace App.Coloring

@@ -2,7 +2,6 @@ using Animation2;
 using ni.animation.mesh;
 using ni.events;
 using ni.game.based;
-using ni.game.based.editor;
 using ni.game.based.text;
 using ni.game.based.ui;
 using ni.ui;
@@ -54,6 +53,11 @@ namespace App.Coloring
             // A target that is not a TextObjectTMP, or is null, hides the window and binds no
             // delegate.
             setActive(false);
+        }
+
+        void IPropertyWindow.BindObject(BaseObject target, BaseObject rootParent)
+        {
+            BindTextObject(target, rootParent);
         }
     }
 }

@@ -121,7 +121,7 @@ namespace App.Processing
         public int GetPendingCount() {
             try {
                 myJobsQueueLock.Enter();
-                return myJobsQueue.Count();
+                return myJobsQueue.Count;
             } finally {
                 myJobsQueueLock.Exit();
             }
@@ -298,7 +298,7 @@ namespace App.Processing
 
                 try {
                     myJobsQueueLock.Enter();
-                    if (myJobsQueue.Count() == 0) {
+                    if (myJobsQueue.Count == 0) {
                         // Waits with no timeout until QueueOperation pulses. The continue then
                         // re-reads the clock.
                         myJobsQueueLock.Wait();

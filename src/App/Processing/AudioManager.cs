@@ -86,7 +86,7 @@ namespace App.Processing
 
         private void onGameplayPause(GameplayPauseEvent evt)
         {
-            SetGlobalPause(TimeManager.IsPaused());
+            SetGlobalPause(TimeManager.IsPaused);
         }
 
         #region Music
@@ -300,7 +300,7 @@ namespace App.Processing
             {
                 name = stake.myFiles[index];
                 volume = stake.myVolume;
-                path = stake.myPathMap.B(name);
+                path = stake.myPathMap[name];
                 GameContext.GetLogger(LogLevel.audio)?.Log("blue", "from registry: " + name);
 
                 return name;
@@ -361,7 +361,7 @@ namespace App.Processing
                 {
                     if (_backMusicSources[i] == null || isSourceFreeToUse(_backMusicSources[i]))
                     {
-                        ITween fadeTween = myBackMusicFadeTweens.B(_backMusicSources[i]);
+                        ITween fadeTween = myBackMusicFadeTweens[_backMusicSources[i]];
                         if (fadeTween != null)
                         {
                             TweenEngine.removeTween(fadeTween);
@@ -410,6 +410,19 @@ namespace App.Processing
         }
 
         /// <summary>
+        /// Takes every cached fade tween of the background music out of the tween engine and
+        /// forgets it, so no fade runs on a source after the level that played it is gone.
+        /// </summary>
+        public void killSoundTweens()
+        {
+            foreach (HashMap<AudioSource, ITween>.Entry entry in myBackMusicFadeTweens)
+            {
+                TweenEngine.removeTween(entry.Value);
+            }
+            myBackMusicFadeTweens.Clear();
+        }
+
+        /// <summary>
         /// Despite its name, this fades every background source from its current volume to 0 over
         /// 0.5 s and then stops it.
         /// </summary>
@@ -418,7 +431,7 @@ namespace App.Processing
             for (int i = 0; i < _backMusicSources.Count; i++)
             {
                 AudioSource backMusicSource = _backMusicSources[i];
-                ITween fadeTween = myBackMusicFadeTweens.B(backMusicSource);
+                ITween fadeTween = myBackMusicFadeTweens[backMusicSource];
                 if (fadeTween == null)
                 {
                     fadeTween = new Tween(0.5f, backMusicSource.volume, 0, EaseLinear.easeNone, (value) => { if (backMusicSource != null) backMusicSource.volume = (float)value; }, false);
@@ -679,7 +692,7 @@ namespace App.Processing
         /// </summary>
         private bool tryLoadSound(Str path, bool forceCheck = false)
         {
-            var sources = myAudioSourcesMap.B(path);
+            var sources = myAudioSourcesMap[path];
             if (sources == null)
             {
                 sources = new List<AudioSource>();
@@ -690,7 +703,7 @@ namespace App.Processing
                 if (forceCheck) return true;
             }
 
-            ResourceHandle<AudioClip> requestPersistent = GameContext.resourceManager.b<AudioClip>(path);
+            ResourceHandle<AudioClip> requestPersistent = GameContext.resourceManager.Load<AudioClip>(path);
             if (requestPersistent == null || requestPersistent.Asset() == null)
             {
                 GameContext.GetLogger(LogLevel.audio)?.Log("blue", " AudioClip \"" + path.String + "\" not found");
@@ -705,7 +718,7 @@ namespace App.Processing
             createdSource.clip = requestPersistent.Asset();
             createdSource.Stop();
 
-            myAudioSourcesMap.B(path).Add(createdSource);
+            myAudioSourcesMap[path].Add(createdSource);
             return true;
         }
 
@@ -717,7 +730,7 @@ namespace App.Processing
                 return null;
             }
 
-            List<AudioSource> sources = myAudioSourcesMap.B(path);
+            List<AudioSource> sources = myAudioSourcesMap[path];
             if (sources == null || sources.Count == 0)
             {
                 bool isCreated = tryLoadSound(path);
@@ -728,7 +741,7 @@ namespace App.Processing
 
                 // This only runs when the list was null or empty, so the freshly loaded source is
                 // at index 0.
-                return myAudioSourcesMap.B(path)[0];
+                return myAudioSourcesMap[path][0];
             }
 
             foreach (AudioSource source in sources)
@@ -795,7 +808,7 @@ namespace App.Processing
             }
 
             var saver = new TextFileWriter(fileName, System.Text.Encoding.UTF8);
-            saver.B(serializer.serialize());
+            saver.WriteAll(serializer.serialize());
         }
 
         private static void _add(JsonSerializer.Array array, string soundDir, string fileExtension)
@@ -806,7 +819,7 @@ namespace App.Processing
                 var key = array.addItem();
                 // The path is made relative to Resources/Common, and the extension is dropped,
                 // since Resources paths have none.
-                var path = PathUtils.a(sound).Replace("\\", "/").Replace("Assets/Resources/Common/", string.Empty) + "/" + System.IO.Path.GetFileNameWithoutExtension(sound);
+                var path = PathUtils.GetDirectoryPath(sound).Replace("\\", "/").Replace("Assets/Resources/Common/", string.Empty) + "/" + System.IO.Path.GetFileNameWithoutExtension(sound);
                 key.add("path", path);
             }
         }

@@ -846,11 +846,11 @@ namespace WorkNodes
 			// are visible.
 			if (_bChanged)
 			{
-				obj = _changedFields.Get(name);
+				obj = _changedFields[name];
 			}
 			else
 			{
-				obj = _fields.Get(name);
+				obj = _fields[name];
 			}
 
 			// A stored-file field is returned as a stream opened anew on each read.
@@ -870,7 +870,7 @@ namespace WorkNodes
 				_changedFields = new HashMap<string, object>(false, "");
 				this.copy(_fields, _changedFields);
 			}
-			_changedFields.Set(field, obj);
+			_changedFields.Put(field, obj);
 		}
 
 		/// <summary> copy from the table to the changed fields </summary>  
@@ -903,6 +903,28 @@ namespace WorkNodes
 
 				_changedFields = null;
 			}
+		}
+
+		object IResourceStore.GetValue(string field)
+		{
+			return GetField(field);
+		}
+
+		void IResourceStore.SetValue(string field, object obj)
+		{
+			SetField(field, obj);
+		}
+
+		/// <summary> the store's Reset removes the record, as Update does </summary>
+		void IResourceStore.Reset()
+		{
+			Update();
+		}
+
+		/// <summary> the store's Flush writes the cached changes, as Commit does </summary>
+		void IResourceStore.Flush()
+		{
+			Commit();
 		}
 
 		/// <summary> get the string value by the field name </summary>  

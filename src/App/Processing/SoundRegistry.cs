@@ -21,9 +21,9 @@ namespace App.Processing
 
             string text;
             TextFileWriter config = new TextFileWriter("Assets/DontCommit/Resources/Common/Config/SoundsRegistry.txt", System.Text.Encoding.UTF8);
-            if (config.A())
+            if (config.Exists())
             {
-                text = config.A(System.Text.Encoding.UTF8);
+                text = config.ReadAllWithEncoding(System.Text.Encoding.UTF8);
             }
             else
             {
@@ -85,7 +85,7 @@ namespace App.Processing
         {
             index = -1;
 
-            SoundEntry stake = myMap.B(name);
+            SoundEntry stake = myMap[name];
 
             if (stake != null)
             {

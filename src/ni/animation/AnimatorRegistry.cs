@@ -9,10 +9,7 @@ using scg = System.Collections.Generic;
 using ni.utils.str;
 using ni.utils.json;
 using ni.serialization;
-using ni.unity.math;
-using ni.utils.obj;
 using ni.game.based;
-using ni.game.interfaces;
 using ni.animation.mesh;
 using ni.tween;
 
@@ -352,7 +349,7 @@ namespace ni.animation
         /// </summary>
         public static TAnimator createFromJson<
             TAnimator
-        >(Str resourceName, bool gameplayTime, bool safe = false, Type requestedType = null, Str name = null, JsonSerializer refJson = null, bool asPart = false, bool isDecor = false) where TAnimator : BaseObject
+        >(Str resourceName, bool gameplayTime = false, bool safe = false, Type requestedType = null, Str name = null, JsonSerializer refJson = null, bool asPart = false, bool isDecor = false) where TAnimator : BaseObject
         {
             myObjects.TryGetValue(resourceName, out var json);
             if (json == null)
@@ -375,7 +372,7 @@ namespace ni.animation
         /// and how a part's animation starts. The class can be overridden by requestedType, then
         /// refJson's "class", then json's "class", in that order.
         /// </summary>
-        public static TAnimator createFromJson<TAnimator>(JsonSerializer json, bool gameplayTime, bool safe = false, Type requestedType = null, Str name = null, JsonSerializer refJson = null, bool asPart = false, bool isDecor = false) where TAnimator : BaseObject
+        public static TAnimator createFromJson<TAnimator>(JsonSerializer json, bool gameplayTime = false, bool safe = false, Type requestedType = null, Str name = null, JsonSerializer refJson = null, bool asPart = false, bool isDecor = false) where TAnimator : BaseObject
         {
             Type targetType;
             string format = json.getString("format", "");
@@ -462,14 +459,14 @@ namespace ni.animation
                     {
                         if (mac != null)
                         {
-                            mac.SetEnabled(false);
+                            mac.SetUpdateEnabled(false);
                         }
                         break;
                     }
                     case 1:
                     {
                         animator.registerForUpdates();
-                        animator.TransformDataComponent.SetEnabled(true);
+                        animator.TransformDataComponent.SetAutoUpdate(true);
                         // Unlike the other cases, mac is not null-checked here, so a spline object
                         // must carry an animation component.
                         mac.Play();
@@ -479,7 +476,7 @@ namespace ni.animation
                     {
                         if (mac != null)
                         {
-                            mac.SetEnabled(false);
+                            mac.SetUpdateEnabled(false);
                         }
                         break;
                     }
@@ -883,7 +880,7 @@ namespace ni.animation
 
 
             TextFileWriter file = new TextFileWriter("Assets/Resources/Common/Config/meshAnimatorRegistry.txt", Encoding.UTF8);
-            file.write(regJS.serialize());
+            file.WriteAll(regJS.serialize());
         }
 
         public static readonly Str str_new 						= Str.create("new");
@@ -1431,7 +1428,7 @@ namespace ni.animation
             List<JsonSerializer> objectsParts 	= new List<JsonSerializer>();
             List<JsonSerializer> objectsPostProcess 	= new List<JsonSerializer>();
             List<string> 		 nameParts 	= new List<string>();
-            Str                  locale         = GameContext.locale.active().getCode();
+            Str                  locale         = GameContext.locale.GetValue().BasePath();
 
 
             // The active locale loads first, then "Common". Where both define the same name in one

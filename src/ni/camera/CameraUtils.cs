@@ -48,15 +48,15 @@ public static class CameraUtils {
     }
 
     public static float getMainCameraSaturation() {
-        if (isCameraSet()) {
-            return PositionUtils.getComponent<HsbaEffect>(getMainCamera().gameObject)._HSLAAdjust.y;
+        if (isCameraReady()) {
+            return MainCamera.gameObject.GetComponent<HsbaEffect>()._HSLAAdjust.y;
         }
         return 0f;
     }
     
     public static void setMainCameraSaturation(float saturation) {
-        if (isCameraSet()) {
-            var post = PositionUtils.getComponent<HsbaEffect>(getMainCamera().gameObject);
+        if (isCameraReady()) {
+            var post = MainCamera.gameObject.GetComponent<HsbaEffect>();
             post._HSLAAdjust = new Vector4(0, saturation, 0, 1);
             post.updateCameraShader();
         }
@@ -82,9 +82,9 @@ public static class CameraUtils {
         camera.cullingMask ^= 1 << layer;
     }
 
-    public static Vector3 getLeftTopPoint() => getMainCamera().ScreenToWorldPoint(new Vector3(0, height));
-    public static Vector3 getLeftBottomPoint() => getMainCamera().ScreenToWorldPoint(new Vector3(0, 0));
-    public static Vector3 getRightTopPoint() => getMainCamera().ScreenToWorldPoint(new Vector3(width, height));
+    public static Vector3 getLeftTopPoint() => MainCamera.ScreenToWorldPoint(new Vector3(0, height));
+    public static Vector3 getLeftBottomPoint() => MainCamera.ScreenToWorldPoint(new Vector3(0, 0));
+    public static Vector3 getRightTopPoint() => MainCamera.ScreenToWorldPoint(new Vector3(width, height));
 
     /// <summary>
     /// ±9.6 and ±5.4 are half of a 19.2 x 10.8 world frame, and ±12.8 the 21:9 width. Results never
@@ -136,8 +136,8 @@ public static class CameraUtils {
     /// of the given camera.
     /// </summary>
     public static Bounds getViewportBounds(Camera camera, Vector3 screenPosition1, Vector3 screenPosition2) {
-        var v1 = getMainCamera().ScreenToViewportPoint(screenPosition1);
-        var v2 = getMainCamera().ScreenToViewportPoint(screenPosition2);
+        var v1 = MainCamera.ScreenToViewportPoint(screenPosition1);
+        var v2 = MainCamera.ScreenToViewportPoint(screenPosition2);
         var min = Vector3.Min(v1, v2);
         var max = Vector3.Max(v1, v2);
         min.z = camera.nearClipPlane;

@@ -215,13 +215,13 @@ namespace ni.core {
             // The names are read once now and again on every locale change, so title and dialogs
             // follow the current language.
             if(GameContext.locale != null) {
-                GameContext.COMPANY_NAME = GameContext.locale.getString(SystemStrings.str_companyNameKey);
-                GameContext.PRODUCT_NAME = GameContext.locale.getString(SystemStrings.str_productNameKey);
+                GameContext.COMPANY_NAME = GameContext.locale.GetString(SystemStrings.str_companyNameKey);
+                GameContext.PRODUCT_NAME = GameContext.locale.GetString(SystemStrings.str_productNameKey);
             }
 
             LocaleChangedEvent.AddListener(delegate(LocaleChangedEvent evt) {
-                GameContext.COMPANY_NAME = GameContext.locale.getString(SystemStrings.str_companyNameKey);
-                GameContext.PRODUCT_NAME = GameContext.locale.getString(SystemStrings.str_productNameKey);
+                GameContext.COMPANY_NAME = GameContext.locale.GetString(SystemStrings.str_companyNameKey);
+                GameContext.PRODUCT_NAME = GameContext.locale.GetString(SystemStrings.str_productNameKey);
                 App.Logger console2 = GameContext.GetLogger(LogLevel.core);
                 if(console2 != null) {
                     console2.Log("blue", "LocaleChangedEvent(" + evt.locale + ") callback invoked");
@@ -367,7 +367,7 @@ namespace ni.core {
         /// </summary>
         public static void tryToChangePlayer(int playerIndex, ActionHandler complete = null) {
             if(GameContext.userProfile.GetUserCount() == 0) {
-                GameContext.jobProcessor.addJob(100, delegate {
+                GameContext.jobProcessor.Schedule(100, delegate {
                     GameContext.GetBootManager().openChangePlayerWindow(false);
                 }, "OpenCreatePlayerWindowJob");
             } else {
@@ -377,11 +377,11 @@ namespace ni.core {
                         complete();
                     }
                 } catch(GameLoadException) {
-                    GameContext.jobProcessor.addJob(100, delegate {
+                    GameContext.jobProcessor.Schedule(100, delegate {
                         ConfirmationWindowBase confirmationWindowBase = GameContext.GetBootManager().createInfoWindow();
                         // The user name is read before DeleteUser on the next line, because after
                         // deletion the index no longer refers to that user.
-                        confirmationWindowBase.setDescription(string.Format(GameContext.locale.getString(PROFILE_ERROR), GameContext.userProfile.GetUserName(playerIndex)));
+                        confirmationWindowBase.setDescription(string.Format(GameContext.locale.GetString(PROFILE_ERROR), GameContext.userProfile.GetUserName(playerIndex)));
                         GameContext.userProfile.DeleteUser(playerIndex);
                         confirmationWindowBase.setActionDelegate(delegate {
                             tryToChangePlayer(0);
@@ -468,14 +468,14 @@ namespace ni.core {
             }, false);
             GameContext.shortcutManager.registerShortcutAction(str_logsShowInExplorer, delegate {
                 if(ConfigConstants.DebugMode()) {
-                    PathUtils.showFileInExplorer(NILoggerAppWindow.getOrCreateLogsDir());
+                    PathUtils.OpenFile(NILoggerAppWindow.getOrCreateLogsDir());
                 }
             }, delegate {
                 return true;
             }, false);
             // The locale is set before any loading job runs, so text built by the jobs is already
             // localized.
-            GameContext.locale.setLocale(ConfigConstants.Locale());
+            GameContext.locale.SetKey(ConfigConstants.Locale());
             // Camera.backgroundColor returns a struct copy, so the changed value has to be
             // assigned back.
             Color backgroundColor = GameContext.MainCamera.backgroundColor;
@@ -487,10 +487,10 @@ namespace ni.core {
             // and check-mark events, so that any of these removes a stale hover selector.
             myLandingPlace = BaseObjectClass.build("Landing Place", true);
             myLandingPlace.listenEvents<EntityEnterHoverEvent>(delegate(EntityEnterHoverEvent evt) {
-                processEnterHover(evt.entity);
+                processEnterHover(evt.myEntity);
             });
             myLandingPlace.listenEvents<EntityLeaveHoverEvent>(delegate(EntityLeaveHoverEvent evt) {
-                processLeaveHover(evt.entity);
+                processLeaveHover(evt.myEntity);
             });
             myLandingPlace.listenEvents<EntityEvent2>(delegate(EntityEvent2 evt) {
                 processLeaveHover(evt.myEntity);
@@ -584,7 +584,7 @@ namespace ni.core {
                 }
                 // The screen is refreshed before saturation is applied, so the camera is in its
                 // final state.
-                GameContext.screenManager.updateScreen(Screen.fullScreen, false);
+                GameContext.screenManager.ApplyDisplayMode(Screen.fullScreen, false);
 
                 CameraUtils.setMainCameraSaturation(ConfigConstants.MainCameraSaturation());
 
@@ -592,9 +592,9 @@ namespace ni.core {
             });
             addLoadingJob(delegate {
                 if(ConfigConstants.CollectorsEdition()) {
-                    setWindowTitle(Application.productName, GameContext.locale.getString(SystemStrings.str_productNameCEKey));
+                    setWindowTitle(Application.productName, GameContext.locale.GetString(SystemStrings.str_productNameCEKey));
                 } else {
-                    setWindowTitle(Application.productName, GameContext.locale.getString(SystemStrings.str_productNameKey));
+                    setWindowTitle(Application.productName, GameContext.locale.GetString(SystemStrings.str_productNameKey));
                 }
                 // All scenes are unloaded after the title is set, so the start level later begins
                 // from an empty scene set.
@@ -605,8 +605,8 @@ namespace ni.core {
                 ManuscriptEngine.loadEngineScripts();
             });
             addLoadingJob(delegate {
-                GameContext.asyncProcessor.start();
-                GameContext.networkProcessor.start();
+                GameContext.asyncProcessor.Start();
+                GameContext.networkProcessor.Start();
             });
             addLoadingJob(delegate {
                 GameContext.eventRouter.registerListener<DifficultyChangedEvent>(onSetGameplayModeHandler);
@@ -621,7 +621,7 @@ namespace ni.core {
                 GameContext.eventRouter.registerListener<LevelUnLoadedEvent>(onLevelUnLoadedHandler);
             });
             addLoadingJob(delegate {
-                GameContext.audioManager.reset();
+                GameContext.audioManager.Initialize();
             });
             addLoadingJob(delegate {
                 GameContext.windowManager.initialize();
@@ -645,7 +645,7 @@ namespace ni.core {
             // All jobs are queued with delay 0 in list order. This list order is the startup
             // order.
             foreach(JobCallback job in myLoadingJobs) {
-                GameContext.jobProcessor.addJob(0, job, "loading");
+                GameContext.jobProcessor.Schedule(0, job, "loading");
             }
         }
 
@@ -848,7 +848,7 @@ namespace ni.core {
                     if(reloadDelay < 0) {
                         reloadDelay = 0;
                     }
-                    GameContext.jobProcessor.addJob(reloadDelay, delegate {
+                    GameContext.jobProcessor.Schedule(reloadDelay, delegate {
                         myIsRapidReloadInProgress = true;
                         rapidReloadLevel();
                     }, "firstRapidReload");
@@ -900,7 +900,7 @@ namespace ni.core {
                 myRapidReloadRestartListener = GameContext.eventRouter.registerListener<LevelLoadedEvent>(delegate {
                     // The delay and the next call go through the gameplay processor. The counter
                     // in the job name is read when the level has loaded.
-                    GameContext.gameplayProcessor.addJob(reloadDelay, delegate {
+                    GameContext.gameplayProcessor.Schedule(reloadDelay, delegate {
                         rapidReloadLevel();
                     }, "RapidReload number " + myRapidReloadCompletedCount);
                 });
@@ -928,7 +928,7 @@ namespace ni.core {
             Str briefingName = Str.create("briefing" + windowName);
             if(Comics.getForewordComics(briefingName) != null) {
                 myBriefingCompletedDelegate = completed;
-                GameContext.jobProcessor.addJob(0, delegate {
+                GameContext.jobProcessor.Schedule(0, delegate {
                     UIWindowBriefing.setBriefingName(briefingName);
                     GameContext.levelManager.loadWindowAsync<UIWindowBriefing>(briefingName, 0, false);
                 }, "Load briefing : " + briefingName);
@@ -942,7 +942,7 @@ namespace ni.core {
         }
 
         protected virtual bool isCanOpenPauseMenu() {
-            return LevelManager.InLevel && !TimeManager.PauseByPauseWindow();
+            return LevelManager.InLevel && !TimeManager.PauseByPauseWindow;
         }
 
         /// <summary>
@@ -1091,7 +1091,7 @@ namespace ni.core {
             if(rightTop != myRightTopPoint || leftBottom != myLeftBottomPoint) {
                 myRightTopPoint = rightTop;
                 myLeftBottomPoint = leftBottom;
-                GameContext.screenManager.updateScreen(Screen.fullScreen, true);
+                GameContext.screenManager.ApplyDisplayMode(Screen.fullScreen, true);
             }
         }
 
@@ -1106,7 +1106,7 @@ namespace ni.core {
             // The game pauses when focus is lost and resumes when it returns, so the flag is the
             // inverse of hasFocus.
             TimeManager.SetPauseByApplicationFocus(!hasFocus);
-            GameContext.audioManager.soundPaused(!hasFocus);
+            GameContext.audioManager.SetGlobalPause(!hasFocus);
         }
 
         /// <summary>

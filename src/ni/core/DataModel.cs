@@ -78,7 +78,7 @@ namespace ni.core
 		private const string notificationDataFullPath = "Assets/DontCommit/Resources/Common/Config/NotificationData.txt";
 		public GameResource getResource(Str name)
 		{
-			return myResourcesMap.gGet(name);
+			return myResourcesMap[name];
 		}
 
 		public List<SoundCue> getRepeatingLevelSounds()
@@ -88,17 +88,17 @@ namespace ni.core
 
 		public IdleAnimation getIdleAnimation(Str meshAnimatorName, Str animationName)
 		{
-			var lv = myIdleAnimations.gGet(meshAnimatorName);
+			var lv = myIdleAnimations[meshAnimatorName];
 			
-			return lv?.gGet(animationName);
+			return lv?[animationName];
 		}
 		public HashMap<Str, Str> getLevelStrings(int levelNum)
 		{
-			if(myLevelStrings.gGet(levelNum) == null)
+			if(myLevelStrings[levelNum] == null)
 			{
 				return new HashMap<Str, Str>(false, ""); 
 			}
-			return myLevelStrings.gGet(levelNum);
+			return myLevelStrings[levelNum];
 		}
 
 
@@ -114,7 +114,7 @@ namespace ni.core
 
 		private LevelData _getLevelData(int levelNum, bool loadExternal)
 		{
-			var levelData = myLevelData.gGet(levelNum);
+			var levelData = myLevelData[levelNum];
 
 			if(levelData == null)
 			{
@@ -124,33 +124,33 @@ namespace ni.core
 		}
 		public DialogControl getLevelDialogs(Str levelNum, Str dialogName)
 		{
-			if (myLevelDialogs.gGet(levelNum) != null)
+			if (myLevelDialogs[levelNum] != null)
 			{
-				return myLevelDialogs.gGet(levelNum).gGet(dialogName);
+				return myLevelDialogs[levelNum][dialogName];
 			}
 			return null;
 		}
 
 		public Comics getComics(Str levelNum, Str comicsName)
 		{
-			if (myLevelComics.gGet(levelNum) != null)
+			if (myLevelComics[levelNum] != null)
 			{
-				return myLevelComics.gGet(levelNum).gGet(comicsName);
+				return myLevelComics[levelNum][comicsName];
 			}
 			return null;
 		}
 		public List<JsonSerializer> getLevelScenarios(Str name)
 		{
-			return myLevelScenarios.gGet(name);
+			return myLevelScenarios[name];
 		}
 
 		private void readResourcesOrder()
 		{
 			string sData;
 			var file = new TextFileWriter("Assets/Resources/Common/Config/ResourcesOrder.txt", Encoding.UTF8);
-			if(file.exists())
+			if(file.Exists())
 			{
-				sData = file.readAllText(Encoding.UTF8);
+				sData = file.ReadAllWithEncoding(Encoding.UTF8);
 			}
 			else
 			{
@@ -224,7 +224,7 @@ namespace ni.core
 					setupAdditionalVariables(desc);
 
 					// Сохраняем описатели по имени их файла
-					myGameObjectDescriptorFileMap.gPut(desc, descriptorsFullPath + file);
+					myGameObjectDescriptorFileMap.Put(desc, descriptorsFullPath + file);
 				}
 			}
 
@@ -280,7 +280,7 @@ namespace ni.core
 		{
 			if(myGameObjectDescriptorFileMap.ContainsKey(descriptor))
 			{
-				return myGameObjectDescriptorFileMap.gGet(descriptor);
+				return myGameObjectDescriptorFileMap[descriptor];
 			}
 
 			return string.Empty;
@@ -298,7 +298,7 @@ namespace ni.core
 			readIdleAnimations();
 			readSpecialMovingMap();
 			readNotificationData();
-			AudioManager.myRegistry.Clear();
+			AudioManager.myRegistry.LoadRegistry();
 		}
 
         private void readLevelTasks()
@@ -312,9 +312,9 @@ namespace ni.core
 	        {
 		        var chooseSer = allTasks.getItem(i);
 		        var levelNum = chooseSer.getInt("levelNum", 0);
-		        if (myLevelTasks.gGet(levelNum) == null)
-			        myLevelTasks.gPut(levelNum, new List<Task>());
-		        var itemList = myLevelTasks.gGet(levelNum);
+		        if (myLevelTasks[levelNum] == null)
+			        myLevelTasks.Put(levelNum, new List<Task>());
+		        var itemList = myLevelTasks[levelNum];
 		        itemList.Add(new Task(chooseSer));
 	        }
         }
@@ -334,12 +334,12 @@ namespace ni.core
 		        for (int j = 0; j < arrAndMeshSer.size(); j++)
 		        {
 			        var animSer = arrAndMeshSer.getItem(j);
-			        if (myIdleAnimations.gGet(key) == null)
-				        myIdleAnimations.gPut(key, new HashMap<Str, IdleAnimation>(false, ""));
+			        if (myIdleAnimations[key] == null)
+				        myIdleAnimations.Put(key, new HashMap<Str, IdleAnimation>(false, ""));
 			        IdleAnimation idleAnimation = new IdleAnimation();
 			        idleAnimation.unSerialize(animSer);
 			        var animationName = animSer.getStr("animationKey");
-			        var animList = myIdleAnimations.gGet(key);
+			        var animList = myIdleAnimations[key];
 			        animList.Put(animationName, idleAnimation);
 		        }
 	        }
@@ -356,12 +356,12 @@ namespace ni.core
 		        var specMov = specialMoving.getItem(i);
 		        var groundName = specMov.getStr("groundName");
 		        var characterName = specMov.getStr("characterName");
-		        if (mySpecialMovingMap.gGet(groundName) == null)
-			        mySpecialMovingMap.gPut(groundName, new HashMap<Str, List<SpecialMovingEntry>>(false, ""));
-		        var groundList = mySpecialMovingMap.gGet(groundName);
-		        if (groundList.gGet(characterName) == null)
-			        groundList.gPut(characterName, new List<SpecialMovingEntry>());
-		        var characterList = groundList.gGet(characterName);
+		        if (mySpecialMovingMap[groundName] == null)
+			        mySpecialMovingMap.Put(groundName, new HashMap<Str, List<SpecialMovingEntry>>(false, ""));
+		        var groundList = mySpecialMovingMap[groundName];
+		        if (groundList[characterName] == null)
+			        groundList.Put(characterName, new List<SpecialMovingEntry>());
+		        var characterList = groundList[characterName];
 		        SpecialMovingEntry specialEntry = new SpecialMovingEntry(specMov);
 		        characterList.Add(specialEntry);
 	        }
@@ -384,15 +384,15 @@ namespace ni.core
 				var runnerScenario = obj.getObject("runnerScript");
 				if(runnerScenario != null)
 				{
-					if(myLevelScenarios.gGet(levelNum) == null)
+					if(myLevelScenarios[levelNum] == null)
 					{
-						myLevelScenarios.gPut(levelNum, new List<JsonSerializer>());
+						myLevelScenarios.Put(levelNum, new List<JsonSerializer>());
 					}
 
-					myLevelScenarios.gGet(levelNum).Add(runnerScenario);
+					myLevelScenarios[levelNum].Add(runnerScenario);
 				}
 
-				var scenariosByName = myLevelDialogs.gGet(levelNum);
+				var scenariosByName = myLevelDialogs[levelNum];
 				if(scenariosByName == null)
 				{
 					scenariosByName = new HashMap<Str, DialogControl>(false, "");
@@ -401,7 +401,7 @@ namespace ni.core
 
 				var dialog = new DialogControl();
 				dialog.unSerialize(obj);
-				scenariosByName.gPut(dialog.getName(), dialog);
+				scenariosByName.Put(dialog.getName(), dialog);
 			}
 		}
 
@@ -421,15 +421,15 @@ namespace ni.core
 				var runnerScenario = obj.getObject("runnerScript");
 				if(runnerScenario != null)
 				{
-					if(myLevelScenarios.gGet(levelNum) == null)
+					if(myLevelScenarios[levelNum] == null)
 					{
-						myLevelScenarios.gPut(levelNum, new List<JsonSerializer>());
+						myLevelScenarios.Put(levelNum, new List<JsonSerializer>());
 					}
 
-					myLevelScenarios.gGet(levelNum).Add(runnerScenario);
+					myLevelScenarios[levelNum].Add(runnerScenario);
 				}
 
-				var scenariosByName = myLevelComics.gGet(levelNum);
+				var scenariosByName = myLevelComics[levelNum];
 				if(scenariosByName == null)
 				{
 					scenariosByName = new HashMap<Str, Comics>(false, "");
@@ -438,7 +438,7 @@ namespace ni.core
 
 				var comics = new Comics();
 				comics.unSerialize(obj);
-				scenariosByName.gPut(comics.Name, comics);
+				scenariosByName.Put(comics.Name, comics);
 			}
 		}
 		private void readLevelSounds()
@@ -459,7 +459,7 @@ namespace ni.core
 		}
 		public List<Task> getLevelTasks(int levelNum)
 		{
-			return myLevelTasks.gGet(levelNum);
+			return myLevelTasks[levelNum];
 		}
 
 		private void readLevelsScenarios()
@@ -500,12 +500,12 @@ namespace ni.core
 			{
 				var obj = allScenarios.getItem(lpSccenario);
 				var levelNum = obj.getStr("level");
-				if(myLevelScenarios.gGet(levelNum) == null)
+				if(myLevelScenarios[levelNum] == null)
 				{
-					myLevelScenarios.gPut(levelNum, new List<JsonSerializer>());
+					myLevelScenarios.Put(levelNum, new List<JsonSerializer>());
 				}
 
-				myLevelScenarios.gGet(levelNum).Add(obj);
+				myLevelScenarios[levelNum].Add(obj);
 			}
 		}
 
@@ -525,9 +525,9 @@ namespace ni.core
 			myLevelStrings.Clear();
 			string sData;
 			var file = new TextFileWriter("Assets/DontCommit/Resources/Common/Config/LevelsStrings.txt", Encoding.UTF8);
-			if(file.exists())
+			if(file.Exists())
 			{
-				sData = file.readAllText(Encoding.UTF8);
+				sData = file.ReadAllWithEncoding(Encoding.UTF8);
 			}
 			else
 			{
@@ -576,9 +576,9 @@ namespace ni.core
 		{
 			string sData;
 			var file = new TextFileWriter("Assets/Resources/Common/Config/LevelsWeather.txt", Encoding.UTF8);
-			if(file.exists())
+			if(file.Exists())
 			{
-				sData = file.readAllText(Encoding.UTF8);
+				sData = file.ReadAllWithEncoding(Encoding.UTF8);
 			}
 			else
 			{
@@ -701,7 +701,7 @@ namespace ni.core
 					        GameContext.GetLogger(LogLevel.error)?.Log("red", "conditions для уровня" + key + " не верный");
 					        continue;
 				        }
-				        levelData.Conditions.gPut(kvp[0], NIMathUtils.ParseToInt(kvp[1].String));
+				        levelData.Conditions.Put(kvp[0], NIMathUtils.ParseToInt(kvp[1].String));
 			        }
 		        }
 		        var strCost = keyObject.getStr("cost");
@@ -718,7 +718,7 @@ namespace ni.core
 					        GameContext.GetLogger(LogLevel.error)?.Log("red", "cost для уровня" + key + " не верный");
 					        continue;
 				        }
-				        levelData.Cost.gPut(kvp[0], NIMathUtils.ParseToInt(kvp[1].String));
+				        levelData.Cost.Put(kvp[0], NIMathUtils.ParseToInt(kvp[1].String));
 
 				        var name = kvp[0].String;
 				        var paramName = Str.Empty;
@@ -751,7 +751,7 @@ namespace ni.core
 					        GameContext.GetLogger(LogLevel.error)?.Log("red", "profit для уровня" + key + " не верный");
 					        continue;
 				        }
-				        levelData.Profit.gPut((SpecialResource)System.Enum.Parse(typeof(SpecialResource), kvp[0].String), NIMathUtils.ParseToInt(kvp[1].String));
+				        levelData.Profit.Put((SpecialResource)System.Enum.Parse(typeof(SpecialResource), kvp[0].String), NIMathUtils.ParseToInt(kvp[1].String));
 			        }
 		        }
 	        }
@@ -762,9 +762,9 @@ namespace ni.core
 			myLevelData.Clear();
 			string sData;
 			var file = new TextFileWriter("Assets/DontCommit/Resources/Common/Config/LevelsStartData.txt", Encoding.UTF8);
-			if(file.exists())
+			if(file.Exists())
 			{
-				sData = file.readAllText(Encoding.UTF8);
+				sData = file.ReadAllWithEncoding(Encoding.UTF8);
 			}
 			else
 			{
@@ -886,11 +886,11 @@ namespace ni.core
 			for(var lpSccenario = 0; lpSccenario < buildingData.size(); lpSccenario++)
 			{
 				var data = new BuildingData(buildingData.getItem(lpSccenario));
-				var list = buildingDataMap.gGet(data.myBuildingType);
+				var list = buildingDataMap[data.myBuildingType];
 				if(list == null)
 				{
 					list = new List<BuildingData>();
-					buildingDataMap.gPut(data.myBuildingType, list);
+					buildingDataMap.Put(data.myBuildingType, list);
 				}
 				list.Add(data);
 				allBuildingData.Add(data);
@@ -904,11 +904,11 @@ namespace ni.core
 
 		public List<BuildingData> getBuildingData(BuildingType buildingType = BuildingType.production)
 		{
-			var list = buildingDataMap.gGet(buildingType);
+			var list = buildingDataMap[buildingType];
 			if(list == null)
 			{
 				list = new List<BuildingData>();
-				buildingDataMap.gPut(buildingType, list);
+				buildingDataMap.Put(buildingType, list);
 			}
 			return list;
 		}
@@ -926,26 +926,26 @@ namespace ni.core
 			for(var i = 0; i < notificationData.size(); i++)
 			{
 				var data = new NotificationData(notificationData.getItem(i));
-				var dictDataByName = genericNotificationData.gGet(data.myLevelNum);
+				var dictDataByName = genericNotificationData[data.myLevelNum];
 				if (dictDataByName == null)
 				{
 					dictDataByName = new KeyedRegistry<Str, NotificationData>(false, "");
-					genericNotificationData.gPut(data.myLevelNum, dictDataByName);
+					genericNotificationData.Put(data.myLevelNum, dictDataByName);
 				}
-				dictDataByName.gPut(data.myKey, data);
+				dictDataByName.Put(data.myKey, data);
 			}
 		}
 		public KeyedRegistry<Str, NotificationData> getLevelNotificationData()
 		{
 			var levelObject = LevelObject.getLevelObject();
 			return levelObject != null 
-				       ? genericNotificationData.gGet(levelObject.getWindowName())
+				       ? genericNotificationData[levelObject.getWindowName()]
 				       : null;
 		}
 
 		public KeyedRegistry<Str, NotificationData> getGenericNotificationData()
 		{
-			return genericNotificationData.gGet(NotificationData.All);
+			return genericNotificationData[NotificationData.All];
 		}
 	}
 }

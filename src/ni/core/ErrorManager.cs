@@ -19,7 +19,7 @@ public class ErrorManager {
     /// </summary>
     private HashSet<String> mySentExceptions = new();
     
-    public void registerError(String contextMessage) => getErrorLogger(LogLevel.error)?.log(contextMessage);
+    public void registerError(String contextMessage) => GetErrorLogger(LogLevel.error)?.Log(contextMessage);
     
     public void registerException(Exception exception, String contextMessage = "") {
         
@@ -28,7 +28,7 @@ public class ErrorManager {
         myNewExceptions.Add(exception);
         myAllExceptions.Add(exception);
 
-        getExceptionLogger(LogLevel.error)?.log("black", contextMessage, exception);
+        GetErrorLogger(LogLevel.error)?.Log("black", contextMessage, exception);
 
         // Mailing happens only in debug mode; logging above always happens.
         if (ConfigConstants.DebugMode()) {
@@ -40,7 +40,7 @@ public class ErrorManager {
             var name = levelName.String;
             var additionalData = 
                 "Level=" + name +
-                ", isEditorMode=" + isEditor() +
+                ", isEditorMode=" + EditorMode +
                 "\n" + 
                  exception.Message +
                 "\n" + 

@@ -19,10 +19,10 @@ public class Launcher : MonoBehaviour {
         var boot = GameObject.Find("BOOT_MANAGER_HOLDER");
         if (boot != null) staticDestroy(boot);
 
-        getLogger(LogLevel.core)?.log(getStartupMessage());
+        GetLogger(LogLevel.core)?.Log(getStartupMessage());
         // The launcher, and the holder parented to it below, survive scene loads.
         DontDestroyOnLoad(gameObject);
-        getLogger(LogLevel.core)?.log("blue", "Launcher.Awake");
+        GetLogger(LogLevel.core)?.Log("blue", "Launcher.Awake");
 
         var go = new GameObject("BOOT_MANAGER_HOLDER");
         go.transform.SetParent(this.transform);
@@ -31,7 +31,7 @@ public class Launcher : MonoBehaviour {
         // assembly-qualified name for types outside the calling assembly.
         var type = System.Type.GetType(ConfigConstants.BootManagerClass().String);
         if (type == null) {
-            getErrorLogger(LogLevel.core)?.log("red", "BootManager class cannot be found");
+            GetErrorLogger(LogLevel.core)?.Log("red", "BootManager class cannot be found");
         }
         
         myBootManager = (BaseBootManager) go.AddComponent(type);

@@ -12,19 +12,12 @@ using ni.events;
 using ni.game.based;
 using ni.game.based.text;
 using ni.game.logic;
-using ni.game.logic.animation;
 using ni.game.logic.workqueue;
-using ni.iap;
-using ni.iap.platform;
-using ni.iap.platform.stub;
-using ni.iap.report;
 using ni.ui;
 using ni.ui.controls;
 using ni.ui.shortcuts;
 using ni.ui.std;
-using ni.ui.store;
 using ni.utils.calc;
-using ni.utils.entity;
 using ni.utils.math;
 using ni.utils.str;
 using App.Processing;
@@ -32,7 +25,6 @@ using UnityEngine;
 using App;
 using Collections;
 using ni.camera;
-using ni.game.logic.resources;
 using ni.tween.ease;
 using ni.ui.alignment;
 using ni.game.tutorial;
@@ -40,7 +32,6 @@ using ni.ui.levelui;
 using ni.utils;
 using Events;
 using ni.utils.debug;
-using tutorial;
 
 namespace ni.leveleditor
 {
@@ -174,7 +165,7 @@ namespace ni.leveleditor
 
             // A hideTime of zero or less keeps the message visible until hideErrorText is called.
             if (hideTime > 0)
-                myShowErrorMessageJob = GameContext.jobProcessor.queueAsyncJob(hideTime, () => {
+                myShowErrorMessageJob = GameContext.jobProcessor.Schedule(hideTime, () => {
                     hideErrorText();
                 }, "hide error message");
         }
@@ -187,7 +178,7 @@ namespace ni.leveleditor
             // not stop a stale id.
             if (myShowErrorMessageJob > 0)
             {
-                GameContext.jobProcessor.stopJob(myShowErrorMessageJob);
+                GameContext.jobProcessor.Cancel(myShowErrorMessageJob);
                 myShowErrorMessageJob = 0;
             }
         }
@@ -221,7 +212,7 @@ namespace ni.leveleditor
             if (ConfigConstants.CheatMode())
                 registerExternalCheats();
 
-            GameContext.eventRouter.registerListener<WindowReadyEvent>(
+            GameContext.eventRouter.registerListener<WindowAddedEvent>(
                 aa =>
                 {
                     // The debug panel is created once, on the first ready window; later
@@ -253,7 +244,7 @@ namespace ni.leveleditor
 
                         // The ruler is cleared when the panel is destroyed so its delegate no
                         // longer touches the destroyed panel.
-                        f.addDestroyHandler(h => { minRuler.clear(); });
+                        f.addDestroyHandler(() => { minRuler.clear(); });
 
                         minRuler.applyRuler();
                     }
@@ -359,7 +350,7 @@ namespace ni.leveleditor
                 return;
 
             // The editor opens after a 500 ms delay, through a queued job.
-            GameContext.jobProcessor.queueAsyncJob(500, () =>
+            GameContext.jobProcessor.Schedule(500, () =>
             {
                 editLevel(levelNum);
             }, "edit level");
@@ -389,7 +380,7 @@ namespace ni.leveleditor
             {
                 GameContext.GetLogger(null)?.Log("Open Window Editor");
                 GameContext.GetBootManager().showDebugStats(false);
-                GameContext.jobProcessor.queueAsyncJob(500, () =>
+                GameContext.jobProcessor.Schedule(500, () =>
                 {
                     editMeshAnimator();
                 }, "edit window");
@@ -421,10 +412,10 @@ namespace ni.leveleditor
             GameContext.shortcutManager.registerShortcutAction(
                 strShortcutGameplayPause, () =>
                 {
-                    GameContext.GetLogger(null)?.Log("gameplay pause: " + !TimeManager.IsPaused());
+                    GameContext.GetLogger(null)?.Log("gameplay pause: " + !TimeManager.IsPaused);
                     // Only the cheat pause flag is toggled; other pause sources keep their own
                     // flags, so the game may stay paused.
-                    TimeManager.SetPauseByCheatManager(!TimeManager.PauseByCheatManager());
+                    TimeManager.SetPauseByCheatManager(!TimeManager.PauseByCheatManager);
                 }, () => !GameContext.EditorMode, false);
         }
 
@@ -638,7 +629,7 @@ namespace ni.leveleditor
                         TimeManager.SetGameplayMultiplier(myLastSpeed);
                         // The zero-delay job runs after the current frame, so the game advances
                         // roughly one tick at the remembered speed before freezing again.
-                        GameContext.jobProcessor.queueAsyncJob(0, () =>
+                        GameContext.jobProcessor.Schedule(0, () =>
                         {
                             TimeManager.SetGameplayMultiplier(0);
                         }, "gameplay step");
@@ -788,7 +779,7 @@ namespace ni.leveleditor
 
             Debug.LogError("level completed: " + last);
 
-            GameContext.userProfile.setIntValue("_LAST_PLAYED_LEVEL", last);
+            GameContext.userProfile.SetInt("_LAST_PLAYED_LEVEL", last);
             LogicHelper.writeLevelInfoToProfile(last, 0);
         }
 

@@ -448,7 +448,7 @@ namespace ni.manuscript
     /// </summary>
     public static void afterTutorialCommandExecuteHolder(Manuscript manuscript, IManuscriptExpression manuscriptExpression)
     {
-      if (!GameContext.userProfile.H())
+      if (!GameContext.userProfile.GetHintCheckboxState())
       {
         manuscript.setType(str_tutorial_);
 

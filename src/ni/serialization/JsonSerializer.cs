@@ -541,9 +541,9 @@ namespace ni.serialization
 
         public void serializeDirectlyToFile(TextFileWriter file)
         {
-            file.write("");
+            file.WriteAll("");
             myObject.writeToFile(file, str_aIndent.String);
-            file.flush();
+            file.CloseWriter();
         }
 
         public string serialize()
@@ -638,14 +638,14 @@ namespace ni.serialization
         public static JsonSerializer create(string filePath, bool safe = false)
         {
             TextFileWriter file = new TextFileWriter(filePath, Encoding.UTF8);
-            if(file.exists() == false)
+            if(file.Exists() == false)
             {
                 if (safe)
                     return null;
                 throw new FileNotFoundException("Cannot find file: " + filePath);
             }
 
-            string text = file.read();
+            string text = file.ReadAll();
 
             JsonSerializer serializer = new JsonSerializer();
             serializer.unSerialize(text);

@@ -3,7 +3,6 @@ namespace ni.serialization
     using App;
     using Collections;
     using ni.game;
-    using ni.game.maps;
     using ni.utils.calc;
     using ni.utils.math;
     using ni.utils.str;
@@ -18,14 +17,14 @@ namespace ni.serialization
         /// An empty string gives KeyCode.None. An unknown name throws ArgumentException from
         /// Enum.Parse.
         /// </summary>
-        public static KeyCode keyCodeFromString(string str)
+        public static KeyCode keyCodeFromString(this string str)
         {
             if(string.IsNullOrEmpty(str))
                 return KeyCode.None;
             return (KeyCode)System.Enum.Parse(typeof(KeyCode), str);
         }
 
-        public static string stringFromKeyCode(KeyCode keyCode)
+        public static string stringFromKeyCode(this KeyCode keyCode)
         { return keyCode.ToString(); }
 
         /// <summary>

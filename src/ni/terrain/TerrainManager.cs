@@ -163,7 +163,7 @@ namespace ni.terrain
             {
                 polygon.rendererHolder.Enabled = isVisible;
                 EntityUtils.setVisibility(polygon, isVisible);
-                GameContext.gameplayProcessor.A(1500L, new JobCallback(() =>
+                GameContext.gameplayProcessor.Schedule(1500L, new JobCallback(() =>
                 {
                     if (polygon != null)
                     {
@@ -696,7 +696,7 @@ namespace ni.terrain
                                 walkable = false;
                                 break;
                             }
-                            if (walkType == TerrainPolygons.WalkType.Walkable)
+                            if (walkType == TerrainPolygons.WalkType.Passable)
                             {
                                 walkable = true;
                             }
@@ -730,7 +730,7 @@ namespace ni.terrain
 
                                 if (mc.PartType == PartTypeEnum.bounds)
                                 {
-                                    if (DataModel.mySpecialMovingMap.findByKey(polygonObject.getName()) != null)
+                                    if (DataModel.mySpecialMovingMap[polygonObject.getName()] != null)
                                     {
                                         setSpecialMoving(spotNode, (MeshAnimator) polygonObject);
                                     }
@@ -949,7 +949,7 @@ namespace ni.terrain
             // The cache key packs column and row into one int. Example: i = 3, j = 7 gives 300007.
             // The cache is cleared at the start of each initTerrain.
             int key = i * 100000 + j;
-            ItemList<Collider> values = myRaycastsCache.find(key);
+            ItemList<Collider> values = myRaycastsCache[key];
             if (values == null)
             {
                 int amount = WindowManager.raycast(x, y, 0f, false, -5);
@@ -960,7 +960,7 @@ namespace ni.terrain
                     RaycastHit hit = hits[index];
                     values.add(hit.collider);
                 }
-                myRaycastsCache.put(key, values);
+                myRaycastsCache.Put(key, values);
             }
             return values;
         }
@@ -981,7 +981,7 @@ namespace ni.terrain
                         continue;
                     }
                     BaseObject polygonObject = bc.getListener();
-                    if (polygonCollider.PartType == PartTypeEnum.bounds && DataModel.mySpecialMovingMap.findByKey(polygonObject.getName()) != null)
+                    if (polygonCollider.PartType == PartTypeEnum.bounds && DataModel.mySpecialMovingMap[polygonObject.getName()] != null)
                     {
                         setSpecialMoving(spotNode, (MeshAnimator)polygonObject);
                     }

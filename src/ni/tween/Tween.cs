@@ -173,7 +173,7 @@ namespace ni.tween
         /// With useExternalSet, the next update adds the clock reading to this value instead of the
         /// normal frame delta.
         /// </summary>
-        public void setCurrentTime(float currentTime, bool useExternalSet)
+        public void setCurrentTime(float currentTime, bool useExternalSet = false)
         {
             myCurrentTime = currentTime;
             myExternalSet = useExternalSet;
@@ -241,11 +241,11 @@ namespace ni.tween
         {
             if (isUseGameplayTime == false)
             {
-                return TimeManager.RealtimeSinceStartup();
+                return TimeManager.RealtimeSinceStartup;
             }
             else
             {
-                return TimeManager.RealtimeSinceStartupForGameplay();
+                return TimeManager.RealtimeSinceStartupForGameplay;
             }
         }
 

@@ -90,7 +90,7 @@ namespace ni.tween
                 // values above 50 are lowered by 50 and the direction is flipped. For example,
                 // with a 2 s duration and 70, the animation starts reversed at 20 %, which is 0.4
                 // s.
-                var setRandom = NIMathUtils.randomNormal(0, (int) myDataContainer.myTweenAnimRandom);
+                float setRandom = NIMathUtils.randomNormal(0, (int) myDataContainer.myTweenAnimRandom);
                 if (myDataContainer.myTweenAnimLoop && setRandom > 50.0f)
                 {
                     setRandom -= 50.0f;
@@ -135,11 +135,11 @@ namespace ni.tween
                 value = 1 - value;
 
             //#assignment
-            if (myTweenDiff.x.notZero()) myTDC.SetViewX(myStartPoint.x + myTweenDiff.x * value);
-            if (myTweenDiff.y.notZero()) myTDC.SetViewY(myStartPoint.y + myTweenDiff.y * value);
-            if (myTweenDiff.angle.notZero()) myTDC.SetExternalViewAngle(myStartPoint.angle + myTweenDiff.angle * value);
-            if (myTweenDiff.scaleX.notZero()) myTDC.SetExternalScaleX(myStartPoint.scaleX + myTweenDiff.scaleX * value);
-            if (myTweenDiff.scaleY.notZero()) myTDC.SetExternalScaleY(myStartPoint.scaleY + myTweenDiff.scaleY * value);
+            if (NIMathUtils.notZero(myTweenDiff.x)) myTDC.SetViewX(myStartPoint.x + myTweenDiff.x * value);
+            if (NIMathUtils.notZero(myTweenDiff.y)) myTDC.SetViewY(myStartPoint.y + myTweenDiff.y * value);
+            if (NIMathUtils.notZero(myTweenDiff.angle)) myTDC.SetExternalViewAngle(myStartPoint.angle + myTweenDiff.angle * value);
+            if (NIMathUtils.notZero(myTweenDiff.scaleX)) myTDC.SetExternalScaleX(myStartPoint.scaleX + myTweenDiff.scaleX * value);
+            if (NIMathUtils.notZero(myTweenDiff.scaleY)) myTDC.SetExternalScaleY(myStartPoint.scaleY + myTweenDiff.scaleY * value);
         }
 
         public static bool isIdenticalTweenAnims(TweenAnim tweenA, TweenAnim tweenB)
@@ -215,8 +215,8 @@ namespace ni.tween
         {
             if (dataA.myTweenAnimLoop != dataB.myTweenAnimLoop) return false;
             if (dataA.myTweenAnimOnce != dataB.myTweenAnimOnce) return false;
-            if (dataA.myTweenAnimTimeInSeconds.notEqual(dataB.myTweenAnimTimeInSeconds)) return false;
-            if (dataA.myTweenAnimRandom.notEqual(dataB.myTweenAnimRandom)) return false;
+            if (NIMathUtils.notEqual(dataA.myTweenAnimTimeInSeconds, dataB.myTweenAnimTimeInSeconds)) return false;
+            if (NIMathUtils.notEqual(dataA.myTweenAnimRandom, dataB.myTweenAnimRandom)) return false;
             if (TweenPoint.isIdenticalTweenPoints(dataA.myPointA, dataB.myPointA) == false) return false;
             if (TweenPoint.isIdenticalTweenPoints(dataA.myPointB, dataB.myPointB) == false) return false;
 

@@ -81,7 +81,7 @@ namespace ni.tween
             return tween;
         }
 
-        public ITween repeatable(bool isRepeatable)
+        public ITween repeatable(bool isRepeatable = true)
         {
             this.myRepeatable = isRepeatable;
 
@@ -97,7 +97,8 @@ namespace ni.tween
 
         public TweenChain chain(float duration, object finishValue, TweenEaseFunc tweenFunction = null,TweenSetter tweenSetter = null)
         {
-            myTweens.Add(this.nextTween(duration,finishValue,tweenFunction,tweenSetter));
+            // nextTween already adds the new tween to the chain.
+            this.nextTween(duration,finishValue,tweenFunction,tweenSetter);
 
             return this;
         }

@@ -114,7 +114,7 @@ namespace ni.tween
         public void update(bool suppressCompletedDelegate = false)
         {
             bool isGameplayType = this.isUseGameplayTime();
-            var currentTimeElasped = isGameplayType ? TimeManager.RealtimeSinceStartupForGameplay() : TimeManager.RealtimeSinceStartup();
+            var currentTimeElasped = isGameplayType ? TimeManager.RealtimeSinceStartupForGameplay : TimeManager.RealtimeSinceStartup;
             // First frame counts one frame delta and takes the clock reference; after that,
             // elapsed grows by clock differences.
             if (myCurrentTime <= 0)

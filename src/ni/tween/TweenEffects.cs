@@ -1011,7 +1011,7 @@ namespace ni.tween
         //------------------------------------
         // Pulse Brightness Effect For Indicator
         //------------------------------------
-            public static ITween pulseBrightnessForSelectedMAEffect( BaseObject baseObject, bool useGameplayTime, float stepTime = 0.5f )
+            public static ITween pulseBrightnessForSelectedMAEffect( BaseObject baseObject, bool useGameplayTime = false, float stepTime = 0.5f )
             {   
                 return
                     new TweenChain(

@@ -42,7 +42,7 @@ namespace ni.ui
                 string str = StringUtils.createString("%credits_", (result + 1).ToString(), "%");
                 // A key the locale lacks comes back unchanged. The first such key ends the count,
                 // e.g. credits_1..7 present gives 7.
-                if (GameContext.locale.getLocaleString(Str.create(str)) == str)
+                if (GameContext.locale.GetString(Str.create(str)) == str)
                 {
                     return result;
                 }

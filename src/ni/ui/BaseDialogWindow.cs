@@ -8,8 +8,6 @@ using ni.events;
 using ni.game.based;
 using ni.game.briefings;
 using ni.ui.levelui;
-using ni.ui.levelui.tutorial;
-using ni.utils.obj_file;
 using UnityEngine;
 using ni.utils;
 using App;

@@ -47,7 +47,7 @@ namespace ni.ui
 
         public static void setToClipboard(Str key, object obj) => myClipboardObjects.Put(key, obj);
 
-        public static object getFromClipboard(Str key) => myClipboardObjects.Get(key);
+        public static object getFromClipboard(Str key) => myClipboardObjects[key];
 
         public static string String
         {

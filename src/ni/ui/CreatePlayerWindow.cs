@@ -43,7 +43,7 @@ namespace ni.ui
             base.onObjectCreated();
             
             myUserNameInputField = findChildByNameAndTypeDeep<InputFieldObject>("UserNameInputField");
-            myUserNameInputField.setText(GameContext.locale.getString(NEW_PLAYER_NAME));
+            myUserNameInputField.setText(GameContext.locale.GetString(NEW_PLAYER_NAME));
             myCorrectFieldL   = findChildByNameAndTypeDeep<MeshAnimator>("correctFieldL");
             myCorrectFieldR   = findChildByNameAndTypeDeep<MeshAnimator>("correctFieldR");
             myIncorrectFieldL = findChildByNameAndTypeDeep<MeshAnimator>("incorrectFieldL");
@@ -95,16 +95,16 @@ namespace ni.ui
                         string plName = myUserNameInputField.getText();
                         // addPlayer returning false is reported as a duplicate name. On success,
                         // the last index is used as the new player.
-                        if (GameContext.userProfile.addPlayer(plName))
+                        if (GameContext.userProfile.CreateUser(plName))
                         {
-                            int playerCount= GameContext.userProfile.getPlayersCount();
-                            GameContext.userProfile.setCurrentPlayer(playerCount -1);
+                            int playerCount= GameContext.userProfile.GetUserCount();
+                            GameContext.userProfile.SetCurrentUser(playerCount -1);
                             myClosedDelegate?.Invoke();
                             destroy();
                         }
                         else
                         {
-                            setErrorText(string.Format(GameContext.locale.getString(PLAYER_ALREADY_EXISTS), plName));
+                            setErrorText(string.Format(GameContext.locale.GetString(PLAYER_ALREADY_EXISTS), plName));
                         }
                     }
                     else
@@ -116,13 +116,13 @@ namespace ni.ui
 
             // Revalidates every 200 ms to switch the correct and incorrect field markers; the
             // destroy handler cancels the job.
-            myDisplayInputCorrectnessJob= GameContext.jobProcessor.addJob(
+            myDisplayInputCorrectnessJob= GameContext.jobProcessor.Schedule(
                 200, ()=> { displayInputCorrectness(); }, "DisplayInputCorrectnessJob", true);
             addDestroyHandler(()=>
             {
                 if (myDisplayInputCorrectnessJob > 0)
                 {
-                    GameContext.jobProcessor.cancelJob(myDisplayInputCorrectnessJob);
+                    GameContext.jobProcessor.Cancel(myDisplayInputCorrectnessJob);
                     myDisplayInputCorrectnessJob= 0;
                 }
             });
@@ -198,7 +198,7 @@ namespace ni.ui
             // Cancels the pending clear so that a new error stays visible for a full 2 seconds.
             if (myCancelShowErrorTextJob > 0)
             {
-                GameContext.jobProcessor.cancelJob(myCancelShowErrorTextJob);
+                GameContext.jobProcessor.Cancel(myCancelShowErrorTextJob);
                 myCancelShowErrorTextJob= 0;
             }
             
@@ -209,7 +209,7 @@ namespace ni.ui
                 // clears. This assumes TEXT_CHARS_LIMIT exists.
                 if(!string.IsNullOrEmpty(text))
                     myCharsLimitText.setActive(false);
-                myCancelShowErrorTextJob = GameContext.jobProcessor.addJob(
+                myCancelShowErrorTextJob = GameContext.jobProcessor.Schedule(
                     2000,()=>
                     {
                         if(myErrorText != null)

@@ -22,7 +22,7 @@ namespace ni.ui
             {
                 if (myPlayerIndex >= 0)
                 {
-                    GameContext.userProfile.deletePlayer(myPlayerIndex);
+                    GameContext.userProfile.DeleteUser(myPlayerIndex);
                     // Switches to player 0 after closing, because the deleted player may have been
                     // the current one.
                     setClosedDelegate(() =>
@@ -39,7 +39,7 @@ namespace ni.ui
             myPlayerIndex = index;
             if (index >= 0)
             {
-                setTitleText(GameContext.userProfile.getPlayerName(index));
+                setTitleText(GameContext.userProfile.GetUserName(index));
             }
         }
     }

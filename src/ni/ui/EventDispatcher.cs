@@ -1,5 +1,4 @@
 using App;
-using BasedEvents;
 using Collections;
 using ni.game;
 using ni.game.based;
@@ -281,7 +280,7 @@ namespace ni.ui
 			{
 				if (baseObject.Parent != null)
 				{
-					Vector2 scales = (Vector2)baseObject.Parent.TransformDataComponent.getScales();
+					Vector2 scales = (Vector2)baseObject.Parent.TransformDataComponent.GetScale();
 
 					myOffsetValue /= scales;
 				}

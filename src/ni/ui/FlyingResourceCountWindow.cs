@@ -1,4 +1,3 @@
-using BindingsGenerated;
 using ni.animation;
 using ni.animation.mesh;
 using ni.camera;
@@ -91,11 +90,11 @@ namespace ni.ui
 
 				float resScale = Mathf.Min(0.45f / maxSizeX, 0.45f / maxSizeY);
 				myResourceIcon.transform.localScale = new Vector3(resScale, resScale, 1.0f);
-				myResourceIcon.TransformDataComponent.setScale(resScale, resScale);
+				myResourceIcon.TransformDataComponent.SetScale(resScale, resScale);
 
 				Vector3 localPosition = new Vector3(-0.15f - mesh_bounds.center.x*resScale, -mesh_bounds.center.y*resScale, 0.0f);
 				myResourceIcon.transform.localPosition = localPosition;
-				myResourceIcon.TransformDataComponent.setPosition(localPosition);
+				myResourceIcon.TransformDataComponent.SetPosition(localPosition);
 			}
 		}
 		

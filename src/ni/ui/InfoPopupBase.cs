@@ -175,8 +175,8 @@ namespace ni.ui
 			var newPosition = new Vector3(newX - myMultilineBack.getWindowWidth()/2.0f, clampedY + myMultilineBack.getWindowHeight()/2.0f, position.z);
 
 			transform.position = newPosition;
-			TransformDataComponent.forceRender(false);
-			TransformDataComponent.setPosition(newPosition.x, newPosition.y, newPosition.z);
+			TransformDataComponent.SetLocalPosition(false);
+			TransformDataComponent.SetPositionXYZ(newPosition.x, newPosition.y, newPosition.z);
 		}
 		
 		

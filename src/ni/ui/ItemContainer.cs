@@ -237,7 +237,7 @@ namespace ni.ui {
             origin.myYOffsetBetweenElements);
 
         BaseObject containerParent = origin.Parent;
-        containerParent.addChild(clone, origin.TransformDataComponent.t());
+        containerParent.addChild(clone, origin.TransformDataComponent.GetPosition());
         containerParent.addTailLayout(new LeftTopLayout(clone, origin));
 
       

@@ -13,7 +13,6 @@ using ni.game.logic;
 using ni.game.based;
 using ni.game.based.text;
 using ni.game.logic.conditions;
-using ni.ui.controls.elements;
 using ni.game.logic.features;
 using ni.game.logic.actions.animation;
 using ni.game.logic.workqueue;
@@ -23,7 +22,6 @@ using ni.utils.calc;
 using ni.utils.math;
 using ni.game.logic.actions;
 using ni.utils;
-using ni.manager;
 using ni.algo.graph;
 using ni.camera;
 
@@ -137,7 +135,7 @@ namespace ni.ui {
             listenEvents<GameplayPauseEvent>((GameplayPauseEvent evt) => {
                 // The pause state also gates future shows, and any visible popup is hidden at
                 // once.
-                enablePopup(!TimeManager.IsPaused());
+                enablePopup(!TimeManager.IsPaused);
                 hidePopup(true);
             });
 
@@ -385,7 +383,7 @@ namespace ni.ui {
 
         public void requeueUpdate() {
             if (myFunctionJobTryUpdate > 0) {
-                GameContext.jobProcessor.A(myFunctionJobTryUpdate);
+                GameContext.jobProcessor.Cancel(myFunctionJobTryUpdate);
                 myFunctionJobTryUpdate = 0;
             }
 
@@ -393,7 +391,7 @@ namespace ni.ui {
             // outstanding. The refresh runs 100 units later. If the popup timing locks updates,
             // the job returns without removing itself or clearing the id. This leaves it
             // registered with the processor rather than finishing here.
-            myFunctionJobTryUpdate = GameContext.jobProcessor.A(100, () => {
+            myFunctionJobTryUpdate = GameContext.jobProcessor.Schedule(100, () => {
                 if (isActive()) {
                     if (myPopupTiming.LockUpdates) {
                         return;
@@ -403,7 +401,7 @@ namespace ni.ui {
 
                 // Normal completion: the job removes itself and clears the id, so the next
                 // requeueUpdate finds nothing to cancel.
-                GameContext.jobProcessor.A(myFunctionJobTryUpdate);
+                GameContext.jobProcessor.Cancel(myFunctionJobTryUpdate);
                 myFunctionJobTryUpdate = 0;
             }, "123", true);
         }
@@ -547,7 +545,7 @@ namespace ni.ui {
             // and the reposition lock is lifted before the space check. If there is no room, the
             // job keeps running but the popup is not activated.
             myPopupTiming.queueShowPopup(() => {
-                myUpdateInfoPopupJob = GameContext.gameplayProcessor.A((long)ConfigConstants.LevelInfoPopupUpdateTime(), infoPopupUpdater, "UpdateInfoPopupJob", true);
+                myUpdateInfoPopupJob = GameContext.gameplayProcessor.Schedule((long)ConfigConstants.LevelInfoPopupUpdateTime(), infoPopupUpdater, "UpdateInfoPopupJob", true);
                 updatePopupInfo();
                 myRepositionLock = false;
 
@@ -565,7 +563,7 @@ namespace ni.ui {
 
         protected void cancelUpdateDataJobs() {
             if (myUpdateInfoPopupJob > 0) {
-                GameContext.gameplayProcessor.A(myUpdateInfoPopupJob);
+                GameContext.gameplayProcessor.Cancel(myUpdateInfoPopupJob);
                 myUpdateInfoPopupJob = 0;
             }
         }
@@ -676,12 +674,12 @@ namespace ni.ui {
 
         virtual protected void showContainers() {
             // A line becomes visible only if it received at least one item since the last clear.
-            if (myCostItemContainer.getChildren().A() > 0) {
+            if (myCostItemContainer.getChildren().GetCount() > 0) {
                 myCostLine.setActive(true);
                 myCostLine.IgnoredChildForResize = false;
             }
 
-            if (myProvideItemContainer.getChildren().A() > 0) {
+            if (myProvideItemContainer.getChildren().GetCount() > 0) {
                 myProvideLine.setActive(true);
                 myProvideLine.IgnoredChildForResize = false;
             }
@@ -758,7 +756,7 @@ namespace ni.ui {
                 float desiredXPosition = lastEntityPosition.x - getWindowWidth() / 2;
                 float xPosition = clampX(desiredXPosition);
                 transform.position = new Vector3(xPosition, clampY(yPosition), transform.position.z);
-                TransformDataComponent.A(transform.localPosition);
+                TransformDataComponent.SetPosition(transform.localPosition);
                 setArrowPosition(desiredXPosition - xPosition);
             }
         }
@@ -768,7 +766,7 @@ namespace ni.ui {
                 return;
             }
 
-            string timeLine = GameContext.locale.a(SystemStrings.str_timeWordLocale);
+            string timeLine = GameContext.locale.GetString(SystemStrings.str_timeWordLocale);
             CalcVar variable = null;
             StringBuilder line = new StringBuilder();
 
@@ -820,7 +818,7 @@ namespace ni.ui {
 
             float productionCoeff = GameplayCoefficientsManager.getProductionTimeCoefficient(gameObjectDescriptor.getRole());
 
-            string timeLine = GameContext.locale.a(SystemStrings.str_timeWordLocale);
+            string timeLine = GameContext.locale.GetString(SystemStrings.str_timeWordLocale);
             CalcVar variable = null;
             StringBuilder line = new StringBuilder();
 

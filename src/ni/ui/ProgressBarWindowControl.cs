@@ -269,7 +269,7 @@ namespace ni.ui
 
         private static Stack<ProgressBarWindowControl> getPool(Str resourceName)
         {
-            Stack<ProgressBarWindowControl> pool = myProgressBarControlPools.GetOrDefault(resourceName);
+            Stack<ProgressBarWindowControl> pool = myProgressBarControlPools[resourceName];
             if (pool == null)
             {
                 pool = new Stack<ProgressBarWindowControl>();

@@ -44,7 +44,7 @@ namespace ni.ui
                     var fileData = File.ReadAllBytes(filePath);
                     var tex = new Texture2D(128, 128, TextureFormat.ARGB32, false);
                     tex.LoadImage(fileData);
-                    tex.name = PathUtils.getFileNameWithoutExtension(filePath);
+                    tex.name = PathUtils.GetFileNameWithoutExtension(filePath);
                     var newSprite = Sprite.Create(tex, new Rect(0, 0, tex.width, tex.height), new Vector2(0.5f, 0.5f));
                     tex = null;
                     mySpriteRenderer.sprite = newSprite;

@@ -1,4 +1,3 @@
-using ni.damageDealer;
 using ni.game.based;
 using ni.serialization;
 using ni.ui.controls;

@@ -87,7 +87,7 @@ namespace ni.ui
         public virtual void show()
         {
             // Deferred through the job queue; showNow does the work immediately.
-            GameContext.jobProcessor.queueJob(0, delegate { showNow(); }, "show window");
+            GameContext.jobProcessor.Schedule(0, delegate { showNow(); }, "show window");
         }
 
         public virtual void showNow()
@@ -117,7 +117,7 @@ namespace ni.ui
 
         public virtual void hide()
         {
-            GameContext.jobProcessor.queueJob(0, delegate { hideNow(); }, "hide window");
+            GameContext.jobProcessor.Schedule(0, delegate { hideNow(); }, "hide window");
         }
 
         protected override void _unSerializeImpl(JsonSerializer serializer)

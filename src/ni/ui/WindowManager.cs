@@ -9,7 +9,6 @@ using ni.animation.mesh;
 using ni.events;
 using ni.game.based;
 using ni.game.logic;
-using ni.game.resource;
 using ni.serialization;
 using ni.tween;
 using ni.tween.ease;
@@ -347,7 +346,7 @@ namespace ni.ui
 
         public BaseCollider getRegisteredCollider(Collider collider)
         {
-            return myColliders.getData(collider);
+            return myColliders[collider];
         }
 
         public HashMap<Collider, BaseCollider> getRegisteredColliders()
@@ -521,7 +520,7 @@ namespace ni.ui
 		
 		public void setFullscreen(bool isFullscreen)
         {
-            GameContext.screenManager.setFullScreen(isFullscreen, false);
+            GameContext.screenManager.ApplyDisplayMode(isFullscreen, false);
         }
 
         private void stopUpdatingWindows()
@@ -1210,7 +1209,7 @@ namespace ni.ui
                     RaycastHit ray0 = myRaycastHits[i];
                     if (!myIgnoredColliders.Contains(ray0.collider))
                     {
-                        BaseCollider baseCollider = myColliders.getData(ray0.collider);
+                        BaseCollider baseCollider = myColliders[ray0.collider];
                         BaseObject baseObject = null;
                         if (baseCollider != null)
                         {
@@ -1384,13 +1383,13 @@ namespace ni.ui
                 GameContext.GetLogger(LogLevel.player)?.Log("blue", "left mouse click " + ray.origin);
                 // The click event is queued on the job processor and not fired straight away, so
                 // listeners run after this tick's dispatch has finished.
-                GameContext.jobProcessor.push(0, delegate { staticEventRouter.fireEvent(new MouseClickEvent(true)); }, "FireMouseClickEvent");
+                GameContext.jobProcessor.Schedule(0, delegate { staticEventRouter.fireEvent(new MouseClickEvent(true)); }, "FireMouseClickEvent");
             }
             else
             if (myRBClicked)
             {
                 GameContext.GetLogger(LogLevel.player)?.Log("blue", "right mouse click " + ray.origin);
-                GameContext.jobProcessor.push(0, delegate { staticEventRouter.fireEvent(new MouseClickEvent(false)); }, "FireMouseClickEvent");
+                GameContext.jobProcessor.Schedule(0, delegate { staticEventRouter.fireEvent(new MouseClickEvent(false)); }, "FireMouseClickEvent");
             }
 
             // Each key's state is tracked by edge, so KeyDown and KeyUp fire once per change, not
@@ -1422,7 +1421,7 @@ namespace ni.ui
                 loadAncestorsStack(myFocusBaseObject, myTempStack);
                 for (int i = 0; i < myShortcutJobs.size(); i++)
                 {
-                    EventBase shortcutEvent = shortcutEvent(myShortcutJobs.get(i));
+                    EventBase shortcutEvent = EventDispatcher.shortcutEvent(myShortcutJobs.get(i));
                     // dispatch reports whether someone handled the event; only an unhandled
                     // shortcut falls through to the window walk.
                     if (!dispatch(myTempStack, shortcutEvent, true))
@@ -1566,7 +1565,7 @@ namespace ni.ui
         private BaseObject getHideScreen()
         {
             createHideScreens();
-            List<BaseObject> hideScreenList = myHideScreens.getData(SystemStrings.strsyswhitepixel);
+            List<BaseObject> hideScreenList = myHideScreens[SystemStrings.strsyswhitepixel];
             for (int i = 0; i < hideScreenList.Count; i++)
             {
                 BaseObject hideScreen = hideScreenList[i];
@@ -1584,7 +1583,7 @@ namespace ni.ui
             if (myHideScreens == null)
             {
                 myHideScreens = new HashMap<Str, List<BaseObject>>(false, "");
-                myHideScreens.add(SystemStrings.strsyswhitepixel, new List<BaseObject>());
+                myHideScreens.Put(SystemStrings.strsyswhitepixel, new List<BaseObject>());
 
                 // Two screens are built up front.
                 for (int i = 1; i >= 0; i--)
@@ -1598,7 +1597,7 @@ namespace ni.ui
         {
             float hideScreenAlpha = 1f;
             BaseObject hideScreen = MeshAnimatorClass.build(SystemStrings.strsyswhitepixel, false);
-            myHideScreens.getData(SystemStrings.strsyswhitepixel).Add(hideScreen);
+            myHideScreens[SystemStrings.strsyswhitepixel].Add(hideScreen);
             hideScreen.RGBT = Color.black;
             // The tween brings the screen from 0 to 0.4 alpha in 0.3 s; the 1 set above is
             // overwritten before it is ever used.

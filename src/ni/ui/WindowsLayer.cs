@@ -17,7 +17,7 @@ namespace ni.ui
         private readonly bool myIsModal;
         private readonly bool myStoppable;
 
-        public WindowsLayer(WindowManager.InternalFunctions internalWindowManager, float zOffset, bool isModal, bool stoppable)
+        public WindowsLayer(WindowManager.InternalFunctions internalWindowManager, float zOffset, bool isModal = false, bool stoppable = false)
         {
             myWindowInternalManager = internalWindowManager;
             myWindowManager = internalWindowManager.getWindowManager();

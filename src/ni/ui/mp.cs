@@ -194,7 +194,7 @@ namespace ni.ui
         public void setTexture(Str texturePath)
         {
             myTexturePath = texturePath;
-            ResourceHandle<Texture> textureHandle = GameContext.resourceManager.b<Texture>(texturePath);
+            ResourceHandle<Texture> textureHandle = GameContext.resourceManager.Load<Texture>(texturePath);
 
             if (textureHandle == null)
             {
@@ -953,7 +953,7 @@ namespace ni.ui
         /// A timeout of -1 means the constructor's default. Pending jobs are cancelled before the
         /// null checks, so an invalid call still drops any queued show or hide.
         /// </summary>
-        public void queueShowPopup(ActionHandler showFunction, ActionHandler hideFunction, int showTimeOut, bool byTwoTweens)
+        public void queueShowPopup(ActionHandler showFunction, ActionHandler hideFunction, int showTimeOut = -1, bool byTwoTweens = false)
         {
             cancelJobs();
 
@@ -972,7 +972,7 @@ namespace ni.ui
                 showTimeOut = myShowTimeout;
             }
 
-            myShowPopupJob = GameContext.jobProcessor.A(
+            myShowPopupJob = GameContext.jobProcessor.Schedule(
                 showTimeOut,
                 () =>
                 {
@@ -1045,7 +1045,7 @@ namespace ni.ui
                 hideTimeOut = myHideTimeout;
             }
 
-            myHidePopupJob = GameContext.jobProcessor.A(hideTimeOut, () =>
+            myHidePopupJob = GameContext.jobProcessor.Schedule(hideTimeOut, () =>
             {
                 destroyTweens();
                 hideFunction();
@@ -1075,13 +1075,13 @@ namespace ni.ui
         {
             if (myHidePopupJob > 0)
             {
-                GameContext.jobProcessor.A(myHidePopupJob);
+                GameContext.jobProcessor.Cancel(myHidePopupJob);
                 myHidePopupJob = 0;
             }
 
             if (myShowPopupJob > 0)
             {
-                GameContext.jobProcessor.A(myShowPopupJob);
+                GameContext.jobProcessor.Cancel(myShowPopupJob);
                 myShowPopupJob = 0;
             }
         }

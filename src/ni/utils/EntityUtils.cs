@@ -26,6 +26,7 @@ using ni.ui;
 using entity = Core.Entity;
 using baseEntity = Core.Entity;
 using Entity = Core.Entity;
+using TweenRegistry = Components.TweenRegistry;
 
 namespace ni.utils
 {
@@ -90,7 +91,7 @@ namespace ni.utils
             BlackboardComponent tagComponent = entity.get<BlackboardComponent>(BlackboardComponent.index);
             EntityTransform layerComponent = entity.get<EntityTransform>(EntityTransform.index);
 
-            string info = tagComponent.getTag().String + "\r\n";
+            string info = tagComponent.GetGameObjectType().String + "\r\n";
             info += "layer: " + layerComponent.GetLayer() + "\r\n";
 
             SpotTypeComponent mediaComponent = entity.get<SpotTypeComponent>(SpotTypeComponent.index);
@@ -111,9 +112,9 @@ namespace ni.utils
                 info += "frame size: " + width + " x " + height + "\r\n";
             }
             
-            if (!Str.isNullOrEmpty(tagComponent.getName()))
+            if (!Str.isNullOrEmpty(tagComponent.GetName()))
             {
-                info += "name: " + tagComponent.getName() + "\r\n";
+                info += "name: " + tagComponent.GetName() + "\r\n";
             }
 
             return info;
@@ -129,7 +130,7 @@ namespace ni.utils
 
             // Marking comes before any destroy path, including ones that finish later through
             // callbacks, so the entity is flagged as being removed from this call onward.
-            entity.get<BlackboardComponent>(BlackboardComponent.index).setMarked(true);
+            entity.get<BlackboardComponent>(BlackboardComponent.index).SetIgnoreSerialization(true);
 
             switch (animation)
             {
@@ -208,7 +209,7 @@ namespace ni.utils
             // cells are free, whichever comes last. The two flags are captured by both callbacks:
             // the one that finishes first only sets its flag, and the one that finishes second
             // destroys the entity.
-            ITween destroyTween = TweenEffects.removeEntityEffect(entity);
+            ITween destroyTween = TweenEffects.removeEntityEffect(entity, false);
             destroyTween.setTweenCompletedDelegate(() =>
                 {
                     if (spotsUnblocked)
@@ -357,7 +358,7 @@ namespace ni.utils
                 MeshAnimatorComponent meshAnimatorComponent = entity.get<MeshAnimatorComponent>(MeshAnimatorComponent.index);
                 if (meshAnimatorComponent != null && meshAnimatorComponent.GetMeshAnimator() != null)
                 {
-                    int index = OrientationComponent.ComputeOrientationIndex(SteeringVelocityUtils.vectorToOrientation(direction),
+                    int index = OrientationComponent.ComputeOrientationIndex(SteeringUtils.vectorToOrientation(direction),
                         meshAnimatorComponent.GetMeshAnimator().getCamerasCount());
                     meshAnimatorComponent.GetMeshAnimator().setCameraIndex(index);
                 }
@@ -559,9 +560,9 @@ namespace ni.utils
             {
                 string key = animatorComp.GetMeshAnimator().getName().String + "#" +
                              animatorComp.GetMeshAnimator().getCurrentSequenceName(false);
-                if (!Str.isNullOrEmpty(tagComponent.getName()))
+                if (!Str.isNullOrEmpty(tagComponent.GetName()))
                 {
-                    key += "$" + tagComponent.getName();
+                    key += "$" + tagComponent.GetName();
                 }
                 
                 return GameContext.gameObjectDescriptorManager.getGameObjectDescriptor(Str.create(key));
@@ -591,13 +592,13 @@ namespace ni.utils
             BlackboardComponent tagComponent = entity.get<BlackboardComponent>(BlackboardComponent.index);
             GameObjectDescriptorComponent descriptorComponent = entity.get<GameObjectDescriptorComponent>(GameObjectDescriptorComponent.index);
             
-            if (tagComponent != null && !Str.isNullOrEmpty(tagComponent.getDisplayName()))
+            if (tagComponent != null && !Str.isNullOrEmpty(tagComponent.GetNameLocale()))
             {
                 if (descriptorComponent != null && !string.IsNullOrEmpty(descriptorComponent.GetGameObjectDescriptor().LocalizedName))
                 {
                     return descriptorComponent.GetGameObjectDescriptor().LocalizedName;
                 }
-                return tagComponent.getDisplayName().String;
+                return tagComponent.GetNameLocale().String;
             }
 
             if (descriptorComponent != null)
@@ -675,7 +676,7 @@ namespace ni.utils
             if (entity != null)
             {
                 BlackboardComponent tag = entity.get<BlackboardComponent>(BlackboardComponent.index);
-                log = tag != null ? tag.getTag().String : entity.ToString();
+                log = tag != null ? tag.GetGameObjectType().String : entity.ToString();
                 log += " (ver." + entity.getVersion() + ")";
                 if (getTdcInfo)
                 {
@@ -864,13 +865,13 @@ namespace ni.utils
                 AnimationComponent serviceDataComponent = entity.get<AnimationComponent>(AnimationComponent.index);
                 if (serviceDataComponent != null)
                 {
-                    serviceDataComponent.setEnabledAtRuntime(isShow);
+                    serviceDataComponent.SetEnableAtRuntime(isShow);
 
                     meshAnimatorComp.GetMeshAnimator().setEnabled(isShow);
                     meshAnimatorComp.GetMeshAnimator().setActive(isShow);
 
                     GameObjectDescriptorComponent descriptor = entity.get<GameObjectDescriptorComponent>(GameObjectDescriptorComponent.index);
-                    if (descriptor != null && descriptor.GetBusySpots().size() == 0)
+                    if (descriptor != null && descriptor.GetBusySpots().GetCount() == 0)
                     {
                         SpotManager.setSpotsCost(entity, SpotManager.MINIMAL_COST);
                     }
@@ -892,7 +893,7 @@ namespace ni.utils
 
             entity checkmarkEntity = createEntityForAnimator(SystemStrings.str_arrowapply, layer, SystemStrings.str_idle0);
             // The mark itself is flagged as marked, like entities being destroyed.
-            checkmarkEntity.get<BlackboardComponent>(BlackboardComponent.index).setMarked(true);
+            checkmarkEntity.get<BlackboardComponent>(BlackboardComponent.index).SetIgnoreSerialization(true);
 
             MeshAnimator checkmarkAnimator = checkmarkEntity.get<MeshAnimatorComponent>(MeshAnimatorComponent.index).GetMeshAnimator();
 
@@ -1362,15 +1363,15 @@ namespace ni.utils
             layerComponent.SetLayer(layerNumber);
 
             AnimationComponent serviceDataComponent = entity.get<AnimationComponent>(AnimationComponent.index);
-            serviceDataComponent.setVisible(true);
+            serviceDataComponent.SetUpdateEnabled(true);
 
             BlackboardComponent tagComponent = entity.get<BlackboardComponent>(BlackboardComponent.index);
-            tagComponent.setBasicTag(meshAnimatorObjectName);
-            tagComponent.setName(name);
+            tagComponent.SetGameObjectType(meshAnimatorObjectName);
+            tagComponent.SetName(name);
             
             DotsComponent selenComp = entity.add<DotsComponent>(GameContext.entityEngine.getComponentPool<DotsComponent>());
             selenComp.ResetDots();
-            selenComp.CloneDotsByData(tagComponent.getTag());
+            selenComp.CloneDotsByData(tagComponent.GetGameObjectType());
             
             GameplayTimeComponent timerComponent = entity.get<GameplayTimeComponent>(GameplayTimeComponent.index);
             timerComponent.gameplayTime = true;
@@ -1411,12 +1412,12 @@ namespace ni.utils
             if (baseObject.rendererHolder != null)
                 baseObject.rendererHolder.useAlphaWithCollider = useAlphaWithCollider;
 
-            serviceDataComponent.setEnabledAtRuntime(enableAtRuntime);
+            serviceDataComponent.SetEnableAtRuntime(enableAtRuntime);
             // Non-short-circuit OR: in edit mode the object is always enabled, even when
             // enableAtRuntime is false.
             baseObject.setEnabled(GameContext.EditorMode | enableAtRuntime);
             
-            serviceDataComponent.setStopAnimation(stopAnimation);
+            serviceDataComponent.SetStopAnimation(stopAnimation);
             if (stopAnimation)
             {
                 serviceDataComponent.Stop(null, SequenceSwitchType.Normal);

@@ -368,7 +368,7 @@ namespace rescueteam.ai
 				new RunToPackageNode(),
 				new IfAtPlaceNode(NodeResult.Running),
 				new GetNearestBaseNode(NodeResult.Failure, false),
-				new FindPackage(),
+				new PickUpPackageNode(),
 				new SetAnimation(SystemStrings.str_idle0, false),
 				new WaitTillPathFound(NodeResult.Running),
 				new SimpleReturnToBaseNode(),

@@ -68,7 +68,7 @@ namespace rescueteam.ui
         {
             // If the sprite is missing, completion is still reported and the window can be closed,
             // so callers are never left waiting.
-            var spriteSource = GameContext.resourceManager.getResource<Sprite>(pathToFile);
+            var spriteSource = GameContext.resourceManager.Load<Sprite>(pathToFile);
             if (spriteSource == null)
             {
                 GameContext.GetLogger((Str)null)?.Log("Нету ресурса по пути=" + pathToFile);

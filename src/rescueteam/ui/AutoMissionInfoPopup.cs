@@ -128,7 +128,7 @@ namespace rescueteam.ui
                 clearPopup();
 
                 showPopup(levelNum);
-                setActive(flag: true);
+                setActive(true);
             }, delegate { hideNow(); });
         }
 
@@ -146,7 +146,7 @@ namespace rescueteam.ui
             showContainers();
 
             layout();
-            reposition(smooth: true);
+            reposition(true);
         }
 
         /// <summary>
@@ -181,7 +181,7 @@ namespace rescueteam.ui
             myCostLine.setActive(true);
             myCostLine.IgnoredChildForResize = false;
 
-            if (myProvideItemContainer.getChildren().A() > 0)
+            if (myProvideItemContainer.getChildren().GetCount() > 0)
             {
                 myProvideLine.setActive(true);
                 myProvideLine.IgnoredChildForResize = false;

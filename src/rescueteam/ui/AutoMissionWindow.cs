@@ -200,7 +200,7 @@ namespace rescueteam.ui
 
             horzAlign.setAbsoluteY(y);
 
-            TransformDataComponent.A(transform.localPosition);
+            TransformDataComponent.SetPosition(transform.localPosition);
         }
 
         /// <summary>

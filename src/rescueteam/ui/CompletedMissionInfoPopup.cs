@@ -11,7 +11,6 @@ using ni.ui;
 using ni.ui.controls;
 using ni.ui.levelui;
 using ni.ui.windows;
-using ni.utils.shortcuts;
 using ni.utils.str;
 using ni.utils.ui;
 using UnityEngine;

@@ -13,7 +13,6 @@ using ni.tween;
 using ni.tween.ease;
 using ni.ui;
 using ni.ui.controls;
-using ni.utils.shortcuts;
 using ni.utils.str;
 using UnityEngine;
 
@@ -64,13 +63,13 @@ namespace rescueteam.ui
         if (action == null || !(action == "levelCompleted"))
           return;
         // Closing is deferred through the job queue rather than done inside the event callback.
-        GameContext.jobProcessor.Add(0L, (JobCallback) (() => this.cancelShow()), "CancelShowCraftCompleteWindowJob", false, 0, (ValueCallback<int>) null);
+        GameContext.jobProcessor.Schedule(0L, (JobCallback) (() => this.cancelShow()), "CancelShowCraftCompleteWindowJob", false, 0, (ValueCallback<int>) null);
       }));
       this.myCheckCraftActionEventListenerHolder = GameContext.eventRouter.registerListener<CheckCraftActionEvent>((EventCallback<CheckCraftActionEvent>) (evt =>
       {
         // No popup during pause, an active tutorial, or while one is already shown; the craft
         // event is not queued for later.
-        if (CraftCompleteWindow.isWindowShown || TimeManager.IsPaused() || TutorialManager.isTutorialActive())
+        if (CraftCompleteWindow.isWindowShown || TimeManager.IsPaused || TutorialManager.isTutorialActive())
           return;
         ManuscriptEngine.allowExecution(false);
         TimeManager.SetPauseBySystemTopWindow(true);
@@ -78,27 +77,27 @@ namespace rescueteam.ui
         // entries are ignored, and slots beyond the list keep their previous image.
         if ((Object) this.myIcon0 != (Object) null && evt.cost.Count > 0)
         {
-          Str icon2Name = LogicHelper.getIcon2Name(evt.cost[0].GetResource());
-          AnimatorRegistry.reloadFromResource((IMeshAnimations) this.myIcon0, icon2Name);
+          Str icon2Name = LogicHelper.getIcon2Name(evt.cost[0].A());
+          AnimatorRegistry.reloadFromResource(this.myIcon0, icon2Name);
         }
         if ((Object) this.myIcon1 != (Object) null && evt.cost.Count > 1)
         {
-          Str icon2Name = LogicHelper.getIcon2Name(evt.cost[1].GetResource());
-          AnimatorRegistry.reloadFromResource((IMeshAnimations) this.myIcon1, icon2Name);
+          Str icon2Name = LogicHelper.getIcon2Name(evt.cost[1].A());
+          AnimatorRegistry.reloadFromResource(this.myIcon1, icon2Name);
         }
         if ((Object) this.myIcon2 != (Object) null && evt.cost.Count > 2)
         {
-          Str icon2Name = LogicHelper.getIcon2Name(evt.cost[2].GetResource());
-          AnimatorRegistry.reloadFromResource((IMeshAnimations) this.myIcon2, icon2Name);
+          Str icon2Name = LogicHelper.getIcon2Name(evt.cost[2].A());
+          AnimatorRegistry.reloadFromResource(this.myIcon2, icon2Name);
         }
         if ((Object) this.myIcon3 != (Object) null && evt.result.Count > 0)
         {
-          Str icon2Name = LogicHelper.getIcon2Name(evt.result[0].GetResource());
-          AnimatorRegistry.reloadFromResource((IMeshAnimations) this.myIcon3, icon2Name);
+          Str icon2Name = LogicHelper.getIcon2Name(evt.result[0].A());
+          AnimatorRegistry.reloadFromResource(this.myIcon3, icon2Name);
           // Title and description keys are built from the result resource name; with no result
           // they keep the previous craft's text.
-          this.myTitleText.setText("%" + evt.result[0].GetResource()?.ToString() + "_crafted_label%");
-          this.myDescriptionText.setText("%" + evt.result[0].GetResource()?.ToString() + "_crafted_desc%");
+          this.myTitleText.setText("%" + evt.result[0].A()?.ToString() + "_crafted_label%");
+          this.myDescriptionText.setText("%" + evt.result[0].A()?.ToString() + "_crafted_desc%");
         }
         this.showNow();
         // Set after showNow; cancelShow checks this flag, so a hide before this point would not
@@ -153,7 +152,7 @@ namespace rescueteam.ui
       this.myTween2.rewind();
       TweenEngine.addTween(this.myTween2);
       if (this.myClickToContinueTextTween == null)
-        this.myClickToContinueTextTween = (ITween) new TweenChain(TweenEffects.alphaEffect((MeshAnimator) this.myClickToContinueText, false, 1f, 0.0f, 1f, (TweenEaseFunc) null)).repeatable(true);
+        this.myClickToContinueTextTween = (ITween) new TweenChain(TweenEffects.alphaEffect(this.myClickToContinueText, false, 1f, 0.0f, 1f, (TweenEaseFunc) null)).repeatable(true);
       TweenEngine.addTween(this.myClickToContinueTextTween);
     }
 

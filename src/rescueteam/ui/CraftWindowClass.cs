@@ -2,7 +2,6 @@ using App;
 using ni.animation;
 using ni.core;
 using ni.tween;
-using ni.tween.objects;
 using ni.ui;
 using ni.utils.str;
 using UnityEngine;

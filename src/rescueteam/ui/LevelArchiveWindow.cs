@@ -131,13 +131,13 @@ namespace rescueteam.ui
 
                         levelObject.saveCheckPoint(() =>
                         {
-                            GameContext.audioManager.playButtonPressed();
+                            GameContext.audioManager.StopAllSounds();
                             GameContext.GetBootManager().playLevel(completedLvls.get(id).ToString());
                         });
                     }
                     else
                     {
-                        GameContext.audioManager.playButtonPressed();
+                        GameContext.audioManager.StopAllSounds();
                         LevelManager.InLevel = false;
                         GameContext.GetBootManager().playLevel(completedLvls.get(id).ToString());
                     }

@@ -419,7 +419,7 @@ namespace rescueteam.ui
         {
             for (var i = 0; i < myJobs.Count; i++)
             {
-                GameContext.jobProcessor.cancelJob(myJobs[i]);
+                GameContext.jobProcessor.Cancel(myJobs[i]);
             }
 
             myJobs.Clear();

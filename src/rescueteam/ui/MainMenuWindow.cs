@@ -104,7 +104,7 @@ namespace rescueteam.ui
             base.onObjectCreated();
             // With no current player, all buttons stay disabled until PlayerChangedEvent enables
             // them.
-            if (!GameContext.userProfile.isCurrentPlayerExist())
+            if (!GameContext.userProfile.HasUsers())
             {
                 setAllButtonsEnabled(false);
             }
@@ -163,7 +163,7 @@ namespace rescueteam.ui
                                                   {
                                                       // Resets the current profile, then closes the
                                                       // confirmation window.
-                                                      GameContext.userProfile.resetCurrentProfile();
+                                                      GameContext.userProfile.SwitchToLastUser();
                                                       confirmationWindow.destroy();
                                                   });
                                               });
@@ -237,7 +237,7 @@ namespace rescueteam.ui
             listenEvents<PlayerChangedEvent>((PlayerChangedEvent evt) =>
                                                {
                                                    string playerName =
-                                                       GameContext.userProfile.getPlayerName();
+                                                       GameContext.userProfile.GetCurrentUserName();
                                                    setUserName(playerName);
                                                    setAllButtonsEnabled(true);
                                                    LogicHelper.setTutorialsPermissions();
@@ -277,13 +277,13 @@ namespace rescueteam.ui
 
         private void onMainMenuLoaded()
         {
-            GameContext.audioManager.playOrPushMusic(Str.create("Lobby"), true);
+            GameContext.audioManager.PlayMusic(Str.create("Lobby"), true);
             GameContext.levelManager.fadingOn();
             BaseBootManager.loadCameraFilterIfNecessary();
 
-            if (GameContext.userProfile.isCurrentPlayerExist())
+            if (GameContext.userProfile.HasUsers())
             {
-                BaseBootManager.tryToChangePlayer(GameContext.userProfile.getCurrentProfileName());
+                BaseBootManager.tryToChangePlayer(GameContext.userProfile.GetCurrentUserIndex());
             }
             else
             {
@@ -291,12 +291,12 @@ namespace rescueteam.ui
                 // profiles are destroyed and an info window is shown.
                 try
                 {
-                    GameContext.userProfile.setPlayerProfilesFromFile();
-                    BaseBootManager.tryToChangePlayer(GameContext.userProfile.getCurrentProfileName());
+                    GameContext.userProfile.LoadUserProfilesInfo();
+                    BaseBootManager.tryToChangePlayer(GameContext.userProfile.GetCurrentUserIndex());
                 }
                 catch (Exception)
                 {
-                    GameContext.userProfile.destroyPlayerProfiles();
+                    GameContext.userProfile.CreateUserProfilesInfo();
                     ConfirmationWindowBase infoWindow = GameContext.GetBootManager().createInfoWindow();
                     infoWindow.setDescription("%USER_PROFILES_INFO_FILE_ERROR%");
                     infoWindow.setActionDelegate(() =>
@@ -305,14 +305,14 @@ namespace rescueteam.ui
                                                      // info window is accepted, and the name is set
                                                      // inside that job. The early return below skips
                                                      // setting the name here.
-                                                     GameContext.jobProcessor.setJob(0L,
+                                                     GameContext.jobProcessor.Schedule(0L,
                                                                              delegate
                                                                              {
                                                                                  BaseBootManager
                                                                                   .tryToChangePlayer(GameContext.userProfile.
-                                                                                                       getCurrentProfileName());
+                                                                                                       GetCurrentUserIndex());
                                                                                  setUserName(GameContext.userProfile.
-                                                                                              getPlayerName());
+                                                                                              GetCurrentUserName());
                                                                              }, "SetOrCreatePlayerJob");
                                                  });
                     return;
@@ -320,7 +320,7 @@ namespace rescueteam.ui
             }
 
             // The name is set only when a current player exists and the name is not empty.
-            string playerName = GameContext.userProfile.isCurrentPlayerExist() ? GameContext.userProfile.getPlayerName() : string.Empty;
+            string playerName = GameContext.userProfile.HasUsers() ? GameContext.userProfile.GetCurrentUserName() : string.Empty;
             if (!string.IsNullOrEmpty(playerName))
             {
                 setUserName(playerName);

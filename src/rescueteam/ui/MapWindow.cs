@@ -4,6 +4,7 @@ using ni.game.based;
 using ni.game.based.text;
 using ni.ui.controls;
 using rescueteam.ui.components;
+using rescueteam.utils;
 using ni.ui;
 using ni.ui.alignment;
 using ni.ui.levelui;

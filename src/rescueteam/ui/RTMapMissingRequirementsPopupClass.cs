@@ -1,6 +1,5 @@
 using ni.animation;
 using ni.events;
-using ni.game.service.factory;
 using ni.ui;
 using ni.utils.str;
 

@@ -9,12 +9,9 @@ using ni.game.based.text;
 using ni.game;
 using ni.animation;
 using ni.game.based;
-using ni.ui.controls.scroll.layout;
-using ni.ui.controls.scroll.scrollview;
 using ni.animation.mesh;
 using ni.tween;
 using ni.tween.ease;
-using ni.areas;
 using ni.core;
 using ni.events;
 using App;
@@ -47,7 +44,7 @@ namespace rescueteam.ui
 			while (true)
 			{
 				string name = StringUtils.createString("%credits_", (count + 1).ToString(), "%");
-				string result = GameContext.locale.get(Str.create(name));
+				string result = GameContext.locale.GetString(Str.create(name));
 				if (result == name)
 				{
 					return count;

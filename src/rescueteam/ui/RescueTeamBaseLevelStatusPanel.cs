@@ -46,7 +46,7 @@ namespace rescueteam.ui
 				TextObjectTMP text = RescueTeamUIHelper.getProduceText(drawer);
 				// The initial value is set directly. Later changes go through the updater when a
 				// matching GlobalResourceUpdateEvent arrives.
-				text.setText(StringUtils.formatInt(GameContext.userProfile.getResBySName(res.ToString())));
+				text.setText(StringUtils.formatInt(GameContext.userProfile.GetInt(res.ToString())));
 
 				ResourceAmountUpdater amountUpdater = new ResourceAmountUpdater(text, icon) { MaxNumber = 9999 };
 
@@ -56,7 +56,7 @@ namespace rescueteam.ui
 				{
 					if (evt.ResName == res)
 					{
-						amountUpdater.setNewValue(GameContext.userProfile.getResBySName(res.ToString()));
+						amountUpdater.setNewValue(GameContext.userProfile.GetInt(res.ToString()));
 					}
 				});
 			}

@@ -11,9 +11,7 @@ using UnityEngine;
 using ni.serialization;
 using ni.game.logic;
 using ni.ui;
-using ni.game.logic.ability;
 using ni.utils;
-using ni.viewInterface;
 
 using App;
 using Collections;
@@ -174,7 +172,7 @@ namespace rescueteam.ui
         {
             // Read the terrain polygon before removing the map entry; afterwards it can no longer
             // be found.
-            TerrainPolygon terrainPolygon = electroHouseArea.GetValue(productionPolygon);
+            TerrainPolygon terrainPolygon = electroHouseArea[productionPolygon];
 
             productionAreaPartTerrain.Remove(productionPolygon);
             showingProductionArea.Remove(terrainPolygon);
@@ -199,7 +197,7 @@ namespace rescueteam.ui
             for (int i = 0; i < buildingList.Count; i++)
             {
                 EntityTransform transform = buildingList[i].getComponentByIndex<EntityTransform>(EntityTransform.index);
-                rescueteam.logic.features.ProductionOnAreaFeature productionOnAreaFeature = (rescueteam.logic.features.ProductionOnAreaFeature)buildingList[i].getComponentByIndex<GameObjectDescriptorComponent>(GameObjectDescriptorComponent.index).GetMeshAnimator().getFeature(SystemStrings.str_productionOnAreaFeature);
+                rescueteam.logic.features.ProductionOnAreaFeature productionOnAreaFeature = (rescueteam.logic.features.ProductionOnAreaFeature)buildingList[i].getComponentByIndex<GameObjectDescriptorComponent>(GameObjectDescriptorComponent.index).GetGameObjectDescriptor().getFeature(SystemStrings.str_productionOnAreaFeature);
                 if (productionOnAreaFeature != null)
                 {
                     if (isConnectedToProductionArea(transform.GetPosition2D(), RescueTeamStrings.str_productionAreaPartName.String))
@@ -232,12 +230,12 @@ namespace rescueteam.ui
 		}
         public static void showSingleProductionArea(MeshPolygon productionPolygon)
 		{
-            showSingleTerrainPolygon(electroHouseArea.GetValue(productionPolygon));
+            showSingleTerrainPolygon(electroHouseArea[productionPolygon]);
         }
 
 		public static void hideSingleProductionArea(MeshPolygon productionPolygon)
 		{
-            hideSingleTerrainPolygon(electroHouseArea.GetValue(productionPolygon));
+            hideSingleTerrainPolygon(electroHouseArea[productionPolygon]);
         }
 
 		private static void showSingleTerrainPolygon(TerrainPolygon polygon)
@@ -307,7 +305,7 @@ namespace rescueteam.ui
 
 				// The points are copied so the terrain polygon does not share the part's list.
 				TerrainPolygon buildingProductionTerrainPolygon = TerrainPolygonClass.createByPoints(points, TerrainType.ProductionArea, true, 0.32f, false);
-				buildingProductionTerrainPolygon.getEntity().getComponentByIndex<BlackboardComponent>(BlackboardComponent.index).SetDecorBuildingTag(true);
+				buildingProductionTerrainPolygon.getEntity().getComponentByIndex<BlackboardComponent>(BlackboardComponent.index).SetBool(SystemStrings.str_isDecorBuilding, true);
 				buildingProductionTerrainPolygon.setupAppearance(partPolygon.TransformDataComponent.GetLayer(), TerrainManager.myProductionBorderColor, TerrainManager.myProductionAreaColor);
 				// The small z offset of 0.0001 keeps the perimeter from z-fighting with the
 				// building.
@@ -331,7 +329,7 @@ namespace rescueteam.ui
 			// both showingProductionArea and electroHouseArea.
 			TerrainPolygon duplicateProductionTerrain = TerrainPolygonClass.createByPoints(points, TerrainType.ProductionArea, true, 0.16f, true);
 
-			duplicateProductionTerrain.getEntity().getComponentByIndex<BlackboardComponent>(BlackboardComponent.index).SetDecorBuildingTag(true);
+			duplicateProductionTerrain.getEntity().getComponentByIndex<BlackboardComponent>(BlackboardComponent.index).SetBool(SystemStrings.str_isDecorBuilding, true);
 			duplicateProductionTerrain.setupAppearance(transformDataComponent.GetLayer(), TerrainManager.myProductionBorderColor, TerrainManager.myProductionAreaColor);
 			levelObject.addChild(duplicateProductionTerrain);
 			duplicateProductionTerrain.TransformDataComponent.SetPosition(transformDataComponent.GetPosition2D());
@@ -340,7 +338,7 @@ namespace rescueteam.ui
 
 			// Adding the same part twice adds a second map entry; removeProductionPolygon drops
 			// only one of them.
-			electroHouseArea.Add(partPolygon, duplicateProductionTerrain);
+			electroHouseArea.Put(partPolygon, duplicateProductionTerrain);
 
 			return duplicateProductionTerrain;
 		}

@@ -2,31 +2,20 @@ using System;
 using ni.ui.controls.scroll;
 using ni.utils.str;
 using ni.ui.controls;
-using ni.areas;
 using ni.game;
 using ni.animation;
 using ni.ui;
-using ni.ui.controls.scroll.layout;
 using ni.game.based;
 using ni.ui.levelui;
 using ni.utils.calc;
 using ni.ui.alignment;
 using ni.core;
-using ni.ui.controls.scroll.scrollview;
-using ni.ui.controls.scroll.scrollview.elementsnavigation;
 using ni.animation.mesh;
 using ni.tween;
-using ni.utils.scroll;
-using ni.utils.enums;
 using ni.utils.math;
-using ni.utils.file;
-using ni.math;
 using ni.game.based.text;
 using ni.utils;
-using ni.utils.serialization;
-using ni.invocation;
 using ni.events;
-using ni.ui.controls.elementsnavigation;
 using App;
 using App.Processing;
 using Events;
@@ -105,7 +94,7 @@ namespace rescueteam.ui
 					{
 						// The last remaining profile can never be deleted. An info window is shown
 						// instead of the confirmation.
-						if (GameContext.userProfile.profilesAmount > 1)
+						if (GameContext.userProfile.GetUserCount() > 1)
 						{
 							ConfirmationWindowBase confirmationWindow = ConfirmationWindowClass<RescueTeamConfirmationWindow>.create(null);
 							confirmationWindow.setDescription("%DELETE_PLAYER?%");
@@ -117,7 +106,7 @@ namespace rescueteam.ui
 								// After deletion the selection falls back to profile 0, because
 								// the deleted index may now point past the end or at a different
 								// profile.
-								GameContext.userProfile.deleteByIndex(mySelectedPlayerIndex);
+								GameContext.userProfile.DeleteUser(mySelectedPlayerIndex);
 								BaseBootManager.tryToChangePlayer(0);
 								mySelectedPlayerIndex = 0;
 								confirmationWindow.destroy();
@@ -170,11 +159,11 @@ namespace rescueteam.ui
 		{
 			// Resets the highlight to the current player, dropping any unconfirmed pick from the
 			// previous visit.
-			mySelectedPlayerIndex = GameContext.userProfile.selectedPlayerIndex;
+			mySelectedPlayerIndex = GameContext.userProfile.GetCurrentUserIndex();
 
 			mySliderControl.resetContent();
 
-			int itemsCount = GameContext.userProfile.profilesAmount;
+			int itemsCount = GameContext.userProfile.GetUserCount();
 
 			// Delete is disabled with one profile, matching the guard in the delete handler.
 			myDeletePlayerButton.setButtonEnabled(itemsCount > 1, true);
@@ -209,7 +198,7 @@ namespace rescueteam.ui
 			}
 
 			item.CompletingPercent.setTextAsIs(getCompletingPercent(playerIndex)); // 0 - 1
-			item.PlayerName.setTextAsIs(GameContext.userProfile.getNameByIndex(playerIndex));
+			item.PlayerName.setTextAsIs(GameContext.userProfile.GetUserName(playerIndex));
 
 			// select
 			if (playerIndex == mySelectedPlayerIndex)
@@ -239,7 +228,7 @@ namespace rescueteam.ui
 
 		private string getCompletingPercent(int playerIndex)
 		{
-			return StringUtils.floatToPercentString(GameContext.userProfile.getCompletionRateByIndex(playerIndex));
+			return StringUtils.floatToPercentString(GameContext.userProfile.GetProfileCompletion(playerIndex));
 		}
 
 		/// <summary>
@@ -250,10 +239,10 @@ namespace rescueteam.ui
 		{
 			if (id == 0)
 			{
-				return GameContext.userProfile.selectedPlayerIndex;
+				return GameContext.userProfile.GetCurrentUserIndex();
 			}
 
-			int divider = GameContext.userProfile.selectedPlayerIndex;
+			int divider = GameContext.userProfile.GetCurrentUserIndex();
 			return id <= divider ? id - 1 : id;
 		}
 
@@ -263,12 +252,12 @@ namespace rescueteam.ui
 		/// </summary>
 		private int getLayoutItemIdByPlayerIndex(int playerIndex)
 		{
-			if (playerIndex == GameContext.userProfile.selectedPlayerIndex)
+			if (playerIndex == GameContext.userProfile.GetCurrentUserIndex())
 			{
 				return 0;
 			}
 
-			return playerIndex > GameContext.userProfile.selectedPlayerIndex ? playerIndex : playerIndex + 1;
+			return playerIndex > GameContext.userProfile.GetCurrentUserIndex() ? playerIndex : playerIndex + 1;
 		}
 	}
 }

@@ -2,11 +2,9 @@ using ni.animation.mesh;
 using ni.game.based.text;
 using ni.ui.controls;
 using ni.ui;
-using ni.utils.constants;
 using ni.utils.str;
 using ni.utils.ui;
 using ni.game.based;
-using ni.game.based.localization;
 using Components;
 using UnityEngine;
 

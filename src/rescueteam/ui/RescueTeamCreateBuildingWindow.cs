@@ -2,30 +2,23 @@ using System.Collections.Generic;
 
 using ni.animation;
 using ni.events;
-using ni.utils.constants;
 using ni.utils.str;
 using ni.utils.calc;
-using ni.collections;
 
-using ni.game.controls;
 using ni.ui.controls;
 using ni.ui.levelui;
 using ni.game.logic;
 using rescueteam.utils;
-using ni.game.briefings;
 using ni.game.based;
-using ni.game.logic.ability;
 using ni.game.logic.features;
 using ni.game.tutorial;
 using ni.ui;
 using ni.serialization;
 using ni.ui.windows;
 using ni.utils;
-using ni.utils.calc.events;
 using ni.utils.ui;
 
 using ni.animation.mesh;
-using ni.game.based.localization;
 using ni.game.based.text;
 using ni.ui.controls.scroll;
 using UnityEngine;
@@ -234,7 +227,7 @@ namespace rescueteam.ui
             listenEvents((IncomeChangeEvent evt) => {
                 // The resource name must have an income text entry; GetValue is used without a
                 // null check.
-                incomeText.GetValue(evt.ResName).setText("+" + evt.TotalIncome.ToString(), "");
+                incomeText[evt.ResName].setText("+" + evt.TotalIncome.ToString(), "");
             });
 		}
 

@@ -1,5 +1,4 @@
 using System;
-using ni.areas;
 using ni.core;
 using ni.game.based.ui;
 using ni.ui.controls.scroll;
@@ -8,34 +7,21 @@ using ni.ui.controls;
 using ni.game;
 using ni.animation;
 using ni.ui;
-using ni.ui.controls.scroll.layout;
 using ni.game.based;
 using ni.game.based.text;
 using ni.ui.levelui;
 using ni.utils.calc;
 using ni.ui.alignment;
-using ni.ui.input;
-using ni.ui.navigation;
-using ni.ui.controls.scroll.scrollview;
-using ni.ui.controls.scroll.scrollview.elementsnavigation;
 using ni.animation.mesh;
 using ni.tween;
-using ni.utils.scroll;
-using ni.utils.enums;
 using ni.utils.math;
-using ni.utils.types;
-using ni.utils.file;
-using ni.math;
 using ni.utils;
-using ni.utils.serialization;
-using ni.invocation;
 using ni.events;
 using App;
 using App.Processing;
 
 using Type = System.Type;
 using System.Linq;
-using ni.ui.controls.elementsnavigation;
 
 namespace rescueteam.ui
 {
@@ -100,13 +86,13 @@ namespace rescueteam.ui
 					{
 						// passed all restrictions
 						string value = myUserNameInputField.getText();
-						if (GameContext.userProfile.addProfile(value))
+						if (GameContext.userProfile.CreateUser(value))
 						{
-							// The counter is decremented right after addProfile succeeds, before
-							// saving.
-							GameContext.userProfile.profilesAmount--;
-							GameContext.userProfile.save();
-							GameContext.userProfile.lastSelectedProfileUpdate(false);
+							// The new profile is last in the list: it is selected right after
+							// addProfile succeeds and gets the starting resources before saving.
+							GameContext.userProfile.SetCurrentUser(GameContext.userProfile.GetUserCount() - 1);
+							GameContext.userProfile.UpdateGlobalResources();
+							GameContext.userProfile.SaveProfile(false);
 							
 							if (myClosedDelegate != null)
 							{
@@ -117,7 +103,7 @@ namespace rescueteam.ui
 						{
 							// addProfile returning false is reported as a duplicate name, with the
 							// entered name inserted into the localized message.
-							setErrorText(string.Format(GameContext.locale.get(PLAYER_ALREADY_EXISTS), value));
+							setErrorText(string.Format(GameContext.locale.GetString(PLAYER_ALREADY_EXISTS), value));
 						}
 					}
 					else
@@ -177,7 +163,7 @@ namespace rescueteam.ui
 			{
 				if (myDisplayInputCorrectnessJob > 0)
 				{
-					GameContext.jobProcessor.removeJob(myDisplayInputCorrectnessJob);
+					GameContext.jobProcessor.Cancel(myDisplayInputCorrectnessJob);
 					myDisplayInputCorrectnessJob = 0;
 				}
 			});
@@ -194,7 +180,7 @@ namespace rescueteam.ui
 				myNotificationText.applyModifications();
 			}
 
-			myUserNameInputField.setText(GameContext.locale.get(NEW_PLAYER_NAME));
+			myUserNameInputField.setText(GameContext.locale.GetString(NEW_PLAYER_NAME));
 
 			myInputFieldBack.setMultilineFrame(greenBackFrame);
 		}
@@ -207,19 +193,19 @@ namespace rescueteam.ui
 			{
 				if (myDisplayInputCorrectnessJob > 0)
 				{
-					GameContext.jobProcessor.removeJob(myDisplayInputCorrectnessJob);
+					GameContext.jobProcessor.Cancel(myDisplayInputCorrectnessJob);
 					myDisplayInputCorrectnessJob = 0;
 				}
 
 				// While the tab is visible, the background colour is refreshed every 200 ms from
 				// the current input.
-				myDisplayInputCorrectnessJob = GameContext.jobProcessor.addPeriodicJob(200, displayInputCorrectness, "DisplayInputCorrectnessJob");
+				myDisplayInputCorrectnessJob = GameContext.jobProcessor.Schedule(200, displayInputCorrectness, "DisplayInputCorrectnessJob", true);
 			}
 			else
 			{
 				if (myDisplayInputCorrectnessJob > 0)
 				{
-					GameContext.jobProcessor.removeJob(myDisplayInputCorrectnessJob);
+					GameContext.jobProcessor.Cancel(myDisplayInputCorrectnessJob);
 					myDisplayInputCorrectnessJob = 0;
 				}
 			}
@@ -239,7 +225,7 @@ namespace rescueteam.ui
 
 			// The profile-count limit is checked first, so at the maximum every name is rejected
 			// with that message regardless of its content.
-			if (GameContext.userProfile.profilesAmount >= ConfigConstants.MaxPlayerProfilesNumber()) // reached maximum of players
+			if (GameContext.userProfile.GetUserCount() >= ConfigConstants.MaxPlayerProfilesNumber()) // reached maximum of players
 			{
 				return "%REACHED_MAXIMUM_PLAYERS_NUMBER%";
 			}
@@ -283,7 +269,7 @@ namespace rescueteam.ui
 		{
 			if (myCancelShowErrorTextJob > 0)
 			{
-				GameContext.jobProcessor.removeJob(myCancelShowErrorTextJob);
+				GameContext.jobProcessor.Cancel(myCancelShowErrorTextJob);
 				myCancelShowErrorTextJob = 0;
 			}
 
@@ -302,7 +288,7 @@ namespace rescueteam.ui
 				myNotificationText.applyModifications();
 				
 				// cancel text after 2s
-				myCancelShowErrorTextJob = GameContext.jobProcessor.addDelayedJob(2000, () =>
+				myCancelShowErrorTextJob = GameContext.jobProcessor.Schedule(2000, () =>
 				{
 					if (myNotificationText != null)
 					{

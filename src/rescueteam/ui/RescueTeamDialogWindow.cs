@@ -7,7 +7,6 @@ using Components;
 using Events;
 using ni.animation.mesh;
 using ni.game.based;
-using ni.game.based.localization;
 using ni.game.based.text;
 using ni.ui;
 using ni.ui.controls;

@@ -1,7 +1,6 @@
 using ni.game.based;
 using ni.animation.mesh;
 using ni.ui.controls;
-using ni.utils.constants;
 
 namespace rescueteam.ui
 {

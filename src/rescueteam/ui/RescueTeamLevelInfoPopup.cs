@@ -75,7 +75,7 @@ namespace rescueteam.ui
         /// resources suffice, 1 when no resources are needed. Force applies the change even if the
         /// same sequence is already set.
         /// </summary>
-        protected override void setPopupColor(bool isEnoughRes, bool isNeedRes = true, bool hasWarning = false)
+        protected override void setPopupColor(bool isEnoughRes = true, bool isNeedRes = true, bool hasWarning = false)
         {
             base.setPopupColor(isEnoughRes, isNeedRes, hasWarning);
 
@@ -232,7 +232,7 @@ namespace rescueteam.ui
 
         protected override Str getDescriptionIfNoWorkers(Str role)
         {
-            return descriptionIfNoWorkersMap.Get(role);
+            return descriptionIfNoWorkersMap[role];
         }
     }
 }

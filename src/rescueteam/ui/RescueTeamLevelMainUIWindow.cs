@@ -10,12 +10,10 @@ using ni.tween;
 using ni.ui;
 using ni.ui.alignment;
 using ni.ui.levelui;
-using ni.ui.window.dialogs;
 using ni.utils;
 using ni.utils.calc;
 using ni.utils.str;
 using ni.utils.ui;
-using CT=ni.ui.alignment.CT;
 using ni.ui.windows.inventory;
 using ni.animation.mesh;
 using ni.game.based;
@@ -24,9 +22,8 @@ using ni.game.logic;
 using ni.game.logic.workqueue;
 using ni.ui.controls;
 using UnityEngine;
-using ni.ui.tutorial;
-using ni.game.logic.effects;
 using rescueteam.ui.panel;
+using Entity = Core.Entity;
 
 namespace rescueteam.ui{
         
@@ -84,7 +81,7 @@ namespace rescueteam.ui{
         private void createTaskInfoPopup(){
             myTaskInfoPopup = rescueteam.ui.panel.RescueTeamTaskInfoPopupClass.getInstance();
             this.addChild(myTaskInfoPopup, new Vector3(0f, 0f, -0.05f));
-            myTaskInfoPopup.addLayout(new CT(myTaskInfoPopup, myRescueTeamTaskPanel, ni.ui.alignment.Anchor.BOTTOM, 0f, 0.24f));
+            myTaskInfoPopup.addLayout(new CenterTopLayout(myTaskInfoPopup, myRescueTeamTaskPanel, ni.ui.alignment.Anchor.BOTTOM, 0f, 0.24f));
             myTaskInfoPopup.layout();
         }
 
@@ -105,7 +102,7 @@ namespace rescueteam.ui{
             this.addChild(myRescueTeamTaskPanel, new Vector3(0f, 0f, -0.05f));
             // Anchored to the bottom of the main app window. onChangeScreenSize lays it out again
             // on resize.
-            myRescueTeamTaskPanel.addLayout(new CB(myRescueTeamTaskPanel, GameContext.windowManager.MainAppWindow, Anchor.BOTTOM, 0, 0.3f));
+            myRescueTeamTaskPanel.addLayout(new CenterBottomLayout(myRescueTeamTaskPanel, GameContext.windowManager.MainAppWindow, Anchor.BOTTOM, 0, 0.3f));
             myRescueTeamTaskPanel.layout();
 
             MeshAnimator rightPanel = MeshAnimatorClass.build(str_InventoryPanel);
@@ -383,7 +380,7 @@ namespace rescueteam.ui{
         public override void initialize(){
             base.initialize();
             myLevelStatusPanel.initialize();
-            myLevelStatusPanel.addLayout(new CT(myLevelStatusPanel, GameContext.windowManager.MainAppWindow, Anchor.TOP, 0.64f, 0.0f));
+            myLevelStatusPanel.addLayout(new CenterTopLayout(myLevelStatusPanel, GameContext.windowManager.MainAppWindow, Anchor.TOP, 0.64f, 0.0f));
             myLevelStatusPanel.layout();
         }
 

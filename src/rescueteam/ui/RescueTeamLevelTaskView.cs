@@ -5,7 +5,6 @@ using ni.ui;
 using ni.ui.controls;
 using ni.ui.window.tasks;
 using ni.ui.windows.inventory;
-using ni.utils.effect;
 using ni.utils;
 using ni.utils.str;
 
@@ -50,7 +49,7 @@ namespace rescueteam.ui{
             // Scale x of -1 flips the provide icon horizontally. UpdateTransform applies the new
             // scale before the icon is attached.
             myProvideIcon.TransformDataComponent.SetScaleX(-1);
-            myProvideIcon.TransformDataComponent.UpdateTransform();
+            myProvideIcon.TransformDataComponent.ApplyChanges();
             provideIconContainer.addChild(myProvideIcon, default(Vector3), true);
 
             myTimerContainer = statusContainer.findChildByNameAndTypeDeep<BaseObject>("timerStatus");

@@ -83,7 +83,7 @@ namespace rescueteam.ui{
             myBack = this.findChildByNameAndTypeDeep<BaseObject>("back");
             myProgressBar = this.findChildByNameAndTypeDeep<ProgressBarCompositeAnimator>("progressBar");
             // A tail layout keeps the screen centred on the main app window.
-            addTailLayout(new CC(this, GameContext.windowManager.MainAppWindow, ni.ui.alignment.Anchor.CENTER, 0.0f, 0.00f));
+            addTailLayout(new CenterLayout(this, GameContext.windowManager.MainAppWindow, ni.ui.alignment.Anchor.CENTER, 0.0f, 0.00f));
             layout();
             loadTipsItems();
         }

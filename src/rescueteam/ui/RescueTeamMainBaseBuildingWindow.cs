@@ -69,7 +69,7 @@ namespace rescueteam.ui {
                 (GameplayPauseEvent evt) => {
                     // A tutorial pause on the base level resets the window as well, so the
                     // tutorial sees the buildings tab.
-                    if (TimeManager.PauseByTutorial() && (LevelObject.getLevelObject() as RescueTeamBaseLevel) != null) {
+                    if (TimeManager.PauseByTutorial && (LevelObject.getLevelObject() as RescueTeamBaseLevel) != null) {
                         resetWindowState();
                     }
                 }

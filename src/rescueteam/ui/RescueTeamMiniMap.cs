@@ -190,9 +190,9 @@ namespace rescueteam.ui
 			myMapArea.setDDListeners(null, (delta, baseObject) => 
 			{
 				setClickedPosition();
-			});
+			}, null);
 
-			myMapArea.enableDD();
+			myMapArea.enableDD(true);
 		}
 
 		private void setClickedPosition()
@@ -455,7 +455,7 @@ namespace rescueteam.ui
 					Vector2 offset = position - myMinimap.myViewCenter;
 					// The -90 turns the orientation so the arrow sprite, which points up at angle
 					// zero, faces the target.
-					float angle = SteeringVelocityUtils.vectorToOrientation(offset) * Mathf.Rad2Deg - 90;
+					float angle = SteeringUtils.vectorToOrientation(offset) * Mathf.Rad2Deg - 90;
 
 					bool isWithArrowAtTarget = false;
 					Vector2 arrowPoint;

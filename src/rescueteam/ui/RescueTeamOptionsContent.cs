@@ -33,13 +33,13 @@ namespace rescueteam.ui
             soundBar.findChildByNameAndTypeDeep<TextObjectTMP>("title").setText("%sound%");
             // Current volume read once here and reused both for the percent text and for placing
             // the slider knobs at the end of setup.
-            float soundVolume = GameContext.audioManager.G();
+            float soundVolume = GameContext.audioManager.GetSoundVolume();
             mySoundVolumeText = soundBar.findChildByNameAndTypeDeep<TextObjectTMP>("countText");
             setVolumeText(mySoundVolumeText, soundVolume);
             
             MeshAnimator musicBar = findChildByNameAndTypeDeep<MeshAnimator>("MusicScroll");
             musicBar.findChildByNameAndTypeDeep<TextObjectTMP>("title").setText("%music%");
-            float musicVolume = GameContext.audioManager.g();
+            float musicVolume = GameContext.audioManager.GetMusicVolume();
             myMusicVolumeText = musicBar.findChildByNameAndTypeDeep<TextObjectTMP>("countText");
             setVolumeText(myMusicVolumeText, musicVolume);
 
@@ -156,7 +156,7 @@ namespace rescueteam.ui
         protected override void onHideWindow()
         {
             GameContext.GetBootManager().getLevelInfoPopup().hideNow();
-            GameContext.userProfile.a(false);
+            GameContext.userProfile.SaveProfile(false);
         }
 
         private static void setTitleText(BaseObject parent, string textObjectName, string newText, string childName = "text")
@@ -187,22 +187,22 @@ namespace rescueteam.ui
         /// </summary>
         private void setChosenDifficulty(Str chosenDifficulty)
         {
-            GameContext.userProfile.A(chosenDifficulty);
+            GameContext.userProfile.SetChosenGameplayMode(chosenDifficulty);
 
             LevelObject currentLevel = LevelObject.getLevelObject();
             // A Unity object comparison, so a destroyed level object also counts as no level.
             if (!currentLevel || (currentLevel != null) && (currentLevel is RescueTeamBaseLevel))
             {
-                GameContext.userProfile.a(chosenDifficulty);
+                GameContext.userProfile.SetCurrentGameplayMode(chosenDifficulty);
                 GameContext.eventRouter.fireEvent(new DifficultyChangedEvent(chosenDifficulty));
-                GameContext.userProfile.a(true);
+                GameContext.userProfile.SaveProfile(true);
             }
         }
 
         private void updateDifficultyCheckboxes()
         {
-            Str savedDifficulty = GameContext.userProfile.a();
-            Str chosenDifficulty = GameContext.userProfile.A();
+            Str savedDifficulty = GameContext.userProfile.GetCurrentGameplayMode();
+            Str chosenDifficulty = GameContext.userProfile.GetChosenGameplayMode();
 
             // The notice is shown while the stored choice differs from the applied one, that is
             // after picking a difficulty inside a mission.
@@ -262,7 +262,7 @@ namespace rescueteam.ui
 			// sample for the sound slider only.
 			UIUtils.enableHorizontalButtonMoving(soundButton, soundBarBackAnimator, delegate(float value)
 				{
-					GameContext.audioManager.a(value);
+					GameContext.audioManager.SetSoundVolume(value);
 					// false here versus true at the initial setValue; the bar listener that moves
 					// the knob is presumably reached only on the true path, so a drag does not
 					// reposition the knob it is dragging.
@@ -271,7 +271,7 @@ namespace rescueteam.ui
 				},
 				delegate
 				{
-					GameContext.audioManager.A("Menu click");
+					GameContext.audioManager.PlaySoundByName("Menu click");
 				});
 			
 			mySoundBarWindow.setListener(delegate(float value)
@@ -291,7 +291,7 @@ namespace rescueteam.ui
 
 			UIUtils.enableHorizontalButtonMoving(musicButton, musicBarBackAnimator, delegate(float value)
 				{
-					GameContext.audioManager.B(value);
+					GameContext.audioManager.SetMusicVolume(value);
 					myMusicBarWindow.setValue(value, false);
 					setVolumeText(myMusicVolumeText, value);
 				},

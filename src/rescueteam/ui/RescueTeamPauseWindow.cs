@@ -241,7 +241,7 @@ namespace rescueteam.ui
                     // Enable-only: a load button that is already enabled is left as it is.
                     if (!myLoadButton.isButtonEnabled())
                     {
-                        myLoadButton.setButtonEnabled(GameContext.userProfile.C(levelObject.getLevelNum()));
+                        myLoadButton.setButtonEnabled(GameContext.userProfile.HasLevelData(levelObject.getLevelNum()));
                     }
 
                     // Saving from the base level keeps the preloader up; otherwise it is hidden
@@ -307,7 +307,7 @@ namespace rescueteam.ui
             
             if (levelObject != null && currentLevel != null)
             {
-                myLoadButton.setButtonEnabled(GameContext.userProfile.C(currentLevel.getLevelNum()));
+                myLoadButton.setButtonEnabled(GameContext.userProfile.HasLevelData(currentLevel.getLevelNum()));
                 myGameTabButton.setContainer(myExtraGameContent);
                 myExtraGameContent.setActive(true);
                 myBaseGameContent.setActive(false);
@@ -336,15 +336,15 @@ namespace rescueteam.ui
             GameContext.GetBootManager().getLevelInfoPopup().hideNow();
             // Teardown runs only if this window set the pause, so a second hide does not unpause
             // or fire the event twice.
-            if (TimeManager.PauseByPauseWindow())
+            if (TimeManager.PauseByPauseWindow)
             {
                 GameContext.windowManager.removeWindow(this);
                 setActive(false);
                 TimeManager.SetPauseByPauseWindow(false);
-                ManuscriptEngine.enableScriptsForType(SystemStrings.str_tutorial, GameContext.userProfile.H());
+                ManuscriptEngine.enableScriptsForType(SystemStrings.str_tutorial, GameContext.userProfile.GetHintCheckboxState());
                 // The unpause event goes through the job processor rather than firing inside this
                 // hide call.
-                GameContext.jobProcessor.A(0, delegate { GameContext.eventRouter.fireEvent(new PauseWindowEvent(false)); },
+                GameContext.jobProcessor.Schedule(0, delegate { GameContext.eventRouter.fireEvent(new PauseWindowEvent(false)); },
                     "FirePauseWindowEventJob");
             }
 

@@ -2,23 +2,17 @@ using System;
 using ni.game;
 using ni.animation;
 using ni.ui;
-using ni.ui.navigation;
 using ni.game.based;
 using ni.ui.levelui;
 using ni.ui.controls;
-using ni.ui.input;
 using ni.animation.mesh;
-using ni.utils.file;
-using ni.utils.locale;
 using ni.events;
 using App;
 
 using Type = System.Type;
 using ni.ui.controls.scroll;
 using ni.core;
-using ni.ui.controls.elementsnavigation;
 using ni.utils.str;
-using ni.areas;
 using rescueteam.utils;
 
 namespace rescueteam.ui

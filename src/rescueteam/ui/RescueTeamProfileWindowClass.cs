@@ -7,7 +7,6 @@ using ni.game.based;
 using ni.animation;
 using ni.ui;
 using ni.game;
-using ni.ui.controls.levelui;
 using ni.events;
 using App;
 

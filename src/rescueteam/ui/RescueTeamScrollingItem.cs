@@ -2,14 +2,9 @@ using UnityEngine;
 using ni.animation;
 using ni.animation.mesh;
 using ni.game.based;
-using ni.game.logic.find;
 using ni.ui;
 using ni.ui.alignment;
-using ni.ui.controls.buttons;
-using ni.ui.container;
 using ni.utils.json;
-using ni.utils.logging;
-using ni.utils.lookup;
 using ni.utils.str;
 using ni.utils.ui;
 

@@ -4,16 +4,11 @@ using ni.camera;
 using ni.events;
 using ni.game.based;
 using ni.game.based.text;
-using ni.game.service.factory;
-using ni.game.service.factory.controller;
 using ni.ui;
 using ni.ui.controls;
 using ni.ui.controls.scroll;
 using ni.ui.window.tasks;
-using ni.utils.exceptions;
 using ni.utils.str;
-using rescueteam.game.logic.task;
-using rescueteam.services.factory;
 using rescueteam.utils;
 
 namespace rescueteam.ui

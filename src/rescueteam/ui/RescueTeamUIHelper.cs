@@ -90,13 +90,13 @@ namespace rescueteam.ui
                 background.transform.position = background.transform.position.changeX(-background.getWindowWidth() / 2f);
                 // X is also written into the TransformDataComponent, presumably so later layout
                 // does not reset the direct transform change.
-                background.TransformDataComponent.setTransformX(false);
-                background.TransformDataComponent.setTransformX(-background.getWindowWidth() / 2f);
+                background.TransformDataComponent.SetLocalPosition(false);
+                background.TransformDataComponent.SetX(-background.getWindowWidth() / 2f);
             }
             if (infoText != null && background != null)
             {
                 infoText.transform.localPosition = infoText.transform.localPosition.changeX(background.getWindowWidth() / 2f);
-                infoText.TransformDataComponent.setTransformX(-background.getWindowWidth() / 2f);
+                infoText.TransformDataComponent.SetX(-background.getWindowWidth() / 2f);
             }
         }
 

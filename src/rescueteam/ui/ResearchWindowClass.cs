@@ -19,7 +19,7 @@ namespace  rescueteam.ui
 			// picks up the new state.
 			GameContext.logicManager.getVariable (str_varname).addValueListener((calcVar, oldValue, newValue) =>
 			{
-				if (newValue.asInt() == 1)
+				if (TypeConvert.asInt(newValue) == 1)
 				{
 					if (myWindowInstance != null)
 					{

@@ -4,7 +4,6 @@ using ni.game.based.text;
 using ni.game.logic;
 using ni.serialization;
 using ni.ui;
-using ni.ui.popup;
 using ni.utils.str;
 using ni.utils.ui;
 using rescueteam.ui;
@@ -65,12 +64,12 @@ namespace rescueteam.ui
         /// </summary>
         protected override void showContainers()
         {
-            if (myProvideItemContainer.getChildren().Count > 0)
+            if (myProvideItemContainer.getChildren().GetCount() > 0)
             {
                 myProvideLine.setActive(true);
                 myProvideLine.IgnoredChildForResize = false;
             }
-            if (myWorkersContainer.getChildren().Count > 0)
+            if (myWorkersContainer.getChildren().GetCount() > 0)
             {
                 myWorkersContainer.setActive(true);
                 myWorkersContainer.IgnoredChildForResize = false;
@@ -86,7 +85,7 @@ namespace rescueteam.ui
         {
             winPercent = 0;
 
-            var autoMissionsJson = GameContext.userProfile.getJsonSerializer("autoMissions");
+            var autoMissionsJson = GameContext.userProfile.GetObject("autoMissions");
             if (autoMissionsJson == null)
             {
                 // A missing autoMissions section is logged, and the workers line is left empty.

@@ -142,13 +142,13 @@ public class StartLevelWindow : RescueTeamLevelInfoPopup,  ILevelWindow
                 LevelManager.InLevel = false;
                 l.saveCheckPoint(delegate
                 {
-                    GameContext.audioManager.stopAll();
+                    GameContext.audioManager.StopAllSounds();
                     GameContext.GetBootManager().playLevel(LevelButton.CurrentLevel.ToString());
                 });
             }
             else
             {
-                GameContext.audioManager.stopAll();
+                GameContext.audioManager.StopAllSounds();
                 LevelManager.InLevel = false;
                 GameContext.GetBootManager().playLevel(LevelButton.CurrentLevel.ToString());
             }

@@ -24,10 +24,8 @@ using ni.ui.windows.notification;
 using ni.utils.calc;
 using ni.utils.math;
 using ni.utils.str;
-using rescueteam.statics;
 using ni.utils.ui;
 using UnityEngine;
-using Timer = ni.utils.Timer;
 
 
 namespace rescueteam.utils
@@ -70,7 +68,7 @@ namespace rescueteam.utils
                 TextObjectTMP incomeTMP =
                     setIconAndText(incomeContainer.addItem(), data.getResource(resOrder[i]).getIcon(),
                         "+" + ProductionFeature.getTotalIncome(resOrder[i]));
-                res.add(resOrder[i], incomeTMP);
+                res.Put(resOrder[i], incomeTMP);
             }
 
             TextObjectTMP incomeTitle =
@@ -78,13 +76,13 @@ namespace rescueteam.utils
                     null, 1f);
             incomeTitle.myIsUpper = true;
             secondContainer.addChild(incomeTitle);
-            Layout layout = new LC(incomeContainer, secondContainer, Anchor.LEFT);
+            Layout layout = new LeftCenterLayout(incomeContainer, secondContainer, Anchor.LEFT);
             secondContainer.addLayout(layout);
             secondContainer.addChild(incomeContainer);
             secondContainer.NeedRepack = true;
 
             // The title is placed to the right of the income row with a 0.1 gap.
-            Layout incomeTitleLayout = new RC(incomeContainer, incomeTitle, Anchor.LEFT, 0.1f, 0);
+            Layout incomeTitleLayout = new RightCenterLayout(incomeContainer, incomeTitle, Anchor.LEFT, 0.1f, 0);
             secondContainer.addLayout(incomeTitleLayout);
             return res;
         }
@@ -96,7 +94,7 @@ namespace rescueteam.utils
             var right = window.findChildByNameAndTypeDeep<NIContainer>("rightTopContainer");
 
             right.addChild(twoTabsItem, BaseObject.defaultChildPosition);
-            twoTabsItem.addLayout(new LT(twoTabsItem, right, Anchor.LEFT_TOP));
+            twoTabsItem.addLayout(new LeftTopLayout(twoTabsItem, right, Anchor.LEFT_TOP));
 
             return twoTabsItem;
         }
@@ -115,7 +113,7 @@ namespace rescueteam.utils
 
             var btnItem = AnimatorRegistry.createFromJson<ButtonControl>(str_buyButton);
             btnItem.findChildByNameAndTypeDeep<TextObjectTMP>("title").setText(buttonTitle, "");
-            target.addIcon(btnItem, new CT(btnItem, target, Anchor.TOP), true);
+            target.addIcon(btnItem, new CenterTopLayout(btnItem, target, Anchor.TOP), true);
 
             return btnItem;
         }
@@ -133,7 +131,7 @@ namespace rescueteam.utils
             var itemEmptyBack = AnimatorRegistry.createFromJson<MeshAnimator>(emptyItemBackName);
 
             first.addChild(itemEmptyBack, BaseObject.defaultChildPosition, true);
-            first.addLayout(new LT(itemEmptyBack, first, Anchor.LEFT_TOP));
+            first.addLayout(new LeftTopLayout(itemEmptyBack, first, Anchor.LEFT_TOP));
             return itemEmptyBack;
         }
 
@@ -188,7 +186,7 @@ namespace rescueteam.utils
             var scrollContainer = parent.findChildByNameAndTypeDeep<NIContainer>("horizontalScrollContainer");
             MeshAnimator scrollItem = AnimatorRegistry.createFromJson<MeshAnimator>(Str.create("buildwindow.scroll"));
             scrollContainer.addChild(scrollItem, BaseObject.defaultChildPosition);
-            scrollItem.addTailLayout(new LT(scrollItem, scrollContainer, Anchor.LEFT_TOP));
+            scrollItem.addTailLayout(new LeftTopLayout(scrollItem, scrollContainer, Anchor.LEFT_TOP));
 
             CalcVar width = scrollItem.getAlignmentHolder().getWidthCalcVar();
             // The scroll strip takes the container's full width as both its minimum and its
@@ -228,7 +226,7 @@ namespace rescueteam.utils
             MeshAnimator scrollItem = AnimatorRegistry.createFromJson<MeshAnimator>(Str.create("buildwindow.vertical.scroll"));
             
             scrollContainer.addChild(scrollItem, BaseObject.defaultChildPosition);
-            scrollItem.addLayout(new LT(scrollItem, scrollContainer, Anchor.LEFT_TOP));
+            scrollItem.addLayout(new LeftTopLayout(scrollItem, scrollContainer, Anchor.LEFT_TOP));
 
             CalcVar heightCalc = scrollItem.getAlignmentHolder().getHeightCalcVar();
             heightCalc.setMinValue(height);
@@ -260,7 +258,7 @@ namespace rescueteam.utils
             // other children.
             tabCont.addChild(workerItem, 2 * BaseObject.defaultChildPosition);
             tabCont.NeedRepack = true;
-            Layout lay = new LT(workerItem, tabCont, Anchor.LEFT_TOP);
+            Layout lay = new LeftTopLayout(workerItem, tabCont, Anchor.LEFT_TOP);
             // The layout goes on the window's tail rather than on the container.
             window.addTailLayout(lay);
             return workerItem;
@@ -275,7 +273,7 @@ namespace rescueteam.utils
 
             var itemStar = AnimatorRegistry.createFromJson<MeshAnimator>(str_starIcon);
             itemStar.setSequence(sequenceName, SequenceSwitchType.Force);
-            cont.addIcon(itemStar, new LT(itemStar, cont, Anchor.LEFT_TOP));
+            cont.addIcon(itemStar, new LeftTopLayout(itemStar, cont, Anchor.LEFT_TOP));
         }
 
         public static MeshAnimator setBigIconForItem(BaseObject parent, Str iconName, Str iconSequence = null,
@@ -348,11 +346,11 @@ namespace rescueteam.utils
             }
             else
             {
-                target.addIcon(iconItem, new CC(iconItem, target, Anchor.CENTER));
+                target.addIcon(iconItem, new CenterLayout(iconItem, target, Anchor.CENTER));
             }
 
             // Runs after either placement branch.
-            iconItem.DeltaTimeUpdaterComponent.deactivateUpdateComponent(false);
+            iconItem.DeltaTimeUpdaterComponent.SetUpdateEnabled(false);
 
             return iconItem;
         }
@@ -386,7 +384,7 @@ namespace rescueteam.utils
             {
                 infoBtn = AnimatorRegistry.createFromJson<ButtonControl>(infoIco);
 
-                target.addIcon(infoBtn, new LB(infoBtn,
+                target.addIcon(infoBtn, new LeftBottomLayout(infoBtn,
                     target, Anchor.LEFT_BOTTOM));
             }
             else
@@ -403,7 +401,7 @@ namespace rescueteam.utils
 
         public static void showPopupOnClick(ButtonControl button, Str title, Str description, Vector3 position = new Vector3())
         {
-            RescueTeamLevelInfoPopup levelInfoPopup = RescueTeamLevelInfoPopup.getInstance();
+            RescueTeamLevelInfoPopup levelInfoPopup = LevelInfoPopupClass<RescueTeamLevelInfoPopup>.getInstance();
             button.setTitle(title);
             button.setListener(delegate(ButtonBaseControl btn)
             {
@@ -420,7 +418,7 @@ namespace rescueteam.utils
 
         public static void showPopupOnHover(BaseObject baseObject, Str title, Str description, BaseObject positionObject)
         {
-            RescueTeamLevelInfoPopup levelInfoPopup = RescueTeamLevelInfoPopup.getInstance();
+            RescueTeamLevelInfoPopup levelInfoPopup = LevelInfoPopupClass<RescueTeamLevelInfoPopup>.getInstance();
             baseObject.setBubbleListener(EventDispatcher._hoverEnterEvent, delegate(IEvent btn)
             {
                 Vector3 position = new Vector3();
@@ -439,7 +437,7 @@ namespace rescueteam.utils
 
         public static void showDifficultiesPopupOnHover(BaseObject baseObject, Str title, Str description)
         {
-            RescueTeamLevelInfoPopup levelInfoPopup = RescueTeamLevelInfoPopup.getInstance();
+            RescueTeamLevelInfoPopup levelInfoPopup = LevelInfoPopupClass<RescueTeamLevelInfoPopup>.getInstance();
             baseObject.setBubbleListener(EventDispatcher._hoverEnterEvent, delegate(IEvent btn)
             {
                 
@@ -470,7 +468,7 @@ namespace rescueteam.utils
             icon.TransformDataComponent.ApplyChanges();
 
             target.addIcon(content, 
-                new RB(content, target, Anchor.RIGHT_BOTTOM));
+                new RightBottomLayout(content, target, Anchor.RIGHT_BOTTOM));
         }
 
        
@@ -534,7 +532,7 @@ namespace rescueteam.utils
             countText = cntContainer.findChildByNameAndTypeDeep<TextObjectTMP>("count");
             countText.setText(resCount.ToString(), "");
 
-            target.addIcon(count, new CC(count, target, Anchor.CENTER));
+            target.addIcon(count, new CenterLayout(count, target, Anchor.CENTER));
             return count;
         }
 
@@ -558,7 +556,7 @@ namespace rescueteam.utils
             costContainer.clear();
             setCostIcoAndCount(costContainer.addItem(), iconName, foodVar, resCount);
 
-            foodContainer.addIcon(cost, new CT(cost, foodContainer, Anchor.TOP), true);
+            foodContainer.addIcon(cost, new CenterTopLayout(cost, foodContainer, Anchor.TOP), true);
         }
 
         public static BaseObject setMainBaseMoneyCostAndStatusText(BaseObject item, int cost, SpecialResource specialResource, out TextObjectTMP firstCount, out TextObjectTMP secondCount, string freeLabelText, string totalCountText)
@@ -585,8 +583,8 @@ namespace rescueteam.utils
 
             // The two icons share the TOP anchor and are told apart only by their vertical
             // offsets: 0.04 up for the status block and 0.72 down for the price.
-            foodContainer.addIcon(costInfo, new CT(costInfo, foodContainer, Anchor.TOP, 0, 0.04f), true, false, false);
-            foodContainer.addIcon(costItem, new CT(costItem, foodContainer, Anchor.TOP, 0, -0.72f), true, false, false);
+            foodContainer.addIcon(costInfo, new CenterTopLayout(costInfo, foodContainer, Anchor.TOP, 0, 0.04f), true, false, false);
+            foodContainer.addIcon(costItem, new CenterTopLayout(costItem, foodContainer, Anchor.TOP, 0, -0.72f), true, false, false);
             foodContainer.layout();
             return foodContainer;
         }
@@ -608,7 +606,7 @@ namespace rescueteam.utils
         {
             // The profile key is the enum name of the resource, the same key the coin price is
             // written under in buyWorker.
-            int playerMoney = GameContext.userProfile.getInt(specialResource.ToString());
+            int playerMoney = GameContext.userProfile.GetInt(specialResource.ToString());
             // Red only when the cost is strictly greater than the stored amount. A cost equal to
             // the player's money is shown green.
             if (cost > playerMoney)
@@ -647,7 +645,7 @@ namespace rescueteam.utils
                 setupSpecialResourceCost(first.findChildByNameAndTypeDeep<TextObjectTMP>("text"), cost.GetKey(i), cost.GetItem(i));
                 first.findChildByNameAndTypeDeep<NIContainer>("icoContainer").createIcon(getSpecialResourceIconName(cost.GetKey(i)), false, -1f);
             }
-            foodContainer.addIcon(costContainer, new CT(costContainer, foodContainer, Anchor.TOP), true, false, false);
+            foodContainer.addIcon(costContainer, new CenterTopLayout(costContainer, foodContainer, Anchor.TOP), true, false, false);
             foodContainer.layout();
             return costContainer;
         }
@@ -693,7 +691,7 @@ namespace rescueteam.utils
                 // is used to find the icon.
                 setCostIcoAndCount(costContainer.addItem(), data.getResource(calcVars[i].getName()).getIcon(), calcVars[i]);
             }
-            foodContainer.addIcon(cost, new CT(cost, foodContainer, Anchor.TOP), true);
+            foodContainer.addIcon(cost, new CenterTopLayout(cost, foodContainer, Anchor.TOP), true);
         }
 
         private static void setCostIcoAndCount(BaseObject requireMA, Str icon, CalcVar realVariable, float resCount = -1)
@@ -756,9 +754,9 @@ namespace rescueteam.utils
             // The hire flag key is the role name plus "_HIRED". The same string names the
             // notification indicator.
             Str buyStr = Str.create(workerRole.String + "_HIRED");
-            GameContext.userProfile.setInt(buyStr.String, 1);
-            GameContext.userProfile.setInt(SpecialResource.GLOBAL_COINS.ToString(), -costOfPoints);
-            GameContext.userProfile.setChanged(false);
+            GameContext.userProfile.IncrementInt(buyStr.String, 1);
+            GameContext.userProfile.IncrementInt(SpecialResource.GLOBAL_COINS.ToString(), -costOfPoints);
+            GameContext.userProfile.SaveProfile(false);
             // Tells listeners that the coin total may have changed.
             GameContext.eventRouter.fireEvent(new GlobalResourceUpdateEvent(SpecialResource.GLOBAL_COINS));
             AddNotificationIndicatorEvent.fire(buyStr);

@@ -10,13 +10,25 @@ namespace UnityEngine.UI
         {
         }
 
+        public class SubmitEvent : UnityEvent<string>
+        {
+        }
+
         private OnChangeEvent myOnValueChanged = new OnChangeEvent();
+        private SubmitEvent myOnEndEdit = new SubmitEvent();
         private string myText = "";
 
         public OnChangeEvent onValueChanged
         {
             get { return myOnValueChanged; }
             set { myOnValueChanged = value; }
+        }
+
+        /// <summary>Fired when the user ends editing; nobody edits here, so it only keeps its listeners.</summary>
+        public SubmitEvent onEndEdit
+        {
+            get { return myOnEndEdit; }
+            set { myOnEndEdit = value; }
         }
 
         public string text

@@ -19,6 +19,7 @@ namespace App.Editor.Transform
   using ni.game.based.ui;
   using ni.ui.controls;
   using ni.utils.draw;
+  using Entity = Core.Entity;
 
   /// <summary>
   /// Panel for painting fog-of-war masks on a mesh. Each layer holds one value per vertex, where 0

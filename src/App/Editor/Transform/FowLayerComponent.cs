@@ -92,7 +92,7 @@ namespace App.Editor.Transform
             myDeleteButton = findChildByNameAndTypeDeep<ButtonControl>("DeleteButton");
             myFOWLayerCheck = findChildByNameAndTypeDeep<CheckboxControl>("FOWLayerCheckbox");
             myEyeCheck = findChildByNameAndTypeDeep<CheckboxControl>("EyeCheckbox");
-            global::Events.ResourceHandle<Texture> whitePixel = global::App.GameContext.resourceManager.b<Texture>(ni.game.logic.SystemStrings.str_whitePixelPath);
+            global::Events.ResourceHandle<Texture> whitePixel = global::App.GameContext.resourceManager.Load<Texture>(ni.game.logic.SystemStrings.str_whitePixelPath);
             // The swatch draws a white pixel, so the tint set in UpdateColorIndicator shows as a
             // plain colour.
             myColorIndicator.rendererHolder.setTexture(whitePixel.Asset());

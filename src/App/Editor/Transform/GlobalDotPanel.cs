@@ -35,7 +35,7 @@ namespace App.Editor.Transform
         {
             myPanel = (UIWindowBaseObject)global::App.GameContext.windowManager.createAsControl<UIWindowBaseObject>("GlobalDotPanel");
             myPanel.loadFromFile(strEditorGlobalDotPanelPath);
-            addChild(myPanel, default(Vector3), isPositionWorld: false);
+            addChild(myPanel, default(Vector3), false);
             myLockDotMovingCheckbox = findChildByNameAndTypeDeep<CheckboxControl>("LockDotMovingCheckbox");
             myGlobalDotCheckbox = findChildByNameAndTypeDeep<CheckboxControl>("GlobalDotCheckbox");
             myGlobalDotLabel = findChildByNameAndTypeDeep<TextObjectTMP>("GlobalDotLabel");
@@ -90,7 +90,7 @@ namespace App.Editor.Transform
                     CheatManager.getLevelEditor().AttachDot((global::Core.Entity)global::App.SelectionManager.GetSingleSelected(), dot);
                     myResetGlobalButton.setButtonEnabled(myGlobalDotCheckbox.isChecked());
                     global::Spots.DotsComponent.SaveDotTypes();
-                    global::Core.LevelEditorController.levelEditorMainWindow.G();
+                    global::Core.LevelEditorController.levelEditorMainWindow.RefreshAllPanels();
                     CheatManager.getLevelEditor().updateSpotForDotColor(dot);
                 });
                 myResetGlobalButton.removeAllListeners();

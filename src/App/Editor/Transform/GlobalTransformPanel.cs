@@ -1,6 +1,5 @@
 using UnityEngine;
 using ni.ui;
-using ni.@base;
 using ni.game.based;
 using ni.game.based.ui;
 using ni.game.based.text;
@@ -8,7 +7,6 @@ using ni.ui.controls;
 using ni.utils.str;
 using ni.camera;
 using ni.animation;
-using ni.world;
 
 using App.Coloring;
 using Animation2;
@@ -80,7 +78,7 @@ namespace App.Editor.Transform
                     {
                         var entity = entityCollection.A(j);
                         var dsc = entity.B<BlackboardComponent>(BlackboardComponent.index);
-                        if (objectType == dsc.F())
+                        if (objectType == dsc.GetGameObjectType())
                         {
                             var transform = entity.B<EntityTransform>(EntityTransform.index);
                             transformDataDelegate?.Invoke(transform);

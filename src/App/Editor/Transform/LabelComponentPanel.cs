@@ -23,7 +23,7 @@ namespace App.Editor.Transform
             myComponentPanelName = "LabelComponent";
             myPanel = (UIWindowBaseObject)global::App.GameContext.windowManager.createAsControl<UIWindowBaseObject>(myComponentPanelName);
             myPanel.loadFromFile(strEditorLabelComponentPanelPath);
-            addChild(myPanel, default(UnityEngine.Vector3), isPositionWorld: false);
+            addChild(myPanel, default(UnityEngine.Vector3), false);
             // The base setup runs after the panel is loaded and added, so it can see the loaded
             // children.
             base.onObjectCreated();
@@ -34,7 +34,7 @@ namespace App.Editor.Transform
                 global::Spots.BlackboardComponent obj = global::App.SelectionManager.GetSingleSelected().B<global::Spots.BlackboardComponent>(global::Spots.BlackboardComponent.index);
                 if (obj != null)
                 {
-                    obj.a(value);
+                    obj.SetSelectorScaleX(value);
                 }
             });
             mySelectorScaleYSpinControl = findChildByNameAndTypeDeep<NISpinControl>("ScaleYSpin");
@@ -43,7 +43,7 @@ namespace App.Editor.Transform
                 global::Spots.BlackboardComponent obj = global::App.SelectionManager.GetSingleSelected().B<global::Spots.BlackboardComponent>(global::Spots.BlackboardComponent.index);
                 if (obj != null)
                 {
-                    obj.B(value);
+                    obj.SetSelectorScaleY(value);
                 }
             });
         }
@@ -64,8 +64,8 @@ namespace App.Editor.Transform
             {
                 // Values are set without sending change events so that showing them does not write
                 // them back to the object.
-                mySelectorScaleXSpinControl.setValue(blackboard.G(), sendEventChange: false);
-                mySelectorScaleYSpinControl.setValue(blackboard.g(), sendEventChange: false);
+                mySelectorScaleXSpinControl.setValue(blackboard.GetSelectorScaleX(), false);
+                mySelectorScaleYSpinControl.setValue(blackboard.GetSelectorScaleY(), false);
                 if (blackboard.onSelectorScaleChangedDelegate != null)
                 {
                     // The component's own scale-changed callback runs after the panel shows the

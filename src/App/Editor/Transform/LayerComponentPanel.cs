@@ -21,7 +21,7 @@ namespace App.Editor.Transform
             myComponentPanelName = "LayerComponent";
             myPanel = (UIWindowBaseObject)global::App.GameContext.windowManager.createAsControl<UIWindowBaseObject>(myComponentPanelName);
             myPanel.loadFromFile(strEditorLayerComponentPanelPath);
-            addChild(myPanel, default(UnityEngine.Vector3), isPositionWorld: false);
+            addChild(myPanel, default(UnityEngine.Vector3), false);
             base.onObjectCreated();
             myLayerSpinControl = findChildByNameAndTypeDeep<NISpinControl>("LayerSpinControl");
             // Layers are numbered from 0, so the highest index is LayersNumber() - 1.
@@ -50,7 +50,7 @@ namespace App.Editor.Transform
             if (transform != null)
             {
                 // Set without a change event so that showing the layer does not move the object.
-                myLayerSpinControl.setValue(transform.GetLayer(), sendEventChange: false);
+                myLayerSpinControl.setValue(transform.GetLayer(), false);
                 return true;
             }
 

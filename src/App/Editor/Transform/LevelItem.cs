@@ -17,9 +17,9 @@ namespace App.Editor.Transform
 
         private new readonly Str TYPE = Str.create( "sys.run.level.item" );
 
-        protected override Str GetItemKey()
+        protected override Str ItemName
         {
-            return TYPE;
+            get { return TYPE; }
         }
 
         #region events

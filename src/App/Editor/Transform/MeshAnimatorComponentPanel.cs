@@ -10,7 +10,7 @@ using ni.game.based;
 using ni.game.based.ui;
 using ni.ui;
 using ni.ui.controls;
-using ni.ui.ui3D;
+using Components;
 using ni.utils.str;
 using ni.leveleditor;
 using UnityEngine;
@@ -158,12 +158,12 @@ namespace App.Editor.Transform
 			if (myCurrentMeshAnimator.isAlive())
 			{
 				int instanceID = myCurrentMeshAnimator.GetInstanceID();
-				if (playingSequences.B(instanceID) != null && playingSequences.B(instanceID).Count > 0)
+				if (playingSequences[instanceID] != null && playingSequences[instanceID].Count > 0)
 				{
-					myCurrentMeshAnimator.setSequence(playingSequences.B(instanceID)[playingSequences.B(instanceID).Count - 1], SequenceSwitchType.Force);
-					playingSequences.B(instanceID).Clear();
+					myCurrentMeshAnimator.setSequence(playingSequences[instanceID][playingSequences[instanceID].Count - 1], SequenceSwitchType.Force);
+					playingSequences[instanceID].Clear();
 				}
-				myCurrentMeshAnimator.DeltaTimeUpdaterComponent.c(false);
+				myCurrentMeshAnimator.DeltaTimeUpdaterComponent.SetPaused(false);
 			}
 			myCurrentMeshAnimator = null;
 		}
@@ -328,17 +328,17 @@ namespace App.Editor.Transform
 				else
 				{
 					int instanceID = myCurrentMeshAnimator.GetInstanceID();
-					if (playingSequences.B(instanceID) == null)
+					if (playingSequences[instanceID] == null)
 					{
-						playingSequences.A(instanceID, new List<Str>());
+						playingSequences.Put(instanceID, new List<Str>());
 					}
-					playingSequences.B(instanceID).Add(selectedItem);
+					playingSequences[instanceID].Add(selectedItem);
 					// Only the first queued name sets up the chain; later names ride on the hook
 					// already set and are picked up by PlayNextSequence.
-					if (playingSequences.B(instanceID).Count <= 1)
+					if (playingSequences[instanceID].Count <= 1)
 					{
 						MeshAnimator meshAnimator = (MeshAnimator)myCurrentMeshAnimator.DeltaTimeUpdaterComponent.TargetObject();
-						SetupSequenceChain(meshAnimator, playingSequences.B(instanceID));
+						SetupSequenceChain(meshAnimator, playingSequences[instanceID]);
 					}
 				}
 			}
@@ -364,7 +364,7 @@ namespace App.Editor.Transform
 			{
 				// The c(true) call on the updater is made before the frame is forced; reset undoes
 				// it with c(false).
-				myCurrentMeshAnimator.DeltaTimeUpdaterComponent.c(true);
+				myCurrentMeshAnimator.DeltaTimeUpdaterComponent.SetPaused(true);
 				myCurrentMeshAnimator.forceSetFrame((int)v);
 			}
 		}
@@ -389,7 +389,7 @@ namespace App.Editor.Transform
 		{
 			if (myCurrentMeshAnimator != null)
 			{
-				myCurrentMeshAnimator.DeltaTimeUpdaterComponent.B(myEnableAtRuntimeCheckbox.isChecked());
+				myCurrentMeshAnimator.DeltaTimeUpdaterComponent.SetEnableAtRuntime(myEnableAtRuntimeCheckbox.isChecked());
 			}
 		}
 
@@ -397,7 +397,7 @@ namespace App.Editor.Transform
 		{
 			if (myCurrentMeshAnimator != null)
 			{
-				myCurrentMeshAnimator.DeltaTimeUpdaterComponent.b(myStopAnimationCheckbox.isChecked());
+				myCurrentMeshAnimator.DeltaTimeUpdaterComponent.SetStopAnimation(myStopAnimationCheckbox.isChecked());
 				AnimationComponent z = myCurrentMeshAnimator.getEntity().B<AnimationComponent>(AnimationComponent.index);
 				// The animation is stopped or started straight away, so the editor view matches
 				// the checkbox.

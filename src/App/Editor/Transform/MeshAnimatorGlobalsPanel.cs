@@ -4,7 +4,6 @@ using ni.game.based;
 using ni.game.based.ui;
 using ni.ui;
 using ni.ui.controls;
-using ni.ui.ui3D;
 using ni.utils.str;
 using AnimatorPartsEditor;
 using App.Coloring;
@@ -118,7 +117,7 @@ namespace App.Editor.Transform
 				{
 					global::Core.Entity k = entities.A(num);
 					BlackboardComponent x = k.B<BlackboardComponent>(BlackboardComponent.index);
-					if (!(objectName != x.F()) && k.a(MeshAnimatorComponent.index))
+					if (!(objectName != x.GetGameObjectType()) && k.a(MeshAnimatorComponent.index))
 					{
 						MeshAnimator meshAnimator = k.B<MeshAnimatorComponent>(MeshAnimatorComponent.index).GetMeshAnimator();
 						if (meshAnimator != null)

@@ -2,14 +2,14 @@ using App.Coloring;
 using Components;
 using Core;
 using ni.animation;
-using ni.exceptions;
 using ni.game.based.ui;
-using ni.utils.xml;
 using System.Collections.Generic;
 using UnityEngine;
 
 namespace App.Editor.Transform
 {
+using Entity = Core.Entity;
+
 /// <summary>
 /// Panel that shows and changes the registry category of all selected objects.
 /// </summary>

@@ -150,7 +150,7 @@ namespace App.Editor.Transform {
                     lvP.transform.localScale *= lvU;
                     AnimationComponent lvW = lvP.getEntity().B<AnimationComponent>(AnimationComponent.index);
                     if (lvW != null) {
-                        lvW.c(true);
+                        lvW.SetPaused(true);
                     }
                     lvL.addChild(lvP, default, false);
                     // Shifts by the scaled bounds centre so the preview sits centred in its

@@ -16,7 +16,7 @@ namespace App.Editor.Transform
         private ButtonControl myButtonControl;
 		public override void onObjectCreated()
 		{
-            ButtonItemClass.construct(this, BaseObject.strButtonFont, "", AnimatorPartsPanel.DefaultItemHeight(), 0.28f, delegate(ButtonBaseControl i) { },out myButtonControl);
+            ButtonItemClass.construct(this, BaseObject.strButtonFont, "", AnimatorPartsPanel.DefaultItemHeight, 0.28f, delegate(ButtonBaseControl i) { },out myButtonControl);
 
 			myButtonControl.layout();
 			ButtonControl colorButton = AnimatorRegistry.createFromJson<ButtonControl>(Str.create("rbtn1"), false, false, null, null, null, false, false);

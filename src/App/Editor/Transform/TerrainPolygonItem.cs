@@ -3,7 +3,6 @@ using ni.animation.mesh;
 using ni.events;
 using ni.game;
 using ni.game.based;
-using ni.game.based.Resources;
 using ni.game.based.text;
 using ni.ui;
 using ni.ui.alignment;
@@ -57,7 +56,7 @@ namespace App.Editor.Transform
             myButtonControl.setWindowWidth(2f);
             myButtonControl.layout();
 
-            ButtonControl color = AnimatorRegistry.createFromJson<ButtonControl>("rbtn1".Str());
+            ButtonControl color = AnimatorRegistry.createFromJson<ButtonControl>(Str.create("rbtn1"));
             color.initialize();
             color.name = "color";
             color.setWindowWidth(0.24f);
@@ -67,25 +66,25 @@ namespace App.Editor.Transform
             // on top.
             this.addChild(color, new Vector3(0,0,-0.001f));
             color.setBubbleListener(ni.ui.EventDispatcher._leftClickEvent, x => { });
-            this.addLayout(new LC(color, this, Anchor.LEFT, 0.1f, 0f));
+            this.addLayout(new LeftCenterLayout(color, this, Anchor.LEFT, 0.1f, 0f));
 
             TextObjectTMP txt = TextObjectTMPClass.build("txt", "Shape", BaseObject.strNormalFont);
             this.addChild(txt, new Vector3(0,0,-0.001f));
-            this.addLayout(new RC(txt, color, Anchor.LEFT, 0.1f, 0f));
+            this.addLayout(new RightCenterLayout(txt, color, Anchor.LEFT, 0.1f, 0f));
 
-            CheckboxControl hcb = CheckboxControlClass.build("rsmallbtn9".Str(), false);
+            CheckboxControl hcb = CheckboxControlClass.build(Str.create("rsmallbtn9"), false);
             hcb.initialize();
             hcb.name = "hiddenCheckbox";
             this.addChild(hcb, new Vector3(0,0,-0.001f));
             // The hide checkbox sits at the right edge, and the lock checkbox is laid out relative
             // to it, so the hide checkbox must be added first.
-            this.addLayout(new RC(hcb, this, Anchor.RIGHT, -0.02f, 0f));
+            this.addLayout(new RightCenterLayout(hcb, this, Anchor.RIGHT, -0.02f, 0f));
             
-            CheckboxControl lcb = CheckboxControlClass.build("rsmallbtn8".Str(), false);
+            CheckboxControl lcb = CheckboxControlClass.build(Str.create("rsmallbtn8"), false);
             lcb.initialize();
             lcb.name = "lockCheckbox";
             this.addChild(lcb, new Vector3(0,0,-0.001f));
-            this.addLayout(new LC(lcb, hcb, Anchor.RIGHT, -0.02f, 0f));
+            this.addLayout(new LeftCenterLayout(lcb, hcb, Anchor.RIGHT, -0.02f, 0f));
             
             // Layout runs after all children and anchors are added so the relative anchors resolve
             // against final sizes.

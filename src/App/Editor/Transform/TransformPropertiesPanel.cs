@@ -1,6 +1,5 @@
 using UnityEngine;
 using ni.ui;
-using ni.@base;
 using ni.game.based.ui;
 using ni.game.based.text;
 using ni.ui.controls;
@@ -211,7 +210,7 @@ namespace App.Editor.Transform
             MeshAnimatorComponent mac = pContainer.B<MeshAnimatorComponent>(MeshAnimatorComponent.index);
 
             var regItem = EntityTransform.GetRegistryEntry(pContainer.B<BlackboardComponent>(BlackboardComponent.index)
-                .F());
+                .GetGameObjectType());
 
             myScaleXControl.setActive(true);
             myScaleYControl.setActive(true);

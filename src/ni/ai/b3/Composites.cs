@@ -69,7 +69,7 @@ namespace ni.ai.b3
         {
         }
 
-        public Selector(string name, Node[] nodes) : base(name, nodes)
+        public Selector(string name, params Node[] nodes) : base(name, nodes)
         {
         }
 
@@ -145,7 +145,7 @@ namespace ni.ai.b3
         {
         }
 
-        public Sequence(string name, Node[] nodes) : base(name, nodes)
+        public Sequence(string name, params Node[] nodes) : base(name, nodes)
         {
         }
 

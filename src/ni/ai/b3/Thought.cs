@@ -52,7 +52,7 @@ namespace ni.ai.b3
                     myInt = value;
                     if (changed && myThought != null)
                     {
-                        myThought.getCallStackListeners().fire();
+                        myThought.getCallStackListeners().InvokeAll();
                     }
                 }
             }
@@ -65,7 +65,7 @@ namespace ni.ai.b3
                     myBool = value;
                     if (changed && myThought != null)
                     {
-                        myThought.getCallStackListeners().fire();
+                        myThought.getCallStackListeners().InvokeAll();
                     }
                 }
             }
@@ -76,11 +76,11 @@ namespace ni.ai.b3
                 {
                     // Compared with notEqual instead of != so that only a real change fires
                     // listeners.
-                    bool changed = myFloat.notEqual(value);
+                    bool changed = NIMathUtils.notEqual(myFloat, value);
                     myFloat = value;
                     if (changed && myThought != null)
                     {
-                        myThought.getCallStackListeners().fire();
+                        myThought.getCallStackListeners().InvokeAll();
                     }
                 }
             }
@@ -140,7 +140,7 @@ namespace ni.ai.b3
                 myPause = value;
                 if (res)
                 {
-                    myListeners.fire();
+                    myListeners.InvokeAll();
                 }
             }
         }
@@ -211,7 +211,7 @@ namespace ni.ai.b3
             myCallStack.add(entry);
             myCurrentStackEntry = entry;
 
-            myCallStackListeners.fire();
+            myCallStackListeners.InvokeAll();
             return entry;
         }
 
@@ -240,7 +240,7 @@ namespace ni.ai.b3
             {
                 myCurrentStackEntry = null;
             }
-            myCallStackListeners.fire();
+            myCallStackListeners.InvokeAll();
             return entry;
         }
 
@@ -259,7 +259,7 @@ namespace ni.ai.b3
         public NodeResult think()
         {
             // While paused nothing runs and the stack is kept as is.
-            if (Pause || TimeManager.IsPaused())
+            if (Pause || TimeManager.IsPaused)
                 return NodeResult.Running;
 
             if (myWillReset)
@@ -276,7 +276,7 @@ namespace ni.ai.b3
                     else
                         GameContext.GetLogger(LogLevel.debug)?.Log(myEntity, "AI root: NO ROOT");
                 }
-                myCallStackListeners.fire();
+                myCallStackListeners.InvokeAll();
             }
 
             var result = NodeResult.Running;

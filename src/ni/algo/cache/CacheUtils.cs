@@ -15,10 +15,10 @@ namespace ni.algo.cache {
 
         public static List<T> popList() {
             Type key = typeof(T);
-            Stack<List<T>> stack = map.B(key);
+            Stack<List<T>> stack = map[key];
             if (stack == null) {
                 stack = new Stack<List<T>>();
-                map.A(key, stack);
+                map.Put(key, stack);
             }
             if (stack.Count != 0) {
                 return stack.Pop();
@@ -32,15 +32,15 @@ namespace ni.algo.cache {
         /// </summary>
         public static void pushList(List<T> list) {
             list.Clear();
-            map.B(typeof(T)).Push(list);
+            map[typeof(T)].Push(list);
         }
 
         public static PooledList<T> popUniqueList() {
             Type key = typeof(T);
-            Stack<PooledList<T>> stack = mapUniqueLists.B(key);
+            Stack<PooledList<T>> stack = mapUniqueLists[key];
             if (stack == null) {
                 stack = new Stack<PooledList<T>>();
-                mapUniqueLists.A(key, stack);
+                mapUniqueLists.Put(key, stack);
             }
             if (stack.Count != 0) {
                 return stack.Pop();
@@ -50,7 +50,7 @@ namespace ni.algo.cache {
 
         public static void pushUniqueList(PooledList<T> list) {
             list.Clear();
-            mapUniqueLists.B(typeof(T)).Push(list);
+            mapUniqueLists[typeof(T)].Push(list);
         }
     }
 }

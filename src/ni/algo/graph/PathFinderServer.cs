@@ -4,6 +4,7 @@ using System.Threading;
 using UnityEngine;
 using App;
 using App.Processing;
+using Animation2;
 using Collections;
 using Components;
 using Core;
@@ -728,7 +729,7 @@ namespace ni.algo.graph {
 		/// Только ссылка внутри асинхронного потока
 		/// </summary>
 		private static bool getTargetForUnitWithoutBase(Core.Entity target, out Vector2 targetPosition, out Bounds boundsTarget) {
-			var workerBaseFeature = target.get<GameObjectDescriptorComponent>(GameObjectDescriptorComponent.index).GetWorkerBase().getFeature(SystemStrings.str_workerBase) as WorkerBaseFeature;
+			var workerBaseFeature = target.get<GameObjectDescriptorComponent>(GameObjectDescriptorComponent.index).GetGameObjectDescriptor().getFeature(SystemStrings.str_workerBase) as WorkerBaseFeature;
 			if (workerBaseFeature == null) {
 				targetPosition = DotsComponent.GetDotPosition(target, null);
 				boundsTarget = new Bounds();
@@ -756,9 +757,9 @@ namespace ni.algo.graph {
 				var spot = spots.GetItem(i);
 				if ((uPos - spot.Position).magnitude < distanceToTarget) {
 					target.get<MeshAnimatorComponent>(MeshAnimatorComponent.index).GetMeshAnimator().clearBubbleListeners(EventDispatcher._leftClickEvent);
-					var featureBase = workerBaseFeature.GetWorkerBase().getFeature(str_actionsAtDistance);
+					var featureBase = workerBaseFeature.GetGameObjectDescriptor().getFeature(str_actionsAtDistance);
 					if (featureBase != null) {
-						featureBase.doActions(worker:worker);
+						featureBase.doActions(entity:worker);
 					} else {
 						return (pfcWorker.GetCheckpointCount() - pfcWorker.GetCurrentCheckpointIndex()) * 0.12f <= distanceToTarget;
 					}

@@ -13,6 +13,7 @@ using Collections;
 using Core;
 using Components;
 using Entity = Core.Entity;
+using TweenRegistry = Components.TweenRegistry;
 
 namespace ni.algo.graph {
   public partial class PathFindingJob {
@@ -75,7 +76,7 @@ namespace ni.algo.graph {
                 _sys_stopJob(startJob);
                 return;
               }
-              GameContext.jobProcessor.runInMainThread(0, new JobCallback(
+              GameContext.jobProcessor.Schedule(0, new JobCallback(
                   () => {
                     try {
                       result();
@@ -112,6 +113,24 @@ namespace ni.algo.graph {
     }
 
     /// <summary>
+    /// Ends the job that started as startJob: its background step is cancelled if it has not run
+    /// yet, and so is its main-thread step, and the job is forgotten. Once no job is left, the
+    /// delegate given to waitForFinish runs.
+    /// </summary>
+    void _sys_stopJob(int startJob) {
+      lock (myLock) {
+        GameContext.pathFinder.stopPathFinding(startJob);
+        if (myJobsMap.has(startJob)) {
+          GameContext.jobProcessor.Cancel(myJobsMap.Get(startJob));
+          myJobsMap.Remove(startJob);
+        }
+        myStartJobs.Remove(startJob);
+        myStartLocalJobs.Remove(startJob);
+      }
+      checkFinish();
+    }
+
+    /// <summary>
     /// Same lifecycle as queueJob. resultHandler gets the passability flag and the blockers on the
     /// main thread.
     /// </summary>
@@ -121,7 +140,7 @@ namespace ni.algo.graph {
         try {
           IIndexedCollection<Entity> blockers;
           var isPassable = PathFinderServer.isPathPassable(workerBaseEntity, path, costThreshold, out blockers);
-          GameContext.jobProcessor.runInMainThread(0, new JobCallback(() => {
+          GameContext.jobProcessor.Schedule(0, new JobCallback(() => {
             try {
               resultHandler(isPassable, blockers);
             }
@@ -195,7 +214,7 @@ namespace ni.algo.graph {
               _sys_stopJob(startJob);
               return;
             }
-            GameContext.jobProcessor.runInMainThread(0, new JobCallback(() => {
+            GameContext.jobProcessor.Schedule(0, new JobCallback(() => {
               try {
                 // Checked again on the main thread because the world may have changed since the
                 // background search; markers show only if the route is still missing.
@@ -225,7 +244,7 @@ namespace ni.algo.graph {
 
     static void createWayPoint(Entity workerBaseEntity, List<SpotNode> path, int index, float costThreshold) {
       // Delay grows by 2 per index, so markers appear one after another along the path.
-      var timeOrder = GameContext.jobProcessor.runInMainThread(2 * index, new JobCallback(() => {
+      var timeOrder = GameContext.jobProcessor.Schedule(2 * index, new JobCallback(() => {
         _createWayPoint(workerBaseEntity, path, index, costThreshold);
       }), "show waypoints", false, 0, null);
       myCreateImpassablePath.Add(timeOrder);
@@ -265,7 +284,7 @@ namespace ni.algo.graph {
 
       var tweenComponent = obstacleEntity.get<TweenRegistry>(TweenRegistry.index);
       if (tweenComponent != null) {
-        var tween = ni.tween.TweenEffects.createEntityTween(obstacleEntity, 0.2f, timeValue, loop: true, doRewind: true);
+        var tween = ni.tween.TweenEffects.createEntityTween(obstacleEntity, 0.2f, timeValue, true, true);
         if (tween != null) {
           ni.tween.TweenEngine.addTween(tween);
           tweenComponent.AddTween(str_waypoint, tween);
@@ -279,13 +298,13 @@ namespace ni.algo.graph {
     /// </summary>
     static void destroyImpossiblePath() {
       if (myShowImpassablePath > 0) {
-        GameContext.jobProcessor.stopJob(myShowImpassablePath);
+        GameContext.jobProcessor.Cancel(myShowImpassablePath);
         myShowImpassablePath = 0;
       }
       if (myCreateImpassablePath.Count > 0) {
         for (int i = 0; i < myCreateImpassablePath.Count; i++) {
           int timeOrder = myCreateImpassablePath[i];
-          GameContext.jobProcessor.stopJob(timeOrder);
+          GameContext.jobProcessor.Cancel(timeOrder);
         }
         myCreateImpassablePath.Clear();
       }
@@ -413,7 +432,7 @@ namespace ni.algo.graph {
               bRedFlagForShowImpassablePath = false;
 
               // Example: 4 markers give a delay of 1000 + 20 before the trail is removed.
-              myShowImpassablePath = GameContext.jobProcessor.runInMainThread(1000 + simplicitePath.Count * 5, new JobCallback(() => {
+              myShowImpassablePath = GameContext.jobProcessor.Schedule(1000 + simplicitePath.Count * 5, new JobCallback(() => {
                 myShowImpassablePath = 0;
                 destroyImpossiblePath();
               }), "destroy path", false, 0, null);
@@ -429,7 +448,7 @@ namespace ni.algo.graph {
         bool changed = myFindingProcess != value;
         myFindingProcess = value;
         if (changed) {
-          myListeners.fireEvent ();
+          myListeners.InvokeAll ();
         }
       }
     }
@@ -471,7 +490,7 @@ namespace ni.algo.graph {
 
         // Queued with a 2000 delay, then run on the main thread.
         GameContext.pathFinder.queueAsyncJob( new ActionHandler( ()=> {
-          GameContext.jobProcessor.runInMainThread(0, new JobCallback(()=> {
+          GameContext.jobProcessor.Schedule(0, new JobCallback(()=> {
             if( voidDelegate != null) {
               voidDelegate();
             }

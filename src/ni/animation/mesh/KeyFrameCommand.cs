@@ -36,21 +36,21 @@ namespace ni.animation.mesh
 
         static KeyFrameCommand()
         {
-            myCommandsMap.Set(Str.create("play"), () => { return new PlayCommand(); });
-            myCommandsMap.Set(Str.create("stop"), () => { return new StopCommand(); });
-            myCommandsMap.Set(Str.create("setfps"), () => { return new SetFPSCommand(); });
-            myCommandsMap.Set(SystemStrings.str_destroy, () => { return new DestroyCommand(); });
-            myCommandsMap.Set(Str.create("visible"), () => { return new VisibleCommand(true); });
-            myCommandsMap.Set(Str.create("invisible"), () => { return new VisibleCommand(false); });
-            myCommandsMap.Set(Str.create("createByTemplate"), () => { return new CreateByTemplateCommand(); });
-            myCommandsMap.Set(Str.create("createObject"), () => { return new CreateObjectCommand(); });
-            myCommandsMap.Set(Str.create("particle"), () => { return new ParticleCommand(); });
-            myCommandsMap.Set(Str.create("removePart"), () => { return new RemovePartCommand(); });
+            myCommandsMap.Put(Str.create("play"), () => { return new PlayCommand(); });
+            myCommandsMap.Put(Str.create("stop"), () => { return new StopCommand(); });
+            myCommandsMap.Put(Str.create("setfps"), () => { return new SetFPSCommand(); });
+            myCommandsMap.Put(SystemStrings.str_destroy, () => { return new DestroyCommand(); });
+            myCommandsMap.Put(Str.create("visible"), () => { return new VisibleCommand(true); });
+            myCommandsMap.Put(Str.create("invisible"), () => { return new VisibleCommand(false); });
+            myCommandsMap.Put(Str.create("createByTemplate"), () => { return new CreateByTemplateCommand(); });
+            myCommandsMap.Put(Str.create("createObject"), () => { return new CreateObjectCommand(); });
+            myCommandsMap.Put(Str.create("particle"), () => { return new ParticleCommand(); });
+            myCommandsMap.Put(Str.create("removePart"), () => { return new RemovePartCommand(); });
             // These register under playParticle and stopParticle, but PlayParticleCommand saves
             // its name as "play" or "stop", so a saved file reloads them as PlayCommand or
             // StopCommand.
-            myCommandsMap.Set(Str.create("playParticle"), () => { return new PlayParticleCommand(true); });
-            myCommandsMap.Set(Str.create("stopParticle"), () => { return new PlayParticleCommand(false); });
+            myCommandsMap.Put(Str.create("playParticle"), () => { return new PlayParticleCommand(true); });
+            myCommandsMap.Put(Str.create("stopParticle"), () => { return new PlayParticleCommand(false); });
         }
 
         public KeyFrameCommand(string cmdName)
@@ -60,7 +60,7 @@ namespace ni.animation.mesh
 
         public static void registerFabric(Str name, KeyFrameCommandFabricDelegate fabricMethod)
         {
-            myCommandsMap.Set(name, fabricMethod);
+            myCommandsMap.Put(name, fabricMethod);
         }
 
         public virtual void unSerialize(JsonSerializer serializer)
@@ -117,7 +117,7 @@ namespace ni.animation.mesh
             // An unknown or missing name gives a null factory, which is logged, and the item is
             // skipped.
             Str commandName = commandJson.getStr("command");
-            KeyFrameCommandFabricDelegate fabric = myCommandsMap.Get(commandName);
+            KeyFrameCommandFabricDelegate fabric = myCommandsMap[commandName];
             if (fabric == null)
             {
                 GameContext.GetLogger(LogLevel.error)?.Log("red", "Cannot find command: " + commandName);
@@ -480,11 +480,11 @@ namespace ni.animation.mesh
             var mai = mac.GetMeshAnimator();
             mai.setEndAnimationHook(() =>
             {
-                dt.FadeOut(true);
+                dt.SetPaused(true);
                 mac.GetMeshAnimator().Visible = false;
                 // Removal is queued on the gameplay processor, not done inside the end hook.
                 // isAlive skips the removal if the entity is already gone.
-                GameContext.gameplayProcessor.add(0, new JobCallback(() =>
+                GameContext.gameplayProcessor.Schedule(0, new JobCallback(() =>
                 {
                     if (entity.isAlive())
                     {

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using ni.serialization;
 using ni.utils.str;
 using UnityEngine;
-using ni.utils.resources;
 using ni.utils.calc;
 using ni.game.based;
 using ni.game.based.text;
@@ -16,6 +15,7 @@ using ni.utils.colliders;
 using ni.ui.alignment;
 using ni.game.logic;
 using Core;
+using Components;
 using App;
 using App.Processing;
 using Collections;
@@ -180,9 +180,9 @@ public class MeshAnimator : BaseObject {
   /// bounds.
   /// </summary>
   protected override void onConstructorCompleted(Entity thisEntity) {
-    thisEntity.addMeshAnimator(this);
+    thisEntity.add(GameContext.entityEngine.getComponent<MeshAnimatorComponent>()).SetMeshAnimator(this);
     rendererHolder = new RendererHolder(_sys_getViewObject().AddComponent<MeshRenderer>(), TransformDataComponent, () => !BaseObject.isTechPartType(myPartType));
-    thisEntity.getViewComponent().baseObject = this;
+    thisEntity.getComponent<RendererComponent>(RendererComponent.index).baseObject = this;
   }
 
   public static TAnimator createErrorAnimator<TAnimator>(Str objectName, Type type= null)
@@ -201,7 +201,7 @@ public class MeshAnimator : BaseObject {
     go.addChild(TextObjectTMPClass.build("errorText", "NO:" + name, Str.create("RedColorForPopups")));
     var entity = go.getEntity();
     EntityUtils.createEntityWithCommonComponents(entity);
-    entity.getGameObjectDescriptorComponent().SetGameObjectDescriptor(GameObjectDescriptor.emptyDescriptor);
+    entity.getComponent<GameObjectDescriptorComponent>(GameObjectDescriptorComponent.index).SetGameObjectDescriptor(GameObjectDescriptor.emptyDescriptor);
     go.TransformDataComponent.SetAutoUpdate(true);
     return entity;
   }
@@ -220,7 +220,7 @@ public class MeshAnimator : BaseObject {
   Str objectName) {
     meshAnimatorImpl.myMesh = ni.utils.mesh.MeshUtils.createSquareMesh(0.1f);
     meshAnimatorImpl.myName = objectName;
-    var texture = GameContext.resourceManager.resource<Texture>(
+    var texture = GameContext.resourceManager.Load<Texture>(
       str_Textures_temp_spots);
     meshAnimatorImpl.rendererHolder.allocMaterial(
       "Error - " + objectName,
@@ -228,7 +228,7 @@ public class MeshAnimator : BaseObject {
     );
     meshAnimatorImpl.rendererHolder.setTexture(texture.Asset());
     meshAnimatorImpl.updateShader();
-    meshAnimatorImpl._sys_getViewObject().getComponent<MeshFilter>().mesh =
+    meshAnimatorImpl._sys_getViewObject().GetOrAddComponent<MeshFilter>().mesh =
       meshAnimatorImpl.myMesh;
     
     var seq = new Sequence();
@@ -248,12 +248,12 @@ public class MeshAnimator : BaseObject {
     seq.myFrames[0] = frame;
     meshAnimatorImpl.mySequences.put(0, seq);
     meshAnimatorImpl.mySequencesNames.put(0, SystemStrings.str_idle0);
-    meshAnimatorImpl.mySequencesMap.Add(SystemStrings.str_idle0, seq);
+    meshAnimatorImpl.mySequencesMap.Put(SystemStrings.str_idle0, seq);
     meshAnimatorImpl.myDefaultSequence = 0;
     meshAnimatorImpl.myIdleSequence = 0;
     meshAnimatorImpl.myCurrentSequence = seq;
 
-    meshAnimatorImpl.DeltaTimeUpdaterComponent.time_provider_enabled = false;
+    meshAnimatorImpl.DeltaTimeUpdaterComponent.SetUpdateEnabled(false);
     meshAnimatorImpl.DeltaTimeUpdaterComponent.Stop((ActionHandler)null, SequenceSwitchType.Normal);
   }
 
@@ -428,7 +428,7 @@ public class MeshAnimator : BaseObject {
   }
 
   public Sequence getSequence(Str sequenceName) {
-    return mySequencesMap.TryGetValue(sequenceName);
+    return mySequencesMap[sequenceName];
   }
 
   public Sequence getSequence(int index) {
@@ -450,7 +450,7 @@ public class MeshAnimator : BaseObject {
   /// </summary>
   public int setSequence(Str sequenceName,
   SequenceSwitchType sequenceSwitchType= SequenceSwitchType.Normal) {
-    var sequence = mySequencesMap.TryGetValue(sequenceName);
+    var sequence = mySequencesMap[sequenceName];
     if (sequence == null) {
       var defaultSequenceIndex = getDefaultSequence();
       setSequence(defaultSequenceIndex, sequenceSwitchType);
@@ -514,7 +514,7 @@ public class MeshAnimator : BaseObject {
   public void setDelSequence() {
     var delSequence = myBaseSequence.delSequence;
     if (delSequence == null) {
-      delSequence = mySequencesMap.TryGetValue(AnimatorRegistry.str_del);
+      delSequence = mySequencesMap[AnimatorRegistry.str_del];
     }
     // With no del sequence at all, indexOf is given null and the index it returns goes straight to
     // setSequence.
@@ -858,16 +858,16 @@ public class MeshAnimator : BaseObject {
       setCalcVars(null);
     }
     var entity_tmp = getEntity();
-    var noOp_c = entity_tmp.getNoOpComponent();
+    var noOp_c = entity_tmp.getComponent<NoOpComponent>(NoOpComponent.index);
     // Parts and one-framed animators carry no NoOp component, and every other animator gets one.
     // This is kept in step with each switch.
     if (myIsPart || isOneFramed()) {
       if (noOp_c != null) {
-        entity_tmp.removeNoOpComponent();
+        entity_tmp.removeComponent(typeof(NoOpComponent));
       }
     } else {
       if (noOp_c == null) {
-        entity_tmp.addNoOp();
+        entity_tmp.add(GameContext.entityEngine.getComponent<NoOpComponent>());
       }
     }
   }
@@ -885,9 +885,9 @@ public class MeshAnimator : BaseObject {
     // A mesh with zero-size bounds cannot feed a MeshCollider, so a BoxCollider is used for it.
     if (myCollider == null) {
       if (myMesh.bounds.size == Vector3.zero) {
-        myCollider = new BaseCollider(this, this.getComponent<BoxCollider>());
+        myCollider = new BaseCollider(this, this.GetOrAddComponent<BoxCollider>());
       } else {
-        var collider = _sys_getViewObject().getComponent<MeshCollider>();
+        var collider = _sys_getViewObject().GetOrAddComponent<MeshCollider>();
         collider.cookingOptions= MeshColliderCookingOptions.None;
         myCollider = new BaseCollider(this, collider);
       }
@@ -987,7 +987,7 @@ public class MeshAnimator : BaseObject {
   }
 
   public int getSequenceIndex(Str sequenceName) {
-    var sequence = mySequencesMap.TryGetValue(sequenceName);
+    var sequence = mySequencesMap[sequenceName];
     if (sequence != null) {
       return sequence.myIndex;
     }
@@ -1412,7 +1412,7 @@ public class MeshAnimator : BaseObject {
       if (currentSequenceFrame == keyFrame.myFrame) {
         done = true;
       }
-      var tweens = keyFrame.process(this, xList, keyFrame, j, DeltaTimeUpdaterComponent.Gameplay);
+      var tweens = keyFrame.process(this, xList, keyFrame, j, DeltaTimeUpdaterComponent.GameplayTime());
       if (tweens != null) {
 				for (int i = 0, len = tweens.Count; i < len; i++){
 					tweens[i].runTween(currentSequenceFrame);
@@ -1452,7 +1452,7 @@ public class MeshAnimator : BaseObject {
     if (!timeController.IsRunning()) {
       return;
     }
-    var time = (timeController.Gameplay) ? gameplayDeltaTime: deltaTime;
+    var time = (timeController.GameplayTime()) ? gameplayDeltaTime: deltaTime;
     if (time > time100) {
       time = time100;
     }
@@ -1761,7 +1761,7 @@ public class MeshAnimator : BaseObject {
     sequence.myIndex = index;
     mySequences.put(index, sequence);
     mySequencesNames.put(index, sequenceName);
-    mySequencesMap.Add(sequenceName, sequence);
+    mySequencesMap.Put(sequenceName, sequence);
     if (sequence.myFPS <= 0f) {
       sequence.myFPS = 30f;
     }
@@ -1775,7 +1775,7 @@ public class MeshAnimator : BaseObject {
   /// The default index follows a shift, or is looked up again as "idle0", and falls back to 0.
   /// </summary>
   public void _sys_removeSequence(Str sequenceName) {
-    var seq = mySequencesMap.TryGetValue(sequenceName);
+    var seq = mySequencesMap[sequenceName];
     mySequencesMap.Remove(sequenceName);
     mySequences.remove(seq.myIndex);
     if (myDefaultSequence == seq.myIndex) {
@@ -1863,7 +1863,7 @@ public class MeshAnimator : BaseObject {
       if (currentCameraIndex >= 0) {
         var rawSequenceName = sequenceName;
         sequenceName = sequenceNameParts[0];
-        var originalSequence = mySequencesMap.TryGetValue(sequenceName);
+        var originalSequence = mySequencesMap[sequenceName];
         if (originalSequence == null) {
           originalSequence = new Sequence();
           originalSequence.myIndex = mySequenceIndexDuringSerialization;
@@ -1901,7 +1901,7 @@ public class MeshAnimator : BaseObject {
   private void registerSequence(Sequence sequence, Str sequenceName) {
     mySequences.put(mySequenceIndexDuringSerialization, sequence);
     mySequencesNames.put(mySequenceIndexDuringSerialization, sequenceName);
-    mySequencesMap.Add(sequenceName, sequence);
+    mySequencesMap.Put(sequenceName, sequence);
     if (sequenceName == SystemStrings.str_idle0) {
       myDefaultSequence = mySequenceIndexDuringSerialization;
       myIdleSequence = mySequenceIndexDuringSerialization;
@@ -1994,7 +1994,7 @@ public class MeshAnimator : BaseObject {
         var fowLayers = serializer.addArray("fowLayers"); 
         for (var i = 0; i < getFOWColorLayersCount(); i++) {
           var keyFrameData = fowLayers.addItem();
-          var floatsCombined = SerializerHelper.stringFromArray(myColorLayers[i]);
+          floatsCombined = SerializerHelper.stringFromArray(myColorLayers[i]);
           keyFrameData.add("floats", floatsCombined);
         }
         break;
@@ -2209,16 +2209,16 @@ public class MeshAnimator : BaseObject {
           if (myHasBase && myName == partName) {
             var baseData = jsonSerializer.getObject("baseJson");
             if (baseData != null) {
-              part = AnimatorRegistry.createFromJson<BaseObject>(baseData, DeltaTimeUpdaterComponent.Gameplay, false, null, null, null, true, false);
-              var timeProviderComponent = part.getEntity().getTimeProviderComponent();
+              part = AnimatorRegistry.createFromJson<BaseObject>(baseData, DeltaTimeUpdaterComponent.GameplayTime(), false, null, null, null, true, false);
+              var timeProviderComponent = part.getEntity().getComponent<AnimationComponent>(AnimationComponent.index);
               if (timeProviderComponent != null) {
-                timeProviderComponent.enabled = false;
+                timeProviderComponent.SetUpdateEnabled(false);
               }
             } else {
               part = createErrorAnimator(partName);
             } 
           } else {
-            part = AnimatorRegistry.createFromJson<BaseObject>(partData.getStr("name"), DeltaTimeUpdaterComponent.Gameplay, false, null, null, partData, true, false);
+            part = AnimatorRegistry.createFromJson<BaseObject>(partData.getStr("name"), DeltaTimeUpdaterComponent.GameplayTime(), false, null, null, partData, true, false);
           }
           var localPos = new Vector3 (
             partData.getFloatRounded2("x"),
@@ -2286,7 +2286,7 @@ public class MeshAnimator : BaseObject {
     rendererHolder.allocMaterial(myName.String, ni.utils.material.MaterialUtils.shaderHSBA); // material have to alloc before setting texture2d
     var resName = serializer.getStr("atlas");
     if (!Str.isNullOrEmpty(resName)) {
-      var res = GameContext.resourceManager.resource<Texture>(resName);
+      var res = GameContext.resourceManager.Load<Texture>(resName);
       if (res != null) {
         res.Asset().name = resName.String;
         rendererHolder.setTexture(res.Asset());
@@ -3127,7 +3127,7 @@ public class MeshAnimator : BaseObject {
     TransformDataComponent.SetScale(1.0f, 1.0f);
     TransformDataComponent.SetXYAngle(0);
     calculateFrameAABB();
-    var timeProvider = getEntity().getTimeProviderComponent();
+    var timeProvider = getEntity().getComponent<AnimationComponent>(AnimationComponent.index);
     if (timeProvider != null) {
       timeProvider.SetPlaying(false);
     }
@@ -3152,7 +3152,7 @@ public class MeshAnimator : BaseObject {
   /// Playing without a positive fps uses 30 fps.
   /// </summary>
   public void playAnimation(bool isPlayAnimation, int fps= -1) {
-		AnimationComponent timeProviderComponent = getEntity().getTimeProviderComponent();
+		AnimationComponent timeProviderComponent = getEntity().getComponent<AnimationComponent>(AnimationComponent.index);
 		if (isPlayAnimation) {
 			if (fps > 0) {
 				setCurrentSequenceFPS(fps);
@@ -3187,8 +3187,8 @@ public class MeshAnimator : BaseObject {
       }
       applyConfig();
       var e = getEntity();
-      e.addName();
-      e.getNameComponent().SetNameComponentData(Str.create(name));
+      e.getOrAdd<BlackboardComponent>(BlackboardComponent.index);
+      e.getComponent<BlackboardComponent>(BlackboardComponent.index).SetNameComponentData(Str.create(name));
     } else {
       setSequence(getDefaultSequence());
     }
@@ -3210,7 +3210,7 @@ public class MeshAnimator : BaseObject {
       ma.destroy();
       return true;
     }, true);
-    getEntity().getNameComponent().Clear(getName());
+    BlackboardComponent.RemoveNamedEntity(getName(), getEntity());
     unSerialize(jsonSerializer);
     if (!Str.isNullOrEmpty(myResName)) {
       myResName = objectName;

@@ -12,7 +12,7 @@ namespace ni.animation.mesh
         /// Creates the named animator from registry data; when it is not found, a placeholder
         /// animator is used and the name is logged at debug level, so the caller never gets null.
         /// </summary>
-        public static MeshAnimator build( Str animatorName, bool gameplayTime )
+        public static MeshAnimator build( Str animatorName, bool gameplayTime = false )
         {
             var animator = AnimatorRegistry.createFromJson<MeshAnimator>(animatorName, gameplayTime);
             if ( animator == null )

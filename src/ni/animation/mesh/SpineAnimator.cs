@@ -7,8 +7,6 @@ using ni.game.logic;
 using ni.serialization;
 using ni.utils.colliders;
 using ni.utils.material;
-using ni.utils.pool;
-using ni.utils.res;
 using ni.utils.str;
 using Spine;
 using Spine.Unity;
@@ -48,7 +46,7 @@ namespace ni.animation.mesh {
 		/// finished.
 		/// </summary>
 		protected override void onConstructorCompleted(Entity thisEntity) {
-			thisEntity.getComponent<SpineAnimatorComponent>(GameContext.entityEngine.getComponentKey<SpineAnimatorComponent>()).spineAnimator = this;
+			thisEntity.add(GameContext.entityEngine.getComponentKey<SpineAnimatorComponent>()).spineAnimator = this;
 		}
 
 		public override Str getAnimatorType() {
@@ -78,16 +76,16 @@ namespace ni.animation.mesh {
 			// All resources derive from the atlas key: key + ".atlas" for the atlas text, key +
 			// "_Material" for the material, and the bare key for both the texture and the skeleton
 			// JSON.
-			var atlasT = GameContext.resourceManager.request<TextAsset>(Str.create(atlas.String + ".atlas"));
+			var atlasT = GameContext.resourceManager.Load<TextAsset>(Str.create(atlas.String + ".atlas"));
 			atlasText = atlasT.Asset();
-			var material = GameContext.resourceManager.request<Material>(Str.create(atlas.String + "_Material"));
+			var material = GameContext.resourceManager.Load<Material>(Str.create(atlas.String + "_Material"));
 			materialPropertySource = material.Asset();
-			var texture = GameContext.resourceManager.request<Texture2D>(atlas);
+			var texture = GameContext.resourceManager.Load<Texture2D>(atlas);
 			textures = new Texture2D[1] {
 				texture.Asset()
 			};
 			
-			var data = GameContext.resourceManager.request<TextAsset>(atlas);
+			var data = GameContext.resourceManager.Load<TextAsset>(atlas);
 			skeletonJson = data.Asset();
 			var runtimeAtlasAsset = SpineAtlasAsset.CreateRuntimeInstance(atlasText, textures, materialPropertySource, true);
 			// A scale of 0.01 converts skeleton units to world units, for example 100 skeleton
@@ -104,13 +102,13 @@ namespace ni.animation.mesh {
 			runtimeSkeletonAnimation.transform.SetParent(transform);
 			
 			//getViewObject
-			rendererHolder = new SpineRendererHolder(_sys_getViewObject().getComponent<MeshRenderer>(), this);
+			rendererHolder = new SpineRendererHolder(_sys_getViewObject().GetOrAddComponent<MeshRenderer>(), this);
 			getEntity().getComponentAt<RendererComponent>(RendererComponent.index).baseObject = this;
 		}
 
 		public override BaseCollider getCollider() {
 			if (myCollider == null) {
-				myCollider = new BaseCollider(this, runtimeSkeletonAnimation.getComponent<MeshCollider>());
+				myCollider = new BaseCollider(this, runtimeSkeletonAnimation.GetOrAddComponent<MeshCollider>());
 			}
 			return myCollider;
 		}
@@ -146,11 +144,11 @@ namespace ni.animation.mesh {
 		/// otherwise.
 		/// </summary>
 		public override void update(float deltaTime, float gameplayDeltaTime) {
-			if (!DeltaTimeUpdaterComponent.isUpdatesEnabled()) {
+			if (!DeltaTimeUpdaterComponent.IsUpdateEnabled()) {
 				return;
 			}
 
-			if (DeltaTimeUpdaterComponent.isGameplayDeltaTimeMode()) {
+			if (DeltaTimeUpdaterComponent.GameplayTime()) {
 				myCurrentTime += gameplayDeltaTime;
 				return;
 			}

@@ -45,8 +45,8 @@ namespace ni.animation.mesh {
 		}
 
 		protected override void onConstructorCompleted(Entity thisEntity) {
-			thisEntity.getComponent<SplineAnimatorComponent>(GameContext.entityEngine.getComponentKey<SplineAnimatorComponent>()).splineAnimator = this;
-			rendererHolder = new SplineRendererHolder(_sys_getViewObject().getComponent<MeshRenderer>(), this);
+			thisEntity.add(GameContext.entityEngine.getComponentKey<SplineAnimatorComponent>()).splineAnimator = this;
+			rendererHolder = new SplineRendererHolder(_sys_getViewObject().GetOrAddComponent<MeshRenderer>(), this);
 			thisEntity.getComponentAt<RendererComponent>(RendererComponent.index).baseObject = this;
 		}
 
@@ -74,7 +74,7 @@ namespace ni.animation.mesh {
 			
 			name = "SA: " + myName;
 			var atlas = serializer.getStr("atlas");
-			var atlasT = GameContext.resourceManager.request<Texture>(atlas);
+			var atlasT = GameContext.resourceManager.Load<Texture>(atlas);
 			// The animator's material only carries the texture. updateShader copies it to each
 			// frame.
 			rendererHolder.allocMaterial("splineAnimator", MaterialUtils.shaderHSBA);
@@ -92,7 +92,7 @@ namespace ni.animation.mesh {
 			calculateFrameAABB();
 
 			if (myCollider == null) {
-				var meshCollider = _sys_getViewObject().getComponent<MeshCollider>();
+				var meshCollider = _sys_getViewObject().GetOrAddComponent<MeshCollider>();
 				meshCollider.cookingOptions = MeshColliderCookingOptions.None;
 				_sys_getViewObject().AddComponent<MeshFilter>().mesh = myMesh;
 				meshCollider.sharedMesh = myMesh;
@@ -167,10 +167,10 @@ namespace ni.animation.mesh {
 		}
 
 		public override void update(float deltaTime, float gameplayDeltaTime) {
-			if (!DeltaTimeUpdaterComponent.isUpdatesEnabled())
+			if (!DeltaTimeUpdaterComponent.IsUpdateEnabled())
 				return;
 
-			if (DeltaTimeUpdaterComponent.isGameplayDeltaTimeMode()) {
+			if (DeltaTimeUpdaterComponent.GameplayTime()) {
 				myCurrentTime += gameplayDeltaTime;
 			}
 			else {
@@ -277,7 +277,7 @@ namespace ni.animation.mesh {
 				var order = splineAnimator._sys_transform.position.z - 0.0001f * frameData.getFloat("order", 0f);
 				_sys_transform.localPosition = new Vector3(x, y, 0);
 				_sys_transform.SetZ(order);
-				TransformDataComponent._sys_setLocalPosition( _sys_transform.localPosition);
+				TransformDataComponent.SetPosition( _sys_transform.localPosition);
 			}
 
 			private void _prepareFrameData(Frame frame) {

@@ -26,6 +26,7 @@ using UnityEngine;
 using UnityEngine.Rendering;
 using ni.utils.debug;
 using Entity = Core.Entity;
+using TweenRegistry = Components.TweenRegistry;
 using ComponentKey = Core.ComponentKey;
 
 namespace ni.game.based
@@ -244,9 +245,9 @@ public class BaseObject : MonoBehaviour, ISerializable, IAliveObject, IWindowCon
             if (myEntity.isAlive())
             {
                 GameObjectDescriptorComponent descriptorComponent = myEntity.get<GameObjectDescriptorComponent>(GameObjectDescriptorComponent.index);
-                if (descriptorComponent != null && descriptorComponent.getVisitor() != null)
+                if (descriptorComponent != null && descriptorComponent.GetGameObjectDescriptor() != null)
                 {
-                    descriptorComponent.getVisitor().unbind(myEntity);
+                    descriptorComponent.GetGameObjectDescriptor().unbind(myEntity);
                 }
                 EntityList<ComponentKey> usedComponents = myEntity.getUsedComponents();
                 for (int i = usedComponents.GetCount() - 1; i >= 0; i--)
@@ -553,11 +554,11 @@ public class BaseObject : MonoBehaviour, ISerializable, IAliveObject, IWindowCon
     }
     public void registerForUpdates()
     {
-        myDeltaTimeUpdaterComponent.setupUpdatable(true);
+        myDeltaTimeUpdaterComponent.SetUpdateEnabled(true);
     }
     public void unRegisterForUpdates()
     {
-        myDeltaTimeUpdaterComponent.setupUpdatable(false);
+        myDeltaTimeUpdaterComponent.SetUpdateEnabled(false);
     }
     public AnimationComponent DeltaTimeUpdaterComponent
     {
@@ -2410,7 +2411,7 @@ public class BaseObject : MonoBehaviour, ISerializable, IAliveObject, IWindowCon
 			{
 				BaseObject upPart = myForceUpParts[i].mySequencePart;
 				// upPart is declared inside the loop, so each job captures its own part.
-				GameContext.jobProcessor.startJob(0, delegate
+				GameContext.jobProcessor.Schedule(0, delegate
 				{
 					if (upPart.isAlive())
 					{
@@ -2691,7 +2692,7 @@ public class BaseObject : MonoBehaviour, ISerializable, IAliveObject, IWindowCon
     {
         if (myShortcuts != null)
         {
-            PooledList<ActionHandler> actions = myShortcuts.get(shortcut);
+            PooledList<ActionHandler> actions = myShortcuts[shortcut];
             if (actions != null)
             {
                 for (int i = actions.GetCount() - 1; i >= 0; i--)
@@ -2710,7 +2711,7 @@ public class BaseObject : MonoBehaviour, ISerializable, IAliveObject, IWindowCon
         {
             myShortcuts = new HashMap<Str, PooledList<ActionHandler>>(false, "");
         }
-        PooledList<ActionHandler> actions = myShortcuts.get(shortcut);
+        PooledList<ActionHandler> actions = myShortcuts[shortcut];
         if (actions == null)
         {
             actions = new PooledList<ActionHandler>(4, false, "");
@@ -2722,7 +2723,7 @@ public class BaseObject : MonoBehaviour, ISerializable, IAliveObject, IWindowCon
     {
         if (myShortcuts != null)
         {
-            PooledList<ActionHandler> actions = myShortcuts.get(shortcut);
+            PooledList<ActionHandler> actions = myShortcuts[shortcut];
             if (actions != null)
             {
                 actions.Remove(action);
@@ -2733,7 +2734,7 @@ public class BaseObject : MonoBehaviour, ISerializable, IAliveObject, IWindowCon
     {
         if (myShortcuts != null)
         {
-            PooledList<ActionHandler> actions = myShortcuts.get(shortcut);
+            PooledList<ActionHandler> actions = myShortcuts[shortcut];
             if (actions != null)
             {
                 actions.Clear();
@@ -2967,11 +2968,11 @@ public class BaseObject : MonoBehaviour, ISerializable, IAliveObject, IWindowCon
         {
             myCaptureEventListeners = new HashMap<IEventType, PooledList<ValueCallback<IEvent>>>(false, "");
         }
-        PooledList<ValueCallback<IEvent>> delegates = myCaptureEventListeners.get(eventObject);
+        PooledList<ValueCallback<IEvent>> delegates = myCaptureEventListeners[eventObject];
         if (delegates == null)
         {
             delegates = new PooledList<ValueCallback<IEvent>>(4, false, "");
-            myCaptureEventListeners.Add(eventObject, delegates);
+            myCaptureEventListeners.Put(eventObject, delegates);
         }
         delegates.Add(eventDelegate);
     }
@@ -2979,7 +2980,7 @@ public class BaseObject : MonoBehaviour, ISerializable, IAliveObject, IWindowCon
     {
         if (myCaptureEventListeners != null)
         {
-            PooledList<ValueCallback<IEvent>> delegates = myCaptureEventListeners.get(eventObject);
+            PooledList<ValueCallback<IEvent>> delegates = myCaptureEventListeners[eventObject];
             if (delegates != null)
             {
                 delegates.Remove(eventDelegate);
@@ -2995,11 +2996,11 @@ public class BaseObject : MonoBehaviour, ISerializable, IAliveObject, IWindowCon
         {
             myCaptureEventListeners = new HashMap<IEventType, PooledList<ValueCallback<IEvent>>>(false, "");
         }
-        PooledList<ValueCallback<IEvent>> delegates = myCaptureEventListeners.get(eventObject);
+        PooledList<ValueCallback<IEvent>> delegates = myCaptureEventListeners[eventObject];
         if (delegates == null)
         {
             delegates = new PooledList<ValueCallback<IEvent>>(4, false, "");
-            myCaptureEventListeners.Add(eventObject, delegates);
+            myCaptureEventListeners.Put(eventObject, delegates);
         }
         delegates.Clear();
         delegates.Add(eventDelegate);
@@ -3017,11 +3018,11 @@ public class BaseObject : MonoBehaviour, ISerializable, IAliveObject, IWindowCon
         {
             myBubbleEventListeners = new HashMap<IEventType, PooledList<ValueCallback<IEvent>>>(false, "");
         }
-        PooledList<ValueCallback<IEvent>> delegates = myBubbleEventListeners.get(eventObject);
+        PooledList<ValueCallback<IEvent>> delegates = myBubbleEventListeners[eventObject];
         if (delegates == null)
         {
             delegates = new PooledList<ValueCallback<IEvent>>(4, false, "");
-            myBubbleEventListeners.Add(eventObject, delegates);
+            myBubbleEventListeners.Put(eventObject, delegates);
         }
         return delegates;
     }
@@ -3040,7 +3041,7 @@ public class BaseObject : MonoBehaviour, ISerializable, IAliveObject, IWindowCon
     {
         if (myBubbleEventListeners != null)
         {
-            PooledList<ValueCallback<IEvent>> delegates = myBubbleEventListeners.get(eventObject);
+            PooledList<ValueCallback<IEvent>> delegates = myBubbleEventListeners[eventObject];
             if (delegates != null)
             {
                 delegates.Remove(eventDelegate);
@@ -3054,10 +3055,10 @@ public class BaseObject : MonoBehaviour, ISerializable, IAliveObject, IWindowCon
     /// </summary>
     public void _sys_captureEvent(IEvent eventObject)
     {
-        if (myCaptureEventListeners != null && myCaptureEventListeners.get_Count() > 0)
+        if (myCaptureEventListeners != null && myCaptureEventListeners.Count > 0)
         {
             IEventType iEventType = eventObject as IEventType;
-            PooledList<ValueCallback<IEvent>> delegates = myCaptureEventListeners.get(iEventType);
+            PooledList<ValueCallback<IEvent>> delegates = myCaptureEventListeners[iEventType];
             if (delegates != null)
             {
                 myEventDelegatesToProcess.clear();
@@ -3079,10 +3080,10 @@ public class BaseObject : MonoBehaviour, ISerializable, IAliveObject, IWindowCon
     /// </summary>
     public virtual void _sys_bubbleEvent(IEvent eventObject)
     {
-        if (myBubbleEventListeners != null && myBubbleEventListeners.get_Count() > 0)
+        if (myBubbleEventListeners != null && myBubbleEventListeners.Count > 0)
         {
             IEventType iEventType = eventObject as IEventType;
-            PooledList<ValueCallback<IEvent>> delegates = myBubbleEventListeners.get(iEventType);
+            PooledList<ValueCallback<IEvent>> delegates = myBubbleEventListeners[iEventType];
             if (delegates != null)
             {
                 myEventDelegatesToProcess.clear();

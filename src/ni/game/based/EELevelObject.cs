@@ -30,6 +30,7 @@ using ni.utils.calc;
 using ni.utils.math;
 using ni.utils.str;
 using Entity = Core.Entity;
+using TweenRegistry = Components.TweenRegistry;
 
 namespace ni.game.based
 {
@@ -236,7 +237,7 @@ namespace ni.game.based
 			// tween is cached under str_click.
 			listenEvents<EntityClickEvent>((EntityClickEvent evt) =>
 			{
-				GameContext.gameplayProcessor.callActionAfterDelayMS(0, new JobCallback(() =>
+				GameContext.gameplayProcessor.Schedule(0, new JobCallback(() =>
 				{
 					TweenRegistry entityC = evt.myEntity.getComponent<TweenRegistry>(TweenRegistry.index);
 					if (entityC != null)
@@ -366,12 +367,12 @@ namespace ni.game.based
 
 			// initAfterLoading is deferred one job tick. The preloader is hidden 500 ms after
 			// that, and only then is isLevelLoaded set and LevelInitializedEvent fired.
-			GameContext.jobProcessor.callActionAfterDelayMS(0, new JobCallback(() =>
+			GameContext.jobProcessor.Schedule(0, new JobCallback(() =>
 			{
 				initAfterLoading();
 
 				GameContext.GetBootManager().setLoadingPercent(1.0f);
-				GameContext.jobProcessor.callActionAfterDelayMS(500, new JobCallback(() =>
+				GameContext.jobProcessor.Schedule(500, new JobCallback(() =>
 				{
 					GameContext.GetBootManager().hidePreloader();
 					isLevelLoaded = true;
@@ -410,7 +411,7 @@ namespace ni.game.based
 			});
 			if (ConfigConstants.RapidReload() && GameContext.GetBootManager().isRapidReloadInProgress())
 			{
-				GameContext.jobProcessor.callActionAfterDelayMS(0, new JobCallback(() => { removeLevelLoadedBlock(level,mouseClickEventHolder); }), "remove levelLoaded Block");
+				GameContext.jobProcessor.Schedule(0, new JobCallback(() => { removeLevelLoadedBlock(level,mouseClickEventHolder); }), "remove levelLoaded Block");
 			}
 			fogScreen.addDestroyHandler(new HookHandler(mouseClickEventHolder.unlisten));
 		}
@@ -437,7 +438,7 @@ namespace ni.game.based
 				myWaitForFirstClick = false;
 				removeFog();
 
-				GameContext.jobProcessor.callActionAfterDelayMS(100, new JobCallback(() =>
+				GameContext.jobProcessor.Schedule(100, new JobCallback(() =>
 				{
 					TimeManager.SetPauseByLevelLogic(false);
 				}), "unpause");
@@ -478,7 +479,7 @@ namespace ni.game.based
 		protected virtual void onEntityLoaded(int layer, Core.Entity entity)
 		{
 			addEntity(layer, entity);
-			if (entity.getComponent<BlackboardComponent>(BlackboardComponent.index).GetObjectName() == SystemStrings.str_syslevelbounds)
+			if (entity.getComponent<BlackboardComponent>(BlackboardComponent.index).GetName() == SystemStrings.str_syslevelbounds)
 			{
 				sysLevelBounds = entity.getComponent<MeshAnimatorComponent>(MeshAnimatorComponent.index).GetMeshAnimator();
 			}
@@ -512,7 +513,7 @@ namespace ni.game.based
 				for (int j = 0; j < levelObjects.GetCount(); ++j)
 				{
 					Core.Entity gationalGameObject = levelObjects.GetItem(j);
-					if (gationalGameObject.isAlive() && !gationalGameObject.getComponent<BlackboardComponent>(BlackboardComponent.index).IsTransient())
+					if (gationalGameObject.isAlive() && !gationalGameObject.getComponent<BlackboardComponent>(BlackboardComponent.index).GetIgnoreSerialization())
 					{
 						JsonSerializer entityJson = arrayOfObjects.addItem();
 						gationalGameObject.getComponent<EntityTransform>(EntityTransform.index).SetLayer(i);
@@ -530,7 +531,7 @@ namespace ni.game.based
 		public override void saveCheckPoint(ActionHandler afterSaveDelegate = null)
 		{
 			ManuscriptEngine.allowExecution(false);
-			bool oldValue = TimeManager.PauseByLevelLogic();
+			bool oldValue = TimeManager.PauseByLevelLogic;
 			TimeManager.SetPauseByLevelLogic(true);
 
 
@@ -562,7 +563,7 @@ namespace ni.game.based
 
 				ActionBase.serializeActions(serializer);
 				Task.serializeTasks(serializer, getLevelNum());
-				GameContext.userProfile.setProgressForLevelId(serializer.serialize(), getLevelNum());
+				GameContext.userProfile.SaveLevelData(serializer.serialize(), getLevelNum());
 				TimeManager.SetPauseByLevelLogic(oldValue);
 				GameContext.eventRouter.fireEvent<LevelSavedEvent>(new LevelSavedEvent());
 				if (afterSaveDelegate != null)
@@ -575,7 +576,7 @@ namespace ni.game.based
 
 		protected virtual string getSavedLvl()
 		{
-			return GameContext.userProfile.getLevelContent(getLevelNum());
+			return GameContext.userProfile.LoadLevelData(getLevelNum());
 		}
 
 		private bool isLoadedFromSnapshot;
@@ -589,8 +590,8 @@ namespace ni.game.based
 		{
 			try
 			{
-				Animation2.TextFileWriter textReader = new Animation2.TextFileWriter(GameContext.userProfile.getLevelCodeStream(getLevelNum()), Encoding.UTF8);
-				return JsonSerializer.createFromText(GameContext.userProfile.readStreamToEnd(textReader));
+				Animation2.TextFileWriter textReader = new Animation2.TextFileWriter(GameContext.userProfile.GetLevelDataPath(getLevelNum()), Encoding.UTF8);
+				return JsonSerializer.createFromText(GameContext.userProfile.ReadProfileText(textReader));
 			}
 			catch (Exception e)
 			{
@@ -750,7 +751,7 @@ namespace ni.game.based
 
 		private bool isMainBase(Core.Entity entity)
 		{
-			if (entity.getComponent<BlackboardComponent>(BlackboardComponent.index).GetObjectName() != GameContext.GetBootManager().str_baseName)
+			if (entity.getComponent<BlackboardComponent>(BlackboardComponent.index).GetName() != GameContext.GetBootManager().str_baseName)
 			{
 				return false;
 			}
@@ -881,7 +882,7 @@ namespace ni.game.based
 				AnimationComponent updaterComponent = mySpecialSelector.getEntity().getComponent<AnimationComponent>(AnimationComponent.index);
 				if (updaterComponent != null)
 				{
-					updaterComponent.SetEnabled(false);
+					updaterComponent.SetUpdateEnabled(false);
 				}
 				else
 				{
@@ -897,7 +898,7 @@ namespace ni.game.based
 			{
 				// The highlight appears after 500 ms. It fades in over 1 s, holds for 2 s, fades
 				// out over 1 s, and then removes itself.
-				GameContext.gameplayProcessor.callActionAfterDelayMS(500, new JobCallback(() =>
+				GameContext.gameplayProcessor.Schedule(500, new JobCallback(() =>
 				{
 					addSpecialSelector(myWorkerBase);
 					if (mySpecialSelectorTween == null)
@@ -946,7 +947,7 @@ namespace ni.game.based
 			mySpecialSelector.setAlpha(1);
 			mySpecialSelector.updateShader();
 			mySpecialSelector.setActive(true);
-			updaterComponent.SetEnabled(true);
+			updaterComponent.SetUpdateEnabled(true);
 		}
 
 		protected override void calculateNewScrollAreaAndPosition(Vector2 finishPosition)
@@ -997,7 +998,7 @@ namespace ni.game.based
 			// tick.
 			if (isDemolishMode)
 			{//  Init special effects for demolish mode for this entity, in a next frame
-				GameContext.gameplayProcessor.callActionAfterDelayMS(0, new JobCallback(() =>
+				GameContext.gameplayProcessor.Schedule(0, new JobCallback(() =>
 				{ startDemolishModeSingleEntity(entity); }), "addDemolishEffects");
 			}
 		}
@@ -1066,7 +1067,7 @@ namespace ni.game.based
 
 		public void demolishEntity(Core.Entity entity)
 		{
-			FeatureBase featureBase = myDemolishFeatureMap.Get(entity);
+			FeatureBase featureBase = myDemolishFeatureMap[entity];
 			// Conditions are checked again at click time. If they fail, nothing happens and the
 			// entity stays registered.
 			if (featureBase.checkAllConditions(entity))
@@ -1079,7 +1080,7 @@ namespace ni.game.based
 
 		private void startDemolishModeSingleEntity(Core.Entity entity)
 		{
-			FeatureBase featureBase = myDemolishFeatureMap.Get(entity);
+			FeatureBase featureBase = myDemolishFeatureMap[entity];
 			// Only entities whose conditions pass are highlighted and have their click actions
 			// disabled. Stopping demolish mode re-enables click actions on every registered entity
 			// anyway.

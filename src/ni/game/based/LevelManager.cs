@@ -127,7 +127,7 @@ namespace ni.game.based
 		/// </summary>
 		void onLevelLoadedHandler(LevelLoadedEvent anEvent)
 		{
-			GameContext.jobProcessor.addJobWithTimeout(500, () => InLevel = true, "test");
+			GameContext.jobProcessor.Schedule(500, () => InLevel = true, "test");
 		}
 		
 		void onLevelUnLoadedHandler(LevelUnLoadedEvent anEvent)
@@ -179,8 +179,8 @@ namespace ni.game.based
 				
 				myFog.RGBT = new Vector4(0.1f, 0.1f, 0.1f, 1.0f);
 				myFog.updateShader();
-				myFog.TransformDataComponent.setSize(100,100);
-				myFog.TransformDataComponent.apply();
+				myFog.TransformDataComponent.SetScale(100,100);
+				myFog.TransformDataComponent.ApplyChanges();
 				myFog.registerForUpdates();
 				myFog.registerHoverCollider(myFog.getCollider());
 				myFog.setActive(false);
@@ -295,7 +295,7 @@ namespace ni.game.based
 			GameContext.eventRouter.fireEvent(new LevelUnLoadedEvent());
 			GameContext.GetBootManager().showPreloader(false);
 
-			GameContext.jobProcessor.addJobWithTimeout(timeoutInMilliSeconds, () =>
+			GameContext.jobProcessor.Schedule(timeoutInMilliSeconds, () =>
 			{
 				GameContext.levelManager.unloadAllScenes();
 				__system_loadLevel(levelPath, directFile);
@@ -311,7 +311,7 @@ namespace ni.game.based
 		{
 			GameContext.eventRouter.fireEvent(new BeforeLevelUnLoadedEvent());
 			TweenEngine.destroyGameplayTweens();
-			GameContext.gameplayProcessor.clear();
+			GameContext.gameplayProcessor.Clear();
 			if (withShading)
 			{
 				createShadingTween(() =>
@@ -336,7 +336,7 @@ namespace ni.game.based
 		{
 			GameContext.eventRouter.fireEvent(new BeforeLevelUnLoadedEvent());
 			TweenEngine.destroyGameplayTweens();
-			GameContext.gameplayProcessor.clear();
+			GameContext.gameplayProcessor.Clear();
 			createShadingTween(() =>
 			{
 				PathFindingJob.waitForFinish(() =>
@@ -344,7 +344,7 @@ namespace ni.game.based
 					GameContext.eventRouter.fireEvent(new LevelUnLoadedEvent());
 					GameContext.GetBootManager().showPreloader(false);
 
-					GameContext.jobProcessor.addJobWithTimeout(timeoutInMilliSeconds, () =>
+					GameContext.jobProcessor.Schedule(timeoutInMilliSeconds, () =>
 					{
 						getShadeWindow().setActive(false);
 						GameContext.levelManager.unloadAllScenes();
@@ -372,7 +372,7 @@ namespace ni.game.based
 			// The window and level objects are placed at depth 900 in both the transform and the
 			// data component, so the two stay in agreement.
 			PositionUtils.SetZ(node.transform, 900f);
-			node.TransformDataComponent.setDepth(900f);
+			node.TransformDataComponent.SetZ(900f);
 			
 			GameContext.windowManager.addWindow(node, WindowType.Main);
 			GameContext.GetLogger(LogLevel.debug)?.Log("blue", "Window loaded: " + windowPath);
@@ -386,13 +386,13 @@ namespace ni.game.based
 		{
 			GameContext.eventRouter.fireEvent(new BeforeLevelUnLoadedEvent());
 			TweenEngine.destroyGameplayTweens();
-			GameContext.gameplayProcessor.clear();
+			GameContext.gameplayProcessor.Clear();
 			createShadingTween(() =>
 			{
 				GameContext.eventRouter.fireEvent(new LevelUnLoadedEvent());
 				GameContext.GetBootManager().showPreloader(false);
 
-				GameContext.jobProcessor.addJobWithTimeout(timeoutInMilliSeconds, () =>
+				GameContext.jobProcessor.Schedule(timeoutInMilliSeconds, () =>
 				{
 					getShadeWindow().setActive(false);
 					GameContext.levelManager.unloadAllScenes();
@@ -427,7 +427,7 @@ namespace ni.game.based
 				level.destroyChildren();
 
 			GameContext.windowManager.removeAllWindows();
-			GameContext.audioManager.stopSounds();
+			GameContext.audioManager.StopAllSounds();
 			GameContext.audioManager.killSoundTweens();
 
 			GameObject levelObjectsObject = GameObject.Find("LevelObjects");
@@ -440,7 +440,7 @@ namespace ni.game.based
 				BaseObject.staticDestroy(levelObjectsObject, 0);
 			}
 
-			GameContext.resourceManager.forceResourceCollectGarbage();
+			GameContext.resourceManager.UnloadUnused();
 		}
 		
 		int myPrevLevelNum = -1;
@@ -453,7 +453,7 @@ namespace ni.game.based
 		public void __system_loadLevel(Str levelPath, bool directFile)
 		{
 			myStates.push(levelPath);
-			GameContext.jobProcessor.addJobWithTimeout(0, () =>
+			GameContext.jobProcessor.Schedule(0, () =>
 			{
 				PerfTimer timeWatcher = new PerfTimer("Parking windows timed");
 				timeWatcher.Start();
@@ -462,7 +462,7 @@ namespace ni.game.based
 				for (int i = 0; i < variables.Count; i++)
 					variables[i].setDefaultValue();
 
-				System.Type levelObjectType = myLevelTypes.Get(levelPath);
+				System.Type levelObjectType = myLevelTypes[levelPath];
 				if (levelObjectType == null)
 					levelObjectType = myLevelObjectType;
 				LevelObject levelObject = LevelObject.createLevelObject(levelObjectType);
@@ -489,22 +489,22 @@ namespace ni.game.based
 				GameContext.ResetLevelTime();
 
 				GameContext.eventRouter.fireEvent(new LevelPreLoadEvent());
-				GameContext.GetLogger(LogLevel.debug)?.log("stamp1=" + timeWatcher.StopAndLog("stamp1"));
+				GameContext.GetLogger(LogLevel.debug)?.Log("stamp1=" + timeWatcher.StopAndLog("stamp1"));
 
 				levelObject.loadLevelParameters();
-				GameContext.GetLogger(LogLevel.debug)?.log("stamp2=" + timeWatcher.StopAndLog("stamp2"));
+				GameContext.GetLogger(LogLevel.debug)?.Log("stamp2=" + timeWatcher.StopAndLog("stamp2"));
 
 				// onPreLoaded and the file load run as two separate zero-timeout jobs, so window
 				// creation finishes before deserialization starts and the two stages report 0.2
 				// and then 0.5 loading progress.
-				GameContext.jobProcessor.addJobWithTimeout(0, () =>
+				GameContext.jobProcessor.Schedule(0, () =>
 				{
 					levelObject.onPreLoaded();
 					GameContext.GetBootManager().setLoadingPercent(0.2f);
-					GameContext.GetLogger(LogLevel.debug)?.log("Создание окон на уровне(onPreLoaded)=" + timeWatcher.StopAndLog("stamp3"));
+					GameContext.GetLogger(LogLevel.debug)?.Log("Создание окон на уровне(onPreLoaded)=" + timeWatcher.StopAndLog("stamp3"));
 				}, "createWindows");
 				
-				GameContext.jobProcessor.addJobWithTimeout(0, () => 
+				GameContext.jobProcessor.Schedule(0, () => 
 				{
 					// A failed file load is recorded rather than thrown, so onLoaded, the window
 					// registration and LevelLoadedEvent still happen and listeners are not left
@@ -522,9 +522,9 @@ namespace ni.game.based
 					}					
 
 					PositionUtils.SetZ(levelObject.transform, 900f);
-					levelObject.TransformDataComponent.setDepth(900f);
+					levelObject.TransformDataComponent.SetZ(900f);
 
-					GameContext.GetLogger(LogLevel.debug)?.log("Десериализация объектов на уровне=" + timeWatcher.StopAndLog("stamp4"));
+					GameContext.GetLogger(LogLevel.debug)?.Log("Десериализация объектов на уровне=" + timeWatcher.StopAndLog("stamp4"));
 					
 					levelObject.onLoaded();
 					GameContext.GetBootManager().setLoadingPercent(0.5f);
@@ -535,8 +535,8 @@ namespace ni.game.based
 					GameContext.windowManager.addWindow(levelObject, WindowType.Main);
 					GameContext.eventRouter.fireEvent(new LevelLoadedEvent(levelObject));
 					GameContext.eventRouter.fireEvent(sceneLoadedEvent);
-					GameContext.GetLogger(LogLevel.debug)?.log("stamp6=" + timeWatcher.StopAndLog("stamp6"));
-					GameContext.GetLogger(LogLevel.debug)?.log("blue", "Level loaded: " + levelPath);
+					GameContext.GetLogger(LogLevel.debug)?.Log("stamp6=" + timeWatcher.StopAndLog("stamp6"));
+					GameContext.GetLogger(LogLevel.debug)?.Log("blue", "Level loaded: " + levelPath);
 				}, "createObject");
 			}, "__system_loadLevel");
 		}

@@ -31,6 +31,7 @@ using ni.utils.str;
 using UnityEngine;
 using Variable = ni.utils.calc.Variable;
 using Entity = Core.Entity;
+using TweenRegistry = Components.TweenRegistry;
 
 namespace ni.game.based
 {
@@ -230,14 +231,14 @@ namespace ni.game.based
                 // the scroll bounds.
                 if (myDragDelegate != null)
                 {
-                    myDragDelegate(new Vector2(resX, resY) - (Vector2) TransformDataComponent.getPosition(), this);
+                    myDragDelegate(new Vector2(resX, resY) - (Vector2) TransformDataComponent.GetPosition(), this);
                 }
                 else
                 {
                     Vector3 newPosition = clampPosition(new Vector3(resX, resY));
-                    TransformDataComponent.setLocalPositionX(newPosition.x);
-                    TransformDataComponent.setLocalPositionY(newPosition.y);
-                    TransformDataComponent.applyTransformations();
+                    TransformDataComponent.SetX(newPosition.x);
+                    TransformDataComponent.SetY(newPosition.y);
+                    TransformDataComponent.ApplyChanges();
                 }
             }
         }
@@ -266,7 +267,7 @@ namespace ni.game.based
 
         protected Vector2 getScrollableAreaPosition()
         {
-            return TransformDataComponent.getPosition();
+            return TransformDataComponent.GetPosition();
         }
 
         protected override bool isScrollInitialized()
@@ -281,8 +282,8 @@ namespace ni.game.based
 
         public Vector2 clampPosition(Vector2 position)
         {
-            float lX = TransformDataComponent.getLocalScaleX();
-            float lY = TransformDataComponent.getLocalScaleY();
+            float lX = TransformDataComponent.GetScaleX();
+            float lY = TransformDataComponent.GetScaleY();
             
             NIContainer c = GameContext.windowManager.MainVisibleAppWindow;
             float halfWindowWidth = c.getWindowWidth() / 2f;
@@ -371,8 +372,8 @@ namespace ni.game.based
         
         public void setLevelPositionFromMiniMap(Vector2 mapClickedPosition, float halfMapWidth, float halfMapHeight)
         {
-            float lX = TransformDataComponent.getLocalScaleX();
-            float lY = TransformDataComponent.getLocalScaleY();
+            float lX = TransformDataComponent.GetScaleX();
+            float lY = TransformDataComponent.GetScaleY();
 
             float levelWidth = lX * (maxLevelSize_X - minLevelSize_X);
             float levelHeight = lY * (maxLevelSize_Y - minLevelSize_Y);
@@ -406,7 +407,7 @@ namespace ni.game.based
         public void setScaleForZ(float scaleForZ)
         {
             myScaleForZ = scaleForZ;
-            TransformDataComponent.setPosition(new Vector3(0, 0, -1 * myScaleForZ));
+            TransformDataComponent.SetPosition(new Vector3(0, 0, -1 * myScaleForZ));
         }
 
         public void setCompleted(bool isCompleted)
@@ -453,7 +454,7 @@ namespace ni.game.based
         {
             if (myLevelStrings != null && myLevelStrings.ContainsKey(levelString))
             {
-                return myLevelStrings.get(levelString);
+                return myLevelStrings[levelString];
             }
 
             return Str.Empty;
@@ -463,7 +464,7 @@ namespace ni.game.based
         {
             if (myLevelStrings != null)
             {
-                myLevelStrings.set(levelString, value);
+                myLevelStrings.Put(levelString, value);
             }
         }
 
@@ -584,13 +585,13 @@ namespace ni.game.based
                 {
                     if (myStartValues.Weather == "rain")
                     {
-                        myRainSound = GameContext.audioManager.playNamedClip(Str.create("rain"), true);
+                        myRainSound = GameContext.audioManager.PlaySound(Str.create("rain"), true);
                         
                         myWeatherObject = ParticlesEffects.rain(Str.create(myStartValues.WeatherAnimator),
                             Str.create(myStartValues.WeatherSequence), myStartValues.WeatherStartSizeX,
                             myStartValues.WeatherStartSizeY, myStartValues.WeatherParticleAngle+myStartValues.WeatherAngle, myStartValues.WeatherIntensity,
                             myStartValues.WeatherSpeed);
-                        myWeatherObject.TransformDataComponent.setGlobalPosition(false);
+                        myWeatherObject.TransformDataComponent.SetLocalPosition(true);
                         addChild(myWeatherObject);
                         
                         ParticleSystem system = myWeatherObject.ParticleSystem;
@@ -632,7 +633,7 @@ namespace ni.game.based
                             Str.create(myStartValues.WeatherSequence), myStartValues.WeatherStartSizeX,
                             myStartValues.WeatherStartSizeY, myStartValues.WeatherParticleAngle + myStartValues.WeatherAngle, myStartValues.WeatherIntensity,
                             myStartValues.WeatherSpeed);
-                        myWeatherObject.TransformDataComponent.setGlobalPosition(false);
+                        myWeatherObject.TransformDataComponent.SetLocalPosition(true);
                         addChild(myWeatherObject);
                         
                         // Snow lifetime grows with level height: a height of 10.8 gives 6 seconds,
@@ -712,7 +713,7 @@ namespace ni.game.based
 
         public void stopLightning()
         {
-            GameContext.gameplayProcessor.remove(lightningJob);
+            GameContext.gameplayProcessor.Cancel(lightningJob);
         }
 
         private void createDarknessEffect(float darknessAlpha)
@@ -736,11 +737,11 @@ namespace ni.game.based
             }
 
             meshRenderer.sharedMaterial = MaterialUtils.allocMaterial("FogShaderMaterial", MaterialUtils.shaderHSBA);
-            ResourceHandle<Texture> blackPixel = GameContext.resourceManager.getResource<Texture>(SystemStrings.str_blackPixelPath);
+            ResourceHandle<Texture> blackPixel = GameContext.resourceManager.Load<Texture>(SystemStrings.str_blackPixelPath);
             meshRenderer.sharedMaterial.SetTexture(MaterialUtils._MainTex, blackPixel.Asset());
             meshRenderer.sharedMaterial.SetVector(MaterialUtils._HSLAAdjust, new Vector4(0, 0, 0, darknessAlpha));
 
-            myDarknessObject.TransformDataComponent.setGlobalPosition(false);
+            myDarknessObject.TransformDataComponent.SetLocalPosition(true);
             
             addChild(myDarknessObject);
             myDarknessObject.transform.localPosition = new Vector3(0, 0, -150);
@@ -751,11 +752,11 @@ namespace ni.game.based
             // Each strike reschedules itself after a random 20000–30000 delay, but only while the
             // rain object is alive. lightningJob always holds the latest job so stopLightning can
             // cancel it.
-            lightningJob = GameContext.gameplayProcessor.add(
+            lightningJob = GameContext.gameplayProcessor.Schedule(
                 NIMathUtils.randomNormal(20000, 30000),
                 () =>
                 {
-                    GameContext.audioManager.playNamedClip(Str.create("lighting"), false);
+                    GameContext.audioManager.PlaySound(Str.create("lighting"), false);
 
                     // The lightning particle object is created once and reused for later strikes.
                     if (myAutoLightning == null)
@@ -801,24 +802,24 @@ namespace ni.game.based
             ui.addChild(blackscreen);
             
             blackscreen.setSequence(0, SequenceSwitchType.Normal);
-            blackscreen.TransformDataComponent.setPixels(2560, 1080);
+            blackscreen.TransformDataComponent.SetScale(2560, 1080);
             // The overlays are positioned by half their pixel size divided by 100, so that they
             // cover the 2560x1080 area.
-            blackscreen.TransformDataComponent.setPosition(2560f / 200, 1080f / 200);
-            blackscreen.TransformDataComponent.applyTransformations();
+            blackscreen.TransformDataComponent.SetPositionXY(2560f / 200, 1080f / 200);
+            blackscreen.TransformDataComponent.ApplyChanges();
 
             var whitescreen = AnimatorRegistry.createFromJson<MeshAnimator>(str_whitePixelPath);
             ui.addChild(whitescreen);
 
             whitescreen.setSequence(0, SequenceSwitchType.Normal);
-            whitescreen.TransformDataComponent.setPixels(2560, 1080);
-            whitescreen.TransformDataComponent.setPosition(2560f / 200, 1080f / 200);
-            whitescreen.TransformDataComponent.applyTransformations();
+            whitescreen.TransformDataComponent.SetScale(2560, 1080);
+            whitescreen.TransformDataComponent.SetPositionXY(2560f / 200, 1080f / 200);
+            whitescreen.TransformDataComponent.ApplyChanges();
 
             blackscreen.setAlpha(1);
             blackscreen.isBlending = true;
-            blackscreen.SrcMode = UnityEngine.Rendering.BlendMode.SrcColor;
-            blackscreen.DstMode = UnityEngine.Rendering.BlendMode.SrcAlpha;
+            blackscreen.SrcMode = (int)UnityEngine.Rendering.BlendMode.SrcColor;
+            blackscreen.DstMode = (int)UnityEngine.Rendering.BlendMode.SrcAlpha;
             blackscreen.updateShader();
             
             whitescreen.setAlpha(0);
@@ -862,7 +863,7 @@ namespace ni.game.based
             
             // The overlays are destroyed only when this is not the main app; otherwise they stay
             // in the UI after the chain finishes.
-            if (!GameContext.isMainApp())
+            if (!ni.core.Launcher.isRuntime())
             {
                 chain.setTweenCompletedDelegate(() =>
                 {
@@ -897,7 +898,7 @@ namespace ni.game.based
 
         protected void prepareStructure()
         {
-            TransformDataComponent.setPosition(new Vector3(0, 0, -1 * myScaleForZ));
+            TransformDataComponent.SetPosition(new Vector3(0, 0, -1 * myScaleForZ));
         }
 
         public virtual void onPreLoaded()
@@ -925,7 +926,7 @@ namespace ni.game.based
 
                 // A pause from focus loss or application pause opens the pause menu, but only
                 // during active play that is not in the tutorial.
-                if (TimeManager.PauseByApplicationFocus() || TimeManager.PauseByApplicationPause())
+                if (TimeManager.PauseByApplicationFocus || TimeManager.PauseByApplicationPause)
                 {
                     if (!isCompleted() && !TutorialManager.isTutorialActive() && isReadyToStart() && openPauseOnFocusLost)
                     {

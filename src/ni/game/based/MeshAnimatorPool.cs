@@ -62,12 +62,12 @@ namespace ni.game.based
     /// </summary>
     static Stack<MeshAnimator> getMeshAnimatorPool(Str resName)
     {
-      Stack<MeshAnimator> meshAnimatorPool = myMeshAnimatorPool.Get(resName);
+      Stack<MeshAnimator> meshAnimatorPool = myMeshAnimatorPool[resName];
 
       if (meshAnimatorPool == null)
       {
         meshAnimatorPool = new Stack<MeshAnimator>();
-        myMeshAnimatorPool.Add(resName, meshAnimatorPool);
+        myMeshAnimatorPool.Put(resName, meshAnimatorPool);
       }
 
       return meshAnimatorPool;

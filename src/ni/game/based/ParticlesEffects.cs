@@ -4,24 +4,14 @@ namespace ni.game.based
     using UnityEngine;
     using ni.animation.mesh;
     using ni.animation;
-    using ni.animation.utils;
-    using ni.math;
     using ni.serialization;
     using ni.utils;
-    using ni.utils.@delegate;
-    using ni.utils.handytools;
     using ni.utils.material;
     using ni.utils.str;
-    using ni.utils.timer;
-    using ni.utils.transform;
-    using ni.utils.@var;
     using static UnityEngine.ParticleSystem;
-    using ni.utils.thread;
     using Vector3 = UnityEngine.Vector3;
     using Object = UnityEngine.Object;
     using Color = UnityEngine.Color;
-    using ni.resman;
-    using ni.utils.asset;
     using ni.game.logic;
     using App;
 
@@ -136,7 +126,7 @@ namespace ni.game.based
                     // with the default particle texture. It is not shared between objects.
                     var mat = new Material(Shader.Find("Legacy Shaders/Particles/Additive"));
                     mat.SetColor(MaterialUtils._Color, new Color(1f, 1f, 1f, 1f));
-                    mat.SetTexture(MaterialUtils._MainTex, GameContext.resourceManager.loadAsset<Texture>(Str.create("Textures/utils/DefaultParticle")).Asset());
+                    mat.SetTexture(MaterialUtils._MainTex, GameContext.resourceManager.Load<Texture>(Str.create("Textures/utils/DefaultParticle")).Asset());
                     renderer.trailMaterial = mat;
                 }
             }
@@ -1385,7 +1375,7 @@ namespace ni.game.based
             // The atlas texture is resolved from the path stored in the animation's frame data,
             // not from textureName directly.
             var atlasPath = frameData.getStr("atlas");
-            var atlasTexLoader = GameContext.resourceManager.loadAsset<Texture>(atlasPath);
+            var atlasTexLoader = GameContext.resourceManager.Load<Texture>(atlasPath);
             trailMaterial.SetTexture(MaterialUtils._MainTex, atlasTexLoader.Asset());
 
             var json = AnimatorRegistry.getSequenceSerializer(frameData, textureSequence);

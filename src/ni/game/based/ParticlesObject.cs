@@ -3,17 +3,13 @@ using Components;
 using ni.animation;
 using ni.camera;
 using ni.manuscript;
-using ni.manuscript.layer;
 using ni.serialization;
-using ni.sound;
 using ni.ui;
 using ni.utils.str;
 using System;
 using System.Diagnostics;
 using UnityEngine;
-using Debug = ni.utils.debug.Debug;
 using Random = UnityEngine.Random;
-using NIDebug = ni.utils.debug.Debug;
 
 namespace ni.game.based {
     /// <summary>
@@ -92,7 +88,7 @@ namespace ni.game.based {
         /// refresh.
         /// </summary>
         public void setTexture(Str textureName, int srcMode = 5, int dstMode = 10) {
-            var texture = GameContext.resourceManager.b<Texture>(textureName);
+            var texture = GameContext.resourceManager.Load<Texture>(textureName);
             rendererHolder.setTexture(texture.Asset());
 
             updateShader();
@@ -109,7 +105,7 @@ namespace ni.game.based {
 
             if (serializer != null) {
                 Str atlasPath = serializer.getStr("atlas");
-                var _texture = GameContext.resourceManager.b<Texture>(atlasPath);
+                var _texture = GameContext.resourceManager.Load<Texture>(atlasPath);
                 rendererHolder.setTexture(_texture.Asset());
 
                 var frame = AnimatorRegistry.readFrame(AnimatorRegistry.getSequenceSerializer(serializer, sequence).getJsonSerializerArray("frames"), frameIndex);

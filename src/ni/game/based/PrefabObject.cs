@@ -4,7 +4,6 @@ using ni.ui;
 using ni.serialization;
 using ni.utils.str;
 using UnityEngine;
-using Debug = ni.utils.debug.Debug;
 
 namespace ni.game.based {
     /// <summary>
@@ -115,7 +114,7 @@ namespace ni.game.based {
             }
 
             myResPath = resPath;
-            var res = GameContext.resourceManager.b<GameObject>(resPath);
+            var res = GameContext.resourceManager.Load<GameObject>(resPath);
 
             // A missing resource throws GameLoadException; by then the old instance is already
             // gone and myResPath points at the missing path.

@@ -15,25 +15,17 @@ using Matrix3x2 = UnityEngine.Matrix4x4;
 using ni.animation.mesh;
 using ni.animation;
 using ni.camera;
-using ni.steps;
-using ni.game.entity_components;
 using Components;
 using ni.utils;
 using ni.utils.calc;
-using ni.manuscript.tasks;
 using ni.utils.debug;
-using ni.manuscript.layer;
-using ni.game.entities;
 using ni.algo.graph;
 using ni.utils.math;
 using Random = UnityEngine.Random;
 using JsonObjectArray = System.Collections.Generic.List<ni.serialization.JsonSerializer>;
-using RectF = ni.utils.NIRect;
 using UnityEngine.EventSystems;
-using Debug=ni.utils.debug.Debug;
 using App;
 using Animation2;
-using ni.game.sound;
 
 namespace ni.game.based
 {

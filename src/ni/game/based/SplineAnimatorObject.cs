@@ -2,7 +2,6 @@ using App;
 using Components;
 using ni.animation;
 using ni.animation.mesh;
-using ni.game.entities;
 using ni.serialization;
 using ni.utils.str;
 using Spots;
@@ -51,8 +50,8 @@ namespace ni.game.based
                 var entity = mySplineAnimator.getEntity();
                 // Turns animation on, adds a mesh animator component and points the renderer at
                 // the child so it draws and animates.
-                entity.B<AnimationComponent>(AnimationComponent.index).A(true);
-                entity.A(GameContext.entityEngine.B<MeshAnimatorComponent>());
+                entity.B<AnimationComponent>(AnimationComponent.index).SetUpdateEnabled(true);
+                entity.add(GameContext.entityEngine.B<MeshAnimatorComponent>());
                 entity.B<RendererComponent>(RendererComponent.index).baseObject = mySplineAnimator;
             }
         }

@@ -1,11 +1,11 @@
 using App;
+using ni.animation;
 using ni.utils.str;
 using UnityEngine;
 using ni.utils.colliders;
 using ni.utils.mesh;
 using ni.utils.material;
 using ni.ui;
-using Debug=ni.utils.debug.Debug;
 using ni.game.spots;
 
 namespace ni.game.based {
@@ -51,7 +51,7 @@ namespace ni.game.based {
                 uvPoints[i] = new Vector2(sX + 0.02f, 0.5f);
             }
 
-            var _resTex = GameContext.resourceManager.b<Texture>(str_Textures_temp_spots);
+            var _resTex = GameContext.resourceManager.Load<Texture>(str_Textures_temp_spots);
 
             MeshRenderer spriteRenderer = _sys_getViewObject().AddComponent<MeshRenderer>();
             rendererHolder = new RendererHolder(spriteRenderer, TransformDataComponent, () => true);
@@ -93,7 +93,7 @@ namespace ni.game.based {
         public void setCustomColor(string colorCode) {
             if (!isCustomColor) {
                 setFrame(0);
-                var _resTex = GameContext.resourceManager.b<Texture>(str_Textures_temp_white);
+                var _resTex = GameContext.resourceManager.Load<Texture>(str_Textures_temp_white);
                 rendererHolder.setTexture(_resTex.Asset());
 
                 isCustomColor = true;

@@ -304,7 +304,7 @@
 
             public static void removeSpot(Core.Entity entity)
             {
-                SpotTypeComponent component = entity.get<SpotTypeComponent>(SpotTypeComponent.index);
+                SpotTypeComponent component = entity.getOrAdd<SpotTypeComponent>(SpotTypeComponent.index);
                 if (component != null)
                 {
                     mySpots.Remove((System.IComparable)component.mySpot.mySpotData);
@@ -332,7 +332,7 @@
 
             public static int getSpotCount()
             {
-                return mySpots.Count();
+                return mySpots.Count;
             }
 
             public static Entity _sys_createEntityForSpot(int type, float x, float y, int layer, float radius = SpotSize)
@@ -342,16 +342,16 @@
                 bool isEditorMode = GameContext.EditorMode;
                 spot.rendererHolder.Enabled = isEditorMode;
                 Entity entity = EntityUtils.createEntityWithCommonComponents(spot.getEntity());
-                SpotTypeComponent spotComponent = entity.get<SpotTypeComponent>((ComponentKey)GameContext.entityEngine.getComponent<SpotTypeComponent>());
+                SpotTypeComponent spotComponent = entity.getOrAdd<SpotTypeComponent>(SpotTypeComponent.index);
                 spotComponent.mySpot = spot;
                 spotComponent.mySpot.setup(radius, GameContext.EditorMode);
                 spotComponent.mySpot.setType(type);
                 BlackboardComponent linkComponent = entity.get<BlackboardComponent>(BlackboardComponent.index);
-                linkComponent.set(str_Spot);
+                linkComponent.SetNameComponentData(str_Spot);
 
-                DotsComponent linkerComponent = entity.get<DotsComponent>((ComponentKey)GameContext.entityEngine.getComponent<DotsComponent>());
+                DotsComponent linkerComponent = entity.getOrAdd<DotsComponent>(DotsComponent.index);
                 linkerComponent.ResetDots();
-                linkerComponent.CloneDotsByData(linkComponent.getNode());
+                linkerComponent.CloneDotsByData(linkComponent.GetNameComponentData());
 
                 EntityTransform tdc = entity.get<EntityTransform>(EntityTransform.index);
                 tdc.SetBaseObject(spot);
@@ -1071,7 +1071,7 @@
                 {
                     for (TreeNode spot = spotsList.MaxNode(); spot != null; spot = spotsList.Next(spot))
                     {
-                        SpotNode entity = (SpotNode)spot.Key();
+                        SpotNode entity = (SpotNode)spot.Key;
 
                         if (entity.myEntity != null)
                         {
@@ -1222,7 +1222,7 @@
                 ObjectRedBlackTree spotsList = mySpots;
                 for (TreeNode spot = spotsList.MaxNode(); spot != null; spot = spotsList.Next(spot))
                 {
-                    ((SpotNode)spot.Key()).showSpot(isVisible);
+                    ((SpotNode)spot.Key).showSpot(isVisible);
                 }
             }
 
@@ -1231,7 +1231,7 @@
                 ObjectRedBlackTree spotsList = mySpots;
                 for (TreeNode spot = spotsList.MaxNode(); spot != null; spot = spotsList.Next(spot))
                 {
-                    ((SpotNode)spot.Key())._debug_updateTextInfo();
+                    ((SpotNode)spot.Key)._debug_updateTextInfo();
                 }
             }
 

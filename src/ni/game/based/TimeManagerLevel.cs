@@ -3,11 +3,8 @@ using UnityEngine;
 using System.Collections.Generic;
 using ni.animation;
 using ni.animation.mesh;
-using ni.animation.spine;
-using ni.desktop.window;
 using ni.events;
 using ni.game;
-using ni.game.test.controllable;
 using ni.manuscript;
 using ni.serialization;
 using ni.tween;
@@ -18,10 +15,6 @@ using ni.ui.window.tasks;
 using ni.utils;
 using ni.utils.math;
 using ni.utils.str;
-using ni.utils.data;
-using ni.utils.error;
-using ni.utils.misc;
-using ni.utils.pool;
 using ni.game.achievements;
 using ni.game.based.text;
 using ni.game.gameresources;
@@ -29,7 +22,6 @@ using ni.game.gameresources.events;
 using ni.game.logic;
 using ni.game.logic.actions;
 using ni.game.logic.features;
-using ni.game.based.value;
 using ni.game.logic.workqueue;
 using ni.game.units;
 using ni.utils.calc;
@@ -41,6 +33,8 @@ using Collections;
 using Core;
 using Components;
 using Entity = Core.Entity;
+using TweenRegistry = Components.TweenRegistry;
+using EntityLinker = ni.game.EntityLinker;
     public class TimeManagerLevel : EELevelObject {
         private bool myStartGameplay;
         private static IListenerHolder myGameplayPauseEventListenerHolder;
@@ -86,7 +80,7 @@ using Entity = Core.Entity;
         public Str getLevelWindowIcon() {
             if (!Str.isNullOrEmpty(myLevelWindowIcon))
                 return myLevelWindowIcon;
-            return myLevelStrings.get(SystemStrings.str_levelWindowIcon);
+            return myLevelStrings[SystemStrings.str_levelWindowIcon];
         }
 
         /// <summary>
@@ -181,7 +175,7 @@ using Entity = Core.Entity;
                     // Play is paused by level logic until the first click; the start text appears
                     // 100 ms later.
                     TimeManager.SetPauseByLevelLogic(true);
-                    int functionJob = GameContext.jobProcessor.addTimeJob(100, () => {
+                    int functionJob = GameContext.jobProcessor.Schedule(100, () => {
                         TaskControl.listenTasks();
                         AchieveManager.startListen(getLevelNum());
                         myWaitForFirstClick = true;
@@ -190,7 +184,7 @@ using Entity = Core.Entity;
                     // The delayed start job is removed on destroy so it cannot fire after the
                     // level is gone.
                     addDestroyHandler(() => {
-                        GameContext.jobProcessor.removeJob(functionJob);
+                        GameContext.jobProcessor.Cancel(functionJob);
                     });
                 }
 
@@ -247,13 +241,13 @@ using Entity = Core.Entity;
             });
             addSpecialSelectorToWorkerBase();
             listenEvents((CantDoActionsEvent evt) => {
-                GameContext.audioManager.playSoundLooped("path_blocked");
+                GameContext.audioManager.PlaySoundByName("path_blocked");
             });
             // Marks this level as last played and not yet completed as soon as it loads.
             profile.SetInt("_LAST_PLAYED_LEVEL", getLevelNum());
             profile.SetBool("_WAS_LAST_PLAYED_LEVEL_COMPLETED", false);
             // A zero-delay job shows the level UI after loading finishes rather than during it.
-            GameContext.jobProcessor.addTimeJob(0, () => {
+            GameContext.jobProcessor.Schedule(0, () => {
                 myLevelMainUIWindow.initialize();
                 myLevelMainUIWindow.showUI();
             }, "ShowLevelUIJob");
@@ -286,15 +280,15 @@ using Entity = Core.Entity;
                 if (targetValueForVariable <= 0) continue;
                 // The repeating sound runs on the gameplay processor with a random delay between
                 // MinTime and MaxTime.
-                int soundJob = GameContext.gameplayProcessor.addTimeJob((long)NIMathUtils.randomNormal(levelSound.MinTime, levelSound.MaxTime), () => {
-                    GameContext.audioManager.playSound(levelSound.SoundKey, false);
+                int soundJob = GameContext.gameplayProcessor.Schedule((long)NIMathUtils.randomNormal(levelSound.MinTime, levelSound.MaxTime), () => {
+                    GameContext.audioManager.PlaySound(levelSound.SoundKey, false);
                 }, "soundOnLvl", true);
                 CalcVar variable = GameContext.logicManager.getVariable(levelSound.VariableName);
                 // The sound stops once the tracked variable reaches the threshold, for example
                 // after all 3 entities with the role are counted.
                 ulong calcVarBaseListenerId = variable.addValueListener((calcVar, oldValue, newValue) => {
                     if (TypeConvert.asInt(newValue) >= targetValueForVariable) {
-                        GameContext.gameplayProcessor.removeJob(soundJob);
+                        GameContext.gameplayProcessor.Cancel(soundJob);
                     }
                 });
                 // The value listener is removed on destroy because the variable outlives the
@@ -350,7 +344,7 @@ using Entity = Core.Entity;
                 myGameplayPauseEventListenerHolder = GameContext.eventRouter.registerListener((GameplayPauseEvent evt) => {
                     // Play starts on the first pause event that finds time running and gameplay
                     // not yet started.
-                    if (!TimeManager.IsPaused() && !myStartGameplay) {
+                    if (!TimeManager.IsPaused && !myStartGameplay) {
                         setScrollLocked(false);
                         TransformDataComponent.SetAutoUpdate(true);
                         myStartLevelText.setActive(false);
@@ -408,12 +402,12 @@ using Entity = Core.Entity;
                             }
                             // The follow-up work is deferred one job tick so it runs after the
                             // current click event has finished dispatching.
-                            GameContext.jobProcessor.addTimeJob(0, () => {
+                            GameContext.jobProcessor.Schedule(0, () => {
                                 unhighlightEntity(evt.myEntity);
                                 // The entity is taken out of the labeled list so a later run of
                                 // this booster does not offer it again.
                                 BlackboardComponent.GetLabeledEntities(SystemStrings.str_removeBlockersBoosterItem).Remove(evt.myEntity);
-                                GameContext.audioManager.playSoundLooped("bonus_remove_blockers");
+                                GameContext.audioManager.PlaySoundByName("bonus_remove_blockers");
                                 GameContext.eventRouter.fireEvent(new ActionEvent("boosterused:" + SystemStrings.str_booster_remove_blockers.String));
                                 // Firing a finished BoosterEvent with the used flag ends the
                                 // booster through onFinishBooster, which restores the remaining
@@ -426,7 +420,7 @@ using Entity = Core.Entity;
             } else {
                 // With no valid targets the booster is cancelled at once; deferring the events
                 // avoids re-entering the BoosterEvent handler while it is still running.
-                GameContext.jobProcessor.addTimeJob(0, () => {
+                GameContext.jobProcessor.Schedule(0, () => {
                     GameContext.eventRouter.fireEvent(new ActionEvent("boostercancel:" + SystemStrings.str_booster_remove_blockers.String));
                     GameContext.eventRouter.fireEvent(new BoosterEvent(SystemStrings.str_booster_remove_blockers, false, false));
                 }, "FireBoosterEventJob");
@@ -452,9 +446,9 @@ using Entity = Core.Entity;
                 myBoosterUpgradeProductionListenerHolder = GameContext.eventRouter.registerListener((EntityClickEvent evt) => {
                     if (myBoosterUpgradeEntitiesList != null && myBoosterUpgradeEntitiesList.Contains(evt.myEntity)) {
                         removeClickListener(SystemStrings.str_booster_upgrade_production);
-                        GameContext.jobProcessor.addTimeJob(0, () => {
+                        GameContext.jobProcessor.Schedule(0, () => {
                             GameContext.eventRouter.fireEvent(new BoosterEvent(SystemStrings.str_booster_upgrade_production, false, true));
-                            GameContext.audioManager.playSoundLooped("bonus_building_upgrade");
+                            GameContext.audioManager.PlaySoundByName("bonus_building_upgrade");
                             GameContext.eventRouter.fireEvent(new ActionEvent("boosterused:" + SystemStrings.str_booster_upgrade_production.String));
                             // The building is leveled up only after the booster finish event and
                             // sound, inside the deferred job.
@@ -463,7 +457,7 @@ using Entity = Core.Entity;
                     }
                 });
             } else {
-                GameContext.jobProcessor.addTimeJob(0, () => {
+                GameContext.jobProcessor.Schedule(0, () => {
                     GameContext.eventRouter.fireEvent(new ActionEvent("boostercancel:" + SystemStrings.str_booster_upgrade_production.String));
                     GameContext.eventRouter.fireEvent(new BoosterEvent(SystemStrings.str_booster_upgrade_production, false, false));
                 }, "FireBoosterEventJob");
@@ -479,7 +473,7 @@ using Entity = Core.Entity;
                 // after the label is added.
                 myAddLabelActionEventListenerHolder = GameContext.eventRouter.registerListener((AddLabelActionEvent evn) => {
                     if (evn.label == SystemStrings.str_gatherItem) {
-                        GameContext.jobProcessor.addTimeJob(0,
+                        GameContext.jobProcessor.Schedule(0,
                             () => gatherItem(evn.entity), "GatherItemJob");
                     }
                 });
@@ -546,7 +540,7 @@ using Entity = Core.Entity;
                 // A booster started again while running cancels its pending end job first, so the
                 // duration restarts from now instead of two end events firing.
                 if (myBoosterEndJobs[index] > 0) {
-                    GameContext.gameplayProcessor.removeJob(myBoosterEndJobs[index]);
+                    GameContext.gameplayProcessor.Cancel(myBoosterEndJobs[index]);
                     myBoosterEndJobs[index] = 0;
                 }
                 int boosterDur = getBoosterDurationInMilliseconds(boosterName);
@@ -555,9 +549,9 @@ using Entity = Core.Entity;
                     // booster that already replaced the job id in this slot is seen here as a live
                     // id; the slot is zeroed before the finish event so the finish handler never
                     // sees a stale job.
-                    myBoosterEndJobs[index] = GameContext.gameplayProcessor.addTimeJob(boosterDur, () => {
+                    myBoosterEndJobs[index] = GameContext.gameplayProcessor.Schedule(boosterDur, () => {
                         if (myBoosterEndJobs[index] > 0) {
-                            GameContext.gameplayProcessor.removeJob(myBoosterEndJobs[index]);
+                            GameContext.gameplayProcessor.Cancel(myBoosterEndJobs[index]);
                             myBoosterEndJobs[index] = 0;
                         }
                         GameContext.eventRouter.fireEvent(new BoosterEvent(boosterName, false, true));
@@ -626,7 +620,7 @@ using Entity = Core.Entity;
                     // The 200 ms delay lets an entity click handler call removeClickListener
                     // first, which removes this job, so a click on a valid target counts as use
                     // and any other click cancels the booster.
-                    myBoosterClickJobs.Add(boosterName, GameContext.jobProcessor.addTimeJob(200, () => {
+                    myBoosterClickJobs.Add(boosterName, GameContext.jobProcessor.Schedule(200, () => {
                         GameContext.eventRouter.fireEvent(new BoosterEvent(boosterName, false, false));
                     }, "FireBoosterEventJob"));
                 }
@@ -643,7 +637,7 @@ using Entity = Core.Entity;
                 myBoosterClickListeners.Remove(boosterName);
             }
             if (myBoosterClickJobs.ContainsKey(boosterName)) {
-                GameContext.jobProcessor.removeJob(myBoosterClickJobs[boosterName]);
+                GameContext.jobProcessor.Cancel(myBoosterClickJobs[boosterName]);
                 myBoosterClickJobs.Remove(boosterName);
             }
         }
@@ -714,7 +708,7 @@ using Entity = Core.Entity;
                                 EntityUtils.disableClickActions(entity);
                                 actorWorkFeature.doActionsBeforeWorkTarget(entity, () => {
                                     if (actorWorkFeature.getActionByType(SystemStrings.str_queueForWork) is QueueForWorkAction) {
-                                        GameContext.jobProcessor.addTimeJob(actorWorkFeature.getWorkTime(), () => {
+                                        GameContext.jobProcessor.Schedule(actorWorkFeature.getWorkTime(), () => {
                                             if (entity.isAlive()) {
                                                 FeatureBase workCompleteableFeature = actorWorkFeature.getWorkCompletedFeature();
                                                 workCompleteableFeature?.doActions(entity, null);

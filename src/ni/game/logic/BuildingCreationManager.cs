@@ -218,15 +218,15 @@ namespace ni.game.logic
             {
                 var costVar = cost[i];
                 var varName = costVar.getName().String;
-                var profileValue = GameContext.userProfile.a(varName);
+                var profileValue = GameContext.userProfile.GetInt(varName);
                 // Profile values are integers, so a fractional cost is cut toward zero. For
                 // example, 2.7 is taken as 2.
-                GameContext.userProfile.A(varName, profileValue - (int)costVar.getValue());
+                GameContext.userProfile.SetInt(varName, profileValue - (int)costVar.getValue());
                 GameContext.eventRouter.fireEvent(new GlobalResourceUpdateEvent(varName));
             }
 
             // The profile is saved once after all resources change, not once per resource.
-            GameContext.userProfile.a(false);
+            GameContext.userProfile.SaveProfile(false);
         }
 
 
@@ -281,7 +281,7 @@ namespace ni.game.logic
                             // and placed at its terrain's position.
                             polygon = TerrainPolygonClass.createByPoints(points, terrain.getTerrainType(poly), true, 0.16f, true);
 
-                            polygon.getEntity().B<BlackboardComponent>(BlackboardComponent.index).A(true);
+                            polygon.getEntity().B<BlackboardComponent>(BlackboardComponent.index).SetIgnoreSerialization(true);
                             polygon.setupAppearance(28, TerrainManager.myBuildingBorderColor,
                                 TerrainManager.myBuildingAreaColor);
                             // The overlay starts fully hidden. HIDE_ALPHA is never set here, so it
@@ -442,12 +442,12 @@ namespace ni.game.logic
                 {
                     var costVar = refundResources[i];
                     var varName = costVar.getName().String;
-                    var profileValue = GameContext.userProfile.a(varName);
-                    GameContext.userProfile.A(varName, profileValue + (int)costVar.getValue());
+                    var profileValue = GameContext.userProfile.GetInt(varName);
+                    GameContext.userProfile.SetInt(varName, profileValue + (int)costVar.getValue());
                     GameContext.eventRouter.fireEvent(new GlobalResourceUpdateEvent(varName));
                 }
 
-                GameContext.userProfile.a(false);
+                GameContext.userProfile.SaveProfile(false);
             }
             else
             {
@@ -592,7 +592,7 @@ namespace ni.game.logic
 
                 perimeter = TerrainPolygonClass.createByPoints(points, buildTerrainType, true, checkStep, false);
 
-                perimeter.getEntity().B<BlackboardComponent>(BlackboardComponent.index).A(true);
+                perimeter.getEntity().B<BlackboardComponent>(BlackboardComponent.index).SetIgnoreSerialization(true);
                 perimeter.setupAppearance(blockPart.TransformDataComponent.GetLayer(), TerrainManager.myBuildingBorderColor,
                     TerrainManager.myBuildingAreaColor);
                 meshAnimator.addChild(perimeter, BaseObject.defaultChildPosition);

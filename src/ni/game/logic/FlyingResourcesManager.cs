@@ -138,7 +138,7 @@ namespace ni.game.logic
 				// Hidden until its scheduled job starts the fly-and-fade tween.
 				tooltip.setActive(false);
 
-				GameContext.gameplayProcessor.scheduleJob(300 * i, delegate
+				GameContext.gameplayProcessor.Schedule(300 * i, delegate
 				{
 					tooltip.setActive(true);
 					tooltip.setAlpha(1f);
@@ -192,7 +192,7 @@ namespace ni.game.logic
 				// The job removes its own id from myRunningJobs once it runs, so only pending jobs
 				// remain to be cancelled.
 				int queueJob = -1;
-				queueJob = GameContext.jobProcessor.scheduleJob(300 * i, delegate
+				queueJob = GameContext.jobProcessor.Schedule(300 * i, delegate
 				{
 					tooltip.setActive(true);
 					tooltip.setAlpha(1f);
@@ -239,7 +239,7 @@ namespace ni.game.logic
 
 			for (int i = myRunningJobs.Count - 1; i >= 0; i--)
 			{
-				GameContext.jobProcessor.cancelJob(myRunningJobs[i]);
+				GameContext.jobProcessor.Cancel(myRunningJobs[i]);
 			}
 
 			myJobProcessorTweens.Clear();
@@ -249,11 +249,11 @@ namespace ni.game.logic
 		// pool
 		private Stack<FlyingResourceCountWindow> getFlyingResourcePool(Str resName)
 		{
-			Stack<FlyingResourceCountWindow> resStack = myFlyingResPool.Get(resName);
+			Stack<FlyingResourceCountWindow> resStack = myFlyingResPool[resName];
 			if (resStack == null)
 			{
 				resStack = new Stack<FlyingResourceCountWindow>();
-				myFlyingResPool.Add(resName, resStack);
+				myFlyingResPool.Put(resName, resStack);
 			}
 			return resStack;
 		}
@@ -272,7 +272,7 @@ namespace ni.game.logic
 			tooltip.setResourceIcon(iconName);
 			tooltip.setResourceCount("0");
 			tooltip.setActive(false);
-			myFlyingResourcesHolder.addChild(tooltip, Vector3.zero, includeChildrenScripts: false);
+			myFlyingResourcesHolder.addChild(tooltip, Vector3.zero, false);
 			return tooltip;
 		}
 
@@ -315,7 +315,7 @@ namespace ni.game.logic
 			Stack<FlyingResourceCountWindow> resStack = getFlyingResourcePool(resourceName);
 			window.setActive(false);
 			window.TransformDataComponent.SetAutoUpdate(false);
-			myFlyingResourcesHolder.addChild(window, Vector3.zero, includeChildrenScripts: false);
+			myFlyingResourcesHolder.addChild(window, Vector3.zero, false);
 			resStack.Push(window);
 
 			myBusyFlyingResources.Remove(window);

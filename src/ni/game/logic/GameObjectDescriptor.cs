@@ -93,7 +93,7 @@ namespace ni.game.logic
 
 		public FeatureBase getFeature(Str featureName)
 		{
-			return myFeaturesByName.Get(featureName);
+			return myFeaturesByName[featureName];
 		}
 		public Str getRoleType() { return myRoleType; }
 		public String getSelectorType() { return mySelectorType; }
@@ -152,7 +152,7 @@ namespace ni.game.logic
 
 		public void removeFeature(Str name)
 		{
-			FeatureBase featureByName = myFeaturesByName.Get(name);
+			FeatureBase featureByName = myFeaturesByName[name];
 			if (featureByName != null) removeFeature(featureByName);
 		}
 
@@ -291,18 +291,18 @@ namespace ni.game.logic
 		// entities stuff
 		private static void addEntityToMap(Str bindKey, Entity entity)
 		{
-			List<Entity> bindedEnts = myBindEntities.Get(bindKey);
+			List<Entity> bindedEnts = myBindEntities[bindKey];
 			if (bindedEnts == null)
 			{
 				bindedEnts = new List<Entity>();
-				myBindEntities.Add(bindKey, bindedEnts);
+				myBindEntities.Put(bindKey, bindedEnts);
 			}
 			bindedEnts.Add(entity);
 		}
 
 		private static void removeEntityFromMap(Str bindKey, Entity entity)
 		{
-			List<Entity> bindedEnts = myBindEntities.Get(bindKey);
+			List<Entity> bindedEnts = myBindEntities[bindKey];
 			if (bindedEnts == null) return;
 			bindedEnts.Remove(entity);
 		}
@@ -312,11 +312,11 @@ namespace ni.game.logic
 		/// </summary>
 		public static List<Entity> getEntitiesFromMap(Str bindKey)
 		{
-			List<Entity> bindedEnts = myBindEntities.Get(bindKey);
+			List<Entity> bindedEnts = myBindEntities[bindKey];
 			if (bindedEnts == null)
 			{
 				bindedEnts = new List<Entity>();
-				myBindEntities.Add(bindKey, bindedEnts);
+				myBindEntities.Put(bindKey, bindedEnts);
 			}
 			return bindedEnts;
 		}

@@ -88,7 +88,7 @@ namespace ni.game.logic {
 		/// fallback lookup passes safe false, so it cannot recurse. Callers must still accept null.
 		/// </summary>
 		public EntityFunction getRoleTypeHandler(Str roleType, bool safe = true) {
-			var handler = myRoleTypeHandlers.B(roleType);
+			var handler = myRoleTypeHandlers[roleType];
 			if (safe && handler == null) {
 				App.Logger log = App.GameContext.GetLogger(App.LogLevel.error);
 				if (log != null)
@@ -114,7 +114,7 @@ namespace ni.game.logic {
 		/// Never returns null; unknown roles get the shared empty descriptor.
 		/// </summary>
 		public GameObjectDescriptor getDescriptor(Str role) {
-			GameObjectDescriptor result = myRoles.B(role);
+			GameObjectDescriptor result = myRoles[role];
 			if (result == null) result = GameObjectDescriptor.emptyDescriptor;
 			return result;
 		}
@@ -133,7 +133,7 @@ namespace ni.game.logic {
 			item.unSerialize(jsonCraft);
 			Str craftName = item.getName();
 			myCraftRecipes.Add(item);
-			myCraftRecipesByName.A(craftName, item);
+			myCraftRecipesByName.Put(craftName, item);
 			item.getType();
 		}
 
@@ -142,7 +142,7 @@ namespace ni.game.logic {
 		}
 
 		public CraftRecipe getCraftRecipeByName(Str recipeName) {
-			return myCraftRecipesByName.B(recipeName);
+			return myCraftRecipesByName[recipeName];
 		}
 
 		/// <summary>
@@ -151,9 +151,9 @@ namespace ni.game.logic {
 		/// </summary>
 		public Entity createAndBindEntity(Str role, int layer, bool bind = true) {
 			LevelObject levelObject = LevelObject.getLevelObject(); levelObject.temporaryResetLevelScale();
-			GameObjectDescriptor descriptor = myRoles.B(role);
+			GameObjectDescriptor descriptor = myRoles[role];
 			Entity entityBase;
-			EntityFabric fabric = myFabrics.B(role);
+			EntityFabric fabric = myFabrics[role];
 			// A registered factory takes precedence over the descriptor and also skips setting the
 			// object name. An unknown role with no factory yields an error entity and continues
 			// with the empty descriptor.
@@ -189,7 +189,7 @@ namespace ni.game.logic {
 		}
 
 		public GameObjectDescriptor getGameObjectDescriptor(Str bindingKey) {
-			return myBindings.B(bindingKey);
+			return myBindings[bindingKey];
 		}
 
 		/// <summary>
@@ -224,7 +224,7 @@ namespace ni.game.logic {
 				string cause = "Attempt to bind entity: " + ((Core.Entity)entity).D();
 				BlackboardComponent transformer = entity.B<BlackboardComponent>(BlackboardComponent.index);
 				if (transformer != null) {
-					cause += " object name = " + transformer.E();
+					cause += " object name = " + transformer.GetName();
 				}
 				throw new Animation2.GameLoadException(cause);
 			}
@@ -288,11 +288,11 @@ namespace ni.game.logic {
 			MeshAnimatorComponent animator = entity.B<MeshAnimatorComponent>(MeshAnimatorComponent.index);
 			if (animator == null) return null;
 			BlackboardComponent transformer = entity.B<BlackboardComponent>(BlackboardComponent.index);
-			return getGameObjectDescriptor(animator.GetMeshAnimator().getName(), animator.GetMeshAnimator().getCurrentSequenceName(true), transformer.d());
+			return getGameObjectDescriptor(animator.GetMeshAnimator().getName(), animator.GetMeshAnimator().getCurrentSequenceName(true), transformer.GetName());
 		} 
 
 		public GameObjectDescriptor getGameObjectDescriptorBySignature(Str targetSignature) {
-			return myBindings.B(targetSignature);
+			return myBindings[targetSignature];
 		}
 
 		/// <summary>
@@ -303,11 +303,11 @@ namespace ni.game.logic {
 		public GameObjectDescriptor getGameObjectDescriptor(Str name, Str sequence, Str ObjName) {
 			string descriptorSignature = name.String + "#" + sequence + "$" + ObjName;
 			string descriptorSignatureWithoutName = name.String + "#" + sequence;
-			GameObjectDescriptor result = myBindings.B(Str.create(descriptorSignature)); 
+			GameObjectDescriptor result = myBindings[Str.create(descriptorSignature)]; 
 			if (result == null) {
-				result = myBindings.B(Str.create(descriptorSignatureWithoutName));
+				result = myBindings[Str.create(descriptorSignatureWithoutName)];
 				if (result == null) {
-					result = myBindings.B(name);
+					result = myBindings[name];
 					if (result == null) {
 						return null;
 					}
@@ -317,7 +317,7 @@ namespace ni.game.logic {
 		}
 
 		public void _addRole(Str role, Entity entity) {
-			List<Entity> roleEntities = myEntityRoles.B(role);
+			List<Entity> roleEntities = myEntityRoles[role];
 			if (roleEntities == null) {
 				roleEntities = new List<Entity>();
 				myEntityRoles.Put(role, roleEntities);
@@ -328,7 +328,7 @@ namespace ni.game.logic {
 		}
 
 		public void _removeRole(Str role, Core.Entity entity) {
-			List<Entity> roleEntities = myEntityRoles.B(role);
+			List<Entity> roleEntities = myEntityRoles[role];
 			if (roleEntities != null) {
 				roleEntities.Remove((Entity)entity.E());
 			}
@@ -343,7 +343,7 @@ namespace ni.game.logic {
 		/// callers adding to it change the registry.
 		/// </summary>
 		public List<Entity> getEntitiesWithRole(Str role) {
-			List<Entity> result = myEntityRoles.B(role);
+			List<Entity> result = myEntityRoles[role];
 			if (result == null) {
 				result = new List<Entity>();
 				myEntityRoles.Put(role, result);
@@ -352,11 +352,11 @@ namespace ni.game.logic {
 		}
 
 		public GameObjectDescriptorData getGameObjectDescriptorData(Str bindingKey) {
-			return myGameObjectDescriptorData.B(bindingKey);
+			return myGameObjectDescriptorData[bindingKey];
 		}
 
 		public bool isEntityBindedToRole(Str role, Entity entity) {
-			List<Entity> roleEntities = myEntityRoles.B(role);
+			List<Entity> roleEntities = myEntityRoles[role];
 			return roleEntities != null && roleEntities.Contains(entity);
 		}
 

@@ -58,7 +58,7 @@ namespace ni.game.logic {
 			coefficientsContainer.add("ProductionTime", myProductionTimeBalanceCoefficient);
 			coefficientsContainer.add("CostBalance", myCostBalanceCoefficient);
 			Animation2.TextFileWriter fileWriter = new Animation2.TextFileWriter(balanceDataFullPath, System.Text.Encoding.UTF8);
-			fileWriter.B(coefficientsContainer.serialize());
+			fileWriter.WriteAll(coefficientsContainer.serialize());
 		}
 
 		public static void loadBalanceCoefficients() {
@@ -182,13 +182,13 @@ namespace ni.game.logic {
 		/// </summary>
 		static float getModifierValue(Str key, HashMap<Str, float> map) {
 			if (map.ContainsKey(key)) {
-				return map.B(key);
+				return map[key];
 			}
 			return 1f;
 		}
 
 		static void setModifierValue(Str key, float value, HashMap<Str, float> map) {
-			map.A(key, value);
+			map.Put(key, value);
 		}
 
 		public static JsonSerializer serialize(JsonSerializer coefficientsContainer = null) {

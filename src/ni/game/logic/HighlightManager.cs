@@ -279,7 +279,7 @@ public static class HighlightManager
         public TimedHighlightEntry(Entity entity)
         {
             myEntity = entity;
-            myUnhighlightJob = gameplayProcessor.addWorkByTimer(HIGHLIGHT_TIME_MILLISECONDS, delegate()
+            myUnhighlightJob = gameplayProcessor.Schedule(HIGHLIGHT_TIME_MILLISECONDS, delegate()
             {
                 HighlightManager.removeHighlight(entity, true);
             },"unhighlightJob");
@@ -289,8 +289,8 @@ public static class HighlightManager
         {
             // The old job is removed before scheduling a new one so that only one unhighlight
             // timer exists per entry.
-            gameplayProcessor.removeWork(myUnhighlightJob);
-            myUnhighlightJob = gameplayProcessor.addWorkByTimer(HIGHLIGHT_TIME_MILLISECONDS, delegate()
+            gameplayProcessor.Cancel(myUnhighlightJob);
+            myUnhighlightJob = gameplayProcessor.Schedule(HIGHLIGHT_TIME_MILLISECONDS, delegate()
             {
                 HighlightManager.removeHighlight(myEntity, true);
             },"unhighlightJob");
@@ -298,7 +298,7 @@ public static class HighlightManager
 
         public void cancelJob()
         {
-            gameplayProcessor.removeWork(myUnhighlightJob);
+            gameplayProcessor.Cancel(myUnhighlightJob);
         }
     }
 

@@ -110,7 +110,7 @@ public static class LogicHelper
     public static Str getIconName(Str varName)
     {
         Str iconName = null;
-        GameResource iconChipResource = G().getGameDataModel().getResource(varName);
+        GameResource iconChipResource = GetBootManager().getGameDataModel().getResource(varName);
         if(iconChipResource != null)
         {
             iconName = iconChipResource.getIcon();
@@ -127,7 +127,7 @@ public static class LogicHelper
     public static Str getIcon2Name(Str varName)
     {
         Str iconName = null;
-        GameResource iconChipResource = G().getGameDataModel().getResource(varName);
+        GameResource iconChipResource = GetBootManager().getGameDataModel().getResource(varName);
         if(iconChipResource != null)
         {
             iconName = iconChipResource.getIcon2();
@@ -428,7 +428,7 @@ public static class LogicHelper
             return userProfile.GetInt(name);
         }
         // Any other suffix yields 0 and logs a warning.
-        getLogger(App.LogLevel.debug)?.warn("Некорректные данные. Нужна доработка.name=" + name);
+        App.GameContext.GetLogger(App.LogLevel.debug)?.Log("Некорректные данные. Нужна доработка.name=" + name);
         return 0;
     }
 
@@ -444,7 +444,7 @@ public static class LogicHelper
         {
             return isAvailableInProfile(name, value);
         }
-        getLogger(App.LogLevel.debug)?.warn("Некорректные данные. Нужна доработка.name=" + name);
+        App.GameContext.GetLogger(App.LogLevel.debug)?.Log("Некорректные данные. Нужна доработка.name=" + name);
         // Unknown suffixes count as not enough, so a malformed requirement blocks the action.
         return false;
     }
@@ -460,7 +460,7 @@ public static class LogicHelper
         {
             return Str.create(name.Substring(0, name.Length - _RESEARCHED.Length));
         }
-        getLogger(App.LogLevel.debug)?.warn("Некорректные данные. Нужна доработка.name=" + name);
+        App.GameContext.GetLogger(App.LogLevel.debug)?.Log("Некорректные данные. Нужна доработка.name=" + name);
         return requirementName;
     }
     

@@ -48,7 +48,7 @@ public class LogicManager
         valByTag.Add(calcVar.getName(), calcVar);
     }
 
-    public ni.utils.calc.CalcVar addVariableInt(ni.utils.str.Str name, ni.utils.str.Str tag, int value)
+    public ni.utils.calc.CalcVar addVariableInt(ni.utils.str.Str name, ni.utils.str.Str tag, int value = 0)
     {
         CalcVar oldVar;
         myVariables.TryGetValue(name, out oldVar);
@@ -62,7 +62,7 @@ public class LogicManager
         return oldVar;
     }
 
-    public ni.utils.calc.CalcVar addVariableFloat(ni.utils.str.Str name, ni.utils.str.Str tag, float value)
+    public ni.utils.calc.CalcVar addVariableFloat(ni.utils.str.Str name, ni.utils.str.Str tag, float value = 0f)
     {
         CalcVar oldVar;
         myVariables.TryGetValue(name, out oldVar);

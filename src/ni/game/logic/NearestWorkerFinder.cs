@@ -103,7 +103,7 @@ namespace ni.game.logic
                 myAIEventListener = null;
             }
 
-            GameContext.gameplayProcessor.A(myFunctionJob);
+            GameContext.gameplayProcessor.Cancel(myFunctionJob);
             myFunctionJob = 0;
             
             myRequestsMap.Clear();
@@ -173,7 +173,7 @@ namespace ni.game.logic
                 
                 // The stored value is the number of answers still outstanding, counting this one.
                 // A value of 1 therefore means this is the final answer.
-                int requestsCount = myRequestsMap.B(requestId);
+                int requestsCount = myRequestsMap[requestId];
                 if (requestsCount == 1)
                 {
                     myRequestsMap.Remove(requestId);
@@ -238,7 +238,7 @@ namespace ni.game.logic
                 }
                 else
                 {
-                    myRequestsMap.A(requestId, requestsCount - 1);
+                    myRequestsMap.Put(requestId, requestsCount - 1);
                 }
             }
         }
@@ -255,7 +255,7 @@ namespace ni.game.logic
                 runJobs.b(evt.WorkerRole);
                 if (runJobs.A() == 0)
                 {
-                    GameContext.gameplayProcessor.A(myFunctionJob);
+                    GameContext.gameplayProcessor.Cancel(myFunctionJob);
                     myFunctionJob = 0;
                 }
             }
@@ -276,7 +276,7 @@ namespace ni.game.logic
 
                         // Every 150 units, each active role that has no search in flight starts a
                         // new search under a fresh request id.
-                        myFunctionJob = GameContext.gameplayProcessor.A(150, delegate ()
+                        myFunctionJob = GameContext.gameplayProcessor.Schedule(150, delegate ()
                         {
                             for (int i = 0; i < runJobs.A(); i++)
                             {
@@ -421,7 +421,7 @@ namespace ni.game.logic
             // Registers the pending search even if no request was sent. In that case the expected
             // count is 0 and no answer arrives to free the role.
             myRequestWorkersMap.A(_pathFindingRequestId, getArray());
-            myRequestsMap.A(_pathFindingRequestId, _pathFindingRequestWorkersCount);
+            myRequestsMap.Put(_pathFindingRequestId, _pathFindingRequestWorkersCount);
         }
     }
 }

@@ -273,16 +273,16 @@ namespace ni.game.logic
 
             // Every 500 units the sequence is recomputed. The job stops when the entity or the
             // marker is gone, and the whole selector is removed when the state becomes null.
-            myUpdateJob = GameContext.jobProcessor.A(500, delegate()
+            myUpdateJob = GameContext.jobProcessor.Schedule(500, delegate()
             {
                 if (!myEntity.isAlive())
                 {
-                    GameContext.jobProcessor.A(myUpdateJob);
+                    GameContext.jobProcessor.Cancel(myUpdateJob);
                     return;
                 }
                 if (!selectorMA)
                 {
-                    GameContext.jobProcessor.A(myUpdateJob);
+                    GameContext.jobProcessor.Cancel(myUpdateJob);
                     return;
                 }
                 if (!isObjectValid(myEntity))
@@ -294,7 +294,7 @@ namespace ni.game.logic
                 {
                     if (seq == null)
                     {
-                        GameContext.jobProcessor.A(myUpdateJob);
+                        GameContext.jobProcessor.Cancel(myUpdateJob);
                         removeObjectSelector(myEntity);
                         return;
                     }
@@ -330,8 +330,8 @@ namespace ni.game.logic
             
             BlackboardComponent blackboardComponent = myEntity.B<BlackboardComponent>(BlackboardComponent.index);
             
-            float width = blackboardComponent.G();
-            float height = blackboardComponent.g();
+            float width = blackboardComponent.GetSelectorScaleX();
+            float height = blackboardComponent.GetSelectorScaleY();
             
             Dot dotSelector = DotsComponent.FindDot(myEntity, SystemStrings.str_smallSelector);
             if (dotSelector == null)
@@ -474,7 +474,7 @@ namespace ni.game.logic
         
         public static void removeObjectSelector(Core.Entity entity)
         {
-            ObjectSelector objectSelector = hasSelectors.B(entity);
+            ObjectSelector objectSelector = hasSelectors[entity];
             if (objectSelector != null)
             {
                 hasSelectors.Remove(entity);
@@ -488,7 +488,7 @@ namespace ni.game.logic
 
         private void freeSelector()
         {
-            GameContext.jobProcessor.A(myUpdateJob);
+            GameContext.jobProcessor.Cancel(myUpdateJob);
             // The update job is cancelled first, so no callback can touch a marker that has
             // already gone back to the pool.
             if (!mySelectorEntity.isAlive())
@@ -710,7 +710,7 @@ namespace ni.game.logic
             }
 
             TextFileWriter file = new TextFileWriter("Assets/Resources/Common/Config/objectSelectorRegistry.txt", Encoding.UTF8);
-            file.B(rootJS.serialize());
+            file.WriteAll(rootJS.serialize());
         }
 
         /// <summary>

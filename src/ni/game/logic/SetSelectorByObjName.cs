@@ -2,7 +2,6 @@ using System.Collections.Generic;
 using ni.utils.str;
 using ni.game.logic.features;
 using ni.serialization;
-using trs.states;
 using ni.game.logic.actions;
 using App;
 using App.Processing;

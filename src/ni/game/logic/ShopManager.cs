@@ -4,11 +4,6 @@ using System.Collections.Generic;
 using ni.utils;
 using ni.serialization;
 using ni.utils.str;
-using ni.common;
-using ni.constants;
-using ni.logic.CombatProperties;
-using ni.logic.common;
-using trs;
 using Collections;
 
 namespace ni.game.logic
@@ -51,7 +46,7 @@ namespace ni.game.logic
         {
             if (myShopItems.ContainsKey(itemName))
             {
-                return myShopItems.Get(itemName);
+                return myShopItems[itemName];
             }
             return null;
         }   // getShopItem()

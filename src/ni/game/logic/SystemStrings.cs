@@ -577,5 +577,10 @@ namespace ni.game.logic
 		public static readonly Str str_FeatureBeforeWorkWorker = Str.create("FeatureBeforeWorkWorker");
 
 		public static readonly Str str_DotToBeOccupied = Str.create("DotToBeOccupied");
+
+		/// <summary>
+		/// Separates the parts of an action event name, as in "gameplay:started".
+		/// </summary>
+		public static readonly Str str_colon = Str.create(":");
 	}
 }

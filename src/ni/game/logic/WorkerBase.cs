@@ -72,7 +72,7 @@ namespace ni.game.logic {
 			if (Indicator != null) {
 				// The update is scheduled rather than run now, and Indicator is checked again
 				// inside the job because it may be cleared before the job runs.
-				GameContext.jobProcessor.schedule(0, () => {
+				GameContext.jobProcessor.Schedule(0, () => {
 					if (Indicator != null) {
 						Indicator.update();
 					}

@@ -84,7 +84,7 @@ namespace ni.game.spots
         private readonly SearchableList<CostProvider> myCostProviders = new SearchableList<CostProvider>(4);
         
         
-        public SpotNode(int type, float x, float y, float radius, int layer, Core.Entity entity, bool isPathTerminator = false)
+        public SpotNode(int type, float x, float y, float radius, int layer, Core.Entity entity = null, bool isPathTerminator = false)
 		{
             myRadius = radius;
             myType = type;
@@ -248,7 +248,7 @@ namespace ni.game.spots
             {
                 // Batches debug label refreshes into one job one second later instead of one per
                 // cost change.
-                debugUpdateJob = GameContext.jobProcessor.AddJob(1000L, new JobCallback(_debug_showTextInfo), "_debug_showTextInfo", false, 0, null);
+                debugUpdateJob = GameContext.jobProcessor.Schedule(1000L, new JobCallback(_debug_showTextInfo), "_debug_showTextInfo", false, 0, null);
             }
         }
 

@@ -94,13 +94,13 @@ namespace ni.game.spots
         
         private SpotVoxel getSpotVoxel(long key)
         {
-            SpotVoxel spotVoxel = myMap.Get(key);
+            SpotVoxel spotVoxel = myMap[key];
 
             if (spotVoxel == null)
             {
                 spotVoxel = new SpotVoxel(key);
                 myVoxels.Add(spotVoxel);
-                myMap.Add(key, spotVoxel);
+                myMap.Put(key, spotVoxel);
             }
 
             return spotVoxel;
@@ -122,7 +122,7 @@ namespace ni.game.spots
             var next = spots.MaxNode();
             while (next != null)
             {
-                var spotNode = (SpotNode) next.Key();
+                var spotNode = (SpotNode) next.Key;
                 
                 var pos = spotNode.Position;
                 long key = getVoxelKey(pos.x, pos.y);

@@ -102,11 +102,11 @@ namespace ni.game.tutorial
 			{
 				// A checked box means tutorials are disabled; each change is saved to the profile
 				// at once.
-				myHideTutorialsCheckbox.setChecked(App.GameContext.userProfile.IsTutorialEnabled() == false);
+				myHideTutorialsCheckbox.setChecked(App.GameContext.userProfile.GetHintCheckboxState() == false);
 				myHideTutorialsCheckbox.addListener(_ =>
 				{
-					App.GameContext.userProfile.SetTutorialEnabled(myHideTutorialsCheckbox.isChecked() == false);
-					App.GameContext.userProfile.Save(false);
+					App.GameContext.userProfile.SetHintCheckboxState(myHideTutorialsCheckbox.isChecked() == false);
+					App.GameContext.userProfile.SaveProfile(false);
 				});
 				// While the pointer is over the checkbox, click waiting is suspended so that
 				// toggling it does not count as a click to continue.

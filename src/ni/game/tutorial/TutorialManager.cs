@@ -9,6 +9,7 @@ using ni.ui.alignment;
 using ni.utils.str;
 using UnityEngine;
 using Entity = Core.Entity;
+using TweenRegistry = Components.TweenRegistry;
 
 namespace ni.game.tutorial
 {

@@ -50,7 +50,7 @@ namespace ni.game.units
 			// A job id of 0 or less means nothing is scheduled, so cancelling is skipped.
 			if (myJob > 0)
 			{
-				App.GameContext.gameplayProcessor.CancelJob(myJob);
+				App.GameContext.gameplayProcessor.Cancel(myJob);
 				myJob = -1;
 			}
 
@@ -76,13 +76,13 @@ namespace ni.game.units
 		{
 			if (myJob > 0)
 			{
-				App.GameContext.gameplayProcessor.CancelJob(myJob);
+				App.GameContext.gameplayProcessor.Cancel(myJob);
 				myJob = -1;
 			}
 
 			// Each run spawns one bird and then calls activate again, so birds keep coming until
 			// deactivate cancels the job.
-			myJob = App.GameContext.gameplayProcessor.ScheduleJob((long)NIMathUtils.randomNormal(myMinTimeAppearance, myMaxTimeAppearance), new Collections.JobCallback(() =>
+			myJob = App.GameContext.gameplayProcessor.Schedule((long)NIMathUtils.randomNormal(myMinTimeAppearance, myMaxTimeAppearance), new Collections.JobCallback(() =>
 			{
 				Core.Entity bird = getBird();
 
@@ -159,7 +159,7 @@ namespace ni.game.units
 				myBirds.Add(nonActiveBird);
 
 				var markComponent = nonActiveBird.GetComponent<Spots.BlackboardComponent>(Spots.BlackboardComponent.index);
-				markComponent.SetMarked(true);
+				markComponent.SetIgnoreSerialization(true);
 
 				MeshAnimator birdAnimator = nonActiveBird.GetComponent<Components.MeshAnimatorComponent>(Components.MeshAnimatorComponent.index).GetMeshAnimator();
 				// Scale is drawn uniformly between min and max, e.g. min 0.5, max 1.5 and a random

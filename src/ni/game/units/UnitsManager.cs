@@ -73,7 +73,7 @@ namespace ni.game.units
 			var myBrainComponent = entity.GetComponent<Spots.ThoughtComponent>(Spots.ThoughtComponent.index);
 			var myBrainLogicEngine = myBrainComponent.GetMainThought();
 			myBrainLogicEngine.setRootTaskByName(startBrainTask);
-			myBrainComponent.SetEnabled(true);
+			myBrainComponent.SetPaused(false);
 		}
 
 		/// <summary>

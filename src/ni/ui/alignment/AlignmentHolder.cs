@@ -1,5 +1,4 @@
 using System.Collections.Generic;
-using ni.game.props;
 using ni.game.based;
 using ni.utils.math;
 using ni.utils.str;
@@ -13,8 +12,8 @@ namespace ni.ui.alignment
    /// </summary>
    public class AlignmentHolder
    {
-      private readonly CalcVar myCalcVarX = new CalcVar(str_x);
-      private readonly CalcVar myCalcVarY = new CalcVar(str_y);
+      private readonly CalcVar myCalcVarX = new CalcVar(str_x, 0);
+      private readonly CalcVar myCalcVarY = new CalcVar(str_y, 0);
       /// <summary>
       /// Width and height are checked by a strictly positive validator.
       /// </summary>

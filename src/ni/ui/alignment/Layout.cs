@@ -196,7 +196,7 @@ namespace ni.ui.alignment
     /// </summary>
     public class LeftTopLayout : Layout
     {
-        public LeftTopLayout(BaseObject what, BaseObject relative, Anchor basis, float offsetX = 0, float offsetY = 0)
+        public LeftTopLayout(BaseObject what, BaseObject relative, Anchor basis = null, float offsetX = 0, float offsetY = 0)
             : base(what, relative, basis, offsetX, offsetY)
         {
         }
@@ -300,7 +300,7 @@ namespace ni.ui.alignment
     
     public class RightCenterLayout : Layout
     {
-        public RightCenterLayout(BaseObject what, BaseObject relative, Anchor basis, float offsetX = 0, float offsetY = 0)
+        public RightCenterLayout(BaseObject what, BaseObject relative, Anchor basis = null, float offsetX = 0, float offsetY = 0)
             : base(what, relative, basis, offsetX, offsetY)
         {
         }
@@ -360,7 +360,7 @@ namespace ni.ui.alignment
     
     public class CenterLayout : Layout
     {
-        public CenterLayout(BaseObject what, BaseObject relative, Anchor basis, float offsetX = 0, float offsetY = 0)
+        public CenterLayout(BaseObject what, BaseObject relative, Anchor basis = null, float offsetX = 0, float offsetY = 0)
             : base(what, relative, basis, offsetX, offsetY)
         {
         }
@@ -411,7 +411,7 @@ namespace ni.ui.alignment
     /// </summary>
     public class SameSizeAs : Layout
     {
-        public SameSizeAs(BaseObject what, BaseObject relative, Anchor basis, float offsetX = 0, float offsetY = 0)
+        public SameSizeAs(BaseObject what, BaseObject relative, Anchor basis = null, float offsetX = 0, float offsetY = 0)
             : base(what, relative, basis, offsetX, offsetY)
         {
         }

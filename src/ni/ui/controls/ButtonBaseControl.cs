@@ -4,7 +4,6 @@ using ni.animation.mesh;
 using ni.events;
 using ni.game.based;
 using ni.game.based.text;
-using ni.game.environment.asset;
 using ni.game.gameresources.events;
 using ni.game.logic;
 using ni.serialization;
@@ -131,8 +130,8 @@ namespace ni.ui.controls
             setFrame(0);
             registerHoverCollider(getCollider());
             setCalcVars(this);
-            DeltaTimeUpdaterComponent.unUpdateRegistry(true);
-            DeltaTimeUpdaterComponent.setEnabled(false);
+            DeltaTimeUpdaterComponent.SetPaused(true);
+            DeltaTimeUpdaterComponent.SetUpdateEnabled(false);
         }
 
         /// <summary>

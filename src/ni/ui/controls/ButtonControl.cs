@@ -3,7 +3,6 @@ using ni.animation;
 using ni.animation.mesh;
 using ni.game.based;
 using ni.game.based.text;
-using ni.game.environment.asset;
 using ni.game.logic;
 using ni.serialization;
 using ni.utils.str;
@@ -79,7 +78,7 @@ namespace ni.ui.controls
 
         protected virtual void moveButtonChild(float deltaY)
         {
-            forEachChildren((child) =>
+            forEachChildren<BaseObject>((child) =>
             {
                 // In sequence mode the back's own sequence shows the pressed look, so only the
                 // other children are moved.
@@ -92,7 +91,7 @@ namespace ni.ui.controls
                 child.transform.localPosition = childPos.withY(childPos.y + deltaY);
                 // Sets the same Y on both the transform and the transform data component so they
                 // stay in step.
-                child.TransformDataComponent.setLocalY(childPos.y + deltaY);
+                child.TransformDataComponent.SetY(childPos.y + deltaY);
                 return true;
             }, true);
         }
@@ -122,7 +121,7 @@ namespace ni.ui.controls
 
         private void setChildrenHSBA(Vector4 hsba)
         {
-            forEachChildren((child) =>
+            forEachChildren<BaseObject>((child) =>
             {
                 if (child == myButtonBack)
                 {
@@ -169,11 +168,11 @@ namespace ni.ui.controls
             base.onBeforeClick();
             if (!Str.isNullOrEmpty(myClickSound))
             {
-                GameContext.audioManager.play(myClickSound, false, 2, false);
+                GameContext.audioManager.QueueSound(myClickSound, false, 2, false);
             }
             else
             {
-                GameContext.audioManager.play(ConfigConstants.DefaultButtonClickSound(), false, 2, false);
+                GameContext.audioManager.QueueSound(ConfigConstants.DefaultButtonClickSound(), false, 2, false);
             }
         }
 
@@ -186,11 +185,11 @@ namespace ni.ui.controls
             }
             if (!string.IsNullOrEmpty(myHoverSound))
             {
-                GameContext.audioManager.play(myHoverSound, false, 2, false);
+                GameContext.audioManager.PlaySoundByName(myHoverSound, false, 2, false);
             }
             else
             {
-                GameContext.audioManager.play(ConfigConstants.DefaultButtonHoverSound(), false, 2, false);
+                GameContext.audioManager.QueueSound(ConfigConstants.DefaultButtonHoverSound(), false, 2, false);
             }
         }
 
@@ -199,7 +198,7 @@ namespace ni.ui.controls
             setButtonEnabled(false);
             if (isSequenceBased)
             {
-                forEachChildren((child) =>
+                forEachChildren<BaseObject>((child) =>
                 {
                     if (child == myButtonBack)
                     {
@@ -217,7 +216,7 @@ namespace ni.ui.controls
             setButtonEnabled(true);
             if (isSequenceBased)
             {
-                forEachChildren((child) =>
+                forEachChildren<BaseObject>((child) =>
                 {
                     if (child == myButtonBack)
                     {

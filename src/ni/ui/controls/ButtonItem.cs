@@ -1,7 +1,6 @@
 using ni.animation;
 using ni.game.based;
 using ni.game.based.text;
-using ni.game.environment.asset;
 using ni.ui.alignment;
 using ni.ui.controls;
 using ni.utils.str;

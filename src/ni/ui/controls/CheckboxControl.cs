@@ -5,7 +5,6 @@ using ni.game.based;
 using ni.game.gameresources.events;
 using ni.game.logic;
 using ni.serialization;
-using ni.ui.color;
 using ni.utils.math;
 using ni.utils.str;
 using TMPro;
@@ -68,11 +67,11 @@ namespace ni.ui.controls
         {
             if (!Str.isNullOrEmpty(myClickSound))
             {
-                GameContext.audioManager.play(myClickSound, false, 0, false);
+                GameContext.audioManager.QueueSound(myClickSound, false, 0, false);
             }
             else
             {
-                GameContext.audioManager.play(ConfigConstants.DefaultCheckboxClickSound(), false, 0, false);
+                GameContext.audioManager.QueueSound(ConfigConstants.DefaultCheckboxClickSound(), false, 0, false);
             }
         }
 
@@ -115,11 +114,11 @@ namespace ni.ui.controls
             
             if (!string.IsNullOrEmpty(myHoverSound))
             {
-                GameContext.audioManager.play(myHoverSound, false, 0, false);
+                GameContext.audioManager.PlaySoundByName(myHoverSound, false, 0, false);
             }
             else
             {
-                GameContext.audioManager.play(ConfigConstants.DefaultCheckboxHoverSound(), false, 0, false);
+                GameContext.audioManager.QueueSound(ConfigConstants.DefaultCheckboxHoverSound(), false, 0, false);
             }
         }
     }

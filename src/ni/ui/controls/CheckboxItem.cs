@@ -47,7 +47,7 @@ namespace ni.ui.controls
           
             myTextObject = TextObjectTMPClass.build("text", text, fontStyle);
             addChild(myTextObject);
-            addLayout(new RightCenterLayout(myTextObject, myCheckboxControl, rOffset: textOffset));
+            addLayout(new RightCenterLayout(myTextObject, myCheckboxControl, offsetX: textOffset));
            if (listener != null)
            {
                // The listener is wrapped before it is added, so removeListener with the original

@@ -9,13 +9,10 @@ using ni.game.based.text;
 using ni.game.based.ui;
 using ni.game.logic;
 using ni.game.units;
-using ni.ns.game.item.icon;
 using ni.serialization;
-using ni.serialization.data;
 using ni.ui.alignment;
 using ni.ui.controls;
 using ni.ui.controls.scroll;
-using ni.utils.autil;
 using ni.utils.math;
 using ni.utils.str;
 using ni.utils.ui;
@@ -87,8 +84,8 @@ namespace ni.ui.controls
             myLeftBack.setFrame(0);
             myLeftBack.registerHoverCollider(myLeftBack.getCollider(), null);
             myLeftBack.setCalcVars(myLeftBack);
-            myLeftBack.DeltaTimeUpdaterComponent.setEnabled(true);
-            myLeftBack.DeltaTimeUpdaterComponent.setActive(false);
+            myLeftBack.DeltaTimeUpdaterComponent.SetUpdateEnabled(true);
+            myLeftBack.DeltaTimeUpdaterComponent.SetUpdateEnabled(false);
             addChild(myLeftBack);
 
             // Both end caps share the left cap's width, so twice that width is reserved for them.
@@ -128,14 +125,14 @@ namespace ni.ui.controls
             // The centre piece uses the same mesh as the cap, so its x scale is the ratio of the
             // leftover width to one cap width. Example: width 3, cap 0.2, no spin buttons gives
             // 2.6 / 0.2 = 13.
-            myCenterBack.TransformDataComponent.setxScale(finalWidth / myLeftBack.getWindowWidth());
-            myCenterBack.TransformDataComponent.pushToAnimation();
+            myCenterBack.TransformDataComponent.SetScaleX(finalWidth / myLeftBack.getWindowWidth());
+            myCenterBack.TransformDataComponent.ApplyChanges();
             myCenterBack.setSequence(SystemStrings.str_idle0, SequenceSwitchType.Normal);
             myCenterBack.setFrame(1);
             myCenterBack.registerHoverCollider(myCenterBack.getCollider(), null);
             myCenterBack.setCalcVars(myCenterBack);
-            myCenterBack.DeltaTimeUpdaterComponent.setEnabled(true);
-            myCenterBack.DeltaTimeUpdaterComponent.setActive(false);
+            myCenterBack.DeltaTimeUpdaterComponent.SetUpdateEnabled(true);
+            myCenterBack.DeltaTimeUpdaterComponent.SetUpdateEnabled(false);
             addChild(myCenterBack);
             addLayout(new RightTopLayout(myCenterBack, myLeftBack, Anchor.LEFT_TOP, 0, 0));
             // If dropdown menu
@@ -192,14 +189,14 @@ namespace ni.ui.controls
 
             myRightBack = AnimatorRegistry.createFromJson<MeshAnimator>(str_rdbtnbg0);
             // A negative x scale mirrors the left cap so it can serve as the right cap.
-            myRightBack.TransformDataComponent.setxScale(-1);
-            myRightBack.TransformDataComponent.pushToAnimation();
+            myRightBack.TransformDataComponent.SetScaleX(-1);
+            myRightBack.TransformDataComponent.ApplyChanges();
             myRightBack.setSequence(SystemStrings.str_idle0, SequenceSwitchType.Normal);
             myRightBack.setFrame(0);
             myRightBack.registerHoverCollider(myRightBack.getCollider(), null);
             myRightBack.setCalcVars(myRightBack);
-            myRightBack.DeltaTimeUpdaterComponent.setEnabled(true);
-            myRightBack.DeltaTimeUpdaterComponent.setActive(false);
+            myRightBack.DeltaTimeUpdaterComponent.SetUpdateEnabled(true);
+            myRightBack.DeltaTimeUpdaterComponent.SetUpdateEnabled(false);
             addChild(myRightBack);
 
             addLayout(new RightTopLayout(myRightBack, myCenterBack, Anchor.LEFT_TOP, 0, 0));
@@ -302,7 +299,7 @@ namespace ni.ui.controls
             {
                 if (GameContext.windowManager.isAnyClicked())
                 {
-                    GameContext.jobProcessor.schedule(0, () =>
+                    GameContext.jobProcessor.Schedule(0, () =>
                     {
                         if (!mySlider.isAnyItemHovered())
                         {

@@ -3,9 +3,7 @@ using ni.animation;
 using ni.game.based;
 using ni.game.logic;
 using ni.game.units;
-using ni.ns.game.item.icon;
 using ni.serialization;
-using ni.serialization.data;
 using ni.utils.math;
 using ni.utils.str;
 

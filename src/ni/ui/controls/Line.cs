@@ -61,7 +61,7 @@ namespace ni.ui.controls
             // then shared by all.
             if (myTexture == null)
             {
-                myTexture = GameContext.resourceManager.LoadExistingAsset<Texture>(SystemStrings.str_whitePixelPath).await();
+                myTexture = GameContext.resourceManager.Load<Texture>(SystemStrings.str_whitePixelPath).Asset();
             }
             
             base.onObjectCreated();
@@ -86,7 +86,7 @@ namespace ni.ui.controls
             // Alpha goes into the key, so two colours with the same RGB but different alpha get
             // separate materials.
             var poolKey = new Color(color.r, color.g, color.b, alpha);
-            var _material = materialPool.Get(poolKey);
+            var _material = materialPool[poolKey];
             
             if (_material == null)
             {
@@ -98,7 +98,7 @@ namespace ni.ui.controls
                 _material.SetVector(MaterialUtils._Tint, color);
                 _material.SetVector(MaterialUtils._HSLAAdjust, new Vector4(0, 0, 0, alpha));
 
-                materialPool.Set(poolKey, _material);
+                materialPool.Put(poolKey, _material);
             }
             
             // sharedMaterial means every line with this colour and alpha is changed if the

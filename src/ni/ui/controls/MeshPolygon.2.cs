@@ -457,14 +457,14 @@ namespace ni.ui.controls {
         }
 
         public float getEdgeSqrDistance(Vector2 pos) {
-            return SegmentsMath.findNearestSegmentSqrDistance(myPolyPoints, pos);
+            return SegmentsMath.findNearestSegmentSqrDistance(myPolyPoints, pos, true);
         }
 
         public float getEdgeDistance(Vector2 pos) {
-            return SegmentsMath.findNearestSegmentDistance(myPolyPoints, pos);
+            return SegmentsMath.findNearestSegmentDistance(myPolyPoints, pos, true);
         }
 
-        public void setBorderColor(Color borderColor, float alpha) {
+        public void setBorderColor(Color borderColor, float alpha = 1f) {
             myBorder.setColor(borderColor, alpha);
         }
 

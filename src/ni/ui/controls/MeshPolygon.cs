@@ -26,7 +26,7 @@ namespace ni.ui.controls
     /// </summary>
     public abstract class MeshPolygonClass: MeshPolygon
     {
-        public static MeshPolygon build(Str animatorName, bool gameplayTime)
+        public static MeshPolygon build(Str animatorName, bool gameplayTime = false)
         {
             var meshPolygon = AnimatorRegistry.createFromJson<MeshPolygon>(animatorName, gameplayTime);
             construct(meshPolygon);

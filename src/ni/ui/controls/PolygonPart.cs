@@ -3,7 +3,6 @@ using ni.animation;
 using ni.animation.mesh;
 using ni.serialization;
 using ni.utils;
-using ni.utils.collections;
 using ni.utils.str;
 using UnityEngine;
 using Vector2 = UnityEngine.Vector2;
@@ -57,13 +56,13 @@ namespace ni.ui.controls {
         public void setAuto(bool auto) {
             if (myIsAuto != auto) {
                 if (auto) {
-                    TransformDataComponent.setTransformScale(TransformDataComponent.getTransformScale() / 2);
+                    TransformDataComponent.SetScaleY(TransformDataComponent.GetScaleY() / 2);
                 } else {
-                    TransformDataComponent.setTransformScale(TransformDataComponent.getTransformScale() * 2);
+                    TransformDataComponent.SetScaleY(TransformDataComponent.GetScaleY() * 2);
                 }
             }
 
-            TransformDataComponent.invalidateMatrixCache();
+            TransformDataComponent.ApplyChanges();
 
             myIsAuto = auto;
         }
@@ -175,8 +174,8 @@ namespace ni.ui.controls {
         /// </summary>
         public override Bounds calculateFrameAABB() {
             myMesh.RecalculateBounds();
-            float transformScaleSize = TransformDataComponent.getTransformScaleSize();
-            float transformScale = TransformDataComponent.getTransformScale();
+            float transformScaleSize = TransformDataComponent.GetScaleX();
+            float transformScale = TransformDataComponent.GetScaleY();
             Bounds bounds = myMesh.bounds;
             Vector3 min = bounds.min;
             Vector3 max = bounds.max;

@@ -1,14 +1,8 @@
-using ni.basic;
-using ni.common.tween;
 using ni.events;
 using ni.game.based;
-using ni.misc;
-using ni.service;
 using ni.serialization;
 using ni.utils.str;
 using ni.utils.math;
-using ni.common;
-using ni.patterns;
 using ni.utils.material;
 using ni.animation.mesh;
 using ni.ui.alignment;
@@ -104,7 +98,7 @@ namespace ni.ui.controls
                     var w = getWindowWidth();
                     myProgress.setWindowWidth(myCurrentValue * w);
                     myProgress.applyModifications();
-                    Anchor.lt(myProgress.getAlignmentHolder(), getAlignmentHolder(), 0, 0, Anchor.LEFT_TOP);
+                    Anchor.AlignLeftTop(myProgress.getAlignmentHolder(), getAlignmentHolder(), 0, 0, Anchor.LEFT_TOP);
                 }
             }
             else
@@ -117,13 +111,13 @@ namespace ni.ui.controls
                     // part. For example, a width of 4 and a value of 0.25 gives dx = 1 - 4 = -3,
                     // so only 1 unit stays under the mask. This assumes values between 0 and 1.
                     var dx = myCurrentValue * w - w;
-                    Anchor.lt(myProgress.getAlignmentHolder(), getAlignmentHolder(), dx, 0, Anchor.LEFT_TOP);
+                    Anchor.AlignLeftTop(myProgress.getAlignmentHolder(), getAlignmentHolder(), dx, 0, Anchor.LEFT_TOP);
                 }
 
                 if (myMask != null)
                 {
                     myMask.applyModifications();
-                    Anchor.lt(myMask.getAlignmentHolder(), getAlignmentHolder(), 0, 0, Anchor.LEFT_TOP);
+                    Anchor.AlignLeftTop(myMask.getAlignmentHolder(), getAlignmentHolder(), 0, 0, Anchor.LEFT_TOP);
                 }
             }
         }

@@ -1,14 +1,8 @@
-using ni.basic;
-using ni.common.tween;
 using ni.events;
 using ni.game.based;
-using ni.misc;
-using ni.service;
 using ni.serialization;
 using ni.utils.str;
 using ni.utils.math;
-using ni.common;
-using ni.patterns;
 using ni.utils.material;
 using ni.animation.mesh;
 

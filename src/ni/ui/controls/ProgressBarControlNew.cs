@@ -1,5 +1,4 @@
 using ni.animation.mesh;
-using ni.misc;
 using ni.utils.math;
 
 namespace ni.ui.controls

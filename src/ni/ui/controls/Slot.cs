@@ -1,7 +1,6 @@
 using ni.utils.str;
 using ni.ui.alignment;
 using ni.game.based;
-using ni.geom;
 using ni.animation;
 using ni.animation.mesh;
 using Events;

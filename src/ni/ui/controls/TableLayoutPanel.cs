@@ -1,12 +1,9 @@
 using ni.game.based;
 using ni.animation.mesh;
-using ni.game.control;
 using ni.ui.controls.scroll;
 using ni.game.logic;
 using ni.utils.str;
-using ni.ui.helper;
 using ni.ui.alignment;
-using ni.hud.controls;
 
 namespace ni.ui.controls
 {

@@ -1,14 +1,10 @@
 using System.Collections.Generic;
 using ni.game.based;
-using ni.animator;
-using ni.common;
 using ni.animation;
 using ni.animation.mesh;
-using ni.game.control;
 using ni.game.logic;
 using ni.terrain;
 using ni.utils.str;
-using ni.types.collections;
 using ni.utils.material;
 using App;
 using Spots;
@@ -65,7 +61,7 @@ namespace ni.ui.controls
         {
             var obj = AnimatorRegistry.createFromJson<TerrainPolygon>(SystemStrings.strsyswhitepixel);
             obj.setSequence(0, SequenceSwitchType.Normal);
-            obj.getEntity().get<BlackboardComponent>(BlackboardComponent.index).setCategory(SystemStrings.str_terrain);
+            obj.getEntity().get<BlackboardComponent>(BlackboardComponent.index).AddLabel(SystemStrings.str_terrain);
 
             obj.addPoints(points);
 

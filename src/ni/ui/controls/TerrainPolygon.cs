@@ -1,9 +1,6 @@
 using System.Collections.Generic;
 using ni.game.based;
-using ni.animator;
-using ni.common;
 using ni.animation;
-using ni.game.control;
 using ni.game.logic;
 using ni.terrain;
 using ni.utils.str;
@@ -23,7 +20,7 @@ namespace ni.ui.controls
         {
             var obj = AnimatorRegistry.createFromJson<TerrainPolygon>(SystemStrings.strsyswhitepixel);
             obj.setSequence(0, SequenceSwitchType.Normal);
-            obj.getEntity().get<BlackboardComponent>(BlackboardComponent.index).setCategory(SystemStrings.str_terrain);
+            obj.getEntity().get<BlackboardComponent>(BlackboardComponent.index).AddLabel(SystemStrings.str_terrain);
 
             obj.addPoints(points);
 
@@ -77,13 +74,13 @@ namespace ni.ui.controls
 
         public void setupAppearance(int layer, UnityEngine.Color borderColor, UnityEngine.Color polygonColor)
         {
-            TransformDataComponent.setLayer(layer);
+            TransformDataComponent.SetLayer(layer);
             ShowGizmoLines = true;
             drawBorder(borderColor, 1);
             // Removing the collider keeps an appearance-only polygon from catching input.
             removeCollider();
             alpha = BuildingCreationManager.SHOW_ALPHA;
-            TransformDataComponent.setMarkChilds(true);
+            TransformDataComponent.SetAutoUpdate(true);
             RGBT = polygonColor;
 
             updateShader();

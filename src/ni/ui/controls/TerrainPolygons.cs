@@ -162,12 +162,12 @@ namespace ni.ui.controls
         #region TERRAINTYPE
         public void setTerrainType(BaseObject meshPolygon, TerrainType terrainType)
         {
-            myTerrainTypes.SetValue(meshPolygon, terrainType);
+            myTerrainTypes.Put(meshPolygon, terrainType);
         }
 
         public TerrainType getTerrainType(BaseObject meshPolygon)
         {
-            return myTerrainTypes.GetValue(meshPolygon);
+            return myTerrainTypes[meshPolygon];
         }
         #endregion TERRAINTYPE
 
@@ -187,7 +187,7 @@ namespace ni.ui.controls
                 BaseObject polygon = polygons[index];
                 // Each item stores its mode first, then the layer flags, then the part's own data;
                 // loading reads the same keys.
-                itemSerializer.add("mode", myTerrainTypes.GetValue(polygon).ToString());
+                itemSerializer.add("mode", myTerrainTypes[polygon].ToString());
                 myAuxLayers.serialize(itemSerializer, polygon);
                 polygon.serializeExtra(itemSerializer);
             }
@@ -279,7 +279,7 @@ namespace ni.ui.controls
             for (int polyIndex = 0; polyIndex < polyCount; polyIndex++)
             {
                 BaseObject polygon = copyPolygons[polyIndex];
-                TerrainType terrainType = myTerrainTypes.GetValue(polygon);
+                TerrainType terrainType = myTerrainTypes[polygon];
                 Collider polygonPhysicCollider = polygon.getCollider().getPhysicCollider();
                 bool isWalkable = TerrainManager.isGenericWalkableTerrain(terrainType);
                 for (int hitsIndex = 0; hitsIndex < hits; hitsIndex++)

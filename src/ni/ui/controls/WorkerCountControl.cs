@@ -1,3 +1,4 @@
+using App;
 using Collections;
 using ni.animation;
 using ni.animation.mesh;
@@ -47,7 +48,7 @@ namespace ni.ui.controls
 
 			myIconContainer = findChildByNameAndTypeDeep<NIContainer>("iconContainer");
 
-			if (!myWorkerRole.isNullOrEmpty())
+			if (!Str.isNullOrEmpty(myWorkerRole))
 			{
 				Str iconName = LogicHelper.getIcon2Name(myWorkerRole);
 				myIcon = UIUtils.createIcon(myIconContainer, iconName);
@@ -69,9 +70,9 @@ namespace ni.ui.controls
 		private void setWorkerIcon(float iconScale)
 		{
 			Str newIcon = LogicHelper.getIcon2Name(myWorkerRole);
-			if (newIcon.isNullOrEmpty())
+			if (Str.isNullOrEmpty(newIcon))
 			{
-				Debug.editorError($"Не найдена иконка для рабочего: {myWorkerRole}");
+				GameContext.GetErrorLogger(LogLevel.debug)?.Log($"Не найдена иконка для рабочего: {myWorkerRole}");
 				return;
 			}
 
@@ -92,8 +93,8 @@ namespace ni.ui.controls
 		private void addIcon(Str iconName, float iconScale)
 		{
 			myIcon = MeshAnimatorClass.build(iconName);
-			myIcon.TransformDataComponent.setScale(iconScale, iconScale);
-			myIcon.TransformDataComponent.set();
+			myIcon.TransformDataComponent.SetScale(iconScale, iconScale);
+			myIcon.TransformDataComponent.ApplyChanges();
 			// The small negative z places the icon just in front of the container's own mesh.
 			myIconContainer.addChild(myIcon, new Vector3(0, 0, -0.001f));
 		}
@@ -107,7 +108,7 @@ namespace ni.ui.controls
 
 		public void initialize(Str workerRole, float iconScale)
 		{
-			if (workerRole.isNullOrEmpty())
+			if (Str.isNullOrEmpty(workerRole))
 			{
 				enableControl(false);
 				return;
@@ -120,7 +121,7 @@ namespace ni.ui.controls
 			myMaxWorkerCount = LogicHelper.getAvailableWorkersCount(myWorkerRole);
 			if (myMaxWorkerCount == 0)
 			{
-				Debug.mission.editor.logDebugColor($"Рабочий: {myWorkerRole} для автомисии не куплен");
+				GameContext.GetLogger(LogLevel.debug)?.Log($"Рабочий: {myWorkerRole} для автомисии не куплен");
 				enableControl(false);
 				return;
 			}

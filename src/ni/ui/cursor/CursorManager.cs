@@ -49,7 +49,7 @@ namespace ni.ui.cursor
 		{
 			for (var i = 0; i < cursorNames.Count; i++)
 			{
-				var texture = GameContext.resourceManager.getResource<Texture2D>(Str.create("Textures/ui/cursors/" + cursorNames[i])).getAsset();
+				var texture = GameContext.resourceManager.Load<Texture2D>(Str.create("Textures/ui/cursors/" + cursorNames[i])).Asset();
 				// Dictionary.Add throws on a repeated name, and textures added before that stay in
 				// myTextures.
 				myCursorTextures.Add(cursorNames[i], texture);

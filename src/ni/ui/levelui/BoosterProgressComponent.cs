@@ -88,10 +88,10 @@ namespace ni.ui.levelui {
 			myBonusProgressIcon.transform.localScale = new Vector3(scaleKoef, scaleKoef, 1);
 			// Scale and position go to both the Unity transform and the animator data so they stay
 			// in step.
-			myBonusProgressIcon.TransformDataComponent.scaleAll(scaleKoef, scaleKoef);
+			myBonusProgressIcon.TransformDataComponent.SetScale(scaleKoef, scaleKoef);
 			var localPosition = new Vector3(0, -(aabb.center.y) * scaleKoef, 0);
 			myBonusProgressIcon.transform.localPosition = localPosition;
-			myBonusProgressIcon.TransformDataComponent.setPosition(localPosition);
+			myBonusProgressIcon.TransformDataComponent.SetPosition(localPosition);
 		}
 
 		public void setValue(int value) {
@@ -107,11 +107,11 @@ namespace ni.ui.levelui {
 			timeLeft = startTime;
 			setValue(timeLeft);
 			if (myCountDownJob > 0) {
-				GameContext.gameplayProcessor.removeJob(myCountDownJob);
+				GameContext.gameplayProcessor.Cancel(myCountDownJob);
 				myCountDownJob = 0;
 			}
 
-			myCountDownJob = GameContext.gameplayProcessor.addJob(1000, () => {
+			myCountDownJob = GameContext.gameplayProcessor.Schedule(1000, () => {
 				// Shows the remaining seconds; at zero the component hides and stops its own job,
 				// e.g. a start of 3 shows 3, 2, 1, then hides.
 				timeLeft--;
@@ -121,12 +121,12 @@ namespace ni.ui.levelui {
 				}
 
 				setActive(false);
-				GameContext.gameplayProcessor.removeJob(myCountDownJob);
+				GameContext.gameplayProcessor.Cancel(myCountDownJob);
 				myCountDownJob = 0;
 			}, "CountDownUpdate", true, 0, null);
 			// Each start adds another destroy handler.
 			addDestroyHandler(() => {
-				GameContext.gameplayProcessor.removeJob(myCountDownJob);
+				GameContext.gameplayProcessor.Cancel(myCountDownJob);
 				myCountDownJob = 0;
 			});
 		}

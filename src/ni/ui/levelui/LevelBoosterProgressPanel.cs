@@ -59,7 +59,7 @@ public class LevelBoosterProgressPanel : UIWindowBase  {
     }
     
     private void removeBoosterProgressComponent(Str boosterName) {
-        var boosterProgressComponent = myBoosterProgressComponentsMap.getOrNull(boosterName);
+        var boosterProgressComponent = myBoosterProgressComponentsMap[boosterName];
         if(boosterProgressComponent != null) {
             myBoosterProgressComponentsMap.Remove(boosterName);
             boosterProgressComponent.destroy();
@@ -70,14 +70,14 @@ public class LevelBoosterProgressPanel : UIWindowBase  {
     }
     
     private void addBoosterProgressComponent(Str boosterName) {
-        var boosterProgressComponent= myBoosterProgressComponentsMap.getOrNull(boosterName);
+        var boosterProgressComponent= myBoosterProgressComponentsMap[boosterName];
         if(boosterProgressComponent == null){
             // The counter only grows, so each created control gets a distinct name even after
             // earlier ones were destroyed.
             boosterProgressComponent = GameContext.windowManager.createAsControl<BoosterProgressComponent>("BoosterProgressComponent_" + boosterProgressComponentID);
             boosterProgressComponentID++;
             boosterProgressComponent.loadFromFile(str_BoosterProgressComponentPath);
-            boosterProgressComponent.setIcon(myBoosterToItemNameMap.getOrNull(boosterName));
+            boosterProgressComponent.setIcon(myBoosterToItemNameMap[boosterName]);
             boosterProgressComponent.startCountdown(15);
             myBoosterProgressComponentsMap.Put(boosterName, boosterProgressComponent);
             // getY is read after Put, so the count it uses already includes this bar.

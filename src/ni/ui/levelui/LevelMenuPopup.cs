@@ -13,6 +13,7 @@ using ni.utils.math;
 using ni.utils.str;
 using UnityEngine;
 using Entity = Core.Entity;
+using TweenRegistry = Components.TweenRegistry;
 
 namespace ni.ui.levelui {
 /// <summary>
@@ -94,7 +95,7 @@ public class LevelMenuPopup : UIWindowBase {
                 // queue more.
                 if(myCloseJob == 0){
                     if(isActiveDeeply()){
-                        GameContext.jobProcessor.addJob(0, hideAndFree, "hide menu", false, 0, null);
+                        GameContext.jobProcessor.Schedule(0, hideAndFree, "hide menu", false, 0, null);
                     }
                 }
             }
@@ -149,7 +150,7 @@ public class LevelMenuPopup : UIWindowBase {
 
     public void cancelHideMenuPopupJob(){
         if(myCloseJob > 0) {
-            GameContext.jobProcessor.removeJob(myCloseJob);
+            GameContext.jobProcessor.Cancel(myCloseJob);
             myCloseJob = 0;
         }
     }

@@ -4,17 +4,13 @@ using Events;
 using ni.animation.mesh;
 using ni.events;
 using ni.game.based;
-using ni.game.based.effects;
-using ni.game.based.fx;
 using ni.game.based.text;
 using ni.game.logic;
 using ni.game.tutorial;
-using ni.ships.mech;
 using ni.ui.alignment;
 using ni.utils.calc;
 using ni.utils.math;
 using ni.utils.str;
-using ni.utils.sys;
 using UnityEngine;
 using Object = UnityEngine.Object;
 
@@ -148,7 +144,7 @@ namespace ni.ui.levelui
     /// <summary>
     /// Hiding the HUD also closes any open pop-up, which lifts the pause it held.
     /// </summary>
-    public virtual void showUI(bool isShow)
+    public virtual void showUI(bool isShow = true)
     {
       myShowUI = isShow;
       if (isShow)
@@ -170,7 +166,7 @@ namespace ni.ui.levelui
     //============
     // Левая сторона
     //============
-    public static void placeWindowAtLeftSide(BaseObject window, float xOffset, float yOffset)
+    public static void placeWindowAtLeftSide(BaseObject window, float xOffset = 0, float yOffset = 0)
     {
       // Only logs. Layout still runs without a parent.
       if (window.Parent == null)
@@ -225,7 +221,7 @@ namespace ni.ui.levelui
     //============
     // Правая сторона
     //============
-    public static void placeWindowAtRightSide(BaseObject window, float xOffset, float yOffset)
+    public static void placeWindowAtRightSide(BaseObject window, float xOffset = 0, float yOffset = 0)
     {
       if (window.Parent == null)
       {

@@ -49,7 +49,7 @@ class MenuButtonComponent : UIWindowBase {
         myButtonIconPressedPosition = new Vector3(myButtonIconOriginalPosition.x, myButtonIconOriginalPosition.y-.02f, myButtonIconOriginalPosition.z);
         
         var entity = getEntity();
-        var icon = entity.a<MeshAnimatorComponent>((ComponentKey)GameContext.entityEngine.B<MeshAnimatorComponent>());
+        var icon = entity.a<MeshAnimatorComponent>(GameContext.entityEngine.B<MeshAnimatorComponent>());
         icon.SetMeshAnimator(myButtonIcon);
         entity.B<RendererComponent>(RendererComponent.index).baseObject = icon.GetMeshAnimator();
         entity.b<GameObjectDescriptorComponent>(GameObjectDescriptorComponent.index).SetGameObjectDescriptor(new GameObjectDescriptor());
@@ -117,7 +117,7 @@ class MenuButtonComponent : UIWindowBase {
     public void free() {
         // Stops the availability check so it no longer runs against the old target; the button
         // goes back to the holder in the up state so it does not reopen looking pressed.
-        GameContext.gameplayProcessor.removeJob(myButtonResUpdater);
+        GameContext.gameplayProcessor.Cancel(myButtonResUpdater);
         myMenuButtonComponentsHolder.addChild(this, default, false);
         myButtonMesh.setState(NIButtonStates.up);
         setActive(false);
@@ -144,7 +144,7 @@ class MenuButtonComponent : UIWindowBase {
             updateButtonRes(targetEntity);
             // Rechecks availability every 1000 on the gameplay processor until free removes the
             // job.
-            myButtonResUpdater = GameContext.gameplayProcessor.addJob(1000, () => {
+            myButtonResUpdater = GameContext.gameplayProcessor.Schedule(1000, () => {
                 updateButtonRes(targetEntity);
             }, "ButtonResUpdaterJob", true, 0, null);    
         }

@@ -73,7 +73,7 @@ namespace ni.ui.shortcuts {
                 if (GameContext.windowManager.isAnyControlPressed() != myCtrl ||
                     ((GameContext.windowManager.isAnyAltPressed() != myAlt && GameContext.windowManager.isAnyShiftPressed() != myShift) ||
                      !GameContext.windowManager.isKeyPressed(myKeyCode))) {
-                    GameContext.jobProcessor.removeJob(myFunctionJob);
+                    GameContext.jobProcessor.Cancel(myFunctionJob);
                     myFunctionJob = 0;
                     success = true;
                 }
@@ -145,8 +145,8 @@ namespace ni.ui.shortcuts {
             if (myRepeatable) {
                 // Repeat starts after a 1000 ms delay, then a repeating 10 ms job takes over;
                 // myFunctionJob is replaced so stop() cancels whichever job is active.
-                myFunctionJob = GameContext.jobProcessor.addJob(1000, () => {
-                    myFunctionJob = GameContext.jobProcessor.addJob(10, () => _doAction(), "shortcut", true, 0, null);
+                myFunctionJob = GameContext.jobProcessor.Schedule(1000, () => {
+                    myFunctionJob = GameContext.jobProcessor.Schedule(10, () => _doAction(), "shortcut", true, 0, null);
                     _doAction();
                 }, "shortcut", false, 0, null);
             }

@@ -38,7 +38,7 @@ namespace ni.ui.std {
       arrow.setPivot(new Vector2(0.5f, 0.5f));
       arrow.setAlignment(AlignmentStd.MiddleRight);
       arrow.setRectTransform(new Vector2(-15, 0), new Vector2(20, 20));
-      arrow.sprite = GameContext.resourceManager.load<Sprite>(str_arrow).get();
+      arrow.sprite = GameContext.resourceManager.Load<Sprite>(str_arrow).Asset();
       image = arrow;
       
       ScrollRectStd template = UIHelper.createScrollRect("Template");
@@ -92,7 +92,7 @@ namespace ni.ui.std {
       itemCheckmark.setAlignment(AlignmentStd.MiddleLeft);
       itemCheckmark.setRectTransform(new Vector2(10, 0), new Vector2(20, 20));
       // tryLoad is used here, while the arrow uses load.
-      itemCheckmark.sprite = GameContext.resourceManager.tryLoad<Sprite>(str_check).get();      
+      itemCheckmark.sprite = GameContext.resourceManager.Load<Sprite>(str_check).Asset();      
       item.graphic = itemCheckmark;
 
       TextStd itemLabel = UIHelper.createText("Item Label");

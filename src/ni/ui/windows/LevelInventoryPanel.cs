@@ -6,7 +6,6 @@ using ni.game.based;
 using ni.ui.alignment;
 using ni.utils;
 using ni.utils.calc;
-using ni.utils.action;
 using UnityEngine;
 using ni.tween;
 using ni.events;
@@ -115,7 +114,7 @@ namespace ni.ui.windows
                 return;
             }
 
-            SpecialResourceComponent uiComponent = mySpecialResourceComponentsMap.Get(varName);
+            SpecialResourceComponent uiComponent = mySpecialResourceComponentsMap[varName];
 
             if (uiComponent == null)
             {
@@ -178,7 +177,7 @@ namespace ni.ui.windows
 
         public void removeSpecialResourceComponent(Str varName)
         {
-            SpecialResourceComponent uiComponent = mySpecialResourceComponentsMap.Get(varName);
+            SpecialResourceComponent uiComponent = mySpecialResourceComponentsMap[varName];
             if (uiComponent != null)
             {
                 mySpecialResourceComponentsMap.Remove(varName);
@@ -199,7 +198,7 @@ namespace ni.ui.windows
                 // Only the first maxDisplayed entries are activated and placed; the rest keep
                 // their current state.
                 if (currentlyDisplayed >= maxDisplayed) break;
-                SpecialResourceComponent comp = mySpecialResourceComponentsMap.Get(iterator.Current);
+                SpecialResourceComponent comp = mySpecialResourceComponentsMap[iterator.Current];
                 comp.setActive(true);
                 comp.transform.localPosition = new Vector3(topX, getY(currentlyDisplayed), 0);
                 ++currentlyDisplayed;
@@ -248,7 +247,7 @@ namespace ni.ui.windows
             {
                 // The float value is cut to int, so a fraction below 1 counts as zero and removes
                 // the icon.
-                myVarValue = newValue.asInt();
+                myVarValue = TypeConvert.asInt(newValue);
                 myPanel.setSpecialResourceComponentValue(myVarName, myVarValue);
             }
         }

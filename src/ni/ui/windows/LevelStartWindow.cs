@@ -53,7 +53,7 @@ public class LevelStartWindow : UIWindowBase
                 // Assumes StartButton exists in the layout; unlike the text fields it is not
                 // null-checked here.
                 myStartButton.setButtonEnabled(true, true);
-                setTextAsIs("Title", string.Format(GameContext.locale.key(Str.create("%level_number%")), EELevelObject.getLevelTitle(level.getLevelNum())));
+                setTextAsIs("Title", string.Format(GameContext.locale.GetString(Str.create("%level_number%")), EELevelObject.getLevelTitle(level.getLevelNum())));
 
                 if (myDescriptionTitle != null)
                 {

@@ -50,7 +50,7 @@ namespace ni.ui.windows
             // The popup may show only while the tutorial variable is zero or below.
             ulong tutorialVarListenerId = tutorialVar.addValueListener((CalcVar calcVar, float oldValue, float newValue) =>
             {
-                myIsShowEnabled = newValue.asFloat() <= 0f;
+                myIsShowEnabled = TypeConvert.asFloat(newValue) <= 0f;
             });
             // The listener id is captured so the listener can be removed when the popup is
             // destroyed.

@@ -89,7 +89,7 @@ namespace ni.utils.colliders
 
         public static BaseCollider getBaseCollider( Collider collider )
         {
-            return myAllColliders.GetValue( collider );
+            return myAllColliders[collider];
         }
         
         public static HashMap<Collider, BaseCollider> getBaseColliders()

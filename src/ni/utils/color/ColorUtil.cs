@@ -47,7 +47,7 @@ namespace ni.utils.color
 		/// <summary>
 		/// Converts given color to gray scale.
 		/// </summary>
-		public static Color getGrayscaleColor( Color color )
+		public static Color getGrayscaleColor( this Color color )
 		{
 			float colorGrayScale = color.grayscale;
 

@@ -6,11 +6,9 @@ using App;
 using Collections;
 using ni.core;
 using ni.utils.str;
-using ni.utils.components;
 using ni.manuscript;
 using ni.utils.draw;
 using ni.tween;
-using ni.main;
 using ni.utils.log.ui;
 using ni.utils.log;
 using ni.utils.colliders;
@@ -18,7 +16,6 @@ using ni.utils.mesh;
 using ni.utils.material;
 using ni.game.based;
 using ni.utils;
-using ni.utils.collections;
 using ni.game.logic;
 
 namespace ni.utils.debug
@@ -156,7 +153,7 @@ namespace ni.utils.debug
 			LevelObject levelObject = LevelObject.getLevelObject();
 			if (levelObject != null)
 			{
-				GUI.Label(myScaleRect, "Scale: " + levelObject.TransformDataComponent.O().ToString("f2"), getStyle());
+				GUI.Label(myScaleRect, "Scale: " + levelObject.TransformDataComponent.GetScaleX().ToString("f2"), getStyle());
 			}
 
 			// Keeps the FPS colour so the errors row turns red only while exceptions exist. Every
@@ -175,7 +172,7 @@ namespace ni.utils.debug
 
 			GUI.Label( ScriptRect, "Scripts: " + ManuscriptEngine.getCount().ToString(), getStyle() );
 
-			GUI.Label(JobsRect, "Jobs: " + GameContext.jobProcessor.a().ToString(), getStyle());
+			GUI.Label(JobsRect, "Jobs: " + GameContext.jobProcessor.GetPendingCount().ToString(), getStyle());
 			GUI.Label(AsyncJobsRect, "AsyncJobsCount: " + GameContext.pathFinder.jobsCount().ToString(), getStyle() );
 			GUI.Label(LevelTimeRect, "LevelTime: " + StringUtils.millisecondsToTimeString((int)GameContext.GetLevelTime()), getStyle());
 			GUI.Label(VertexRect, "Vertexes: " + totalVertexes.ToString(), getStyle());
@@ -233,7 +230,7 @@ namespace ni.utils.debug
 		/// </summary>
 		public void onFutureIntervalUpdated()
 		{
-			myJobs = GameContext.jobProcessor.b();
+			myJobs = GameContext.jobProcessor.GetJobs();
 			updateGeometryInfo();
 		}
 

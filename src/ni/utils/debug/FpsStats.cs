@@ -7,7 +7,6 @@ using ni.utils.draw;
 using ni.tween;
 using ni.game.based;
 using ni.utils;
-using ni.utils.collections;
 using ni.core;
 
 namespace ni.utils.debug
@@ -71,7 +70,7 @@ namespace ni.utils.debug
 			LevelObject levelObject = LevelObject.getLevelObject();
 			if (levelObject != null)
 			{
-				GUI.Label(myScaleRect, "Scale: " + levelObject.TransformDataComponent.O().ToString("f2"), getStyle());
+				GUI.Label(myScaleRect, "Scale: " + levelObject.TransformDataComponent.GetScaleX().ToString("f2"), getStyle());
 			}
 		}
 	}

@@ -4,30 +4,17 @@ using UnityEngine;
 using App;
 using App.Processing;
 using Collections;
-using ni.utils.components;
 using ni.utils.str;
 using ni.manuscript;
 using ni.utils.log;
-using ni.utils.camera;
-using ni.utils.time;
-using ni.utils.anim;
 using ni.utils.material;
-using ni.utils.texture;
 using ni.utils.colliders;
-using ni.utils.window;
-using ni.utils.collections;
 using ni.tween;
 using ni.game.based;
-using ni.entity;
 using System;
 using System.Diagnostics;
-using ni.utils.process;
 using ni.utils.conversions;
-using ni.utils.reflect;
-using ni.asset;
 using ni.game.logic;
-using ni.utils.input;
-using ni.file;
 
 namespace ni.utils.debug
 {

@@ -215,7 +215,7 @@ namespace ni.utils.math {
 			return (int) (value * 100) / 100f; 
 		}
 
-		public static float roundXdigits(float value, int digits) {
+		public static float roundXdigits(this float value, int digits) {
 			// A small nudge so values just below a .5 boundary, such as 2.675 stored as 2.67499,
 			// round up.
 			value += 0.0000001f;
@@ -270,7 +270,7 @@ namespace ni.utils.math {
 
 		#region Mathf
 
-		public static bool equal(float a, float b) {
+		public static bool equal(this float a, float b) {
 			var x = a - b;
 			if (x < 0) x = -x;
 			// epsilon is the measured float step near the centre passed to updateEpsilon, not a
@@ -302,7 +302,7 @@ namespace ni.utils.math {
 			return x >= depsilon;
 		}
 
-		public static bool zero(float a) {
+		public static bool zero(this float a) {
 			if (a < 0) a = -a;
 			return a < epsilon;
 		}
@@ -312,7 +312,7 @@ namespace ni.utils.math {
 			return a < depsilon;
 		}
 
-		public static bool notZero(float a) {
+		public static bool notZero(this float a) {
 			if (a < 0) a = -a;
 			return a >= epsilon;
 		}

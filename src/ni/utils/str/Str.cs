@@ -114,7 +114,7 @@ namespace ni.utils.str
         public static Str get(string str)
         {
             // Looks up without creating, so it can return null.
-            return myMap.get(str);
+            return myMap[str];
         }
 
         [MethodImpl(MethodImplOptions.AggressiveInlining)]
@@ -122,11 +122,11 @@ namespace ni.utils.str
         {
             // Returns the existing instance for equal text. Only text that has not been seen
             // before allocates and is counted.
-            Str result = myMap.get(str);
+            Str result = myMap[str];
             if (result == null)
             {
                 result = new Str(str);
-                myMap.add(str, result);
+                myMap.Put(str, result);
             }
 
             return result;

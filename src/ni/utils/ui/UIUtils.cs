@@ -23,6 +23,7 @@ using Components;
 using Events;
 using Spots;
 using static ni.game.logic.SystemStrings;
+using Entity = Core.Entity;
 
 namespace ni.utils.ui
 {
@@ -42,7 +43,7 @@ namespace ni.utils.ui
             // has recorded a repeating job for this entity, so a first call removes nothing.
             int otherCirclesRunnerJobId = (int) entity.getComponent<GameObjectDescriptorComponent>(GameObjectDescriptorComponent.index).GetObject(str_otherCirclesRunnerJob);
             if(otherCirclesRunnerJobId > 0)
-                GameContext.gameplayProcessor.remove(otherCirclesRunnerJobId);
+                GameContext.gameplayProcessor.Cancel(otherCirclesRunnerJobId);
 		}
 		
         private static readonly Str str_otherCirclesRunnerJob = Str.create("otherCirclesRunnerJob");
@@ -64,12 +65,12 @@ namespace ni.utils.ui
             MeshAnimatorComponent meshAnimatorComponent = entity.getComponent<MeshAnimatorComponent>(MeshAnimatorComponent.index);
             // The first circle starts right away. Only the repeats are tracked by id, so this one
             // always runs its full cycle.
-            GameContext.gameplayProcessor.add(0, () => _runCircle(meshAnimatorComponent.GetMeshAnimator(), circlesColor), "FirstCircleRunnerJob");
+            GameContext.gameplayProcessor.Schedule(0, () => _runCircle(meshAnimatorComponent.GetMeshAnimator(), circlesColor), "FirstCircleRunnerJob");
             if (circlesCount > 1)
             {
                 // The repeat job fires every 800 and runs circlesCount - 1 times. With the default
                 // maxCirclesCount it keeps going until it is removed.
-                int otherCirclesRunnerJobId = GameContext.gameplayProcessor.add(800, () => _runCircle(meshAnimatorComponent.GetMeshAnimator(), circlesColor), "OtherCirclesRunnerJob", true, circlesCount - 1);
+                int otherCirclesRunnerJobId = GameContext.gameplayProcessor.Schedule(800, () => _runCircle(meshAnimatorComponent.GetMeshAnimator(), circlesColor), "OtherCirclesRunnerJob", true, circlesCount - 1);
                 entity.getComponent<GameObjectDescriptorComponent>(GameObjectDescriptorComponent.index).SetObject(str_otherCirclesRunnerJob, otherCirclesRunnerJobId);
             }
             if (stopOnClick)
@@ -122,13 +123,13 @@ namespace ni.utils.ui
             circle.transform.localScale = defaultCircleScale;
             circle.setAlpha(1f);
             circle.updateShader();
-            ITween scaleTween = TweenEffects.scaleEffect(circle.transform, 0.3f, 2.4f, loop: true, 3f, null);
+            ITween scaleTween = TweenEffects.scaleEffect(circle.transform, 0.3f, 2.4f, true, 3f, null);
             TweenEngine.addTween(scaleTween);
-            ITween alphaTween = TweenEffects.alphaEffect(circle, loop: true, 1f, 0f, 0.7f);
+            ITween alphaTween = TweenEffects.alphaEffect(circle, true, 1f, 0f, 0.7f);
 			// freeCircle runs on completion, so a circle that is taken from the pool but whose
 			// tween never completes stays in myUsedCircles until the level unloads.
 			alphaTween.setTweenCompletedDelegate(() => freeCircle(circle));
-            GameContext.gameplayProcessor.add(2300, () => TweenEngine.addTween(alphaTween),
+            GameContext.gameplayProcessor.Schedule(2300, () => TweenEngine.addTween(alphaTween),
                 "AlphaTweenRunnerJob");
 		}
 		
@@ -188,7 +189,7 @@ namespace ni.utils.ui
         /// </summary>
         private static Stack<MeshAnimator> getCirclesStack(Str color)
         {
-            Stack<MeshAnimator> circlesStack = myCirclesPool.get(color);
+            Stack<MeshAnimator> circlesStack = myCirclesPool[color];
             if (circlesStack == null)
             {
                 circlesStack = new Stack<MeshAnimator>();
@@ -228,11 +229,11 @@ namespace ni.utils.ui
         }
 
         [MethodImpl(MethodImplOptions.AggressiveInlining)]
-        public static void addIcon(BaseObject parent, BaseObject icon, Layout layout = null,
+        public static void addIcon(this BaseObject parent, BaseObject icon, Layout layout = null,
             bool needRepack = false, bool ignoreResize = false, bool destroyChildren = true)
         {
             // Turns off the per-frame updater of the icon before it is attached.
-            icon.DeltaTimeUpdaterComponent.setActive(false);
+            icon.DeltaTimeUpdaterComponent.SetUpdateEnabled(false);
             parent.NeedRepack = needRepack;
             if (destroyChildren)
                 destroyAllChildAndClearLayouts(parent);
@@ -243,7 +244,7 @@ namespace ni.utils.ui
 		}
 
         [MethodImpl(MethodImplOptions.AggressiveInlining)]
-        public static MeshAnimator addIconToContainer(BaseObject container, Str iconName, bool destroyChild = true)
+        public static MeshAnimator addIconToContainer(this BaseObject container, Str iconName, bool destroyChild = true)
         {
             if (destroyChild)
                 destroyAllChildAndClearLayouts(container);
@@ -252,7 +253,7 @@ namespace ni.utils.ui
         }
         
         [MethodImpl(MethodImplOptions.AggressiveInlining)]
-        public static void destroyAllChildAndClearLayouts(BaseObject container)
+        public static void destroyAllChildAndClearLayouts(this BaseObject container)
         {
             // Only MeshAnimator children are destroyed. Children of other types stay, but every
             // layout is cleared.
@@ -267,7 +268,7 @@ namespace ni.utils.ui
         }
         
         [MethodImpl(MethodImplOptions.AggressiveInlining)]
-        public static MeshAnimator createIcon(BaseObject container, Str iconName, bool needRepack = false, float iconScale = -1)
+        public static MeshAnimator createIcon(this BaseObject container, Str iconName, bool needRepack = false, float iconScale = -1)
         {
             // When the resource is missing, it is logged at debug level and an error animator is
             // returned. That error animator is not added to the container.
@@ -289,7 +290,7 @@ namespace ni.utils.ui
             }
 
             AnimationComponent animationComponent = icon.getEntity().getComponent<AnimationComponent>(AnimationComponent.index);
-            animationComponent?.setVisible(true);
+            animationComponent?.SetUpdateEnabled(true);
             
             container.NeedRepack = needRepack;
             container.addChild(icon);
@@ -313,7 +314,7 @@ namespace ni.utils.ui
 
                 control.name = "iconText" + i;
                 AnimationComponent animationComponent = control.getEntity().getComponent<AnimationComponent>(AnimationComponent.index);
-                animationComponent?.setVisible(true);
+                animationComponent?.SetUpdateEnabled(true);
                 
                 addIconToContainer(control.getIconContainer(), GameContext.GetBootManager().getGameDataModel().getResource(costList[i].getName()).getIcon());
                 // Shows the raw value from getValue, not a formatted one.

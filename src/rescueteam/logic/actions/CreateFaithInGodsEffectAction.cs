@@ -8,6 +8,7 @@ using ni.camera;
 using ni.events;
 using ni.game.based;
 using ni.game.based.text;
+using ni.game.logic;
 using ni.game.logic.actions;
 using ni.game.logic.features;
 using ni.tween;
@@ -75,7 +76,7 @@ namespace rescueteam.logic.actions
                     for (int i = 0; i < myActiveParticlesObjects.Count; i++)
                     {
                         // Effects are hidden while gameplay is paused and shown again on resume.
-                        myActiveParticlesObjects[i].setActive(!TimeManager.IsPaused());
+                        myActiveParticlesObjects[i].setActive(!TimeManager.IsPaused);
                     }
                 });
             }
@@ -124,7 +125,7 @@ namespace rescueteam.logic.actions
             // New objects are built only when the pool is empty.
             ParticlesObject particlesObject = ParticlesObjectClass.build("particle", false);
             particlesObject.transform.localScale = new UnityEngine.Vector3(0.8f, 0.8f, 1);
-            particlesObject.setTextureFromMA(SystemStrings.str_shopResource, Str.create("work0"));
+            particlesObject.setTextureFromMA(SystemStrings.str_shopResource, Str.create("work0"), 0);
             
             var main = particlesObject.ParticleSystem.main;
             main.duration = 1;

@@ -1,5 +1,6 @@
 using System.Collections.Generic;
 using App;
+using App.Processing;
 using Components;
 using Core;
 using Events;
@@ -200,7 +201,7 @@ namespace rescueteam.logic.actions
                     // stops or restarts this carousel.
                     IListenerHolder gameplayPauseEventListenerHolder = GameContext.eventRouter.registerListener<GameplayPauseEvent>(evt =>
                     {
-                        if(TimeManager.IsPaused())
+                        if(TimeManager.IsPaused)
                             cancelIconsShow();
                         else
                             startIconsShow(buildingOwner);
@@ -263,26 +264,26 @@ namespace rescueteam.logic.actions
 
         private void cancelAllJobs ()
         {
-            GameContext.gameplayProcessor.cancelJob(myShowJob);
-            GameContext.gameplayProcessor.cancelJob(myHideIconJob);
-            GameContext.gameplayProcessor.cancelJob(myHideBackJob);
+            GameContext.gameplayProcessor.Cancel(myShowJob);
+            GameContext.gameplayProcessor.Cancel(myHideIconJob);
+            GameContext.gameplayProcessor.Cancel(myHideBackJob);
         }
 
         private void cancelIconsShow ()
         {
-            GameContext.gameplayProcessor.cancelJob(myShowJob);
-            // A job id of 0 or less means no job is held. Each job is unpaused before it is
+            GameContext.gameplayProcessor.Cancel(myShowJob);
+            // A job id of 0 or less means no job is held. Each hide job is run at once before it is
             // cancelled, and the id is reset to -1 so that a later cancel does nothing.
             if (myHideIconJob > 0)
             {
-                GameContext.gameplayProcessor.unpauseJob(myHideIconJob);
-                GameContext.gameplayProcessor.cancelJob(myHideIconJob);
+                GameContext.gameplayProcessor.RunJob(myHideIconJob);
+                GameContext.gameplayProcessor.Cancel(myHideIconJob);
                 myHideIconJob = -1;
             }
             if (myHideBackJob > 0)
             {
-                GameContext.gameplayProcessor.unpauseJob(myHideBackJob);
-                GameContext.gameplayProcessor.cancelJob(myHideBackJob);
+                GameContext.gameplayProcessor.RunJob(myHideBackJob);
+                GameContext.gameplayProcessor.Cancel(myHideBackJob);
                 myHideBackJob = -1;
             }
         }
@@ -303,13 +304,13 @@ namespace rescueteam.logic.actions
 
             // The pending show job is cancelled first, so that repeated events never leave two
             // show jobs running.
-            GameContext.gameplayProcessor.cancelJob(myShowJob);
-            myShowJob = GameContext.gameplayProcessor.scheduleJob((long)NIMathUtils.randomNormal(5000, 7000), delegate
+            GameContext.gameplayProcessor.Cancel(myShowJob);
+            myShowJob = GameContext.gameplayProcessor.Schedule((long)NIMathUtils.randomNormal(5000, 7000), delegate
                                                                                  {
                                                                                      if (!canBeShown())
                                                                                      {
-                                                                                         GameContext.gameplayProcessor.cancelJob(myShowJob);
-                                                                                         myShowJob = GameContext.gameplayProcessor.scheduleJob(2000, delegate
+                                                                                         GameContext.gameplayProcessor.Cancel(myShowJob);
+                                                                                         myShowJob = GameContext.gameplayProcessor.Schedule(2000, delegate
                                                                                                                                                               {
                                                                                                                                                                   startIconsShow(buildingOwner);
                                                                                                                                                               }, "StartIconsShowJob") ;
@@ -320,8 +321,8 @@ namespace rescueteam.logic.actions
 
                                                                                      if (myIconsToShow.Count == 0)
                                                                                      {
-                                                                                         GameContext.gameplayProcessor.cancelJob(myShowJob);
-                                                                                         myShowJob = GameContext.gameplayProcessor.scheduleJob(2000, delegate
+                                                                                         GameContext.gameplayProcessor.Cancel(myShowJob);
+                                                                                         myShowJob = GameContext.gameplayProcessor.Schedule(2000, delegate
                                                                                                                                                               {
                                                                                                                                                                   startIconsShow(buildingOwner);
                                                                                                                                                               }, "StartIconsShowJob");
@@ -354,7 +355,7 @@ namespace rescueteam.logic.actions
                                                                                      // Both hide jobs fire 3000 after the icon appears,
                                                                                      // so the icon fade and the background removal run
                                                                                      // together.
-                                                                                     myHideIconJob = GameContext.gameplayProcessor.scheduleJob(3000, delegate
+                                                                                     myHideIconJob = GameContext.gameplayProcessor.Schedule(3000, delegate
                                                                                                                                                               {
                                                                                                                                                                   if (myHideIconTween == null)
                                                                                                                                                                   {
@@ -370,7 +371,7 @@ namespace rescueteam.logic.actions
                                                                                                                                                                   TweenEngine.addTween(myHideIconTween);
                                                                                                                                                               }, "HideIconJob");
 
-                                                                                     myHideBackJob = GameContext.gameplayProcessor.scheduleJob(3000, delegate
+                                                                                     myHideBackJob = GameContext.gameplayProcessor.Schedule(3000, delegate
                                                                                                                                                                {
                                                                                                                                                                    if (myHideBackTween == null)
                                                                                                                                                                    {

@@ -52,7 +52,7 @@ namespace rescueteam.logic.actions
         {
             MeshAnimator meshAnimator = entity.GetComponent<MeshAnimatorComponent>(MeshAnimatorComponent.index).GetMeshAnimator();
             // Runs as a job rather than inside the landing callback.
-            GameContext.jobProcessor.AddJob(0L, () =>
+            GameContext.jobProcessor.Schedule(0L, () =>
             {
                 meshAnimator.setSequence(SystemStrings.str_run0, SequenceSwitchType.Normal);
                 // FPS falls linearly from the current value to 0, rounded to whole frames.

@@ -45,7 +45,7 @@ namespace rescueteam.logic.actions
         {
             base.process(feature, entity, complete);
 
-            GameContext.audioManager.playSound("level_failed", false, 8, false);
+            GameContext.audioManager.PlaySoundByName("level_failed", false, 8, false);
 
             TimeManager.SetPauseByLevelLogic(true);
             ConfirmationWindowBase confirmationWindow = GameContext.GetBootManager().createConfirmationWindow();
@@ -67,10 +67,10 @@ namespace rescueteam.logic.actions
             int levelNum = LevelObject.getLevelObject().getLevelNum();
             // Each failure marks the last level as not completed and raises that level's play
             // count by one, starting from the stored int. The profile is then saved at once.
-            GameContext.userProfile.setBool("_WAS_LAST_PLAYED_LEVEL_COMPLETED", false);
-            int count = GameContext.userProfile.getInt("_PLAY_TIMES_LEVEL_" + levelNum);
-            GameContext.userProfile.setInt("_PLAY_TIMES_LEVEL_" + levelNum, count + 1);
-            GameContext.userProfile.save(false);
+            GameContext.userProfile.SetBool("_WAS_LAST_PLAYED_LEVEL_COMPLETED", false);
+            int count = GameContext.userProfile.GetInt("_PLAY_TIMES_LEVEL_" + levelNum);
+            GameContext.userProfile.SetInt("_PLAY_TIMES_LEVEL_" + levelNum, count + 1);
+            GameContext.userProfile.SaveProfile(false);
 
             complete();
             return true;

@@ -97,7 +97,7 @@ namespace rescueteam.ui.achieveWindow
                 {
                     // The hide is deferred to the next job tick instead of running inside the
                     // event dispatch.
-                    GameContext.jobProcessor.AddJob(0L, new JobCallback(() =>
+                    GameContext.jobProcessor.Schedule(0L, new JobCallback(() =>
                     {
                         cancelShow();
                     }), "CancelShowAchieveFoundWindowJob", false);
@@ -132,10 +132,10 @@ namespace rescueteam.ui.achieveWindow
             {
                 // Every 2500 ms of gameplay time one queued achievement is shown. The job removes
                 // itself once the queue is empty.
-                myShowQueueJob = GameContext.gameplayProcessor.AddJob(2500L, new JobCallback(() =>
+                myShowQueueJob = GameContext.gameplayProcessor.Schedule(2500L, new JobCallback(() =>
                 {
                     // Do not show while a window is shown, the game is paused or a tutorial is active
-                    if (isWindowShown || TimeManager.IsPaused() || TutorialManager.isTutorialActive())
+                    if (isWindowShown || TimeManager.IsPaused || TutorialManager.isTutorialActive())
                     {
                         return;
                     }
@@ -150,13 +150,13 @@ namespace rescueteam.ui.achieveWindow
 
                     showAchieve(achieve);
 
-                }), "ShowAchievesQueueJob");
+                }), "ShowAchievesQueueJob", true);
             }
         }
 
         private void destroyShowJob()
         {
-            GameContext.gameplayProcessor.RemoveJob(myShowQueueJob);
+            GameContext.gameplayProcessor.Cancel(myShowQueueJob);
             myShowQueueJob = 0;
         }
 
@@ -210,19 +210,19 @@ namespace rescueteam.ui.achieveWindow
         private static bool isWindowShown = false;
         public void showAchieve(Achieve achieve) {
             initialize(achieve);
-            GameContext.audioManager.playSound("achiev_recieved");
+            GameContext.audioManager.PlaySoundByName("achiev_recieved");
             showWindow();
 
             isWindowShown = true;
 
             if (myHideJob > 0)
             {
-                GameContext.jobProcessor.RemoveJob(myHideJob);
+                GameContext.jobProcessor.Cancel(myHideJob);
             }
 
             // Restarts the auto-hide timer, so a newly shown achievement gets its full display
             // time.
-            myHideJob = GameContext.jobProcessor.AddJob((long)GameConfig.TimeToHideAchievePopup(), new JobCallback(() =>
+            myHideJob = GameContext.jobProcessor.Schedule((long)GameConfig.TimeToHideAchievePopup(), new JobCallback(() =>
             {
                 cancelShow();
             }), "CancelShowAchieveTooltipJob", false);
@@ -248,7 +248,7 @@ namespace rescueteam.ui.achieveWindow
                     {
                         if (myHideJob > 0)
                         {
-                            GameContext.jobProcessor.RemoveJob(myHideJob);
+                            GameContext.jobProcessor.Cancel(myHideJob);
                             myHideJob = 0;
                         }
 

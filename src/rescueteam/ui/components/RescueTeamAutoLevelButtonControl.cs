@@ -1,6 +1,6 @@
-using AutoMissionInfoPopupClass = rescueteam.ui.components.AutoMissionInfoPopupClass<rescueteam.ui.components.AutoMissionInfoPopup>;
-using RunningAutoMissionInfoPopupClass = rescueteam.ui.components.AutoMissionInfoPopupClass<rescueteam.ui.components.RunningAutoMissionInfoPopup>;
-using CompletedMissionInfoPopupClass = rescueteam.ui.components.AutoMissionInfoPopupClass<rescueteam.ui.components.CompletedMissionInfoPopup>;
+using AutoMissionInfoPopupClass = rescueteam.ui.AutoMissionInfoPopupClass;
+using RunningAutoMissionInfoPopupClass = rescueteam.ui.RunningAutoMissionInfoPopupClass;
+using CompletedMissionInfoPopupClass = rescueteam.ui.CompletedMissionInfoPopupClass;
 
 using ni.tween;
 using ni.animation.mesh;
@@ -25,6 +25,7 @@ using Events;
 using System;
 using System.Collections.Generic;
 using UnityEngine;
+using TweenRegistry = Components.TweenRegistry;
 
 namespace rescueteam.ui.components {
     /* Useed for custom automission hardcode */
@@ -119,11 +120,11 @@ namespace rescueteam.ui.components {
                 return result;
             }
             
-            myProgressState = mission.IsExpired(true) ? AutoMissionState.Completed : AutoMissionState.Running;
+            myProgressState = mission.CheckExpired(true) ? AutoMissionState.Completed : AutoMissionState.Running;
             if(myProgressState == AutoMissionState.Running) {
                 // The remaining time is converted to whole seconds because the updater counts down
                 // one unit per 1000 ms tick.
-                runMissionUpdater(Convert.ToInt32(mission.GetRemainingTime()));
+                runMissionUpdater(Convert.ToInt32(mission.TimeRemaining));
                 return result;
             }
             setAsCompleted();
@@ -219,7 +220,7 @@ namespace rescueteam.ui.components {
                 return;
             }
 
-            myUpdater = GameContext.jobProcessor.AddJob(1000L, new JobCallback(() => {
+            myUpdater = GameContext.jobProcessor.Schedule(1000L, new JobCallback(() => {
                    // The job fires every 1000 ms. When the counter reaches 0 the button switches
                    // to completed, and that switch also removes this job.
                    myWorkTime --;
@@ -229,7 +230,7 @@ namespace rescueteam.ui.components {
                         return;
                     }
                     setAsCompleted();
-            }), "missionUpdater");
+            }), "missionUpdater", true);
         }
 
         /// <summary>
@@ -246,7 +247,7 @@ namespace rescueteam.ui.components {
 
         private void stopTimerUpdater() {
             if(myUpdater > 0) {
-                GameContext.jobProcessor.RemoveJob(myUpdater);
+                GameContext.jobProcessor.Cancel(myUpdater);
                 myUpdater = 0;
                 myWorkTime = -1;
             }

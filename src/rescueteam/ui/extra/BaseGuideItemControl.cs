@@ -5,12 +5,10 @@ using ni.game.based;
 using ni.game.based.text;
 using ni.ui;
 using ni.ui.alignment;
-using ni.ui.assets;
 using ni.utils.math;
 using ni.utils.str;
 using ni.utils.ui;
 using UnityEngine;
-using Console = ni.extra.logging.Console;
 namespace rescueteam.ui.extra;
 
 /// <summary>
@@ -115,7 +113,7 @@ public class BaseGuideItemControl: MeshAnimator
             }
         }
         // The icon's delta-time updater is switched off.
-        icon.DeltaTimeUpdaterComponent.set(false);
+        icon.DeltaTimeUpdaterComponent.SetUpdateEnabled(false);
         return icon;
     }
 }

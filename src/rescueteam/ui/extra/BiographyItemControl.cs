@@ -9,7 +9,6 @@ using ni.utils;
 using ni.ui;
 using ni.ui.controls.scroll;
 using ni.ui.levelui;
-using ni.ui.controls.scroll.layouts;
 using rescueteam.ui.extra;
 
 namespace rescueteam.ui.extra

@@ -7,7 +7,6 @@ using ni.utils.str;
 using ni.animation;
 using ni.animation.mesh;
 using ni.ui.controls.scroll;
-using ni.settings;
 using ni.ui.alignment;
 using ni.ui.controls;
 using ni.ui;
@@ -15,7 +14,6 @@ using ni.events;
 
 using rescueteam.utils;
 using rescueteam.ui.extra;
-using ni.ui.controls.scroll.layouts;
 using ni.ui.levelui;
 using ni.utils;
 using ni.utils.ui;
@@ -278,9 +276,9 @@ namespace rescueteam.ui.extra
 							Directory.CreateDirectory (EXTRA_CONTENT_SAVES_PATH);
 						}
 						
-						GameContext.resourceManager.a (Str.create (StringUtils.createString ("Extra/Textures/ArtBig/", ConfigConstants.Locale ().String, "/", fileName.String)), pathToArt.B (fileName));
+						GameContext.resourceManager.SaveJpg (Str.create (StringUtils.createString ("Extra/Textures/ArtBig/", ConfigConstants.Locale ().String, "/", fileName.String)), pathToArt[fileName]);
 
-						myShowPathWindow.setPath (StringUtils.replaceFirst (GameContext.locale.A("%extra_art_saved_to%"), "{}", pathToArt.B (fileName)));
+						myShowPathWindow.setPath (StringUtils.replaceFirst (GameContext.locale.Resolve("%extra_art_saved_to%"), "{}", pathToArt[fileName]));
 						myShowPathWindow.showWindow ();
 					});
 				}
@@ -310,11 +308,11 @@ namespace rescueteam.ui.extra
 				// product name, a space, the localised track title and ".mp3". Colons become dots
 				// in the product name.
 				string path = StringUtils.createString (EXTRA_CONTENT_SAVES_PATH, "/",
-					                     GameContext.locale.A("%ProductName%").Replace (":", "."), " ",
-					                     GameContext.locale.A(StringUtils.asLocalizationKey ("MUSIC_FILE_" + fileName.String)),
+					                     GameContext.locale.Resolve("%ProductName%").Replace (":", "."), " ",
+					                     GameContext.locale.GetString(StringUtils.asLocalizationKey ("MUSIC_FILE_" + fileName.String)),
 					                     ".mp3");
 
-				pathToMusic.A (fileName, path);
+				pathToMusic.Put (fileName, path);
 			}
 
 			return pathToMusic;
@@ -330,11 +328,11 @@ namespace rescueteam.ui.extra
 			{
 				Str fileName = artFileNames [i];
 				string path = StringUtils.createString (EXTRA_CONTENT_SAVES_PATH, "/",
-					                     GameContext.locale.A("%ProductName%").Replace (":", "."), " ", 
+					                     GameContext.locale.Resolve("%ProductName%").Replace (":", "."), " ", 
 					                     fileName.String,
 					                     ".jpg");
 
-				pathToArt.A (fileName, path);
+				pathToArt.Put (fileName, path);
 			}
 
 			return pathToArt;
@@ -365,7 +363,7 @@ namespace rescueteam.ui.extra
 
 					// Seeking happens only when the drag is released, using the bar value from 0
 					// to 1.
-					GameContext.audioManager.A (progressBar.getValue ());
+					GameContext.audioManager.SetMusicProgress (progressBar.getValue ());
 				});
 
 				progressBar.setListener (value => {
@@ -376,16 +374,16 @@ namespace rescueteam.ui.extra
 
 				Str fileName = myExtraMusicFileNames [id];
 				Str locKey = StringUtils.asLocalizationKey ("MUSIC_FILE_" + fileName);
-				item.setMusicName (locKey);
+				item.setMusicName (locKey.String);
 
 				item.SaveButton.setBubbleListener (EventDispatcher._leftClickEvent, click => {
 					if (!Directory.Exists (EXTRA_CONTENT_SAVES_PATH))
 					{
 						Directory.CreateDirectory (EXTRA_CONTENT_SAVES_PATH);
 					}
-					GameContext.resourceManager.B(Str.create("Extra/Audio/Bin/" + fileName), pathToMusic.B (fileName));
+					GameContext.resourceManager.SaveTextAsset(Str.create("Extra/Audio/Bin/" + fileName), pathToMusic[fileName]);
 					
-					myShowPathWindow.setPath (StringUtils.replaceFirst (GameContext.locale.A("%extra_music_saved_to%"), "{}", pathToMusic.B (fileName)));
+					myShowPathWindow.setPath (StringUtils.replaceFirst (GameContext.locale.Resolve("%extra_music_saved_to%"), "{}", pathToMusic[fileName]));
 					myShowPathWindow.showWindow ();
 				});
 
@@ -395,8 +393,8 @@ namespace rescueteam.ui.extra
 					if (item.isPauseButton ()) {
 						item.showPlayButton ();
 
-						mySavedPercentage = GameContext.audioManager.B();
-						GameContext.audioManager.B(false);
+						mySavedPercentage = GameContext.audioManager.MusicProgress();
+						GameContext.audioManager.StopMusic(false);
 						stopUpdatingMusicTime ();
 					} else {
 						item.showPauseButton ();
@@ -404,9 +402,9 @@ namespace rescueteam.ui.extra
 						int oldTrackID = myPlayedTrackID;
 						// A different track starts from 0; the same track resumes where it was.
 						if (oldTrackID != id) {
-							GameContext.audioManager.A(0f);
+							GameContext.audioManager.SetMusicProgress(0f);
 						}
-						GameContext.audioManager.A(myExtraMusicFileNames [id], false);
+						GameContext.audioManager.PlayMusic(myExtraMusicFileNames [id], false);
 						
 						myPlayedTrackID = id;
 						// Both the new item and the old item are redrawn, because only the current
@@ -428,10 +426,10 @@ namespace rescueteam.ui.extra
 									updatePlayingItemUI (musicItem);
 								}
 
-								if (!GameContext.audioManager.f()) {
+								if (!GameContext.audioManager.IsMusicPlaying()) {
 									mySavedPercentage = -1;
 									int trackID = myPlayedTrackID;
-									GameContext.audioManager.B(false);
+									GameContext.audioManager.StopMusic(false);
 									myPlayedTrackID = -1;
 
 									resetMusicItem (trackID, contentContainer.getVisibleItemView (trackID));
@@ -460,7 +458,7 @@ namespace rescueteam.ui.extra
 		{
 			ProgressBarCompositeAnimator progressBar = musicItem.ProgressBar;
 
-			float percentage = GameContext.audioManager.B();
+			float percentage = GameContext.audioManager.MusicProgress();
 			// A zero position is treated as not given, so it falls back to the live position.
 			if (setPercentage > 0) {
 				percentage = setPercentage;
@@ -472,7 +470,7 @@ namespace rescueteam.ui.extra
 			}
 
 			// Elapsed seconds come from the track length times the fraction played.
-			musicItem.setMusicTime (StringUtils.secondsToMMSSTimeString ((int)(GameContext.audioManager.C() * percentage)));
+			musicItem.setMusicTime (StringUtils.secondsToMMSSTimeString ((int)(GameContext.audioManager.MusicLength() * percentage)));
 		}
 
 		void resetMusicItem (int id, IWindowControl item)
@@ -490,7 +488,7 @@ namespace rescueteam.ui.extra
 					scrollButton.setActive (false);
 				} else {
 					// While paused, the stored position is shown instead of the live one.
-					updatePlayingItemUI (musicItem, GameContext.audioManager.f() ? mySavedPercentage : -1);
+					updatePlayingItemUI (musicItem, GameContext.audioManager.IsMusicPlaying() ? mySavedPercentage : -1);
 					musicItem.showPauseButton ();
 
 					scrollButton.setActive (true);
@@ -510,7 +508,7 @@ namespace rescueteam.ui.extra
 
 			// Remembers the background track so restoreMusic can bring it back on close or on a
 			// tab change.
-			mySavedMusicName = GameContext.audioManager.A();
+			mySavedMusicName = GameContext.audioManager.CurrentMusicName();
 		}
 
 		protected override void onHideWindow ()
@@ -532,7 +530,7 @@ namespace rescueteam.ui.extra
 			// With no saved name, the extra track is left as it is and only the local state is
 			// cleared.
 			if (!Str.isNullOrEmpty(mySavedMusicName)) {
-				GameContext.audioManager.A(mySavedMusicName, true);
+				GameContext.audioManager.PlayMusic(mySavedMusicName, true);
 			}
 
 			myPlayedTrackID = -1;

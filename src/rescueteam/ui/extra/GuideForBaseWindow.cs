@@ -145,7 +145,7 @@ namespace rescueteam.ui.extra
             myGuideContent = findChildByNameAndTypeDeep<BaseObject>("guideContent");
 
             string gc_title = "%mainbase%";
-            string gc_text = GameContext.locale.A(StringUtils.createString("%level_71_guide%"));
+            string gc_text = GameContext.locale.Resolve(StringUtils.createString("%level_71_guide%"));
             string icon_id = "rtuiextraguide0";
 
             ((TextObjectTMP)myGuideContent.findChildByHierarchyPath("titleBack/text")).setText(gc_title);

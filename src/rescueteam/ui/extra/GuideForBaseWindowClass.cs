@@ -3,7 +3,6 @@ using ni.events;
 using ni.ui;
 using ni.ui.controls;
 using ni.ui.controls.scroll;
-using ni.ui.controls.scroll.layouts;
 using ni.ui.levelui;
 using ni.utils;
 using ni.utils.str;

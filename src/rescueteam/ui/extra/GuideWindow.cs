@@ -14,7 +14,6 @@ using ni.ui.controls;
 using ni.ui.controls.scroll;
 using ni.utils.calc;
 using ni.utils.str;
-using rescueteam.tutorial;
 using rescueteam.utils;
 using UnityEngine;
 

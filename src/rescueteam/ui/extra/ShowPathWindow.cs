@@ -56,8 +56,8 @@ namespace rescueteam.ui.extra
             GameContext.windowManager.addWindow(this, WindowType.SystemTopNoModal);
             setActive(true);
 
-            GameContext.jobProcessor.A(myCancelShowTextBarMultilineJob);
-            myCancelShowTextBarMultilineJob = GameContext.jobProcessor.A(5000L, () =>
+            GameContext.jobProcessor.Cancel(myCancelShowTextBarMultilineJob);
+            myCancelShowTextBarMultilineJob = GameContext.jobProcessor.Schedule(5000L, () =>
             {
                 hideWindow();
             }, "HideJob", false, 0, null);
@@ -67,7 +67,7 @@ namespace rescueteam.ui.extra
         {
             GameContext.windowManager.removeWindow(this);
             setActive(false);
-            GameContext.jobProcessor.A(myCancelShowTextBarMultilineJob);
+            GameContext.jobProcessor.Cancel(myCancelShowTextBarMultilineJob);
         }
     }
 }

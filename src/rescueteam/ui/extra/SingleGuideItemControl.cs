@@ -31,7 +31,7 @@ namespace rescueteam.ui.extra
         public void initialize(int levelNumber)
         {
             string gc_title = StringUtils.createLevelKey(levelNumber);
-            string gc_text = GameContext.locale.A("%level_" + levelNumber + "_guide%");
+            string gc_text = GameContext.locale.Resolve("%level_" + levelNumber + "_guide%");
             string icon_id = "rtuiextraguide" + levelNumber;
 
             myLevelName.setText(gc_title);

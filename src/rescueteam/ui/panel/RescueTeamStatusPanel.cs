@@ -13,14 +13,11 @@ using ni.animation.mesh;
 using ni.ui.alignment;
 using ni.utils;
 using ni.utils.calc;
-using ni.utils.dictionary;
 using ni.animation;
 using ni.camera;
-using Console = ni.extra.logging.Console;
 using ni.game.based;
 using ni.game.logic;
 using ni.ui.controls;
-using ni.ui.assets;
 using ni.utils.math;
 
 namespace rescueteam.ui.panel;

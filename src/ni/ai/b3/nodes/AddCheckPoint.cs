@@ -29,7 +29,7 @@ namespace ni.ai.b3.nodes
             int layer = -1;
             if (myLayer != null)
                 layer = TypeConvert.asInt(myLayer.getValue(entity));
-            checkPoint.AddCheckpoint(new SpotNode(-1, targetPos.x, targetPos.y, 0.1f, layer));
+            checkPoint.AddCheckpoint(new SpotNode(-1, targetPos.x, targetPos.y, 0.1f, layer, null));
             return NodeResult.Success;
         }
     }

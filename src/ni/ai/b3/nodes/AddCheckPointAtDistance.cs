@@ -32,7 +32,7 @@ namespace ni.ai.b3.nodes
             var dir = (currentPos - targetPos).normalized;
             Vector3 resultPos = targetPos + dir * myDistance;
             Debug.LogError("targetPos: " + targetPos + "; currentPos: " + currentPos + "; direction: " + dir + "; resultPos: " + resultPos);
-            checkPoint.AddCheckpoint(new SpotNode(-1, resultPos.x, resultPos.y, 0.1f, -1));
+            checkPoint.AddCheckpoint(new SpotNode(-1, resultPos.x, resultPos.y, 0.1f, -1, null));
             return NodeResult.Success;
         }
     }

@@ -35,7 +35,7 @@ namespace ni.ai.b3.nodes {
             // Int holds the layer the entity started on.
             if (!stackEntry.Bool) {
                 stackEntry.Bool = true;
-                stackEntry.Float = myTimeInSeconds.getValue(entity).asFloat();
+                stackEntry.Float = TypeConvert.asFloat(myTimeInSeconds.getValue(entity));
                 stackEntry.Int = transformComponent.GetLayer();
             }
 
@@ -51,7 +51,7 @@ namespace ni.ai.b3.nodes {
                 return NodeResult.Success;
             }
 
-            var timeInSeconds = myTimeInSeconds.getValue(entity).asFloat();
+            var timeInSeconds = TypeConvert.asFloat(myTimeInSeconds.getValue(entity));
             // Rate runs from 1 down to 0: with 2 seconds total and 0.5 left, rate is 0.25 and the
             // point is a quarter of the way back from the stop point.
             var rate = restOfSeconds / timeInSeconds;

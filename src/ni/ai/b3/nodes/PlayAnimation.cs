@@ -30,7 +30,7 @@ namespace ni.ai.b3.nodes {
 
         public static Animation[] getIdleAnimations(MeshAnimator meshAnimator, Str role, bool isBagSequence) {
             var animations = isBagSequence ? idleAnimationsWithBag : idleAnimations;
-            var res = animations.getValue(role);
+            var res = animations[role];
             // A role with nothing registered gets a one-element list holding the animator's
             // default sequence, cached for later calls.
             if (res == null) {
@@ -38,17 +38,17 @@ namespace ni.ai.b3.nodes {
                 {
                         new Animation(meshAnimator.getSequenceName(meshAnimator.getDefaultSequence()),1)
                 };
-                animations.setValue(role, res);
+                animations.Put(role, res);
             }
 
             return res;
         }
 
-        public static void registerIdleAnimations(Str character, Animation[] animations) {
+        public static void registerIdleAnimations(Str character, params Animation[] animations) {
             idleAnimations.Put(character, animations);
         }
 
-        public static void registerIdleAnimationsWithBag(Str character, Animation[] animations) {
+        public static void registerIdleAnimationsWithBag(Str character, params Animation[] animations) {
             idleAnimationsWithBag.Put(character, animations);
         }
 

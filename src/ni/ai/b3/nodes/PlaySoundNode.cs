@@ -18,7 +18,7 @@ namespace ni.ai.b3.nodes {
         }
 
         public override NodeResult doJob(Entity entity, Thought thought, BlackboardComponent blackboard, NodeResult childResult = NodeResult.Running) {
-            GameContext.audioManager.playSound((Str)mySoundName.getValue(entity), false, 3);
+            GameContext.audioManager.PlaySound((Str)mySoundName.getValue(entity), false, 3);
             return NodeResult.Success;
         }
     }

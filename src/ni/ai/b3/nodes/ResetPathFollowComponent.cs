@@ -12,7 +12,7 @@ namespace ni.ai.b3.nodes {
         }
 
         public override NodeResult doJob(Entity entity, Thought thought, BlackboardComponent blackboard, NodeResult childResult = NodeResult.Running) {
-            entity.getComponent<PathFollowerComponent>(PathFollowerComponent.index).reset();
+            entity.getComponent<PathFollowerComponent>(PathFollowerComponent.index).Reset();
             return NodeResult.Success;
         }
     }

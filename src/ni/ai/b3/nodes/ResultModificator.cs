@@ -55,7 +55,7 @@ namespace ni.ai.b3.nodes {
                
                 // The child gets its own stack entry, which is popped only once the mapped result
                 // is no longer Running.
-                thought.pushStackEntry(myContent);
+                thought.pushStackEntry(myContent, 0);
                 childResult = myContent.doJob(entity,thought,blackboard);
                 switch (childResult)
                 {

@@ -29,7 +29,7 @@ namespace ni.ai.b3.nodes {
             var stackEntry = thought.getCurrentNode();
             if (!stackEntry.Bool) {
                 stackEntry.Bool = true;
-                stackEntry.Float = mySecondsToChange.getValue(entity).asFloat();
+                stackEntry.Float = TypeConvert.asFloat(mySecondsToChange.getValue(entity));
                 // The start angle is stored as whole degrees in the Int slot, so fractions of a
                 // degree are lost.
                 stackEntry.Int = (int)(orientationComponent.GetOrientation() * Mathf.Rad2Deg);
@@ -37,7 +37,7 @@ namespace ni.ai.b3.nodes {
 
             var restOfSeconds = stackEntry.Float;
             restOfSeconds -= TimeManager.GetDeltaTime(true);
-            var targetAngle = myTargetValue.getValue(entity).asFloat();
+            var targetAngle = TypeConvert.asFloat(myTargetValue.getValue(entity));
 
             if (restOfSeconds <= 0) {
                 orientationComponent.SetOrientation(targetAngle, false);
@@ -46,7 +46,7 @@ namespace ni.ai.b3.nodes {
 
             stackEntry.Float = restOfSeconds;
 
-            var timeInSeconds = mySecondsToChange.getValue(entity).asFloat();
+            var timeInSeconds = TypeConvert.asFloat(mySecondsToChange.getValue(entity));
             var rate = restOfSeconds / timeInSeconds;
             // The remaining turn shrinks as rate goes to 0; for example, with half the time left,
             // half of the difference is still to go.

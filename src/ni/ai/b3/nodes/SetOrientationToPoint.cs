@@ -31,7 +31,7 @@ namespace ni.ai.b3.nodes {
             var stackEntry = thought.getCurrentNode();
             if (!stackEntry.Bool) {
                 stackEntry.Bool = true;
-                stackEntry.Float = mySecondsToChange.getValue(entity).asFloat();
+                stackEntry.Float = TypeConvert.asFloat(mySecondsToChange.getValue(entity));
                 stackEntry.Int = (int)(orientationComponent.GetOrientation() * Mathf.Rad2Deg);
             }
 
@@ -40,7 +40,7 @@ namespace ni.ai.b3.nodes {
             var targetPoint = (Vector3)myTargetPoint.getValue(entity);
             var entityPosition = transformComponent.GetPosition2D();
             // The angle is worked out again each tick, so the turn follows the entity if it moves.
-            var targetAngle = SteeringVelocityUtils.vectorToOrientation(new Vector2(targetPoint.x - entityPosition.x, targetPoint.y - entityPosition.y));
+            var targetAngle = SteeringUtils.vectorToOrientation(new Vector2(targetPoint.x - entityPosition.x, targetPoint.y - entityPosition.y));
 
             if (restOfSeconds <= 0) {
                 orientationComponent.SetOrientation(targetAngle, false);
@@ -49,7 +49,7 @@ namespace ni.ai.b3.nodes {
 
             stackEntry.Float = restOfSeconds;
 
-            var timeInSeconds = mySecondsToChange.getValue(entity).asFloat();
+            var timeInSeconds = TypeConvert.asFloat(mySecondsToChange.getValue(entity));
             var rate = restOfSeconds / timeInSeconds;
             // The start angle comes back from whole degrees, so it can be up to a degree off.
             var diffAngle = NIMathUtils.calculateAngleForRotationRad(stackEntry.Int * Mathf.Deg2Rad, targetAngle);

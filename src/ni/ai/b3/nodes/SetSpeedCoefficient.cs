@@ -19,7 +19,7 @@ namespace ni.ai.b3.nodes {
 
         public override NodeResult doJob(Entity entity, Thought thought, BlackboardComponent blackboard, NodeResult childResult = NodeResult.Running) {
             var speedComponent = myTarget.getEntity(entity).getComponent<SpeedComponent>(SpeedComponent.index);
-            speedComponent.SetSpeedCoefficientSelf(mySpeedValue.getValue(entity).asFloat());
+            speedComponent.SetSpeedCoefficientSelf(TypeConvert.asFloat(mySpeedValue.getValue(entity)));
             return NodeResult.Success;
         }
     }

@@ -31,7 +31,7 @@ namespace ni.ai.b3.nodes {
             var transformComponent = entity.getComponent<EntityTransform>(EntityTransform.index);
             if (!stackEntry.Bool) {
                 stackEntry.Bool = true;
-                stackEntry.Float = myTimeInSeconds.getValue(entity).asFloat();
+                stackEntry.Float = TypeConvert.asFloat(myTimeInSeconds.getValue(entity));
                 stackEntry.Int = transformComponent.GetLayer();
             }
             var restOfSeconds = stackEntry.Float;
@@ -39,17 +39,17 @@ namespace ni.ai.b3.nodes {
             var stopPoint = blackboard.GetVector3(myStopPoint);
             if (restOfSeconds <= 0) {
                 transformComponent.SetPositionXY(stopPoint.x, stopPoint.y);
-                transformComponent.SetLayer(myTargetLayer.getValue(entity).asInt());
+                transformComponent.SetLayer(TypeConvert.asInt(myTargetLayer.getValue(entity)));
                 return NodeResult.Success;
             }
-            var timeInSeconds = myTimeInSeconds.getValue(entity).asFloat();
+            var timeInSeconds = TypeConvert.asFloat(myTimeInSeconds.getValue(entity));
             var rate = restOfSeconds / timeInSeconds;
             var startPoint = blackboard.GetVector3(myStartPoint);
             var nextPoint = (startPoint - stopPoint) * rate + stopPoint;
             // Altitude here is measured from the start point, while LandingOnObject measures it
             // from the stop point.
             transformComponent.SetAltitude(nextPoint.y - startPoint.y);
-            var globalLayer = myTargetLayer.getValue(entity).asInt();
+            var globalLayer = TypeConvert.asInt(myTargetLayer.getValue(entity));
             
             // With rate 1 the layer is the start layer and with rate 0 it is the target layer; for
             // example, 10 to 4 at rate 0.5 gives 7.

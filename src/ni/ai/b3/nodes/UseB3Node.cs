@@ -1,6 +1,5 @@
 using App;
 using Core;
-using ni.ai.engine;
 using ni.game.logic;
 using ni.utils.log;
 using ni.utils.str;
@@ -14,6 +13,10 @@ namespace ni.ai.b3.nodes {
     /// </summary>
     public class UseB3Node : Node {
         private readonly Str myB3Name;
+
+        public UseB3Node(Str b3Name) : base("UseB3Node") {
+            myB3Name = b3Name;
+        }
 
         public override NodeResult doJob(Entity entity, Thought thought, BlackboardComponent blackboard, NodeResult childResult = NodeResult.Running) {
             var node = GameContext.aiEngine.getBTree(thought.getRole(), myB3Name).doJob(entity, thought, blackboard, childResult);

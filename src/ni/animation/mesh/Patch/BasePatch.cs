@@ -23,8 +23,8 @@ namespace ni.animation.mesh.Patch {
 		/// </summary>
 		static BasePatch() {
 			myPatchMap = new HashMap<Str, PatchFabricDelegate>(true, "BasePatch.myPatchMap");
-			myPatchMap.Add(Str.create("changePart"), () => { return new ChangePartPatch(); });
-			myPatchMap.Add(Str.create("addPart"), () => { return new AddPartPatch(); });
+			myPatchMap.Put(Str.create("changePart"), () => { return new ChangePartPatch(); });
+			myPatchMap.Put(Str.create("addPart"), () => { return new AddPartPatch(); });
 		}
 
 		protected BasePatch(string name) {
@@ -75,7 +75,7 @@ namespace ni.animation.mesh.Patch {
 
 		private static BasePatch loadFromJson(JsonSerializer commandJson) {
 			var name = commandJson.getStr("patch");
-			PatchFabricDelegate commandFabric = myPatchMap.Get(name);
+			PatchFabricDelegate commandFabric = myPatchMap[name];
 			if (commandFabric == null) {
 				GameContext.GetLogger(LogLevel.error)?.Log("red", "Cannot find patchName: " + name);
 			}

@@ -44,8 +44,8 @@ public class ChangePartPatch : PartPatch
         var part = composite.getPart(partName);
         if (part != null)
         {
-            part.TransformDataComponent.a(scaleX, scaleY);
-            part.TransformDataComponent.x();
+            part.TransformDataComponent.SetScale(scaleX, scaleY);
+            part.TransformDataComponent.ApplyChanges();
             part.getCollider();
         }
         else

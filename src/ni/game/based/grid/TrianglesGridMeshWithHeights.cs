@@ -1,6 +1,5 @@
 using ni.game.based;
 using ni.utils.debug;
-using ni.utils.geometry;
 using ni.utils.math;
 using ni.utils.mesh;
 using ni.utils.str;

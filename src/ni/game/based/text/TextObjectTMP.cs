@@ -74,16 +74,16 @@ namespace ni.game.based.text
 
 		private static TMP_FontAsset getFontAssetByName(string fontName)
 		{
-			TMP_FontAsset fontAsset = myFontAssets.getValue(fontName);
+			TMP_FontAsset fontAsset = myFontAssets[fontName];
 
 			if (fontAsset == null)
 			{
 				Str path = Str.create("Fonts/FontAssets/" + fontName);
-				ResourceHandle<TMP_FontAsset> res = GameContext.resourceManager.getResourceOrNull<TMP_FontAsset>(path);
+				ResourceHandle<TMP_FontAsset> res = GameContext.resourceManager.Load<TMP_FontAsset>(path);
 				if (res != null)
 				{
 					fontAsset = res.Asset();
-					myFontAssets.put(fontName, fontAsset);
+					myFontAssets.Put(fontName, fontAsset);
 					return fontAsset;
 				}
 			}
@@ -260,7 +260,7 @@ namespace ni.game.based.text
 		{
 			if (myCollider == null)
 			{
-				myCollider = new BaseCollider(this, this.getComponent<BoxCollider>(), null);
+				myCollider = new BaseCollider(this, this.GetComponent<BoxCollider>(), null);
 			}
 			return myCollider;
 		}
@@ -369,7 +369,7 @@ namespace ni.game.based.text
 		{
 			if (myTextMesh == null)
 			{
-				myTextMesh = this.getComponent<TextMeshPro>();
+				myTextMesh = this.GetComponent<TextMeshPro>();
 				myTextMesh.enableWordWrapping = true;
 			}
 			return myTextMesh;
@@ -422,7 +422,7 @@ namespace ni.game.based.text
 			for (int i = 0; i < textLines.Length; i++)
 			{
 				string textLine = textLines[i];
-				myText += GameContext.locale.getByKey(textLine);
+				myText += GameContext.locale.Resolve(textLine);
 				if (i < (textLines.Length - 1))
 				{
 					myText += "\n";
@@ -684,7 +684,7 @@ namespace ni.game.based.text
 			textMesh.fontSize = myFontStyle.mySize / 10f;
 
 			transform.localScale = new Vector3(1, 1, 1);
-			TransformDataComponent.a(1, 1);
+			TransformDataComponent.SetScale(1, 1);
 
 			// The material must be owned before the outline, glow, underlay and face setters write
 			// to it.
@@ -724,7 +724,7 @@ namespace ni.game.based.text
 			}
 
 			textMesh.fontSharedMaterial.DisableKeyword("BEVEL_ON");
-			textMesh.fontStyle = myFontStyle.myFontStyle;
+			textMesh.fontStyle = (FontStyles)myFontStyle.myFontStyle;
 			textMesh.enableAutoSizing = false;
 			textMesh.autoSizeTextContainer = false;
 			// Word wrapping is turned off here; fitting turns it back on when needed.

@@ -1,6 +1,4 @@
 using Animation2;
-using ni.color;
-using ni.engine.unity.rendering.drawing;
 using ni.utils.str;
 using TMPro;
 using UnityEngine;

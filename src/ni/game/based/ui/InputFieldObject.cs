@@ -105,7 +105,7 @@ namespace ni.game.based.ui
                 // once, 200 after the last change.
                 if (onValueChangedJob > 0)
                 {
-                    GameContext.jobProcessor.A(onValueChangedJob);
+                    GameContext.jobProcessor.Cancel(onValueChangedJob);
                 }
 
                 if (myIsNumbersOnly)
@@ -118,7 +118,7 @@ namespace ni.game.based.ui
                     setText(txt);
                 }
 
-                onValueChangedJob = GameContext.jobProcessor.A(200, () =>
+                onValueChangedJob = GameContext.jobProcessor.Schedule(200, () =>
                 {
                     if (myOnValueChangedDelegate != null)
                     {
@@ -153,7 +153,7 @@ namespace ni.game.based.ui
         /// </summary>
         public void setFocus()
         {
-            GameContext.jobProcessor.A(100, () =>
+            GameContext.jobProcessor.Schedule(100, () =>
             {
                 if (myTMPInputField != null)
                 {
@@ -315,7 +315,7 @@ namespace ni.game.based.ui
         /// </summary>
         public static TMP_FontAsset getFontAssetByName(Str fontName)
         {
-            var resource = GameContext.resourceManager.B<TMP_FontAsset>(Str.create("Fonts/FontAssets/" + fontName.String));
+            var resource = GameContext.resourceManager.Load<TMP_FontAsset>(Str.create("Fonts/FontAssets/" + fontName.String));
             if (resource != null)
             {
                 return resource.Asset();
@@ -377,7 +377,7 @@ namespace ni.game.based.ui
             }
 
             myTMPInputField.textComponent.alignment = myAlignment;
-            myTMPInputField.textComponent.fontStyle = myFontStyle.myFontStyle;
+            myTMPInputField.textComponent.fontStyle = (FontStyles)myFontStyle.myFontStyle;
             myTMPInputField.textComponent.enableAutoSizing = false;
             myTMPInputField.textComponent.autoSizeTextContainer = false;
             myTMPInputField.textComponent.enableWordWrapping = false;

@@ -150,7 +150,7 @@ namespace ni.game.based.ui
             // Uses the up button's transform for the vertical start, so DropdownButtonUp and
             // DropdownListContainer are required here, unlike the optional controls above.
             var dropdownListTransform = myDropdownButtonUp.TransformDataComponent;
-            var padding = new Vector2(-0.125f, dropdownListTransform.d());
+            var padding = new Vector2(-0.125f, dropdownListTransform.GetY());
 
             for (int i = 0; i < myVisibleItem; i++)
             {

@@ -46,7 +46,7 @@ namespace ni.game.logic.Indicators
             {
                 if (evt.ACTION.Equals("SpotUnblocked") || evt.ACTION.Equals("registerWorkerRole"))
                 {
-                    GameContext.gameplayProcessor.addJob(0, delegate ()
+                    GameContext.gameplayProcessor.Schedule(0, delegate ()
                     {
                         update();
                     }, "updateIndicator", false);
@@ -55,7 +55,7 @@ namespace ni.game.logic.Indicators
 
             // Regular refresh every 250 units of the processor, repeating; the job id is kept so
             // remove can cancel it.
-            myUpdateIndicatorJob = GameContext.gameplayProcessor.addJob(250, delegate ()
+            myUpdateIndicatorJob = GameContext.gameplayProcessor.Schedule(250, delegate ()
             {
                 update();
             }, "updateBuildingIndicator", true);
@@ -71,7 +71,7 @@ namespace ni.game.logic.Indicators
             // An id of 0 means no job; it is reset so a second remove does not remove a job again.
             if (myUpdateIndicatorJob > 0)
             {
-                GameContext.gameplayProcessor.removeJob(myUpdateIndicatorJob);
+                GameContext.gameplayProcessor.Cancel(myUpdateIndicatorJob);
             }
             myUpdateIndicatorJob = 0;
             base.remove(withSortContainer);

@@ -77,7 +77,7 @@ namespace ni.game.logic.Indicators
                 var resultPosition = getIndicatorPosition(myParentEntity, myDotName);
                 // The container is created only on the first indicator for this key; later
                 // indicators reuse it together with its tween and flip.
-                myParentMA.addPart(indicatorContainerKey, indicatorContainer, resultPosition, PartTypeEnum.indicator, positioningOnRuntime: true);
+                myParentMA.addPart(indicatorContainerKey, indicatorContainer, resultPosition, PartTypeEnum.indicator, ignoreParentSequenceAndCameraChanges: true);
                 if (IsMoving)
                 {
                     setupMovingTween(myParentEntity, indicatorContainer, resultPosition, indicatorContainerKey);

@@ -59,7 +59,7 @@ namespace ni.game.logic.Indicators
         {
             // Registering a type that already exists follows HashMap.Add's rules for duplicate
             // keys.
-            myDelegateMap.Add(indicatorType, createDelegate);
+            myDelegateMap.Put(indicatorType, createDelegate);
         }
 
         /// <summary>
@@ -70,10 +70,10 @@ namespace ni.game.logic.Indicators
         {
             if (myDelegateMap.ContainsKey(indicatorType))
             {
-                return myDelegateMap.Get(indicatorType)(entity, featureBase, indicatorName, indicatorDot, workerRole);
+                return myDelegateMap[indicatorType](entity, featureBase, indicatorName, indicatorDot, workerRole);
             }
             GameContext.GetLogger(LogLevel.debug)?.Log("indicatorType:" + indicatorType?.ToString() + ", not found");
-            return myDelegateMap.Get(SystemStrings.str_default)(entity, featureBase, indicatorName, indicatorDot, workerRole);
+            return myDelegateMap[SystemStrings.str_default](entity, featureBase, indicatorName, indicatorDot, workerRole);
         }
     }
 }

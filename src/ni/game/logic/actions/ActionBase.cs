@@ -262,7 +262,7 @@ namespace ni.game.logic.actions
 			return false;
 		}
 
-        protected static void addBlackboardValue(Entity caller, Entity entity, string blackboardString, bool forCreatedObject)
+        protected static void addBlackboardValue(Entity caller, Entity entity, string blackboardString, bool forCreatedObject = false)
 		{
             // Several assignments are separated by ';', e.g. "a=this;b=new".
             string[] blackboards = blackboardString.Split(';');

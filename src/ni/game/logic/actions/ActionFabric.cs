@@ -1,21 +1,14 @@
 using System;
 using App;
 using Collections;
-using ni.architecture.event_system;
 using ni.game.based;
-using ni.game.console;
 using ni.game.logic.actions.animation;
 using ni.game.logic.actions.movement;
-using ni.game.logic.components;
-using ni.game.logic.components.look_behavior;
-using ni.game.logic.components.sprite;
 using ni.game.logic.features;
 using ni.game.logic.workqueue;
 using ni.serialization;
 using ni.utils;
-using ni.utils.config;
 using ni.utils.math;
-using ni.utils.pools;
 using ni.utils.str;
 using UnityEngine;
 
@@ -153,7 +146,7 @@ namespace ni.game.logic.actions {
         /// </summary>
         private static void addAction(Str actionName, ActionBase action) {
             action.ActionName = actionName;
-            myActionsMap.Set(actionName, action);
+            myActionsMap.Put(actionName, action);
         }
 
         /// <summary>
@@ -161,7 +154,7 @@ namespace ni.game.logic.actions {
         /// loadFromJson.
         /// </summary>
         public static void registerAction(Str name, ActionBase actionFabric) {
-            myActionsMap.Set(name, actionFabric);
+            myActionsMap.Put(name, actionFabric);
         }
 
         /// <summary>
@@ -169,7 +162,7 @@ namespace ni.game.logic.actions {
         /// to NoAction.
         /// </summary>
         public static ActionBase createAction(Str name) {
-            return myActionsMap.Get(name).createInstance();
+            return myActionsMap[name].createInstance();
         }
 
         /// <summary>
@@ -180,7 +173,7 @@ namespace ni.game.logic.actions {
         public static ActionBase loadFromJson(JsonSerializer json, ActionBase action = null) {
             var actionName = json.getStr("action");
             if (action == null) {
-                action = myActionsMap.Get(actionName);
+                action = myActionsMap[actionName];
                 if (action != null) {
                     action = action.createInstance();
                     action.ActionName = actionName;

@@ -4,7 +4,6 @@ using App.Processing;
 using Components;
 using Core;
 using ni.game.logic.workqueue;
-using ni.utils.config;
 using ni.utils.str;
 using Entity = Core.Entity;
 

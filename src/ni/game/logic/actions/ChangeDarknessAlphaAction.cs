@@ -4,7 +4,6 @@ using ni.utils;
 using App;
 using App.Processing;
 using Core;
-using ni.utils.config;
 using Entity = Core.Entity;
 
 namespace ni.game.logic.actions {

@@ -5,7 +5,6 @@ using ni.utils.str;
 using App;
 using App.Processing;
 using Core;
-using ni.utils.config;
 using Entity = Core.Entity;
 
 namespace ni.game.logic.actions
@@ -37,9 +36,9 @@ namespace ni.game.logic.actions
                 var component = entity.get<BlackboardComponent>(BlackboardComponent.index);
                 // A value that is already set is never overwritten, so running this twice leaves
                 // the first value in place.
-                if (Str.isNullOrEmpty(component.GetDescriptionTextLocale()))
+                if (Str.isNullOrEmpty(component.GetNameLocale()))
                 {
-                    component.SetDescriptionTextLocale(myObjName);
+                    component.SetNameLocale(myObjName);
                 }
             }
             complete();

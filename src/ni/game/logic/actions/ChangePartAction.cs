@@ -1,8 +1,5 @@
 using ni.animation.mesh;
-using ni.debug;
 using ni.game.logic.features;
-using ni.game.systems;
-using ni.game.systems.graphic.updatesystems.specifics;
 using ni.serialization;
 using ni.utils;
 using ni.utils.math;

@@ -1,11 +1,7 @@
 using System;
 using System.Collections.Generic;
-using ni.debug;
 using ni.events;
-using ni.game.logic.calc;
-using ni.game.logic.calc.methods;
 using ni.game.logic.features;
-using ni.game.systems;
 using ni.serialization;
 using ni.utils;
 using ni.utils.calc;
@@ -68,8 +64,8 @@ namespace ni.game.logic.actions
                 return () =>
                 {
                     var name = varName;
-                    var value = GameContext.userProfile.getValue(name) + varValue;
-                    GameContext.userProfile.setValue(name, value);
+                    var value = GameContext.userProfile.GetInt(name) + varValue;
+                    GameContext.userProfile.SetInt(name, value);
                 };
             }
 
@@ -81,8 +77,8 @@ namespace ni.game.logic.actions
                 return () =>
                 {
                     var name = varName;
-                    var value = GameContext.userProfile.getValue(name) - varValue;
-                    GameContext.userProfile.setValue(name, value);
+                    var value = GameContext.userProfile.GetInt(name) - varValue;
+                    GameContext.userProfile.SetInt(name, value);
                 };
             }
 
@@ -95,7 +91,7 @@ namespace ni.game.logic.actions
                 {
                     var name = varName;
                     var value = varValue;
-                    GameContext.userProfile.setValue(name, value);
+                    GameContext.userProfile.SetInt(name, value);
                 };
             }
 
@@ -107,8 +103,8 @@ namespace ni.game.logic.actions
                 return () =>
                 {
                     var name = varName;
-                    var value = GameContext.userProfile.getValue(name) * varValue;
-                    GameContext.userProfile.setValue(name, value);
+                    var value = GameContext.userProfile.GetInt(name) * varValue;
+                    GameContext.userProfile.SetInt(name, value);
                 };
             }
             

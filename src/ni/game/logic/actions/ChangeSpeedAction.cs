@@ -1,6 +1,4 @@
 using ni.game.logic.features;
-using ni.game.logic.updatesystems;
-using ni.game.systems;
 using ni.serialization;
 using UnityEngine;
 using App.Processing;

@@ -1,13 +1,9 @@
 using System;
 using System.Collections.Generic;
-using ni.debug;
 using ni.events;
 using ni.game.based;
-using ni.game.logic.calc;
-using ni.game.logic.calc.methods;
 using ni.game.logic.features;
 using ni.game.logic.workqueue;
-using ni.game.systems;
 using ni.serialization;
 using ni.utils;
 using ni.utils.calc;

@@ -1,6 +1,4 @@
-using ni.debug;
 using ni.game.logic.features;
-using ni.game.systems;
 using ni.serialization;
 using ni.utils;
 using UnityEngine;

@@ -1,9 +1,8 @@
 using System.Collections.Generic;
-using ni.debug;
 using ni.events;
 using ni.game.logic.features;
-using ni.game.systems;
 using ni.serialization;
+using ni.tween;
 using ni.utils;
 using ni.utils.str;
 using UnityEngine;
@@ -129,12 +128,12 @@ namespace ni.game.logic.actions
                 for (int i = 0; i < myCost.Count; i++)
                 {
                     var cost = myCost[i];
-                    GameContext.logicManager.getVariable(cost.getKey(), 0f).dec(cost.getValue());
+                    GameContext.logicManager.getVariable(cost.A(), 0f).dec(cost.a());
                 }
                 for (int i = 0; i < myResult.Count; i++)
                 {
                     var result = myResult[i];
-                    GameContext.logicManager.getVariable(result.getKey(), 0f).inc(result.getValue());
+                    GameContext.logicManager.getVariable(result.A(), 0f).inc(result.a());
                 }
                 
                 GameContext.eventRouter.fireEvent(new CheckCraftActionEvent(myCost, myResult));
@@ -150,10 +149,10 @@ namespace ni.game.logic.actions
             for (int i = 0; i < myCost.Count; i++)
             {
                 var cost = myCost[i];
-                int value = GameContext.logicManager.getVariableValueAsInt(cost.getKey(), 0);
+                int value = GameContext.logicManager.getVariableValueAsInt(cost.A(), 0);
                 // The check compares integer values against each cost separately, so a key listed
                 // twice is checked twice against the full stock, not against the combined amount.
-                if (value < cost.getValue())
+                if (value < cost.a())
                 {
                     return false;
                 }

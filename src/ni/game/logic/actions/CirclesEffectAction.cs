@@ -1,5 +1,4 @@
 using ni.game.logic.features;
-using ni.game.systems;
 using ni.serialization;
 using ni.utils;
 using ni.utils.str;

@@ -1,8 +1,6 @@
 using ni.animation.mesh;
-using ni.debug;
 using ni.game.based;
 using ni.game.logic.features;
-using ni.game.systems;
 using ni.serialization;
 using ni.tween;
 using ni.tween.ease;
@@ -16,6 +14,7 @@ using Core;
 using Spots;
 using Str = ni.utils.str.Str;
 using Entity = Core.Entity;
+using TweenRegistry = Components.TweenRegistry;
 
 namespace ni.game.logic.actions
 {

@@ -2,8 +2,6 @@ using System;
 using ni.animation.mesh;
 using ni.game.logic.features;
 using ni.game.logic.workqueue;
-using ni.game.systems;
-using ni.game.systems.graphic.updatesystems;
 using ni.game.units;
 using ni.serialization;
 using ni.utils;

@@ -7,12 +7,9 @@ using ni.game.based;
 using ni.game.spots;
 using ni.serialization;
 using ni.game.units;
-using ni.game.factory;
 using ni.utils.math;
 using ni.tween;
 using ni.utils;
-using ni.game.terrain;
-using ni.constants;
 using ni.utils.color;
 using UnityEngine;
 using App;
@@ -21,6 +18,7 @@ using Core;
 using Components;
 using Spots;
 using Entity = Core.Entity;
+using TweenRegistry = Components.TweenRegistry;
 
 namespace ni.game.logic.actions
 {
@@ -314,7 +312,7 @@ namespace ni.game.logic.actions
 
                 if (isPlaceOnTerrain)
                 {
-                    GameContext.gameplayProcessor.delay(0, () =>
+                    GameContext.gameplayProcessor.Schedule(0, () =>
                     {
                         GameContext.terrainManager.moveObjectOnTerrain(entityCopy, false);
                         GameContext.GetWarningLogger(LogLevel.debug)?.Log("red", "CreateObjectAction warning!: Нужно проверить что споты установятся через setSpotsCost" + EntityUtils.getEntityNameForLog(entity, true));

@@ -5,14 +5,9 @@ using ni.animation.mesh;
 using ni.animation;
 using ni.game.based;
 using ni.game.logic.features;
-using ni.game.based.scrollable;
 using ni.game.spots;
 using ni.serialization;
 using ni.game.units;
-using ni.game.factory;
-using ni.resource;
-using ni.sound;
-using ni.game.units.pipeline;
 using ni.game;
 using ni.utils;
 using App;
@@ -75,7 +70,7 @@ namespace ni.game.logic.actions
             if (checkAllConditions(entity))
             {
                 // Completes without spawning when the prefab path does not resolve.
-                if (GameContext.resourceManager.getResource<GameObject>(myPrefabPath) == null)
+                if (GameContext.resourceManager.Load<GameObject>(myPrefabPath) == null)
                 {
                     GameContext.GetWarningLogger(LogLevel.debug)?.Log("red", "Cannot find resource" + myPrefabPath +
                         ", CreateParticleEffectAction, entity: " + EntityUtils.getEntityNameForLog(entity, true));
@@ -97,7 +92,7 @@ namespace ni.game.logic.actions
                 // A value of 0 still schedules a zero-delay destroy.
                 if (myLifeTime != -1)
                 {
-                    GameContext.jobProcessor.delay(myLifeTime, delegate ()
+                    GameContext.jobProcessor.Schedule(myLifeTime, delegate ()
                     {
                         myEffect.destroy();
                     }

@@ -1,11 +1,8 @@
 using System;
-using ni.game.level;
 using ni.utils.str;
-using ni.game.skill;
 using ni.game.spots;
 using ni.game.logic.features;
 using ni.serialization;
-using nn = ni.game.entities.components;
 using ni.utils;
 using App;
 using App.Processing;
@@ -51,7 +48,7 @@ namespace ni.game.logic.actions
             if (checkAllConditions(entity))
             {
                 // The key is not checked for null; an absent "key" is passed through as is.
-                GameContext.userProfile.saveTime(myKey, myTime);
+                GameContext.userProfile.SetTimedData(myKey, myTime);
             }
 
             complete();

@@ -2,8 +2,6 @@ using System;
 using ni.game.logic.features;
 using ni.utils.str;
 using ni.serialization;
-using nn = ni.game.entities.components;
-using DelayedActionsProcessor = ni.concurrent.DelayedActionsProcessorLight;
 using ni.utils;
 using App;
 using App.Processing;
@@ -72,13 +70,13 @@ namespace ni.game.logic.actions
                 {
                     // For example, time 1000 and delta 200 gives a range of 800 to 1200. A delta
                     // larger than time makes the lower bound negative.
-                    GameContext.gameplayProcessor.delay(myTime - myDeltaTime, myTime + myDeltaTime, () => {
+                    GameContext.gameplayProcessor.ScheduleRandom(myTime - myDeltaTime, myTime + myDeltaTime, () => {
                         complete();
                     }, "delayAction");
                 }
                 else
                 {
-                    GameContext.gameplayProcessor.delay(myTime, () => {
+                    GameContext.gameplayProcessor.Schedule(myTime, () => {
                         complete();
                     }, "delayAction");
                 }

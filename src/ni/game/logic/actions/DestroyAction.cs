@@ -1,7 +1,6 @@
 using System;
 using ni.game.logic.features;
 using ni.serialization;
-using nn = ni.game.entities.components;
 using ni.utils;
 using ni.game.spots;
 using ni.utils.str;
@@ -9,7 +8,6 @@ using ni.game.based;
 using ni.animation;
 using ni.animation.mesh;
 using MeshAnimator = ni.animation.mesh.MeshAnimator;
-using EntityManager = ni.game.entities.EntityManager;
 using App;
 using App.Processing;
 using Core;

@@ -1,53 +1,15 @@
-using ni.debug;
-
-using ni.ui;
-
-using ni.ui.windows.notification;
-
-using ni.game;
-using ni.game.console;
 using ni.game.based;
-using ni.game.components;
-using ni.game.flow;
-using ni.game.gameresources;
-using ni.game.gameresources.events;
 using ni.game.logic.features;
-using ni.game.logic.workqueue;
-using ni.utils;
 using ni.utils.math;
-using ni.utils.attr;
-using ni.math;
-using ni.algo.graph;
 using ni.utils.str;
-using ni.utils.func;
 
-using Entitas;
-using UnityEngine;
-using ni.game.locations;
-using ni.game.system.achievements;
 using ni.serialization;
-using ni.algo;
-using ni.algo.enums;
-using ni.animation;
-using ni.animation.mesh;
 using ni.events;
-using ni.utils.cls;
-using ni.utils.pool;
-using ni.utils.update;
-using ni.line;
-using NodeCanvas.BehaviourTrees;
-using ni.game.logic.actions.pathFinding;
-using ni.tween;
-using ni.utils.color;
-using ni.utils.gizmos;
-using ni.utils.res;
-using NodeState = ni.utils.func.NodeState;
 using App;
 using App.Processing;
 using Collections;
 using Spots;
 using Entity = Core.Entity;
-
 
 namespace ni.game.logic.actions
 {
@@ -172,7 +134,7 @@ namespace ni.game.logic.actions
 			if (string.IsNullOrEmpty(generateMeshKey) == false)
 			{
 				var skin = entity.getComponent<BlackboardComponent>(BlackboardComponent.index);
-				soundPath = Str.create(skin.GetSkinId() + generateMeshKey);
+				soundPath = Str.create(skin.GetGameObjectType() + generateMeshKey);
 			}
 			if ((checkAllConditions(entity)))
 			{
@@ -209,10 +171,10 @@ namespace ni.game.logic.actions
 				var audioSource = unitAudioSources.getSource(soundLabel);
 				if (audioSource)
 				{
-					GameContext.audioManager.stopSource(audioSource);
+					GameContext.audioManager.StopSource(audioSource);
 				}
 
-				audioSource = GameContext.audioManager.playSound(soundPath, true, sameCountLimit);
+				audioSource = GameContext.audioManager.PlaySound(soundPath, true, sameCountLimit);
 				// If playback fails, the label is removed so it does not keep a stopped source.
 				if (!audioSource)
 				{
@@ -224,7 +186,7 @@ namespace ni.game.logic.actions
 			}
 			else
 			{
-				var source = GameContext.audioManager.playSound(soundPath, false, 3);
+				var source = GameContext.audioManager.PlaySound(soundPath, false, 3);
 				if (source == null)
 					return;
 				
@@ -237,15 +199,15 @@ namespace ni.game.logic.actions
 				// with a 200 ms delay gives 1700 ms, repeated count - 1 times.
 				if (count > 1)
 				{
-					var job = GameContext.jobProcessor.addCallback(
+					var job = GameContext.jobProcessor.Schedule(
 						(int)(maxClipLength * 1000 + delayBetweenSounds),
-						() => { GameContext.audioManager.playSound(soundPath, false, 8); }, "soundRepeater", true,
+						() => { GameContext.audioManager.PlaySound(soundPath, false, 8); }, "soundRepeater", true,
 						count - 1);
 					// The repeating job is removed when the level object is destroyed, so repeats
 					// stop when the level goes away.
 					LevelObject.getLevelObject().addDestroyHandler(new HookHandler(() =>
 					{
-						GameContext.jobProcessor.removeJob(job);
+						GameContext.jobProcessor.Cancel(job);
 					}), null);
 				}
 

@@ -63,7 +63,7 @@ namespace ni.game.logic.actions {
                             var repeats = NIMathUtils.ParseToInt(strVars[1]);
                             // For example, with "a+3;b+2" and myVar "a", the child actions run
                             // three times, with delayBetweenRepeat (default 300) between runs.
-                            GameContext.gameplayProcessor.callAfterDelay(delayBetweenRepeat,
+                            GameContext.gameplayProcessor.Schedule(delayBetweenRepeat,
                                 () => {
                                     processAllActions(feature, myActions, entity, complete); },
                                 "RepeaterAction",

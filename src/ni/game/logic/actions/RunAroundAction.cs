@@ -102,7 +102,7 @@ namespace ni.game.logic.actions {
                 } else {
                     // Repeated steps are scheduled under the cancel flag's name, and each step
                     // checks the flag when it fires.
-                    GameContext.gameplayProcessor.callAfterDelay(myDelay, () => {
+                    GameContext.gameplayProcessor.Schedule(myDelay, () => {
                         if (!bbc.HasValue(strRunAroundCancelFlag)) {
                             runAroundPosition(entity, sourcePosition);
                         } else {
@@ -119,7 +119,7 @@ namespace ni.game.logic.actions {
                 float x = Mathf.Cos(angle) * myRadius;
                 float y = Mathf.Sin(angle) * myRadius;
                 PathFollowerComponent pfc = entity.get<PathFollowerComponent>(PathFollowerComponent.index);
-                pfc.removeAll();
+                pfc.a();
                 pfc.SetIsFollowing(true);
                 // The source z is truncated to an int and passed as the spot's layer.
                 pfc.AddCheckpoint(new SpotNode(-1, sourcePosition.x + x, sourcePosition.y + y, 0.1f,

@@ -65,7 +65,7 @@ namespace ni.game.logic.actions {
             IIndexedCollection<SpotNode> checkPoints = pfc.GetCheckpoints();
             if (checkPoints.GetCount() == 0) {
                 GameContext.GetLogger(LogLevel.debug)?.Log("red", "no checkpoints to revert for DeprecatedOnFinishAction2");
-                pfc.removeAll();
+                pfc.a();
                 pfc.SetIsFollowing(true);
                 EntityTransform transformComponent = entity.get<EntityTransform>(EntityTransform.index);
                 pfc.AddCheckpoint(new SpotNode(-1, startPosition.x, startPosition.y, 0.1f, transformComponent.GetLayer()));
@@ -76,7 +76,7 @@ namespace ni.game.logic.actions {
                 for (int i = 0; i < checkPoints.GetCount(); i++) {
                     list.Add(checkPoints.GetItem(i));
                 }
-                pfc.removeAll();
+                pfc.a();
                 pfc.SetIsFollowing(true);
                 // Re-adding them from last to first reverses the route. For example, A,B,C becomes
                 // C,B,A.
@@ -141,7 +141,7 @@ namespace ni.game.logic.actions {
                     // The offset is scaled per axis by the orientation vector. For an orientation
                     // of (1,1), the spawn point is 1 unit back in x and 0.5 back in y.
                     Vector2 originOffsetFinish = new Vector2(-1f, -0.5f);
-                    Vector3 orientation = SteeringVelocityUtils.orientationToVector(entity.get<OrientationComponent>(OrientationComponent.index).GetOrientation());
+                    Vector3 orientation = SteeringUtils.orientationToVector(entity.get<OrientationComponent>(OrientationComponent.index).GetOrientation());
                     Vector3 startPos = new Vector3(orientation.x * originOffsetFinish.x + myTransformComponent.GetX(),
                         orientation.y * originOffsetFinish.y + myTransformComponent.GetY(), myTransformComponent.GetZ());
                     newTransformComponent.SetPosition(startPos);
@@ -192,7 +192,7 @@ namespace ni.game.logic.actions {
                             // Turning the animator back on is deferred through jobProcessor and
                             // guarded by an alive check, since the entity may have been destroyed
                             // while the path was being found.
-                            GameContext.jobProcessor.callAfterDelay(0L, () => {
+                            GameContext.jobProcessor.Schedule(0L, () => {
                                 if (newEntity != null && newEntity.isAlive()) {
                                     maNew.setSequence(SystemStrings.str_run0, SequenceSwitchType.Normal);
                                     maNew.setActive(true);

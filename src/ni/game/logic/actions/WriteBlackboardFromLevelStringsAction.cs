@@ -50,7 +50,7 @@ namespace ni.game.logic.actions
                 BlackboardComponent blackboardComponent = entity.get<BlackboardComponent>(BlackboardComponent.index);
                 if (blackboardComponent != null)
                 {
-                    System.Collections.Generic.IReadOnlyList<Str> varsNames = blackboardComponent.getPartVariablesNames();
+                    System.Collections.Generic.IReadOnlyList<Str> varsNames = blackboardComponent.GetLabels();
                     for (int i = 0; i < varsNames.Count; i++)
                     {
                         // A missing or empty level string is skipped; for example "a;b" sets

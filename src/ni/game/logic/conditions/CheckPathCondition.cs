@@ -111,7 +111,7 @@ namespace ni.game.logic.conditions
       {
         myCheckQueued = true;
         // defer to wait for all entities being created
-        GameContext.gameplayProcessor.queueSimple(0, () =>
+        GameContext.gameplayProcessor.Schedule(0, () =>
         {
           if (myEntity.isAlive())
           {
@@ -129,7 +129,7 @@ namespace ni.game.logic.conditions
               myCheckQueued = false;
               queueCheck();
             }
-          }});
+          }}, "checkPath");
       }
     }
 

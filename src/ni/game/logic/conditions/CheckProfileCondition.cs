@@ -28,7 +28,7 @@ namespace ni.game.logic.conditions
       new Condition(conditionBlock, () =>
       {
         Str profileVariable = myVariable;
-        return GameContext.userProfile.get(profileVariable.String) >= myValue;
+        return GameContext.userProfile.GetInt(profileVariable.String) >= myValue;
 
       }).type = ConditionType.checkProfile;
     }

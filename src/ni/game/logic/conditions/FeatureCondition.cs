@@ -45,69 +45,69 @@ namespace ni.game.logic.conditions
 		/// </summary>
 		static FeatureConditionFabric()
 		{
-			myFeatureConditionsMap.Set(ConditionType.blackboard, () =>
+			myFeatureConditionsMap.Put(ConditionType.blackboard, () =>
 			{
 				return new BlackboardCondition();
 			});
 
-			myFeatureConditionsMap.Set(ConditionType.blackboardContainsKey, () =>
+			myFeatureConditionsMap.Put(ConditionType.blackboardContainsKey, () =>
 			{
 				return new BlackboardContainsKeyCondition();
 			});
 
-			myFeatureConditionsMap.Set(ConditionType.blackboardNotContainsKey, () =>
+			myFeatureConditionsMap.Put(ConditionType.blackboardNotContainsKey, () =>
 			{
 				return new BlackboardNotContainsKeyCondition();
 			});
 
-			myFeatureConditionsMap.Set(ConditionType.isEnoughResources, () =>
+			myFeatureConditionsMap.Put(ConditionType.isEnoughResources, () =>
 			{
 				return new IsEnoughResourcesCondition();
 			});
 
-			myFeatureConditionsMap.Set(ConditionType.isStatementValid, () =>
+			myFeatureConditionsMap.Put(ConditionType.isStatementValid, () =>
 			{
 				return new IsStatementValidCondition();
 			});
 
-			myFeatureConditionsMap.Set(ConditionType.checkPath, () =>
+			myFeatureConditionsMap.Put(ConditionType.checkPath, () =>
 			{
 				return new CheckPathCondition();
 			});
 
-			myFeatureConditionsMap.Set(ConditionType.checkProfile, () =>
+			myFeatureConditionsMap.Put(ConditionType.checkProfile, () =>
 			{
 				return new CheckProfileCondition();
 			});
 
-			myFeatureConditionsMap.Set(ConditionType.extraModeAvailable, () =>
+			myFeatureConditionsMap.Put(ConditionType.extraModeAvailable, () =>
 			{
 				return new IsExtraModeAvailableCondition();
 			});
 
-			myFeatureConditionsMap.Set(ConditionType.hasLabel, () =>
+			myFeatureConditionsMap.Put(ConditionType.hasLabel, () =>
 			{
 				return new HasLabelCondition();
 			});
 
-			myFeatureConditionsMap.Set(ConditionType.switchVar, () =>
+			myFeatureConditionsMap.Put(ConditionType.switchVar, () =>
 			{
 				return new SwitchVarCondition();
 			});
 
-			myFeatureConditionsMap.Set(ConditionType.repeatsVar, () =>
+			myFeatureConditionsMap.Put(ConditionType.repeatsVar, () =>
 			{
 				return new RepeatsVarCondition();
 			});
-			myFeatureConditionsMap.Set(ConditionType.ifWorkerParked, () =>
+			myFeatureConditionsMap.Put(ConditionType.ifWorkerParked, () =>
 			{
 				return new IfWorkerParkedCondition();
 			});
-			myFeatureConditionsMap.Set(ConditionType.timedDataExists, () =>
+			myFeatureConditionsMap.Put(ConditionType.timedDataExists, () =>
 			{
 				return new conditions.timeddata.TimedDataExistsCondition();
 			});
-			myFeatureConditionsMap.Set(ConditionType.timedDataCompleted, () =>
+			myFeatureConditionsMap.Put(ConditionType.timedDataCompleted, () =>
 			{
 				return new conditions.timeddata.TimedDataCompletedCondition();
 			});
@@ -115,7 +115,7 @@ namespace ni.game.logic.conditions
 
 		public static void registerFeatureConditionFabric(ConditionType name, FeatureConditionFabricDelegate fabricMethod)
 		{
-			myFeatureConditionsMap.Set(name, fabricMethod);
+			myFeatureConditionsMap.Put(name, fabricMethod);
 		}
 
 		public static FeatureCondition loadFromJson(JsonSerializer conditionJson)
@@ -124,7 +124,7 @@ namespace ni.game.logic.conditions
 			// A missing or unparsable type becomes none, which has no factory and falls back to
 			// the base class.
 			ConditionType conditionType = conditionJson.getEnum("type", ConditionType.none);
-			FeatureConditionFabricDelegate fabricDelegate = myFeatureConditionsMap.Get(conditionType);
+			FeatureConditionFabricDelegate fabricDelegate = myFeatureConditionsMap[conditionType];
 			if (fabricDelegate != null)
 			{
 				condition = fabricDelegate();

@@ -121,11 +121,11 @@ public class ActorWorkFeature : FeatureBase
                 return mySoundPathDelegate();
             }
 
-            if (mySoundPathOptions.Count > 0)
+            if (mySoundPathOptions.Count() > 0)
             {
                 // Assumes randomNormal returns an index below Count; with three options the valid
                 // indices are 0 to 2.
-                int index = NIMathUtils.randomNormal(0, mySoundPathOptions.Count);
+                int index = NIMathUtils.randomNormal(0, mySoundPathOptions.Count());
                 return mySoundPathOptions[index];
             }
 
@@ -165,10 +165,10 @@ public class ActorWorkFeature : FeatureBase
                 ActorData actorData = ActorData.loadFromJson(child, i, BindingKey.clone());
                 myActorsDataPlainList.Add(actorData);
 
-                int actorsAmount = child.getInt(Str.create("actorsAmount"), 1);
+                int actorsAmount = child.getInt("actorsAmount", 1);
                 // Result is read from the parent json, not the actor child, so every actor gets
                 // the same value.
-                actorData.myResult = json.getStr(Str.create("result"), Str.Empty);
+                actorData.myResult = json.getStr("result", Str.Empty);
                 // First sighting of a role creates its list and zeroes its count, so the Get calls
                 // below always find an entry.
                 if (myActorsData.ContainsKey(actorData.myActorRole) == false)
@@ -249,7 +249,7 @@ public class ActorWorkFeature : FeatureBase
 
         //Sound on work
         mySoundLabel = json.getStr("soundLabel", Str.create("loopSound"));
-        mySoundPath = json.getStr(Str.create("playSound"));
+        mySoundPath = json.getStr("playSound");
 
         JsonSerializer.Array soundPathOptions = json.getJsonSerializerArray("randomSoundPathOptions");
         if (soundPathOptions != null)
@@ -257,13 +257,13 @@ public class ActorWorkFeature : FeatureBase
             for (int i = 0; i < soundPathOptions.size(); i++)
             {
                 JsonSerializer child = soundPathOptions.getItem(i);
-                mySoundPathOptions.Add(child.getStr(Str.create("playSound")));
+                mySoundPathOptions.Add(child.getStr("playSound"));
             }
         }
 
-        mySoundDelayBetweenSounds = json.getInt(Str.create("soundDelayBetween"), 0);
-        mySoundCount = json.getInt(Str.create("soundCount"), 1);
-        mySoundDuringAction = json.getBool(Str.create("soundDuringWork"), false);
+        mySoundDelayBetweenSounds = json.getInt("soundDelayBetween", 0);
+        mySoundCount = json.getInt("soundCount", 1);
+        mySoundDuringAction = json.getBool("soundDuringWork", false);
 
 
         myBlockUnbind = json.getBool("blockUnbind", false);
@@ -361,7 +361,7 @@ public class ActorWorkFeature : FeatureBase
             actions.AddRange(myFeatureCannotQueue.getActionsByType(actionType));
         }
 
-        for (int i = 0; i < myActions.Count; i++)
+        for (int i = 0; i < myActions.Count(); i++)
         {
             if (myActions[i].getType() == actionType)
             {
@@ -638,19 +638,19 @@ public class ActorData
     public static ActorData loadFromJson(JsonSerializer child, int index, FeatureBindKeyChain bindKeyChain)
     {
         ActorData actorData = new ActorData(false);
-        actorData.myActorRole = child.getStr(Str.create("actor"));
-        actorData.myActorRunSequence = child.getStr(Str.create("actorRunSequence"));
-        actorData.myActorSequence = child.getStr(Str.create("actorSequence"));
-        actorData.myActorSequenceOnFinish = child.getStr(Str.create("actorSequenceOnFinish"));
-        actorData.myInteractionDot = child.getStr(Str.create("interactionDot"), SystemStrings.str_interaction);
-        actorData.myOrientationCamera = child.getInt(Str.create("orientationCamera"), -1);
-        actorData.myRotateActorToTargetDot = child.getStr(Str.create("rotateActorToTargetDot"));
-        actorData.myMirrorRotation = child.getBool(Str.create("mirrorRotation"), false);
-        actorData.myRotateTargetToActorDot = child.getStr(Str.create("rotateTargetToActorDot"));
-        actorData.myRotateTargetToActor = child.getBool(Str.create("rotateTargetToActor"), false);
+        actorData.myActorRole = child.getStr("actor");
+        actorData.myActorRunSequence = child.getStr("actorRunSequence");
+        actorData.myActorSequence = child.getStr("actorSequence");
+        actorData.myActorSequenceOnFinish = child.getStr("actorSequenceOnFinish");
+        actorData.myInteractionDot = child.getStr("interactionDot", SystemStrings.str_interaction);
+        actorData.myOrientationCamera = child.getInt("orientationCamera", -1);
+        actorData.myRotateActorToTargetDot = child.getStr("rotateActorToTargetDot");
+        actorData.myMirrorRotation = child.getBool("mirrorRotation", false);
+        actorData.myRotateTargetToActorDot = child.getStr("rotateTargetToActorDot");
+        actorData.myRotateTargetToActor = child.getBool("rotateTargetToActor", false);
 	        
         //Do actions when act start work
-        JsonSerializer FeatureBeforeWorkWorker = child.getObject(Str.create("FeatureBeforeWorkWorker"));
+        JsonSerializer FeatureBeforeWorkWorker = child.getObject("FeatureBeforeWorkWorker");
         if (FeatureBeforeWorkWorker != null)
         {
             actorData.myFeatureBeforeWorkWorker = FeatureFabric.loadFromJson(FeatureBeforeWorkWorker,
@@ -658,7 +658,7 @@ public class ActorData
         }
 
         //Finish work for worker, create and add param
-        JsonSerializer workCompletedWorker = child.getObject(Str.create("workCompletedWorker"));
+        JsonSerializer workCompletedWorker = child.getObject("workCompletedWorker");
         if (workCompletedWorker != null)
         {
             actorData.myWorkCompletedWorkerFeature =

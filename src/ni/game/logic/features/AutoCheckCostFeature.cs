@@ -4,8 +4,6 @@ using App.Processing;
 using Components;
 using Core;
 using ni.game.based;
-using ni.game.logic.events;
-using ni.game.logic.state;
 using ni.serialization;
 using ni.utils.calc;
 using ni.utils.str;

@@ -1,5 +1,6 @@
 using Animation2;
 using ni.events;
+using Entity = Core.Entity;
 
 namespace ni.game.logic.features
 {

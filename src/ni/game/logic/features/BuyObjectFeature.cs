@@ -4,7 +4,6 @@ using Components;
 using Core;
 using ni.utils.str;
 using ni.serialization;
-using ni.game.logic.components;
 using ni.game.based;
 using ni.game.logic.workqueue;
 using Entity = Core.Entity;
@@ -26,7 +25,7 @@ public class BuyObjectFeature : FeatureBase
     public override void loadFromJson(JsonSerializer json)
     {
         base.loadFromJson(json);
-        showCostInInfoPopup = json.getBool(Str.create("showCostInInfoPopup"), true);
+        showCostInInfoPopup = json.getBool("showCostInInfoPopup", true);
     }
 
     public override void doActions(Entity entity, ActionHandler complete = null)

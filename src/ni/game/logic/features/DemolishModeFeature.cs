@@ -1,7 +1,6 @@
 using Core;
 using ni.utils.str;
 using ni.serialization;
-using ni.game.logic.components;
 using ni.game.based;
 using Entity = Core.Entity;
 

@@ -104,6 +104,12 @@ namespace ni.game.logic.features
 
 		private int myMinLevel;
 
+		/// <summary>
+		/// The last part of the "gameplay:started" action event fired when a level's gameplay
+		/// begins.
+		/// </summary>
+		public static readonly ni.utils.str.Str str_started = ni.utils.str.Str.create ("started");
+
 		public static FeatureHookDelegate myClickConditionHook;
 
 		protected bool mySync;
@@ -381,6 +387,16 @@ namespace ni.game.logic.features
 			return null;
 		}
 
+		/// <summary>
+		/// The feature nested in this one that the chain's link at index names (bind-key chains
+		/// address features inside features). A plain feature has none, so any link is unknown
+		/// here, as in the features that override this.
+		/// </summary>
+		public virtual FeatureBase getSubFeature (FeatureBindKeyChain featureBindKeyChain, int index)
+		{
+			throw new Animation2.GameDataException ();
+		}
+
 		public virtual IReadOnlyList<ActionBase> getActionsByType (Str actionType)
 		{
 			var ret = new List<ActionBase> ();
@@ -475,7 +491,7 @@ namespace ni.game.logic.features
 			}
 		}
 
-		public virtual void doActions (Entity entity, ActionHandler complete = default (ActionHandler))
+		public virtual void doActions (Entity entity = null, ActionHandler complete = default (ActionHandler))
 		{
 			ActionBase.processAllActions (this, myActions, entity, complete);
 		}
@@ -673,10 +689,10 @@ namespace ni.game.logic.features
 
 			if (condition.getBool ("connectedToTimedData", false)) {
 				Str timedDataKey = condition.getStr ("timedDataKey");
-				if (GameContext.userProfile.b (timedDataKey) is { } timedData) {
+				if (GameContext.userProfile.GetTimedData (timedDataKey) is { } timedData) {
 					// Shifts the timer by the elapsed time reported by the profile entry, so the
 					// timer counts down what remains.
-					tween.setTime (myTime - (float)timedData.A ());
+					tween.setTime (myTime - (float)timedData.TimeRemaining);
 					go.AddUnbindCallback (this, () => { timedData.updateWithTimeChange (); });
 				}
 			}
@@ -694,7 +710,7 @@ namespace ni.game.logic.features
 			void OnHoverLeave (IEvent evt)
 			{
 				// Actions are queued with delay 0 instead of run inside the hover event dispatch.
-				GameContext.jobProcessor.A (0L, () => conditionBlock.checkAllConditions (entity,
+				GameContext.jobProcessor.Schedule (0L, () => conditionBlock.checkAllConditions (entity,
 					() => doActions (entity)), "actions");
 			}
 
@@ -714,7 +730,7 @@ namespace ni.game.logic.features
 			// when hoverEnterOnce is set.
 			hoverDelegate = evt =>
 			{
-				GameContext.jobProcessor.A (0L, () =>
+				GameContext.jobProcessor.Schedule (0L, () =>
 				{
 					conditionBlock.checkAllConditions (entity, () => doActions (entity));
 				}, "actions");
@@ -757,7 +773,7 @@ namespace ni.game.logic.features
 				meshAnimator.removeBubbleListener (EventDispatcher._leftClickEvent, leftClick);
 				// Unbinding also calls A(true) on the entity's AnimationComponent in addition to
 				// removing the click wiring.
-				entity.B<AnimationComponent> (AnimationComponent.index).A (true);
+				entity.B<AnimationComponent> (AnimationComponent.index).SetUpdateEnabled (true);
 			});
 		}
 
@@ -968,7 +984,7 @@ namespace ni.game.logic.features
 		{
 			// The opposite tween is destroyed first so a show and a hide never animate the alpha
 			// at the same time.
-			GameContext.jobProcessor.A (0L, () =>
+			GameContext.jobProcessor.Schedule (0L, () =>
 			{
 				EntityUtils.destroyTweenFromTweenComponent (progressBarWindowControl.getEntity (),
 					SystemStrings.str_tweenShowProgressBar);
@@ -978,7 +994,7 @@ namespace ni.game.logic.features
 
 		private static void showProgressBar (ProgressBarWindowControl progressBarWindowControl)
 		{
-			GameContext.jobProcessor.A (0L, () =>
+			GameContext.jobProcessor.Schedule (0L, () =>
 			{
 				EntityUtils.destroyTweenFromTweenComponent (progressBarWindowControl.getEntity (),
 					SystemStrings.str_tweenHideProgressBar);

@@ -19,7 +19,11 @@ namespace ni.game.logic.features
             myBindKeys.Add(new FeatureBindKey(bindingKey, index));
         }
 
-        public FeatureBindKey get(int index)
+        /// <summary>
+        /// Without an index: the first key, the descriptor's own binding key and the index of the
+        /// top-level feature in it.
+        /// </summary>
+        public FeatureBindKey get(int index = 0)
         {
             return myBindKeys[index];
         }

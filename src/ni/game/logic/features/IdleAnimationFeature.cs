@@ -91,7 +91,7 @@ namespace ni.game.logic.features
             var godc = entity.get<GameObjectDescriptorComponent>(GameObjectDescriptorComponent.index);
             // Delay is drawn between randMin and randMax; the idle plays only if the base sequence
             // is current and the worker is parked.
-            int r = GameContext.gameplayProcessor.random(animation.rMin, animation.rMax, delegate
+            int r = GameContext.gameplayProcessor.ScheduleRandom(animation.rMin, animation.rMax, delegate
             {
                 if (ReferenceEquals(mac.GetMeshAnimator().getCurrentSequenceName(false), myBaseAnimation)
                     && entity.get<BlackboardComponent>(BlackboardComponent.index).HasValue(SystemStrings.str_worker_parked))
@@ -106,7 +106,7 @@ namespace ni.game.logic.features
                     // cancelIdle so unbind can cancel it.
                     if (animation.idleTime > 0)
                     {
-                        var delayId = GameContext.gameplayProcessor.delay(animation.idleTime, delegate
+                        var delayId = GameContext.gameplayProcessor.Schedule(animation.idleTime, delegate
                         {
                             // Goes back to base only if this idle is still playing, so another
                             // sequence started meanwhile is left alone.
@@ -127,7 +127,7 @@ namespace ni.game.logic.features
                         if (targetSequence == null)
                         {
                             GameContext.GetLogger(LogLevel.error)
-                                ?.error("red", "Ошибка! У объекта: " + mac.GetMeshAnimator().getName() + " не существует сиквенса-анимации:" + animation.name);
+                                ?.Log("red", "Ошибка! У объекта: " + mac.GetMeshAnimator().getName() + " не существует сиквенса-анимации:" + animation.name);
                             return;
                         }
 
@@ -156,7 +156,7 @@ namespace ni.game.logic.features
             int id = bbc.GetInt(animation.animId, 0);
             if (id > 0)
             {
-                GameContext.gameplayProcessor.undelay(id);
+                GameContext.gameplayProcessor.Cancel(id);
             }
 
             // The new timer id is stored on the descriptor, where unbind looks for it.
@@ -190,7 +190,7 @@ namespace ni.game.logic.features
                 int id = (int) godc.GetObject(animation.animId);
                 if (id > 0)
                 {
-                    GameContext.gameplayProcessor.undelay(id);
+                    GameContext.gameplayProcessor.Cancel(id);
                     godc.RemoveObject(animation.animId);
                 }
 
@@ -205,7 +205,7 @@ namespace ni.game.logic.features
             var timerId = cancelTimer != null ? (int) cancelTimer : 0;
             if (timerId > 0)
             {
-                GameContext.gameplayProcessor.undelay(timerId);
+                GameContext.gameplayProcessor.Cancel(timerId);
                 godc.RemoveObject(cancelIdle);
             }
 

@@ -75,7 +75,7 @@ namespace ni.game.logic.features
                 var timer = (int) objectTm;
                 if (timer > 0)
                 {
-                    GameContext.gameplayProcessor.undelay(timer);
+                    GameContext.gameplayProcessor.Cancel(timer);
                 }
             }
 
@@ -247,7 +247,7 @@ namespace ni.game.logic.features
                     min = 0;
                 }
 
-                int delayIndex = GameContext.gameplayProcessor.random(min, delay,
+                int delayIndex = GameContext.gameplayProcessor.ScheduleRandom(min, delay,
                     delegate { setNewSequence(meshAnimator, animation, currentSequences); }, "waitNextAnimation");
                 meshAnimator.getEntity().get<GameObjectDescriptorComponent>(GameObjectDescriptorComponent.index).SetObject(cancelIdle, delayIndex);
             }

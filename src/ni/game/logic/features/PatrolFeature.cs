@@ -49,7 +49,7 @@ namespace ni.game.logic.features
             base.loadFromJson(json);
             
             isSpeedChanged = json._getFloat("speed", out mySpeed, 0f);
-            this.isRandomIdle = json.getBool("randomIdle", defVal: true);
+            this.isRandomIdle = json.getBool("randomIdle", true);
 
             this.mySequenceRun = json.getStr("sequenceRun");
 
@@ -170,7 +170,7 @@ namespace ni.game.logic.features
             // Removing the flag lets a later bind set the patrol up again; the path follower is
             // stopped so the unit does not keep walking the old route.
             entity.get<BlackboardComponent>(BlackboardComponent.index).RemoveValue(str_patrolBinded);
-            entity.get<PathFollowerComponent>(PathFollowerComponent.index).stop();
+            entity.get<PathFollowerComponent>(PathFollowerComponent.index).a();
         }
     }
 }

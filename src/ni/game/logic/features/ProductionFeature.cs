@@ -13,6 +13,7 @@ using ni.game.logic.actions;
 using ni.game.logic.features.deferred;
 using ni.game.logic.workqueue;
 using ni.game.spots;
+using ni.game.units;
 using ni.tween;
 using ni.ui;
 using ni.utils;
@@ -22,6 +23,7 @@ using ni.utils.str;
 using Spots;
 using UnityEngine;
 using Entity = Core.Entity;
+using TweenRegistry = Components.TweenRegistry;
 
 namespace ni.game.logic.features
 {
@@ -69,7 +71,7 @@ namespace ni.game.logic.features
         public static int getTotalIncome(Str resName)
         {
             // An empty name returns 0 without touching the map.
-            return ni.utils.str.Str.isNullOrEmpty(resName) ? 0 : allIncome.get(resName);
+            return ni.utils.str.Str.isNullOrEmpty(resName) ? 0 : allIncome[resName];
         }
 
         public int Income => myIncome;
@@ -81,8 +83,8 @@ namespace ni.game.logic.features
             // With no resource name the income is neither counted nor announced.
             if (!Str.isNullOrEmpty(myResName))
             {
-                allIncome.set(myResName, allIncome.get(myResName) + myIncome);
-                GameContext.eventRouter.fireEvent(new IncomeChangeEvent(myResName, allIncome.get(myResName)));
+                allIncome.Put(myResName, allIncome[myResName] + myIncome);
+                GameContext.eventRouter.fireEvent(new IncomeChangeEvent(myResName, allIncome[myResName]));
             }
         }
 
@@ -90,8 +92,8 @@ namespace ni.game.logic.features
         {
             if (!Str.isNullOrEmpty(myResName))
             {
-                allIncome.set(myResName, allIncome.get(myResName) - myIncome);
-                GameContext.eventRouter.fireEvent(new IncomeChangeEvent(myResName, allIncome.get(myResName)));
+                allIncome.Put(myResName, allIncome[myResName] - myIncome);
+                GameContext.eventRouter.fireEvent(new IncomeChangeEvent(myResName, allIncome[myResName]));
             }
         }
 

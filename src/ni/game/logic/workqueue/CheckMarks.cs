@@ -1,7 +1,6 @@
 using System.Collections.Generic;
 using ni.utils;
 using ni.utils.str;
-using SpriteNi;
 using ni.game.based;
 using ni.game.logic;
 using ni.events;
@@ -42,13 +41,13 @@ namespace ni.game.logic.workqueue {
 		public static void add (Entity entity) {
 			// Adding an entity that is already marked calls Add again and creates a second
 			// checkmark object.
-			mapCheckMarks.Add(entity, EntityUtils.addCheckmark(entity));
+			mapCheckMarks.Put(entity, EntityUtils.addCheckmark(entity));
 			entity.get <BlackboardComponent> (BlackboardComponent.index).SetBool(str_hasCheckmark, true);
 			GameContext.eventRouter.fireEvent <CheckMarkEvent> (new CheckMarkEvent (entity, true));
 		}
 		public static void remove (Entity entity, bool workCancel = false) {
 			// Entities with no checkmark are ignored, so remove may be called more than once.
-			Entity obj = mapCheckMarks.Get(entity);
+			Entity obj = mapCheckMarks[entity];
 			if (obj != null) {
 				mapCheckMarks.Remove(entity);
 				entity.get <BlackboardComponent> (BlackboardComponent.index).RemoveValue(str_hasCheckmark);
@@ -76,7 +75,7 @@ namespace ni.game.logic.workqueue {
 		}
 
         public static bool isEntityMarked (Entity entity) {
-			return mapCheckMarks.Get(entity) != null;
+			return mapCheckMarks[entity] != null;
 		}
 
 		/// <summary>

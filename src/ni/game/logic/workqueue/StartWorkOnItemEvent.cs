@@ -1,6 +1,7 @@
 using System;
 using ni.events;
 using Animation2;
+using Entity = Core.Entity;
 
 namespace ni.game.logic.workqueue {
 	/// <summary>

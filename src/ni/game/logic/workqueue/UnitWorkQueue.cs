@@ -13,22 +13,18 @@ using WorkNodes;
 using ni.animation.mesh;
 using ni.ee.components;
 using ni.events;
-using ni.events.events;
 using ni.game.based;
-using ni.game.consts;
 using ni.game.gameresources.events;
 using ni.game.logic;
 using ni.game.logic.actions;
 using ni.game.logic.features;
 using ni.game.logic.Indicators;
-using ni.game.log;
 using ni.game.spots;
 using ni.game.units;
 using ni.serialization;
 using ni.utils;
 using ni.utils.calc;
 using ni.utils.str;
-using ni.utils.ecs;
 using Entity = Core.Entity;
 
 
@@ -192,7 +188,7 @@ namespace ni.game.logic.workqueue
 			blackboardComponent.SetBool(SystemStrings.str_worker_parked, true);
 			OrientationComponent orientationComponent = worker.get<OrientationComponent>(OrientationComponent.index);
 			EntityTransform entityTransform = worker.get<EntityTransform>(EntityTransform.index);
-			Str role = worker.get<GameObjectDescriptorComponent>(GameObjectDescriptorComponent.index).GetDescriptor().getRole();
+			Str role = worker.get<GameObjectDescriptorComponent>(GameObjectDescriptorComponent.index).GetGameObjectDescriptor().getRole();
 			MeshAnimator meshAnimator = worker.get<MeshAnimatorComponent>(MeshAnimatorComponent.index).GetMeshAnimator();
 			// The first park records the current pose. Every later park restores it, so a worker
 			// always rests in the pose it had when first parked.
@@ -241,7 +237,7 @@ namespace ni.game.logic.workqueue
 			// A path follower is added if missing, because processWorkRequest later calls
 			// ReplacePath on it without a null check.
 			PathFollowerComponent pathFollowerComponent = worker.get<PathFollowerComponent>(PathFollowerComponent.index) ?? (PathFollowerComponent)worker.add(GameContext.entityEngine.getComponentPool<PathFollowerComponent>());
-			pathFollowerComponent.Clear();
+			pathFollowerComponent.a();
 			workerStatusComponent.ApplyWorkerStatus(WorkerStatus.AtBase);
 			meshAnimator.setActive(blackboardComponent.GetBool(Str.create("visibleAtBase")));
 			GameContext.eventRouter.fireEvent(new WorkerParkedEvent(role));
@@ -264,7 +260,7 @@ namespace ni.game.logic.workqueue
 			var queue = getQueue(role);
 			if (queue == null || queue.count == 0) return;
 			TreeNode min = queue.minimumNode;
-			var workOrder = (WorkOrder)min.Key();
+			var workOrder = (WorkOrder)min.Key;
 			acceptActorWork(role, worker, queue, path, min, workOrder);
 		}
 
@@ -274,7 +270,7 @@ namespace ni.game.logic.workqueue
 			if (queue == null || queue.count == 0) return null;
 			WorkerBaseFeature wb = WorkerBaseFeature.getWorkerBaseFeature(role);
 			// Peeks without removing. acceptWork is what assigns a worker and may dequeue.
-			return wb==null ? null : (WorkOrder)queue.minimumNode.Key();
+			return wb==null ? null : (WorkOrder)queue.minimumNode.Key;
 		}
 
 		private static void acceptActorWork(Str role, Entity worker, WorkOrderQueue queue, IIndexedCollection<SpotNode> path, TreeNode min, WorkOrder workOrder)
@@ -288,7 +284,7 @@ namespace ni.game.logic.workqueue
 				queue.remove(min);
 			}
 
-			GameContext.GetLogger(LogLevel.debug)?.Log("red", "WorkAccepted for item: " + EntityUtils.getEntityNameForLog(workOrder.TargetEntity, true) + ", currentTime: " + TimeManager.RealtimeSinceStartup().ToString() + "workerVersion=" + ((Core.Entity)worker).GetVersion().ToString());
+			GameContext.GetLogger(LogLevel.debug)?.Log("red", "WorkAccepted for item: " + EntityUtils.getEntityNameForLog(workOrder.TargetEntity, true) + ", currentTime: " + TimeManager.RealtimeSinceStartup.ToString() + "workerVersion=" + ((Core.Entity)worker).GetVersion().ToString());
 			processActorWorkRequest(role, worker, path, workOrder);
 		}
 
@@ -532,7 +528,7 @@ namespace ni.game.logic.workqueue
 					while (node != null)
 					{
 						var orderJson = ordersJson.addItem();
-						var workOrder = (WorkOrder)node.Key();
+						var workOrder = (WorkOrder)node.Key;
 						addedItems.Add(workOrder);
 						workOrder.serialize(orderJson);
 						node = queue.next(node);
@@ -613,7 +609,7 @@ namespace ni.game.logic.workqueue
 
 			public int count
 			{
-				get { return myQueue.Count(); }
+				get { return myQueue.Count; }
 			}
 
 			/// <summary>
@@ -636,7 +632,7 @@ namespace ni.game.logic.workqueue
 				// zero after the last removal.
 				myQueue.Insert(workOrder);
 				myEvent.WorkerRole = myRole;
-				myEvent.Count = myQueue.Count();
+				myEvent.Count = myQueue.Count;
 				GameContext.eventRouter.fireEvent(myEvent);
 			}
 
@@ -645,7 +641,7 @@ namespace ni.game.logic.workqueue
 				myQueue.Remove(workOrder);
 
 				myEvent.WorkerRole = myRole;
-				myEvent.Count = myQueue.Count();
+				myEvent.Count = myQueue.Count;
 				GameContext.eventRouter.fireEvent(myEvent);
 			}
 
@@ -654,7 +650,7 @@ namespace ni.game.logic.workqueue
 				myQueue.RemoveNode(node);
 
 				myEvent.WorkerRole = myRole;
-				myEvent.Count = myQueue.Count();
+				myEvent.Count = myQueue.Count;
 				GameContext.eventRouter.fireEvent(myEvent);
 			}
 		}
@@ -794,7 +790,7 @@ namespace ni.game.logic.workqueue
 		public Str getSpawnDotRaw() { return myDot; }
 		public Str getSpawnDot(Entity entity)
 		{
-			var feature = entity.get<GameObjectDescriptorComponent>(GameObjectDescriptorComponent.index).GetDescriptor().getFeature(SystemStrings.str_workerBase) as WorkerBaseFeature;
+			var feature = entity.get<GameObjectDescriptorComponent>(GameObjectDescriptorComponent.index).GetGameObjectDescriptor().getFeature(SystemStrings.str_workerBase) as WorkerBaseFeature;
 			// The worker's own descriptor feature overrides this base's spawn dot.
 			return feature == null ? myDot : feature.myDot;
 		}
@@ -836,7 +832,7 @@ namespace ni.game.logic.workqueue
 				GameObjectDescriptorComponent gameObjectDescriptorComponent =
 					entity.get<GameObjectDescriptorComponent>(GameObjectDescriptorComponent.index);
 
-				GameContext.gameObjectDescriptorManager.getRoleTypeHandler(gameObjectDescriptorComponent.GetDescriptor().getRoleType(), true)(entity, myRole);
+				GameContext.gameObjectDescriptorManager.getRoleTypeHandler(gameObjectDescriptorComponent.GetGameObjectDescriptor().getRoleType(), true)(entity, myRole);
 
 				EntityTransform entityTransform = entity.get<EntityTransform>(EntityTransform.index);
 				entityTransform.GetBaseObject().setActive(myVisibleAtBase);
@@ -896,12 +892,12 @@ namespace ni.game.logic.workqueue
 
 		public static WorkerBaseFeature getWorkerBaseFeature(Str role)
 		{
-			return myWorkerAcceptors.Get(role);
+			return myWorkerAcceptors[role];
 		}
 
 		private static void registerWorkerRole(Str role, WorkerBaseFeature workerBaseFeature)
 		{
-			myWorkerAcceptors.Set(role, workerBaseFeature);
+			myWorkerAcceptors.Put(role, workerBaseFeature);
 		}
 	}
 }

@@ -47,7 +47,7 @@ namespace ni.manuscript.expressions.functions
 
       override public bool execute(Manuscript script, float deltaTime)
       {
-         GameContext.audioManager.playMusic( myName, myLoop );
+         GameContext.audioManager.PlayBackgroundMusic( myName, myLoop );
          return true;
       }
    }

@@ -3,6 +3,7 @@ using Components;
 using Spots;
 using ni.serialization;
 using ni.utils.str;
+using Entity = Core.Entity;
 
 namespace ni.manuscript.expressions.functions
 {

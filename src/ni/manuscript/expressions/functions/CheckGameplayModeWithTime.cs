@@ -66,7 +66,7 @@ namespace ni.manuscript.expressions.functions
 
       override public bool execute( Manuscript script, float deltaTime )
       {
-         if ( GameContext.userProfile.getGameplayMode() != ni.game.logic.SystemStrings.str_relax)
+         if ( GameContext.userProfile.GetCurrentGameplayMode() != ni.game.logic.SystemStrings.str_relax)
          {
             return true;
          }

@@ -3,6 +3,7 @@ using App;
 using Components;
 using ni.serialization;
 using ni.utils.math;
+using Entity = Core.Entity;
 
 namespace ni.manuscript.expressions.functions
 {

@@ -101,7 +101,7 @@ namespace ni.manuscript.expressions.functions
                      entities.Remove( entities[i] );
                   } else
                   {
-                     if(PathFinderServer.isPathExist(WorkerBaseComponent.GetWorkerBaseEntity( SystemStrings.str_worker ), entities[i])== true )
+                     if(PathFinderServer.isPathExist(WorkerBaseComponent.GetWorkerBaseEntity( SystemStrings.str_worker ), entities[i], 0)== true )
                      {
                         // The first reachable entity replaces the variable's object value, and the
                         // listener is removed so it fires no more.

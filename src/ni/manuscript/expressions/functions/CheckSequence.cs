@@ -4,6 +4,7 @@ using Components;
 using ni.serialization;
 using ni.utils.math;
 using ni.utils.str;
+using Entity = Core.Entity;
 
 namespace ni.manuscript.expressions.functions
 {

@@ -21,7 +21,7 @@ namespace ni.manuscript.expressions.functions
 	/// </summary>
 	public class OpenDialogBox : BinaryFunctionExpression
 	{
-		DialogBox myMessageBox;
+		ni.game.tutorial.BaseTutorialWindowOld myMessageBox;
 		string myText;
 		string myTime;
 		float myFloatTime = 1f;
@@ -106,7 +106,7 @@ namespace ni.manuscript.expressions.functions
 			{
 				VarExpression text = script.getVar(myText);
 				
-				myMessageBox = DialogBoxClass.build();
+				myMessageBox = ni.game.tutorial.BaseTutorialWindowOldClass.build();
 				myMessageBox.setBoxText(text.getValue());
                 if (!String.IsNullOrEmpty(myDistance))
                 {
@@ -411,7 +411,7 @@ namespace ni.manuscript.expressions.functions
                 resVar.setValue(false);
                 return true;
             }
-            bool isRead = GameContext.userProfile.isFlagSelected(proVar.getValue());
+            bool isRead = GameContext.userProfile.GetBool(proVar.getValue());
 
             resVar.setValue(isRead);
 
@@ -484,7 +484,7 @@ namespace ni.manuscript.expressions.functions
         public override bool execute(Manuscript script, float deltaTime)
         {
             ni.game.tutorial.TutorialManager.openFogScreen();
-            GameContext.audioManager.addSfx( "start_tutorial", false, 8, false );
+            GameContext.audioManager.PlaySoundByName( "start_tutorial", false, 8, false );
 
             return true;
         }

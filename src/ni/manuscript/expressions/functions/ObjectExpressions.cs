@@ -5,7 +5,6 @@ using Components;
 using App;
 using App.Processing;
 using ni.manuscript;
-using ni.utils.time;
 using ni.game.tutorial;
 using ni.serialization;
 using Entity = Core.Entity;

@@ -1,7 +1,6 @@
 using ni.game.based;
 using Core;
 using App;
-using ni.game.helpers;
 using ni.utils;
 using ni.manuscript;
 using Entity = Core.Entity;

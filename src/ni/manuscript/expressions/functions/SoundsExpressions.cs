@@ -66,11 +66,11 @@ namespace ni.manuscript.expressions.functions
 		{
             if (myIsPausable)
             {
-                GameContext.audioManager.addSfx(myName, myLoop, 3);
+                GameContext.audioManager.PlaySound(myName, myLoop, 3);
             }
             else
             {
-                GameContext.audioManager.addSfx(myName, myLoop, 8, false);
+                GameContext.audioManager.QueueSound(myName, myLoop, 8, false);
             }
 			return true;
 		}
@@ -117,7 +117,7 @@ namespace ni.manuscript.expressions.functions
 
         public override bool execute(Manuscript script, float deltaTime)
         {
-            GameContext.audioManager.removeSfx(myName);
+            GameContext.audioManager.StopSound(myName);
             return true;
         }
     }
@@ -170,7 +170,7 @@ namespace ni.manuscript.expressions.functions
 
         public override bool execute(Manuscript script, float deltaTime)
         {
-            GameContext.audioManager.addMusic(myName, myLoop);
+            GameContext.audioManager.PlayMusic(myName, myLoop);
             return true;
         }
     }

@@ -69,7 +69,7 @@ namespace ni.manuscript.expressions.functions {
 				myTimeoutFloat = float.MaxValue;
 			}//if
 			else {
-				myTimeoutFloat = myTimeout.ParseToFloat() / 1000;
+				myTimeoutFloat = NIMathUtils.ParseToFloat(myTimeout) / 1000;
 			}//if
 
 			base.unSerialize(serializer);
@@ -125,12 +125,12 @@ namespace ni.manuscript.expressions.functions {
 			else if (op.Length == 2) {
 
 				if (op[0] == '=' && op[1] == '=') {
-					if (calcVar.getValue().equal(value.getValueAsFloat())) {
+					if (NIMathUtils.equal(calcVar.getValue(), value.getValueAsFloat())) {
 						return true;
 					}
 				}
 				else if (op[0] == '!' && op[1] == '=') {
-					if (calcVar.getValue().notEqual(value.getValueAsFloat())) {
+					if (NIMathUtils.notEqual(calcVar.getValue(), value.getValueAsFloat())) {
 						return true;
 					}
 				}

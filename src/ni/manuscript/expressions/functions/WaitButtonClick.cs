@@ -39,7 +39,7 @@ namespace ni.manuscript.expressions.functions {
 				serializer.add("goto", myGoto);
 			}
 
-			if (!myTimeoutFloat.equal(float.MaxValue)) {
+			if (!NIMathUtils.equal(myTimeoutFloat, float.MaxValue)) {
 				serializer.add("timeout", myTimeoutFloat);
 			}
 

@@ -52,7 +52,7 @@ namespace ni.manuscript.expressions.functions {
 			}//if
 			else {
 				// Milliseconds to seconds: "2000" gives 2 seconds. An empty value means no limit.
-				myTimeoutFloat = (myTimeout.ParseToFloat() / 1000);
+				myTimeoutFloat = (NIMathUtils.ParseToFloat(myTimeout) / 1000);
 			}//if
 
 			base.unSerialize(serializer);

@@ -61,7 +61,7 @@ namespace ni.manuscript.expressions.functions {
 			else {
 				// The timeout is given in milliseconds; "500" gives 0.5 seconds. Empty means wait
 				// without limit.
-				myTimeoutFloat = myTimeout.ParseToFloat() / 1000;
+				myTimeoutFloat = NIMathUtils.ParseToFloat(myTimeout) / 1000;
 			}//if
 
 			base.unSerialize(serializer);
@@ -126,12 +126,12 @@ namespace ni.manuscript.expressions.functions {
 			else if (op.Length == 2) {
 
 				if (op[0] == '=' && op[1] == '=') {
-					if (calcVar.getValue().equal(value.getValueAsFloat())) {
+					if (NIMathUtils.equal(calcVar.getValue(), value.getValueAsFloat())) {
 						return true;
 					}
 				}
 				else if (op[0] == '!' && op[1] == '=') {
-					if (calcVar.getValue().notEqual(value.getValueAsFloat())) {
+					if (NIMathUtils.notEqual(calcVar.getValue(), value.getValueAsFloat())) {
 						return true;
 					}
 				}

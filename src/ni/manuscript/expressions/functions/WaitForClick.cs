@@ -63,7 +63,7 @@ namespace ni.manuscript.expressions.functions {
 				myTimeoutFloat = float.MaxValue;
 			}//if
 			else {
-				myTimeoutFloat = myTimeout.ParseToFloat() / 1000;
+				myTimeoutFloat = NIMathUtils.ParseToFloat(myTimeout) / 1000;
 			}//if
 
 			if (string.IsNullOrEmpty(myDelay)) {
@@ -71,7 +71,7 @@ namespace ni.manuscript.expressions.functions {
 			}//if
 			else {
 				// The delay is given in milliseconds; "300" gives 0.3 s.
-				myDelayFloat = myDelay.ParseToFloat() / 1000;
+				myDelayFloat = NIMathUtils.ParseToFloat(myDelay) / 1000;
 			}//if
 
 			base.unSerialize(serializer);
@@ -101,7 +101,7 @@ namespace ni.manuscript.expressions.functions {
 			bool anyClicked = GameContext.windowManager.isAnyClicked();
 
 			if (anyClicked) {
-				GameContext.audioManager.playAudio("ui/typing");
+				GameContext.audioManager.PlaySoundByName("ui/typing");
 				clear();
 				return true;
 			}//if

@@ -20,8 +20,8 @@ namespace ni.manuscript.expressions.functions {
 			VarExpression varName = script.getVar(myVar1);
 			VarExpression varValue = script.getVar(myVar2);
 
-			GameContext.userProfile.setBoolean(varName.getValue(), varValue.getValueAsBool());
-			GameContext.userProfile.saveProfile(false);
+			GameContext.userProfile.SetBool(varName.getValue(), varValue.getValueAsBool());
+			GameContext.userProfile.SaveProfile(false);
 			
 			return true;
 		}//execute

@@ -319,7 +319,7 @@ namespace ni.ui.controls.scroll
 				else if (child.rendererHolder != null)
 				{
 					child.stencilMask = 255;
-					child.stencilComp = CompareFunction.Always;
+					child.stencilComp = (int)CompareFunction.Always;
 					child.updateShader();
 				}
 

@@ -2,19 +2,15 @@ using System;
 
 using ni.game.based;
 using ni.utils.str;
-using ni.game.fabric.dragdrop;
 using ni.utils.math;
-using ni.utils.deactivate;
 using UnityEngine;
 using ni.game.logic;
 using ni.ui.alignment;
-using ni.ui.text;
 using ni.game.based.text;
 using ni.serialization;
 using ni.ui.controls;
 using ni.animation;
 using ni.animation.mesh;
-using ni.game.decoration;
 using ni.utils.material;
 
 namespace ni.ui.controls.scroll

@@ -2,10 +2,7 @@ using App.Processing;
 using Collections;
 using ni.game.based;
 using ni.utils.str;
-using ni.game.fabric.dragdrop;
 using ni.utils.math;
-using ni.game.decoration;
-using ni.utils.deactivate;
 using UnityEngine;
 using ni.animation.mesh;
 using ni.game.logic;
@@ -118,7 +115,7 @@ namespace ni.ui.controls.scroll
 
       private void _initScroll()
       {
-         enableDD();
+         enableDD(true);
 
          // Start positions are captured only on the first init; later content changes reuse them
          // so the button track does not drift.
@@ -337,12 +334,12 @@ namespace ni.ui.controls.scroll
 
       private void onVerticalButtonUnpressed()
       {
-         myPositionsByContent.Set(myContent, getControlY());
+         myPositionsByContent.Put(myContent, getControlY());
       }
 
       private void onHorizontalButtonUnpressed()
       {
-         myPositionsByContent.Set(myContent, getControlX());
+         myPositionsByContent.Put(myContent, getControlX());
       }
 
       #endregion
@@ -366,7 +363,7 @@ namespace ni.ui.controls.scroll
          // the mask width.
          myContent.setControlX(contentStartPosition - diff * percentage);
 
-         myPositionsByContent.Set(myContent, getControlX());
+         myPositionsByContent.Put(myContent, getControlX());
       }
 
       private void setContentYPosition(float percentage)
@@ -385,7 +382,7 @@ namespace ni.ui.controls.scroll
 
          // Vertical content shifts up by the overflow times the percentage, revealing lower items.
          myContent.setControlY(contentStartPosition + diff * percentage);
-         myPositionsByContent.Set(myContent, getControlY());
+         myPositionsByContent.Put(myContent, getControlY());
       }
 
       public override void serialize(ni.serialization.JsonSerializer serializer)

@@ -173,7 +173,7 @@ namespace ni.ui.std.timeline {
                 }
             }
             else {
-                if (myKeyFrames.remove(frame)) {
+                if (myKeyFrames.Remove(frame)) {
                     myButtonTexts.get(frame).text = string.Empty;
                     if (myResetKeyFrameDelegate != null && notify) {
                         myResetKeyFrameDelegate(frame);

@@ -11,12 +11,12 @@ using ni.game.based.text;
 using ni.game.logic;
 using ni.tween;
 using ni.ui.controls;
-using ni.ui.window.levelResult;
 using ni.utils;
 using ni.utils.calc;
 using ni.utils.str;
 using ni.utils.ui;
 using UnityEngine;
+using TweenRegistry = Components.TweenRegistry;
 
 namespace ni.ui.window.tasks
 {

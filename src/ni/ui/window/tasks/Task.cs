@@ -62,7 +62,7 @@ namespace ni.ui.window.tasks
             get
             {
                 if (myTotalTime == -1) return -1;
-                switch (GameContext.userProfile.a())
+                switch (GameContext.userProfile.GetCurrentGameplayMode())
                 {
                     case var value when value == SystemStrings.str_relax: return -1;
                     case var value when value == SystemStrings.str_newbie: return myTotalTime * 1.2f;

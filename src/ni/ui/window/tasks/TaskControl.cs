@@ -7,9 +7,7 @@ using ni.core;
 using ni.events;
 using ni.game.based;
 using ni.game.logic;
-using ni.threads;
 using ni.ui.controls;
-using ni.ui.window.level;
 using ni.ui.windows;
 using ni.utils;
 using ni.utils.str;
@@ -74,7 +72,7 @@ namespace ni.ui.window.tasks
             {
                 // Guards against starting a second timer for the same control.
                 if (myTimerUpdater == 0)
-                    myTimerUpdater = GameContext.gameplayProcessor.A(1000L, () =>
+                    myTimerUpdater = GameContext.gameplayProcessor.Schedule(1000L, () =>
                     {
                         // Counts down a captured copy once per second; TimeRemaining is
                         // overwritten from it, so outside changes to TimeRemaining do not affect
@@ -137,7 +135,7 @@ namespace ni.ui.window.tasks
         {
             if (myTimerUpdater > 0)
             {
-                GameContext.gameplayProcessor.A(myTimerUpdater);
+                GameContext.gameplayProcessor.Cancel(myTimerUpdater);
                 myTimerUpdater = 0;
             }
         }

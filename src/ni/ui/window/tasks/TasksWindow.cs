@@ -2,7 +2,6 @@ using App;
 using ni.events;
 using ni.game.based;
 using ni.ui.controls;
-using ni.ui.window.level;
 using ni.ui.windows;
 using ni.utils.str;
 using System;

@@ -131,7 +131,7 @@ namespace ni.ui.windows.notification {
                 // Repeating timer: each tick shows at most one notification. Nothing is shown
                 // while a hidden window is waiting for its hover-leave callback, or when no pooled
                 // window is free.
-                runNextNotificationIDJob = GameContext.gameplayProcessor.setTimeout(timeDelay, () => {
+                runNextNotificationIDJob = GameContext.gameplayProcessor.Schedule(timeDelay, () => {
                                 if (onHoverLeaveDelegates == null && myNotificationWindowsPool.Count > 0) {
                                     NotificationData data = getNewNotificationDataFromQueue();
                                     if (data != null) {
@@ -169,7 +169,7 @@ namespace ni.ui.windows.notification {
         private static void tryAddNotificationIndicator(Str conditionKey, UIButtonType evtButtonType) {
             //Добавление индикатора по типу ивента
             if (!Str.isNullOrEmpty(conditionKey)) {
-                if (myNotificationsCheckByKeyword.Get(conditionKey) is List<NotificationCheckContainer> checkConditionList) {
+                if (myNotificationsCheckByKeyword[conditionKey] is List<NotificationCheckContainer> checkConditionList) {
                     for (int i = checkConditionList.Count - 1; i >= 0; i--) {
                         NotificationCheckContainer container = checkConditionList[i];
                         // Only checks that currently pass refresh their window and get an
@@ -190,7 +190,7 @@ namespace ni.ui.windows.notification {
         }
 
         private static void addIndicator(UIButtonType buttonType) {
-            BaseObject buttonObject = myUIButtons.Get(buttonType);
+            BaseObject buttonObject = myUIButtons[buttonType];
 
             if (buttonObject != null) {
                 Str indicatorKey = SystemStrings.str_indicatorDefaultName;
@@ -206,14 +206,14 @@ namespace ni.ui.windows.notification {
         }
         
         public static void setUIButton(UIButtonType key, BaseObject baseObject) {
-            myUIButtons.Set(key, baseObject);
+            myUIButtons.Put(key, baseObject);
         }
 
         public static void addNotificationCheck(Str key, ConditionCheck conditionResult, UIButtonType buttonType) { 
             // The first registration for a key creates its list. Later calls append to it.
-            if(myNotificationsCheckByKeyword.Get(key) is not List<NotificationCheckContainer> container) {
+            if(myNotificationsCheckByKeyword[key] is not List<NotificationCheckContainer> container) {
                 container = new List<NotificationCheckContainer>();
-                myNotificationsCheckByKeyword.Set(key, container);
+                myNotificationsCheckByKeyword.Put(key, container);
             }
 
             container.Add(new NotificationCheckContainer(conditionResult, buttonType));
@@ -233,7 +233,7 @@ namespace ni.ui.windows.notification {
             myCurrentVisibleNotificationsByType.Clear();
             
             if (runNextNotificationIDJob != -1) {
-                GameContext.gameplayProcessor.clearTimeout(runNextNotificationIDJob);
+                GameContext.gameplayProcessor.Cancel(runNextNotificationIDJob);
                 runNextNotificationIDJob = -1;
             }            
         }
@@ -244,7 +244,7 @@ namespace ni.ui.windows.notification {
         /// cases apart.
         /// </summary>
         public static IIndexedMap<Str, Entity> getAvailableEntities(NotificationData notificationData) {
-            KeyedRegistry<Str, Entity> dataEntities = myDataEntityMap.Get(notificationData);
+            KeyedRegistry<Str, Entity> dataEntities = myDataEntityMap[notificationData];
             if (dataEntities == null || dataEntities.GetCount() == 0) {
                 return null;
             }
@@ -296,7 +296,7 @@ namespace ni.ui.windows.notification {
                 NotificationActionType action = maxVisibleNotificationsByType.GetKey(i);
                 Queue<NotificationData> queue = myNotificationsQueue.GetValueByKey(action);
                 if (queue != null && queue.Count > 0
-                                  && maxVisibleNotificationsByType.GetItem(i) > myCurrentVisibleNotificationsByType.Get(action)) {
+                                  && maxVisibleNotificationsByType.GetItem(i) > myCurrentVisibleNotificationsByType[action]) {
                     validQueue = queue;
                     break;
                 }
@@ -321,19 +321,19 @@ namespace ni.ui.windows.notification {
         }
 
         private static void incVisibleNotifications(NotificationActionType type) {
-            int count = myCurrentVisibleNotificationsByType.Get(type);
-            myCurrentVisibleNotificationsByType.Set(type, ++count);
+            int count = myCurrentVisibleNotificationsByType[type];
+            myCurrentVisibleNotificationsByType.Put(type, ++count);
         }
 
         private static void decVisibleNotifications(NotificationActionType type) {
-            int count = myCurrentVisibleNotificationsByType.Get(type);
+            int count = myCurrentVisibleNotificationsByType[type];
             // The counter never goes below zero. An unmatched decrement is logged and ignored.
             if (count == 0) {
                 GameContext.GetLogger(LogLevel.manuscript)?.Log("red", "decVisibleNotificationsByType(), Попытка записать отрицательное значение для типа="+type);
                 return;
             }
             
-            myCurrentVisibleNotificationsByType.Set(type, --count);
+            myCurrentVisibleNotificationsByType.Put(type, --count);
         }
 
         public static bool isNotificationEnabled(NotificationData notificationData) {
@@ -391,7 +391,7 @@ namespace ni.ui.windows.notification {
         public static void tryInitializeNotificationWindow(NotificationData notificationData,
                         KeyedRegistry<Str, Entity> bindKeyMap = null) {
             if (bindKeyMap != null) {
-                myDataEntityMap.Set(notificationData, bindKeyMap);
+                myDataEntityMap.Put(notificationData, bindKeyMap);
             }
             addToQueue(notificationData);
         }

@@ -3,6 +3,7 @@
 using System;
 using App;
 using App.Processing;
+using Collections;
 using Components;
 using Core;
 using Events;
@@ -148,7 +149,7 @@ namespace ni.ui.windows.notification {
         private void addSelfClickJob() {
             cancelSelfClickJob();
 
-            mySelfClickJobId = GameContext.gameplayProcessor.setTimeout(10000, () => {
+            mySelfClickJobId = GameContext.gameplayProcessor.Schedule(10000, () => {
                     tryNextText();
                 }, "NotificationClick", false);
         }
@@ -157,7 +158,7 @@ namespace ni.ui.windows.notification {
             // An id of 0 means no timer is pending. The id is reset after cancelling so the job is
             // not cleared twice.
             if (mySelfClickJobId > 0) {
-                GameContext.gameplayProcessor.clearTimeout(mySelfClickJobId);
+                GameContext.gameplayProcessor.Cancel(mySelfClickJobId);
                 mySelfClickJobId = 0;
             }
         }

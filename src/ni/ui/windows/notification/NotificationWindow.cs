@@ -112,7 +112,7 @@ namespace ni.ui.windows.notification {
                         NotificationManager.closeNotificationWindow(this, true);
                         // Cancel re-queues the same data 20 s later, subject to
                         // isNotificationEnabled at that time.
-                        GameContext.gameplayProcessor.setTimeout(20000, () => {
+                        GameContext.gameplayProcessor.Schedule(20000, () => {
                             NotificationManager.tryInitializeNotificationWindow(notificationData);
                         }, "showAgain", false);
                     });

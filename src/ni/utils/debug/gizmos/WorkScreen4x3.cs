@@ -16,7 +16,7 @@ namespace ni.utils.debug.gizmos
 		{
 			// Half width for 4:3 at the same half height: 4 × 5.4 / 3 = 7.2.
 			float num = 4.0f * this.halfHeight / 3.0f;
-			Camera uiCamera = GameContext.MainCamera();
+			Camera uiCamera = GameContext.MainCamera;
 			Vector3 vector3_1 = uiCamera.WorldToScreenPoint( new Vector3( -num, -this.halfHeight, 0.0f ) );
 			Vector3 vector3_2 = uiCamera.WorldToScreenPoint( new Vector3( num, this.halfHeight, 0.0f ) );
 			DrawUtils.drawScreenRectBorder( new Rect( ( Vector2 )vector3_1, ( Vector2 )( vector3_2 - vector3_1 ) ), 2, new Color( 1f, 0.0f, 0.0f, 0.3f ) );
@@ -25,8 +25,8 @@ namespace ni.utils.debug.gizmos
 		private void draw16x9()
 		{
 			// 9.6 is the 16:9 half width for half height 5.4: 16 × 5.4 / 9.
-			Vector3 vector3_1 = ( GameContext.MainCamera() ).WorldToScreenPoint( new Vector3( -9.6f, -this.halfHeight, 0.0f ) );
-			Vector3 vector3_2 = ( GameContext.MainCamera() ).WorldToScreenPoint( new Vector3( 9.6f, this.halfHeight, 0.0f ) );
+			Vector3 vector3_1 = ( GameContext.MainCamera ).WorldToScreenPoint( new Vector3( -9.6f, -this.halfHeight, 0.0f ) );
+			Vector3 vector3_2 = ( GameContext.MainCamera ).WorldToScreenPoint( new Vector3( 9.6f, this.halfHeight, 0.0f ) );
 			DrawUtils.drawScreenRectBorder( new Rect( ( Vector2 )vector3_1, ( Vector2 )( vector3_2 - vector3_1 ) ), 2, new Color( 1f, 0.0f, 0.0f, 0.3f ) );
 		}
 

@@ -154,7 +154,7 @@ namespace ni.game.logic.actions.animation
 								entityMesh.removePart(partMesh);
 								// Destroying is deferred one queue step after the part is
 								// detached, and is skipped if the part is already dead.
-								GameContext.gameplayProcessor.queueCall(0, () =>
+								GameContext.gameplayProcessor.Schedule(0, () =>
 								{
 									if (partMesh.isAlive())
 									{

@@ -68,7 +68,7 @@ namespace ni.game.logic.actions.animation
 							ITween pulseBrightnessTween = TweenEffects.pulseBrightnessForSelectedMAEffect(entityTransform.GetBaseObject(), false);
 							EntityUtils.addTweenToTweenComponent(entity, str_pulseBrightness, pulseBrightnessTween);
 							TweenEngine.addTween(pulseBrightnessTween);
-							int job = GameContext.gameplayProcessor.queueCall(myDuration, () =>
+							int job = GameContext.gameplayProcessor.Schedule(myDuration, () =>
 							{
 								if (pulseBrightnessTween != null)
 								{
@@ -82,7 +82,7 @@ namespace ni.game.logic.actions.animation
 							// tween.
 							entityTransform.GetBaseObject().addDestroyHandler(()=>
 							{
-								GameContext.gameplayProcessor.removeCall(job);
+								GameContext.gameplayProcessor.Cancel(job);
 								if (pulseBrightnessTween != null)
 								{
 									pulseBrightnessTween.finalise(false);
@@ -98,7 +98,7 @@ namespace ni.game.logic.actions.animation
 						TweenEngine.addTween(pulseScaleTween);
 						// There is no destroy hook for this effect, so the timed stop still runs
 						// if the object is destroyed first.
-						GameContext.gameplayProcessor.queueCall(myDuration, ()=>
+						GameContext.gameplayProcessor.Schedule(myDuration, ()=>
 						{
 							if (pulseScaleTween != null)
 							{

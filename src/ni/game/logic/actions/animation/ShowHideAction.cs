@@ -6,6 +6,7 @@ using ni.utils;
 using ni.utils.str;
 
 using Entity = Core.Entity;
+using TweenRegistry = Components.TweenRegistry;
 using ni.serialization;
 using ni.tween;
 using ni.game.logic.features;

@@ -14,6 +14,7 @@ using ni.utils.str;
 using Spots;
 using UnityEngine;
 using Entity = Core.Entity;
+using TweenRegistry = Components.TweenRegistry;
 
 namespace ni.game.logic.actions.movement
 {

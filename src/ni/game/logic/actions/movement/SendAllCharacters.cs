@@ -98,7 +98,7 @@ namespace ni.game.logic.actions.movement
                     int localC = i;
                     // Character i starts after myDeltaTime * i, e.g. a delta of 200 starts the
                     // third character at 400.
-                    GameContext.gameplayProcessor.setDelayCommand(myDeltaTime * i,
+                    GameContext.gameplayProcessor.Schedule(myDeltaTime * i,
                         new JobCallback(() => { sendCharacter(characters[localC], targets[0], feature); }),
                         "SendWorker");
                 }
@@ -112,7 +112,7 @@ namespace ni.game.logic.actions.movement
         private void sendCharacter(Entity character, Core.Entity target, FeatureBase feature)
         {
             // getRequired calls make sure these components exist before the character is sent.
-            character.getRequired<PathFollowerComponent>(PathFollowerComponent.index).isCharacterStopped();
+            character.getRequired<PathFollowerComponent>(PathFollowerComponent.index).GetIsFollowing();
             character.getRequired<OrientationComponent>(OrientationComponent.index);
             character.getRequired<SpeedComponent>(SpeedComponent.index).SetExactSpeed(mySpeed);
 

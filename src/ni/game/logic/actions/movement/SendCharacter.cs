@@ -170,7 +170,7 @@ namespace ni.game.logic.actions.movement
 				var pathFollowerComponent = entity.getOrAddObject<PathFollowerComponent>(PathFollowerComponent.index);
 				// Clears any previous route before the new send so an older checkpoint list is not
 				// followed.
-				pathFollowerComponent.Invalidate();
+				pathFollowerComponent.a();
 				sendTarget(entity, targets, alternativeTargets, target =>
 				{
 					// Takes the first dot named by targetDot that is not busy and reserves it, so
@@ -350,7 +350,7 @@ namespace ni.game.logic.actions.movement
 						target = targets[0];
 					}
 
-					GameContext.gameplayProcessor.queueCall(0, () => { sendDelegate(target); }, "sendDelegate");
+					GameContext.gameplayProcessor.Schedule(0, () => { sendDelegate(target); }, "sendDelegate");
 				}, null, 0);
 		}
 

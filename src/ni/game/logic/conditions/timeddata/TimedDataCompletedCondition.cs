@@ -32,7 +32,7 @@ namespace ni.game.logic.conditions.timeddata
 		private bool check()
 		{
 			// The null check comes first so missing data fails instead of throwing.
-			return GameContext.userProfile.getTimedData(myKey) != null && GameContext.userProfile.getTimedData(myKey).isCompleted(false);
+			return GameContext.userProfile.GetTimedData(myKey) != null && GameContext.userProfile.GetTimedData(myKey).CheckExpired(false);
 		}
 	}
 }

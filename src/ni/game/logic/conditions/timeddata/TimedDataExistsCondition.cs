@@ -25,7 +25,7 @@ namespace ni.game.logic.conditions.timeddata
 			new Condition(conditionBlock,
 				() =>
 				{
-					return myRevert ? GameContext.userProfile.getTimedData(myKey) == null : GameContext.userProfile.getTimedData(myKey) != null;
+					return myRevert ? GameContext.userProfile.GetTimedData(myKey) == null : GameContext.userProfile.GetTimedData(myKey) != null;
 				}).type = ConditionType.timedDataExists;
 		}
 	}

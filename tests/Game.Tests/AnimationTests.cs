@@ -1,0 +1,151 @@
+using App;
+using Components;
+using ni.animation;
+using ni.animation.mesh;
+using ni.serialization;
+using ni.utils.str;
+using Xunit;
+
+namespace Game.Tests
+{
+    /// <summary>
+    /// The animators: the registry of animator settings that the game ships
+    /// (Config/meshAnimatorRegistry), a mesh animator built from its description switching
+    /// between its sequences, and the system that plays the animators each frame.
+    /// </summary>
+    [Collection("GameContext")]
+    public class AnimationTests
+    {
+        /// <summary>
+        /// An animator with a two-frame idle0 at 30 fps (the shipped registry sets 15 for
+        /// arrowapply's idle0) and a three-frame walk0 at 10 fps.
+        /// </summary>
+        private const string animatorDescription = @"{
+            ""format"": ""meshAnimator"",
+            ""name"": ""arrowapply"",
+            ""sequences"": [
+                { ""name"": ""idle0"", ""fps"": 30, ""frames"": [ { ""w"": 1, ""h"": 1 }, { ""w"": 1, ""h"": 1 } ] },
+                { ""name"": ""walk0"", ""fps"": 10, ""frames"": [ { ""w"": 2, ""h"": 1 }, { ""w"": 2, ""h"": 1 }, { ""w"": 2, ""h"": 1 } ] }
+            ]
+        }";
+
+        private static MeshAnimator createAnimator()
+        {
+            AnimatorRegistry.loadRegistry();
+            return AnimatorRegistry.createFromJson<MeshAnimator>(JsonSerializer.createFromText(animatorDescription));
+        }
+
+        [Fact]
+        public void TheShippedRegistryGivesEachAnimatorItsCategoryAndFrameRate()
+        {
+            AnimatorRegistry.loadRegistry();
+
+            Assert.Equal("ui", AnimatorRegistry.getCategory(Str.create("arrowapply")));
+            Assert.Equal("system", AnimatorRegistry.getCategory(Str.create("syswhitepixel")));
+            Assert.Equal(15, AnimatorRegistry.getFPSFromRegistry("arrowapply", "idle0"));
+            Assert.False(AnimatorRegistry.getGroundToRegistry("arrowapply"));
+        }
+
+        [Fact]
+        public void AnUnregisteredFrameRateGivesTheCallersDefault()
+        {
+            AnimatorRegistry.loadRegistry();
+
+            Assert.Equal(-1, AnimatorRegistry.getFPSFromRegistry("arrowapply", "walk0"));
+            Assert.Equal(AnimatorRegistry.DefaultFPS, AnimatorRegistry.getFPSFromRegistry("arrowapply", "walk0", AnimatorRegistry.DefaultFPS));
+        }
+
+        [Fact]
+        public void LoadingTheRegistryAgainDropsWhatWasSetSince()
+        {
+            AnimatorRegistry.loadRegistry();
+            AnimatorRegistry.setFPSToRegistry("arrowapply", "walk0", 12);
+            Assert.Equal(12, AnimatorRegistry.getFPSFromRegistry("arrowapply", "walk0"));
+
+            AnimatorRegistry.loadRegistry();
+
+            Assert.Equal(-1, AnimatorRegistry.getFPSFromRegistry("arrowapply", "walk0"));
+        }
+
+        [Fact]
+        public void AnAnimatorStartsOnIdleAndSwitchesToASequenceByName()
+        {
+            MeshAnimator animator = createAnimator();
+            Assert.Equal("idle0", animator.getCurrentSequenceName().String);
+
+            int index = animator.setSequence(Str.create("walk0"));
+
+            Assert.Equal(1, index);
+            Assert.Equal("walk0", animator.getCurrentSequenceName().String);
+            Assert.Equal(1, animator.getCurrentSequenceIndex());
+            Assert.Equal(0, animator.CurFrameIndex);
+            Assert.Equal(10f, animator.getCurrentSequenceFPS());
+        }
+
+        [Fact]
+        public void AnUnknownSequenceNameFallsBackToTheDefaultSequence()
+        {
+            MeshAnimator animator = createAnimator();
+            animator.setSequence(Str.create("walk0"));
+
+            int index = animator.setSequence(Str.create("jump0"));
+
+            Assert.Equal(0, index);
+            Assert.Equal("idle0", animator.getCurrentSequenceName().String);
+        }
+
+        [Fact]
+        public void TheRegistrysFrameRateWinsOverTheDescriptions()
+        {
+            MeshAnimator animator = createAnimator();
+
+            animator.setSequence(Str.create("idle0"));
+
+            Assert.Equal(15f, animator.getCurrentSequenceFPS());
+        }
+
+        [Fact]
+        public void EverySwitchTellsTheChangedSequenceDelegate()
+        {
+            MeshAnimator animator = createAnimator();
+            int changes = 0;
+            animator.setChangedSequenceDelegate(() => changes++);
+
+            animator.setSequence(Str.create("walk0"));
+            animator.setSequence(Str.create("idle0"));
+
+            Assert.Equal(2, changes);
+        }
+
+        [Fact]
+        public void TheAnimationSystemPlaysAnAnimatorFrameByFrame()
+        {
+            MeshAnimator animator = createAnimator();
+            animator.setSequence(Str.create("walk0"));
+            AnimationSystem system = new AnimationSystem();
+            system.addedToEngine(GameContext.entityEngine);
+
+            // walk0's frames last 1/30 s of animation time, and 10 fps plays a third of the
+            // elapsed time, so a frame takes 0.1 s: 0.08 s stays on frame 0, 0.16 s is on frame 1.
+            system.update(0.08f);
+            Assert.Equal(0, animator.CurFrameIndex);
+            system.update(0.08f);
+            Assert.Equal(1, animator.CurFrameIndex);
+        }
+
+        [Fact]
+        public void AnAnimatorThatItsCompositeDrivesIsNotPlayedBySystem()
+        {
+            MeshAnimator animator = createAnimator();
+            animator.setSequence(Str.create("walk0"));
+            animator.getEntity().getComponent<MeshAnimatorComponent>(MeshAnimatorComponent.index).AutoUpdate = false;
+            AnimationSystem system = new AnimationSystem();
+            system.addedToEngine(GameContext.entityEngine);
+
+            system.update(0.08f);
+            system.update(0.08f);
+
+            Assert.Equal(0, animator.CurFrameIndex);
+        }
+    }
+}

@@ -1,0 +1,140 @@
+using App;
+using ni.manuscript;
+using ni.serialization;
+using ni.utils.str;
+using UnityEngine;
+using Xunit;
+
+namespace Game.Tests
+{
+    /// <summary>
+    /// Manuscripts, the scripts that run a level's scenario and the tutorials: a script is a list
+    /// of commands read from JSON ("cmd" names the command). The engine steps each autorun script
+    /// once a frame, one command at a time: a command that is not done yet (a delay) is run again
+    /// next frame, goto and if jump to a labelled command, and a script that has run past its last
+    /// command is completed and dropped.
+    /// </summary>
+    [Collection("GameContext")]
+    public class ManuscriptTests
+    {
+        /// <summary>
+        /// Counts i up from 0 by one until it equals 3, then jumps to the end of the script.
+        /// </summary>
+        private const string CountingScript =
+            "{\"name\":\"counting\",\"state\":\"autorun\",\"type\":\"test\",\"script\":["
+            + "{\"cmd\":\"var\",\"name\":\"i\",\"value\":\"0\"},"
+            + "{\"cmd\":\"+\",\"label\":\"loop\",\"operand1\":\"i\",\"operand2\":\"1\",\"result\":\"i\"},"
+            + "{\"cmd\":\"==\",\"operand1\":\"i\",\"operand2\":\"3\",\"result\":\"done\"},"
+            + "{\"cmd\":\"if\",\"operand1\":\"done\",\"goto\":\"endOfScript\"},"
+            + "{\"cmd\":\"goto\",\"operand1\":\"loop\"},"
+            + "{\"cmd\":\"var\",\"name\":\"never\",\"value\":\"1\"}"
+            + "]}";
+
+        private static Manuscript load(string text)
+        {
+            ManuscriptEngine.removeAll();
+            ManuscriptEngine.allowExecution(true);
+            return ManuscriptEngine.loadScript(JsonSerializer.createFromText(text));
+        }
+
+        /// <summary>
+        /// Runs frames as the game does (the frame loop, then the engine's update) until the script
+        /// is no longer registered, at most the given number.
+        /// </summary>
+        private static int runFrames(int maxFrames)
+        {
+            int frames = 0;
+            while (frames < maxFrames && ManuscriptEngine.getCount() > 0)
+            {
+                EngineLoop.RunFrame();
+                ManuscriptEngine.update();
+                frames++;
+            }
+            return frames;
+        }
+
+        [Fact]
+        public void ScriptLoadedFromJsonRunsToItsEndAndCompletes()
+        {
+            Manuscript script = load(CountingScript);
+            int completed = 0;
+            script.addCompletedListener(() => completed++);
+            Assert.Equal(1, ManuscriptEngine.getCount());
+            Assert.Equal("counting", script.getName());
+            Assert.Same(Str.create("test"), script.getType());
+
+            int frames = runFrames(100);
+
+            Assert.Equal(1, completed);
+            Assert.Equal(0, ManuscriptEngine.getCount());
+            Assert.Equal("3", script.getVar("i").getValue());
+            Assert.True(script.getVar("done").getValueAsBool());
+            // The command after the jump to the end never ran, so its variable was never set.
+            Assert.Equal("never", script.getVar("never").getValue());
+            // One command a frame: var, three rounds of +, ==, if and goto (less the last goto),
+            // then the frame that completes the script.
+            Assert.Equal(1 + 3 * 4 - 1 + 1, frames);
+            // A completed script is dropped from the engine's names too.
+            Assert.Null(ManuscriptEngine.getScript("counting"));
+        }
+
+        [Fact]
+        public void DelayKeepsTheScriptOnTheCommandUntilItsTimeHasPassed()
+        {
+            Manuscript script = load(
+                "{\"name\":\"waiting\",\"state\":\"autorun\",\"script\":["
+                + "{\"cmd\":\"delay\",\"time\":100},"
+                + "{\"cmd\":\"var\",\"name\":\"after\",\"value\":\"yes\"}"
+                + "]}");
+
+            EngineLoop.RunFrame();
+            ManuscriptEngine.update();
+            Assert.Equal(0, script.getCurrentCommand());
+
+            // 100 ms are six frames of 1/60 s.
+            runFrames(100);
+            Assert.Equal("yes", script.getVar("after").getValue());
+            Assert.Equal(0, ManuscriptEngine.getCount());
+        }
+
+        [Fact]
+        public void OnlyAutorunScriptsOfEnabledTypesAreStepped()
+        {
+            Manuscript script = load(CountingScript);
+            ManuscriptEngine.enableScriptsForType(Str.create("test"), false);
+            runFrames(5);
+            Assert.Equal(0, script.getCurrentCommand());
+            Assert.False(ManuscriptEngine.isEnabledScriptsForType(Str.create("test")));
+
+            ManuscriptEngine.enableScriptsForType(Str.create("test"), true);
+            runFrames(100);
+            Assert.Equal(0, ManuscriptEngine.getCount());
+
+            // A script that is not autorun is kept for getScript but never stepped.
+            ManuscriptEngine.removeAll();
+            Manuscript sub = ManuscriptEngine.loadScript(JsonSerializer.createFromText(
+                "{\"name\":\"sub\",\"script\":[{\"cmd\":\"var\",\"name\":\"x\",\"value\":\"1\"}]}"));
+            Assert.False(sub.isAutorun());
+            Assert.Equal(0, ManuscriptEngine.getCount());
+            ManuscriptEngine.update();
+            Assert.Equal(0, sub.getCurrentCommand());
+            Manuscript copy = ManuscriptEngine.getScript("sub");
+            Assert.NotSame(sub, copy);
+            Assert.Equal("sub", copy.getName());
+        }
+
+        [Fact]
+        public void UnknownCommandIsSkippedAndTheRestRuns()
+        {
+            Manuscript script = load(
+                "{\"name\":\"unknown\",\"state\":\"autorun\",\"script\":["
+                + "{\"cmd\":\"noSuchCommand\",\"operand1\":\"x\"},"
+                + "{\"cmd\":\"var\",\"name\":\"x\",\"value\":\"done\"}"
+                + "]}");
+
+            runFrames(10);
+            Assert.Equal(0, ManuscriptEngine.getCount());
+            Assert.Equal("done", script.getVar("x").getValue());
+        }
+    }
+}

@@ -1,0 +1,283 @@
+using System;
+using System.Collections.Generic;
+using App;
+using ni.events;
+using ni.game.logic;
+using ni.game.logic.actions;
+using ni.serialization;
+using ni.ui.levelui;
+using ni.utils.calc;
+using ni.utils.str;
+using rescueteam;
+using rescueteam.logic;
+using rescueteam.utils;
+using Xunit;
+
+namespace Game.Tests
+{
+    /// <summary>
+    /// The rescue team's own rules: research items read from their JSON (costs in special
+    /// resources, profile conditions, worker requirements, a required level, profit written to the
+    /// profile on purchase), the base guide entries, hiring a worker, and the helpers that read
+    /// upgrade levels and changed variables.
+    /// </summary>
+    [Collection("GameContext")]
+    public class RescueTeamTests
+    {
+        private static JsonSerializer json(string text)
+        {
+            JsonSerializer result = JsonSerializer.createFromText(text);
+            Assert.NotNull(result);
+            return result;
+        }
+
+        /// <summary> A profile key no other test uses. </summary>
+        private static string unique(string prefix)
+        {
+            return prefix + Guid.NewGuid().ToString("N");
+        }
+
+        private static List<SpecialResource> listenResourceUpdates(out IListenerHolder holder)
+        {
+            List<SpecialResource> updated = new List<SpecialResource>();
+            holder = GameContext.eventRouter.registerListener<GlobalResourceUpdateEvent>(evt => updated.Add(evt.ResName));
+            return updated;
+        }
+
+        private static ResearchData research(string profit, string cost, string extra = "")
+        {
+            return new ResearchData(json("{\"name\":\"%fireHose%\",\"varName\":\"fireHose\",\"cost\":\"" + cost
+                + "\",\"profit\":\"" + profit + "\"" + extra + "}"));
+        }
+
+        [Fact]
+        public void ResearchDataReadsItsListsFromJson()
+        {
+            ResearchData data = new ResearchData(json(
+                "{\"name\":\"%vaccine%\",\"varName\":\"vaccine\",\"description\":\"%vaccine_desc%\","
+                + "\"cost\":\"GLOBAL_COINS=50;RESEARCH_POINTS=10\",\"type\":\"Laboratory\",\"isCollector\":true,"
+                + "\"bigIconPosition\":{\"x\":1.5,\"y\":-2},\"conditions\":\"rank=3\","
+                + "\"profit\":\"vaccine_LEVEL=1\",\"workerRequirement\":\"virologist_HIRED=2;doctor_HIRED=1\","
+                + "\"requiredLevel\":4}"));
+
+            Assert.Equal("vaccine", data.myVarName.String);
+            Assert.Equal("%vaccine%", data.myName.String);
+            Assert.Equal(ResearchType.Laboratory, data.myType);
+            Assert.True(data.myIsCollector);
+            Assert.Equal(4, data.myRequiredLevel);
+            Assert.Equal(1.5f, data.myIconPosition.x);
+            Assert.Equal(-2f, data.myIconPosition.y);
+            // A missing scale reads as (0, 0).
+            Assert.Equal(0f, data.myIconScale.x);
+
+            // The lists keep the order of the data.
+            Assert.Equal(2, data.Cost.GetCount());
+            Assert.Equal(SpecialResource.GLOBAL_COINS, data.Cost.GetKey(0));
+            Assert.Equal(50, data.Cost.GetItem(0));
+            Assert.Equal(SpecialResource.RESEARCH_POINTS, data.Cost.GetKey(1));
+            Assert.Equal(10, data.Cost.GetItem(1));
+            Assert.Equal(1, data.Conditions.GetCount());
+            Assert.Equal("rank", data.Conditions.GetKey(0).String);
+            Assert.Equal(3, data.Conditions.GetItem(0));
+            Assert.Equal(2, data.WorkerRequirement.GetCount());
+            Assert.Equal("doctor_HIRED", data.WorkerRequirement.GetKey(1).String);
+            Assert.Equal(1, data.WorkerRequirement.GetItem(1));
+
+            // Without a type the item is an engineering one; empty lists stay empty.
+            ResearchData plain = new ResearchData(json("{\"name\":\"%pump%\"}"));
+            Assert.Equal(ResearchType.Engineering, plain.myType);
+            Assert.False(plain.myIsCollector);
+            Assert.Equal(0, plain.Cost.GetCount());
+            Assert.Equal(0, plain.Conditions.GetCount());
+            Assert.Equal(0, plain.myRequiredLevel);
+        }
+
+        [Fact]
+        public void ResearchDataRejectsBadListEntries()
+        {
+            // A cost must name a SpecialResource member, exactly as the enum spells it.
+            Assert.Throws<ArgumentException>(() => research("", "WOOD=5"));
+            Assert.Throws<ArgumentException>(() => research("", "global_coins=5"));
+            // Every entry needs a '=', so a trailing ';' fails as well.
+            Assert.Throws<IndexOutOfRangeException>(() => research("", "GLOBAL_COINS"));
+            Assert.Throws<IndexOutOfRangeException>(() => research("a_LEVEL=1;", "GLOBAL_COINS=1"));
+        }
+
+        [Fact]
+        public void ResearchIsAvailableAfterItsLevelWorkersAndConditions()
+        {
+            UserProfileManager profile = GameContext.userProfile;
+            string workers = unique("medic") + "_HIRED";
+            string rank = unique("rank");
+            int level = 9000 + new Random().Next(1000);
+            ResearchData data = research("", "GLOBAL_COINS=1",
+                ",\"requiredLevel\":" + level + ",\"workerRequirement\":\"" + workers + "=2\",\"conditions\":\"" + rank + "=3\"");
+
+            // The required level is checked first.
+            profile.SetInt(workers, 2);
+            profile.SetInt(rank, 3);
+            Assert.False(data.isLevelRequiredCompleted());
+            Assert.False(data.isAvailableInProfile());
+            LogicHelper.completeLevel(level);
+            Assert.True(data.isLevelRequiredCompleted());
+            Assert.True(data.isAvailableInProfile());
+
+            // Workers and conditions are minimums: one less fails, more passes.
+            profile.SetInt(workers, 1);
+            Assert.False(data.isWorkerRequirementCompleted());
+            Assert.False(data.isAvailableInProfile());
+            profile.SetInt(workers, 5);
+            Assert.True(data.isAvailableInProfile());
+            profile.SetInt(rank, 2);
+            Assert.False(data.isConditionsCompleted());
+            Assert.False(data.isAvailableInProfile());
+
+            // Level 0 counts as completed, and no lists means nothing to fail.
+            Assert.True(research("", "").isAvailableInProfile());
+        }
+
+        [Fact]
+        public void BuyingResearchSpendsEveryCostThenWritesTheProfit()
+        {
+            UserProfileManager profile = GameContext.userProfile;
+            string item = unique("hose") + "_LEVEL";
+            ResearchData data = research(item + "=2", "GLOBAL_COINS=50;RESEARCH_POINTS=10");
+            List<SpecialResource> updated = listenResourceUpdates(out IListenerHolder holder);
+            try
+            {
+                // One resource short: nothing is taken and nothing is bought.
+                profile.SetInt("GLOBAL_COINS", 100);
+                profile.SetInt("RESEARCH_POINTS", 9);
+                Assert.False(data.isEnoughResInProfile());
+                data.spendRessAndAddProfit();
+                Assert.Equal(100, profile.GetInt("GLOBAL_COINS"));
+                Assert.Equal(9, profile.GetInt("RESEARCH_POINTS"));
+                Assert.False(data.isBought());
+                Assert.Empty(updated);
+
+                // Exactly enough is enough.
+                profile.SetInt("RESEARCH_POINTS", 10);
+                Assert.True(data.isEnoughResInProfile());
+                data.spendRessAndAddProfit();
+                Assert.Equal(50, profile.GetInt("GLOBAL_COINS"));
+                Assert.Equal(0, profile.GetInt("RESEARCH_POINTS"));
+                Assert.Equal(2, profile.GetInt(item));
+                Assert.True(data.isBought());
+                // One update for each resource spent.
+                Assert.Equal(new[] { SpecialResource.GLOBAL_COINS, SpecialResource.RESEARCH_POINTS }, updated);
+
+                // The profit is written, not added, so buying again leaves the same value.
+                profile.SetInt("RESEARCH_POINTS", 10);
+                data.spendRessAndAddProfit();
+                Assert.Equal(2, profile.GetInt(item));
+                Assert.Equal(0, profile.GetInt("GLOBAL_COINS"));
+            }
+            finally
+            {
+                holder.unlisten();
+            }
+
+            // An item without profit entries is never reported as bought.
+            Assert.False(research("", "").isBought());
+        }
+
+        [Fact]
+        public void GuideEntriesFallBackToThePersonTab()
+        {
+            GuideForBase entry = new GuideForBase(json(
+                "{\"tabType\":\"Call\",\"localeKey\":\"%guide_heli%\",\"categoryLocale\":\"%transport%\","
+                + "\"iconName\":\"rtheli\",\"iconSequence\":\"idle0\",\"iconPosition\":{\"x\":0.5,\"y\":0.25},"
+                + "\"iconScale\":{\"x\":1,\"y\":1}}"));
+            Assert.Equal(GuideForBaseTabType.Call, entry.myType);
+            Assert.Equal("%guide_heli%", entry.myLocaleKey.String);
+            Assert.Equal("%transport%", entry.myCategoryLocale.String);
+            Assert.Equal("rtheli", entry.myIconName.String);
+            Assert.Equal("idle0", entry.myIconSequence.String);
+            Assert.Equal(0.5f, entry.myIconPosition.x);
+            Assert.Equal(0.25f, entry.myIconPosition.y);
+            Assert.Equal(1f, entry.myIconScale.y);
+
+            GuideForBase person = new GuideForBase(json("{\"localeKey\":\"%guide_medic%\"}"));
+            Assert.Equal(GuideForBaseTabType.Person, person.myType);
+            // Without position and scale the icon sits at (0, 0) with a zero scale.
+            Assert.Equal(0f, person.myIconScale.x);
+            Assert.Equal(GuideForBaseTabType.Build, new GuideForBase(json("{\"tabType\":\"Build\"}")).myType);
+
+            // A tab name that is not a member of the enum is an error in the data.
+            Assert.Throws<Animation2.GameDataException>(() => new GuideForBase(json("{\"tabType\":\"Garage\"}")));
+        }
+
+        [Fact]
+        public void HiringAWorkerAddsOneAndTakesItsPriceInCoins()
+        {
+            UserProfileManager profile = GameContext.userProfile;
+            Str role = Str.create(unique("fireman"));
+            GameContext.logicManager.addVariableInt(Str.create(role.String + "_bought"), Str.Empty, 0);
+            profile.SetInt("GLOBAL_COINS", 120);
+            profile.SetInt(role.String + "_HIRED", 2);
+            List<SpecialResource> updated = listenResourceUpdates(out IListenerHolder holder);
+            try
+            {
+                BuyItemUtil.buyWorker(role, 45);
+            }
+            finally
+            {
+                holder.unlisten();
+            }
+
+            Assert.Equal(3, profile.GetInt(role.String + "_HIRED"));
+            Assert.Equal(3, LogicHelper.getBoughtWorkersCount(role));
+            Assert.Equal(75, profile.GetInt("GLOBAL_COINS"));
+            // The level's "<role>_bought" counter goes up too.
+            Assert.Equal(1f, GameContext.logicManager.getVariable(Str.create(role.String + "_bought")).getValue());
+            Assert.Equal(new[] { SpecialResource.GLOBAL_COINS }, updated);
+
+            // Each special resource has its own shop icon.
+            Assert.Equal("rtgmgeneralsource1", BuyItemUtil.getSpecialResourceIconName(SpecialResource.GLOBAL_COINS).String);
+            Assert.Equal("rtgmgeneralsource2", BuyItemUtil.getSpecialResourceIconName(SpecialResource.RESEARCH_POINTS).String);
+            Assert.Equal("rtgmgeneralsource3", BuyItemUtil.getSpecialResourceIconName(SpecialResource.HONOR_POINTS).String);
+        }
+
+        [Fact]
+        public void UpgradeLevelIsReadFromTheRoleName()
+        {
+            Assert.Equal(2, RescueTeamLogicHelper.getUpgradeLevel(Str.create("hospital_2")));
+            Assert.Equal(2, RescueTeamLogicHelper.getUpgradeLevel(Str.create("hospital_2_big")));
+            Assert.Equal(3, RescueTeamLogicHelper.getUpgradeLevel(Str.create("garage_3")));
+            // Level 1 is checked first, so a role matching two levels gives the lower one.
+            Assert.Equal(1, RescueTeamLogicHelper.getUpgradeLevel(Str.create("garage_3_1")));
+            Assert.Equal(0, RescueTeamLogicHelper.getUpgradeLevel(Str.create("garage")));
+            Assert.Equal(0, RescueTeamLogicHelper.getUpgradeLevel(Str.create("garage_12")));
+            Assert.Equal(0, RescueTeamLogicHelper.getUpgradeLevel(Str.create("garage_4")));
+        }
+
+        [Fact]
+        public void FirstChangedVariableIsFoundInTheChangeVariablesActions()
+        {
+            string a = unique("food"), b = unique("water"), c = unique("coal");
+            List<ActionBase> actions = new List<ActionBase>
+            {
+                ActionFabric.loadFromJson(json("{\"action\":\"noSuchAction\"}")),
+                ActionFabric.loadFromJson(json("{\"action\":\"changeVariables\",\"variables\":\"" + a + "+1;" + b + "+2\"}")),
+                ActionFabric.loadFromJson(json("{\"action\":\"changeVariables\",\"variables\":\"" + c + "+3\"}")),
+            };
+
+            // Without a name the first variable of the first change-variables action is taken.
+            CalcVar first = RescueTeamLogicHelper.getFirstChangedVariable(actions, null);
+            Assert.Equal(a, first.getName().String);
+            Assert.Equal(1f, first.getValue());
+            Assert.Equal(2f, RescueTeamLogicHelper.getFirstChangedVariable(actions, Str.create(b)).getValue());
+            // A later action is searched when the earlier ones do not change the variable.
+            Assert.Equal(3f, RescueTeamLogicHelper.getFirstChangedVariable(actions, Str.create(c)).getValue());
+            Assert.Null(RescueTeamLogicHelper.getFirstChangedVariable(actions, Str.create(unique("none"))));
+            Assert.Null(RescueTeamLogicHelper.getFirstChangedVariable((IReadOnlyList<ActionBase>)null, null));
+        }
+
+        [Fact]
+        public void CompletedAutoMissionsAreCountedInTheProfile()
+        {
+            GameContext.userProfile.SetInt(RescueTeamStrings.str_automissionsCompleted.String, 4);
+            Assert.Equal(4, RescueTeamLogicHelper.getAutomissionsCompletedCount());
+        }
+    }
+}

@@ -1,0 +1,137 @@
+using System;
+using System.IO;
+using Animation2;
+using App;
+using ni.ui;
+using ni.ui.shortcuts;
+using ni.utils.str;
+using UnityEngine;
+using Xunit;
+
+namespace Game.Tests
+{
+    /// <summary>
+    /// Keyboard shortcuts: a combination is written as "Ctrl+Shift+F5" (modifiers in any order,
+    /// the key last, by its KeyCode name), an action may list several separated by ';', and a
+    /// pressed key runs every enabled shortcut whose modifiers match exactly the ones held.
+    /// </summary>
+    [Collection("GameContext")]
+    public class ShortcutTests
+    {
+        private const string CustomShortcutsFile = "Assets/Resources/Common/Config/customshortcuts.txt";
+
+        private static void press(KeyCode key)
+        {
+            GameContext.eventRouter.fireEvent(new KeyDownEvent(key));
+        }
+
+        [Fact]
+        public void CombinationTextGivesTheKeyAndTheModifierGroup()
+        {
+            Assert.Equal(KeyCode.F5, ShortcutManager.getKeyCode(Str.create("Ctrl+Shift+F5")));
+            // Ctrl, Alt and Shift are the bits 4, 2 and 1, whatever their order in the text.
+            Assert.Equal(5, ShortcutManager.calculateGroup(Str.create("Ctrl+Shift+F5")));
+            Assert.Equal(5, ShortcutManager.calculateGroup(Str.create("Shift+Ctrl+F5")));
+            Assert.Equal(7, ShortcutManager.calculateGroup(Str.create("Alt+Shift+Ctrl+A")));
+            Assert.Equal(0, ShortcutManager.calculateGroup(Str.create("F6")));
+            Assert.Equal(KeyCode.F6, ShortcutManager.getKeyCode(Str.create("F6")));
+            Assert.Equal(2, ShortcutManager.calculateGroup(false, true, false));
+
+            Str action = Str.create("test.delete");
+            Shortcut shortcut = new Shortcut(Str.create("Alt+Delete"), action, () => { }, null);
+            Assert.Equal(KeyCode.Delete, shortcut.KeyCode);
+            Assert.Equal(2, shortcut.Group);
+            Assert.Equal(action, shortcut.ActionName);
+            Assert.False(shortcut.Repeatable);
+            Assert.True(shortcut.isEnabled());
+        }
+
+        [Fact]
+        public void BadCombinationsAreRejected()
+        {
+            // The last part must be a KeyCode name.
+            Assert.Throws<ArgumentException>(() => ShortcutManager.getKeyCode(Str.create("Ctrl+Banana")));
+            Assert.Throws<ArgumentException>(() => new Shortcut(Str.create("Ctrl+"), Str.create("test.none"), () => { }, null));
+            // A shortcut without an action is refused.
+            Assert.Throws<GameDataException>(() => new Shortcut(Str.create("F1"), Str.create("test.none"), null, null));
+        }
+
+        [Fact]
+        public void AnActionRunsOnlyOnceItsCombinationsAreKnown()
+        {
+            ShortcutManager manager = new ShortcutManager();
+            Str action = Str.create("test.unknown");
+            int runs = 0;
+            // Nothing is bound to an action without combinations.
+            manager.registerShortcutAction(action, () => runs++);
+            press(KeyCode.F9);
+            Assert.Equal(0, runs);
+
+            manager.registerShortcutCombination(KeyCode.F9, action);
+            manager.registerShortcutAction(action, () => runs++);
+            press(KeyCode.F9);
+            Assert.Equal(1, runs);
+
+            // Unregistering removes the bound shortcuts but keeps the combination for a rebind.
+            manager.unRegisterShortcutAction(action);
+            press(KeyCode.F9);
+            Assert.Equal(1, runs);
+            manager.registerShortcutAction(action, () => runs += 10);
+            press(KeyCode.F9);
+            Assert.Equal(11, runs);
+        }
+
+        [Fact]
+        public void ConfiguredCombinationsRunTheActionWhenPressed()
+        {
+            // The game's shared manager is made first, so that only the manager below reads the
+            // file written here.
+            Assert.NotNull(GameContext.shortcutManager);
+            File.WriteAllText(CustomShortcutsFile,
+                "{\"shortcuts\":[{\"shortcut\":\"Ctrl+Shift+F5;F6\",\"shortcutAction\":\"test.refresh\"}]}");
+            ShortcutManager manager;
+            try
+            {
+                manager = new ShortcutManager();
+            }
+            finally
+            {
+                File.Delete(CustomShortcutsFile);
+            }
+
+            Str action = Str.create("test.refresh");
+            int runs = 0;
+            bool enabled = true;
+            manager.registerShortcutAction(action, () => runs++, () => enabled);
+            try
+            {
+                press(KeyCode.F6);
+                Assert.Equal(1, runs);
+                // F5 alone is not one of the combinations.
+                press(KeyCode.F5);
+                Assert.Equal(1, runs);
+
+                Input.feedKey(KeyCode.LeftControl);
+                Input.feedKey(KeyCode.RightShift);
+                press(KeyCode.F5);
+                Assert.Equal(2, runs);
+                // With the modifiers held, F6 is another combination.
+                press(KeyCode.F6);
+                Assert.Equal(2, runs);
+                // A disabled shortcut does not run.
+                enabled = false;
+                press(KeyCode.F5);
+                Assert.Equal(2, runs);
+            }
+            finally
+            {
+                // The keys fed to the stand-in are released when the frame ends.
+                EngineLoop.RunFrame();
+            }
+
+            enabled = true;
+            press(KeyCode.F6);
+            Assert.Equal(3, runs);
+        }
+    }
+}
