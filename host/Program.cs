@@ -1,6 +1,6 @@
-// The start: does what Unity does for the game and no more. As a scene would, it makes one object
-// with the ni.core.Launcher component (found by its name, so this builds while Launcher is not
-// built yet), runs frames of the Unity stand-in, feeding its Input from an input script, and can
+// The start: does what Unity does for the game and no more. As a scene would, it holds the camera
+// that a new Unity scene has ("Main Camera", tagged MainCamera, 10 units back) and one object with
+// the ni.core.Launcher component (found by its name, so this builds while Launcher is not built yet), runs frames of the Unity stand-in, feeding its Input from an input script, and can
 // print the active objects at the end as Unity's hierarchy shows them. The log goes to standard
 // output as it is written.
 //
@@ -56,6 +56,10 @@ namespace Host
                 return 1;
             }
 
+            GameObject camera = new GameObject("Main Camera");
+            camera.tag = "MainCamera";
+            camera.transform.position = new Vector3(0f, 0f, -10f);
+            camera.AddComponent<Camera>();
             new GameObject("Launcher").AddComponent(launcher);
             for (int frame = 1; frame <= frames; frame++)
             {
