@@ -9,7 +9,7 @@
 // An input script has one event a line, "#" starting a comment:
 //   FRAME click X Y [BUTTON]     a mouse click at screen point X,Y (button 0 left, 1 right)
 //   FRAME key KEY[+KEY...]       keys held for that frame, by Unity's KeyCode names (LeftControl+F5)
-//   FRAME text TEXT...           text typed in that frame
+//   FRAME text TEXT...           text typed in that frame; \b is a backspace
 //   FRAME scroll AMOUNT          the mouse wheel turned
 using System;
 using System.Collections.Generic;
@@ -96,7 +96,7 @@ namespace Host
                     }
                     break;
                 case "text":
-                    Input.feedText(e[2]);
+                    Input.feedText(e[2].Replace("\\b", "\b"));
                     break;
                 case "scroll":
                     Input.feedScroll(number(e[2]));

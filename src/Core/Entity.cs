@@ -157,8 +157,8 @@ namespace Core
             }
             myComponents[index] = null;
             myUsedComponents.remove(component);
-            component.setOwner(null);
             component.Reset();
+            component.setOwner(null);
             myEngine.componentsChanged();
         }
 
@@ -259,7 +259,19 @@ namespace Core
             }
         }
 
-        public void load(JsonSerializer serializer) { unSerialize(serializer); }
+        /// <summary>
+        /// A BaseObject's load from its window or scene file: the file keeps no component state
+        /// (BaseObject.serialize writes none; its own keys such as "hue" or "sequenceName" are the
+        /// object's, read by the object), so only a saved guid is taken.
+        /// </summary>
+        public void load(JsonSerializer serializer)
+        {
+            Guid guid = serializer.getGuid("guid", Guid.Empty);
+            if (guid != Guid.Empty)
+            {
+                setGuid(guid);
+            }
+        }
 
         public override string ToString()
         {

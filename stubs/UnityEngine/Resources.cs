@@ -1,7 +1,9 @@
 // Stand-in for Unity's UnityEngine.Resources (Unity can't be had here): Load("X") reads
 // Assets/Resources/X.<extension> from the current directory. A TextAsset comes from .txt, .json or
 // .bytes; a texture or sprite is a blank placeholder of the image's size (1x1 where there is no
-// file); an AudioClip or Font is an empty asset named after its file; prefabs and anything else load as null.
+// file); an AudioClip or Font is an empty asset named after its file; a prefab is built from its
+// .prefab file (Unity's text form: its objects, their parents and their UnityEngine components, no
+// scripts), kept out of the scene as Unity keeps prefab assets; anything else loads as null.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -14,6 +16,7 @@ namespace UnityEngine
         private static readonly string[] ourImageExtensions = { ".png", ".jpg", ".jpeg" };
         private static readonly string[] ourAudioExtensions = { ".wav", ".ogg", ".mp3" };
         private static readonly string[] ourFontExtensions = { ".ttf", ".otf" };
+        private static readonly string[] ourPrefabExtensions = { ".prefab" };
 
         private static string root
         {
@@ -96,6 +99,10 @@ namespace UnityEngine
                 sprite.name = name;
                 return sprite;
             }
+            if (type.IsAssignableFrom(typeof(GameObject)) && (file = find(path, ourPrefabExtensions)) != null)
+            {
+                return readPrefab(file);
+            }
             if (type.IsAssignableFrom(typeof(AudioClip)) && find(path, ourAudioExtensions) != null)
             {
                 return new AudioClip { name = name };
@@ -105,6 +112,98 @@ namespace UnityEngine
                 return new Font { name = name };
             }
             return null;
+        }
+
+        /// <summary>
+        /// The root object of a prefab in Unity's text form: each "--- !u!CLASS &ID" document names
+        /// its class on the next line; a GameObject has m_Name and m_IsActive, a component its
+        /// m_GameObject, a Transform its m_Father. Components are the UnityEngine types of those
+        /// names; the objects are taken out of the scene, as Unity's prefab assets are not in it.
+        /// </summary>
+        private static GameObject readPrefab(string file)
+        {
+            Dictionary<string, GameObject> objects = new Dictionary<string, GameObject>();
+            Dictionary<string, string> transformOwners = new Dictionary<string, string>();
+            Dictionary<string, string> fathers = new Dictionary<string, string>();
+            List<KeyValuePair<string, string>> components = new List<KeyValuePair<string, string>>();
+            string id = null, className = null, owner = null, father = null;
+            string[] lines = File.ReadAllLines(file);
+            for (int i = 0; i <= lines.Length; i++)
+            {
+                string line = i < lines.Length ? lines[i].Trim() : "---";
+                if (line.StartsWith("---"))
+                {
+                    if (className != null && className != "GameObject" && owner != null)
+                    {
+                        components.Add(new KeyValuePair<string, string>(owner, className));
+                        if (className == "Transform")
+                        {
+                            transformOwners[id] = owner;
+                            if (father != null) fathers[owner] = father;
+                        }
+                    }
+                    id = line.Contains("&") ? line.Substring(line.IndexOf('&') + 1).Split(' ')[0] : null;
+                    className = null;
+                    owner = null;
+                    father = null;
+                }
+                else if (id != null && className == null && line.EndsWith(":"))
+                {
+                    className = line.TrimEnd(':');
+                    if (className == "GameObject")
+                    {
+                        GameObject go = new GameObject();
+                        EngineLoop.unregister(go);
+                        objects[id] = go;
+                    }
+                }
+                else if (className == "GameObject" && line.StartsWith("m_Name:"))
+                {
+                    objects[id].name = line.Substring("m_Name:".Length).Trim();
+                }
+                else if (className == "GameObject" && line.StartsWith("m_IsActive:"))
+                {
+                    objects[id].SetActive(line.EndsWith("1"));
+                }
+                else if (className != null && line.StartsWith("m_GameObject:"))
+                {
+                    owner = fileId(line);
+                }
+                else if (className == "Transform" && line.StartsWith("m_Father:"))
+                {
+                    father = fileId(line);
+                }
+            }
+            foreach (KeyValuePair<string, string> component in components)
+            {
+                if (component.Value == "Transform") continue;
+                Type componentType = Type.GetType("UnityEngine." + component.Value);
+                if (componentType != null && typeof(Component).IsAssignableFrom(componentType) && objects.ContainsKey(component.Key))
+                {
+                    objects[component.Key].AddComponent(componentType);
+                }
+            }
+            GameObject root = null;
+            foreach (KeyValuePair<string, GameObject> entry in objects)
+            {
+                string fatherTransform, fatherObject;
+                if (fathers.TryGetValue(entry.Key, out fatherTransform) && transformOwners.TryGetValue(fatherTransform, out fatherObject) && objects.ContainsKey(fatherObject))
+                {
+                    entry.Value.transform.SetParent(objects[fatherObject].transform, false);
+                }
+                else if (root == null)
+                {
+                    root = entry.Value;
+                }
+            }
+            return root;
+        }
+
+        /// <summary>N of a "key: {fileID: N}" line.</summary>
+        private static string fileId(string line)
+        {
+            int start = line.IndexOf("fileID:", StringComparison.Ordinal) + "fileID:".Length;
+            return line.Substring(start).Trim(' ', '}');
         }
 
         /// <summary>The file Assets/Resources/path with the first of the extensions that exists, or null.</summary>

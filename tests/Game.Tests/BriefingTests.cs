@@ -107,7 +107,8 @@ namespace Game.Tests
         public void Dispose()
         {
             GameContext.SetBootManager(myPreviousBootManager);
-            UnityEngine.Object.Destroy(myBootObject);
+            // At once: a boot manager left for the next frame would start and tick the game there.
+            UnityEngine.Object.DestroyImmediate(myBootObject);
             File.Delete(DialogsPath);
         }
 

@@ -20,7 +20,9 @@ namespace Game.Tests
         [Fact]
         public void SavedLevelIsWrittenToItsFileAndReadBackFromIt()
         {
-            LevelObject.createLevelObject(typeof(EELevelObject));
+            // A loaded level has a name (the file's, or its number).
+            LevelObject level = LevelObject.createLevelObject(typeof(EELevelObject));
+            level.setLevelName(Str.create("901"));
             LevelEditorController editor = LevelEditorController.levelEditor;
             Str levelPath = Str.create("Data/Levels/level901");
             string file = "Assets/Resources/Common/Data/Levels/level901.txt";
@@ -39,13 +41,17 @@ namespace Game.Tests
             finally
             {
                 File.Delete(file);
+                // The level is closed, so that no other test finds it open.
+                UnityEngine.Object.DestroyImmediate(level.gameObject);
             }
         }
 
         [Fact]
         public void TemporaryCopyIsKeptUntilTheHistoryIsCleared()
         {
-            LevelObject.createLevelObject(typeof(EELevelObject));
+            // A loaded level has a name (the file's, or its number).
+            LevelObject level = LevelObject.createLevelObject(typeof(EELevelObject));
+            level.setLevelName(Str.create("901"));
             LevelEditorController editor = LevelEditorController.levelEditor;
             string saves = Path.Combine(Path.GetTempPath(), "editor-tests-" + Guid.NewGuid().ToString("N"));
             string before = GameContext.ApplicationSavesPath;
@@ -69,6 +75,7 @@ namespace Game.Tests
                 GameContext.SetApplicationSavesPath(before);
                 if (Directory.Exists(saves))
                     Directory.Delete(saves, true);
+                UnityEngine.Object.DestroyImmediate(level.gameObject);
             }
         }
     }

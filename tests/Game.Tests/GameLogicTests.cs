@@ -200,7 +200,7 @@ namespace Game.Tests
         }
 
         [Fact]
-        public void TheWorkQueueServesTheNewestOrderFirstAndTakesEachTargetOnce()
+        public void TheWorkQueueServesTheOldestOrderFirstAndTakesEachTargetOnce()
         {
             UnitWorkQueue.clearQueue();
             string role = "testWorker" + Guid.NewGuid().ToString("N");
@@ -228,9 +228,9 @@ namespace Game.Tests
             Assert.Equal(roleName.String, queues.getItem(0).getString("role"));
             JsonSerializer.Array orders = queues.getItem(0).getJsonSerializerArray("orders");
             Assert.Equal(3, orders.size());
-            Assert.Equal(third.getGuid().ToString(), orders.getItem(0).getObject("WorkOrder").getString("myTargetEntity"));
+            Assert.Equal(first.getGuid().ToString(), orders.getItem(0).getObject("WorkOrder").getString("myTargetEntity"));
             Assert.Equal(second.getGuid().ToString(), orders.getItem(1).getObject("WorkOrder").getString("myTargetEntity"));
-            Assert.Equal(first.getGuid().ToString(), orders.getItem(2).getObject("WorkOrder").getString("myTargetEntity"));
+            Assert.Equal(third.getGuid().ToString(), orders.getItem(2).getObject("WorkOrder").getString("myTargetEntity"));
 
             UnitWorkQueue.clearQueue();
             Assert.False(UnitWorkQueue.isThereWork(roleName));

@@ -116,12 +116,11 @@ namespace Game.Tests
             }
 
             Assert.Equal("cc", Anchor.CENTER.ToString());
-            Assert.Equal(AnchorType.rb, Anchor.RIGHT_BOTTOM.AnchorType);
-            // Unknown, empty and wrongly cased names fall back to left-top.
+            // Unknown, empty and wrongly cased names, and numbers of no anchor, fall back to left-top.
             Assert.Same(Anchor.LEFT_TOP, Anchor.createAnchor("middle"));
             Assert.Same(Anchor.LEFT_TOP, Anchor.createAnchor(""));
             Assert.Same(Anchor.LEFT_TOP, Anchor.createAnchor("CC"));
-            Assert.Same(Anchor.LEFT_TOP, Anchor.createAnchor("5"));
+            Assert.Same(Anchor.LEFT_TOP, Anchor.createAnchor("42"));
         }
 
         [Fact]

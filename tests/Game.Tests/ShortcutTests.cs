@@ -103,6 +103,11 @@ namespace Game.Tests
             int runs = 0;
             bool enabled = true;
             manager.registerShortcutAction(action, () => runs++, () => enabled);
+            // The window manager's tick records the held modifiers that the lookup reads; it
+            // needs the scene's camera.
+            GameObject camera = new GameObject("Main Camera");
+            camera.tag = "MainCamera";
+            camera.AddComponent<Camera>();
             try
             {
                 press(KeyCode.F6);
@@ -113,6 +118,7 @@ namespace Game.Tests
 
                 Input.feedKey(KeyCode.LeftControl);
                 Input.feedKey(KeyCode.RightShift);
+                GameContext.windowManager._tick();
                 press(KeyCode.F5);
                 Assert.Equal(2, runs);
                 // With the modifiers held, F6 is another combination.
@@ -125,8 +131,11 @@ namespace Game.Tests
             }
             finally
             {
-                // The keys fed to the stand-in are released when the frame ends.
+                // The keys fed to the stand-in are released when the frame ends, and the next
+                // tick records the release.
                 EngineLoop.RunFrame();
+                GameContext.windowManager._tick();
+                UnityEngine.Object.DestroyImmediate(camera);
             }
 
             enabled = true;

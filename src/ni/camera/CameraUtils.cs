@@ -56,7 +56,7 @@ public static class CameraUtils {
     
     public static void setMainCameraSaturation(float saturation) {
         if (isCameraReady()) {
-            var post = MainCamera.gameObject.GetComponent<HsbaEffect>();
+            var post = MainCamera.gameObject.GetOrAddComponent<HsbaEffect>();
             post._HSLAAdjust = new Vector4(0, saturation, 0, 1);
             post.updateCameraShader();
         }

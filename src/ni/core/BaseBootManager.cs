@@ -542,6 +542,7 @@ namespace ni.core {
                 setLoadingPercent(0.07f);
             });
             addLoadingJob(delegate {
+                GameContext.entityEngine.addSystem(new ni.ai.b3.ThoughtSystem());
                 GameContext.entityEngine.addSystem(new LiteBackgroundEvaluationSet());
                 GameContext.entityEngine.addSystem(new LiteBackgroundAnimationSystem());
                 GameContext.entityEngine.addSystem(new AnimationSystem());

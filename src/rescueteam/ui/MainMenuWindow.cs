@@ -279,7 +279,6 @@ namespace rescueteam.ui
         {
             GameContext.audioManager.PlayMusic(Str.create("Lobby"), true);
             GameContext.levelManager.fadingOn();
-            BaseBootManager.loadCameraFilterIfNecessary();
 
             if (GameContext.userProfile.HasUsers())
             {
@@ -319,6 +318,8 @@ namespace rescueteam.ui
                 }
             }
 
+            // The camera filter reads the current user's saved saturation, so it runs once the profiles are loaded.
+            BaseBootManager.loadCameraFilterIfNecessary();
             // The name is set only when a current player exists and the name is not empty.
             string playerName = GameContext.userProfile.HasUsers() ? GameContext.userProfile.GetCurrentUserName() : string.Empty;
             if (!string.IsNullOrEmpty(playerName))

@@ -1,6 +1,6 @@
 // Stand-in for Unity's UnityEngine.EventSystems.EventSystem (Unity can't be had here): the current
-// event system and the selected UI object. Nothing here raycasts the UI, so the pointer is never
-// over a UI object.
+// event system and the selected UI object (StandaloneInputModule selects what a click hits).
+// IsPointerOverGameObject does not raycast the UI: the pointer is never reported over a UI object.
 using System.Collections.Generic;
 
 namespace UnityEngine.EventSystems

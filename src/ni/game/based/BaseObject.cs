@@ -216,6 +216,7 @@ public class BaseObject : MonoBehaviour, ISerializable, IAliveObject, IWindowCon
         myTransformDataComponent.SetAutoUpdate(false);
 		myDeltaTimeUpdaterComponent = myEntity.TakeComponent<AnimationComponent>(GameContext.entityEngine.getComponent<AnimationComponent>());
 		myEntity.AddComponent(GameContext.entityEngine.getComponent<NoOpComponent>());
+		myEntity.AddComponent(GameContext.entityEngine.getComponent<BlackboardComponent>());
         myDeltaTimeUpdaterComponent.Setup(this, true);
         GameContext.entityEngine.addEntity(myEntity);
         // This runs at most once, whether triggered by destroy() or by Unity's OnDestroy. The

@@ -25,7 +25,7 @@ namespace ni.utils.mesh {
         public static Mesh getMesh() {
             // A null from the pool means no free mesh is available, and only then is a new Mesh
             // created.
-            var m = myFreeMeshes.get();
+            var m = myFreeMeshes.pop();
             if (m == null) {
                 m = new Mesh();
             }

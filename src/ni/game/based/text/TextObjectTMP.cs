@@ -24,6 +24,7 @@ namespace ni.game.based.text
 	/// Text label on a TextMeshPro component; keeps its own material copy so per-object outline,
 	/// glow and underlay do not leak into the shared font material.
 	/// </summary>
+	[RequireComponent(typeof(TextMeshPro))]
 	public class TextObjectTMP : BaseObject
 	{
 		public readonly EnumLabel AlignmentList = new EnumLabel("TextAlignmentEnum");
