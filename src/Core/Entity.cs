@@ -162,8 +162,6 @@ namespace Core
             myEngine.componentsChanged();
         }
 
-        public void removeComponentFromEntity(ComponentKey component) { removeComponent(component); }
-
         /// <summary>Takes off the component of that type, if the entity has one.</summary>
         public void removeComponent(Type type)
         {

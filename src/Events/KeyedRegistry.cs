@@ -72,7 +72,6 @@ namespace Events
         public void add(K key, V value) { Put(key, value); }
         public void Set(K key, V value) { Put(key, value); }
         public void set(K key, V value) { Put(key, value); }
-        public void gPut(K key, V value) { Put(key, value); }
 
         /// <summary>
         /// A missing key is ignored.

@@ -1,6 +1,5 @@
 // Stand-in for Unity's UnityEngine.Component (Unity can't be had here): a part of a GameObject,
 // reaching its object, transform and sibling components.
-using System;
 
 namespace UnityEngine
 {
@@ -24,12 +23,6 @@ namespace UnityEngine
             set { myGameObject.name = value; }
         }
 
-        public string tag
-        {
-            get { return myGameObject.tag; }
-            set { myGameObject.tag = value; }
-        }
-
         public bool CompareTag(string value)
         {
             return myGameObject.CompareTag(value);
@@ -38,21 +31,6 @@ namespace UnityEngine
         public T GetComponent<T>()
         {
             return myGameObject.GetComponent<T>();
-        }
-
-        public Component GetComponent(Type type)
-        {
-            return myGameObject.GetComponent(type);
-        }
-
-        public T[] GetComponents<T>()
-        {
-            return myGameObject.GetComponents<T>();
-        }
-
-        public T GetComponentInChildren<T>(bool includeInactive = false)
-        {
-            return myGameObject.GetComponentInChildren<T>(includeInactive);
         }
 
         public T[] GetComponentsInChildren<T>(bool includeInactive = false)

@@ -26,9 +26,7 @@ namespace UnityEngine
         public static float Log(float f) { return (float)Math.Log(f); }
 
         public static float Min(float a, float b) { return a < b ? a : b; }
-        public static int Min(int a, int b) { return a < b ? a : b; }
         public static float Max(float a, float b) { return a > b ? a : b; }
-        public static int Max(int a, int b) { return a > b ? a : b; }
 
         // Unity rounds halves to even, as Math.Round does by default.
         public static float Round(float f) { return (float)Math.Round(f); }

@@ -60,16 +60,6 @@ namespace UnityEngine
             get { return myParent == null ? myLocalScale : scale(myParent.lossyScale, myLocalScale); }
         }
 
-        public Vector3 right
-        {
-            get { return rotation * Vector3.right; }
-        }
-
-        public Vector3 up
-        {
-            get { return rotation * Vector3.up; }
-        }
-
         public Vector3 forward
         {
             get { return rotation * Vector3.forward; }

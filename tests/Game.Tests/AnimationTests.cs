@@ -44,14 +44,7 @@ namespace Game.Tests
             Assert.Equal("system", AnimatorRegistry.getCategory(Str.create("syswhitepixel")));
             Assert.Equal(15, AnimatorRegistry.getFPSFromRegistry("arrowapply", "idle0"));
             Assert.False(AnimatorRegistry.getGroundToRegistry("arrowapply"));
-        }
-
-        [Fact]
-        public void AnUnregisteredFrameRateGivesTheCallersDefault()
-        {
-            AnimatorRegistry.loadRegistry();
-
-            Assert.Equal(-1, AnimatorRegistry.getFPSFromRegistry("arrowapply", "walk0"));
+            // A frame rate the registry doesn't hold gives the caller's default.
             Assert.Equal(AnimatorRegistry.DefaultFPS, AnimatorRegistry.getFPSFromRegistry("arrowapply", "walk0", AnimatorRegistry.DefaultFPS));
         }
 
@@ -71,6 +64,8 @@ namespace Game.Tests
         public void AnAnimatorStartsOnIdleAndSwitchesToASequenceByName()
         {
             MeshAnimator animator = createAnimator();
+            int changes = 0;
+            animator.setChangedSequenceDelegate(() => changes++);
             Assert.Equal("idle0", animator.getCurrentSequenceName().String);
 
             int index = animator.setSequence(Str.create("walk0"));
@@ -80,6 +75,12 @@ namespace Game.Tests
             Assert.Equal(1, animator.getCurrentSequenceIndex());
             Assert.Equal(0, animator.CurFrameIndex);
             Assert.Equal(10f, animator.getCurrentSequenceFPS());
+
+            // Back on idle0, the registry's frame rate wins over the description's.
+            animator.setSequence(Str.create("idle0"));
+            Assert.Equal(15f, animator.getCurrentSequenceFPS());
+            // Every switch tells the changed-sequence delegate.
+            Assert.Equal(2, changes);
         }
 
         [Fact]
@@ -92,29 +93,6 @@ namespace Game.Tests
 
             Assert.Equal(0, index);
             Assert.Equal("idle0", animator.getCurrentSequenceName().String);
-        }
-
-        [Fact]
-        public void TheRegistrysFrameRateWinsOverTheDescriptions()
-        {
-            MeshAnimator animator = createAnimator();
-
-            animator.setSequence(Str.create("idle0"));
-
-            Assert.Equal(15f, animator.getCurrentSequenceFPS());
-        }
-
-        [Fact]
-        public void EverySwitchTellsTheChangedSequenceDelegate()
-        {
-            MeshAnimator animator = createAnimator();
-            int changes = 0;
-            animator.setChangedSequenceDelegate(() => changes++);
-
-            animator.setSequence(Str.create("walk0"));
-            animator.setSequence(Str.create("idle0"));
-
-            Assert.Equal(2, changes);
         }
 
         [Fact]

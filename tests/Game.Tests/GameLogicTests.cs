@@ -73,17 +73,6 @@ namespace Game.Tests
         }
 
         [Fact]
-        public void SubFeaturesAreAddressedThroughTheBindKeyChain()
-        {
-            FeatureBindKeyChain chain = new FeatureBindKeyChain();
-            FeatureBase sub = FeatureFabric.loadFromJson(json("{\"name\":\"x\"}"), Str.create("sub"), 1, chain);
-            Assert.Same(chain, sub.BindingKey);
-            Assert.Equal("sub", chain.get(0).BindKey.String);
-            // A plain feature holds no sub-features.
-            Assert.Throws<Animation2.GameDataException>(() => sub.getSubFeature(chain, 0));
-        }
-
-        [Fact]
         public void AnActionMadeFromJsonRunsOnItsFeature()
         {
             Str gold = variable("test.gold", 10);

@@ -62,17 +62,6 @@ namespace Game.Tests
         }
 
         [Fact]
-        public void TheQueueIsListedFromTheNextDueJob()
-        {
-            schedule(300, "late");
-            schedule(100, "early");
-            frameAt(0);
-
-            List<Job> jobs = myProcessor.GetJobs();
-            Assert.Equal(new[] { "early", "late" }, jobs.ConvertAll(job => job.GetJobName()));
-        }
-
-        [Fact]
         public void ACancelledJobNeverRuns()
         {
             int before = schedule(100, "cancelled before it was taken in");

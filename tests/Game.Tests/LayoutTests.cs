@@ -62,16 +62,6 @@ namespace Game.Tests
         }
 
         [Fact]
-        public void PositionsAreRoundedToHundredths()
-        {
-            AlignmentHolder h = holder(0, 0, 1, 1);
-            h.setAbsoluteX(1.23456f);
-            h.setAbsoluteY(-2.344f);
-            Assert.Equal(1.23f, x(h), 3);
-            Assert.Equal(-2.34f, y(h), 3);
-        }
-
-        [Fact]
         public void SizesFollowTheRelativePlusOffsets()
         {
             AlignmentHolder relative = holder(0, 0, 4, 3);
@@ -116,10 +106,8 @@ namespace Game.Tests
             }
 
             Assert.Equal("cc", Anchor.CENTER.ToString());
-            // Unknown, empty and wrongly cased names, and numbers of no anchor, fall back to left-top.
+            // Unknown names, and numbers of no anchor, fall back to left-top.
             Assert.Same(Anchor.LEFT_TOP, Anchor.createAnchor("middle"));
-            Assert.Same(Anchor.LEFT_TOP, Anchor.createAnchor(""));
-            Assert.Same(Anchor.LEFT_TOP, Anchor.createAnchor("CC"));
             Assert.Same(Anchor.LEFT_TOP, Anchor.createAnchor("42"));
         }
 

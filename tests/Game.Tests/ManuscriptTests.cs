@@ -91,8 +91,11 @@ namespace Game.Tests
             ManuscriptEngine.update();
             Assert.Equal(0, script.getCurrentCommand());
 
-            // 100 ms are six frames of 1/60 s.
-            runFrames(100);
+            // 100 ms are six frames of 1/60 s, and the delay ends on the first frame past them:
+            // five more frames of waiting, the one that ends it, the var command, and the frame
+            // that completes the script.
+            int frames = runFrames(100);
+            Assert.Equal(5 + 1 + 1 + 1, frames);
             Assert.Equal("yes", script.getVar("after").getValue());
             Assert.Equal(0, ManuscriptEngine.getCount());
         }

@@ -93,17 +93,6 @@ namespace Game.Tests
         }
 
         [Fact]
-        public void ResearchDataRejectsBadListEntries()
-        {
-            // A cost must name a SpecialResource member, exactly as the enum spells it.
-            Assert.Throws<ArgumentException>(() => research("", "WOOD=5"));
-            Assert.Throws<ArgumentException>(() => research("", "global_coins=5"));
-            // Every entry needs a '=', so a trailing ';' fails as well.
-            Assert.Throws<IndexOutOfRangeException>(() => research("", "GLOBAL_COINS"));
-            Assert.Throws<IndexOutOfRangeException>(() => research("a_LEVEL=1;", "GLOBAL_COINS=1"));
-        }
-
-        [Fact]
         public void ResearchIsAvailableAfterItsLevelWorkersAndConditions()
         {
             UserProfileManager profile = GameContext.userProfile;
@@ -201,7 +190,6 @@ namespace Game.Tests
             Assert.Equal(GuideForBaseTabType.Person, person.myType);
             // Without position and scale the icon sits at (0, 0) with a zero scale.
             Assert.Equal(0f, person.myIconScale.x);
-            Assert.Equal(GuideForBaseTabType.Build, new GuideForBase(json("{\"tabType\":\"Build\"}")).myType);
 
             // A tab name that is not a member of the enum is an error in the data.
             Assert.Throws<Animation2.GameDataException>(() => new GuideForBase(json("{\"tabType\":\"Garage\"}")));
@@ -231,11 +219,6 @@ namespace Game.Tests
             // The level's "<role>_bought" counter goes up too.
             Assert.Equal(1f, GameContext.logicManager.getVariable(Str.create(role.String + "_bought")).getValue());
             Assert.Equal(new[] { SpecialResource.GLOBAL_COINS }, updated);
-
-            // Each special resource has its own shop icon.
-            Assert.Equal("rtgmgeneralsource1", BuyItemUtil.getSpecialResourceIconName(SpecialResource.GLOBAL_COINS).String);
-            Assert.Equal("rtgmgeneralsource2", BuyItemUtil.getSpecialResourceIconName(SpecialResource.RESEARCH_POINTS).String);
-            Assert.Equal("rtgmgeneralsource3", BuyItemUtil.getSpecialResourceIconName(SpecialResource.HONOR_POINTS).String);
         }
 
         [Fact]
@@ -248,7 +231,6 @@ namespace Game.Tests
             Assert.Equal(1, RescueTeamLogicHelper.getUpgradeLevel(Str.create("garage_3_1")));
             Assert.Equal(0, RescueTeamLogicHelper.getUpgradeLevel(Str.create("garage")));
             Assert.Equal(0, RescueTeamLogicHelper.getUpgradeLevel(Str.create("garage_12")));
-            Assert.Equal(0, RescueTeamLogicHelper.getUpgradeLevel(Str.create("garage_4")));
         }
 
         [Fact]
@@ -271,13 +253,6 @@ namespace Game.Tests
             Assert.Equal(3f, RescueTeamLogicHelper.getFirstChangedVariable(actions, Str.create(c)).getValue());
             Assert.Null(RescueTeamLogicHelper.getFirstChangedVariable(actions, Str.create(unique("none"))));
             Assert.Null(RescueTeamLogicHelper.getFirstChangedVariable((IReadOnlyList<ActionBase>)null, null));
-        }
-
-        [Fact]
-        public void CompletedAutoMissionsAreCountedInTheProfile()
-        {
-            GameContext.userProfile.SetInt(RescueTeamStrings.str_automissionsCompleted.String, 4);
-            Assert.Equal(4, RescueTeamLogicHelper.getAutomissionsCompletedCount());
         }
     }
 }

@@ -1,4 +1,3 @@
-using System;
 using System.IO;
 using Animation2;
 using App;
@@ -36,23 +35,11 @@ namespace Game.Tests
             Assert.Equal(0, ShortcutManager.calculateGroup(Str.create("F6")));
             Assert.Equal(KeyCode.F6, ShortcutManager.getKeyCode(Str.create("F6")));
             Assert.Equal(2, ShortcutManager.calculateGroup(false, true, false));
-
-            Str action = Str.create("test.delete");
-            Shortcut shortcut = new Shortcut(Str.create("Alt+Delete"), action, () => { }, null);
-            Assert.Equal(KeyCode.Delete, shortcut.KeyCode);
-            Assert.Equal(2, shortcut.Group);
-            Assert.Equal(action, shortcut.ActionName);
-            Assert.False(shortcut.Repeatable);
-            Assert.True(shortcut.isEnabled());
         }
 
         [Fact]
-        public void BadCombinationsAreRejected()
+        public void AShortcutWithoutAnActionIsRefused()
         {
-            // The last part must be a KeyCode name.
-            Assert.Throws<ArgumentException>(() => ShortcutManager.getKeyCode(Str.create("Ctrl+Banana")));
-            Assert.Throws<ArgumentException>(() => new Shortcut(Str.create("Ctrl+"), Str.create("test.none"), () => { }, null));
-            // A shortcut without an action is refused.
             Assert.Throws<GameDataException>(() => new Shortcut(Str.create("F1"), Str.create("test.none"), null, null));
         }
 

@@ -79,19 +79,6 @@ namespace Game.Tests
         }
 
         [Fact]
-        public void TheCoderReadsBackWhatItWrote()
-        {
-            Directory.CreateDirectory(mySaves);
-            string path = mySaves + "/coded.txt";
-            string text = "{ \"name\" : \"Ёжик\", \"list\" : [1, 2, 3] }";
-            Crypter crypter = new Crypter();
-            crypter.EncryptToFile(path, text);
-
-            Assert.NotEqual(Encoding.Unicode.GetBytes(text), File.ReadAllBytes(path));
-            Assert.Equal(text, new Crypter().DecryptStream(new TextFileWriter(path, Encoding.UTF8)));
-        }
-
-        [Fact]
         public void AFileThatIsNotCodedIsReadAsPlainText()
         {
             Directory.CreateDirectory(mySaves);

@@ -17,7 +17,6 @@ namespace ni.tween
 
         /// <summary>The first value: the child, or the resource.</summary>
         public TFirst A() { return myFirst; }
-        public TFirst GetResource() { return A(); }
 
         /// <summary>The second value: the alpha, or the amount.</summary>
         public TSecond a() { return mySecond; }

@@ -12,7 +12,6 @@ namespace ni.tween
         void setName(Str name);
 
         bool isUseGameplayTime();
-        void setDuration(float duration);
         void setTweenCompletedDelegate(TweenCompleted tweenCompleted);
         ITween repeatable(bool isRepeatable);
 

@@ -37,11 +37,5 @@ namespace Spine.Unity
             mySkeleton = new Skeleton(mySkeletonDataAsset.GetSkeletonData(false));
             myState = new AnimationState();
         }
-
-        /// <summary>The game's name for GetComponent.</summary>
-        public T getComponent<T>()
-        {
-            return GetComponent<T>();
-        }
     }
 }

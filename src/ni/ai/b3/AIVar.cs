@@ -89,11 +89,6 @@ namespace ni.ai.b3
             return asValue(value);
         }
 
-        public static implicit operator AIVar(float value)
-        {
-            return asValue(value);
-        }
-
         public static implicit operator AIVar(bool value)
         {
             return asValue(value);
