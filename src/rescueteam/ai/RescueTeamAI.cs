@@ -35,7 +35,7 @@ namespace rescueteam.ai
 			AILibrary.init();
 
 			var aiEngine = GameContext.aiEngine;
-			aiEngine.addCommonBTree(Str.create("atomPathFollowing"), new None());
+			aiEngine.addCommonBTree(SystemStrings.str_pathFollowing, new None());
 			_afterParking = new Sequence("afterParking", new SetB3(SystemStrings.str_idle));
 
 			Node atomCheckIfHasAnimation = new Selector("ifHasAnimation",
