@@ -259,7 +259,7 @@ namespace App.Processing
         void SubscribeAdded(ChildEventHandler handler);
         void UnsubscribeAdded(ChildEventHandler handler);
     }
-    public delegate void PropertyEventHandler(object sender, ResourcePropertyArgs e);
+    public delegate void PropertyEventHandler(object sender, ResourceUpdateArgs e);
     public delegate void ChildEventHandler(object sender, ResourceChangedEventArgs e);
     public delegate void ResourceEventHandler(object sender, ResourceUpdateArgs e);
     public delegate void ProgressHandler(float progress);

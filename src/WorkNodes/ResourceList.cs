@@ -165,7 +165,7 @@ namespace WorkNodes
 			_list.Add(keysToAdd);
 		}
 
-		private void HandlePropertyChanged(object sender, global::App.Processing.ResourcePropertyArgs e)
+		private void HandlePropertyChanged(object sender, global::App.Processing.ResourceUpdateArgs e)
 		{
 			if (ResourceChanged != null)
 			{

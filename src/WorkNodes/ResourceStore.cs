@@ -163,7 +163,7 @@ namespace WorkNodes
 		{
 			if (PropertyChanged != null)
 			{
-				PropertyChanged(resource, new global::App.Processing.ResourcePropertyArgs(resource, propId));
+				PropertyChanged(resource, new global::App.Processing.ResourceUpdateArgs(resource, propId));
 			}
 			if (!inUpdate && Changed != null)
 			{

@@ -1,8 +1,8 @@
 namespace App.Processing
 {
 	/// <summary>
-	/// The resource store's news that a resource was changed or updated: the resource and the id
-	/// of the property concerned.
+	/// The resource store's news that a property of a resource was set, or that the resource was
+	/// changed or updated: the resource and the id of the property concerned.
 	/// </summary>
 	public class ResourceUpdateArgs : System.EventArgs
 	{
