@@ -208,8 +208,10 @@ namespace ni.leveleditor
                     showAllBounds(DebugConfig.getBool("Show all bounds", false));
             });
 
-            // Only the external cheat set is registered here, and only when cheat mode is on.
-            if (ConfigConstants.CheatMode())
+            // The developer's setting registers every cheat; cheat mode alone, only the external set.
+            if (ConfigConstants.DebugMode())
+                registerAllCheats();
+            else if (ConfigConstants.CheatMode())
                 registerExternalCheats();
 
             GameContext.eventRouter.registerListener<WindowAddedEvent>(
