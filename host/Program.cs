@@ -1,14 +1,19 @@
 // The start: does what Unity does for the game and no more. As a scene would, it holds the camera
 // that a new Unity scene has ("Main Camera", tagged MainCamera, 10 units back) and one object with
 // the ni.core.Launcher component (found by its name, so this builds while Launcher is not built yet), runs frames of the Unity stand-in, feeding its Input from an input script, and can
-// print the active objects at the end as Unity's hierarchy shows them. The log goes to standard
+// print the active objects at the end as Unity's hierarchy shows them (with a text's text). The log goes to standard
 // output as it is written.
 //
 //   dotnet run --project host -- [--frames N] [--input FILE] [--hierarchy]
 //
 // An input script has one event a line, "#" starting a comment:
 //   FRAME click X Y [BUTTON]     a mouse click at screen point X,Y (button 0 left, 1 right)
-//   FRAME key KEY[+KEY...]       keys held for that frame, by Unity's KeyCode names (LeftControl+F5)
+//   FRAME move X Y               the mouse moves to screen point X,Y (it stays there)
+//   FRAME down X Y [BUTTON]      the mouse moves to X,Y and the button goes down, held until "up"
+//   FRAME up X Y [BUTTON]        the mouse moves to X,Y and the held button is released
+//   FRAME drag X Y X2 Y2 [FRAMES [BUTTON]]  down at X,Y, moves to X2,Y2 over FRAMES frames (10), up there
+//   FRAME key KEY[+KEY...]       keys held for that frame, by Unity's KeyCode names (LeftControl+F5);
+//                                a chord's leading keys go down a frame earlier, as a player's do
 //   FRAME text TEXT...           text typed in that frame; \b is a backspace
 //   FRAME scroll AMOUNT          the mouse wheel turned
 using System;
@@ -45,7 +50,7 @@ namespace Host
                 foreach (string line in File.ReadAllLines(inputFile))
                 {
                     string text = line.Split('#')[0].Trim();
-                    if (text.Length > 0) script.Add(text.Split(' ', 3, StringSplitOptions.RemoveEmptyEntries));
+                    if (text.Length > 0) add(script, text.Split(' ', 3, StringSplitOptions.RemoveEmptyEntries));
                 }
             }
 
@@ -81,13 +86,46 @@ namespace Host
             return 0;
         }
 
+        /// <summary>A script line as the frames' events: a drag becomes down, moves and up; a chord's leading keys also go down the frame before.</summary>
+        private static void add(List<string[]> script, string[] e)
+        {
+            int frame = int.Parse(e[0]);
+            if (e[1] == "drag")
+            {
+                string[] a = e[2].Split(' ', StringSplitOptions.RemoveEmptyEntries);
+                float x = number(a[0]), y = number(a[1]), x2 = number(a[2]), y2 = number(a[3]);
+                int frames = a.Length > 4 ? int.Parse(a[4]) : 10;
+                string button = a.Length > 5 ? a[5] : "0";
+                script.Add(new[] { frame.ToString(), "down", a[0] + " " + a[1] + " " + button });
+                for (int i = 1; i < frames; i++)
+                {
+                    script.Add(new[] { (frame + i).ToString(), "move", string.Format(CultureInfo.InvariantCulture, "{0} {1}",
+                        x + (x2 - x) * i / frames, y + (y2 - y) * i / frames) });
+                }
+                script.Add(new[] { (frame + frames).ToString(), "up", a[2] + " " + a[3] + " " + button });
+                return;
+            }
+            int chord = e[1] == "key" ? e[2].LastIndexOf('+') : -1;
+            if (chord > 0 && frame > 1) script.Add(new[] { (frame - 1).ToString(), "key", e[2].Substring(0, chord) });
+            script.Add(e);
+        }
+
         private static void feed(string[] e)
         {
+            string[] xy = e.Length > 2 ? e[2].Split(' ', StringSplitOptions.RemoveEmptyEntries) : null;
             switch (e[1])
             {
                 case "click":
-                    string[] xy = e[2].Split(' ');
                     Input.feedClick(number(xy[0]), number(xy[1]), xy.Length > 2 ? int.Parse(xy[2]) : 0);
+                    break;
+                case "move":
+                    Input.feedMove(number(xy[0]), number(xy[1]));
+                    break;
+                case "down":
+                    Input.feedDown(number(xy[0]), number(xy[1]), xy.Length > 2 ? int.Parse(xy[2]) : 0);
+                    break;
+                case "up":
+                    Input.feedUp(number(xy[0]), number(xy[1]), xy.Length > 2 ? int.Parse(xy[2]) : 0);
                     break;
                 case "key":
                     foreach (string key in e[2].Split('+'))
@@ -121,6 +159,8 @@ namespace Host
                 Vector3 screen = camera.WorldToScreenPoint(t.position);
                 line += string.Format(CultureInfo.InvariantCulture, "  @({0:0}, {1:0})", screen.x, screen.y);
             }
+            TMPro.TMP_Text label = t.GetComponent<TMPro.TMP_Text>();
+            if (label != null && !string.IsNullOrEmpty(label.text)) line += "  \"" + label.text + "\"";
             Console.WriteLine(line);
             for (int i = 0; i < t.childCount; i++)
             {

@@ -1,6 +1,8 @@
 // Stand-in for Unity's UnityEngine.Input (Unity can't be had here): the device's state for the
-// current frame, as the host feeds it (feedClick, feedKey, feedText). A click or key press holds
-// for its frame and reads as released on the next one.
+// current frame, as the host feeds it (feedMove, feedDown, feedUp, feedClick, feedKey, feedText).
+// The pointer stays where it was last put; a button goes down on feedDown and stays held until
+// feedUp, as Unity reports it (GetMouseButtonDown only on the press frame, GetMouseButtonUp only on
+// the release frame). A click or key press holds for its frame and reads as released on the next one.
 using System.Collections.Generic;
 
 namespace UnityEngine
@@ -11,6 +13,7 @@ namespace UnityEngine
         private static readonly bool[] ourButtons = new bool[3];
         private static readonly bool[] ourButtonsDown = new bool[3];
         private static readonly bool[] ourButtonsUp = new bool[3];
+        private static readonly bool[] ourClicked = new bool[3];
         private static float ourScroll;
 
         public static Vector3 mousePosition { get; private set; }
@@ -44,12 +47,33 @@ namespace UnityEngine
             return axisName == "Mouse ScrollWheel" ? ourScroll : 0f;
         }
 
-        /// <summary>For the host: the pointer moves to a screen point and the button goes down this frame.</summary>
+        /// <summary>For the host: the pointer moves to a screen point and the button goes down this frame, to be released on the next.</summary>
         public static void feedClick(float x, float y, int button = 0)
         {
+            feedDown(x, y, button);
+            ourClicked[button] = true;
+        }
+
+        /// <summary>For the host: the pointer moves to a screen point.</summary>
+        public static void feedMove(float x, float y)
+        {
             mousePosition = new Vector3(x, y, 0f);
+        }
+
+        /// <summary>For the host: the pointer moves to a screen point and the button goes down and stays held.</summary>
+        public static void feedDown(float x, float y, int button = 0)
+        {
+            feedMove(x, y);
             ourButtons[button] = true;
             ourButtonsDown[button] = true;
+        }
+
+        /// <summary>For the host: the pointer moves to a screen point and the held button is released this frame.</summary>
+        public static void feedUp(float x, float y, int button = 0)
+        {
+            feedMove(x, y);
+            ourButtons[button] = false;
+            ourButtonsUp[button] = true;
         }
 
         /// <summary>For the host: the key is held this frame.</summary>
@@ -70,14 +94,15 @@ namespace UnityEngine
             ourScroll = amount;
         }
 
-        /// <summary>Called by EngineLoop after each frame: what was pressed is released.</summary>
+        /// <summary>Called by EngineLoop after each frame: keys and clicked buttons are released, held buttons stay held.</summary>
         internal static void endFrame()
         {
             for (int i = 0; i < ourButtons.Length; i++)
             {
-                ourButtonsUp[i] = ourButtons[i];
-                ourButtons[i] = false;
+                ourButtonsUp[i] = ourClicked[i];
+                ourButtons[i] = ourButtons[i] && !ourClicked[i];
                 ourButtonsDown[i] = false;
+                ourClicked[i] = false;
             }
             ourKeys.Clear();
             inputString = "";
