@@ -1,0 +1,152 @@
+using System;
+using App;
+using ni.animation;
+using ni.animation.mesh;
+using ni.game.based.text;
+using ni.ui.controls;
+using ni.utils.str;
+using rescueteam.ui;
+using UnityEngine;
+using Xunit;
+
+namespace Game.Tests
+{
+    /// <summary>
+    /// The game's jobs that the host's input reaches, fed as the host feeds them, a frame at a
+    /// time: the mouse moved over a button puts it in its hover state, a held button and a moving
+    /// mouse drag the options window's sound bar, and a chord pressed as a player presses it runs
+    /// the shortcut that the shipped shortcuts file binds to it.
+    /// </summary>
+    [Collection("GameContext")]
+    public class HostInputTests
+    {
+        /// <summary>One frame as the game runs it: the window manager reads the input, the jobs run, the frame ends.</summary>
+        private static void frame()
+        {
+            GameContext.windowManager._tick();
+            GameContext.jobProcessor.Update();
+            EngineLoop.RunFrame();
+        }
+
+        /// <summary>The scene's camera and the options window, with the views read as the boot reads them.</summary>
+        private static void withOptionsWindow(Action<RescueTeamOptionsWindow> job)
+        {
+            if (GameContext.locale.GetValue() == null) GameContext.locale.SetKey(Str.create("en"));
+            if (!AnimatorRegistry.isObjectExists(Str.create("settings.window"))) GameContext.LoadData();
+            GameObject camera = new GameObject("Main Camera");
+            camera.tag = "MainCamera";
+            camera.transform.position = new Vector3(0f, 0f, -10f);
+            camera.AddComponent<Camera>();
+            RescueTeamOptionsWindow window = AnimatorRegistry.createFromJson<RescueTeamOptionsWindow>(Str.create("settings.window"));
+            try
+            {
+                job(window);
+            }
+            finally
+            {
+                window.destroy();
+                UnityEngine.Object.DestroyImmediate(camera);
+                // Nothing stays held for the next test.
+                Input.feedUp(0f, 0f);
+                EngineLoop.RunFrame();
+            }
+        }
+
+        /// <summary>A point inside the control, a little right of and below its left-top corner.</summary>
+        private static Vector3 inside(Component control)
+        {
+            return Camera.main.WorldToScreenPoint(control.transform.position) + new Vector3(8f, -8f, 0f);
+        }
+
+        [Fact]
+        public void MovingTheMouseOverAButtonShowsItsHover()
+        {
+            withOptionsWindow(window =>
+            {
+                ButtonControl back = window.findChildByNameAndTypeDeep<MeshAnimator>("backButtonItem")
+                    .findChildByNameAndTypeDeep<ButtonControl>("button");
+                Vector3 over = inside(back);
+                Input.feedMove(over.x, over.y);
+                frame();
+                Assert.True(back.isHovered());
+                // The pointer stays where it was put, so the hover holds on the next frame.
+                frame();
+                Assert.True(back.isHovered());
+                Input.feedMove(1f, 1f);
+                frame();
+                Assert.False(back.isHovered());
+            });
+        }
+
+        [Fact]
+        public void DraggingTheSoundBarsKnobSetsTheVolumeAndItsText()
+        {
+            float before = GameContext.audioManager.GetSoundVolume();
+            withOptionsWindow(window =>
+            {
+                MeshAnimator soundBar = window.findChildByNameAndTypeDeep<MeshAnimator>("SoundScroll");
+                ButtonControl knob = soundBar.findChildByNameAndTypeDeep<ButtonControl>("button");
+                Vector3 start = inside(knob);
+                float knobX = knob.getControlX();
+                try
+                {
+                    Input.feedDown(start.x, start.y);
+                    frame();
+                    for (int i = 1; i <= 5; i++)
+                    {
+                        Input.feedMove(start.x + 10f * i, start.y);
+                        frame();
+                    }
+                    Input.feedUp(start.x + 50f, start.y);
+                    frame();
+
+                    // The knob went right along the bar, and the volume and its text followed it.
+                    Assert.True(knob.getControlX() > knobX);
+                    float volume = GameContext.audioManager.GetSoundVolume();
+                    Assert.InRange(volume, 0.05f, 0.95f);
+                    Assert.Equal((int) (volume * 100) + "%",
+                        soundBar.findChildByNameAndTypeDeep<TextObjectTMP>("countText").getTextMesh().text);
+                }
+                finally
+                {
+                    GameContext.audioManager.SetSoundVolume(before);
+                }
+            });
+        }
+
+        [Fact]
+        public void AChordRunsTheShortcutBoundToIt()
+        {
+            // The shipped shortcuts file binds Ctrl+F2 to completing the level.
+            Str action = Str.create("cheat.levelCompleted");
+            int runs = 0;
+            bool active = true;
+            GameContext.shortcutManager.registerShortcutAction(action, () => runs++, () => active);
+            GameObject camera = new GameObject("Main Camera");
+            camera.tag = "MainCamera";
+            camera.AddComponent<Camera>();
+            try
+            {
+                // A player's chord: the modifier goes down first, the key while it is held.
+                Input.feedKey(KeyCode.LeftControl);
+                frame();
+                Input.feedKey(KeyCode.LeftControl);
+                Input.feedKey(KeyCode.F2);
+                frame();
+                Assert.Equal(1, runs);
+                // F2 alone is not the chord.
+                frame();
+                Input.feedKey(KeyCode.F2);
+                frame();
+                Assert.Equal(1, runs);
+            }
+            finally
+            {
+                // Left disabled, so that no other test runs it.
+                active = false;
+                frame();
+                UnityEngine.Object.DestroyImmediate(camera);
+            }
+        }
+    }
+}
