@@ -4,7 +4,10 @@
 // print the active objects at the end as Unity's hierarchy shows them (with a text's text). The log goes to standard
 // output as it is written.
 //
-//   dotnet run --project host -- [--frames N] [--input FILE] [--hierarchy]
+//   dotnet run --project host -- [--frames N] [--input FILE] [--hierarchy] [--tween-scene]
+//
+// --tween-scene makes the tween test scene instead of the game's: the camera, a cube with a
+// renderer and a material, and App.TweenController (found by its name) holding the cube.
 //
 // An input script has one event a line, "#" starting a comment:
 //   FRAME click X Y [BUTTON]     a mouse click at screen point X,Y (button 0 left, 1 right)
@@ -16,6 +19,7 @@
 //                                a chord's leading keys go down a frame earlier, as a player's do
 //   FRAME text TEXT...           text typed in that frame; \b is a backspace
 //   FRAME scroll AMOUNT          the mouse wheel turned
+//   FRAME button CAPTION...      the immediate-mode GUI's button of that caption pressed (OnGUI)
 using System;
 using System.Collections.Generic;
 using System.Globalization;
@@ -31,6 +35,7 @@ namespace Host
             int frames = 120;
             string inputFile = null;
             bool hierarchy = false;
+            bool tweenScene = false;
             for (int i = 0; i < args.Length; i++)
             {
                 switch (args[i])
@@ -38,8 +43,9 @@ namespace Host
                     case "--frames": frames = int.Parse(args[++i]); break;
                     case "--input": inputFile = args[++i]; break;
                     case "--hierarchy": hierarchy = true; break;
+                    case "--tween-scene": tweenScene = true; break;
                     default:
-                        Console.Error.WriteLine("usage: Host [--frames N] [--input FILE] [--hierarchy]");
+                        Console.Error.WriteLine("usage: Host [--frames N] [--input FILE] [--hierarchy] [--tween-scene]");
                         return 2;
                 }
             }
@@ -54,7 +60,12 @@ namespace Host
                 }
             }
 
-            Type launcher = Type.GetType("ni.core.Launcher, Game");
+            Type launcher = Type.GetType(tweenScene ? "App.TweenController, Game" : "ni.core.Launcher, Game");
+            if (launcher == null && tweenScene)
+            {
+                Console.Error.WriteLine("App.TweenController is not built yet: src/NotBuilt.props leaves it out of the build.");
+                return 1;
+            }
             if (launcher == null)
             {
                 Console.Error.WriteLine("ni.core.Launcher is not built yet: src/NotBuilt.props leaves it out of the build, so the game can't start.");
@@ -65,7 +76,15 @@ namespace Host
             camera.tag = "MainCamera";
             camera.transform.position = new Vector3(0f, 0f, -10f);
             camera.AddComponent<Camera>();
-            new GameObject("Launcher").AddComponent(launcher);
+            if (tweenScene)
+            {
+                GameObject cube = new GameObject("Cube");
+                cube.AddComponent<MeshFilter>();
+                cube.AddComponent<MeshRenderer>().sharedMaterial = new Material(Shader.Find("Standard"));
+                // The cube is set before the controller's Start, as a scene's reference is.
+                launcher.GetField("cube").SetValue(new GameObject("TweenController").AddComponent(launcher), cube.transform);
+            }
+            else new GameObject("Launcher").AddComponent(launcher);
             for (int frame = 1; frame <= frames; frame++)
             {
                 foreach (string[] e in script)
@@ -138,6 +157,9 @@ namespace Host
                     break;
                 case "scroll":
                     Input.feedScroll(number(e[2]));
+                    break;
+                case "button":
+                    GUILayout.press(e[2]);
                     break;
                 default:
                     throw new FormatException("unknown input event: " + string.Join(" ", e));

@@ -50,6 +50,21 @@ namespace App
 			chosenGroup = TweenRegistry.easeTypelist[0];
 		}
 
+		private void Start()
+		{
+			InitializeDefaults();
+		}
+
+		private void Update()
+		{
+			UpdateTweens();
+		}
+
+		private void OnGUI()
+		{
+			DrawAllPanels();
+		}
+
 		protected virtual void DrawAllPanels()
 		{
 			DrawValuesPanel();
@@ -212,10 +227,10 @@ namespace App
 			MethodInfo[] methods = chosenGroup.GetMethods();
 			foreach (MethodInfo methodInfo in methods)
 			{
-				// Only static methods can become the delegate; inherited instance members such as
-				// ToString are skipped. CreateDelegate throws if a static method's signature does
-				// not match TweenEaseFunc.
-				if (methodInfo.IsStatic && GUILayout.Button(methodInfo.Name))
+				// Only static methods of TweenEaseFunc's signature can become the delegate; inherited
+				// instance members such as ToString, EaseElastic's factories and EaseFunctions'
+				// helpers are skipped.
+				if (methodInfo.IsStatic && methodInfo.ReturnType == typeof(float) && methodInfo.GetParameters().Length == 4 && GUILayout.Button(methodInfo.Name))
 				{
 					myTweenFunction = (TweenEaseFunc)Delegate.CreateDelegate(typeof(TweenEaseFunc), methodInfo);
 					PlayCurrentTween();

@@ -69,8 +69,9 @@ namespace App
 			float startValue = matcher.serializer.getFloat("startValue");
 			float finishValue = matcher.serializer.getFloat("finishValue");
 			// The ease type is matched by simple class name among the registry types, then the
-			// method is found by name. No match gives a null type and throws here.
-			TweenEaseFunc easeFunction = (TweenEaseFunc)Delegate.CreateDelegate(typeof(TweenEaseFunc), TweenRegistry.easeTypelist.Find(matcher.MatchesEaseType).GetMethod(matcher.serializer.getString("tweenEaseFunction", "")));
+			// method is found by name and TweenEaseFunc's parameters (EaseElastic's factories share
+			// the names). No match gives a null type and throws here.
+			TweenEaseFunc easeFunction = (TweenEaseFunc)Delegate.CreateDelegate(typeof(TweenEaseFunc), TweenRegistry.easeTypelist.Find(matcher.MatchesEaseType).GetMethod(matcher.serializer.getString("tweenEaseFunction", ""), new[] { typeof(float), typeof(float), typeof(float), typeof(float) }));
 			// The setter type is stored as a full type name and needs a public parameterless
 			// constructor, which every setter here has.
 			global::Events.TweenSetterBase h = (global::Events.TweenSetterBase)Activator.CreateInstance(Type.GetType(matcher.serializer.getString("tweenSetterType", "")));

@@ -1,7 +1,7 @@
 // Stand-in only, no Unity counterpart (Unity can't be had here): the scene's objects and the frame
 // loop that Unity's player loop runs. RunFrame advances Time by one frame, calls Start once before
-// a behaviour's first Update, then Update and LateUpdate on every active and enabled behaviour,
-// then carries out the frame's Destroy calls. The host (host/) drives it.
+// a behaviour's first Update, then Update, LateUpdate and OnGUI (once a frame) on every active and
+// enabled behaviour, then carries out the frame's Destroy calls. The host (host/) drives it.
 using System;
 using System.Collections.Generic;
 using System.Reflection;
@@ -59,6 +59,11 @@ namespace UnityEngine
             {
                 if (mb.isActiveAndEnabled && mb.myStarted) send(mb, "LateUpdate");
             }
+            foreach (MonoBehaviour mb in behaviours)
+            {
+                if (mb.isActiveAndEnabled && mb.myStarted) send(mb, "OnGUI");
+            }
+            GUILayout.endFrame();
             foreach (KeyValuePair<Object, float> entry in ourDestroyQueue.ToArray())
             {
                 if (entry.Value > Time.time) continue;

@@ -1,5 +1,5 @@
 // Stand-in for Unity's UnityEngine.GUI (Unity can't be had here): the immediate-mode GUI draws
-// nothing, and no click ever reaches it, so a button reads as not pressed.
+// nothing; a button reads as pressed in the frame the host presses its caption (GUILayout.press).
 namespace UnityEngine
 {
     public static class GUI
@@ -17,7 +17,7 @@ namespace UnityEngine
 
         public static bool Button(Rect position, string text)
         {
-            return false;
+            return GUILayout.pressed(text);
         }
     }
 }

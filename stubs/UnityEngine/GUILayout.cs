@@ -1,10 +1,38 @@
 // Stand-in for Unity's UnityEngine.GUILayout (Unity can't be had here): the immediate-mode GUI
-// draws nothing and takes no input, so a button reads as not pressed, a toggle keeps its value
-// and a text field its text.
+// draws nothing and lays nothing out. A button reads as pressed in the frame the host presses its
+// caption (press), once; a toggle keeps its value and a text field its text.
+using System.Collections.Generic;
+
 namespace UnityEngine
 {
     public static class GUILayout
     {
+        private static readonly List<string> ourPressed = new List<string>();
+
+        /// <summary>For the host: the button of that caption is pressed this frame.</summary>
+        public static void press(string caption)
+        {
+            ourPressed.Add(caption);
+        }
+
+        /// <summary>Whether the host pressed this caption this frame; a press reaches one button.</summary>
+        internal static bool pressed(string caption)
+        {
+            if (!ourPressed.Remove(caption)) return false;
+            Debug.Log("GUI button pressed: " + caption);
+            return true;
+        }
+
+        /// <summary>Called by EngineLoop after OnGUI: a press that no button took is reported and dropped.</summary>
+        internal static void endFrame()
+        {
+            foreach (string caption in ourPressed)
+            {
+                Debug.LogWarning("no GUI button captioned: " + caption);
+            }
+            ourPressed.Clear();
+        }
+
         public static void Label(string text, params GUILayoutOption[] options)
         {
         }
@@ -15,12 +43,12 @@ namespace UnityEngine
 
         public static bool Button(string text, params GUILayoutOption[] options)
         {
-            return false;
+            return pressed(text);
         }
 
         public static bool Button(string text, GUIStyle style, params GUILayoutOption[] options)
         {
-            return false;
+            return pressed(text);
         }
 
         public static bool Toggle(bool value, string text, GUIStyle style, params GUILayoutOption[] options)
