@@ -1679,8 +1679,11 @@ namespace App {
             compositesMap.Clear();
             objectsMap.Clear();
 
-            foreach (string directory in System.IO.Directory.GetDirectories("Assets/Engine/Resources", "*.*", System.IO.SearchOption.TopDirectoryOnly)) {
-                ImportFolder(directory.Replace("\\", "/"), true, importFiles);
+            // A project without engine resources has no such folder; its game resources are still exported.
+            if (System.IO.Directory.Exists("Assets/Engine/Resources")) {
+                foreach (string directory in System.IO.Directory.GetDirectories("Assets/Engine/Resources", "*.*", System.IO.SearchOption.TopDirectoryOnly)) {
+                    ImportFolder(directory.Replace("\\", "/"), true, importFiles);
+                }
             }
 
             BuildComposites();
@@ -1728,6 +1731,8 @@ namespace App {
         }
 
         public static void ExportEverything(bool importFiles = true) {
+            // The mappings, reverse sequences and sequence names that the import and the composites read.
+            LoadConfigRegistries();
             ExportAll(importFiles);
             ExportResourcesFolders(importFiles);
         }

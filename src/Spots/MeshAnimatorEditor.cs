@@ -45,10 +45,10 @@ namespace Spots
         private string myCategory = "<No category>";
         private readonly List<Core.Entity> mySelectedObjects = new List<Core.Entity>();
         /// <summary>
-        /// Starts at -1 until SetActiveFrame assigns a frame; keyframes written while it is still
-        /// -1 are written for frame -1.
+        /// Starts at the sequence's first frame, which a loaded animator shows, until
+        /// SetActiveFrame assigns another.
         /// </summary>
-        private int myActiveFrameIndex = -1;
+        private int myActiveFrameIndex = 0;
         private static readonly Str str_MainPartName = Str.create("Main");
 
         public Str nameOfBase = Str.Empty;
@@ -126,11 +126,11 @@ namespace Spots
         }
 
         /// <summary>
-        /// Always false, so UpdateKeyframesForCompositeSequence returns at once and SetActiveFrame,
-        /// RefreshParts, LoadAnimator and SaveAnimator write no keyframes through it.
+        /// Whether there is a composite whose keyframes SetActiveFrame, RefreshParts,
+        /// LoadAnimator and SaveAnimator write from the parts' transforms.
         /// </summary>
         public bool CanSyncTransforms() {
-            return false;
+            return myMainMeshAnimator != null;
         }
 
         /// <summary>
@@ -338,12 +338,24 @@ namespace Spots
         }
 
         /// <summary>
+        /// An entity with the common components and those the editor reads: the name, the
+        /// animator and its renderer.
+        /// </summary>
+        private static Core.Entity createEditorEntity() {
+            var mediaEntity = EntityUtils.createEntityWithCommonComponents();
+            mediaEntity.add(GameContext.entityEngine.getComponentPool<BlackboardComponent>());
+            mediaEntity.add(GameContext.entityEngine.getComponentPool<MeshAnimatorComponent>());
+            mediaEntity.add(GameContext.entityEngine.getComponentPool<RendererComponent>());
+            return mediaEntity;
+        }
+
+        /// <summary>
         /// Creates the entity that holds the composite animator. Composite mode is switched on
         /// before the default sequence is set, and the transform is bound to the animator before
         /// the entity is added to the engine.
         /// </summary>
         private Core.Entity createMainEntity(Str path) {
-            var mediaEntity = EntityUtils.createEntityWithCommonComponents();
+            var mediaEntity = createEditorEntity();
             MeshAnimatorComponent mediaEntityNameComponent = mediaEntity.getComponent<MeshAnimatorComponent> (GameContext.entityEngine.getIndexOf<MeshAnimatorComponent> ());
             mediaEntityNameComponent.SetMeshAnimator (AnimatorRegistry.createFromJson<MeshAnimator> (path));
             mediaEntity.getComponent<RendererComponent> (GameContext.entityEngine.getIndexOf<RendererComponent> ()).baseObject = mediaEntityNameComponent.GetMeshAnimator ();
@@ -362,7 +374,7 @@ namespace Spots
         /// </summary>
         public Core.Entity AddPart(Str meshAnimatorPath, Str newEntityName, PartTypeEnum typeOfPart, bool isPositionAsMousePoint = true) {
             if (myMainEntity != null) {
-                Core.Entity mediaEntity = EntityUtils.createEntityWithCommonComponents();
+                Core.Entity mediaEntity = createEditorEntity();
                 MeshAnimatorComponent meshAnimatorComponent = mediaEntity.getComponent<MeshAnimatorComponent> (GameContext.entityEngine.getIndexOf<MeshAnimatorComponent> ());
                 // Part animators are not ticked on their own; the composite drives their frames.
                 meshAnimatorComponent.AutoUpdate = false;
@@ -379,7 +391,8 @@ namespace Spots
                 Vector3 position = _getMousePosition (isPositionAsMousePoint);
                  
                 _setEntityPosition (mediaEntity, position);
-                myMainMeshAnimator.addPart (newEntityName, meshAnimator, position, typeOfPart);
+                // Independent, as the parts of a loaded composite are, so that saving writes it.
+                myMainMeshAnimator.addPart (newEntityName, meshAnimator, position, typeOfPart, true);
                 HighlightEntity (mediaEntity, true);
                 
                 myEntities.Add (mediaEntity);
@@ -434,7 +447,7 @@ namespace Spots
         /// part.
         /// </summary>
         private void AddCompositePartToPartsList(SequencePart part) {
-            var mediaEntity = EntityUtils.createEntityWithCommonComponents();
+            var mediaEntity = createEditorEntity();
      
             var isMeshAnimator = part.mySequencePart.GetType().IsSubclassOf(typeof(MeshAnimator)) || part.mySequencePart.GetType() == typeof(MeshAnimator);
             if (isMeshAnimator) {
@@ -744,6 +757,12 @@ namespace Spots
                 Str name = sequenceNames.getElement (i);
 
                 Sequence seq = meshAnimator.getSequence (name);
+
+                // The composite's own sequence of that name (new, del) gives way to the part's, so
+                // that no name is listed twice.
+                if (mainMeshAnimator.getSequence (name) != null) {
+                    mainMeshAnimator._sys_removeSequence (name);
+                }
 
                 if (seq.myCameras != null) {
                     Sequence camSequence = new Sequence ();

@@ -103,9 +103,13 @@ namespace ni.leveleditor
             myMeshAnimatorEditor = null;
         }
 
-        public static void editMeshAnimator()
+        /// <summary>
+        /// The window editor, holding the composite animator editor on the animator of that path
+        /// (an empty composite when none is given).
+        /// </summary>
+        public static void editMeshAnimator(Str path = null)
         {
-            _edit(null, false);
+            _edit(path, false);
         }
 
         public static void editLevel(Str levelPath)
@@ -127,6 +131,12 @@ namespace ni.leveleditor
                 myLevelEditor.OpenLevelEditor();
                 myLevelEditor.MarkDirty(false);
                 TutorialManager.removeAllObjects(false);
+                if (!levelMode)
+                {
+                    createMeshAnimatorEditor();
+                    GameContext.setMeshAnimatorEditor(true);
+                    myMeshAnimatorEditor.LoadAnimator(path ?? Str.Empty);
+                }
             });
             
             WindowManager.isDarkenMode = false;
@@ -151,8 +161,8 @@ namespace ni.leveleditor
             GameContext.setInitTutorial(true);
 #pragma warning disable 618
 
-            // In window mode the empty window scene is loaded instead of a level, so the editor
-            // opens on a blank canvas; the path argument is ignored then.
+            // In window mode the empty window scene is loaded instead of a level, and the path is
+            // the animator that the composite animator editor opens on it.
             GameContext.levelManager.loadLevelAsync(levelMode ? path : str_emptywindowpath, 0);
 #pragma warning restore 618
         }
