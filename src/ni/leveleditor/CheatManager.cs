@@ -128,15 +128,16 @@ namespace ni.leveleditor
                 // scene loads do not reopen the editor.
                 holder.unlisten();
 
-                myLevelEditor.OpenLevelEditor();
-                myLevelEditor.MarkDirty(false);
-                TutorialManager.removeAllObjects(false);
+                // In window mode the composite animator editor holds the animator of the path.
                 if (!levelMode)
                 {
                     createMeshAnimatorEditor();
                     GameContext.setMeshAnimatorEditor(true);
                     myMeshAnimatorEditor.LoadAnimator(path ?? Str.Empty);
                 }
+                myLevelEditor.OpenLevelEditor();
+                myLevelEditor.MarkDirty(false);
+                TutorialManager.removeAllObjects(false);
             });
             
             WindowManager.isDarkenMode = false;
