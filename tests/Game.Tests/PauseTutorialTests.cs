@@ -1,0 +1,95 @@
+using System.Collections.Generic;
+using App;
+using ni.manuscript;
+using ni.serialization;
+using ni.ui;
+using ni.ui.shortcuts;
+using ni.utils.str;
+using UnityEngine;
+using Xunit;
+
+namespace Game.Tests
+{
+    /// <summary>
+    /// Issue 17: the shipped shortcut keys, and level 1's tutorial script with the ShowHints setting.
+    /// </summary>
+    [Collection("GameContext")]
+    public class PauseTutorialTests
+    {
+        [Fact]
+        public void ShippedShortcutsBindEachActionToItsOwnKeyAndEscapeRunsWindowClose()
+        {
+            JsonSerializer.Array shortcuts = JsonSerializer.createFromCommonTextFile(Str.create("Config/shortcuts"))
+                .getJsonSerializerArray("shortcuts");
+            var combinations = new HashSet<string>();
+            var actions = new HashSet<string>();
+            for (int i = 0; i < shortcuts.size(); i++)
+            {
+                JsonSerializer item = shortcuts.getItem(i);
+                string combination = item.getString("shortcut", "");
+                // Every combination ends in a KeyCode name, and none is bound twice.
+                ShortcutManager.getKeyCode(Str.create(combination));
+                Assert.True(combinations.Add(combination), combination);
+                Assert.True(actions.Add(item.getString("shortcutAction", "")));
+            }
+            foreach (string action in new[] { "window.close", "app.fps", "logs.show.in.explorer", "cheat.openCheatWindow",
+                         "gameplay.pause", "gameplay.time.faster", "editor.openLevelEditor", "spot.visibility.toggle" })
+            {
+                Assert.Contains(action, actions);
+            }
+
+            ShortcutManager manager = new ShortcutManager();
+            int closes = 0;
+            manager.registerShortcutAction(WindowManager.str_window_close, () => closes++);
+            GameContext.eventRouter.fireEvent(new KeyDownEvent(KeyCode.Escape));
+            Assert.Equal(1, closes);
+        }
+
+        [Fact]
+        public void LevelOnesTutorialIsReadForLevelOneAndEndsAtOnceWithHintsOff()
+        {
+            JsonSerializer.Array scenarios = JsonSerializer.createFromCommonTextFile(Str.create("Config/scenarios"))
+                .getJsonSerializerArray("allScenarios");
+            JsonSerializer levelOne = null;
+            for (int i = 0; i < scenarios.size(); i++)
+            {
+                if (scenarios.getItem(i).getString("level", "") == "1")
+                {
+                    levelOne = scenarios.getItem(i);
+                }
+            }
+            Assert.NotNull(levelOne);
+
+            ManuscriptEngine.removeAll();
+            ManuscriptEngine.allowExecution(true);
+            Manuscript script = ManuscriptEngine.loadScript(levelOne);
+            Assert.Same(ni.game.logic.SystemStrings.str_tutorial, script.getType());
+            var commands = new List<string>();
+            for (int i = 0; i < levelOne.getJsonSerializerArray("script").size(); i++)
+            {
+                commands.Add(levelOne.getJsonSerializerArray("script").getItem(i).getString("cmd", ""));
+            }
+            Assert.Equal(new[] { "dialogBox", "findByName", "addTutorialArrow", "tutorialBox", "waitForClick", "closeTutorialBox", "removeTutorialArrow" }, commands);
+
+            bool hints = GameContext.userProfile.GetHintCheckboxState();
+            GameContext.userProfile.SetHintCheckboxState(false);
+            try
+            {
+                // With hints off, the holder that runs after each of a tutorial's commands ends
+                // the script at once.
+                int completed = 0;
+                script.addCompletedListener(() => completed++);
+                Manuscript.afterTutorialCommandExecuteHolder(script, null);
+                EngineLoop.RunFrame();
+                ManuscriptEngine.update();
+                Assert.Equal(1, completed);
+                Assert.Equal(0, ManuscriptEngine.getCount());
+            }
+            finally
+            {
+                GameContext.userProfile.SetHintCheckboxState(hints);
+                ManuscriptEngine.removeAll();
+            }
+        }
+    }
+}
