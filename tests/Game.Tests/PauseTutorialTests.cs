@@ -1,5 +1,7 @@
 using System.Collections.Generic;
 using App;
+using ni.animation;
+using ni.game.based;
 using ni.manuscript;
 using ni.serialization;
 using ni.ui;
@@ -11,7 +13,7 @@ using Xunit;
 namespace Game.Tests
 {
     /// <summary>
-    /// Issue 17: the shipped shortcut keys, and level 1's tutorial script with the ShowHints setting.
+    /// Issue 17: the shipped shortcut keys, the pause menu's layout, and level 1's tutorial script with the ShowHints setting.
     /// </summary>
     [Collection("GameContext")]
     public class PauseTutorialTests
@@ -43,6 +45,33 @@ namespace Game.Tests
             manager.registerShortcutAction(WindowManager.str_window_close, () => closes++);
             GameContext.eventRouter.fireEvent(new KeyDownEvent(KeyCode.Escape));
             Assert.Equal(1, closes);
+        }
+
+        [Fact]
+        public void PauseMenuButtonsLieWithinAScreenBelowTheWindowsTop()
+        {
+            GameContext.locale.SetKey(Str.create("en"));
+            AnimatorRegistry.loadObjectsData();
+            BaseObject window = AnimatorRegistry.createFromJson<rescueteam.ui.RescueTeamPauseWindow>(Str.create("standart.pausewindow"));
+            try
+            {
+                float top = window.transform.position.y;
+                // The screen is 10 units (940 pixels) high and the window's top is placed about
+                // 1.2 below the screen's; every button of both contents must reach the screen.
+                foreach (string path in new[] { "baseGameContent/helpButton/button", "baseGameContent/exitButton/button",
+                             "baseGameContent/returnToBaseButton/button", "extraGameContent/progressButtons/saveCheckpointButton/button",
+                             "extraGameContent/progressButtons/loadCheckpointButton/button", "extraGameContent/progressButtons/replayButton/button",
+                             "extraGameContent/returnToBaseButton/button", "backButtonItem/button" })
+                {
+                    BaseObject button = window.findChildByHierarchyPath(path);
+                    Assert.NotNull(button);
+                    Assert.InRange(top - button.transform.position.y, 0f, 8f);
+                }
+            }
+            finally
+            {
+                window.destroy();
+            }
         }
 
         [Fact]
