@@ -98,7 +98,7 @@ namespace Game.Tests
             {
                 commands.Add(levelOne.getJsonSerializerArray("script").getItem(i).getString("cmd", ""));
             }
-            Assert.Equal(new[] { "dialogBox", "findByName", "addTutorialArrow", "tutorialBox", "waitForClick", "closeTutorialBox", "removeTutorialArrow" }, commands);
+            Assert.Equal(new[] { "var", "dialogBox", "findByName", "addTutorialArrow", "tutorialBox", "waitForClick", "closeTutorialBox", "removeTutorialArrow" }, commands);
 
             bool hints = GameContext.userProfile.GetHintCheckboxState();
             GameContext.userProfile.SetHintCheckboxState(false);

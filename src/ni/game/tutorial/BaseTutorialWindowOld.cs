@@ -192,6 +192,17 @@ namespace ni.game.tutorial
 		}
 
 		/// <summary>
+		/// TutorialManager parks the balloon through hideWindow when the next one shows or the
+		/// tutorial objects are removed: it leaves the window manager and the screen.
+		/// </summary>
+		protected override void onHideWindow()
+		{
+			base.onHideWindow();
+			App.GameContext.windowManager.removeWindow(this);
+			setActive(false);
+		}
+
+		/// <summary>
 		/// Same corner choice as BaseTutorialWindow: the farthest corner where the window fits.
 		/// </summary>
 		public virtual Vector2 getOutermostPoint(Vector2 target)
