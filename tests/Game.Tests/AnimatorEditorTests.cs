@@ -12,7 +12,8 @@ namespace Game.Tests
 {
     /// <summary>
     /// The designer's animation tools: the tween test scene, whose immediate-mode panels pick an
-    /// ease, play it on the cube, and save and load the tween.
+    /// ease, play it on the cube, and save and load the tween; the composite animator editor, whose
+    /// save exports the animators.
     /// </summary>
     [Collection("GameContext")]
     public class AnimatorEditorTests
