@@ -444,6 +444,14 @@ namespace App
       return myUsers != null;
     }
 
+    /// <summary>
+    /// True when the list is loaded and the stored current id names one of its players.
+    /// </summary>
+    public bool isCurrentPlayerExist()
+    {
+      return GetUserCount() > 0 && GetCurrentUserName() != string.Empty;
+    }
+
     public void LoadUserProfilesInfo()
     {
       Directory.CreateDirectory(GameContext.GetProfilesDirectory());

@@ -104,7 +104,7 @@ namespace rescueteam.ui
             base.onObjectCreated();
             // With no current player, all buttons stay disabled until PlayerChangedEvent enables
             // them.
-            if (!GameContext.userProfile.HasUsers())
+            if (!GameContext.userProfile.isCurrentPlayerExist())
             {
                 setAllButtonsEnabled(false);
             }
@@ -280,7 +280,7 @@ namespace rescueteam.ui
             GameContext.audioManager.PlayMusic(Str.create("Lobby"), true);
             GameContext.levelManager.fadingOn();
 
-            if (GameContext.userProfile.HasUsers())
+            if (GameContext.userProfile.isCurrentPlayerExist())
             {
                 BaseBootManager.tryToChangePlayer(GameContext.userProfile.GetCurrentUserIndex());
             }
@@ -321,7 +321,7 @@ namespace rescueteam.ui
             // The camera filter reads the current user's saved saturation, so it runs once the profiles are loaded.
             BaseBootManager.loadCameraFilterIfNecessary();
             // The name is set only when a current player exists and the name is not empty.
-            string playerName = GameContext.userProfile.HasUsers() ? GameContext.userProfile.GetCurrentUserName() : string.Empty;
+            string playerName = GameContext.userProfile.isCurrentPlayerExist() ? GameContext.userProfile.GetCurrentUserName() : string.Empty;
             if (!string.IsNullOrEmpty(playerName))
             {
                 setUserName(playerName);
