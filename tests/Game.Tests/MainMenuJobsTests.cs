@@ -1,0 +1,239 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using App;
+using App.Processing;
+using Core;
+using ni.core;
+using ni.game.achievements;
+using ni.game.based;
+using ni.game.based.text;
+using ni.game.logic;
+using ni.ui;
+using ni.ui.controls;
+using ni.utils.str;
+using rescueteam.ui;
+using rescueteam.ui.achieveWindow;
+using UnityEngine;
+using Xunit;
+
+namespace Game.Tests
+{
+    /// <summary>
+    /// The player's jobs from the main menu, started as the host starts them: the game is booted
+    /// once for a new user (a folder of its own for saves and preferences), and each job clicks
+    /// the screen points of the views it needs, as a player would.
+    /// </summary>
+    [Collection("GameContext")]
+    public class MainMenuJobsTests
+    {
+        private static string ourUserFolder;
+
+        /// <summary>Boots the game to the main menu once for all the tests here.</summary>
+        private static void boot()
+        {
+            if (ourUserFolder != null) return;
+            ourUserFolder = Path.Combine(Path.GetTempPath(), "h13-user-" + Guid.NewGuid().ToString("N"));
+            Environment.SetEnvironmentVariable("XDG_CONFIG_HOME", ourUserFolder);
+            GameContext.SetApplicationSavesPath(null);
+            if (Camera.main == null)
+            {
+                GameObject camera = new GameObject("Main Camera");
+                camera.tag = "MainCamera";
+                camera.transform.position = new Vector3(0f, 0f, -10f);
+                camera.AddComponent<Camera>();
+            }
+            new GameObject("Launcher").AddComponent<Launcher>();
+            runFrames(240);
+        }
+
+        private static void runFrames(int count)
+        {
+            for (int i = 0; i < count; i++) EngineLoop.RunFrame();
+        }
+
+        private static T find<T>(string name) where T : BaseObject
+        {
+            foreach (GameObject go in EngineLoop.allGameObjects())
+            {
+                T found = go.GetComponent<T>();
+                if (found != null && go.activeInHierarchy && go.name == name) return found;
+            }
+            return null;
+        }
+
+        private static List<T> findAll<T>() where T : BaseObject
+        {
+            List<T> result = new List<T>();
+            foreach (GameObject go in EngineLoop.allGameObjects())
+            {
+                T found = go.GetComponent<T>();
+                if (found != null && go.activeInHierarchy) result.Add(found);
+            }
+            return result;
+        }
+
+        private static Vector3 screenPoint(BaseObject target)
+        {
+            return Camera.main.WorldToScreenPoint(target.getCollider().Bounds.center);
+        }
+
+        /// <summary>A left click at the centre of the object's collider, as the host feeds one.</summary>
+        private static void click(BaseObject target, int frames = 20)
+        {
+            Vector3 point = screenPoint(target);
+            Input.feedClick(point.x, point.y);
+            runFrames(frames);
+        }
+
+        private static bool onScreen(BaseObject target)
+        {
+            Vector3 point = screenPoint(target);
+            return point.x > 0 && point.x < 1670 && point.y > 0 && point.y < 940;
+        }
+
+        /// <summary>Leaves only the named players, the first of them current.</summary>
+        private static void playersAre(params string[] names)
+        {
+            UserProfileManager profiles = GameContext.userProfile;
+            while (profiles.GetUserCount() > 0) profiles.DeleteUser(0);
+            foreach (string name in names) Assert.True(profiles.CreateUser(name));
+            if (names.Length > 0) BaseBootManager.tryToChangePlayer(0);
+        }
+
+        private static void closeWindow(string name)
+        {
+            BaseObject window = find<BaseObject>(name);
+            if (window != null) window.destroy();
+            runFrames(2);
+        }
+
+        [Fact]
+        public void WithNoPlayerTheMenuStaysLockedUntilOneIsMade()
+        {
+            boot();
+            playersAre();
+            GameContext.GetBootManager().openMainMenuWindow();
+            runFrames(60);
+            MainMenuWindow menu = find<MainMenuWindow>("mainmenu.window");
+            ButtonControl play = menu.findChildByNameAndTypeDeep<ButtonControl>("PlayButton");
+            Assert.False(play.isButtonEnabled());
+            Assert.False(menu.findChildByNameAndTypeDeep<ButtonControl>("OptionsButton").isButtonEnabled());
+            // The standard edition has no extras.
+            Assert.Null(menu.findChildByNameAndTypeDeep<ButtonControl>("ExtrasButton"));
+
+            // The create-player window is open; a name in its field (typed: the host's job) makes
+            // the player.
+            runFrames(60);
+            RescueTeamProfileWindow window = find<RescueTeamProfileWindow>("profile.window");
+            Assert.NotNull(window);
+            window.findChildByNameAndTypeDeep<ni.game.based.ui.InputFieldObject>("InputField").setText("Locked");
+            click(window.findChildByNameAndTypeDeep<BaseObject>("createPlayerButton").findChildByNameAndTypeDeep<ButtonControl>("button"));
+            Assert.Equal("Locked", GameContext.userProfile.GetCurrentUserName());
+            Assert.True(play.isButtonEnabled());
+        }
+
+        [Fact]
+        public void FivePlayersAreListedPickedSelectedAndDeletedOnScreen()
+        {
+            boot();
+            playersAre("P1", "P2", "P3", "P4", "P5");
+            closeWindow("profile.window");
+            GameContext.GetBootManager().openChangePlayerWindow(true);
+            runFrames(40);
+            RescueTeamProfileWindow window = find<RescueTeamProfileWindow>("profile.window");
+            BaseObject mask = window.findChildByNameAndTypeDeep<BaseObject>("SliderMask");
+            List<ProfileItemControl> rows = findAll<ProfileItemControl>();
+            Assert.Equal(5, rows.Count);
+            foreach (ProfileItemControl row in rows)
+            {
+                // Each row is inside the list's mask, so a click reaches it.
+                float y = row.PlayerButton.getCollider().Bounds.center.y;
+                Bounds list = mask.getCollider().Bounds;
+                Assert.True(y > list.min.y && y < list.max.y, row.PlayerName.getText() + " is outside the list");
+                Assert.True(onScreen(row.PlayerButton));
+            }
+            ButtonControl select = (ButtonControl)window.findChildByHierarchyPath("changePlayerContent/selectPlayerButton/button");
+            ButtonControl delete = (ButtonControl)window.findChildByHierarchyPath("changePlayerContent/deletePlayerButton/button");
+            Assert.True(onScreen(select));
+            Assert.True(onScreen(delete));
+
+            // The last row is picked and selected: P5 is the current player.
+            ProfileItemControl last = rows.Find(row => row.PlayerName.getText() == "P5");
+            click(last.PlayerButton);
+            click(select);
+            Assert.Equal("P5", GameContext.userProfile.GetCurrentUserName());
+
+            // Opened again, P2's row is picked and deleted after the confirmation.
+            GameContext.GetBootManager().openChangePlayerWindow(true);
+            runFrames(40);
+            window = find<RescueTeamProfileWindow>("profile.window");
+            click(findAll<ProfileItemControl>().Find(row => row.PlayerName.getText() == "P2").PlayerButton);
+            click(window.findChildByHierarchyPath("changePlayerContent/deletePlayerButton/button"), 40);
+            ConfirmationWindowBase confirmation = find<ConfirmationWindowBase>("confirmation.window");
+            click(confirmation.findChildByHierarchyPath("buttons/acceptButton/button"));
+            Assert.Equal(4, GameContext.userProfile.GetUserCount());
+            Assert.Equal(4, findAll<ProfileItemControl>().Count);
+            Assert.DoesNotContain(findAll<ProfileItemControl>(), row => row.PlayerName.getText() == "P2");
+            closeWindow("profile.window");
+        }
+
+        [Fact]
+        public void SavesGoUnderTheUsersFolderEvenWhenItIsNotMadeYet()
+        {
+            string previousConfig = Environment.GetEnvironmentVariable("XDG_CONFIG_HOME");
+            string previousSaves = GameContext.ApplicationSavesPath;
+            string config = Path.Combine(Path.GetTempPath(), "h13-new-" + Guid.NewGuid().ToString("N"));
+            try
+            {
+                Environment.SetEnvironmentVariable("XDG_CONFIG_HOME", config);
+                GameContext.SetApplicationSavesPath(null);
+                Assert.Equal(config + "/Publisher/Developer/RescueTeam/SE", GameContext.ApplicationSavesPath);
+                Assert.True(Directory.Exists(config));
+            }
+            finally
+            {
+                Environment.SetEnvironmentVariable("XDG_CONFIG_HOME", previousConfig);
+                GameContext.SetApplicationSavesPath(previousSaves);
+                if (Directory.Exists(config)) Directory.Delete(config, true);
+            }
+        }
+
+        [Fact]
+        public void VolumesAndCursorAreReadBackFromTheUsersPreferencesFile()
+        {
+            string previousConfig = Environment.GetEnvironmentVariable("XDG_CONFIG_HOME");
+            string first = Path.Combine(Path.GetTempPath(), "h13-prefs-" + Guid.NewGuid().ToString("N"));
+            string other = Path.Combine(Path.GetTempPath(), "h13-prefs-" + Guid.NewGuid().ToString("N"));
+            try
+            {
+                Environment.SetEnvironmentVariable("XDG_CONFIG_HOME", first);
+                AudioManagerSettings settings = ScriptableObject.CreateInstance<AudioManagerSettings>();
+                settings.setSoundVolume(0.3f);
+                settings.setMusicVolume(0.6f);
+                new ni.ui.cursor.CursorManager().setCursorPreffered(false);
+                Assert.True(File.Exists(Path.Combine(first, "unity3d", "Program", "prefs")));
+
+                // Another user's folder has none of them; back in the first, the file gives them.
+                Environment.SetEnvironmentVariable("XDG_CONFIG_HOME", other);
+                AudioManagerSettings elsewhere = ScriptableObject.CreateInstance<AudioManagerSettings>();
+                elsewhere.loadStateFromPrefs();
+                Assert.Equal(1f, elsewhere.getSoundVolume());
+                Assert.True(new ni.ui.cursor.CursorManager().isCustomCursorPreffered());
+
+                Environment.SetEnvironmentVariable("XDG_CONFIG_HOME", first);
+                AudioManagerSettings restarted = ScriptableObject.CreateInstance<AudioManagerSettings>();
+                restarted.loadStateFromPrefs();
+                Assert.Equal(0.3f, restarted.getSoundVolume());
+                Assert.Equal(0.6f, restarted.getMusicVolume());
+                Assert.False(new ni.ui.cursor.CursorManager().isCustomCursorPreffered());
+            }
+            finally
+            {
+                Environment.SetEnvironmentVariable("XDG_CONFIG_HOME", previousConfig);
+                if (Directory.Exists(first)) Directory.Delete(first, true);
+                if (Directory.Exists(other)) Directory.Delete(other, true);
+            }
+        }
+    }
+}
