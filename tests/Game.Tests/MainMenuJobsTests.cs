@@ -9,6 +9,8 @@ using ni.game.achievements;
 using ni.game.based;
 using ni.game.based.text;
 using ni.game.logic;
+using ni.animation.mesh;
+using Events;
 using ni.ui;
 using ni.ui.controls;
 using ni.utils.str;
@@ -25,9 +27,22 @@ namespace Game.Tests
     /// the screen points of the views it needs, as a player would.
     /// </summary>
     [Collection("GameContext")]
-    public class MainMenuJobsTests
+    public class MainMenuJobsTests : IDisposable
     {
         private static string ourUserFolder;
+
+        // The booted menu pauses the gameplay; other tests expect the clock running, so the pause
+        // flags are given back as they were.
+        private readonly bool myPausedByLevelLogic = TimeManager.PauseByLevelLogic;
+        private readonly bool myPausedBySystemTopWindow = TimeManager.PauseBySystemTopWindow;
+        private readonly bool myPausedByPauseWindow = TimeManager.PauseByPauseWindow;
+
+        public void Dispose()
+        {
+            TimeManager.SetPauseByLevelLogic(myPausedByLevelLogic);
+            TimeManager.SetPauseBySystemTopWindow(myPausedBySystemTopWindow);
+            TimeManager.SetPauseByPauseWindow(myPausedByPauseWindow);
+        }
 
         /// <summary>Boots the game to the main menu once for all the tests here.</summary>
         private static void boot()
@@ -99,12 +114,18 @@ namespace Game.Tests
             while (profiles.GetUserCount() > 0) profiles.DeleteUser(0);
             foreach (string name in names) Assert.True(profiles.CreateUser(name));
             if (names.Length > 0) BaseBootManager.tryToChangePlayer(0);
+            // A create-player window opened at the start is closed as its Create button closes it.
+            if (names.Length > 0) closeWindow("profile.window");
         }
 
         private static void closeWindow(string name)
         {
             BaseObject window = find<BaseObject>(name);
-            if (window != null) window.destroy();
+            if (window != null)
+            {
+                WindowManager.disableHideScreen(window);
+                window.destroy();
+            }
             runFrames(2);
         }
 
@@ -138,7 +159,6 @@ namespace Game.Tests
         {
             boot();
             playersAre("P1", "P2", "P3", "P4", "P5");
-            closeWindow("profile.window");
             GameContext.GetBootManager().openChangePlayerWindow(true);
             runFrames(40);
             RescueTeamProfileWindow window = find<RescueTeamProfileWindow>("profile.window");
@@ -176,6 +196,159 @@ namespace Game.Tests
             Assert.Equal(4, findAll<ProfileItemControl>().Count);
             Assert.DoesNotContain(findAll<ProfileItemControl>(), row => row.PlayerName.getText() == "P2");
             closeWindow("profile.window");
+        }
+
+        [Fact]
+        public void RestartResetsTheCurrentPlayerAndTheResetIsThereAfterARestart()
+        {
+            boot();
+            playersAre("Anna", "Boris");
+            GameContext.userProfile.SetInt("test_progress", 7);
+            GameContext.userProfile.SaveProfile(true);
+            MainMenuWindow menu = find<MainMenuWindow>("mainmenu.window");
+            click(menu.findChildByNameAndTypeDeep<ButtonControl>("RestartButton"), 40);
+            ConfirmationWindowBase confirmation = find<ConfirmationWindowBase>("confirmation.window");
+            click(confirmation.findChildByHierarchyPath("buttons/acceptButton/button"));
+
+            // A new start reads the players from the saves: Anna is still current, her progress
+            // is gone and Boris is untouched.
+            UserProfileManager restarted = new UserProfileManager();
+            restarted.LoadUserProfilesInfo();
+            Assert.Equal(2, restarted.GetUserCount());
+            Assert.Equal("Anna", restarted.GetCurrentUserName());
+            restarted.SetCurrentUser(restarted.GetCurrentUserIndex());
+            Assert.False(restarted.isPropertyExist("test_progress"));
+            Assert.Equal(GameConfig.StartCoinsCount(), restarted.GetInt(ni.ui.levelui.SpecialResource.GLOBAL_COINS.ToString()));
+        }
+
+        [Fact]
+        public void OptionsChangeByClickAndDragAndAreKeptAfterReopeningAndRestarting()
+        {
+            boot();
+            playersAre("Opti");
+            MainMenuWindow menu = find<MainMenuWindow>("mainmenu.window");
+            click(menu.findChildByNameAndTypeDeep<ButtonControl>("OptionsButton"), 40);
+            RescueTeamOptionsContent options = find<RescueTeamOptionsContent>("settingsContent");
+            CheckboxControl cursor = (CheckboxControl)options.findChildByHierarchyPath("allCheckboxes/additionalCheckboxes/checkbox2/checkbox");
+            CheckboxControl expert = (CheckboxControl)options.findChildByHierarchyPath("allCheckboxes/difficultiesCheckboxes/checkbox2/checkbox");
+            bool cursorWas = GameContext.cursorManager.isCustomCursorPreffered();
+            click(cursor);
+            click(expert);
+            Assert.Equal(!cursorWas, GameContext.cursorManager.isCustomCursorPreffered());
+            Assert.Equal(SystemStrings.str_expert, GameContext.userProfile.GetChosenGameplayMode());
+
+            // The sound bar's knob dragged to the right, as the window manager sends a drag (the
+            // host's input can't hold the button yet): the volume follows the knob.
+            ButtonControl knob = (ButtonControl)options.findChildByHierarchyPath("SoundScroll/button");
+            float start = GameContext.audioManager.GetSoundVolume();
+            drag(knob, new Vector2(-5f, 0f));
+            drag(knob, new Vector2(0.25f, 0f));
+            float dragged = GameContext.audioManager.GetSoundVolume();
+            Assert.InRange(dragged, 0.1f, 0.9f);
+            Assert.Equal((int)(dragged * 100) + "%", ((TextObjectTMP)options.findChildByHierarchyPath("SoundScroll/countText")).getText());
+
+            // Closed and opened again, the window shows what was chosen.
+            click(find<BaseObject>("settings.window").findChildByHierarchyPath("backButtonItem/button"));
+            Assert.Null(find<BaseObject>("settings.window"));
+            click(menu.findChildByNameAndTypeDeep<ButtonControl>("OptionsButton"), 40);
+            options = find<RescueTeamOptionsContent>("settingsContent");
+            Assert.Equal(!cursorWas, ((CheckboxControl)options.findChildByHierarchyPath("allCheckboxes/additionalCheckboxes/checkbox2/checkbox")).isChecked());
+            Assert.True(((CheckboxControl)options.findChildByHierarchyPath("allCheckboxes/difficultiesCheckboxes/checkbox2/checkbox")).isChecked());
+            closeWindow("settings.window");
+
+            // After a restart: the volume and cursor from the preferences file, the difficulty
+            // from the profile.
+            string prefs = File.ReadAllText(Path.Combine(ourUserFolder, "unity3d", "Program", "prefs"));
+            Assert.Contains("SoundVolume\tfloat\t" + dragged.ToString("R", System.Globalization.CultureInfo.InvariantCulture), prefs);
+            Assert.Contains("CUSTOM_CURSOR_CHECKBOX_STATE\tint\t" + (cursorWas ? 0 : 1), prefs);
+            UserProfileManager restarted = new UserProfileManager();
+            restarted.LoadUserProfilesInfo();
+            restarted.SetCurrentUser(restarted.GetCurrentUserIndex());
+            Assert.Equal(SystemStrings.str_expert, restarted.GetChosenGameplayMode());
+            Assert.NotEqual(start, dragged);
+        }
+
+        private static void drag(BaseObject knob, Vector2 offset)
+        {
+            EventDispatcher.EventBase start = EventDispatcher.ddStartEvent();
+            start.setTarget(knob);
+            knob.bubbleDDStartEvent(start);
+            EventDispatcher.EventBase move = EventDispatcher.ddDragEvent(offset);
+            move.setTarget(knob);
+            knob.bubbleDDDragEvent(offset, move);
+            EventDispatcher.EventBase stop = EventDispatcher.ddStopEvent();
+            stop.setTarget(knob);
+            knob.bubbleDDStopEvent(stop);
+        }
+
+        [Fact]
+        public void TheAuthorsTabListsTheCreditLines()
+        {
+            boot();
+            playersAre("Reader");
+            click(find<MainMenuWindow>("mainmenu.window").findChildByNameAndTypeDeep<ButtonControl>("OptionsButton"), 40);
+            click(find<BaseObject>("settings.window").findChildByHierarchyPath("twoTabs/tab2"));
+            List<AuthorsTextItem> lines = findAll<AuthorsTextItem>();
+            Assert.Equal(2, lines.Count);
+            // The lines show the credit texts, not their keys.
+            Assert.StartsWith("Game design", lines[0].Text.getText());
+            Assert.StartsWith("Art", lines[1].Text.getText());
+            closeWindow("settings.window");
+        }
+
+        [Fact]
+        public void BothAchievementsAreListedAndWinningTheFirstMissionEarnsOneWithItsPopup()
+        {
+            boot();
+            playersAre("Winner");
+            MainMenuWindow menu = find<MainMenuWindow>("mainmenu.window");
+            click(menu.findChildByNameAndTypeDeep<ButtonControl>("AchievesButton"));
+            List<AchieveItem> items = findAll<AchieveItem>();
+            Assert.Equal(2, items.Count);
+            Assert.All(items, item => Assert.True(item.findChildByNameAndTypeDeep<MeshAnimator>("lockIcon").isActive()));
+            click(find<AchievesWindow>("achievesWindow").findChildByHierarchyPath("backButtonItem/button"));
+
+            // Mission 1 is won: the win sets the level time, which the first achievement waits
+            // for while the mission plays (unpaused).
+            AchieveManager.startListen(1);
+            TimeManager.SetPauseByLevelLogic(false);
+            try
+            {
+                GameContext.logicManager.setVariableValue(SystemStrings.str_lastLevelTime, 61000);
+                Trigger.syncCheckTriggers();
+                Assert.True(AchieveManager.getAchieve(0).getCompleted());
+                Assert.False(AchieveManager.getAchieve(1).getCompleted());
+                // The popup shows within the show job's 2.5 s.
+                AchieveFoundWindow popup = null;
+                for (int i = 0; i < 200 && popup == null; i++)
+                {
+                    runFrames(1);
+                    popup = find<AchieveFoundWindow>("achieve.infopopup");
+                }
+                Assert.NotNull(popup);
+                Assert.Equal("%achieve_first_mission%", ((TextObjectTMP)popup.findChildByHierarchyPath("content/description/title")).getText());
+            }
+            finally
+            {
+                AchieveManager.stopListen();
+                TimeManager.SetPauseByLevelLogic(true);
+                GameContext.logicManager.setVariableValue(SystemStrings.str_lastLevelTime, 0);
+            }
+
+            // The window shows it earned.
+            click(menu.findChildByNameAndTypeDeep<ButtonControl>("AchievesButton"));
+            Assert.Single(findAll<AchieveItem>(), item => !item.findChildByNameAndTypeDeep<MeshAnimator>("lockIcon").isActive());
+            click(find<AchievesWindow>("achievesWindow").findChildByHierarchyPath("backButtonItem/button"));
+        }
+
+        [Fact]
+        public void EveryFontStyleAskedForIsDefined()
+        {
+            foreach (string name in new[] { "editorNormalFont", "editorButtonFont", "WindowSubTitle", "TextCharsLimit",
+                                            "TextInCorrectEnter", "EditorFont2", "editorTitleFont" })
+            {
+                Assert.Equal(name, GameContext.FontStyles.GetFontStyle(Str.create(name)).myName.String);
+            }
         }
 
         [Fact]
