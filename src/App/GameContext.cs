@@ -198,7 +198,7 @@ namespace App
                     // Backslashes become forward slashes so the path uses one separator style with
                     // the "/" segments appended after it.
                     _APPLICATION_SAVES_PATH = Environment
-                        .GetFolderPath(Environment.SpecialFolder.ApplicationData)
+                        .GetFolderPath(Environment.SpecialFolder.ApplicationData, Environment.SpecialFolderOption.Create)
                         .Replace("\\", "/");
                     _APPLICATION_SAVES_PATH += relativePath;
                 }
