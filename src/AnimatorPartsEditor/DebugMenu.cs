@@ -22,12 +22,17 @@ namespace AnimatorPartsEditor
         }
 
         /// <summary>
-        /// Only the terrain toggle is built; the location and town layouts are separate builders
-        /// that also start with it.
+        /// A mission gets the location layout, the base level the town layout, anywhere else only
+        /// the terrain toggle; both layouts start with it.
         /// </summary>
         private void createHomeInfo()
         {
-            C00_MainScreen();
+            if (!ni.game.based.LevelManager.InLevel)
+                C00_MainScreen();
+            else if (GameContext.isMainBase())
+                C02_TownInfo();
+            else
+                C01_LocationInfo();
         }
 
 
