@@ -227,8 +227,10 @@ namespace ni.leveleditor
                         BaseObject mainWindow = GameContext.windowManager.MainVisibleAppWindow;
                         f.setCalcVars(mainWindow);
                         
-                        mainWindow.addChild(f);
-                        GameContext.windowManager.addWindow(f, WindowType.Form);
+                        // Parked in the top layer, so no window (the minimap in that corner)
+                        // covers its clicks.
+                        WindowManager.park(f);
+                        GameContext.windowManager.addWindow(f, WindowType.SystemTopNoModal);
                         f.layout();
                         Anchor.AlignRightTop(f.getAlignmentHolder(), mainWindow.getAlignmentHolder(), 0, 0, Anchor.RIGHT_TOP);
 
