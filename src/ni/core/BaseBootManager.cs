@@ -211,6 +211,10 @@ namespace ni.core {
                     consoleError.Log("red", "Console class cannot be found");
                 }
             }
+            // The developer's setting shows the log window from the start.
+            if(ConfigConstants.ShowLogger()) {
+                GameContext.SetLogEnabled(true);
+            }
 
             // The names are read once now and again on every locale change, so title and dialogs
             // follow the current language.
@@ -468,7 +472,9 @@ namespace ni.core {
             }, false);
             GameContext.shortcutManager.registerShortcutAction(str_logsShowInExplorer, delegate {
                 if(ConfigConstants.DebugMode()) {
-                    PathUtils.OpenFile(NILoggerAppWindow.getOrCreateLogsDir());
+                    string logsDir = NILoggerAppWindow.getOrCreateLogsDir();
+                    GameContext.GetLogger(LogLevel.core)?.Log("Logs folder: " + logsDir);
+                    PathUtils.OpenFile(logsDir);
                 }
             }, delegate {
                 return true;

@@ -8,14 +8,16 @@ using UnityEngine;
 namespace ni.utils.log.ui
 {
     /// <summary>
-    /// The application's log collector, added to the boot manager's object while logging is on:
-    /// every message Unity logs is kept, and asyncWriteLogsToFile writes the ones not written yet
-    /// to a file in the logs folder, once a second, from the async processor's thread, until
-    /// stopStream closes the file.
+    /// The application's log window, added to the boot manager's object while logging is on:
+    /// every message Unity logs is kept and the last of them are shown in a window over the lower
+    /// part of the screen; asyncWriteLogsToFile writes the ones not written yet to a file in the
+    /// logs folder, once a second, from the async processor's thread, until stopStream closes the
+    /// file.
     /// </summary>
     public class NILoggerAppWindow : MonoBehaviour
     {
         private const long WRITE_INTERVAL_MILLISECONDS = 1000;
+        private const int VISIBLE_LINES_COUNT = 20;
 
         private static readonly List<string> ourLogs = new List<string>();
         private static readonly object ourLock = new object();
@@ -47,6 +49,28 @@ namespace ni.utils.log.ui
             string directory = GameContext.ApplicationSavesPath + "/logs";
             Directory.CreateDirectory(directory);
             return directory;
+        }
+
+        /// <summary>
+        /// The lines the window shows: the last collected messages, oldest first.
+        /// </summary>
+        public static List<string> visibleLines()
+        {
+            lock (ourLock)
+            {
+                int first = Math.Max(0, ourLogs.Count - VISIBLE_LINES_COUNT);
+                return ourLogs.GetRange(first, ourLogs.Count - first);
+            }
+        }
+
+        private void OnGUI()
+        {
+            GUILayout.BeginArea(new Rect(0, Screen.height * 2 / 3f, Screen.width, Screen.height / 3f));
+            foreach (string line in visibleLines())
+            {
+                GUILayout.Label(line);
+            }
+            GUILayout.EndArea();
         }
 
         private void OnEnable()
