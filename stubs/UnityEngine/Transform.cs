@@ -126,6 +126,9 @@ namespace UnityEngine
             Vector3 worldPosition = position;
             Quaternion worldRotation = rotation;
             Vector3 worldScale = lossyScale;
+            // A rect keeps its anchored position in the new parent's rect, as in Unity.
+            RectTransform rectTransform = this as RectTransform;
+            Vector2 anchoredPosition = rectTransform == null ? Vector2.zero : rectTransform.anchoredPosition;
             myParent?.myChildren.Remove(this);
             myParent = newParent;
             myParent?.myChildren.Add(this);
@@ -135,6 +138,10 @@ namespace UnityEngine
                 rotation = worldRotation;
                 Vector3 parentScale = myParent == null ? Vector3.one : myParent.lossyScale;
                 myLocalScale = new Vector3(divide(worldScale.x, parentScale.x), divide(worldScale.y, parentScale.y), divide(worldScale.z, parentScale.z));
+            }
+            else if (rectTransform != null)
+            {
+                rectTransform.anchoredPosition = anchoredPosition;
             }
             if (myGameObject != null && wasActive != myGameObject.activeInHierarchy) EngineLoop.activeChanged(myGameObject, !wasActive);
         }

@@ -1,10 +1,11 @@
 // Stand-in for Unity's UnityEngine.UI.Button (Unity can't be had here): a selectable with its click
-// event. Nothing here sends UI clicks, so onClick fires only when invoked.
+// event, which a UI click (StandaloneInputModule) fires while the button is interactable.
 using UnityEngine.Events;
+using UnityEngine.EventSystems;
 
 namespace UnityEngine.UI
 {
-    public class Button : Selectable
+    public class Button : Selectable, IPointerClickHandler
     {
         public class ButtonClickedEvent : UnityEvent
         {
@@ -16,6 +17,11 @@ namespace UnityEngine.UI
         {
             get { return myOnClick; }
             set { myOnClick = value; }
+        }
+
+        public void OnPointerClick(PointerEventData eventData)
+        {
+            if (interactable) myOnClick.Invoke();
         }
     }
 }
