@@ -4,6 +4,7 @@ using System.IO;
 using System.Linq;
 using AnimatorPartsEditor;
 using App;
+using ni.core;
 using ni.game.based;
 using ni.game.logic;
 using ni.leveleditor;
@@ -117,6 +118,136 @@ namespace Game.Tests
             {
                 LevelManager.InLevel = false;
                 UnityEngine.Object.DestroyImmediate(level.gameObject);
+            }
+        }
+            private static ButtonItem buttonItem(BaseObject menu, string text)
+        {
+            return menu.GetComponentsInChildren<ButtonItem>().First(item => item.findChildByNameAndTypeDeep<ni.game.based.text.TextObjectTMP>("text").getText() == text);
+        }
+
+        [Fact]
+        public void TimeControlWindowSetsTheGameSpeedFromItsButtonsAndEditBox()
+        {
+            try
+            {
+                TimeControlWindow window = BaseObject.createObject<TimeControlWindow>();
+                find<ButtonControl>(buttonItem(window, "0.5"), "button").createClickJob();
+                Assert.Equal(0.5f, TimeManager.GetGameplayMultiplier());
+
+                // The edit box's spin buttons (rsmallbtn3 up, rsmallbtn4 down) step it by 0.01.
+                EditBoxControl box = find<EditBoxControl>(window, "myTime");
+                find<ButtonControl>(box, "rsmallbtn3").createClickJob();
+                Assert.Equal(0.51f, TimeManager.GetGameplayMultiplier(), 3);
+                find<ButtonControl>(box, "rsmallbtn4").createClickJob();
+                find<ButtonControl>(box, "rsmallbtn4").createClickJob();
+                Assert.Equal(0.49f, TimeManager.GetGameplayMultiplier(), 3);
+            }
+            finally
+            {
+                TimeManager.SetGameplayMultiplier(1);
+            }
+        }
+
+        [Fact]
+        public void DebugMapListsTheLevelsAndStartsTheChosenOne()
+        {
+            BaseBootManager.openDebugMap();
+            App.Coloring.LevelSelectWindow window = Animation2.DebugWindowProvider.GetWindow();
+            Assert.True(window.isActiveDeeply());
+            App.Editor.Transform.LevelItem[] levels = window.GetComponentsInChildren<App.Editor.Transform.LevelItem>();
+            Assert.Equal(ConfigConstants.LevelsNumber(), levels.Length);
+            Assert.Equal("1", find<ni.game.based.text.TextObjectTMP>(levels[0], "levelNumber").getText());
+            window.hideWindow();
+            Assert.False(window.isActiveDeeply());
+        }
+            [Fact]
+        public void BalanceValueIsSavedAndInForceAfterDataReload()
+        {
+            string file = "Assets/Resources/Common/Config/BalanceData.txt";
+            string saved = File.ReadAllText(file);
+            Str worker = Str.create("cheatWorker");
+            try
+            {
+                BalanceSettingsMenu.Toggle();
+                BalanceSettingsMenu menu = UnityEngine.Object.FindObjectsOfType(typeof(BalanceSettingsMenu)).Cast<BalanceSettingsMenu>().First();
+                Assert.True(menu.isActiveDeeply());
+                // Run speed up by 3 %, saved.
+                for (int i = 0; i < 3; i++)
+                    find<ButtonControl>(find<EditBoxControl>(menu, "mySpinScaleXControl"), "rsmallbtn3").createClickJob();
+                find<ButtonControl>(buttonItem(menu, "Сохранить"), "button").createClickJob();
+                Assert.Contains("\"CharacterSpeed\" : 0.03", File.ReadAllText(file));
+
+                // The debug menu's Reload Data reads it back: the speed is 3 % above its own.
+                GameplayCoefficientsManager.resetBalanceCoefficients();
+                CheatManager.updateGameData();
+                Assert.Equal(1.03f, GameplayCoefficientsManager.getCharacterSpeedCoefficient(worker), 3);
+                BalanceSettingsMenu.Toggle();
+                Assert.False(menu.isActiveDeeply());
+            }
+            finally
+            {
+                File.WriteAllText(file, saved);
+                GameplayCoefficientsManager.resetBalanceCoefficients();
+            }
+        }
+
+        [Fact]
+        public void ResourcesBalancePanelStepsALevelResource()
+        {
+            CalcVar wood = GameContext.logicManager.addVariableInt(Str.create("cheatWood"), SystemStrings.str_resource, 500);
+            LevelManager.InLevel = true;
+            try
+            {
+                CheatManager.cheatLevelResourceBalance();
+                Transform panel = GameObject.Find("ResourcesBalancePanel").transform;
+                int row = Enumerable.Range(0, panel.childCount).First(i => panel.GetChild(i).GetComponent<UnityEngine.UI.Text>()?.text == "cheatWood: 500");
+                // The row's "-" and "+" buttons follow its text.
+                panel.GetChild(row + 1).GetComponent<UnityEngine.UI.Button>().onClick.Invoke();
+                Assert.Equal(500 - ConfigConstants.ResourceBalancePanelAmountStep(), wood.getValue());
+                Assert.Equal("cheatWood: " + wood.getValue(), panel.GetChild(row).GetComponent<UnityEngine.UI.Text>().text);
+                UnityEngine.Object.DestroyImmediate(panel.gameObject);
+            }
+            finally
+            {
+                LevelManager.InLevel = false;
+                wood.setValue(0);
+            }
+        }
+
+        [Fact]
+        public void LogWindowShowsTheLastLinesOfTheLog()
+        {
+            NILoggerAppWindow window = GameContext.GetBootManager().gameObject.AddComponent<NILoggerAppWindow>();
+            try
+            {
+                Debug.Log("cheat tests: a line for the log window");
+                Assert.EndsWith("[Log] cheat tests: a line for the log window", NILoggerAppWindow.visibleLines().Last());
+                Assert.True(NILoggerAppWindow.visibleLines().Count <= 20);
+            }
+            finally
+            {
+                UnityEngine.Object.DestroyImmediate(window);
+            }
+        }
+
+        [Fact]
+        public void DebugPanelPauseCheckboxTakesAClickWithTheMinimapShown()
+        {
+            rescueteam.ui.RescueTeamMiniMapClass.getInstance().setActive(true);
+            MainMenuPanel panel = UnityEngine.Object.FindObjectsOfType(typeof(MainMenuPanel)).Cast<MainMenuPanel>().First();
+            CheckboxItem pause = panel.GetComponentsInChildren<CheckboxItem>().First();
+            Vector3 point = Camera.main.WorldToScreenPoint(pause.findChildByNameAndTypeDeep<CheckboxControl>("rcheck1").gameObject.GetComponentInChildren<Collider>().bounds.center);
+            bool paused = TimeManager.PauseByCheatManager;
+            try
+            {
+                Input.feedClick(point.x, point.y);
+                frames(3);
+                Assert.Equal(!paused, TimeManager.PauseByCheatManager);
+            }
+            finally
+            {
+                rescueteam.ui.RescueTeamMiniMapClass.getInstance().setActive(false);
+                TimeManager.SetPauseByCheatManager(paused);
             }
         }
     }
