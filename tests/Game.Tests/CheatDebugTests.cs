@@ -45,6 +45,12 @@ namespace Game.Tests
 
         public void Dispose()
         {
+            // The started game's pauses are lifted, as they were before it.
+            TimeManager.SetPauseByTutorial(false);
+            TimeManager.SetPauseBySystemTopWindow(false);
+            TimeManager.SetPauseByLevelLogic(false);
+            TimeManager.SetPauseByPauseWindow(false);
+            TimeManager.SetPauseByCheatManager(false);
             foreach (GameObject root in EngineLoop.rootObjects())
             {
                 if (!myRoots.Contains(root))
