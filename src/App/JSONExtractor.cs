@@ -809,6 +809,7 @@ namespace App
 		{
 			GameContext.userProfile.SetHintCheckboxState( false );
 			myFullBotJob = GameContext.jobProcessor.Schedule( 3000, UpdateState, "FullBotJob", true, 0, null);
+			myStarted = true;
 		}
 
 		private void StartClickBot()
