@@ -256,5 +256,30 @@ namespace Game.Tests
                 TimeManager.SetPauseByCheatManager(paused);
             }
         }
+            [Fact]
+        public void BotStartedFromTheMainMenuLoadsTheFirstLevel()
+        {
+            // The first mission's data, where it ships without it.
+            string file = "Assets/Resources/Common/Data/Levels/level001.txt";
+            bool made = !File.Exists(file);
+            if (made) File.WriteAllText(file, "{}");
+            LevelBot bot = new LevelBot();
+            try
+            {
+                bot.Tick();
+                // Its state is looked at every 3 s: the second look loads level 1.
+                for (int frame = 0; frame < 2000 && (LevelObject.getLevelObject() == null || LevelObject.getLevelObject().getLevelNum() != 1); frame++)
+                    frames(1);
+                Assert.Equal(1, LevelObject.getLevelObject().getLevelNum());
+            }
+            finally
+            {
+                // A second toggle stops it; the game goes back to its main menu.
+                bot.Tick();
+                GameContext.GetBootManager().openMainMenuWindow();
+                frames(600);
+                if (made) File.Delete(file);
+            }
+        }
     }
 }
