@@ -145,8 +145,10 @@ namespace AnimatorPartsEditor {
 				m.setWindowHeight(3.5f);
 				m.setCalcVars(GameContext.windowManager.MainVisibleAppWindow);
 				m.layout();
-				GameContext.windowManager.MainVisibleAppWindow.addChild(m, default(Vector3), false);
-				GameContext.windowManager.addWindow(m, WindowType.Form);
+				// Parked in the top window layer, so the main window's collider doesn't take its
+				// clicks.
+				ni.ui.WindowManager.park(m);
+				GameContext.windowManager.addWindow(m, WindowType.SystemTopNoModal);
 				m.enableDD(true);
 				// The window is placed at the saved position, 0,0 by default, and the position is
 				// saved again when a drag ends.
