@@ -19,8 +19,9 @@ using Xunit;
 namespace Game.Tests
 {
     /// <summary>
-    /// The game started as the host starts it, up to its main menu, for the designer's tools;
-    /// what it made is destroyed afterwards, so other tests' frames don't run it.
+    /// The game started as the host starts it, for a user folder of its own, up to its main menu,
+    /// for the designer's tools (a game another test started is used as it is); what it made is
+    /// destroyed afterwards, so other tests' frames don't run it.
     /// </summary>
     public class BootedGame : IDisposable
     {
@@ -29,6 +30,10 @@ namespace Game.Tests
         public BootedGame()
         {
             myRoots = EngineLoop.rootObjects().ToList();
+            if (GameContext.GetBootManager() != null)
+                return;
+            Environment.SetEnvironmentVariable("XDG_CONFIG_HOME", Path.Combine(Path.GetTempPath(), "cheat-tests-" + Guid.NewGuid().ToString("N")));
+            GameContext.SetApplicationSavesPath(null);
             if (Camera.main == null)
             {
                 GameObject camera = new GameObject("Main Camera");
