@@ -55,6 +55,7 @@ namespace ni.leveleditor
                 {
                     change(sign);
                     label.text = text();
+                    GameContext.GetLogger(LogLevel.player)?.Log("blue", panel.gameObject.name + ": " + label.text);
                 });
             }
         }
