@@ -272,8 +272,10 @@ namespace Game.Tests
             try
             {
                 bot.Tick();
-                // Its state is looked at every 3 s: the second look loads level 1.
-                for (int frame = 0; frame < 2000 && (LevelObject.getLevelObject() == null || LevelObject.getLevelObject().getLevelNum() != 1); frame++)
+                // Its state is looked at every 3 s: the second look loads level 1, once the path
+                // finder's thread has let the load go on (2 s of real time).
+                System.Diagnostics.Stopwatch wait = System.Diagnostics.Stopwatch.StartNew();
+                while (wait.Elapsed.TotalSeconds < 30 && (LevelObject.getLevelObject() == null || LevelObject.getLevelObject().getLevelNum() != 1))
                     frames(1);
                 Assert.Equal(1, LevelObject.getLevelObject().getLevelNum());
             }
@@ -282,7 +284,10 @@ namespace Game.Tests
                 // A second toggle stops it; the game goes back to its main menu.
                 bot.Tick();
                 GameContext.GetBootManager().openMainMenuWindow();
-                frames(600);
+                System.Diagnostics.Stopwatch clock = System.Diagnostics.Stopwatch.StartNew();
+                while (clock.Elapsed.TotalSeconds < 30 && GameObject.Find("mainmenu.window") == null)
+                    frames(1);
+                frames(60);
                 if (made) File.Delete(file);
             }
         }
