@@ -541,6 +541,11 @@ namespace ni.leveleditor
 
         const float halfScreenHeight = 5.4f;
 
+        static void logGameplaySpeed()
+        {
+            GameContext.GetLogger(LogLevel.player)?.Log("blue", "gameplay speed: " + TimeManager.GetGameplayMultiplier());
+        }
+
         static void registerShortcutGameplayTimeSlow()
         {
             GameContext.shortcutManager.registerShortcutAction
@@ -580,6 +585,7 @@ namespace ni.leveleditor
                         // 2.05.
                         if (speed <= 1) TimeManager.SetGameplayMultiplier(speed + 0.05f);
                         else TimeManager.SetGameplayMultiplier(speed + 0.5f);
+                        logGameplaySpeed();
                     }, () => !GameContext.EditorMode, false
                 );
         }
@@ -602,6 +608,7 @@ namespace ni.leveleditor
                        speed = TimeManager.GetGameplayMultiplier();
                        if (speed < 0)
                            TimeManager.SetGameplayMultiplier(0);
+                       logGameplaySpeed();
                     }, () => !GameContext.EditorMode, false
                 );
         }
@@ -613,6 +620,7 @@ namespace ni.leveleditor
                     strShortcutGameplayTimeNormal, () =>
                     {
                         TimeManager.SetGameplayMultiplier(1);
+                        logGameplaySpeed();
                     }, () => !GameContext.EditorMode, false
                 );
         }
@@ -631,6 +639,7 @@ namespace ni.leveleditor
                             myLastSpeed = speed;
 
                         TimeManager.SetGameplayMultiplier(myLastSpeed);
+                        logGameplaySpeed();
                         // The zero-delay job runs after the current frame, so the game advances
                         // roughly one tick at the remembered speed before freezing again.
                         GameContext.jobProcessor.Schedule(0, () =>
