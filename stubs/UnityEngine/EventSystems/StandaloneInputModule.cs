@@ -22,12 +22,7 @@ namespace UnityEngine.EventSystems
                 if (canvas == null || canvas.renderMode == RenderMode.WorldSpace) continue;
                 Rect rect = rectTransform.rect;
                 Vector3 position = rectTransform.position;
-                // The root canvas covers the screen: its lower left corner is the screen's.
-                Transform root = canvas.transform;
-                for (Canvas up; root.parent != null && (up = root.parent.GetComponentInParent<Canvas>()) != null;) root = up.transform;
-                RectTransform rootRect = (RectTransform) root;
-                Vector2 origin = new Vector2(rootRect.position.x + rootRect.rect.x, rootRect.position.y + rootRect.rect.y);
-                float left = position.x + rect.x - origin.x, bottom = position.y + rect.y - origin.y;
+                float left = position.x + rect.x, bottom = position.y + rect.y;
                 if (pointer.x < left || pointer.x > left + rect.width || pointer.y < bottom || pointer.y > bottom + rect.height) continue;
                 foreach (IPointerClickHandler handler in go.GetComponents<IPointerClickHandler>())
                 {
