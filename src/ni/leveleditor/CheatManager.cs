@@ -238,8 +238,10 @@ namespace ni.leveleditor
                         BaseObject mainWindow = GameContext.windowManager.MainVisibleAppWindow;
                         f.setCalcVars(mainWindow);
                         
-                        mainWindow.addChild(f);
-                        GameContext.windowManager.addWindow(f, WindowType.Form);
+                        // Parked in the top layer, so no window (the minimap in that corner)
+                        // covers its clicks.
+                        WindowManager.park(f);
+                        GameContext.windowManager.addWindow(f, WindowType.SystemTopNoModal);
                         f.layout();
                         Anchor.AlignRightTop(f.getAlignmentHolder(), mainWindow.getAlignmentHolder(), 0, 0, Anchor.RIGHT_TOP);
 
@@ -550,6 +552,11 @@ namespace ni.leveleditor
 
         const float halfScreenHeight = 5.4f;
 
+        static void logGameplaySpeed()
+        {
+            GameContext.GetLogger(LogLevel.player)?.Log("blue", "gameplay speed: " + TimeManager.GetGameplayMultiplier());
+        }
+
         static void registerShortcutGameplayTimeSlow()
         {
             GameContext.shortcutManager.registerShortcutAction
@@ -589,6 +596,7 @@ namespace ni.leveleditor
                         // 2.05.
                         if (speed <= 1) TimeManager.SetGameplayMultiplier(speed + 0.05f);
                         else TimeManager.SetGameplayMultiplier(speed + 0.5f);
+                        logGameplaySpeed();
                     }, () => !GameContext.EditorMode, false
                 );
         }
@@ -611,6 +619,7 @@ namespace ni.leveleditor
                        speed = TimeManager.GetGameplayMultiplier();
                        if (speed < 0)
                            TimeManager.SetGameplayMultiplier(0);
+                       logGameplaySpeed();
                     }, () => !GameContext.EditorMode, false
                 );
         }
@@ -622,6 +631,7 @@ namespace ni.leveleditor
                     strShortcutGameplayTimeNormal, () =>
                     {
                         TimeManager.SetGameplayMultiplier(1);
+                        logGameplaySpeed();
                     }, () => !GameContext.EditorMode, false
                 );
         }
@@ -640,6 +650,7 @@ namespace ni.leveleditor
                             myLastSpeed = speed;
 
                         TimeManager.SetGameplayMultiplier(myLastSpeed);
+                        logGameplaySpeed();
                         // The zero-delay job runs after the current frame, so the game advances
                         // roughly one tick at the remembered speed before freezing again.
                         GameContext.jobProcessor.Schedule(0, () =>

@@ -1,0 +1,295 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using AnimatorPartsEditor;
+using App;
+using ni.core;
+using ni.game.based;
+using ni.game.logic;
+using ni.leveleditor;
+using ni.ui;
+using ni.ui.controls;
+using ni.utils.calc;
+using ni.utils.log.ui;
+using ni.utils.str;
+using UnityEngine;
+using Xunit;
+
+namespace Game.Tests
+{
+    /// <summary>
+    /// The game started as the host starts it, for a user folder of its own, up to its main menu,
+    /// for the designer's tools (a game another test started is used as it is); what it made is
+    /// destroyed afterwards, so other tests' frames don't run it.
+    /// </summary>
+    public class BootedGame : IDisposable
+    {
+        private readonly List<GameObject> myRoots;
+
+        public BootedGame()
+        {
+            myRoots = EngineLoop.rootObjects().ToList();
+            if (GameContext.GetBootManager() != null)
+                return;
+            Environment.SetEnvironmentVariable("XDG_CONFIG_HOME", Path.Combine(Path.GetTempPath(), "cheat-tests-" + Guid.NewGuid().ToString("N")));
+            GameContext.SetApplicationSavesPath(null);
+            if (Camera.main == null)
+            {
+                GameObject camera = new GameObject("Main Camera");
+                camera.tag = "MainCamera";
+                camera.transform.position = new Vector3(0f, 0f, -10f);
+                camera.AddComponent<Camera>();
+            }
+            new GameObject("Launcher").AddComponent(Type.GetType("ni.core.Launcher, Game"));
+            for (int frame = 0; frame < 400; frame++)
+            {
+                EngineLoop.RunFrame();
+            }
+        }
+
+        public void Dispose()
+        {
+            // The started game's pauses are lifted, as they were before it.
+            TimeManager.SetPauseByTutorial(false);
+            TimeManager.SetPauseBySystemTopWindow(false);
+            TimeManager.SetPauseByLevelLogic(false);
+            TimeManager.SetPauseByPauseWindow(false);
+            TimeManager.SetPauseByCheatManager(false);
+            foreach (GameObject root in EngineLoop.rootObjects())
+            {
+                if (!myRoots.Contains(root))
+                    UnityEngine.Object.DestroyImmediate(root);
+            }
+        }
+    }
+
+    /// <summary>
+    /// The designer's cheats and debug tools: resources added by the cheat, the debug menu's
+    /// layouts, the edit box and time control, the debug map, balance tuning, the log window and
+    /// the debug panel's clicks.
+    /// </summary>
+    [Collection("GameContext")]
+    public class CheatDebugTests : IClassFixture<BootedGame>
+    {
+        private static void frames(int count)
+        {
+            for (int i = 0; i < count; i++)
+            {
+                EngineLoop.RunFrame();
+            }
+        }
+
+        private static T find<T>(BaseObject parent, string name) where T : BaseObject
+        {
+            return parent.findChildByNameAndTypeDeep<T>(name);
+        }
+
+        [Fact]
+        public void AddResourcesCheatRaisesEveryResourceOfTheLevel()
+        {
+            CalcVar food = GameContext.logicManager.addVariableInt(Str.create("cheatFood"), SystemStrings.str_resource, 5);
+            LevelManager.InLevel = true;
+            try
+            {
+                CheatManager.cheatAddResources();
+                Assert.Equal(1005, food.getValue());
+            }
+            finally
+            {
+                LevelManager.InLevel = false;
+                food.setValue(0);
+            }
+        }
+            private static int items(BaseObject menu)
+        {
+            return menu.GetComponentsInChildren<CheckboxItem>().Length + menu.GetComponentsInChildren<ButtonItem>().Length;
+        }
+
+        [Fact]
+        public void DebugMenuBuildsTheLayoutOfThePlaceItOpensIn()
+        {
+            Assert.NotNull(GameContext.GetBootManager());
+            // Outside a level: the terrain toggle alone.
+            Assert.Equal(1, items(BaseObject.createObject<DebugMenu>()));
+
+            LevelObject level = LevelObject.createLevelObject(typeof(rescueteam.RescueTeamBaseLevel));
+            LevelManager.InLevel = true;
+            try
+            {
+                // The base level: the town layout, ten toggles and four buttons.
+                Assert.Equal(14, items(BaseObject.createObject<DebugMenu>()));
+                UnityEngine.Object.DestroyImmediate(level.gameObject);
+
+                // A mission: the terrain toggle and the balance panel.
+                level = LevelObject.createLevelObject(typeof(rescueteam.RescueTeamLevel));
+                Assert.Equal(2, items(BaseObject.createObject<DebugMenu>()));
+            }
+            finally
+            {
+                LevelManager.InLevel = false;
+                UnityEngine.Object.DestroyImmediate(level.gameObject);
+            }
+        }
+            private static ButtonItem buttonItem(BaseObject menu, string text)
+        {
+            return menu.GetComponentsInChildren<ButtonItem>().First(item => item.findChildByNameAndTypeDeep<ni.game.based.text.TextObjectTMP>("text").getText() == text);
+        }
+
+        [Fact]
+        public void TimeControlWindowSetsTheGameSpeedFromItsButtonsAndEditBox()
+        {
+            try
+            {
+                TimeControlWindow window = BaseObject.createObject<TimeControlWindow>();
+                find<ButtonControl>(buttonItem(window, "0.5"), "button").createClickJob();
+                Assert.Equal(0.5f, TimeManager.GetGameplayMultiplier());
+
+                // The edit box's spin buttons (rsmallbtn3 up, rsmallbtn4 down) step it by 0.01.
+                EditBoxControl box = find<EditBoxControl>(window, "myTime");
+                find<ButtonControl>(box, "rsmallbtn3").createClickJob();
+                Assert.Equal(0.51f, TimeManager.GetGameplayMultiplier(), 3);
+                find<ButtonControl>(box, "rsmallbtn4").createClickJob();
+                find<ButtonControl>(box, "rsmallbtn4").createClickJob();
+                Assert.Equal(0.49f, TimeManager.GetGameplayMultiplier(), 3);
+            }
+            finally
+            {
+                TimeManager.SetGameplayMultiplier(1);
+            }
+        }
+
+        [Fact]
+        public void DebugMapListsTheLevelsAndStartsTheChosenOne()
+        {
+            BaseBootManager.openDebugMap();
+            App.Coloring.LevelSelectWindow window = Animation2.DebugWindowProvider.GetWindow();
+            Assert.True(window.isActiveDeeply());
+            App.Editor.Transform.LevelItem[] levels = window.GetComponentsInChildren<App.Editor.Transform.LevelItem>();
+            Assert.Equal(ConfigConstants.LevelsNumber(), levels.Length);
+            Assert.Equal("1", find<ni.game.based.text.TextObjectTMP>(levels[0], "levelNumber").getText());
+            window.hideWindow();
+            Assert.False(window.isActiveDeeply());
+        }
+            [Fact]
+        public void BalanceValueIsSavedAndInForceAfterDataReload()
+        {
+            string file = "Assets/Resources/Common/Config/BalanceData.txt";
+            string saved = File.ReadAllText(file);
+            Str worker = Str.create("cheatWorker");
+            try
+            {
+                BalanceSettingsMenu.Toggle();
+                BalanceSettingsMenu menu = UnityEngine.Object.FindObjectsOfType(typeof(BalanceSettingsMenu)).Cast<BalanceSettingsMenu>().First();
+                Assert.True(menu.isActiveDeeply());
+                // Run speed up by 3 %, saved.
+                for (int i = 0; i < 3; i++)
+                    find<ButtonControl>(find<EditBoxControl>(menu, "mySpinScaleXControl"), "rsmallbtn3").createClickJob();
+                find<ButtonControl>(buttonItem(menu, "Сохранить"), "button").createClickJob();
+                Assert.Contains("\"CharacterSpeed\" : 0.03", File.ReadAllText(file));
+
+                // The debug menu's Reload Data reads it back: the speed is 3 % above its own.
+                GameplayCoefficientsManager.resetBalanceCoefficients();
+                CheatManager.updateGameData();
+                Assert.Equal(1.03f, GameplayCoefficientsManager.getCharacterSpeedCoefficient(worker), 3);
+                BalanceSettingsMenu.Toggle();
+                Assert.False(menu.isActiveDeeply());
+            }
+            finally
+            {
+                File.WriteAllText(file, saved);
+                GameplayCoefficientsManager.resetBalanceCoefficients();
+            }
+        }
+
+        [Fact]
+        public void ResourcesBalancePanelStepsALevelResource()
+        {
+            CalcVar wood = GameContext.logicManager.addVariableInt(Str.create("cheatWood"), SystemStrings.str_resource, 500);
+            LevelManager.InLevel = true;
+            try
+            {
+                CheatManager.cheatLevelResourceBalance();
+                Transform panel = GameObject.Find("ResourcesBalancePanel").transform;
+                int row = Enumerable.Range(0, panel.childCount).First(i => panel.GetChild(i).GetComponent<UnityEngine.UI.Text>()?.text == "cheatWood: 500");
+                // The row's "-" and "+" buttons follow its text.
+                panel.GetChild(row + 1).GetComponent<UnityEngine.UI.Button>().onClick.Invoke();
+                Assert.Equal(500 - ConfigConstants.ResourceBalancePanelAmountStep(), wood.getValue());
+                Assert.Equal("cheatWood: " + wood.getValue(), panel.GetChild(row).GetComponent<UnityEngine.UI.Text>().text);
+                UnityEngine.Object.DestroyImmediate(panel.gameObject);
+            }
+            finally
+            {
+                LevelManager.InLevel = false;
+                wood.setValue(0);
+            }
+        }
+
+        [Fact]
+        public void LogWindowShowsTheLastLinesOfTheLog()
+        {
+            NILoggerAppWindow window = GameContext.GetBootManager().gameObject.AddComponent<NILoggerAppWindow>();
+            try
+            {
+                Debug.Log("cheat tests: a line for the log window");
+                Assert.EndsWith("[Log] cheat tests: a line for the log window", NILoggerAppWindow.visibleLines().Last());
+                Assert.True(NILoggerAppWindow.visibleLines().Count <= 20);
+            }
+            finally
+            {
+                UnityEngine.Object.DestroyImmediate(window);
+            }
+        }
+
+        [Fact]
+        public void DebugPanelPauseCheckboxTakesAClickWithTheMinimapShown()
+        {
+            rescueteam.ui.RescueTeamMiniMapClass.getInstance().setActive(true);
+            MainMenuPanel panel = UnityEngine.Object.FindObjectsOfType(typeof(MainMenuPanel)).Cast<MainMenuPanel>().First();
+            CheckboxItem pause = panel.GetComponentsInChildren<CheckboxItem>().First();
+            Vector3 point = Camera.main.WorldToScreenPoint(pause.findChildByNameAndTypeDeep<CheckboxControl>("rcheck1").gameObject.GetComponentInChildren<Collider>().bounds.center);
+            bool paused = TimeManager.PauseByCheatManager;
+            try
+            {
+                Input.feedClick(point.x, point.y);
+                frames(3);
+                Assert.Equal(!paused, TimeManager.PauseByCheatManager);
+            }
+            finally
+            {
+                rescueteam.ui.RescueTeamMiniMapClass.getInstance().setActive(false);
+                TimeManager.SetPauseByCheatManager(paused);
+            }
+        }
+            [Fact]
+        public void BotStartedFromTheMainMenuLoadsTheFirstLevel()
+        {
+            // The first mission's data, where it ships without it.
+            string file = "Assets/Resources/Common/Data/Levels/level001.txt";
+            bool made = !File.Exists(file);
+            if (made) File.WriteAllText(file, "{}");
+            LevelBot bot = new LevelBot();
+            try
+            {
+                bot.Tick();
+                // Its state is looked at every 3 s: the second look loads level 1, once the path
+                // finder's thread has let the load go on (2 s of real time).
+                System.Diagnostics.Stopwatch wait = System.Diagnostics.Stopwatch.StartNew();
+                while (wait.Elapsed.TotalSeconds < 30 && (LevelObject.getLevelObject() == null || LevelObject.getLevelObject().getLevelNum() != 1))
+                    frames(1);
+                Assert.Equal(1, LevelObject.getLevelObject().getLevelNum());
+            }
+            finally
+            {
+                // A second toggle stops it; the game goes back to its main menu.
+                bot.Tick();
+                GameContext.GetBootManager().openMainMenuWindow();
+                System.Diagnostics.Stopwatch clock = System.Diagnostics.Stopwatch.StartNew();
+                while (clock.Elapsed.TotalSeconds < 30 && GameObject.Find("mainmenu.window") == null)
+                    frames(1);
+                frames(60);
+                if (made) File.Delete(file);
+            }
+        }
+    }
+}
