@@ -1,0 +1,153 @@
+using System;
+using System.IO;
+using App;
+using ni.game.based;
+using ni.game.based.text;
+using ni.ui.levelui;
+using UnityEngine;
+using Xunit;
+
+namespace Game.Tests
+{
+    /// <summary>
+    /// The base level's jobs as a new player starts them from the host: the game is booted once
+    /// (a player made, the base level opened, as host/play.txt does) and each test clicks the HUD
+    /// and its windows at the screen points the hierarchy shows, then checks the profile and the
+    /// texts the player sees.
+    /// </summary>
+    [Collection("GameContext")]
+    public class BaseLevelJobsTests
+    {
+        private static bool myBooted;
+
+        private static void frames(int count)
+        {
+            for (int i = 0; i < count; i++)
+            {
+                EngineLoop.RunFrame();
+            }
+        }
+
+        private static void click(float x, float y)
+        {
+            Input.feedClick(x, y);
+            frames(30);
+        }
+
+        /// <summary>
+        /// Boots the game in a fresh saves folder, makes a player and opens the base level.
+        /// </summary>
+        private static void boot()
+        {
+            if (myBooted)
+            {
+                return;
+            }
+            myBooted = true;
+            GameContext.SetApplicationSavesPath(Path.Combine(Path.GetTempPath(), "baselevel-tests-" + Guid.NewGuid().ToString("N")));
+            GameObject camera = new GameObject("Main Camera");
+            camera.tag = "MainCamera";
+            camera.transform.position = new Vector3(0f, 0f, -10f);
+            camera.AddComponent<Camera>();
+            new GameObject("Launcher").AddComponent<ni.core.Launcher>();
+            frames(250);
+            Input.feedClick(342, 484);
+            frames(2);
+            Input.feedText(new string('\b', 17) + "Tester");
+            frames(8);
+            Input.feedClick(389, 604);
+            frames(40);
+            Input.feedClick(198, 796);
+            frames(1900);
+        }
+
+        private static int profileInt(string name)
+        {
+            return GameContext.userProfile.GetInt(name);
+        }
+
+        private static GameObject find(string name)
+        {
+            foreach (GameObject o in EngineLoop.allGameObjects())
+            {
+                if (o.name == name && o.activeInHierarchy)
+                {
+                    return o;
+                }
+            }
+            return null;
+        }
+
+        private static void dump()
+        {
+            foreach (GameObject o in EngineLoop.allGameObjects())
+            {
+                if (!o.activeInHierarchy) continue;
+                Collider c = o.GetComponent<Collider>();
+                if (c == null || !c.enabled) continue;
+                Bounds b = c.bounds;
+                Vector3 mn = Camera.main.WorldToScreenPoint(b.min);
+                Vector3 mx = Camera.main.WorldToScreenPoint(b.max);
+                string path = o.name;
+                Transform t = o.transform.parent;
+                for (int i = 0; i < 4 && t != null; i++) { path = t.name + "/" + path; t = t.parent; }
+                Console.WriteLine("COLL " + path + " x " + mn.x + ".." + mx.x + " y " + mn.y + ".." + mx.y + " z " + b.min.z + ".." + b.max.z);
+            }
+        }
+
+        /// <summary>
+        /// Clicks the middle of the object's collider, where the hierarchy shows it on screen.
+        /// </summary>
+        private static void clickOn(GameObject o)
+        {
+            Bounds b = o.transform.GetChild(0).GetComponent<Collider>().bounds;
+            Vector3 p = Camera.main.WorldToScreenPoint(b.center);
+            click(p.x, p.y);
+        }
+
+        private static bool under(Transform t, Transform root)
+        {
+            for (; t != null; t = t.parent)
+            {
+                if (t == root)
+                {
+                    return true;
+                }
+            }
+            return false;
+        }
+
+        private static System.Collections.Generic.List<GameObject> named(GameObject root, string name)
+        {
+            System.Collections.Generic.List<GameObject> found = new System.Collections.Generic.List<GameObject>();
+            foreach (GameObject o in EngineLoop.allGameObjects())
+            {
+                if (o.name == name && o.activeInHierarchy && under(o.transform, root.transform))
+                {
+                    found.Add(o);
+                }
+            }
+            return found;
+        }
+
+        private static System.Collections.Generic.List<GameObject> buyButtons(GameObject window)
+        {
+            return named(window, "generic.component.buttonbuy");
+        }
+
+        [Fact]
+        public void HiringAWorkerTakesItsPriceAndCountsIt()
+        {
+            boot();
+            int coins = profileInt("GLOBAL_COINS");
+            int hired = profileInt("worker_HIRED");
+            click(136, 45);
+            Assert.NotNull(find("recruitWindow"));
+
+
+            clickOn(buyButtons(find("recruitWindow"))[0]);
+            Assert.Equal(hired + 1, profileInt("worker_HIRED"));
+            Assert.Equal(coins - 100, profileInt("GLOBAL_COINS"));
+        }
+    }
+}
