@@ -149,5 +149,20 @@ namespace Game.Tests
             Assert.Equal(hired + 1, profileInt("worker_HIRED"));
             Assert.Equal(coins - 100, profileInt("GLOBAL_COINS"));
         }
+    
+        [Fact]
+        public void BuyingAVehicleTakesItsPriceAndCountsIt()
+        {
+            boot();
+            int coins = profileInt("GLOBAL_COINS");
+            int bought = profileInt("firemachine_HIRED");
+            click(1532, 45);
+            GameObject window = find("technicWindow ");
+            Assert.NotNull(window);
+            dump();
+            clickOn(buyButtons(window)[0]);
+            Assert.Equal(bought + 1, profileInt("firemachine_HIRED"));
+            Assert.Equal(coins - 250, profileInt("GLOBAL_COINS"));
+        }
     }
 }
