@@ -4,6 +4,7 @@ using App;
 using ni.game.based;
 using ni.game.based.text;
 using ni.ui.levelui;
+using rescueteam.ui.components;
 using UnityEngine;
 using Xunit;
 
@@ -163,6 +164,23 @@ namespace Game.Tests
             clickOn(buyButtons(window)[0]);
             Assert.Equal(bought + 1, profileInt("firemachine_HIRED"));
             Assert.Equal(coins - 250, profileInt("GLOBAL_COINS"));
+        }
+    
+        [Fact]
+        public void BuyingAScienceItemSpendsResearchPointsAndMarksItBought()
+        {
+            boot();
+            int points = profileInt("RESEARCH_POINTS");
+            click(239, 45);
+            GameObject window = find("scienceWindow");
+            Assert.NotNull(window);
+            dump();
+            clickOn(named(named(window, "science1")[0], "button")[0]);
+            Assert.Equal(1, profileInt("science_firstaid_LEVEL"));
+            Assert.Equal(points - 10, profileInt("RESEARCH_POINTS"));
+            // The bought item is checked; the one that needed it is open to buy now.
+            Assert.Equal(ScienceItemButton.State.Bought, named(window, "science1")[0].GetComponent<ScienceItemButton>().getState());
+            Assert.Equal(ScienceItemButton.State.ReadyToBuy, named(window, "science2")[0].GetComponent<ScienceItemButton>().getState());
         }
     }
 }

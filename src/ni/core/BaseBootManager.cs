@@ -522,6 +522,7 @@ namespace ni.core {
                 // subclasses are known when the model files load.
                 registerAdditionalFabrics();
                 getGameDataModel();
+                ShopManager.loadShopData();
             });
             addLoadingJob(delegate {
                 GameContext.GetBootManager().showPreloader(false);
