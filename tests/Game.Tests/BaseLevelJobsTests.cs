@@ -3,6 +3,7 @@ using System.IO;
 using App;
 using ni.game.based;
 using ni.game.based.text;
+using ni.ui.controls;
 using ni.ui.levelui;
 using rescueteam.ui.components;
 using UnityEngine;
@@ -181,6 +182,32 @@ namespace Game.Tests
             // The bought item is checked; the one that needed it is open to buy now.
             Assert.Equal(ScienceItemButton.State.Bought, named(window, "science1")[0].GetComponent<ScienceItemButton>().getState());
             Assert.Equal(ScienceItemButton.State.ReadyToBuy, named(window, "science2")[0].GetComponent<ScienceItemButton>().getState());
+        }
+    
+        [Fact]
+        public void ResearchingAVaccineSpendsItsCostAndOpensTheAntidote()
+        {
+            boot();
+            int points = profileInt("RESEARCH_POINTS");
+            int coins = profileInt("GLOBAL_COINS");
+            click(1429, 45);
+            GameObject window = null;
+            foreach (GameObject o in EngineLoop.allGameObjects())
+            {
+                if (o.activeInHierarchy && o.GetComponent<rescueteam.ui.ResearchWindow>() != null)
+                {
+                    window = o;
+                }
+            }
+            Assert.NotNull(window);
+            // The antidote needs the vaccine researched first.
+            ButtonControl antidote = buyButtons(window)[1].GetComponent<ButtonControl>();
+            Assert.False(antidote.isButtonEnabled());
+            clickOn(buyButtons(window)[0]);
+            Assert.True(antidote.isButtonEnabled());
+            Assert.Equal(1, profileInt("vaccine_LEVEL"));
+            Assert.Equal(points - 5, profileInt("RESEARCH_POINTS"));
+            Assert.Equal(coins - 50, profileInt("GLOBAL_COINS"));
         }
     }
 }
