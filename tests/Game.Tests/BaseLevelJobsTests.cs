@@ -209,5 +209,22 @@ namespace Game.Tests
             Assert.Equal(points - 5, profileInt("RESEARCH_POINTS"));
             Assert.Equal(coins - 50, profileInt("GLOBAL_COINS"));
         }
+    
+        [Fact]
+        public void TheStatusPanelShowsTheGlobalResourcesOnScreen()
+        {
+            boot();
+            System.Collections.Generic.List<GameObject> items = named(find("levelui.panel.statuspanel"), "statuspanel.component.rescount");
+            // Coins, research points and honor points, in the order the panel registers them.
+            Assert.Equal(3, items.Count);
+            string[] resources = { "GLOBAL_COINS", "RESEARCH_POINTS", "HONOR_POINTS" };
+            for (int i = 0; i < items.Count; i++)
+            {
+                GameObject text = named(items[i], "text")[0];
+                Vector3 p = Camera.main.WorldToScreenPoint(text.transform.position);
+                Assert.InRange(p.y, 0, 940);
+                Assert.Equal(profileInt(resources[i]).ToString(), text.GetComponent<TextObjectTMP>().getText());
+            }
+        }
     }
 }
