@@ -226,5 +226,27 @@ namespace Game.Tests
                 Assert.Equal(profileInt(resources[i]).ToString(), text.GetComponent<TextObjectTMP>().getText());
             }
         }
+    
+        [Fact]
+        public void BuildingTheAffordableBaseTakesItsPriceAndTheCostlyOneIsRefused()
+        {
+            boot();
+            int coins = profileInt("GLOBAL_COINS");
+            click(40, 45);
+            GameObject window = null;
+            foreach (GameObject o in EngineLoop.allGameObjects())
+            {
+                if (o.activeInHierarchy && o.GetComponent<rescueteam.ui.RescueTeamMainBaseBuildingWindow>() != null)
+                {
+                    window = o;
+                }
+            }
+            Assert.NotNull(window);
+            System.Collections.Generic.List<GameObject> buttons = buyButtons(window);
+            Assert.False(buttons[1].GetComponent<ButtonControl>().isButtonEnabled());
+            clickOn(buttons[0]);
+            Assert.Equal(coins - 200, profileInt("GLOBAL_COINS"));
+            Assert.NotNull(ni.game.logic.BuildingCreationManager.getCreatedEntity());
+        }
     }
 }
