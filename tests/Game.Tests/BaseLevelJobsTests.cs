@@ -247,6 +247,11 @@ namespace Game.Tests
             clickOn(buttons[0]);
             Assert.Equal(coins - 200, profileInt("GLOBAL_COINS"));
             Assert.NotNull(ni.game.logic.BuildingCreationManager.getCreatedEntity());
+            // A right click cancels the placement and gives the coins back.
+            Input.feedClick(900, 500, 1);
+            frames(30);
+            Assert.Null(ni.game.logic.BuildingCreationManager.getCreatedEntity());
+            Assert.Equal(coins, profileInt("GLOBAL_COINS"));
         }
     }
 }
