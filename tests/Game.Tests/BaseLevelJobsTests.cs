@@ -68,6 +68,20 @@ namespace Game.Tests
             return GameContext.userProfile.GetInt(name);
         }
 
+        /// <summary>
+        /// Leaves the base level's save block the way leaving the base does (its check point),
+        /// then reads the value back from the player's file as a restart would.
+        /// </summary>
+        private static int savedInt(string name)
+        {
+            ni.game.based.LevelObject.getLevelObject().saveCheckPoint();
+            frames(30);
+            UserProfileManager saved = new UserProfileManager();
+            saved.LoadUserProfilesInfo();
+            saved.SetCurrentUser(GameContext.userProfile.GetCurrentUserIndex());
+            return saved.GetInt(name);
+        }
+
         private static GameObject find(string name)
         {
             foreach (GameObject o in EngineLoop.allGameObjects())
@@ -150,6 +164,7 @@ namespace Game.Tests
             clickOn(buyButtons(find("recruitWindow"))[0]);
             Assert.Equal(hired + 1, profileInt("worker_HIRED"));
             Assert.Equal(coins - 100, profileInt("GLOBAL_COINS"));
+            Assert.Equal(hired + 1, savedInt("worker_HIRED"));
         }
     
         [Fact]
@@ -165,6 +180,7 @@ namespace Game.Tests
             clickOn(buyButtons(window)[0]);
             Assert.Equal(bought + 1, profileInt("firemachine_HIRED"));
             Assert.Equal(coins - 250, profileInt("GLOBAL_COINS"));
+            Assert.Equal(coins - 250, savedInt("GLOBAL_COINS"));
         }
     
         [Fact]
@@ -179,6 +195,7 @@ namespace Game.Tests
             clickOn(named(named(window, "science1")[0], "button")[0]);
             Assert.Equal(1, profileInt("science_firstaid_LEVEL"));
             Assert.Equal(points - 10, profileInt("RESEARCH_POINTS"));
+            Assert.Equal(1, savedInt("science_firstaid_LEVEL"));
             // The bought item is checked; the one that needed it is open to buy now.
             Assert.Equal(ScienceItemButton.State.Bought, named(window, "science1")[0].GetComponent<ScienceItemButton>().getState());
             Assert.Equal(ScienceItemButton.State.ReadyToBuy, named(window, "science2")[0].GetComponent<ScienceItemButton>().getState());
@@ -208,6 +225,7 @@ namespace Game.Tests
             Assert.Equal(1, profileInt("vaccine_LEVEL"));
             Assert.Equal(points - 5, profileInt("RESEARCH_POINTS"));
             Assert.Equal(coins - 50, profileInt("GLOBAL_COINS"));
+            Assert.Equal(1, savedInt("vaccine_LEVEL"));
         }
     
         [Fact]
