@@ -265,11 +265,21 @@ namespace Game.Tests
             clickOn(buttons[0]);
             Assert.Equal(coins - 200, profileInt("GLOBAL_COINS"));
             Assert.NotNull(ni.game.logic.BuildingCreationManager.getCreatedEntity());
-            // A right click cancels the placement and gives the coins back.
-            Input.feedClick(900, 500, 1);
-            frames(30);
+            // The base follows the mouse; a left click on the base's ground places it.
+            click(800, 500);
+            click(800, 500);
             Assert.Null(ni.game.logic.BuildingCreationManager.getCreatedEntity());
-            Assert.Equal(coins, profileInt("GLOBAL_COINS"));
+            Assert.Equal(1, profileInt("medicbase_built"));
+            Assert.NotNull(find("medicbase"));
+            // Both the spent coins and the base stand in the player's file for the next start.
+            Assert.Equal(1, savedInt("medicbase_built"));
+            Assert.Equal(coins - 200, savedInt("GLOBAL_COINS"));
+            // The level itself is written once the path finder is idle, two seconds later.
+            frames(180);
+            UserProfileManager saved = new UserProfileManager();
+            saved.LoadUserProfilesInfo();
+            saved.SetCurrentUser(GameContext.userProfile.GetCurrentUserIndex());
+            Assert.Contains("medicbase", saved.LoadLevelData(ni.game.based.LevelObject.getLevelObject().getLevelNum()));
         }
     }
 }
