@@ -94,23 +94,6 @@ namespace Game.Tests
             return null;
         }
 
-        private static void dump()
-        {
-            foreach (GameObject o in EngineLoop.allGameObjects())
-            {
-                if (!o.activeInHierarchy) continue;
-                Collider c = o.GetComponent<Collider>();
-                if (c == null || !c.enabled) continue;
-                Bounds b = c.bounds;
-                Vector3 mn = Camera.main.WorldToScreenPoint(b.min);
-                Vector3 mx = Camera.main.WorldToScreenPoint(b.max);
-                string path = o.name;
-                Transform t = o.transform.parent;
-                for (int i = 0; i < 4 && t != null; i++) { path = t.name + "/" + path; t = t.parent; }
-                Console.WriteLine("COLL " + path + " x " + mn.x + ".." + mx.x + " y " + mn.y + ".." + mx.y + " z " + b.min.z + ".." + b.max.z);
-            }
-        }
-
         /// <summary>
         /// Clicks the middle of the object's collider, where the hierarchy shows it on screen.
         /// </summary>
@@ -160,7 +143,6 @@ namespace Game.Tests
             click(136, 45);
             Assert.NotNull(find("recruitWindow"));
 
-
             clickOn(buyButtons(find("recruitWindow"))[0]);
             Assert.Equal(hired + 1, profileInt("worker_HIRED"));
             Assert.Equal(coins - 100, profileInt("GLOBAL_COINS"));
@@ -176,7 +158,6 @@ namespace Game.Tests
             click(1532, 45);
             GameObject window = find("technicWindow ");
             Assert.NotNull(window);
-            dump();
             clickOn(buyButtons(window)[0]);
             Assert.Equal(bought + 1, profileInt("firemachine_HIRED"));
             Assert.Equal(coins - 250, profileInt("GLOBAL_COINS"));
@@ -191,7 +172,6 @@ namespace Game.Tests
             click(239, 45);
             GameObject window = find("scienceWindow");
             Assert.NotNull(window);
-            dump();
             clickOn(named(named(window, "science1")[0], "button")[0]);
             Assert.Equal(1, profileInt("science_firstaid_LEVEL"));
             Assert.Equal(points - 10, profileInt("RESEARCH_POINTS"));
