@@ -1,0 +1,265 @@
+using System;
+using System.IO;
+using App;
+using ni.game.based;
+using ni.game.based.text;
+using ni.ui.controls;
+using ni.ui.levelui;
+using rescueteam.ui.components;
+using UnityEngine;
+using Xunit;
+
+namespace Game.Tests
+{
+    /// <summary>
+    /// The base level's jobs as a new player starts them from the host: the game is booted once
+    /// (a player made, the base level opened, as host/play.txt does) and each test clicks the HUD
+    /// and its windows at the screen points the hierarchy shows, then checks the profile and the
+    /// texts the player sees.
+    /// </summary>
+    [Collection("GameContext")]
+    public class BaseLevelJobsTests
+    {
+        private static bool myBooted;
+
+        private static void frames(int count)
+        {
+            for (int i = 0; i < count; i++)
+            {
+                EngineLoop.RunFrame();
+            }
+        }
+
+        private static void click(float x, float y)
+        {
+            Input.feedClick(x, y);
+            frames(30);
+        }
+
+        /// <summary>
+        /// Boots the game in a fresh saves folder, makes a player and opens the base level.
+        /// </summary>
+        private static void boot()
+        {
+            if (myBooted)
+            {
+                return;
+            }
+            myBooted = true;
+            GameContext.SetApplicationSavesPath(Path.Combine(Path.GetTempPath(), "baselevel-tests-" + Guid.NewGuid().ToString("N")));
+            GameObject camera = new GameObject("Main Camera");
+            camera.tag = "MainCamera";
+            camera.transform.position = new Vector3(0f, 0f, -10f);
+            camera.AddComponent<Camera>();
+            new GameObject("Launcher").AddComponent<ni.core.Launcher>();
+            frames(250);
+            Input.feedClick(342, 484);
+            frames(2);
+            Input.feedText(new string('\b', 17) + "Tester");
+            frames(8);
+            Input.feedClick(389, 604);
+            frames(40);
+            Input.feedClick(198, 796);
+            frames(1900);
+        }
+
+        private static int profileInt(string name)
+        {
+            return GameContext.userProfile.GetInt(name);
+        }
+
+        /// <summary>
+        /// Leaves the base level's save block the way leaving the base does (its check point),
+        /// then reads the value back from the player's file as a restart would.
+        /// </summary>
+        private static int savedInt(string name)
+        {
+            ni.game.based.LevelObject.getLevelObject().saveCheckPoint();
+            frames(30);
+            UserProfileManager saved = new UserProfileManager();
+            saved.LoadUserProfilesInfo();
+            saved.SetCurrentUser(GameContext.userProfile.GetCurrentUserIndex());
+            return saved.GetInt(name);
+        }
+
+        private static GameObject find(string name)
+        {
+            foreach (GameObject o in EngineLoop.allGameObjects())
+            {
+                if (o.name == name && o.activeInHierarchy)
+                {
+                    return o;
+                }
+            }
+            return null;
+        }
+
+        /// <summary>
+        /// Clicks the middle of the object's collider, where the hierarchy shows it on screen.
+        /// </summary>
+        private static void clickOn(GameObject o)
+        {
+            Bounds b = o.transform.GetChild(0).GetComponent<Collider>().bounds;
+            Vector3 p = Camera.main.WorldToScreenPoint(b.center);
+            click(p.x, p.y);
+        }
+
+        private static bool under(Transform t, Transform root)
+        {
+            for (; t != null; t = t.parent)
+            {
+                if (t == root)
+                {
+                    return true;
+                }
+            }
+            return false;
+        }
+
+        private static System.Collections.Generic.List<GameObject> named(GameObject root, string name)
+        {
+            System.Collections.Generic.List<GameObject> found = new System.Collections.Generic.List<GameObject>();
+            foreach (GameObject o in EngineLoop.allGameObjects())
+            {
+                if (o.name == name && o.activeInHierarchy && under(o.transform, root.transform))
+                {
+                    found.Add(o);
+                }
+            }
+            return found;
+        }
+
+        private static System.Collections.Generic.List<GameObject> buyButtons(GameObject window)
+        {
+            return named(window, "generic.component.buttonbuy");
+        }
+
+        [Fact]
+        public void HiringAWorkerTakesItsPriceAndCountsIt()
+        {
+            boot();
+            int coins = profileInt("GLOBAL_COINS");
+            int hired = profileInt("worker_HIRED");
+            click(136, 45);
+            Assert.NotNull(find("recruitWindow"));
+
+            clickOn(buyButtons(find("recruitWindow"))[0]);
+            Assert.Equal(hired + 1, profileInt("worker_HIRED"));
+            Assert.Equal(coins - 100, profileInt("GLOBAL_COINS"));
+            Assert.Equal(hired + 1, savedInt("worker_HIRED"));
+        }
+    
+        [Fact]
+        public void BuyingAVehicleTakesItsPriceAndCountsIt()
+        {
+            boot();
+            int coins = profileInt("GLOBAL_COINS");
+            int bought = profileInt("firemachine_HIRED");
+            click(1532, 45);
+            GameObject window = find("technicWindow ");
+            Assert.NotNull(window);
+            clickOn(buyButtons(window)[0]);
+            Assert.Equal(bought + 1, profileInt("firemachine_HIRED"));
+            Assert.Equal(coins - 250, profileInt("GLOBAL_COINS"));
+            Assert.Equal(coins - 250, savedInt("GLOBAL_COINS"));
+        }
+    
+        [Fact]
+        public void BuyingAScienceItemSpendsResearchPointsAndMarksItBought()
+        {
+            boot();
+            int points = profileInt("RESEARCH_POINTS");
+            click(239, 45);
+            GameObject window = find("scienceWindow");
+            Assert.NotNull(window);
+            clickOn(named(named(window, "science1")[0], "button")[0]);
+            Assert.Equal(1, profileInt("science_firstaid_LEVEL"));
+            Assert.Equal(points - 10, profileInt("RESEARCH_POINTS"));
+            Assert.Equal(1, savedInt("science_firstaid_LEVEL"));
+            // The bought item is checked; the one that needed it is open to buy now.
+            Assert.Equal(ScienceItemButton.State.Bought, named(window, "science1")[0].GetComponent<ScienceItemButton>().getState());
+            Assert.Equal(ScienceItemButton.State.ReadyToBuy, named(window, "science2")[0].GetComponent<ScienceItemButton>().getState());
+        }
+    
+        [Fact]
+        public void ResearchingAVaccineSpendsItsCostAndOpensTheAntidote()
+        {
+            boot();
+            int points = profileInt("RESEARCH_POINTS");
+            int coins = profileInt("GLOBAL_COINS");
+            click(1429, 45);
+            GameObject window = null;
+            foreach (GameObject o in EngineLoop.allGameObjects())
+            {
+                if (o.activeInHierarchy && o.GetComponent<rescueteam.ui.ResearchWindow>() != null)
+                {
+                    window = o;
+                }
+            }
+            Assert.NotNull(window);
+            // The antidote needs the vaccine researched first.
+            ButtonControl antidote = buyButtons(window)[1].GetComponent<ButtonControl>();
+            Assert.False(antidote.isButtonEnabled());
+            clickOn(buyButtons(window)[0]);
+            Assert.True(antidote.isButtonEnabled());
+            Assert.Equal(1, profileInt("vaccine_LEVEL"));
+            Assert.Equal(points - 5, profileInt("RESEARCH_POINTS"));
+            Assert.Equal(coins - 50, profileInt("GLOBAL_COINS"));
+            Assert.Equal(1, savedInt("vaccine_LEVEL"));
+        }
+    
+        [Fact]
+        public void TheStatusPanelShowsTheGlobalResourcesOnScreen()
+        {
+            boot();
+            System.Collections.Generic.List<GameObject> items = named(find("levelui.panel.statuspanel"), "statuspanel.component.rescount");
+            // Coins, research points and honor points, in the order the panel registers them.
+            Assert.Equal(3, items.Count);
+            string[] resources = { "GLOBAL_COINS", "RESEARCH_POINTS", "HONOR_POINTS" };
+            for (int i = 0; i < items.Count; i++)
+            {
+                GameObject text = named(items[i], "text")[0];
+                Vector3 p = Camera.main.WorldToScreenPoint(text.transform.position);
+                Assert.InRange(p.y, 0, 940);
+                Assert.Equal(profileInt(resources[i]).ToString(), text.GetComponent<TextObjectTMP>().getText());
+            }
+        }
+    
+        [Fact]
+        public void BuildingTheAffordableBaseTakesItsPriceAndTheCostlyOneIsRefused()
+        {
+            boot();
+            int coins = profileInt("GLOBAL_COINS");
+            click(40, 45);
+            GameObject window = null;
+            foreach (GameObject o in EngineLoop.allGameObjects())
+            {
+                if (o.activeInHierarchy && o.GetComponent<rescueteam.ui.RescueTeamMainBaseBuildingWindow>() != null)
+                {
+                    window = o;
+                }
+            }
+            Assert.NotNull(window);
+            System.Collections.Generic.List<GameObject> buttons = buyButtons(window);
+            Assert.False(buttons[1].GetComponent<ButtonControl>().isButtonEnabled());
+            clickOn(buttons[0]);
+            Assert.Equal(coins - 200, profileInt("GLOBAL_COINS"));
+            Assert.NotNull(ni.game.logic.BuildingCreationManager.getCreatedEntity());
+            // The base follows the mouse; a left click on the base's ground places it.
+            click(800, 500);
+            click(800, 500);
+            Assert.Null(ni.game.logic.BuildingCreationManager.getCreatedEntity());
+            Assert.Equal(1, profileInt("medicbase_built"));
+            Assert.NotNull(find("medicbase"));
+            // Both the spent coins and the base stand in the player's file for the next start.
+            Assert.Equal(1, savedInt("medicbase_built"));
+            Assert.Equal(coins - 200, savedInt("GLOBAL_COINS"));
+            // The level itself is written once the path finder is idle, two seconds later.
+            frames(180);
+            UserProfileManager saved = new UserProfileManager();
+            saved.LoadUserProfilesInfo();
+            saved.SetCurrentUser(GameContext.userProfile.GetCurrentUserIndex());
+            Assert.Contains("medicbase", saved.LoadLevelData(ni.game.based.LevelObject.getLevelObject().getLevelNum()));
+        }
+    }
+}
