@@ -17,7 +17,7 @@ namespace Game.Tests
     /// and its windows at the screen points the hierarchy shows, then checks the profile and the
     /// texts the player sees.
     /// </summary>
-    [Collection("GameContext")]
+    [Collection("GameContext"), Trait("Start", "Game")]
     public class BaseLevelJobsTests
     {
         private static bool myBooted;
@@ -46,21 +46,7 @@ namespace Game.Tests
                 return;
             }
             myBooted = true;
-            GameContext.SetApplicationSavesPath(Path.Combine(Path.GetTempPath(), "baselevel-tests-" + Guid.NewGuid().ToString("N")));
-            GameObject camera = new GameObject("Main Camera");
-            camera.tag = "MainCamera";
-            camera.transform.position = new Vector3(0f, 0f, -10f);
-            camera.AddComponent<Camera>();
-            new GameObject("Launcher").AddComponent<ni.core.Launcher>();
-            frames(250);
-            Input.feedClick(342, 484);
-            frames(2);
-            Input.feedText(new string('\b', 17) + "Tester");
-            frames(8);
-            Input.feedClick(389, 604);
-            frames(40);
-            Input.feedClick(198, 796);
-            frames(1900);
+            GameSession.toBaseLevel("Tester");
         }
 
         private static int profileInt(string name)

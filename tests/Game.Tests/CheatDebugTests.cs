@@ -19,33 +19,13 @@ using Xunit;
 namespace Game.Tests
 {
     /// <summary>
-    /// The game started as the host starts it, for a user folder of its own, up to its main menu,
-    /// for the designer's tools (a game another test started is used as it is); what it made is
-    /// destroyed afterwards, so other tests' frames don't run it.
+    /// The game started as the host starts it, at its main menu with a player, for the designer's tools.
     /// </summary>
     public class BootedGame : IDisposable
     {
-        private readonly List<GameObject> myRoots;
-
         public BootedGame()
         {
-            myRoots = EngineLoop.rootObjects().ToList();
-            if (GameContext.GetBootManager() != null)
-                return;
-            Environment.SetEnvironmentVariable("XDG_CONFIG_HOME", Path.Combine(Path.GetTempPath(), "cheat-tests-" + Guid.NewGuid().ToString("N")));
-            GameContext.SetApplicationSavesPath(null);
-            if (Camera.main == null)
-            {
-                GameObject camera = new GameObject("Main Camera");
-                camera.tag = "MainCamera";
-                camera.transform.position = new Vector3(0f, 0f, -10f);
-                camera.AddComponent<Camera>();
-            }
-            new GameObject("Launcher").AddComponent(Type.GetType("ni.core.Launcher, Game"));
-            for (int frame = 0; frame < 400; frame++)
-            {
-                EngineLoop.RunFrame();
-            }
+            GameSession.newPlayer("Designer");
         }
 
         public void Dispose()
@@ -56,11 +36,6 @@ namespace Game.Tests
             TimeManager.SetPauseByLevelLogic(false);
             TimeManager.SetPauseByPauseWindow(false);
             TimeManager.SetPauseByCheatManager(false);
-            foreach (GameObject root in EngineLoop.rootObjects())
-            {
-                if (!myRoots.Contains(root))
-                    UnityEngine.Object.DestroyImmediate(root);
-            }
         }
     }
 
@@ -69,7 +44,7 @@ namespace Game.Tests
     /// layouts, the edit box and time control, the debug map, balance tuning, the log window and
     /// the debug panel's clicks.
     /// </summary>
-    [Collection("GameContext")]
+    [Collection("GameContext"), Trait("Start", "Game")]
     public class CheatDebugTests : IClassFixture<BootedGame>
     {
         private static void frames(int count)

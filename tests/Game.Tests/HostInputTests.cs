@@ -23,12 +23,8 @@ namespace Game.Tests
         /// <summary>One frame as the game runs it: the window manager reads the input, the jobs run, the frame ends.</summary>
         private static void frame()
         {
-            // Where another test booted the game, its launcher already ticks them each frame.
-            if (UnityEngine.Object.FindObjectsOfType(typeof(ni.core.Launcher)).Length == 0)
-            {
-                GameContext.windowManager._tick();
-                GameContext.jobProcessor.Update();
-            }
+            GameContext.windowManager._tick();
+            GameContext.jobProcessor.Update();
             EngineLoop.RunFrame();
         }
 
@@ -37,25 +33,19 @@ namespace Game.Tests
         {
             if (GameContext.locale.GetValue() == null) GameContext.locale.SetKey(Str.create("en"));
             if (!AnimatorRegistry.isObjectExists(Str.create("settings.window"))) GameContext.LoadData();
-            // The scene's camera: a booted game's own where another test booted it.
-            GameObject camera = Camera.main != null ? null : new GameObject("Main Camera");
-            if (camera != null)
-            {
-                camera.tag = "MainCamera";
-                camera.transform.position = new Vector3(0f, 0f, -10f);
-                camera.AddComponent<Camera>();
-            }
+            GameObject camera = new GameObject("Main Camera");
+            camera.tag = "MainCamera";
+            camera.transform.position = new Vector3(0f, 0f, -10f);
+            camera.AddComponent<Camera>();
             RescueTeamOptionsWindow window = AnimatorRegistry.createFromJson<RescueTeamOptionsWindow>(Str.create("settings.window"));
             try
             {
-                // The window is on top once its opening is over.
-                for (int i = 0; i < 30; i++) frame();
                 job(window);
             }
             finally
             {
                 window.destroy();
-                if (camera != null) UnityEngine.Object.DestroyImmediate(camera);
+                UnityEngine.Object.DestroyImmediate(camera);
                 // Nothing stays held for the next test.
                 Input.feedUp(0f, 0f);
                 EngineLoop.RunFrame();

@@ -26,7 +26,7 @@ namespace Game.Tests
     /// once for a new user (a folder of its own for saves and preferences), and each job clicks
     /// the screen points of the views it needs, as a player would.
     /// </summary>
-    [Collection("GameContext")]
+    [Collection("GameContext"), Trait("Start", "Game")]
     public class MainMenuJobsTests : IDisposable
     {
         private static string ourUserFolder;
@@ -47,19 +47,8 @@ namespace Game.Tests
         /// <summary>Boots the game to the main menu once for all the tests here.</summary>
         private static void boot()
         {
-            if (ourUserFolder != null) return;
-            ourUserFolder = Path.Combine(Path.GetTempPath(), "h13-user-" + Guid.NewGuid().ToString("N"));
-            Environment.SetEnvironmentVariable("XDG_CONFIG_HOME", ourUserFolder);
-            GameContext.SetApplicationSavesPath(null);
-            if (Camera.main == null)
-            {
-                GameObject camera = new GameObject("Main Camera");
-                camera.tag = "MainCamera";
-                camera.transform.position = new Vector3(0f, 0f, -10f);
-                camera.AddComponent<Camera>();
-            }
-            new GameObject("Launcher").AddComponent<Launcher>();
-            runFrames(240);
+            GameSession.toMainMenu();
+            ourUserFolder = GameSession.UserFolder;
         }
 
         private static void runFrames(int count)

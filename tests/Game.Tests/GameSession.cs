@@ -1,0 +1,114 @@
+using System;
+using System.IO;
+using App;
+using ni.game.based;
+using ni.ui;
+using ni.ui.controls;
+using rescueteam.ui;
+using UnityEngine;
+
+namespace Game.Tests
+{
+    /// <summary>
+    /// The game started once for the whole test run, as the host starts it: Unity runs one scene
+    /// and the game's state is static, so the test classes that play it share this one start (for
+    /// a user folder of its own), and each brings it to the place where its jobs begin.
+    /// </summary>
+    public static class GameSession
+    {
+        public static string UserFolder { get; private set; }
+
+        public static void frames(int count)
+        {
+            for (int i = 0; i < count; i++)
+            {
+                EngineLoop.RunFrame();
+            }
+        }
+
+        /// <summary>The scene's camera and the object with the launcher, run to the main menu.</summary>
+        public static void boot()
+        {
+            if (UserFolder != null)
+            {
+                return;
+            }
+            UserFolder = Path.Combine(Path.GetTempPath(), "game-tests-" + Guid.NewGuid().ToString("N"));
+            Environment.SetEnvironmentVariable("XDG_CONFIG_HOME", UserFolder);
+            GameContext.SetApplicationSavesPath(null);
+            if (Camera.main == null)
+            {
+                GameObject camera = new GameObject("Main Camera");
+                camera.tag = "MainCamera";
+                camera.transform.position = new Vector3(0f, 0f, -10f);
+                camera.AddComponent<Camera>();
+            }
+            new GameObject("Launcher").AddComponent<ni.core.Launcher>();
+            frames(250);
+        }
+
+        private static MainMenuWindow mainMenu()
+        {
+            foreach (GameObject o in EngineLoop.allGameObjects())
+            {
+                MainMenuWindow menu = o.GetComponent<MainMenuWindow>();
+                if (menu != null && o.activeInHierarchy)
+                {
+                    return menu;
+                }
+            }
+            return null;
+        }
+
+        /// <summary>The main menu, loaded as the pause menu's main-menu button loads it.</summary>
+        public static MainMenuWindow toMainMenu()
+        {
+            boot();
+            if (mainMenu() == null)
+            {
+                GameContext.GetBootManager().openMainMenuWindow();
+                for (int i = 0; i < 3000 && mainMenu() == null; i++)
+                {
+                    frames(1);
+                }
+                frames(60);
+            }
+            return mainMenu();
+        }
+
+        /// <summary>
+        /// A new current player, made as the create-player window's Create button makes one, which
+        /// then closes that window.
+        /// </summary>
+        public static void newPlayer(string player)
+        {
+            toMainMenu();
+            UserProfileManager profiles = GameContext.userProfile;
+            if (profiles.GetUserCount() == ConfigConstants.MaxPlayerProfilesNumber())
+            {
+                profiles.DeleteUser(0);
+            }
+            profiles.CreateUser(player + profiles.GetUserCount());
+            profiles.SetCurrentUser(profiles.GetUserCount() - 1);
+            profiles.UpdateGlobalResources();
+            profiles.SaveProfile(false);
+            foreach (RescueTeamProfileWindow window in UnityEngine.Object.FindObjectsOfType(typeof(RescueTeamProfileWindow)))
+            {
+                WindowManager.disableHideScreen(window);
+                window.destroy();
+            }
+            GameContext.GetBootManager().openMainMenuWindow();
+            frames(120);
+        }
+
+        /// <summary>A new current player, then the main menu's Play button: the base level.</summary>
+        public static void toBaseLevel(string player)
+        {
+            newPlayer(player);
+            ButtonControl play = mainMenu().findChildByNameAndTypeDeep<ButtonControl>("PlayButton");
+            Vector3 point = Camera.main.WorldToScreenPoint(play.getCollider().Bounds.center);
+            Input.feedClick(point.x, point.y);
+            frames(1900);
+        }
+    }
+}
