@@ -147,7 +147,7 @@ namespace rescueteam.ui
                                                         myArchiveWindow.initialize();
                                                     }
                                                 });
-            listenEvents<LevelUnLoadedEvent>((LevelUnLoadedEvent evt) => { hideWindow(); });
+            listenEvents<LevelUnLoadedEvent>((LevelUnLoadedEvent evt) => { LevelUIBase.closeCurrentWindow(); });
         }
 
         private void setupWarningPopup()
