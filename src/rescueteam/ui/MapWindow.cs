@@ -144,8 +144,10 @@ namespace rescueteam.ui
                                                     if (!GameContext.isMainBase())
                                                     {
                                                         initialize();
-                                                        myArchiveWindow.initialize();
                                                     }
+                                                    // The archive lists the won levels, so it is
+                                                    // refreshed on the base too.
+                                                    myArchiveWindow.initialize();
                                                 });
             listenEvents<LevelUnLoadedEvent>((LevelUnLoadedEvent evt) => { LevelUIBase.closeCurrentWindow(); });
         }
