@@ -28,48 +28,59 @@ namespace Game.Tests
     [Collection("GameContext")]
     public class MapMissionsTests : IDisposable
     {
-        private readonly string mySaves = Path.Combine(Path.GetTempPath(), "map-tests-" + Guid.NewGuid().ToString("N"));
+        /// <summary>
+        /// The game is started once for these tests (its statics live as long as the process);
+        /// between tests it is put to sleep, and each test starts on the base level with its
+        /// player's progress reset as the game's own reset does.
+        /// </summary>
+        private static GameObject ourCamera;
+        private static GameObject ourLauncher;
+        private static readonly string ourSaves = Path.Combine(Path.GetTempPath(), "map-tests-" + Guid.NewGuid().ToString("N"));
         private readonly string myPreviousSaves;
-        private readonly GameObject myCamera;
-        private readonly GameObject myLauncher;
 
         public MapMissionsTests()
         {
             myPreviousSaves = GameContext.ApplicationSavesPath;
-            GameContext.SetApplicationSavesPath(mySaves);
-            myCamera = new GameObject("Main Camera");
-            myCamera.tag = "MainCamera";
-            myCamera.transform.position = new Vector3(0f, 0f, -10f);
-            myCamera.AddComponent<Camera>();
-            myLauncher = new GameObject("Launcher");
-            myLauncher.AddComponent<Launcher>();
-            frames(250);
-            Input.feedClick(342, 484);
-            frames(2);
-            Input.feedText(new string('\b', 17) + "Tester");
-            frames(8);
-            Input.feedClick(389, 604);
-            frames(40);
-            Input.feedClick(198, 796);
-            waitFor(() => LevelObject.getLevelObject() is RescueTeamBaseLevel && LevelManager.InLevel);
+            GameContext.SetApplicationSavesPath(ourSaves);
+            if (ourLauncher == null)
+            {
+                ourCamera = new GameObject("Main Camera");
+                ourCamera.tag = "MainCamera";
+                ourCamera.transform.position = new Vector3(0f, 0f, -10f);
+                ourCamera.AddComponent<Camera>();
+                ourLauncher = new GameObject("Launcher");
+                ourLauncher.AddComponent<Launcher>();
+                frames(250);
+                Input.feedClick(342, 484);
+                frames(2);
+                Input.feedText(new string('\b', 17) + "Tester");
+                frames(8);
+                Input.feedClick(389, 604);
+                frames(40);
+                Input.feedClick(198, 796);
+                waitFor(() => LevelObject.getLevelObject() is RescueTeamBaseLevel && LevelManager.InLevel);
+            }
+            else
+            {
+                ourCamera.SetActive(true);
+                ourLauncher.SetActive(true);
+            }
+            GameContext.userProfile.SwitchToLastUser();
+            LevelObject previous = LevelObject.getLevelObject();
+            RescueTeamBootManager.openBaseLevel();
+            waitForLevel(71, previous);
         }
 
         public void Dispose()
         {
-            foreach (GameObject root in EngineLoop.rootObjects())
-            {
-                UnityEngine.Object.DestroyImmediate(root);
-            }
+            ourLauncher.SetActive(false);
+            ourCamera.SetActive(false);
             // The game leaves its level paused; the other tests run with the time going.
             TimeManager.SetPauseByLevelLogic(false);
             TimeManager.SetPauseBySystemTopWindow(false);
             TimeManager.SetPauseByTutorial(false);
             TimeManager.SetPauseByPauseWindow(false);
             GameContext.SetApplicationSavesPath(myPreviousSaves);
-            if (Directory.Exists(mySaves))
-            {
-                Directory.Delete(mySaves, true);
-            }
         }
 
         private static void frames(int count)
@@ -93,6 +104,15 @@ namespace Game.Tests
                 frames(10);
             }
             frames(10);
+        }
+
+        /// <summary> Waits until a level other than the given one has loaded and has that number. </summary>
+        private static void waitForLevel(int levelNum, LevelObject previous)
+        {
+            waitFor(() => LevelObject.getLevelObject() != null && LevelObject.getLevelObject() != previous
+                          && LevelObject.getLevelObject().getLevelNum() == levelNum && LevelManager.InLevel);
+            // The screen's shade fades out in half a second and takes the clicks until then.
+            frames(60);
         }
 
         /// <summary> A left click at the screen centre of the object's collider. </summary>
@@ -149,13 +169,25 @@ namespace Game.Tests
         private static void acceptAndReadTheComic(StartLevelWindow start)
         {
             clickAccept(start);
+            readTheComic();
+        }
+
+        private static void readTheComic()
+        {
             ComicsWindow comics = null;
             waitFor(() => (comics = find<ComicsWindow>()) != null);
             Assert.Equal("%comics_briefing1_frame1%", text(comics, "ComicsText"));
             click(comics.findChildByNameAndTypeDeep<ButtonControl>("NextComicsButton"));
             Assert.Equal("%comics_briefing1_frame2%", text(comics, "ComicsText"));
             click(comics.findChildByNameAndTypeDeep<ButtonControl>("NextComicsButton"));
-            waitFor(() => LevelObject.getLevelObject() != null && LevelObject.getLevelObject().getLevelNum() == 1);
+            waitForLevel(1, null);
+        }
+
+        private static void playLevelOneFromTheMap()
+        {
+            MapWindowNew map = openMap();
+            click(button<RescueTeamLevelButtonControl>(map, "levelButton1").Back);
+            acceptAndReadTheComic(StartLevelWindowClass.getInstance());
         }
 
         /// <summary>
@@ -169,8 +201,9 @@ namespace Game.Tests
             frames(5);
             CheatManager.cheatLevelCompleted();
             frames(10);
+            LevelObject mission = LevelObject.getLevelObject();
             RescueTeamBootManager.openBaseLevel();
-            waitFor(() => LevelObject.getLevelObject() is RescueTeamBaseLevel && LevelManager.InLevel);
+            waitForLevel(71, mission);
         }
 
         [Fact]
@@ -195,6 +228,110 @@ namespace Game.Tests
 
             acceptAndReadTheComic(start);
             Assert.IsType<RescueTeamLevel>(LevelObject.getLevelObject());
+        }
+
+        [Fact]
+        public void LevelTwoNamesTheMissingTraineeUntilLevelOneIsWonAndOneIsHired()
+        {
+            MapWindowNew map = openMap();
+            click(button<RescueTeamLevelButtonControl>(map, "levelButton2").Back);
+            RTMapMissingRequirementsPopup missing = RTMapMissingRequirementsPopupClass.getInstance();
+            Assert.True(missing.isActive());
+            Assert.False(StartLevelWindowClass.getInstance().isActive());
+            IconTextDescriptionContainer items = missing.findChildByNameAndTypeDeep<IconTextDescriptionContainer>("itemsContainer");
+            Assert.Equal(1, items.getChildren().GetCount());
+            Assert.Equal("1", text(items, "text"));
+            Assert.Equal("%firemantrainee%", text(items, "description"));
+            map.openWindow();
+            frames(5);
+
+            // Level 1's first win lets the base train a fireman trainee.
+            Assert.Equal(0, LogicHelper.getBoughtWorkersLimit(Str.create("firemantrainee")));
+            playLevelOneFromTheMap();
+            winAndGoBackToBase();
+            Assert.True(LogicHelper.isLevelWasCompleted(1));
+            Assert.Equal(1, LogicHelper.getBoughtWorkersLimit(Str.create("firemantrainee")));
+            // What the training center's hire button does.
+            BuyItemUtil.buyWorker(Str.create("firemantrainee"), 0);
+
+            map = openMap();
+            Assert.False(button<RescueTeamLevelButtonControl>(map, "levelButton1").isActive());
+            click(button<RescueTeamLevelButtonControl>(map, "levelButton2").Back);
+            StartLevelWindow start = StartLevelWindowClass.getInstance();
+            Assert.True(start.isActive());
+            Assert.True(start.findChildByNameAndTypeDeep<ButtonControl>("acceptButton").isButtonEnabled());
+            clickAccept(start);
+            waitForLevel(2, null);
+        }
+
+        [Fact]
+        public void AutoMissionSentWithAWorkerPaysItsRewardAfterItsTime()
+        {
+            // Two workers hired at the base, as the training center hires them.
+            BuyItemUtil.buyWorker(Str.create("worker"), 0);
+            BuyItemUtil.buyWorker(Str.create("worker"), 0);
+            int coins = GameContext.userProfile.GetInt("GLOBAL_COINS");
+
+            MapWindowNew map = openMap();
+            RescueTeamAutoLevelButtonControl auto = button<RescueTeamAutoLevelButtonControl>(map, "autoMissionButton");
+            click(auto.Back);
+            AutoMissionWindow window = AutoMissionWindowClass.getInstance();
+            Assert.True(window.isActive());
+            Assert.Equal("00:10", text(window.findChildByNameAndTypeDeep<BaseObject>("timer"), "text"));
+            WorkerCountControl workers = null;
+            window.forEachChildren<WorkerCountControl>(control =>
+            {
+                if (control.WorkerRole.String == "worker")
+                {
+                    workers = control;
+                }
+                return true;
+            }, true);
+            ButtonControl inc = workers.findChildByNameAndTypeDeep<ButtonControl>("incButton");
+            click(inc);
+            Assert.Equal(1, workers.SelectedWorkersCount);
+            clickAccept(window);
+
+            Assert.False(window.isActive());
+            Assert.Equal(1, LogicHelper.getReservedWorkersCount(Str.create("worker")));
+            Assert.NotNull(GameContext.userProfile.GetObject("autoMissions").getObject("101"));
+            Assert.Equal("%missionIsRunning%", text(auto, "title"));
+
+            // Ten seconds of the game's time, then the button collects the mission.
+            frames(11 * 60);
+            Assert.Equal("%missionCompleted%", text(auto, "title"));
+            click(auto.Back);
+            Assert.Equal(0, LogicHelper.getReservedWorkersCount(Str.create("worker")));
+            Assert.True(LogicHelper.isLevelWasCompleted(101));
+            Assert.Equal(1, GameContext.userProfile.GetInt("automissionsCompleted"));
+            Assert.True(GameContext.userProfile.GetInt("GLOBAL_COINS") > coins);
+            Assert.Null(GameContext.userProfile.GetObject("autoMissions").getObject("101"));
+        }
+
+        [Fact]
+        public void ArchiveListsLevelOneOnceWonAndReplaysIt()
+        {
+            playLevelOneFromTheMap();
+            winAndGoBackToBase();
+
+            MapWindowNew map = openMap();
+            click(map.findChildByNameAndTypeDeep<BaseObject>("archiveButtonItem").findChildByNameAndTypeDeep<ButtonControl>("button"));
+            LevelArchiveWindow archive = map.findChildByNameAndTypeDeep<LevelArchiveWindow>("archiveWindow");
+            Assert.True(archive.isActive());
+            LevelItemControl item = null;
+            int items = 0;
+            archive.forEachChildren<LevelItemControl>(control =>
+            {
+                item = control;
+                items++;
+                return true;
+            }, true);
+            Assert.Equal(1, items);
+            Assert.Equal(StringUtils.createLevelKey(1), item.LevelName.getText());
+
+            click(item.ReplayButton);
+            readTheComic();
+            Assert.True(LogicHelper.isLevelWasCompleted(1));
         }
     }
 }
