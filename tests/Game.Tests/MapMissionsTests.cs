@@ -218,8 +218,19 @@ namespace Game.Tests
             Assert.Equal(2, level2.CurrentLevel);
             Assert.Equal(101, auto.CurrentLevel);
 
+            // The pointer over level 1 shows its info popup (a right click only moves the pointer
+            // there, the stand-in's input has no bare move).
+            Bounds back = level1.Back.getCollider().Bounds;
+            Vector3 point = Camera.main.WorldToScreenPoint(back.center);
+            Input.feedClick(point.x, point.y, 1);
+            frames(5);
+            RescueTeamLevelInfoPopup info = LevelInfoPopupClass<RescueTeamLevelInfoPopup>.getInstance();
+            Assert.True(info.isActive());
+            Assert.Equal(level1.Title.String, text(info, "title"));
+
             // Level 1's start window shows its name and its reward, two resources.
             click(level1.Back);
+            Assert.False(info.isActive());
             StartLevelWindow start = StartLevelWindowClass.getInstance();
             Assert.True(start.isActive());
             Assert.Equal(level1.Title.String, text(start, "title"));
@@ -274,6 +285,13 @@ namespace Game.Tests
 
             MapWindowNew map = openMap();
             RescueTeamAutoLevelButtonControl auto = button<RescueTeamAutoLevelButtonControl>(map, "autoMissionButton");
+            // The pointer over the button shows the mission's info popup (a right click moves it).
+            Vector3 point = Camera.main.WorldToScreenPoint(auto.Back.getCollider().Bounds.center);
+            Input.feedClick(point.x, point.y, 1);
+            frames(60);
+            AutoMissionInfoPopup info = AutoMissionInfoPopupClass.getInstance();
+            Assert.True(info.isActive());
+            Assert.Equal("00:10", text(info.findChildByNameAndTypeDeep<BaseObject>("timer"), "text"));
             click(auto.Back);
             AutoMissionWindow window = AutoMissionWindowClass.getInstance();
             Assert.True(window.isActive());
