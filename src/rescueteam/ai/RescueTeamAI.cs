@@ -35,6 +35,9 @@ namespace rescueteam.ai
 			AILibrary.init();
 
 			var aiEngine = GameContext.aiEngine;
+			aiEngine.addCommonBTree(Str.create("atomPathFollowing"), new None());
+			// The bird, bird box and helicopter trees hand over to the common path-following tree
+			// (SetB3 with an empty role) once their flight is set up: the path follower moves them.
 			aiEngine.addCommonBTree(SystemStrings.str_pathFollowing, new None());
 			_afterParking = new Sequence("afterParking", new SetB3(SystemStrings.str_idle));
 
