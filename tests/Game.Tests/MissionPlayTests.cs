@@ -1,9 +1,17 @@
 using System;
 using System.IO;
 using App;
+using System.Collections.Generic;
+using Components;
+using Entity = Core.Entity;
+using ni.animation.mesh;
+using Collections;
 using ni.core;
+using ni.ee.components;
 using ni.game.based;
+using ni.ui;
 using ni.ui.controls;
+using ni.utils.str;
 using UnityEngine;
 using Xunit;
 
@@ -102,6 +110,44 @@ namespace Game.Tests
             }
             Assert.NotNull(find("inventory.panel"));
             Assert.NotNull(find("levelui.panel.lefttop"));
+        }
+
+        /// <summary>A left click on a level object, as the window manager sends it to the object under the pointer.</summary>
+        private static void click(Entity entity)
+        {
+            MeshAnimator animator = entity.getComponent<MeshAnimatorComponent>(MeshAnimatorComponent.index).GetMeshAnimator();
+            ItemList<BaseObject> stack = new ItemList<BaseObject>(2);
+            stack.push(animator);
+            EventDispatcher.dispatch(stack, EventDispatcher.leftClickEvent(), true);
+        }
+
+        private static float variable(string name)
+        {
+            return GameContext.logicManager.getVariable(Str.create(name)).getValue();
+        }
+
+        [Fact]
+        public void AWorkerSentToRubbishWalksThereWorksAndComesBack()
+        {
+            startLevel(1);
+            Str worker = Str.create("worker");
+            Assert.Equal(2, UnitWorkComponent.CountAllWorkers(worker));
+            Assert.Equal(2, UnitWorkComponent.CountAvailableWorkers(worker));
+            List<Entity> rubbish = GameContext.gameObjectDescriptorManager.getEntitiesWithRole(Str.create("rubbish"));
+            Assert.Equal(2, rubbish.Count);
+            Entity target = rubbish[0];
+
+            List<Entity> workers = GameContext.gameObjectDescriptorManager.getEntitiesWithRole(worker);
+            Func<string> statuses = () => string.Join(",", workers.ConvertAll(w => w.getComponent<UnitWorkComponent>(UnitWorkComponent.index).GetWorkerStatus() + "@" + w.getComponent<EntityTransform>(EntityTransform.index).GetPosition2D()));
+            float food = variable("food");
+            click(target);
+            Func<int> atBase = () => workers.FindAll(w => w.getComponent<UnitWorkComponent>(UnitWorkComponent.index).GetWorkerStatus() == WorkerStatus.AtBase).Count;
+            Assert.True(until(() => atBase() == 1, 600), "no worker left the base: " + statuses());
+            Assert.True(until(() => variable("rubbish.workcompleted") >= 1, 3000), "the work was not done: " + statuses());
+            // Its workCompleted actions: food for the level, and the rubbish is gone.
+            Assert.True(until(() => !target.isAlive(), 120), "the rubbish stayed");
+            Assert.Equal(food + 20, variable("food"));
+            Assert.True(until(() => atBase() == 2, 3000), "the worker did not come back: " + statuses());
         }
     }
 }

@@ -543,6 +543,7 @@ namespace ni.core {
             });
             addLoadingJob(delegate {
                 GameContext.entityEngine.addSystem(new ni.ai.b3.ThoughtSystem());
+                GameContext.entityEngine.addSystem(new ni.ai.b3.PathFollowSystem());
                 GameContext.entityEngine.addSystem(new LiteBackgroundEvaluationSet());
                 GameContext.entityEngine.addSystem(new LiteBackgroundAnimationSystem());
                 GameContext.entityEngine.addSystem(new AnimationSystem());

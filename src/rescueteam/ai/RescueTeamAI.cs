@@ -198,6 +198,25 @@ namespace rescueteam.ai
 			aiEngine.addCommonBTree(SystemStrings.str_runToWork, atomForWorker);
 			aiEngine.addCommonBTree(SystemStrings.str_runToBase, atomSwitch);
 			aiEngine.addCommonBTree(SystemStrings.str_idle, atomIsParkedAndHasWorkOrder);
+			// The unit of work that workingNow asks for (UseB3Node): the roles with their own
+			// (fire machine, dog, boat, police car) register one each; a plain worker does the
+			// work as the dog does its usual work, and workingNow takes it back to its base.
+			aiEngine.addCommonBTree(str_atomUnitOfWork, new Sequence("unitOfWork",
+				new WorkerArrivedToWork(),
+				new WorkerWaitAllWorkersToWork(),
+				new UnitWorkNode(),
+				new DoWorkerActionsAfterWork()
+			));
+			// NearestWorkerFinder gives every worker it asks this tree: the path from where the
+			// worker stands to the target is searched, and the finder is told the result, as the
+			// vehicles' own findNearestWorker trees do from their garage's porch.
+			aiEngine.addCommonBTree(SystemStrings.str_findNearestWorker, new Sequence("findNearestWorker",
+				new AssignVariable(new AIVar(new VariableProvider(), DataType.Pivot), AIVar.fromBB(AILibrary.str_pathFindingStart)),
+				new FindPathToTargetNode(AILibrary.str_pathFindingStart),
+				new WaitTillPathFound(NodeResult.Running),
+				new FireEvent(SystemStrings.str_pathFinding_request, new AIVar(new VariableProvider(), DataType.BlackBoard, SystemStrings.str_pathFinding_request)),
+				new SetB3(SystemStrings.str_emptyBrain)
+			));
 			aiEngine.addCommonBTree(SystemStrings.str_emptyBrain, new None());
 
 			// Bird path following: flies at altitude 3 and takes off from its own pivot. The
