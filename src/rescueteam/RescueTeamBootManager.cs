@@ -395,6 +395,9 @@ namespace rescueteam
                     {
                         // fogScreen is captured by the delayed job below, which destroys it. It is
                         // declared outside the listener so the closure can reach it.
+                        // The completion delay counts from here: the profile writes below take
+                        // part of it.
+                        float curTime = Time.realtimeSinceStartup;
                         fogScreen = GameContext.windowManager.createFogScreen(WindowType.SystemTopModal);
                         fogScreen.name = "fog: levelCompleted";
                         LevelObject levelObject = LevelObject.getLevelObject();
@@ -424,7 +427,6 @@ namespace rescueteam
                         tryIncreasingWorkerLimits(levelNum);
                         LogicHelper.writeLevelInfoToProfile(levelNum, levelTime);
                         int levelCompletedDelay = GameContext.logicManager.getVariableValueAsInt(SystemStrings.str_levelCompletedDelay, 0);
-                        float curTime = Time.realtimeSinceStartup;
                         int passedTime = (int)(Time.realtimeSinceStartup - curTime);
                         // The delay variable is in seconds, and addDelayedEvent takes
                         // milliseconds, hence the factor of 1000. Example: a delay of 3 with 0

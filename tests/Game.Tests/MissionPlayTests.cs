@@ -8,6 +8,7 @@ using ni.animation.mesh;
 using Collections;
 using ni.core;
 using ni.ee.components;
+using ni.game.logic;
 using ni.game.based;
 using ni.ui;
 using ni.ui.controls;
@@ -82,10 +83,13 @@ namespace Game.Tests
         private static void startLevel(int levelNum)
         {
             Assert.True(until(() => GameContext.GetBootManager() != null && GameObject.Find("mainmenu.window") != null, 3000), "the main menu did not open");
-            if (!GameContext.userProfile.HasUsers())
+            // As the create-player window makes a player.
+            if (GameContext.userProfile.GetUserCount() == 0)
             {
                 Assert.True(GameContext.userProfile.CreateUser("Tester"));
-                GameContext.userProfile.SetCurrentUser(0);
+                GameContext.userProfile.SetCurrentUser(GameContext.userProfile.GetUserCount() - 1);
+                GameContext.userProfile.UpdateGlobalResources();
+                GameContext.userProfile.SaveProfile(false);
             }
             GameContext.GetBootManager().playLevel(levelNum.ToString());
             Assert.True(until(() => isLevelReady(levelNum), 3000), "level " + levelNum + " did not load");
@@ -148,6 +152,30 @@ namespace Game.Tests
             Assert.True(until(() => !target.isAlive(), 120), "the rubbish stayed");
             Assert.Equal(food + 20, variable("food"));
             Assert.True(until(() => atBase() == 2, 3000), "the worker did not come back: " + statuses());
+        }
+
+        [Fact]
+        public void ClearingTheRubbishWinsTheLevelAndTheProfileKeepsIt()
+        {
+            startLevel(1);
+            foreach (Entity rubbish in GameContext.gameObjectDescriptorManager.getEntitiesWithRole(Str.create("rubbish")).ToArray())
+            {
+                click(rubbish);
+            }
+            Assert.True(until(() => variable("rubbish.workcompleted") >= 2, 4000), "the rubbish was not cleared");
+            // levelCompletedDelay (2 s) after the completion, the win popup shows the time,
+            // the stars and the rewards.
+            Assert.True(until(() => find("winScreen") != null, 600), "no win popup");
+            Assert.True(LogicHelper.isLevelWasCompleted(1));
+            int time = GameContext.userProfile.GetInt("_BEST_TIME_LEVEL_1");
+            Assert.True(time > 0 && time < 60000, "level time " + time);
+
+            // The saved profile keeps it after a restart.
+            UserProfileManager reloaded = new UserProfileManager();
+            reloaded.LoadUserProfilesInfo();
+            reloaded.SetCurrentUser(reloaded.GetCurrentUserIndex());
+            Assert.True(reloaded.GetBool("_COMPLETED_LEVEL_1"));
+            Assert.Equal(time, reloaded.GetInt("_BEST_TIME_LEVEL_1"));
         }
     }
 }
