@@ -177,5 +177,31 @@ namespace Game.Tests
             Assert.True(reloaded.GetBool("_COMPLETED_LEVEL_1"));
             Assert.Equal(time, reloaded.GetInt("_BEST_TIME_LEVEL_1"));
         }
+
+        /// <summary>The active object named so whose class is the given one, or null.</summary>
+        private static T findActive<T>(string name) where T : Component
+        {
+            foreach (GameObject go in EngineLoop.allGameObjects())
+            {
+                if (go.name == name && go.activeInHierarchy && go.GetComponent<T>() != null) return go.GetComponent<T>();
+            }
+            return null;
+        }
+
+        [Fact]
+        public void Level2IsLostWhenItsFloodTimeRunsOutAndRetryStartsItAgain()
+        {
+            startLevel(2);
+            Assert.True(until(() => findActive<rescueteam.ui.RescueTeamConfirmationWindow>("confirmation.window") != null, 2400), "no failed menu");
+            rescueteam.ui.RescueTeamConfirmationWindow failed = findActive<rescueteam.ui.RescueTeamConfirmationWindow>("confirmation.window");
+            Assert.True(TimeManager.PauseByLevelLogic);
+            Assert.False(LogicHelper.isLevelWasCompleted(2));
+            Assert.Equal(1, GameContext.userProfile.GetInt("_PLAY_TIMES_LEVEL_2"));
+
+            // Retry, as its button's click runs it: the level starts again.
+            ((ButtonControl) failed.findChildByHierarchyPath("buttons/acceptButton/button")).createClickJob();
+            Assert.True(until(() => !isLevelReady(2), 3000), "the level did not restart");
+            Assert.True(until(() => isLevelReady(2), 3000), "level 2 did not load again");
+        }
     }
 }
