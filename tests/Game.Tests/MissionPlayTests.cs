@@ -163,9 +163,18 @@ namespace Game.Tests
                 click(rubbish);
             }
             Assert.True(until(() => variable("rubbish.workcompleted") >= 2, 4000), "the rubbish was not cleared");
-            // levelCompletedDelay (2 s) after the completion, the win popup shows the time,
-            // the stars and the rewards.
+            // After the completion delay, level 1's afterword dialog (Config/Dialogs) comes
+            // first; its next button goes through the frames and closes it.
+            Assert.True(until(() => findActive<rescueteam.ui.RescueTeamDialogWindow>("dialog.window") != null, 600), "no afterword dialog");
+            rescueteam.ui.RescueTeamDialogWindow dialog = findActive<rescueteam.ui.RescueTeamDialogWindow>("dialog.window");
+            ButtonControl next = (ButtonControl) dialog.findChildByHierarchyPath("confirmationWindow/buttons/acceptButton/button");
+            next.createClickJob();
+            frames(5);
+            Assert.NotNull(findActive<rescueteam.ui.RescueTeamDialogWindow>("dialog.window"));
+            next.createClickJob();
+            // Then the win popup shows the time, the stars and the rewards.
             Assert.True(until(() => find("winScreen") != null, 600), "no win popup");
+            Assert.Null(findActive<rescueteam.ui.RescueTeamDialogWindow>("dialog.window"));
             Assert.True(LogicHelper.isLevelWasCompleted(1));
             int time = GameContext.userProfile.GetInt("_BEST_TIME_LEVEL_1");
             Assert.True(time > 0 && time < 60000, "level time " + time);
