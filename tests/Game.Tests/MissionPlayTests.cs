@@ -26,14 +26,20 @@ namespace Game.Tests
     [Collection("GameContext")]
     public class MissionPlayTests : IDisposable
     {
-        private readonly string mySaves = Path.Combine(Path.GetTempPath(), "mission-tests-" + Guid.NewGuid().ToString("N"));
+        /// <summary>
+        /// One saves folder for the class: the player made by the first test stays the current
+        /// player of the game's profile manager for the next ones.
+        /// </summary>
+        private static readonly string mySaves = Path.Combine(Path.GetTempPath(), "mission-tests-" + Guid.NewGuid().ToString("N"));
         private readonly string myPreviousSaves;
+        private readonly BaseBootManager myPreviousBootManager;
         private readonly GameObject myCamera;
         private readonly GameObject myLauncher;
 
         public MissionPlayTests()
         {
             myPreviousSaves = GameContext.ApplicationSavesPath;
+            myPreviousBootManager = GameContext.GetBootManager();
             GameContext.SetApplicationSavesPath(mySaves);
             myCamera = new GameObject("Main Camera");
             myCamera.tag = "MainCamera";
@@ -47,11 +53,14 @@ namespace Game.Tests
         {
             UnityEngine.Object.DestroyImmediate(myLauncher);
             UnityEngine.Object.DestroyImmediate(myCamera);
+            GameContext.SetBootManager(myPreviousBootManager);
             GameContext.SetApplicationSavesPath(myPreviousSaves);
-            if (Directory.Exists(mySaves))
-            {
-                Directory.Delete(mySaves, true);
-            }
+            // A lost or won level leaves the gameplay paused, and the other tests' thoughts and
+            // tweens stand still while it is.
+            TimeManager.SetPauseByLevelLogic(false);
+            TimeManager.SetPauseBySystemTopWindow(false);
+            TimeManager.SetPauseByTutorial(false);
+            TimeManager.SetPauseByPauseWindow(false);
         }
 
         private static void frames(int count)
