@@ -221,5 +221,21 @@ namespace Game.Tests
             Assert.True(until(() => !isLevelReady(2), 3000), "the level did not restart");
             Assert.True(until(() => isLevelReady(2), 3000), "level 2 did not load again");
         }
+
+        [Fact]
+        public void TheDemolishButtonLetsAClickDemolishTheRuinForItsCost()
+        {
+            startLevel(1);
+            Entity ruin = GameContext.gameObjectDescriptorManager.getEntitiesWithRole(Str.create("ruin"))[0];
+            float food = variable("food");
+            EELevelObject level = (EELevelObject) LevelObject.getLevelObject();
+
+            ((ButtonControl) GameObject.Find("levelui.button.demolish").GetComponent<ButtonControl>()).createClickJob();
+            Assert.True(level.isDemolishMode);
+            click(ruin);
+            Assert.True(until(() => !ruin.isAlive(), 120), "the ruin stayed");
+            Assert.Equal(food - 10, variable("food"));
+            Assert.False(level.isDemolishMode);
+        }
     }
 }
