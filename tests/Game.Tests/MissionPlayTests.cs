@@ -237,5 +237,20 @@ namespace Game.Tests
             Assert.Equal(food - 10, variable("food"));
             Assert.False(level.isDemolishMode);
         }
+
+        [Fact]
+        public void ABirdEndingItsFlightHandsOverToTheCommonPathFollowingTree()
+        {
+            rescueteam.ai.RescueTeamAI.initAI();
+            // The bird's own tree ends by asking for the common path-following tree (an empty
+            // role), as the helicopter's and the bird box's do; a worker's trees ask for
+            // atomPathFollowing by name.
+            ni.ai.b3.Thought thought = new ni.ai.b3.Thought();
+            thought.setup(GameContext.entityEngine.createEntity(), Str.create("bird"));
+            thought.setRootTask(new ni.ai.b3.nodes.SetB3(SystemStrings.str_pathFollowing, Str.Empty));
+            thought.think();
+            thought.think();
+            Assert.NotNull(GameContext.aiEngine.getBTree(Str.create("worker"), Str.create("atomPathFollowing")));
+        }
     }
 }
