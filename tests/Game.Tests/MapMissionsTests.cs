@@ -25,7 +25,7 @@ namespace Game.Tests
     /// buttons, start window, briefing comic, missing-requirements popup, auto mission and archive
     /// are clicked where the player clicks them.
     /// </summary>
-    [Collection("GameContext")]
+    [Collection("GameContext"), Trait("Start", "Game")]
     public class MapMissionsTests : IDisposable
     {
         /// <summary>

@@ -1,0 +1,256 @@
+using System;
+using System.IO;
+using App;
+using System.Collections.Generic;
+using Components;
+using Entity = Core.Entity;
+using ni.animation.mesh;
+using Collections;
+using ni.core;
+using ni.ee.components;
+using ni.game.logic;
+using ni.game.based;
+using ni.ui;
+using ni.ui.controls;
+using ni.utils.str;
+using UnityEngine;
+using Xunit;
+
+namespace Game.Tests
+{
+    /// <summary>
+    /// Playing a mission: the game is started as the host starts it (a camera and the Launcher,
+    /// frames of the stand-in), a player is made, and level 1 is started the way the map's button
+    /// starts it (BaseBootManager.playLevel).
+    /// </summary>
+    [Collection("GameContext"), Trait("Start", "Game")]
+    public class MissionPlayTests : IDisposable
+    {
+        /// <summary>
+        /// One saves folder for the class: the player made by the first test stays the current
+        /// player of the game's profile manager for the next ones.
+        /// </summary>
+        private static readonly string mySaves = Path.Combine(Path.GetTempPath(), "mission-tests-" + Guid.NewGuid().ToString("N"));
+        private readonly string myPreviousSaves;
+        private readonly BaseBootManager myPreviousBootManager;
+        private readonly GameObject myCamera;
+        private readonly GameObject myLauncher;
+
+        public MissionPlayTests()
+        {
+            myPreviousSaves = GameContext.ApplicationSavesPath;
+            myPreviousBootManager = GameContext.GetBootManager();
+            GameContext.SetApplicationSavesPath(mySaves);
+            myCamera = new GameObject("Main Camera");
+            myCamera.tag = "MainCamera";
+            myCamera.transform.position = new Vector3(0f, 0f, -10f);
+            myCamera.AddComponent<Camera>();
+            myLauncher = new GameObject("Launcher");
+            myLauncher.AddComponent<Launcher>();
+        }
+
+        public void Dispose()
+        {
+            UnityEngine.Object.DestroyImmediate(myLauncher);
+            UnityEngine.Object.DestroyImmediate(myCamera);
+            GameContext.SetBootManager(myPreviousBootManager);
+            GameContext.SetApplicationSavesPath(myPreviousSaves);
+            // A lost or won level leaves the gameplay paused, and the other tests' thoughts and
+            // tweens stand still while it is.
+            TimeManager.SetPauseByLevelLogic(false);
+            TimeManager.SetPauseBySystemTopWindow(false);
+            TimeManager.SetPauseByTutorial(false);
+            TimeManager.SetPauseByPauseWindow(false);
+        }
+
+        private static void frames(int count)
+        {
+            for (int i = 0; i < count; i++)
+            {
+                EngineLoop.RunFrame();
+            }
+        }
+
+        /// <summary>Runs frames until the condition holds, at most the given number.</summary>
+        private static bool until(Func<bool> condition, int maxFrames)
+        {
+            for (int i = 0; i < maxFrames; i++)
+            {
+                if (condition()) return true;
+                EngineLoop.RunFrame();
+            }
+            return condition();
+        }
+
+        private static bool isLevelReady(int levelNum)
+        {
+            LevelObject level = LevelObject.getLevelObject();
+            return level != null && level.getLevelNum() == levelNum && !GameContext.IsLoading() && level is EELevelObject ee && ee.isLevelLoaded;
+        }
+
+        /// <summary>Boots to the main menu, makes a player, starts the level and clicks past its start text.</summary>
+        private static void startLevel(int levelNum)
+        {
+            Assert.True(until(() => GameContext.GetBootManager() != null && GameObject.Find("mainmenu.window") != null, 3000), "the main menu did not open");
+            // As the create-player window makes a player.
+            if (GameContext.userProfile.GetUserCount() == 0)
+            {
+                Assert.True(GameContext.userProfile.CreateUser("Tester"));
+                GameContext.userProfile.SetCurrentUser(GameContext.userProfile.GetUserCount() - 1);
+                GameContext.userProfile.UpdateGlobalResources();
+                GameContext.userProfile.SaveProfile(false);
+            }
+            GameContext.GetBootManager().playLevel(levelNum.ToString());
+            Assert.True(until(() => isLevelReady(levelNum), 3000), "level " + levelNum + " did not load");
+            // The level waits for a first click before its time runs.
+            Input.feedClick(835, 470, 0);
+            frames(5);
+        }
+
+        private static GameObject find(string path)
+        {
+            return GameObject.Find(path);
+        }
+
+        [Fact]
+        public void TheMissionHudShowsItsPanelsButtonsAndTasks()
+        {
+            startLevel(1);
+            Assert.NotNull(find("levelui.panel.leftbottom"));
+            foreach (string button in new[] { "levelui.button.buildwindow", "levelui.button.hirecats", "levelui.button.demolish", "levelui.button.craftwindow", "map.button", "levelui.button.taskswindow" })
+            {
+                Assert.True(find(button) != null, button);
+            }
+            Assert.NotNull(find("inventory.panel"));
+            Assert.NotNull(find("levelui.panel.lefttop"));
+        }
+
+        /// <summary>A left click on a level object, as the window manager sends it to the object under the pointer.</summary>
+        private static void click(Entity entity)
+        {
+            MeshAnimator animator = entity.getComponent<MeshAnimatorComponent>(MeshAnimatorComponent.index).GetMeshAnimator();
+            ItemList<BaseObject> stack = new ItemList<BaseObject>(2);
+            stack.push(animator);
+            EventDispatcher.dispatch(stack, EventDispatcher.leftClickEvent(), true);
+        }
+
+        private static float variable(string name)
+        {
+            return GameContext.logicManager.getVariable(Str.create(name)).getValue();
+        }
+
+        [Fact]
+        public void AWorkerSentToRubbishWalksThereWorksAndComesBack()
+        {
+            startLevel(1);
+            Str worker = Str.create("worker");
+            Assert.Equal(2, UnitWorkComponent.CountAllWorkers(worker));
+            Assert.Equal(2, UnitWorkComponent.CountAvailableWorkers(worker));
+            List<Entity> rubbish = GameContext.gameObjectDescriptorManager.getEntitiesWithRole(Str.create("rubbish"));
+            Assert.Equal(2, rubbish.Count);
+            Entity target = rubbish[0];
+
+            List<Entity> workers = GameContext.gameObjectDescriptorManager.getEntitiesWithRole(worker);
+            Func<string> statuses = () => string.Join(",", workers.ConvertAll(w => w.getComponent<UnitWorkComponent>(UnitWorkComponent.index).GetWorkerStatus() + "@" + w.getComponent<EntityTransform>(EntityTransform.index).GetPosition2D()));
+            float food = variable("food");
+            click(target);
+            Func<int> atBase = () => workers.FindAll(w => w.getComponent<UnitWorkComponent>(UnitWorkComponent.index).GetWorkerStatus() == WorkerStatus.AtBase).Count;
+            Assert.True(until(() => atBase() == 1, 600), "no worker left the base: " + statuses());
+            Assert.True(until(() => variable("rubbish.workcompleted") >= 1, 3000), "the work was not done: " + statuses());
+            // Its workCompleted actions: food for the level, and the rubbish is gone.
+            Assert.True(until(() => !target.isAlive(), 120), "the rubbish stayed");
+            Assert.Equal(food + 20, variable("food"));
+            Assert.True(until(() => atBase() == 2, 3000), "the worker did not come back: " + statuses());
+        }
+
+        [Fact]
+        public void ClearingTheRubbishWinsTheLevelAndTheProfileKeepsIt()
+        {
+            startLevel(1);
+            foreach (Entity rubbish in GameContext.gameObjectDescriptorManager.getEntitiesWithRole(Str.create("rubbish")).ToArray())
+            {
+                click(rubbish);
+            }
+            Assert.True(until(() => variable("rubbish.workcompleted") >= 2, 4000), "the rubbish was not cleared");
+            // After the completion delay, level 1's afterword dialog (Config/Dialogs) comes
+            // first; its next button goes through the frames and closes it.
+            Assert.True(until(() => findActive<rescueteam.ui.RescueTeamDialogWindow>("dialog.window") != null, 600), "no afterword dialog");
+            rescueteam.ui.RescueTeamDialogWindow dialog = findActive<rescueteam.ui.RescueTeamDialogWindow>("dialog.window");
+            ButtonControl next = (ButtonControl) dialog.findChildByHierarchyPath("confirmationWindow/buttons/acceptButton/button");
+            next.createClickJob();
+            frames(5);
+            Assert.NotNull(findActive<rescueteam.ui.RescueTeamDialogWindow>("dialog.window"));
+            next.createClickJob();
+            // Then the win popup shows the time, the stars and the rewards.
+            Assert.True(until(() => find("winScreen") != null, 600), "no win popup");
+            Assert.Null(findActive<rescueteam.ui.RescueTeamDialogWindow>("dialog.window"));
+            Assert.True(LogicHelper.isLevelWasCompleted(1));
+            int time = GameContext.userProfile.GetInt("_BEST_TIME_LEVEL_1");
+            Assert.True(time > 0 && time < 60000, "level time " + time);
+
+            // The saved profile keeps it after a restart.
+            UserProfileManager reloaded = new UserProfileManager();
+            reloaded.LoadUserProfilesInfo();
+            reloaded.SetCurrentUser(reloaded.GetCurrentUserIndex());
+            Assert.True(reloaded.GetBool("_COMPLETED_LEVEL_1"));
+            Assert.Equal(time, reloaded.GetInt("_BEST_TIME_LEVEL_1"));
+        }
+
+        /// <summary>The active object named so whose class is the given one, or null.</summary>
+        private static T findActive<T>(string name) where T : Component
+        {
+            foreach (GameObject go in EngineLoop.allGameObjects())
+            {
+                if (go.name == name && go.activeInHierarchy && go.GetComponent<T>() != null) return go.GetComponent<T>();
+            }
+            return null;
+        }
+
+        [Fact]
+        public void Level2IsLostWhenItsFloodTimeRunsOutAndRetryStartsItAgain()
+        {
+            startLevel(2);
+            Assert.True(until(() => findActive<rescueteam.ui.RescueTeamConfirmationWindow>("confirmation.window") != null, 2400), "no failed menu");
+            rescueteam.ui.RescueTeamConfirmationWindow failed = findActive<rescueteam.ui.RescueTeamConfirmationWindow>("confirmation.window");
+            Assert.True(TimeManager.PauseByLevelLogic);
+            Assert.False(LogicHelper.isLevelWasCompleted(2));
+            Assert.Equal(1, GameContext.userProfile.GetInt("_PLAY_TIMES_LEVEL_2"));
+
+            // Retry, as its button's click runs it: the level starts again.
+            ((ButtonControl) failed.findChildByHierarchyPath("buttons/acceptButton/button")).createClickJob();
+            Assert.True(until(() => !isLevelReady(2), 3000), "the level did not restart");
+            Assert.True(until(() => isLevelReady(2), 3000), "level 2 did not load again");
+        }
+
+        [Fact]
+        public void TheDemolishButtonLetsAClickDemolishTheRuinForItsCost()
+        {
+            startLevel(1);
+            Entity ruin = GameContext.gameObjectDescriptorManager.getEntitiesWithRole(Str.create("ruin"))[0];
+            float food = variable("food");
+            EELevelObject level = (EELevelObject) LevelObject.getLevelObject();
+
+            ((ButtonControl) GameObject.Find("levelui.button.demolish").GetComponent<ButtonControl>()).createClickJob();
+            Assert.True(level.isDemolishMode);
+            click(ruin);
+            Assert.True(until(() => !ruin.isAlive(), 120), "the ruin stayed");
+            Assert.Equal(food - 10, variable("food"));
+            Assert.False(level.isDemolishMode);
+        }
+
+        [Fact]
+        public void ABirdEndingItsFlightHandsOverToTheCommonPathFollowingTree()
+        {
+            rescueteam.ai.RescueTeamAI.initAI();
+            // The bird's own tree ends by asking for the common path-following tree (an empty
+            // role), as the helicopter's and the bird box's do; a worker's trees ask for
+            // atomPathFollowing by name.
+            ni.ai.b3.Thought thought = new ni.ai.b3.Thought();
+            thought.setup(GameContext.entityEngine.createEntity(), Str.create("bird"));
+            thought.setRootTask(new ni.ai.b3.nodes.SetB3(SystemStrings.str_pathFollowing, Str.Empty));
+            thought.think();
+            thought.think();
+            Assert.NotNull(GameContext.aiEngine.getBTree(Str.create("worker"), Str.create("atomPathFollowing")));
+        }
+    }
+}
