@@ -319,7 +319,7 @@ namespace App.Coloring {
 		/// <summary>
 		/// Layout resource loaded in Create before Initialize runs.
 		/// </summary>
-		private static readonly ni.utils.str.Str strEditorColoringComponent = ni.utils.str.Str.create("Data/windows/EditorColoringComponent");
+		private static readonly ni.utils.str.Str strEditorColoringComponent = ni.utils.str.Str.create("Data/Windows/EditorColoringComponent");
 		/// <summary>
 		/// Reused on every pick so raycasting allocates nothing per call.
 		/// </summary>

@@ -14,7 +14,7 @@ namespace	App.Coloring
     /// </summary>
     public class DotsListPanel : FoldableComponent
     {
-        static readonly Str	strEditorDotsListPanel			= Str.create("Data/windows/EditorDotsListPanel");
+        static readonly Str	strEditorDotsListPanel			= Str.create("Data/Windows/EditorDotsListPanel");
         static readonly Str	str_SelectDot					= Str.create("<< Select dot >>");
 		private NIDropDownList				myDropdownList;
 		private List<ni.game.spots.Dot>		myDots;

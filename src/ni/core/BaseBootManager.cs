@@ -106,6 +106,7 @@ namespace ni.core {
 
         private int myRapidReloadCompletedCount;
         private bool myIsRapidReloadInProgress;
+        private bool myFastRunTried;
         private IListenerHolder myRapidReloadRestartListener;
 
         protected JobCallback myBriefingCompletedDelegate;
@@ -839,7 +840,12 @@ namespace ni.core {
         /// The three debug modes: open the level editor, repeated rapid reloads, or a single play
         /// of the fast-run level. All of them need debug mode and a level number above 0.
         /// </summary>
+        /// <summary>Called when the main menu has loaded; only its first load starts the fast run.</summary>
         public void tryFastRunLevel() {
+            if(myFastRunTried) {
+                return;
+            }
+            myFastRunTried = true;
             if(ConfigConstants.DebugMode() && ConfigConstants.FastRunLevelNumber() > 0) {
                 if(ConfigConstants.FastRunEditor()) {
                     CheatManager.openEditor(ConfigConstants.FastRunLevelNumber().ToString(), false);

@@ -320,6 +320,8 @@ namespace rescueteam.ui
 
             // The camera filter reads the current user's saved saturation, so it runs once the profiles are loaded.
             BaseBootManager.loadCameraFilterIfNecessary();
+            // The developer's fast run (DebugMode, FastRunLevelNumber) starts once the menu has loaded.
+            GameContext.GetBootManager().tryFastRunLevel();
             // The name is set only when a current player exists and the name is not empty.
             string playerName = GameContext.userProfile.HasUsers() ? GameContext.userProfile.GetCurrentUserName() : string.Empty;
             if (!string.IsNullOrEmpty(playerName))

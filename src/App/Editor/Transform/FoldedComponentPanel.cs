@@ -22,7 +22,7 @@ namespace App.Editor.Transform
     private TextObjectTMP myLabel;
 
     private string myPanelName;
-    private static readonly Str strEditorFoldedPanel = Str.create("Data/windows/EditorFoldedComponentPanel");
+    private static readonly Str strEditorFoldedPanel = Str.create("Data/Windows/EditorFoldedComponentPanel");
 
     /// <summary>
     /// The control name gets a "_Folded" suffix, and panelName also serves as the config key

@@ -13,7 +13,7 @@ namespace App.Editor.Transform
     /// </summary>
     public class FowLayerComponent : UIWindowBaseObject
     {
-        private static readonly Str strEditorFOWLayerComponent = Str.create("Data/windows/EditorFOWLayerComponent");
+        private static readonly Str strEditorFOWLayerComponent = Str.create("Data/Windows/EditorFOWLayerComponent");
 
         private FogOfWarPanel myFOWComponentPanel;
 

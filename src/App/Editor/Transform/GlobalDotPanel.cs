@@ -17,7 +17,7 @@ namespace App.Editor.Transform
     /// </summary>
     public class GlobalDotPanel : FoldableComponent
     {
-        private static readonly Str strEditorGlobalDotPanelPath = Str.create("Data/windows/EditorGlobalDotPanel");
+        private static readonly Str strEditorGlobalDotPanelPath = Str.create("Data/Windows/EditorGlobalDotPanel");
 
         private CheckboxControl myLockDotMovingCheckbox;
 

@@ -12,7 +12,7 @@ namespace App.Editor.Transform
     public class LabelComponentPanel : FoldableComponent
     {
         private static readonly Str strEditorLabelComponentPanelPath =
-            Str.create("Data/windows/EditorLabelComponentPanel");
+            Str.create("Data/Windows/EditorLabelComponentPanel");
 
         private NISpinControl mySelectorScaleXSpinControl;
 

@@ -12,7 +12,7 @@ namespace App.Editor.Transform
     public class LayerComponentPanel : FoldableComponent
     {
         private static readonly Str strEditorLayerComponentPanelPath =
-            Str.create("Data/windows/EditorLayerComponentPanel");
+            Str.create("Data/Windows/EditorLayerComponentPanel");
 
         private NISpinControl myLayerSpinControl;
 

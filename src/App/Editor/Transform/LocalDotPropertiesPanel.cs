@@ -23,7 +23,7 @@ namespace App.Editor.Transform {
         private NISpinControl mySpinZ;
         private NISpinControl myAngleSpin;
 
-        private static readonly Str strEditorLocalDotsPropertiesPath = Str.create("Data/windows/EditorLocalDotsProperties");
+        private static readonly Str strEditorLocalDotsPropertiesPath = Str.create("Data/Windows/EditorLocalDotsProperties");
 
         public override void onObjectCreated() {
             myPanel = GameContext.windowManager.createAsControl<UIWindowBaseObject>("EditorLocalDotsProperties");

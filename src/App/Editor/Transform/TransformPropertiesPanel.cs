@@ -23,7 +23,7 @@ namespace App.Editor.Transform
     /// </summary>
     public class TransformPropertiesPanel : FoldableComponent
     {
-        private static readonly Str strEditorTransformPropertiesPanel = Str.create("Data/windows/EditorTransformPropertiesPanel");
+        private static readonly Str strEditorTransformPropertiesPanel = Str.create("Data/Windows/EditorTransformPropertiesPanel");
         private NISpinControl myPositionXControl;
         private NISpinControl myPositionYControl;
         private NISpinControl myScaleXControl;
