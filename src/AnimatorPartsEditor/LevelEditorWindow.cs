@@ -144,6 +144,8 @@ namespace AnimatorPartsEditor
                 // placement becomes the stored one.
                 float targetX = LevelEditorConfig.GetFloat("AdditionalWindowPositionX", CameraUtils.getRightTopPoint().x - myAdditionalWindow.getWindowSize().x / 2f);
                 myAdditionalWindow.transform.position = PositionUtils.WithX(myAdditionalWindow.transform.position, targetX);
+                // The entity transform takes the new place too, or its next apply puts the window back.
+                myAdditionalWindow.TransformDataComponent.SetPosition(myAdditionalWindow.transform.localPosition);
                 LevelEditorConfig.SetFloat("AdditionalWindowPositionX", targetX, true);
             }
         }
@@ -620,6 +622,7 @@ namespace AnimatorPartsEditor
             {
                 transform.position = PositionUtils.WithX(pos, CameraUtils.getRightTopPoint().x - getWindowSize().x / 2f);
             }
+            TransformDataComponent.SetPosition(transform.localPosition);
         }
 
         /// <summary>
