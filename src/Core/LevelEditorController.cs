@@ -118,6 +118,9 @@ namespace Core
                 levelEditorMainWindow.RefreshWindows();
             }
             GameContext.windowManager.addWindow(levelEditorMainWindow, WindowType.SystemTopNoModal);
+            // The load's shade is not faded out in editor mode (hidePreloader skips it there), so the
+            // editor takes it away, or it would cover the level and catch the clicks.
+            GameContext.levelManager.getShadeWindow().setActive(false);
 
             if (myRubberBand == null)
                 myRubberBand = levelEditorMainWindow.gameObject.AddComponent<RubberBand>();

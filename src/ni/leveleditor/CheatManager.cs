@@ -157,9 +157,20 @@ namespace ni.leveleditor
 #pragma warning restore 618
         }
 
+        /// <summary>The red status line of the editors, made on first use at the screen's bottom.</summary>
+        static TextObjectTMP getErrorText()
+        {
+            if (myErrorMessage == null)
+            {
+                myErrorMessage = TextObjectTMPClass.build("errorMessage", string.Empty, Str.create("System"));
+                GameContext.windowManager.MainVisibleAppWindow.addChild(myErrorMessage, new Vector3(0f, -4.5f, -50f));
+            }
+            return myErrorMessage;
+        }
+
         public static void showErrorText(string msg, int hideTime = 4000)
         {
-            myErrorMessage.setActive (true);
+            getErrorText().setActive (true);
             myErrorMessage.setTextAsIs(msg);
             myErrorMessage.setTextColor(Color.red);
 
@@ -172,7 +183,7 @@ namespace ni.leveleditor
 
         public static void hideErrorText()
         {
-            myErrorMessage.setActive (false);
+            getErrorText().setActive (false);
 
             // Job id 0 means no pending hide job; it is reset after stopping so a second hide does
             // not stop a stale id.
