@@ -96,6 +96,8 @@ namespace App
         if (transform == null)
           return;
         BaseObject baseObject = transform.GetBaseObject();
+        // The clicks, drags and hovers below reach the object through its collider.
+        baseObject.addCollider();
         baseObject.setBubbleListener(EventDispatcher._leftClickEvent, onLeftClick);
         baseObject.setBubbleListener(EventDispatcher._rightClickEvent, onRightClick);
         baseObject.setDDListeners(onDragStart, onDrag, onDragEnd);

@@ -1,5 +1,6 @@
 // Stand-in for Unity's UnityEngine.Application (Unity can't be had here): a player built as
-// "Program" whose data folder is "Assets" under the current directory; OpenURL opens nothing.
+// "Program" whose data folder is the project's "Assets" folder (the one under the directory the
+// player started in), as a full path as Unity's is; OpenURL opens nothing.
 namespace UnityEngine
 {
     public static class Application
@@ -15,9 +16,11 @@ namespace UnityEngine
             if (handler != null) handler(condition, stackTrace, type);
         }
 
+        private static readonly string ourDataPath = System.IO.Path.GetFullPath("Assets").Replace('\\', '/');
+
         public static string dataPath
         {
-            get { return "Assets"; }
+            get { return ourDataPath; }
         }
 
         public static bool isEditor
