@@ -279,9 +279,12 @@ namespace Core
                 holder.unlisten();
                 OpenLevelEditor();
             });
-            // The scene load destroys the level's children: the grid and the spots.
+            // The scene load destroys the level's children: the grid, the spots and the selected
+            // objects, so the selection goes with them.
             clearSpots();
             mySelectedDot = null;
+            SelectionManager.DeselectAll(this, false);
+            SelectionManager.ClearSelection();
             GameContext.levelManager.loadLevelAsync(Str.create(filePath), 0, true, true);
         }
 
