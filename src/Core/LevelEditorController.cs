@@ -118,6 +118,9 @@ namespace Core
                 levelEditorMainWindow.RefreshWindows();
             }
             GameContext.windowManager.addWindow(levelEditorMainWindow, WindowType.SystemTopNoModal);
+            // The load's shade is not faded out in editor mode (hidePreloader skips it there), so the
+            // editor takes it away, or it would cover the level and catch the clicks.
+            GameContext.levelManager.getShadeWindow().setActive(false);
 
             if (myRubberBand == null)
                 myRubberBand = levelEditorMainWindow.gameObject.AddComponent<RubberBand>();
@@ -276,9 +279,12 @@ namespace Core
                 holder.unlisten();
                 OpenLevelEditor();
             });
-            // The scene load destroys the level's children: the grid and the spots.
+            // The scene load destroys the level's children: the grid, the spots and the selected
+            // objects, so the selection goes with them.
             clearSpots();
             mySelectedDot = null;
+            SelectionManager.DeselectAll(this, false);
+            SelectionManager.ClearSelection();
             GameContext.levelManager.loadLevelAsync(Str.create(filePath), 0, true, true);
         }
 
