@@ -23,7 +23,7 @@ namespace Game.Tests
     /// once to its main menu, the editor opened as the shortcuts open it, and the editor's own
     /// windows clicked through the Input stand-in. Files the editor saves are put back after.
     /// </summary>
-    [Collection("GameContext")]
+    [Collection("GameContext"), Trait("Start", "Game")]
     public class LevelEditorJobsTests : IClassFixture<LevelEditorJobsTests.StartedGame>
     {
         /// <summary>The game started to its main menu, once for the tests of this class.</summary>
