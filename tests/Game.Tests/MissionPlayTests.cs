@@ -101,10 +101,56 @@ namespace Game.Tests
                 GameContext.userProfile.SaveProfile(false);
             }
             GameContext.GetBootManager().playLevel(levelNum.ToString());
+            if (levelNum == 1)
+            {
+                // Level 1 opens with its briefing comic: Next on each of its two frames.
+                ComicsWindow comics = null;
+                Assert.True(until(() => (comics = findAny<ComicsWindow>()) != null, 3000), "no briefing comic");
+                frames(5);
+                clickOn(comics.findChildByNameAndTypeDeep<ButtonControl>("NextComicsButton"));
+                clickOn(comics.findChildByNameAndTypeDeep<ButtonControl>("NextComicsButton"));
+            }
             Assert.True(until(() => isLevelReady(levelNum), 3000), "level " + levelNum + " did not load");
-            // The level waits for a first click before its time runs.
+            rescueteam.ui.RescueTeamTutorialWindow tutorial = null;
+            if (levelNum == 1)
+            {
+                // Then its tutorial: the hint, the arrow at the build button and the tutorial
+                // window, which a click closes.
+                Assert.True(until(() => (tutorial = findAny<rescueteam.ui.RescueTeamTutorialWindow>()) != null && tutorial.isActive(), 600), "no tutorial window");
+                frames(30);
+            }
+            // The level waits for a first click before its time runs; the tutorial window waits
+            // for the next.
             Input.feedClick(835, 470, 0);
+            frames(30);
+            if (tutorial != null) Input.feedClick(835, 470, 0);
             frames(5);
+            Assert.True(tutorial == null || until(() => !tutorial.isActive(), 300), "the tutorial window stayed");
+        }
+
+        /// <summary>
+        /// A left click at the centre of the part of the object's collider that is on the screen,
+        /// as a player (and the host) clicks.
+        /// </summary>
+        private static void clickOn(BaseObject target)
+        {
+            Bounds bounds = target.getCollider().Bounds;
+            Vector3 min = Camera.main.WorldToScreenPoint(bounds.min);
+            Vector3 max = Camera.main.WorldToScreenPoint(bounds.max);
+            float x = (Mathf.Max(min.x, 0f) + Mathf.Min(max.x, Screen.width)) / 2f;
+            float y = (Mathf.Max(min.y, 0f) + Mathf.Min(max.y, Screen.height)) / 2f;
+            Input.feedClick(x, y, 0);
+            frames(5);
+        }
+
+        /// <summary>The first active object with the given component, or null.</summary>
+        private static T findAny<T>() where T : Component
+        {
+            foreach (GameObject go in EngineLoop.allGameObjects())
+            {
+                if (go.activeInHierarchy && go.GetComponent<T>() != null) return go.GetComponent<T>();
+            }
+            return null;
         }
 
         private static GameObject find(string path)
@@ -125,12 +171,17 @@ namespace Game.Tests
             Assert.NotNull(find("levelui.panel.lefttop"));
         }
 
-        /// <summary>A left click on a level object, as the window manager sends it to the object under the pointer.</summary>
+        /// <summary>A left click on a level object, at its collider on the screen, as the host clicks.</summary>
         private static void click(Entity entity)
         {
-            MeshAnimator animator = entity.getComponent<MeshAnimatorComponent>(MeshAnimatorComponent.index).GetMeshAnimator();
+            clickOn(entity.getComponent<MeshAnimatorComponent>(MeshAnimatorComponent.index).GetMeshAnimator());
+        }
+
+        /// <summary>A left click sent to a level object as the window manager sends it to the object under the pointer.</summary>
+        private static void dispatchClick(Entity entity)
+        {
             ItemList<BaseObject> stack = new ItemList<BaseObject>(2);
-            stack.push(animator);
+            stack.push(entity.getComponent<MeshAnimatorComponent>(MeshAnimatorComponent.index).GetMeshAnimator());
             EventDispatcher.dispatch(stack, EventDispatcher.leftClickEvent(), true);
         }
 
@@ -232,7 +283,8 @@ namespace Game.Tests
 
             ((ButtonControl) GameObject.Find("levelui.button.demolish").GetComponent<ButtonControl>()).createClickJob();
             Assert.True(level.isDemolishMode);
-            click(ruin);
+            // The ruin lies at the top of the screen, under the top HUD's reach: sent to it.
+            dispatchClick(ruin);
             Assert.True(until(() => !ruin.isAlive(), 120), "the ruin stayed");
             Assert.Equal(food - 10, variable("food"));
             Assert.False(level.isDemolishMode);
