@@ -218,6 +218,7 @@ namespace Game.Tests
         public void ClearingTheRubbishWinsTheLevelAndTheProfileKeepsIt()
         {
             startLevel(1);
+            int coins = GameContext.userProfile.GetInt("GLOBAL_COINS");
             foreach (Entity rubbish in GameContext.gameObjectDescriptorManager.getEntitiesWithRole(Str.create("rubbish")).ToArray())
             {
                 click(rubbish);
@@ -238,6 +239,12 @@ namespace Game.Tests
             Assert.True(LogicHelper.isLevelWasCompleted(1));
             int time = GameContext.userProfile.GetInt("_BEST_TIME_LEVEL_1");
             Assert.True(time > 0 && time < 60000, "level time " + time);
+            // Won well inside the star times, so with stars; the reward is level 1's profit (LevelsParameters);
+            // the "win mission 1" achievement is earned (its popup waits for unpaused play).
+            Assert.InRange(LogicHelper.getLevelReceivedStarsCount(1), 1, 5);
+            int won = GameContext.userProfile.GetInt("GLOBAL_COINS");
+            Assert.True(won >= coins + 100, "coins " + coins + " -> " + won);
+            Assert.True(ni.game.achievements.AchieveManager.getAchieve(0).getCompleted());
 
             // The saved profile keeps it after a restart.
             UserProfileManager reloaded = new UserProfileManager();
@@ -245,6 +252,7 @@ namespace Game.Tests
             reloaded.SetCurrentUser(reloaded.GetCurrentUserIndex());
             Assert.True(reloaded.GetBool("_COMPLETED_LEVEL_1"));
             Assert.Equal(time, reloaded.GetInt("_BEST_TIME_LEVEL_1"));
+            Assert.Equal(won, reloaded.GetInt("GLOBAL_COINS"));
         }
 
         /// <summary>The active object named so whose class is the given one, or null.</summary>
