@@ -60,9 +60,10 @@ namespace AnimatorPartsEditor
 					myErrorManagerPanel.setWindowX(0f);
 					myErrorManagerPanel.setWindowY(0f);
 					myErrorManagerPanel.enableDD(true);
-					// The saved X and Y positions are restored, with 0 as the default for each.
+					// The saved X and Y positions are restored; by default its left edge is at the
+					// screen's centre and it is centred vertically (from y 0 it reached above the screen).
 					myErrorManagerPanel.TransformDataComponent.SetX(Animation2.LevelEditorConfig.GetFloat("ErrorManagerPanelPositionX", 0f));
-					myErrorManagerPanel.TransformDataComponent.SetY(Animation2.LevelEditorConfig.GetFloat("ErrorManagerPanelPositionY", 0f));
+					myErrorManagerPanel.TransformDataComponent.SetY(Animation2.LevelEditorConfig.GetFloat("ErrorManagerPanelPositionY", -myErrorManagerPanel.getWindowHeight() / 2f));
 					myErrorManagerPanel.TransformDataComponent.ApplyChanges();
 					myErrorManagerPanel.setDDListeners(null, null, () =>
 					{

@@ -1071,9 +1071,11 @@ namespace App
 				}
 
 				ni.ui.controls.ButtonControl startButton = ni.game.based.BaseObject.staticFindChildByNameDeep<ni.ui.controls.ButtonControl>( "StartButton" );
-				if( startButton != null )
+				// A level of this game has no StartButton: it waits under its "ClickToStartText" for the
+				// first click, which the click below gives.
+				if( startButton != null || ni.game.based.BaseObject.staticFindChildByNameDeep<ni.game.based.BaseObject>( "ClickToStartText" ) != null )
 				{
-					startButton.createClickJob();
+					startButton?.createClickJob();
 					// The follow-up click, the click bot and the level timer start one delay after
 					// StartButton is pressed, so timing begins once the level has begun.
 					GameContext.jobProcessor.Schedule( 1000, ()=>

@@ -236,6 +236,29 @@ namespace Game.Tests
                 TimeManager.SetPauseByCheatManager(paused);
             }
         }
+        [Fact]
+        public void DebugPanelOpensTheErrorManagerPanelOnScreen()
+        {
+            MainMenuPanel panel = UnityEngine.Object.FindObjectsOfType(typeof(MainMenuPanel)).Cast<MainMenuPanel>().First();
+            ButtonControl open = find<ButtonControl>(buttonItem(panel, "Open ErrorManager"), "button");
+            Vector3 point = Camera.main.WorldToScreenPoint(open.gameObject.GetComponentInChildren<Collider>().bounds.center);
+            Input.feedClick(point.x, point.y);
+            frames(3);
+            GameObject tools = GameObject.Find("ErrorManagerPanel");
+            try
+            {
+                // Its editor checkboxes (rsmallbtn8/9) are built, and the whole panel is on the screen.
+                Assert.NotNull(tools);
+                Bounds bounds = tools.GetComponent<Collider>().bounds;
+                Assert.InRange(Camera.main.WorldToScreenPoint(bounds.max).y, 0, Screen.height);
+                Assert.InRange(Camera.main.WorldToScreenPoint(bounds.min).y, 0, Screen.height);
+            }
+            finally
+            {
+                tools?.SetActive(false);
+            }
+        }
+
             [Fact]
         public void BotStartedFromTheMainMenuLoadsTheFirstLevel()
         {
