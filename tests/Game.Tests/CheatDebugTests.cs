@@ -259,34 +259,68 @@ namespace Game.Tests
             }
         }
 
-            [Fact]
-        public void BotStartedFromTheMainMenuLoadsTheFirstLevel()
+        private static void backToMainMenu()
         {
-            // The first mission's data, where it ships without it.
-            string file = "Assets/Resources/Common/Data/Levels/level001.txt";
-            bool made = !File.Exists(file);
-            if (made) File.WriteAllText(file, "{}");
+            GameContext.GetBootManager().openMainMenuWindow();
+            System.Diagnostics.Stopwatch clock = System.Diagnostics.Stopwatch.StartNew();
+            while (clock.Elapsed.TotalSeconds < 30 && GameObject.Find("mainmenu.window") == null)
+                frames(1);
+            frames(60);
+        }
+
+        private static void waitFor(Func<bool> done)
+        {
+            System.Diagnostics.Stopwatch wait = System.Diagnostics.Stopwatch.StartNew();
+            while (wait.Elapsed.TotalSeconds < 30 && !done())
+                frames(1);
+        }
+
+        [Fact]
+        public void AddResourcesCheatAddsTwentyWorkersInLevelOneOnceEveryResourceHeldAThousand()
+        {
+            GameContext.levelManager.loadLevelAsync(BaseBootManager.getFilePathForLevel("1"), 0, true, false);
+            try
+            {
+                waitFor(() => LevelObject.getLevelObject() != null && LevelObject.getLevelObject().getLevelNum() == 1 && GameObject.Find("workerstext") != null);
+                frames(30);
+                CalcVar food = GameContext.logicManager.getVariable(Str.create("food"));
+                int workers = Components.UnitWorkComponent.CountWorkersAtBase(SystemStrings.str_worker);
+                // The first press finds food under 1000: resources only.
+                CheatManager.cheatAddResources();
+                Assert.Equal(workers, Components.UnitWorkComponent.CountWorkersAtBase(SystemStrings.str_worker));
+                // The second finds every resource at 1000 or more: 20 workers at the level's worker base.
+                CheatManager.cheatAddResources();
+                Assert.True(food.getValue() >= 2000);
+                Assert.Equal(workers + 20, Components.UnitWorkComponent.CountWorkersAtBase(SystemStrings.str_worker));
+                Assert.StartsWith((workers + 20) + "|", GameObject.Find("workerstext").GetComponent<ni.game.based.text.TextObjectTMP>().getText());
+            }
+            finally
+            {
+                backToMainMenu();
+            }
+        }
+
+        [Fact]
+        public void BotStartedFromTheMainMenuLoadsAndStartsTheFirstLevel()
+        {
             LevelBot bot = new LevelBot();
             try
             {
                 bot.Tick();
                 // Its state is looked at every 3 s: the second look loads level 1, once the path
-                // finder's thread has let the load go on (2 s of real time).
-                System.Diagnostics.Stopwatch wait = System.Diagnostics.Stopwatch.StartNew();
-                while (wait.Elapsed.TotalSeconds < 30 && (LevelObject.getLevelObject() == null || LevelObject.getLevelObject().getLevelNum() != 1))
-                    frames(1);
+                // finder's thread has let the load go on (2 s of real time); a later one starts it
+                // with a click once the level shows its ClickToStartText.
+                waitFor(() => LevelObject.getLevelObject() != null && LevelObject.getLevelObject().getLevelNum() == 1);
                 Assert.Equal(1, LevelObject.getLevelObject().getLevelNum());
+                CalcVar started = GameContext.logicManager.getVariable(SystemStrings.str_IsGamePlayStarted);
+                waitFor(() => started.getValue() == 1);
+                Assert.Equal(1, started.getValue());
             }
             finally
             {
                 // A second toggle stops it; the game goes back to its main menu.
                 bot.Tick();
-                GameContext.GetBootManager().openMainMenuWindow();
-                System.Diagnostics.Stopwatch clock = System.Diagnostics.Stopwatch.StartNew();
-                while (clock.Elapsed.TotalSeconds < 30 && GameObject.Find("mainmenu.window") == null)
-                    frames(1);
-                frames(60);
-                if (made) File.Delete(file);
+                backToMainMenu();
             }
         }
     }
