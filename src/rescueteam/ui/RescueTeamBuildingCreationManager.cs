@@ -120,6 +120,7 @@ namespace rescueteam.ui
                 // Resources are returned before the entity is deactivated; the flag chooses
                 // whether the refund also goes into the profile.
                 BuildingCreationManager.refundRes(isRefundCostInProfile);
+                BuildingCreationManager.forgetBuildingBlockArea(newEntity);
                 GameContext.entityEngine.deactivateEntity(newEntity);
                 resetReferences();
             }

@@ -87,6 +87,7 @@ namespace ni.game.logic
                 // Resources are given back before the entity is removed and the fields are nulled.
                 // refundRes reads refundResources, which resetReferences clears.
                 refundRes();
+                forgetBuildingBlockArea(newEntity);
                 GameContext.entityEngine.removeEntity(newEntity);
                 resetReferences();
             }
@@ -509,6 +510,17 @@ namespace ni.game.logic
 
                 executeHideTerrain(terrainPolygon);
             }
+        }
+
+
+        /// <summary>
+        /// The block areas of a preview that is being removed go with it: they leave the list so
+        /// that resetReferences does not fade them out (the fade would end after they are destroyed).
+        /// </summary>
+        public static void forgetBuildingBlockArea(Entity entity)
+        {
+            var meshAnimator = entity.B<MeshAnimatorComponent>(MeshAnimatorComponent.index).GetMeshAnimator();
+            myBuildingsBlockArea.RemoveAll(perimeter => perimeter.Parent == meshAnimator);
         }
 
 
