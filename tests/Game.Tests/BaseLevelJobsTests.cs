@@ -129,6 +129,13 @@ namespace Game.Tests
             click(136, 45);
             Assert.NotNull(find("recruitWindow"));
 
+            // Every item's buy button is on the screen, where the player can click it.
+            foreach (GameObject buy in buyButtons(find("recruitWindow")))
+            {
+                Bounds b = buy.transform.GetChild(0).GetComponent<Collider>().bounds;
+                Assert.InRange(Camera.main.WorldToScreenPoint(b.min).y, 0, 940);
+                Assert.InRange(Camera.main.WorldToScreenPoint(b.max).x, 0, 1670);
+            }
             clickOn(buyButtons(find("recruitWindow"))[0]);
             Assert.Equal(hired + 1, profileInt("worker_HIRED"));
             Assert.Equal(coins - 100, profileInt("GLOBAL_COINS"));
@@ -231,9 +238,34 @@ namespace Game.Tests
             clickOn(buttons[0]);
             Assert.Equal(coins - 200, profileInt("GLOBAL_COINS"));
             Assert.NotNull(ni.game.logic.BuildingCreationManager.getCreatedEntity());
-            // The base follows the mouse; a left click on the base's ground places it.
-            click(800, 500);
-            click(800, 500);
+            // A right click cancels the placement: the coins come back and no error is logged
+            // when the preview's block area would have faded out (a quarter second later).
+            System.Collections.Generic.List<string> errors = new System.Collections.Generic.List<string>();
+            Application.LogCallback log = (message, stack, type) =>
+            {
+                if (type == LogType.Exception || type == LogType.Error) errors.Add(message);
+            };
+            Application.logMessageReceived += log;
+            Input.feedClick(800, 500, 1);
+            frames(30);
+            Application.logMessageReceived -= log;
+            Assert.Null(ni.game.logic.BuildingCreationManager.getCreatedEntity());
+            Assert.Equal(coins, profileInt("GLOBAL_COINS"));
+            Assert.DoesNotContain(errors, e => e.Contains("NullReferenceException"));
+            click(40, 45);
+            foreach (GameObject o in EngineLoop.allGameObjects())
+            {
+                if (o.activeInHierarchy && o.GetComponent<rescueteam.ui.RescueTeamMainBaseBuildingWindow>() != null)
+                {
+                    window = o;
+                }
+            }
+            clickOn(buyButtons(window)[0]);
+            Assert.Equal(coins - 200, profileInt("GLOBAL_COINS"));
+            // The base follows the mouse; a left click on the base's ground places it there.
+            Input.feedMove(900, 450);
+            frames(10);
+            click(900, 450);
             Assert.Null(ni.game.logic.BuildingCreationManager.getCreatedEntity());
             Assert.Equal(1, profileInt("medicbase_built"));
             Assert.NotNull(find("medicbase"));

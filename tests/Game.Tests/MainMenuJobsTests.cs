@@ -226,12 +226,20 @@ namespace Game.Tests
             Assert.Equal(!cursorWas, GameContext.cursorManager.isCustomCursorPreffered());
             Assert.Equal(SystemStrings.str_expert, GameContext.userProfile.GetChosenGameplayMode());
 
-            // The sound bar's knob dragged to the right, as the window manager sends a drag (the
-            // host's input can't hold the button yet): the volume follows the knob.
+            // The sound bar's knob dragged to the left with the mouse, as the host's drag line
+            // does: the volume follows the knob.
             ButtonControl knob = (ButtonControl)options.findChildByHierarchyPath("SoundScroll/button");
             float start = GameContext.audioManager.GetSoundVolume();
-            drag(knob, new Vector2(-5f, 0f));
-            drag(knob, new Vector2(0.25f, 0f));
+            Vector3 from = Camera.main.WorldToScreenPoint(knob.getCollider().Bounds.center);
+            Input.feedDown(from.x, from.y);
+            GameSession.frames(1);
+            for (int i = 1; i <= 10; i++)
+            {
+                Input.feedMove(from.x - 4.7f * i, from.y);
+                GameSession.frames(1);
+            }
+            Input.feedUp(from.x - 47f, from.y);
+            GameSession.frames(2);
             float dragged = GameContext.audioManager.GetSoundVolume();
             Assert.InRange(dragged, 0.1f, 0.9f);
             Assert.Equal((int)(dragged * 100) + "%", ((TextObjectTMP)options.findChildByHierarchyPath("SoundScroll/countText")).getText());
@@ -243,6 +251,10 @@ namespace Game.Tests
             options = find<RescueTeamOptionsContent>("settingsContent");
             Assert.Equal(!cursorWas, ((CheckboxControl)options.findChildByHierarchyPath("allCheckboxes/additionalCheckboxes/checkbox2/checkbox")).isChecked());
             Assert.True(((CheckboxControl)options.findChildByHierarchyPath("allCheckboxes/difficultiesCheckboxes/checkbox2/checkbox")).isChecked());
+            // The knob stands where the volume puts it on its bar.
+            knob = (ButtonControl)options.findChildByHierarchyPath("SoundScroll/button");
+            float travel = ((BaseObject)options.findChildByHierarchyPath("SoundScroll/back")).getWindowWidth() - knob.getWindowWidth();
+            Assert.InRange(knob.getControlX() / travel, dragged - 0.02f, dragged + 0.02f);
             closeWindow("settings.window");
 
             // After a restart: the volume and cursor from the preferences file, the difficulty
@@ -255,19 +267,6 @@ namespace Game.Tests
             restarted.SetCurrentUser(restarted.GetCurrentUserIndex());
             Assert.Equal(SystemStrings.str_expert, restarted.GetChosenGameplayMode());
             Assert.NotEqual(start, dragged);
-        }
-
-        private static void drag(BaseObject knob, Vector2 offset)
-        {
-            EventDispatcher.EventBase start = EventDispatcher.ddStartEvent();
-            start.setTarget(knob);
-            knob.bubbleDDStartEvent(start);
-            EventDispatcher.EventBase move = EventDispatcher.ddDragEvent(offset);
-            move.setTarget(knob);
-            knob.bubbleDDDragEvent(offset, move);
-            EventDispatcher.EventBase stop = EventDispatcher.ddStopEvent();
-            stop.setTarget(knob);
-            knob.bubbleDDStopEvent(stop);
         }
 
         [Fact]
