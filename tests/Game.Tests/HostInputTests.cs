@@ -94,14 +94,15 @@ namespace Game.Tests
                     frame();
                     for (int i = 1; i <= 5; i++)
                     {
-                        Input.feedMove(start.x + 10f * i, start.y);
+                        Input.feedMove(start.x - 10f * i, start.y);
                         frame();
                     }
-                    Input.feedUp(start.x + 50f, start.y);
+                    Input.feedUp(start.x - 50f, start.y);
                     frame();
 
-                    // The knob went right along the bar, and the volume and its text followed it.
-                    Assert.True(knob.getControlX() > knobX);
+                    // The knob (at the full volume's right end) went left along the bar, and the
+                    // volume and its text followed it.
+                    Assert.True(knob.getControlX() < knobX);
                     float volume = GameContext.audioManager.GetSoundVolume();
                     Assert.InRange(volume, 0.05f, 0.95f);
                     Assert.Equal((int) (volume * 100) + "%",
