@@ -349,6 +349,9 @@ namespace rescueteam
             // The menu popup is opened once at startup and hidden at once, so later uses only need
             // to show it.
             myLevelMenuPopup.hideNow();
+            // The craft popup is made once the same way; hidden, it waits for a craft action
+            // (CheckCraftActionEvent) to show itself.
+            GameContext.windowManager.openWindow<CraftCompleteWindow>(Str.create("Data/Windows/CraftCompleteWindow"), WindowType.PopupModal, null, false).hideNow();
 
             createOuterBorders();
 

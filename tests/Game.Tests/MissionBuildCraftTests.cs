@@ -1,0 +1,186 @@
+using System;
+using System.Globalization;
+using System.IO;
+using App;
+using ni.core;
+using ni.game.based;
+using ni.game.based.text;
+using ni.game.logic;
+using ni.ui;
+using ni.ui.controls;
+using ni.utils.str;
+using UnityEngine;
+using Xunit;
+using Xunit.Abstractions;
+
+namespace Game.Tests
+{
+    /// <summary>
+    /// Building and crafting in a mission, and the level's notification: the game is started as the
+    /// host starts it (a camera and the Launcher), a player is made, level 1 is started the way the
+    /// map's button starts it (BaseBootManager.playLevel), its comic and tutorial are clicked
+    /// through, and the HUD's buttons are clicked where the player clicks them.
+    /// </summary>
+    [Collection("GameContext"), Trait("Start", "Game")]
+    public class MissionBuildCraftTests : IDisposable
+    {
+        private static readonly string mySaves = Path.Combine(Path.GetTempPath(), "buildcraft-tests-" + Guid.NewGuid().ToString("N"));
+        private readonly string myPreviousSaves;
+        private readonly BaseBootManager myPreviousBootManager;
+        private readonly GameObject myCamera;
+        private readonly GameObject myLauncher;
+        private readonly ITestOutputHelper myOut;
+
+        public MissionBuildCraftTests(ITestOutputHelper output)
+        {
+            myOut = output;
+            myPreviousSaves = GameContext.ApplicationSavesPath;
+            myPreviousBootManager = GameContext.GetBootManager();
+            GameContext.SetApplicationSavesPath(mySaves);
+            myCamera = new GameObject("Main Camera");
+            myCamera.tag = "MainCamera";
+            myCamera.transform.position = new Vector3(0f, 0f, -10f);
+            myCamera.AddComponent<Camera>();
+            myLauncher = new GameObject("Launcher");
+            myLauncher.AddComponent<Launcher>();
+        }
+
+        public void Dispose()
+        {
+            UnityEngine.Object.DestroyImmediate(myLauncher);
+            UnityEngine.Object.DestroyImmediate(myCamera);
+            GameContext.SetBootManager(myPreviousBootManager);
+            GameContext.SetApplicationSavesPath(myPreviousSaves);
+            TimeManager.SetPauseByLevelLogic(false);
+            TimeManager.SetPauseBySystemTopWindow(false);
+            TimeManager.SetPauseByTutorial(false);
+            TimeManager.SetPauseByPauseWindow(false);
+        }
+
+        private static void frames(int count)
+        {
+            for (int i = 0; i < count; i++)
+            {
+                EngineLoop.RunFrame();
+            }
+        }
+
+        private static bool until(Func<bool> condition, int maxFrames)
+        {
+            for (int i = 0; i < maxFrames; i++)
+            {
+                if (condition()) return true;
+                EngineLoop.RunFrame();
+            }
+            return condition();
+        }
+
+        private static T findActive<T>(string name = null) where T : Component
+        {
+            foreach (GameObject go in EngineLoop.allGameObjects())
+            {
+                if ((name == null || go.name == name) && go.activeInHierarchy && go.GetComponent<T>() != null) return go.GetComponent<T>();
+            }
+            return null;
+        }
+
+        private void dump()
+        {
+            foreach (GameObject root in EngineLoop.rootObjects())
+            {
+                print(root.transform, 0);
+            }
+        }
+
+        private void print(Transform t, int depth)
+        {
+            if (!t.gameObject.activeInHierarchy || depth > 7) return;
+            Vector3 screen = Camera.main.WorldToScreenPoint(t.position);
+            string line = new string(' ', depth * 2) + t.name + string.Format(CultureInfo.InvariantCulture, "  @({0:0}, {1:0})", screen.x, screen.y);
+            TMPro.TMP_Text label = t.GetComponent<TMPro.TMP_Text>();
+            if (label != null && !string.IsNullOrEmpty(label.text)) line += "  \"" + label.text + "\"";
+            myOut.WriteLine(line);
+            for (int i = 0; i < t.childCount; i++)
+            {
+                print(t.GetChild(i), depth + 1);
+            }
+        }
+
+        /// <summary>A left click at the screen centre of the object's collider.</summary>
+        private static void clickAt(BaseObject target)
+        {
+            Vector3 screen = Camera.main.WorldToScreenPoint(target.getCollider().Bounds.center);
+            Input.feedClick(screen.x, screen.y);
+            frames(5);
+        }
+
+        private static float variable(string name)
+        {
+            return GameContext.logicManager.getVariable(Str.create(name)).getValue();
+        }
+
+        /// <summary>
+        /// Boots to the main menu, makes a player, starts level 1 as the map's start button does,
+        /// goes through its briefing comic, clicks the level's first click and the tutorial's window.
+        /// </summary>
+        private static void startLevelOne()
+        {
+            Assert.True(until(() => GameContext.GetBootManager() != null && GameObject.Find("mainmenu.window") != null, 3000), "the main menu did not open");
+            if (GameContext.userProfile.GetUserCount() == 0)
+            {
+                Assert.True(GameContext.userProfile.CreateUser("Tester"));
+                GameContext.userProfile.SetCurrentUser(GameContext.userProfile.GetUserCount() - 1);
+                GameContext.userProfile.UpdateGlobalResources();
+                GameContext.userProfile.SaveProfile(false);
+            }
+            GameContext.GetBootManager().playLevel("1");
+            Assert.True(until(() => findActive<ComicsWindow>() != null, 3000), "no comic");
+            clickAt(findActive<ComicsWindow>().findChildByNameAndTypeDeep<ButtonControl>("NextComicsButton"));
+            clickAt(findActive<ComicsWindow>().findChildByNameAndTypeDeep<ButtonControl>("NextComicsButton"));
+            Assert.True(until(() => LevelObject.getLevelObject() is EELevelObject ee && ee.getLevelNum() == 1 && ee.isLevelLoaded && !GameContext.IsLoading(), 3000), "level 1 did not load");
+            frames(60);
+            // The level waits for a first click before its time runs; then the tutorial's hint
+            // and its window, which a click closes.
+            Input.feedClick(835, 470);
+            Assert.True(until(() => findActive<rescueteam.ui.RescueTeamTutorialWindow>() != null, 600), "no tutorial window");
+            // Its wait for a click takes clicks after 0.75 s.
+            frames(60);
+            Input.feedClick(835, 300);
+            Assert.True(until(() => findActive<rescueteam.ui.RescueTeamTutorialWindow>() == null, 60), "the tutorial window stayed");
+        }
+
+        /// <summary>The screen point of a point of the level, in the level's own coordinates.</summary>
+        private static Vector3 levelPoint(float x, float y)
+        {
+            return Camera.main.WorldToScreenPoint(LevelObject.getLevelObject().transform.TransformPoint(new Vector3(x, y, 0f)));
+        }
+
+        [Fact]
+        public void TheBuildWindowBuildsAFieldKitchenOnTheFreeGroundForItsFood()
+        {
+            startLevelOne();
+            float food = variable("food");
+            clickAt(GameObject.Find("levelui.button.buildwindow").GetComponent<ButtonControl>());
+            rescueteam.ui.RescueTeamCreateBuildingWindow window = rescueteam.ui.RescueTeamCreateBuildingWindowClass.getInstance();
+            Assert.True(window.isActive());
+            // The mission's buildings (BuildingData's production entries), each with its buy button.
+            MeshAnimatorContainer items = window.findChildByNameAndTypeDeep<MeshAnimatorContainer>("itemContainer");
+            Assert.Equal(2, items.getChildren().GetCount());
+            ButtonControl buy = items.getChildren().GetItem(0).findChildByNameAndTypeDeep<ButtonControl>("generic.component.buttonbuy");
+            clickAt(buy);
+            Assert.Equal(food - 20, variable("food"));
+            Assert.NotNull(BuildingCreationManager.getCreatedEntity());
+
+            // The building follows the pointer over the free ground, and a left click sets it there.
+            Vector3 ground = levelPoint(0.03f, 0.02f);
+            Input.feedMove(ground.x, ground.y);
+            frames(10);
+            Input.feedClick(ground.x, ground.y);
+            frames(10);
+            Assert.Null(BuildingCreationManager.getCreatedEntity());
+            Core.Entity kitchen = GameContext.gameObjectDescriptorManager.getEntitiesWithRole(Str.create("fieldkitchen"))[0];
+            Assert.True(kitchen.isAlive());
+            Assert.Equal(food - 20, variable("food"));
+        }
+    }
+}
