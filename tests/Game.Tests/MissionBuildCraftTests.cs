@@ -182,5 +182,52 @@ namespace Game.Tests
             Assert.True(kitchen.isAlive());
             Assert.Equal(food - 20, variable("food"));
         }
+
+        /// <summary>A left click on a level object, as the window manager sends it to the object under the pointer.</summary>
+        private static void clickObject(Core.Entity entity)
+        {
+            ni.animation.mesh.MeshAnimator animator = entity.getComponent<Components.MeshAnimatorComponent>(Components.MeshAnimatorComponent.index).GetMeshAnimator();
+            Collections.ItemList<BaseObject> stack = new Collections.ItemList<BaseObject>(2);
+            stack.push(animator);
+            EventDispatcher.dispatch(stack, EventDispatcher.leftClickEvent(), true);
+            frames(5);
+        }
+
+        [Fact]
+        public void TheCraftWindowMakesAMedkitAndTheWorkbenchsCraftShowsThePopup()
+        {
+            startLevelOne();
+            float food = variable("food");
+            clickAt(GameObject.Find("levelui.button.craftwindow").GetComponent<ButtonControl>());
+            rescueteam.ui.CraftWindow window = rescueteam.ui.CraftWindowClass.getInstance();
+            Assert.True(window.isActive());
+            // The recipes (descriptors/craft): a medkit for food, a bandage for wood, which level 1 has none of.
+            MeshAnimatorContainer items = window.findChildByNameAndTypeDeep<MeshAnimatorContainer>("itemContainer");
+            Assert.Equal(2, items.getChildren().GetCount());
+            ButtonControl medkit = items.getChildren().GetItem(0).findChildByNameAndTypeDeep<ButtonControl>("generic.component.buttonbuy");
+            ButtonControl bandage = items.getChildren().GetItem(1).findChildByNameAndTypeDeep<ButtonControl>("generic.component.buttonbuy");
+            Assert.False(bandage.isButtonEnabled());
+            clickAt(medkit);
+            Assert.Equal(food - 10, variable("food"));
+            Assert.Equal(1, variable("medkit"));
+            // The craft button again closes the window, and the gameplay it held goes on.
+            clickAt(GameObject.Find("levelui.button.craftwindow").GetComponent<ButtonControl>());
+            Assert.False(window.isActive());
+            Assert.False(TimeManager.IsPaused);
+
+            // The workbench crafts one more by its checkCraft action, and the craft popup shows
+            // what was made; the gameplay waits until its button closes it.
+            Core.Entity workbench = GameContext.gameObjectDescriptorManager.getEntitiesWithRole(Str.create("workbench"))[0];
+            clickObject(workbench);
+            rescueteam.ui.CraftCompleteWindow popup = null;
+            Assert.True(until(() => (popup = findActive<rescueteam.ui.CraftCompleteWindow>()) != null, 120), "no craft popup");
+            Assert.Equal("%medkit_crafted_label%", popup.findChildByNameAndTypeDeep<TextObjectTMP>("TitleText").getText());
+            Assert.Equal(food - 20, variable("food"));
+            Assert.Equal(2, variable("medkit"));
+            Assert.True(TimeManager.PauseBySystemTopWindow);
+            clickAt(popup.findChildByNameAndTypeDeep<ButtonControl>("OkButton"));
+            Assert.Null(findActive<rescueteam.ui.CraftCompleteWindow>());
+            Assert.False(TimeManager.PauseBySystemTopWindow);
+        }
     }
 }
