@@ -1,5 +1,4 @@
 using System;
-using System.Globalization;
 using System.IO;
 using App;
 using ni.core;
@@ -11,7 +10,6 @@ using ni.ui.controls;
 using ni.utils.str;
 using UnityEngine;
 using Xunit;
-using Xunit.Abstractions;
 
 namespace Game.Tests
 {
@@ -29,11 +27,9 @@ namespace Game.Tests
         private readonly BaseBootManager myPreviousBootManager;
         private readonly GameObject myCamera;
         private readonly GameObject myLauncher;
-        private readonly ITestOutputHelper myOut;
 
-        public MissionBuildCraftTests(ITestOutputHelper output)
+        public MissionBuildCraftTests()
         {
-            myOut = output;
             myPreviousSaves = GameContext.ApplicationSavesPath;
             myPreviousBootManager = GameContext.GetBootManager();
             GameContext.SetApplicationSavesPath(mySaves);
@@ -82,28 +78,6 @@ namespace Game.Tests
                 if ((name == null || go.name == name) && go.activeInHierarchy && go.GetComponent<T>() != null) return go.GetComponent<T>();
             }
             return null;
-        }
-
-        private void dump()
-        {
-            foreach (GameObject root in EngineLoop.rootObjects())
-            {
-                print(root.transform, 0);
-            }
-        }
-
-        private void print(Transform t, int depth)
-        {
-            if (!t.gameObject.activeInHierarchy || depth > 7) return;
-            Vector3 screen = Camera.main.WorldToScreenPoint(t.position);
-            string line = new string(' ', depth * 2) + t.name + string.Format(CultureInfo.InvariantCulture, "  @({0:0}, {1:0})", screen.x, screen.y);
-            TMPro.TMP_Text label = t.GetComponent<TMPro.TMP_Text>();
-            if (label != null && !string.IsNullOrEmpty(label.text)) line += "  \"" + label.text + "\"";
-            myOut.WriteLine(line);
-            for (int i = 0; i < t.childCount; i++)
-            {
-                print(t.GetChild(i), depth + 1);
-            }
         }
 
         /// <summary>A left click at the screen centre of the object's collider.</summary>
@@ -228,6 +202,21 @@ namespace Game.Tests
             clickAt(popup.findChildByNameAndTypeDeep<ButtonControl>("OkButton"));
             Assert.Null(findActive<rescueteam.ui.CraftCompleteWindow>());
             Assert.False(TimeManager.PauseBySystemTopWindow);
+        }
+
+        [Fact]
+        public void LevelOnesNotificationShowsInTheNotificationContainer()
+        {
+            startLevelOne();
+            // Level 1's scenario raises its notification (NotificationData, levelNum 1), and the
+            // notification manager's next turn shows it in the container at the screen's left.
+            NotificationWindowContainer container = GameObject.Find("notificationWindowContainer").GetComponent<NotificationWindowContainer>();
+            ni.ui.windows.notification.NotificationWindow shown = null;
+            Assert.True(until(() => (shown = findActive<ni.ui.windows.notification.NotificationWindow>()) != null, 600), "no notification");
+            Assert.Equal("level1_workbench", shown.NotificationData.myKey.String);
+            Assert.Contains(shown, container.getItems());
+            Vector3 screen = Camera.main.WorldToScreenPoint(shown.transform.position);
+            Assert.True(screen.x >= 0 && screen.x < 1670 && screen.y >= 0 && screen.y < 940, "off screen at " + screen);
         }
     }
 }
