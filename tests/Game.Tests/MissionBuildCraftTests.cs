@@ -217,6 +217,12 @@ namespace Game.Tests
             Assert.Contains(shown, container.getItems());
             Vector3 screen = Camera.main.WorldToScreenPoint(shown.transform.position);
             Assert.True(screen.x >= 0 && screen.x < 1670 && screen.y >= 0 && screen.y < 940, "off screen at " + screen);
+
+            // Its accept button opens the message with the notification's text.
+            clickAt(shown.findChildByNameAndTypeDeep<ButtonControl>("acceptButton"));
+            rescueteam.ui.RescueTeamNotificationMessageWindow message = findActive<rescueteam.ui.RescueTeamNotificationMessageWindow>();
+            Assert.NotNull(message);
+            Assert.Equal("%level1_workbench%", message.findChildByNameAndTypeDeep<TextObjectTMP>("text").getText());
         }
     }
 }
