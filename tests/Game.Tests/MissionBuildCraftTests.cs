@@ -184,6 +184,8 @@ namespace Game.Tests
             clickAt(medkit);
             Assert.Equal(food - 10, variable("food"));
             Assert.Equal(1, variable("medkit"));
+            // The inventory panel shows it.
+            Assert.NotNull(findActive<ni.ui.windows.inventory.InventoryComponent>());
             // The craft button again closes the window, and the gameplay it held goes on.
             clickAt(GameObject.Find("levelui.button.craftwindow").GetComponent<ButtonControl>());
             Assert.False(window.isActive());
