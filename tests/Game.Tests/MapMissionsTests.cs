@@ -225,7 +225,7 @@ namespace Game.Tests
             Input.feedClick(point.x, point.y, 1);
             frames(5);
             RescueTeamLevelInfoPopup info = LevelInfoPopupClass<RescueTeamLevelInfoPopup>.getInstance();
-            Assert.True(info.isActive());
+            Assert.True(info.gameObject.activeInHierarchy);
             Assert.Equal(level1.Title.String, text(info, "title"));
 
             // Level 1's start window shows its name and its reward, two resources.
@@ -290,7 +290,7 @@ namespace Game.Tests
             Input.feedClick(point.x, point.y, 1);
             frames(60);
             AutoMissionInfoPopup info = AutoMissionInfoPopupClass.getInstance();
-            Assert.True(info.isActive());
+            Assert.True(info.gameObject.activeInHierarchy);
             Assert.Equal("00:10", text(info.findChildByNameAndTypeDeep<BaseObject>("timer"), "text"));
             click(auto.Back);
             AutoMissionWindow window = AutoMissionWindowClass.getInstance();

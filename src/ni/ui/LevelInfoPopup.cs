@@ -501,6 +501,8 @@ namespace ni.ui {
                     setActive(true);
                 }, _hidePopup, -1, false);
             } else {
+                // A hide still queued by the previous hover's leave would hide this popup again.
+                myPopupTiming.destroy();
                 myRepositionLock = false;
                 setupMapInfoPopup(title, description, costInProfile, profitInProfile);
                 setActive(true);
