@@ -81,6 +81,12 @@ namespace App
           if (editor.CanOpenFor(selectedObject))
             editor.Show(selectedObject, (ContextMenuControl) menu);
         }
+        // The selected entity's own menu: its worker base, blackboard, brain, path and logs panels.
+        menu.addButtonItem("Entity", 4f, 0.28f, (ButtonBaseControl.onButtonPressed) (_ =>
+        {
+          ObjectContextMenu.ShowContextMenu(selected);
+          menu.destroy();
+        }));
       }
       // The flag tells the menu whether a tool is active, which Build uses for its layout.
       menu.Build(myCurrentEditor != null);

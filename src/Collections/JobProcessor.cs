@@ -139,20 +139,26 @@ namespace Collections
 
         /// <summary>
         /// Additions are deferred and applied at the next Update. Duplicates of a current listener
-        /// or a queued addition throw.
+        /// or a queued addition throw; a current listener queued to be removed may be added again.
         /// </summary>
         public void AddFrameListener(ProgressHandler frameListener) {
             if ((object)THREAD != (object)Thread.CurrentThread) {
                 GameContext.GetLogger(LogLevel.core)?.Log("red", "Wrong thread used to access method");
             }
-            if (myFrameListeners.Contains(frameListener)) {
-                throw new GameDataException("Such listener already registered");
-            }
+            bool registered = myFrameListeners.Contains(frameListener);
+            bool queued = false;
             for (int i = 0; i < myFrameListenersOperations.Count; ++i) {
                 FrameListenerOperation operation = myFrameListenersOperations[i];
-                if (operation.myIsAdded && operation.myFrameListener == frameListener) {
-                    throw new GameDataException("Such listener already queued to add");
+                // Queued operations are applied in order, so the last one for the listener decides.
+                if (operation.myFrameListener == frameListener) {
+                    registered = queued = operation.myIsAdded;
                 }
+            }
+            if (queued) {
+                throw new GameDataException("Such listener already queued to add");
+            }
+            if (registered) {
+                throw new GameDataException("Such listener already registered");
             }
             myFrameListenersOperations.Add(new FrameListenerOperation(true, frameListener));
         }

@@ -1,6 +1,7 @@
 using System;
 using System.IO;
 using App;
+using Collections;
 using Components;
 using Core;
 using Animation2;
@@ -35,7 +36,7 @@ namespace Game.Tests
             {
                 // The editor's remembered settings (a developer's local file) start fresh, with
                 // the palette on the decor category.
-                File.Delete("Assets/DontCommit/Resources/Common/Config/levelEditorConfig.txt");
+                deleteEditorConfig();
                 GameObject camera = new GameObject("Main Camera");
                 camera.tag = "MainCamera";
                 camera.transform.position = new Vector3(0f, 0f, -10f);
@@ -62,8 +63,14 @@ namespace Game.Tests
                 {
                     if (!myRootsBefore.Contains(root)) UnityEngine.Object.DestroyImmediate(root);
                 }
-                File.Delete("Assets/DontCommit/Resources/Common/Config/levelEditorConfig.txt");
+                deleteEditorConfig();
             }
+        }
+
+        /// <summary>The editor's remembered settings, a developer's local file, where there is one.</summary>
+        private static void deleteEditorConfig()
+        {
+            if (File.Exists("Assets/DontCommit/Resources/Common/Config/levelEditorConfig.txt")) File.Delete("Assets/DontCommit/Resources/Common/Config/levelEditorConfig.txt");
         }
 
         private sealed class TargetEvent : IEvent
@@ -188,6 +195,135 @@ namespace Game.Tests
             {
                 File.WriteAllText(file, shipped);
             }
+        }
+
+        /// <summary>The button of a menu or panel that shows the caption.</summary>
+        private static ButtonControl item(BaseObject menu, string caption)
+        {
+            foreach (ni.game.based.text.TextObjectTMP text in menu.GetComponentsInChildren<ni.game.based.text.TextObjectTMP>())
+            {
+                if (text.getText() == caption) return text.transform.parent.gameObject.GetComponentInChildren<ButtonControl>();
+            }
+            return null;
+        }
+
+        private static T open<T>() where T : UnityEngine.Object
+        {
+            T found = null;
+            foreach (T o in UnityEngine.Object.FindObjectsOfType(typeof(T))) found = o;
+            return found;
+        }
+
+        private static BaseObject labelEnding(BaseObject root, string end)
+        {
+            foreach (ni.game.based.text.TextObjectTMP text in root.GetComponentsInChildren<ni.game.based.text.TextObjectTMP>())
+            {
+                if (text.getText().EndsWith(end)) return text;
+            }
+            return null;
+        }
+
+        /// <summary>
+        /// On level 1 the Tools menu's ruler measures between two clicked points, the terrain tool
+        /// opens (as the terrain panel's P key opens it) in the frame the ruler is closed, and the
+        /// bounds report lists the animators without bounds, a row of which opens the bounds editor.
+        /// </summary>
+        [Fact]
+        public void ToolsMeasureAndReportOnLevel1AndASecondToolOpensAfterOneIsClosed()
+        {
+            LevelEditorWindow main = openEditor("1");
+            ButtonControl tools = main.findChildByNameAndTypeDeep<ButtonControl>("ToolsButton");
+            click(tools);
+            click(item(open<SceneOverlayMenu>(), "Линейка"));
+            // The tools' backdrop (the white pixel scaled 100 times) lies right of and above
+            // the level's origin, the middle of the screen: the clicks go there.
+            Input.feedClick(1000, 600);
+            run(3);
+            Input.feedClick(1200, 600);
+            run(3);
+            Input.feedMove(1200, 800);
+            run(3);
+            Assert.NotNull(labelEnding(LevelObject.getLevelObject(), " px"));
+
+            EditorController.CloseEditor();
+            EditorController.EditTerrainPolygons(null);
+            run(3);
+            Assert.True(EditorController.HasActiveEditor());
+            EditorController.CloseEditor();
+            run(3);
+            Assert.False(EditorController.HasActiveEditor());
+
+            click(tools);
+            click(item(open<SceneOverlayMenu>(), "Отчет баундсы"));
+            ReportPanel report = open<ReportPanel>();
+            Assert.NotNull(report);
+            App.Editor.Transform.ReportButtonItem row = report.gameObject.GetComponentInChildren<App.Editor.Transform.ReportButtonItem>();
+            Assert.NotNull(row);
+            click(row.GetButtonControl());
+            Assert.True(EditorController.HasActiveEditor());
+            EditorController.CloseEditor();
+            run(3);
+        }
+
+        /// <summary>
+        /// On a played level 1 a worker is selected, the editors' context menu offers its entity
+        /// menu, and each of that menu's panels opens on it (the worker base's on its base).
+        /// </summary>
+        [Fact]
+        public void TheEntityMenuOpensItsPanelsOnAWorkerOfLevel1()
+        {
+            if (GameContext.EditorMode) CheatManager.getLevelEditor().CloseLevelEditor();
+            GameContext.SetEditorMode(false);
+            if (GameContext.userProfile.GetUserCount() == 0)
+            {
+                GameContext.userProfile.CreateUser("Tester");
+                GameContext.userProfile.SetCurrentUser(GameContext.userProfile.GetUserCount() - 1);
+                GameContext.userProfile.UpdateGlobalResources();
+                GameContext.userProfile.SaveProfile(false);
+            }
+            GameContext.GetBootManager().playLevel("1");
+            // Level 1 starts with its briefing comic, paged through with Next.
+            for (int i = 0; i < 4000 && !(LevelObject.getLevelObject() is EELevelObject level && level.getLevelNum() == 1 && level.isLevelLoaded && !GameContext.IsLoading()); i++)
+            {
+                ComicsWindow comics = open<ComicsWindow>();
+                if (comics != null && comics.isActiveDeeply() && i % 50 == 0) click(comics.findChildByNameAndTypeDeep<ButtonControl>("NextComicsButton"));
+                EngineLoop.RunFrame();
+            }
+            Input.feedClick(835, 470);
+            run(30);
+            System.Collections.Generic.List<Entity> workers = GameContext.gameObjectDescriptorManager.getEntitiesWithRole(Str.create("worker"));
+            Assert.True(workers.Count > 0, "no workers on " + LevelObject.getLevelObject()?.getLevelNum());
+            Entity worker = workers[0];
+            Entity workerBase = null;
+            EntityList2<Entity> entities0 = ((EELevelObject)LevelObject.getLevelObject()).getEntities(0);
+            for (int i = 0; i < entities0.A(); i++)
+            {
+                if (entities0.A(i).B<WorkerBaseComponent>(WorkerBaseComponent.index) != null) workerBase = entities0.A(i);
+            }
+
+            string[][] panels = { new[] { "Blackboard", "Brain", "Path Follower", "Logs" }, new[] { "WorkerBase" } };
+            Entity[] entities = { worker, workerBase };
+            for (int e = 0; e < 2; e++)
+            {
+                SelectionManager.ClearSelection();
+                SelectionManager.SelectWithGroup(entities[e], null, true);
+                EditorController.ShowContextMenu();
+                run(2);
+                click(item(open<SceneOverlayMenu>(), "Entity"));
+                ObjectContextMenu menu = open<ObjectContextMenu>();
+                Assert.NotNull(menu);
+                foreach (string caption in panels[e])
+                {
+                    ButtonControl button = item(menu, caption);
+                    Assert.True(button != null, caption);
+                    click(button);
+                }
+            }
+            Assert.NotNull(open<BlackboardPanel>());
+            Assert.NotNull(open<BrainPanel>());
+            Assert.NotNull(open<BoundsEditing.PathFollowerPanel>());
+            Assert.NotNull(open<DebugPanel>());
+            Assert.NotNull(open<BoundsEditing.WorkerPanel>());
         }
 
         /// <summary>Text that is no level number is refused: the field shows the open level again.</summary>
