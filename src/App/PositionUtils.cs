@@ -121,12 +121,12 @@ namespace App
         }
 
         /// <summary>
-        /// Moves the transform to depth z in its parent, keeping its local x and y; depth orders
-        /// windows and layers.
+        /// Moves the transform to world depth z, keeping its world x and y; depth orders windows
+        /// and layers, whatever window they are nested in (its caller reads the local z back).
         /// </summary>
         public static void setTransformZ(this Transform transform, float z)
         {
-            transform.localPosition = SetZ(transform.localPosition, z);
+            transform.position = SetZ(transform.position, z);
         }
 
         public static void b(this Transform transform, float x)

@@ -257,8 +257,9 @@ namespace Game.Tests
             click(item(open<SceneOverlayMenu>(), "Отчет баундсы"));
             ReportPanel report = open<ReportPanel>();
             Assert.NotNull(report);
-            App.Editor.Transform.ReportButtonItem row = report.gameObject.GetComponentInChildren<App.Editor.Transform.ReportButtonItem>();
-            Assert.NotNull(row);
+            run(3);
+            App.Editor.Transform.ReportButtonItem row = open<App.Editor.Transform.ReportButtonItem>();
+            Assert.True(row != null, "rows: " + ni.animation.AnimatorRegistry.getObjectsWithoutNewBounds().Count);
             click(row.GetButtonControl());
             Assert.True(EditorController.HasActiveEditor());
             EditorController.CloseEditor();
@@ -324,6 +325,7 @@ namespace Game.Tests
             Assert.NotNull(open<BoundsEditing.PathFollowerPanel>());
             Assert.NotNull(open<DebugPanel>());
             Assert.NotNull(open<BoundsEditing.WorkerPanel>());
+            SelectionManager.ClearSelection();
         }
 
         /// <summary>Text that is no level number is refused: the field shows the open level again.</summary>

@@ -274,10 +274,8 @@ namespace ni.ui.controls.scroll
 				myRowCount++;
 			}
 
-			if (myItemsCount == 0)
-			{
-				myRows.Clear();
-			}
+			// A grid set up again (a list refilled) builds its rows anew.
+			myRows.Clear();
 
 			var row = new GridRow(0, myColumnCount, myColumnGap, myRowGap, myOnProvideView, this, myOffsets);
 			myRows.Add(0, row);
