@@ -146,7 +146,7 @@ namespace Game.Tests
             Assert.NotNull(BuildingCreationManager.getCreatedEntity());
 
             // The building follows the pointer over the free ground, and a left click sets it there.
-            Vector3 ground = levelPoint(0.03f, 0.02f);
+            Vector3 ground = levelPoint(0.03f, -0.30f);
             Input.feedMove(ground.x, ground.y);
             frames(10);
             Input.feedClick(ground.x, ground.y);
