@@ -153,7 +153,7 @@ namespace Host
                     }
                     break;
                 case "text":
-                    Input.feedText(e[2].Replace("\\b", "\b"));
+                    Input.feedText(e[2].Replace("\\b", "\b").Replace("\\n", "\n"));
                     break;
                 case "scroll":
                     Input.feedScroll(number(e[2]));

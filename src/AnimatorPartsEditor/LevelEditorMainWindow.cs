@@ -120,7 +120,8 @@ namespace AnimatorPartsEditor
 						Str text = this.GetSelectedObjectName();
 						if (!Str.isNullOrEmpty(text))
 						{
-							Entity entity = CheatManager.getLevelEditor().createEntity(text);
+							// In the composite animator editor the object becomes a part of the composite.
+							Entity entity = GameContext.isMeshAnimatorEditor() ? CheatManager.addMeshAnimatorPart(text) : CheatManager.getLevelEditor().createEntity(text);
 							CheatManager.getLevelEditor().createOrUpdateEntityPositionDots(entity);
 							// The level is marked dirty after the position dots exist, so the new
 							// entity counts as an unsaved change.

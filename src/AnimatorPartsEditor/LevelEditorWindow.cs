@@ -235,6 +235,11 @@ namespace AnimatorPartsEditor
                 if (!LevelEditorController.myLevelMode)
                 {
                     levelEditor.CloseLevelEditor();
+                    if (GameContext.isMeshAnimatorEditor())
+                    {
+                        ni.leveleditor.CheatManager.getMeshAnimatorEditor().CloseEditor();
+                        return;
+                    }
                     ni.core.BaseBootManager.openDebugMap();
                     return;
                 }
@@ -272,6 +277,12 @@ namespace AnimatorPartsEditor
             mySaveButton = findChildByNameAndTypeDeep<ButtonControl>("SaveButton");
             mySaveButton.addListener(delegate (ButtonBaseControl _)
             {
+                // The composite animator editor saves the composite under the name in the field.
+                if (GameContext.isMeshAnimatorEditor())
+                {
+                    ni.leveleditor.CheatManager.getMeshAnimatorEditor().SaveAnimator(Str.create(myLevelNumberInputField.getText()));
+                    return;
+                }
                 // After saving, the level is reloaded so the scene matches what was just written.
                 if (levelEditor.myIsSaveLevelAllowed)
                 {
@@ -486,8 +497,17 @@ namespace AnimatorPartsEditor
                 }
                 myLevelNumberInputField.setText(levelNumber);
             });
+            // In window mode the field names the animator: an existing one is loaded into the
+            // composite animator editor, any other name is the one that its Save writes.
+            myLevelNumberInputField.setNumbersOnly(LevelEditorController.myLevelMode);
             myLevelNumberInputField.setOnEndEditDelegate(delegate
             {
+                if (!LevelEditorController.myLevelMode)
+                {
+                    if (AnimatorRegistry.isObjectExists(Str.create(myLevelNumberInputField.getText())))
+                        ni.leveleditor.CheatManager.loadMeshAnimator(Str.create(myLevelNumberInputField.getText()));
+                    return;
+                }
                 int levelIndex;
                 // Only a positive number that differs from the current level and has an existing
                 // level file opens that level. Any text that is not a number, zero, or the current

@@ -98,6 +98,36 @@ namespace ni.leveleditor
             myMeshAnimatorEditor = new MeshAnimatorEditor(null);
         }
 
+        /// <summary>
+        /// The composite animator editor loads the animator; a click on a part selects it in the
+        /// editor and a drag moves it. With an animator named the window editor edits it (the
+        /// palette's objects become its parts, Save writes it), else the window as before.
+        /// </summary>
+        public static void loadMeshAnimator(Str path)
+        {
+            GameContext.setMeshAnimatorEditor(!Str.isNullOrEmpty(path));
+            myMeshAnimatorEditor.LoadAnimator(path);
+            // The first name is the composite itself ("Main").
+            for (int i = 1; i < myMeshAnimatorEditor.PartNames.Count; i++)
+                bindMeshAnimatorPart(myMeshAnimatorEditor.GetPartEntity(myMeshAnimatorEditor.PartNames[i]));
+        }
+
+        /// <summary>
+        /// A part of the palette's object is added to the composite under the mouse.
+        /// </summary>
+        public static Entity addMeshAnimatorPart(Str name)
+        {
+            Entity part = myMeshAnimatorEditor.AddPart(name, name, PartTypeEnum.normal);
+            bindMeshAnimatorPart(part);
+            return part;
+        }
+
+        private static void bindMeshAnimatorPart(Entity part)
+        {
+            // With no drag delegate a drag moves the part's own object, whose place the save reads.
+            EntityHelpers.BindSpotListeners(part, e => myMeshAnimatorEditor.SelectOnly(part), e => { }, null, null, null, e => { }, e => { });
+        }
+
         public static void clearMeshAnimatorEditor()
         {
             myMeshAnimatorEditor = null;
@@ -132,8 +162,7 @@ namespace ni.leveleditor
                 if (!levelMode)
                 {
                     createMeshAnimatorEditor();
-                    GameContext.setMeshAnimatorEditor(true);
-                    myMeshAnimatorEditor.LoadAnimator(path ?? Str.Empty);
+                    loadMeshAnimator(path ?? Str.Empty);
                 }
                 myLevelEditor.OpenLevelEditor();
                 myLevelEditor.MarkDirty(false);
@@ -157,6 +186,7 @@ namespace ni.leveleditor
             }
 
             createLevelEditor(levelMode);
+            GameContext.setMeshAnimatorEditor(false);
             GameContext.SetEditorMode(true);
 
             GameContext.setInitTutorial(true);
