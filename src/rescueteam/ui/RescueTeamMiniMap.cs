@@ -73,7 +73,8 @@ namespace rescueteam.ui
 			myMapArea.applyModifications();
 			myMapArea.addCollider(null);
 			myMapArea.registerHoverCollider(myMapArea.getCollider());
-			addChild(myMapArea);
+			// Just in front of the minimap's own window collider, so clicks reach the map area.
+			addChild(myMapArea, new Vector3(0, 0, -0.001f));
 
 			addMoveLevelByClick();
 			layout();
