@@ -1,4 +1,5 @@
 using Core;
+using Components;
 using ni.utils.str;
 using ni.serialization;
 using ni.game.based;
@@ -25,6 +26,8 @@ public class DemolishModeFeature : FeatureBase
     public override void bind(Entity entity)
     {
         base.bind(entity);
+        // Demolish mode takes the entity's click (EntityClickEvent), which needs its collider.
+        entity.get<EntityTransform>(EntityTransform.index).GetBaseObject().addCollider();
         ((EELevelObject) LevelObject.getLevelObject()).registerDemolishable(entity, this);
     }
 
