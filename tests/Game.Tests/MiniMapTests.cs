@@ -38,10 +38,10 @@ namespace Game.Tests
             GameSession.frames(5);
         }
 
-        [Fact]
-        public void AClickOnTheMiniMapMovesTheLevel()
+        /// <summary>Starts level 1 as the map's start button does, through its comic, first click and tutorial.</summary>
+        private static void startLevelOne(string player)
         {
-            GameSession.newPlayer("MiniMap");
+            GameSession.newPlayer(player);
             GameContext.GetBootManager().playLevel("1");
             ComicsWindow comics = null;
             Assert.True(until(() => (comics = findAny<ComicsWindow>()) != null, 3000), "no briefing comic");
@@ -54,7 +54,12 @@ namespace Game.Tests
             GameSession.frames(30);
             Input.feedClick(835, 470, 0);
             GameSession.frames(30);
+        }
 
+        [Fact]
+        public void AClickOnTheMiniMapMovesTheLevel()
+        {
+            startLevelOne("MiniMap");
             RescueTeamMiniMap minimap = RescueTeamMiniMapClass.getInstance();
             Assert.True(minimap.isActive());
             Transform mapArea = minimap.findChildByNameAndTypeDeep<NIContainer>("test").transform;
@@ -62,6 +67,25 @@ namespace Game.Tests
             // Near the map area's bottom-left corner (its transform): the view goes towards the level's bottom.
             clickAt(mapArea.position + new Vector3(0.5f, 0.1f, 0));
             Assert.NotEqual(levelBefore, LevelObject.getLevelObject().transform.position);
+        }
+
+        [Fact]
+        public void TheMiniMapPinsTheBaseAndTheWorkbenchWithinItsMapArea()
+        {
+            startLevelOne("Pins");
+            // Level 1's syslevelbounds gives the level bounds the pins are scaled against: the main
+            // worker base's pin (rtminimapico0) and the workbench's (labelled baseForPin, workbenchico).
+            Assert.NotNull(((EELevelObject)LevelObject.getLevelObject()).sysLevelBounds);
+            RescueTeamMiniMap minimap = RescueTeamMiniMapClass.getInstance();
+            Bounds area = minimap.findChildByNameAndTypeDeep<NIContainer>("test").getCollider().Bounds;
+            Vector3 basePin = minimap.getChildByName("rtminimapico0").transform.position;
+            Vector3 workbenchPin = minimap.getChildByName("workbenchico").transform.position;
+            foreach (Vector3 pin in new[] { basePin, workbenchPin })
+            {
+                Assert.True(pin.x >= area.min.x && pin.x <= area.max.x && pin.y >= area.min.y && pin.y <= area.max.y, "pin " + pin + " outside the map area " + area);
+            }
+            // The base (-0.6, -0.3) lies left of and below the workbench (-0.45, 0.1), on the map as in the level.
+            Assert.True(basePin.x < workbenchPin.x && basePin.y < workbenchPin.y, "base " + basePin + ", workbench " + workbenchPin);
         }
     }
 }
