@@ -226,5 +226,37 @@ namespace Game.Tests
             Assert.NotNull(message);
             Assert.Equal("%level1_workbench%", message.findChildByNameAndTypeDeep<TextObjectTMP>("text").getText());
         }
+
+        [Fact]
+        public void TheDemolishButtonThenAClickOnTheRuinDemolishesItForItsCost()
+        {
+            startLevelOne();
+            float food = variable("food");
+            clickAt(GameObject.Find("levelui.button.demolish").GetComponent<ButtonControl>());
+            Assert.True(((EELevelObject)LevelObject.getLevelObject()).isDemolishMode);
+            // A real click on the ruin's on-screen part (it reaches over the screen's top edge).
+            Core.Entity ruin = GameContext.gameObjectDescriptorManager.getEntitiesWithRole(Str.create("ruin"))[0];
+            Bounds bounds = ruin.getComponent<Components.MeshAnimatorComponent>(Components.MeshAnimatorComponent.index).GetMeshAnimator().getCollider().Bounds;
+            Vector3 min = Camera.main.WorldToScreenPoint(bounds.min), max = Camera.main.WorldToScreenPoint(bounds.max);
+            Input.feedClick((Mathf.Max(min.x, 0f) + Mathf.Min(max.x, 1670f)) / 2f, (Mathf.Max(min.y, 0f) + Mathf.Min(max.y, 940f)) / 2f);
+            frames(10);
+            Assert.False(ruin.isAlive());
+            Assert.Equal(food - 10, variable("food"));
+            Assert.False(((EELevelObject)LevelObject.getLevelObject()).isDemolishMode);
+        }
+
+        [Fact]
+        public void TheNotificationMessagesOkButtonClosesIt()
+        {
+            startLevelOne();
+            ni.ui.windows.notification.NotificationWindow shown = null;
+            Assert.True(until(() => (shown = findActive<ni.ui.windows.notification.NotificationWindow>()) != null, 600), "no notification");
+            clickAt(shown.findChildByNameAndTypeDeep<ButtonControl>("acceptButton"));
+            rescueteam.ui.RescueTeamNotificationMessageWindow message = findActive<rescueteam.ui.RescueTeamNotificationMessageWindow>();
+            Assert.NotNull(message);
+            // The message (Tooltip layer) lies in front of the notification panel, so its OK button takes the click.
+            clickAt(message.findChildByNameAndTypeDeep<ni.animation.mesh.MeshAnimator>("okButton").findChildByNameAndTypeDeep<ButtonControl>("button"));
+            Assert.False(message.isActive());
+        }
     }
 }
