@@ -190,7 +190,7 @@ namespace Game.Tests
             return GameContext.logicManager.getVariable(Str.create(name)).getValue();
         }
 
-        [Fact(Skip = "Since the last merges the clicked rubbish sends no worker in this test; open in issue 16.")]
+        [Fact]
         public void AWorkerSentToRubbishWalksThereWorksAndComesBack()
         {
             startLevel(1);
@@ -214,7 +214,7 @@ namespace Game.Tests
             Assert.True(until(() => atBase() == 2, 3000), "the worker did not come back: " + statuses());
         }
 
-        [Fact(Skip = "Since the last merges the clicked rubbish sends no worker in this test; open in issue 16.")]
+        [Fact]
         public void ClearingTheRubbishWinsTheLevelAndTheProfileKeepsIt()
         {
             startLevel(1);
