@@ -93,9 +93,10 @@ namespace Game.Tests
 
         /// <summary>
         /// Runs frames until the condition holds. Saving and loading wait for the path finder's
-        /// thread, which counts real time, so the limit is in seconds.
+        /// thread, which counts real time, so the limit is in seconds, and wide: a loaded machine
+        /// (CI's) makes a level's first frames take many of them.
         /// </summary>
-        private static void waitFor(Func<bool> condition, int seconds = 20)
+        private static void waitFor(Func<bool> condition, int seconds = 90)
         {
             Stopwatch watch = Stopwatch.StartNew();
             while (!condition())
