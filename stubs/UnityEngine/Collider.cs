@@ -33,11 +33,14 @@ namespace UnityEngine
         internal Bounds toWorld(Vector3 localCenter, Vector3 localSize)
         {
             Vector3 extents = localSize * 0.5f;
-            Bounds result = new Bounds(transform.TransformPoint(localCenter - extents), Vector3.zero);
+            Vector3 position, worldScale;
+            Quaternion rotation;
+            transform.world(out position, out rotation, out worldScale);
+            Bounds result = new Bounds(position + rotation * Transform.scale(worldScale, localCenter - extents), Vector3.zero);
             for (int corner = 1; corner < 8; corner++)
             {
                 Vector3 offset = new Vector3((corner & 1) != 0 ? extents.x : -extents.x, (corner & 2) != 0 ? extents.y : -extents.y, (corner & 4) != 0 ? extents.z : -extents.z);
-                result.Encapsulate(transform.TransformPoint(localCenter + offset));
+                result.Encapsulate(position + rotation * Transform.scale(worldScale, localCenter + offset));
             }
             return result;
         }

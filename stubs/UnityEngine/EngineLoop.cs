@@ -14,6 +14,7 @@ namespace UnityEngine
 
         private static readonly List<GameObject> ourObjects = new List<GameObject>();
         private static readonly List<MonoBehaviour> ourBehaviours = new List<MonoBehaviour>();
+        private static readonly List<Collider> ourColliders = new List<Collider>();
         private static readonly List<KeyValuePair<Object, float>> ourDestroyQueue = new List<KeyValuePair<Object, float>>();
         private static readonly Dictionary<string, MethodInfo> ourMessages = new Dictionary<string, MethodInfo>();
 
@@ -22,26 +23,40 @@ namespace UnityEngine
             ourObjects.Add(go);
         }
 
+        // Destroyed objects and behaviours leave the lists at the next look, all at once (one by one
+        // is a search of the whole list each).
+        private static bool ourObjectsDestroyed, ourBehavioursDestroyed;
+
         internal static void unregister(GameObject go)
         {
-            ourObjects.Remove(go);
+            ourObjectsDestroyed = true;
         }
 
         /// <summary>Every live object, in the order they were made.</summary>
         public static GameObject[] allGameObjects()
         {
+            if (ourObjectsDestroyed) ourObjects.RemoveAll(go => go.myIsDestroyed);
+            ourObjectsDestroyed = false;
             return ourObjects.ToArray();
+        }
+
+        /// <summary>Every collider, in the order of their objects (Physics' raycasts test only these).</summary>
+        internal static List<Collider> colliders()
+        {
+            return ourColliders;
         }
 
         /// <summary>The objects at the top of the tree, as Unity's hierarchy shows them.</summary>
         public static GameObject[] rootObjects()
         {
-            return ourObjects.FindAll(go => go.transform.parent == null).ToArray();
+            return Array.FindAll(allGameObjects(), go => go.transform.parent == null);
         }
 
         public static void RunFrame()
         {
             Time.advance(FrameSeconds);
+            if (ourBehavioursDestroyed) ourBehaviours.RemoveAll(mb => mb.myIsDestroyed);
+            ourBehavioursDestroyed = false;
             MonoBehaviour[] behaviours = ourBehaviours.ToArray();
             foreach (MonoBehaviour mb in behaviours)
             {
@@ -80,6 +95,12 @@ namespace UnityEngine
 
         internal static void componentAdded(Component component)
         {
+            if (component is Collider collider)
+            {
+                int at = ourColliders.Count;
+                while (at > 0 && ourColliders[at - 1].gameObject.GetInstanceID() > collider.gameObject.GetInstanceID()) at--;
+                ourColliders.Insert(at, collider);
+            }
             MonoBehaviour mb = component as MonoBehaviour;
             if (mb == null) return;
             ourBehaviours.Add(mb);
@@ -124,11 +145,12 @@ namespace UnityEngine
 
         internal static void componentDestroyed(Component component)
         {
+            if (component is Collider) ourColliders.Remove((Collider) component);
             MonoBehaviour mb = component as MonoBehaviour;
             if (mb == null) return;
             if (mb.isActiveAndEnabled) send(mb, "OnDisable");
             if (mb.myAwoken) send(mb, "OnDestroy");
-            ourBehaviours.Remove(mb);
+            ourBehavioursDestroyed = true;
         }
 
         /// <summary>Calls the behaviour's own method of that name, as Unity does; an exception is logged, as Unity does.</summary>

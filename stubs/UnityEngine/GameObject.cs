@@ -10,6 +10,10 @@ namespace UnityEngine
         internal readonly List<Component> myComponents = new List<Component>();
         private bool myActiveSelf = true;
         private Transform myTransform;
+        // activeInHierarchy as of the tree's last change (a frame asks it of every behaviour many times).
+        private static int ourTreeVersion;
+        private int myActiveVersion = -1;
+        private bool myActiveInHierarchy;
 
         public int layer;
         public string tag = "Untagged";
@@ -53,8 +57,19 @@ namespace UnityEngine
         {
             get
             {
-                return myActiveSelf && !myIsDestroyed && (myTransform.parent == null || myTransform.parent.gameObject.activeInHierarchy);
+                if (myActiveVersion != ourTreeVersion)
+                {
+                    myActiveInHierarchy = myActiveSelf && !myIsDestroyed && (myTransform.parent == null || myTransform.parent.gameObject.activeInHierarchy);
+                    myActiveVersion = ourTreeVersion;
+                }
+                return myActiveInHierarchy;
             }
+        }
+
+        /// <summary>An active flag, a parent or a destroy changed: activeInHierarchy is worked out anew.</summary>
+        internal static void treeChanged()
+        {
+            ourTreeVersion++;
         }
 
         public void SetActive(bool value)
@@ -62,6 +77,7 @@ namespace UnityEngine
             if (value == myActiveSelf) return;
             bool wasActive = activeInHierarchy;
             myActiveSelf = value;
+            treeChanged();
             if (wasActive != activeInHierarchy) EngineLoop.activeChanged(this, !wasActive);
         }
 

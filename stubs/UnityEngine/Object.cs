@@ -79,6 +79,7 @@ namespace UnityEngine
         internal virtual void destroyNow()
         {
             myIsDestroyed = true;
+            GameObject.treeChanged();
         }
 
         /// <summary>A copy of the object, made a child of parent.</summary>

@@ -45,25 +45,23 @@ namespace UnityEngine
         private static void castAll(Ray ray, float maxDistance, int layerMask)
         {
             ourHits.Clear();
-            foreach (GameObject go in EngineLoop.allGameObjects())
+            foreach (Collider collider in EngineLoop.colliders())
             {
+                GameObject go = collider.gameObject;
                 if (!go.activeInHierarchy || (layerMask & (1 << go.layer)) == 0) continue;
-                foreach (Collider collider in go.GetComponents<Collider>())
-                {
-                    if (!collider.enabled || !collider.hasShape) continue;
-                    Bounds bounds = collider.bounds;
-                    float distance;
-                    if (!bounds.IntersectRay(ray, out distance) || distance < 0f || distance > maxDistance) continue;
-                    RaycastHit hit = new RaycastHit();
-                    hit.myCollider = collider;
-                    hit.myDistance = distance;
-                    hit.myPoint = ray.origin + ray.direction * distance;
-                    hit.myNormal = faceNormal(bounds, hit.myPoint);
-                    hit.myTriangleIndex = collider is MeshCollider ? 0 : -1;
-                    int at = ourHits.Count;
-                    while (at > 0 && ourHits[at - 1].myDistance > distance) at--;
-                    ourHits.Insert(at, hit);
-                }
+                if (!collider.enabled || !collider.hasShape) continue;
+                Bounds bounds = collider.bounds;
+                float distance;
+                if (!bounds.IntersectRay(ray, out distance) || distance < 0f || distance > maxDistance) continue;
+                RaycastHit hit = new RaycastHit();
+                hit.myCollider = collider;
+                hit.myDistance = distance;
+                hit.myPoint = ray.origin + ray.direction * distance;
+                hit.myNormal = faceNormal(bounds, hit.myPoint);
+                hit.myTriangleIndex = collider is MeshCollider ? 0 : -1;
+                int at = ourHits.Count;
+                while (at > 0 && ourHits[at - 1].myDistance > distance) at--;
+                ourHits.Insert(at, hit);
             }
         }
 

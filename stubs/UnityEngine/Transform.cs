@@ -72,7 +72,28 @@ namespace UnityEngine
 
         public Vector3 TransformPoint(Vector3 point)
         {
-            return position + rotation * scale(lossyScale, point);
+            Vector3 worldPosition, worldScale;
+            Quaternion worldRotation;
+            world(out worldPosition, out worldRotation, out worldScale);
+            return worldPosition + worldRotation * scale(worldScale, point);
+        }
+
+        /// <summary>position, rotation and lossyScale in one walk up the tree (each alone walks it again for every level).</summary>
+        internal void world(out Vector3 worldPosition, out Quaternion worldRotation, out Vector3 worldScale)
+        {
+            if (myParent == null)
+            {
+                worldPosition = myLocalPosition;
+                worldRotation = myLocalRotation;
+                worldScale = myLocalScale;
+                return;
+            }
+            Vector3 parentPosition, parentScale;
+            Quaternion parentRotation;
+            myParent.world(out parentPosition, out parentRotation, out parentScale);
+            worldPosition = parentPosition + parentRotation * scale(parentScale, myLocalPosition);
+            worldRotation = parentRotation * myLocalRotation;
+            worldScale = scale(parentScale, myLocalScale);
         }
 
         public Vector3 InverseTransformPoint(Vector3 point)
@@ -82,7 +103,7 @@ namespace UnityEngine
             return new Vector3(divide(p.x, s.x), divide(p.y, s.y), divide(p.z, s.z));
         }
 
-        private static Vector3 scale(Vector3 a, Vector3 b)
+        internal static Vector3 scale(Vector3 a, Vector3 b)
         {
             return new Vector3(a.x * b.x, a.y * b.y, a.z * b.z);
         }
@@ -129,9 +150,10 @@ namespace UnityEngine
             // A rect keeps its anchored position in the new parent's rect, as in Unity.
             RectTransform rectTransform = this as RectTransform;
             Vector2 anchoredPosition = rectTransform == null ? Vector2.zero : rectTransform.anchoredPosition;
-            myParent?.myChildren.Remove(this);
+            myParent?.myChildren.RemoveAt(myParent.myChildren.LastIndexOf(this));
             myParent = newParent;
             myParent?.myChildren.Add(this);
+            GameObject.treeChanged();
             if (worldPositionStays)
             {
                 position = worldPosition;
@@ -170,6 +192,7 @@ namespace UnityEngine
             foreach (Transform child in myChildren) child.myParent = this;
             old.myChildren.Clear();
             old.myParent = null;
+            GameObject.treeChanged();
         }
     }
 }

@@ -108,7 +108,14 @@ namespace Game.Tests
             ButtonControl play = mainMenu().findChildByNameAndTypeDeep<ButtonControl>("PlayButton");
             Vector3 point = Camera.main.WorldToScreenPoint(play.getCollider().Bounds.center);
             Input.feedClick(point.x, point.y);
-            frames(1900);
+            // The load waits 2 s of wall-clock time after the fade (the path finder's queue), so the
+            // wait is for the loaded level, not for a number of frames.
+            System.Diagnostics.Stopwatch waited = System.Diagnostics.Stopwatch.StartNew();
+            while (!(LevelObject.getLevelObject() is EELevelObject level && level.getLevelNum() == 71 && level.isLevelLoaded && !GameContext.IsLoading()) && waited.Elapsed.TotalSeconds < 60)
+            {
+                frames(1);
+            }
+            frames(1200);
         }
     }
 }
