@@ -272,11 +272,12 @@ namespace Game.Tests
             // Both the spent coins and the base stand in the player's file for the next start.
             Assert.Equal(1, savedInt("medicbase_built"));
             Assert.Equal(coins - 200, savedInt("GLOBAL_COINS"));
-            // The level itself is written once the path finder is idle, two seconds later.
-            frames(180);
+            // The level itself is written once the path finder is idle, two seconds (of wall-clock time) later.
             UserProfileManager saved = new UserProfileManager();
             saved.LoadUserProfilesInfo();
             saved.SetCurrentUser(GameContext.userProfile.GetCurrentUserIndex());
+            System.Diagnostics.Stopwatch waited = System.Diagnostics.Stopwatch.StartNew();
+            while (!(saved.LoadLevelData(ni.game.based.LevelObject.getLevelObject().getLevelNum()) ?? "").Contains("medicbase") && waited.Elapsed.TotalSeconds < 60) frames(10);
             Assert.Contains("medicbase", saved.LoadLevelData(ni.game.based.LevelObject.getLevelObject().getLevelNum()));
         }
     }
