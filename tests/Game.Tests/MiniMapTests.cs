@@ -15,7 +15,9 @@ namespace Game.Tests
     {
         private static bool until(Func<bool> condition, int maxFrames)
         {
-            for (int i = 0; i < maxFrames && !condition(); i++)
+            // A level load also waits 2 s of wall-clock time (the path finder's queue): at least 60 s are given.
+            System.Diagnostics.Stopwatch waited = System.Diagnostics.Stopwatch.StartNew();
+            for (int i = 0; (i < maxFrames || waited.Elapsed.TotalSeconds < 60) && !condition(); i++)
             {
                 EngineLoop.RunFrame();
             }
