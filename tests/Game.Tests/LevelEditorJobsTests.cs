@@ -184,15 +184,14 @@ namespace Game.Tests
                 Assert.False(CheatManager.getLevelEditor().GetDirty());
                 string saved = File.ReadAllText(file);
                 Assert.Contains("\"decor.tree\"", saved);
-                // A stone's entry holds the place it was dragged to (the file holds a second stone
-                // at the placing point, see /work/handoff/g2-note.md).
-                bool movedSaved = false;
-                JsonSerializer.Array objects = JsonSerializer.createFromText(saved).getJsonSerializerArray("layers").getItem(0).getJsonSerializerArray("objects");
+                // The stone's entry holds the place it was dragged to.
+                JsonSerializer stoneEntry = null;
+                JsonSerializer.Array objects = JsonSerializer.create(file).getJsonSerializerArray("layers").getItem(0).getJsonSerializerArray("objects");
                 for (int i = 0; i < objects.size(); i++)
                 {
-                    if (objects.getItem(i).getString("name", "") == "decor.stone" && Math.Abs(objects.getItem(i).getFloat("x", 0f) - moved) < 0.05f) movedSaved = true;
+                    if (objects.getItem(i).getString("name", "") == "decor.stone") stoneEntry = objects.getItem(i);
                 }
-                Assert.True(movedSaved);
+                Assert.Equal(moved, stoneEntry.getFloat("x", 0f), 1);
             }
             finally
             {
