@@ -85,13 +85,20 @@ namespace Host
                 launcher.GetField("cube").SetValue(new GameObject("TweenController").AddComponent(launcher), cube.transform);
             }
             else new GameObject("Launcher").AddComponent(launcher);
+            System.Diagnostics.Stopwatch clock = new System.Diagnostics.Stopwatch();
             for (int frame = 1; frame <= frames; frame++)
             {
+                clock.Restart();
                 foreach (string[] e in script)
                 {
                     if (int.Parse(e[0]) == frame) feed(e);
                 }
                 EngineLoop.RunFrame();
+                // A frame lasts at least its 1/60 s of real time, as Unity's do at 60 frames a
+                // second, so the game's waits in real time (a level load's 2 s on the path finder's
+                // thread) last as many frames as they do there, however fast this machine is.
+                int rest = (int)(EngineLoop.FrameSeconds * 1000f - clock.ElapsedMilliseconds);
+                if (rest > 0) System.Threading.Thread.Sleep(rest);
             }
 
             if (hierarchy)
