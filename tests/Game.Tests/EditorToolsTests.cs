@@ -1,0 +1,197 @@
+using System;
+using System.IO;
+using App;
+using Core;
+using Animation2;
+using AnimatorPartsEditor;
+using ni.animation.mesh;
+using ni.game.based;
+using ni.leveleditor;
+using ni.serialization;
+using ni.ui;
+using ni.ui.controls;
+using ni.utils.str;
+using UnityEngine;
+using Xunit;
+using Entity = Core.Entity;
+
+namespace Game.Tests
+{
+    /// <summary>
+    /// The level editor's tools on level 1, opened as a designer opens them (the Tools button, the
+    /// right click on a selected object) and driven through the Input stand-in; each edit is saved
+    /// with the editor's Save into level001.txt, which is put back after.
+    /// </summary>
+    [Collection("GameContext"), Trait("Start", "Game")]
+    public class EditorToolsTests
+    {
+        private static string levelFile { get { return Application.dataPath + "/Resources/Common/Data/Levels/level001.txt"; } }
+
+        private const string editorConfig = "Assets/DontCommit/Resources/Common/Config/levelEditorConfig.txt";
+
+        private static readonly System.Diagnostics.Stopwatch watch = System.Diagnostics.Stopwatch.StartNew();
+        private static void mark(string what) { File.AppendAllText("/tmp/g3/diag.txt", what + " " + watch.Elapsed + "\n"); }
+
+        private static void run(int frames)
+        {
+            for (int i = 0; i < frames; i++) EngineLoop.RunFrame();
+        }
+
+        /// <summary>The editor opened on level 1 (palette on the category given) and its main panel.</summary>
+        private static LevelEditorWindow openEditor(string category)
+        {
+            GameSession.toMainMenu();
+            // The editor's remembered settings (a developer's local file) start fresh.
+            if (File.Exists(editorConfig)) File.Delete(editorConfig);
+            if (GameContext.EditorMode) CheatManager.getLevelEditor().CloseLevelEditor();
+            LevelEditorConfig.SetString("LastSelectedObjectCategory", category, true);
+            bool loaded = false;
+            ni.events.IListenerHolder holder = GameContext.eventRouter.registerListener<SceneLoadedEvent>(e => loaded = true);
+            CheatManager.openEditor("1", false);
+            for (int i = 0; i < 3000 && !loaded; i++) EngineLoop.RunFrame();
+            holder.unlisten();
+            run(30);
+            LayerManager.SetCurrentLayer(0, false);
+            LayerManager.SetLayerFrozen(0, false);
+            return LevelEditorController.levelEditorMainWindow.findChildByNameAndTypeDeep<LevelEditorWindow>("Data_Windows_EditorMainPanel");
+        }
+
+        private static Vector3 screenPoint(BaseObject control)
+        {
+            return Camera.main.WorldToScreenPoint(control.getCollider().Bounds.center);
+        }
+
+        private static void click(BaseObject control, int button = 0)
+        {
+            Vector3 p = screenPoint(control);
+            Input.feedClick(p.x, p.y, button);
+            run(3);
+        }
+
+        private static void click(float x, float y)
+        {
+            Input.feedClick(x, y);
+            run(3);
+        }
+
+        /// <summary>The button of a menu or panel that shows the caption.</summary>
+        private static ButtonControl item(BaseObject menu, string caption)
+        {
+            foreach (ni.game.based.text.TextObjectTMP text in menu.GetComponentsInChildren<ni.game.based.text.TextObjectTMP>())
+            {
+                ButtonControl button = text.getText() == caption ? text.transform.parent.gameObject.GetComponentInChildren<ButtonControl>() : null;
+                if (button != null) return button;
+            }
+            return null;
+        }
+
+        private static T open<T>() where T : UnityEngine.Object
+        {
+            T found = null;
+            foreach (T o in UnityEngine.Object.FindObjectsOfType(typeof(T))) found = o;
+            return found;
+        }
+
+        /// <summary>The palette's object picked and placed with Ctrl+click at the screen point.</summary>
+        private static BaseObject place(LevelEditorWindow main, string name, float x, float y)
+        {
+            BaseObject items = main.findChildByNameDeep(Str.create("Content"));
+            ButtonControl button = null;
+            items.forEachChildren<BaseObject>(row =>
+            {
+                var text = row.findChildByNameAndTypeDeep<ni.game.based.text.TextObjectTMP>("ObjectNameText");
+                if (text != null && text.getText() == name) button = row.findChildByNameAndTypeDeep<ButtonControl>("ObjectButton");
+                return true;
+            }, true);
+            click(button);
+            Input.feedKey(KeyCode.LeftControl);
+            EngineLoop.RunFrame();
+            Input.feedKey(KeyCode.LeftControl);
+            click(x, y);
+            return LevelObject.getLevelObject().findChildByNameDeep(Str.create(name));
+        }
+
+        /// <summary>Right click on the object: it is selected and the tools' menu opens under the mouse.</summary>
+        private static SceneOverlayMenu rightClick(BaseObject view)
+        {
+            click(view, 1);
+            return open<SceneOverlayMenu>();
+        }
+
+        /// <summary>The editor's Save (the button saves, then loads the level again from the file).</summary>
+        private static JsonSerializer saveAndFind(string name)
+        {
+            CheatManager.getLevelEditor().SaveLevel(null);
+            run(30);
+            JsonSerializer.Array layers = JsonSerializer.create(levelFile).getJsonSerializerArray("layers");
+            for (int l = 0; l < layers.size(); l++)
+            {
+                JsonSerializer.Array objects = layers.getItem(l).getJsonSerializerArray("objects");
+                for (int i = 0; i < objects.size(); i++)
+                {
+                    if (objects.getItem(i).getString("name", "") == name) return objects.getItem(i);
+                }
+            }
+            return null;
+        }
+
+        private static void withLevelFile(Action job)
+        {
+            string shipped = File.ReadAllText(levelFile);
+            try
+            {
+                job();
+            }
+            finally
+            {
+                File.WriteAllText(levelFile, shipped);
+                if (File.Exists(editorConfig)) File.Delete(editorConfig);
+                EditorController.CloseEditor();
+                SelectionManager.ClearSelection();
+            }
+        }
+
+        /// <summary>
+        /// Tools → "Создать террейн": the terrain panel (dragged down onto the screen, as its place
+        /// is kept) takes the Pen tool, three clicks and a click on the first point close a shape,
+        /// and Save writes a terrain with that shape into the level's file.
+        /// </summary>
+        [Fact]
+        public void TerrainShapeDrawnWithThePenIsSaved()
+        {
+            withLevelFile(() =>
+            {
+                LevelEditorWindow main = openEditor("decor");
+                click(main.findChildByNameAndTypeDeep<ButtonControl>("ToolsButton"));
+                click(item(open<SceneOverlayMenu>(), "Создать террейн"));
+                TerrainEditorPanel panel = open<TerrainEditorPanel>();
+                Assert.True(panel.isActiveDeeply());
+                float y = Camera.main.WorldToScreenPoint(panel.transform.position).y;
+                Input.feedDown(1000, 700);
+                run(1);
+                for (int i = 1; i <= 10; i++) { Input.feedMove(1000, 700 - 30 * i); run(1); }
+                Input.feedUp(1000, 400);
+                run(3);
+                Assert.True(Camera.main.WorldToScreenPoint(panel.transform.position).y < y - 250);
+                click(item(panel, "Pen tool"));
+                click(1150, 520);
+                click(1400, 520);
+                click(1275, 750);
+                // The first point's handle (where the magnet put it) closes the shape.
+                BaseObject first = null;
+                LevelObject.getLevelObject().forEachChildren<BaseObject>(o =>
+                {
+                    if (o.name == "rubber square" && ((Vector2)Camera.main.WorldToScreenPoint(o.transform.position) - new Vector2(1150, 520)).magnitude < 30) first = o;
+                    return true;
+                }, false);
+                click(first);
+
+                JsonSerializer saved = saveAndFind("syswhitepixel");
+                Assert.NotNull(saved);
+                JsonSerializer shape = saved.getJsonSerializerArray("polygons").getItem(0);
+                Assert.Equal("Single", shape.getString("mode", ""));
+                Assert.Equal(3, shape.getJsonSerializerArray("points").size());
+            });
+        }
+    }
+}
