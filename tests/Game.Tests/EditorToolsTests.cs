@@ -32,6 +32,15 @@ namespace Game.Tests
         private static readonly System.Diagnostics.Stopwatch watch = System.Diagnostics.Stopwatch.StartNew();
         private static void mark(string what) { File.AppendAllText("/tmp/g3/diag.txt", what + " " + watch.Elapsed + "\n"); }
 
+        private static string hits()
+        {
+            RaycastHit[] h = new RaycastHit[100];
+            int n = Physics.RaycastNonAlloc(Camera.main.ScreenPointToRay(Input.mousePosition), h, Mathf.Infinity);
+            string r = "";
+            for (int i = 0; i < n; i++) r += h[i].collider.gameObject.name + "@" + h[i].distance + " " + h[i].collider.bounds + "; ";
+            return r;
+        }
+
         private static void run(int frames)
         {
             for (int i = 0; i < frames; i++) EngineLoop.RunFrame();
@@ -191,6 +200,33 @@ namespace Game.Tests
                 JsonSerializer shape = saved.getJsonSerializerArray("polygons").getItem(0);
                 Assert.Equal("Single", shape.getString("mode", ""));
                 Assert.Equal(3, shape.getJsonSerializerArray("points").size());
+            });
+        }
+        /// <summary>
+        /// The palette's polygon placed, then right click on it → "Редактировать полигон": a click
+        /// on the backdrop adds a fifth point; the Tools menu's "Выйти из редактора" closes the
+        /// tool, and Save writes the polygon with its five points into the level's file.
+        /// </summary>
+        [Fact]
+        public void PolygonGetsAPointAddedAndIsSaved()
+        {
+            withLevelFile(() =>
+            {
+                LevelEditorWindow main = openEditor("tech");
+                BaseObject polygon = place(main, "tech.polygon", 1200, 650);
+                Assert.IsType<MeshPolygon>(polygon);
+                SceneOverlayMenu menu = rightClick(polygon);
+                click(item(menu, "Редактировать полигон"));
+                Assert.True(EditorController.HasActiveEditor());
+                click(1300, 850);
+                Assert.Equal(5, ((MeshPolygon)polygon).getPointsCount());
+                click(main.findChildByNameAndTypeDeep<ButtonControl>("ToolsButton"));
+                click(item(open<SceneOverlayMenu>(), "Выйти из редактора"));
+                Assert.False(EditorController.HasActiveEditor());
+
+                JsonSerializer saved = saveAndFind("tech.polygon");
+                Assert.NotNull(saved);
+                Assert.Equal(5, saved.getJsonSerializerArray("points").size());
             });
         }
     }

@@ -36,7 +36,7 @@ namespace ni.ui.controls {
 
         /// <summary>
         /// The shader is set once because the mesh is refilled at runtime. Clearing the mesh drops
-        /// any geometry left from an earlier use of the object.
+        /// any geometry left from an earlier use of the object; it is then rebuilt from the points.
         /// </summary>
         public override void onObjectCreated() {
             base.onObjectCreated();
@@ -46,6 +46,8 @@ namespace ni.ui.controls {
             if (mesh != null) {
                 mesh.Clear();
             }
+            // The points read from the description (before this) get their mesh and collider back.
+            applyModifications();
         }
 
         /// <summary>
