@@ -29,17 +29,6 @@ namespace Game.Tests
 
         private const string editorConfig = "Assets/DontCommit/Resources/Common/Config/levelEditorConfig.txt";
 
-        private static readonly System.Diagnostics.Stopwatch watch = System.Diagnostics.Stopwatch.StartNew();
-        private static void mark(string what) { File.AppendAllText("/tmp/g3/diag.txt", what + " " + watch.Elapsed + "\n"); }
-
-        private static string hits()
-        {
-            RaycastHit[] h = new RaycastHit[100];
-            int n = Physics.RaycastNonAlloc(Camera.main.ScreenPointToRay(Input.mousePosition), h, Mathf.Infinity);
-            string r = "";
-            for (int i = 0; i < n; i++) r += h[i].collider.gameObject.name + "@" + h[i].distance + " " + h[i].collider.bounds + "; ";
-            return r;
-        }
 
         private static void run(int frames)
         {
@@ -227,6 +216,63 @@ namespace Game.Tests
                 JsonSerializer saved = saveAndFind("tech.polygon");
                 Assert.NotNull(saved);
                 Assert.Equal(5, saved.getJsonSerializerArray("points").size());
+            });
+        }
+        /// <summary>
+        /// A palette board placed and selected; the Tools menu converts it to a multiline, its
+        /// right-click menu opens the multiline editor, a split handle is dragged, "Применить и
+        /// Выйти из редактора" applies it, and Save writes the new segment widths.
+        /// </summary>
+        [Fact]
+        public void MultilineSplitMovedAppliedAndSaved()
+        {
+            withLevelFile(() =>
+            {
+                LevelEditorWindow main = openEditor("tech");
+                MeshAnimator board = (MeshAnimator)place(main, "tech.board", 1200, 650);
+                // Right click selects the board and opens the tools' menu, which offers the conversion.
+                click(item(rightClick(board), "Конвертировать в мультилайн"));
+                Assert.Equal(MeshAnimator.Mode.Multiline, board.getMode());
+                string before = string.Join(",", board.myWidths);
+                click(item(rightClick(board), "Редактировать мультилайн"));
+                Assert.True(EditorController.HasActiveEditor());
+                // The size panel (opened with the editor, not closable while it is open) lies over
+                // the handles: it is dragged down by its top edge.
+                SizePanel sizePanel = open<SizePanel>();
+                Input.feedMove(950, 462);
+                run(1);
+                Assert.Same(sizePanel, GameContext.windowManager.HoveredObject);
+                Input.feedDown(950, 462);
+                run(1);
+                for (int i = 1; i <= 10; i++) { Input.feedMove(950, 462 - 20 * i); run(1); }
+                Input.feedUp(950, 262);
+                run(3);
+                // The first split's handle: of the two that move sideways (under the board, right
+                // of the others), the upper one.
+                BaseObject handle = null;
+                LevelObject.getLevelObject().forEachChildren<BaseObject>(o =>
+                {
+                    if (o.name == "rubber square" && (handle == null || screenPoint(o).x > screenPoint(handle).x + 1f
+                        || Mathf.Abs(screenPoint(o).x - screenPoint(handle).x) <= 1f && screenPoint(o).y > screenPoint(handle).y)) handle = o;
+                    return true;
+                }, false);
+                Vector3 p = screenPoint(handle);
+                Input.feedMove(p.x, p.y);
+                run(1);
+                Input.feedDown(p.x, p.y);
+                run(1);
+                for (int i = 1; i <= 3; i++) { Input.feedMove(p.x - 10 * i, p.y); run(1); }
+                Input.feedUp(p.x - 30, p.y);
+                run(3);
+                Assert.True(screenPoint(handle).x < p.x - 20);
+                click(main.findChildByNameAndTypeDeep<ButtonControl>("ToolsButton"));
+                click(item(open<SceneOverlayMenu>(), "Применить и Выйти из редактора"));
+                Assert.False(EditorController.HasActiveEditor());
+                Assert.NotEqual(before, string.Join(",", board.myWidths));
+
+                JsonSerializer saved = saveAndFind("tech.board");
+                Assert.True(saved.getBool("isMultiline"));
+                Assert.Equal(string.Join(",", board.myWidths), saved.getString("myWidths", "").Replace(" ", ""));
             });
         }
     }

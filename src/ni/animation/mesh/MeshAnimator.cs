@@ -3326,6 +3326,8 @@ public class MeshAnimator : BaseObject {
   /// zero-width centre, or 25/50/25 splits, and keeps the current window size.
   /// </summary>
   public void convertToMultiline(bool by25Percents = false) {
+    // The window size is measured from the animator first (a level object has none set yet).
+    setCalcVars(null);
     var windowWidth = getWindowWidth();
     var windowHeight = getWindowHeight();
     size_x = 3;
