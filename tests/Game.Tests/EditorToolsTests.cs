@@ -35,20 +35,28 @@ namespace Game.Tests
             for (int i = 0; i < frames; i++) EngineLoop.RunFrame();
         }
 
-        /// <summary>The editor opened on level 1 (palette on the category given) and its main panel.</summary>
-        private static LevelEditorWindow openEditor(string category)
+        /// <summary>
+        /// The editor opened on level 1 with the palette on the tech category (once for the class:
+        /// later tests go on in the open editor, whose Save has loaded the level again) and its
+        /// main panel.
+        /// </summary>
+        private static LevelEditorWindow openEditor()
         {
-            GameSession.toMainMenu();
-            // The editor's remembered settings (a developer's local file) start fresh.
-            if (File.Exists(editorConfig)) File.Delete(editorConfig);
-            if (GameContext.EditorMode) CheatManager.getLevelEditor().CloseLevelEditor();
-            LevelEditorConfig.SetString("LastSelectedObjectCategory", category, true);
-            bool loaded = false;
-            ni.events.IListenerHolder holder = GameContext.eventRouter.registerListener<SceneLoadedEvent>(e => loaded = true);
-            CheatManager.openEditor("1", false);
-            for (int i = 0; i < 3000 && !loaded; i++) EngineLoop.RunFrame();
-            holder.unlisten();
-            run(30);
+            if (!GameContext.EditorMode || LevelObject.getLevelObject()?.getLevelNum() != 1 || !LevelEditorController.myLevelMode)
+            {
+                // A player (the new user's name window closed), as the designer has one.
+                GameSession.newPlayer("Tools");
+                // The editor's remembered settings (a developer's local file) start fresh.
+                if (File.Exists(editorConfig)) File.Delete(editorConfig);
+                if (GameContext.EditorMode) CheatManager.getLevelEditor().CloseLevelEditor();
+                LevelEditorConfig.SetString("LastSelectedObjectCategory", "tech", true);
+                bool loaded = false;
+                ni.events.IListenerHolder holder = GameContext.eventRouter.registerListener<SceneLoadedEvent>(e => loaded = true);
+                CheatManager.openEditor("1", false);
+                for (int i = 0; i < 3000 && !loaded; i++) EngineLoop.RunFrame();
+                holder.unlisten();
+                run(30);
+            }
             LayerManager.SetCurrentLayer(0, false);
             LayerManager.SetLayerFrozen(0, false);
             return LevelEditorController.levelEditorMainWindow.findChildByNameAndTypeDeep<LevelEditorWindow>("Data_Windows_EditorMainPanel");
@@ -83,10 +91,11 @@ namespace Game.Tests
             return null;
         }
 
-        private static T open<T>() where T : UnityEngine.Object
+        /// <summary>The open one (menus closed earlier are only hidden).</summary>
+        private static T open<T>() where T : Component
         {
             T found = null;
-            foreach (T o in UnityEngine.Object.FindObjectsOfType(typeof(T))) found = o;
+            foreach (T o in UnityEngine.Object.FindObjectsOfType(typeof(T))) if (o.gameObject.activeInHierarchy) found = o;
             return found;
         }
 
@@ -159,7 +168,7 @@ namespace Game.Tests
         {
             withLevelFile(() =>
             {
-                LevelEditorWindow main = openEditor("decor");
+                LevelEditorWindow main = openEditor();
                 click(main.findChildByNameAndTypeDeep<ButtonControl>("ToolsButton"));
                 click(item(open<SceneOverlayMenu>(), "Создать террейн"));
                 TerrainEditorPanel panel = open<TerrainEditorPanel>();
@@ -201,8 +210,8 @@ namespace Game.Tests
         {
             withLevelFile(() =>
             {
-                LevelEditorWindow main = openEditor("tech");
-                BaseObject polygon = place(main, "tech.polygon", 1200, 650);
+                LevelEditorWindow main = openEditor();
+                BaseObject polygon = place(main, "tech.polygon", 1000, 250);
                 Assert.IsType<MeshPolygon>(polygon);
                 SceneOverlayMenu menu = rightClick(polygon);
                 click(item(menu, "Редактировать полигон"));
@@ -228,8 +237,8 @@ namespace Game.Tests
         {
             withLevelFile(() =>
             {
-                LevelEditorWindow main = openEditor("tech");
-                MeshAnimator board = (MeshAnimator)place(main, "tech.board", 1200, 650);
+                LevelEditorWindow main = openEditor();
+                MeshAnimator board = (MeshAnimator)place(main, "tech.board", 1300, 250);
                 // Right click selects the board and opens the tools' menu, which offers the conversion.
                 click(item(rightClick(board), "Конвертировать в мультилайн"));
                 Assert.Equal(MeshAnimator.Mode.Multiline, board.getMode());
