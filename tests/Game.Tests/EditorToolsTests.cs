@@ -29,7 +29,6 @@ namespace Game.Tests
 
         private const string editorConfig = "Assets/DontCommit/Resources/Common/Config/levelEditorConfig.txt";
 
-
         private static void run(int frames)
         {
             for (int i = 0; i < frames; i++) EngineLoop.RunFrame();
@@ -200,10 +199,12 @@ namespace Game.Tests
                 Assert.Equal(3, shape.getJsonSerializerArray("points").size());
             });
         }
+
         /// <summary>
         /// The palette's polygon placed, then right click on it → "Редактировать полигон": a click
         /// on the backdrop adds a fifth point; the Tools menu's "Выйти из редактора" closes the
-        /// tool, and Save writes the polygon with its five points into the level's file.
+        /// tool, and Save writes the polygon with its five points into the level's file and loads
+        /// it again with them.
         /// </summary>
         [Fact]
         public void PolygonGetsAPointAddedAndIsSaved()
@@ -225,8 +226,11 @@ namespace Game.Tests
                 JsonSerializer saved = saveAndFind("tech.polygon");
                 Assert.NotNull(saved);
                 Assert.Equal(5, saved.getJsonSerializerArray("points").size());
+                // The level loaded again from the file has it with the same five points.
+                Assert.Equal(5, ((MeshPolygon)LevelObject.getLevelObject().findChildByNameDeep(Str.create("tech.polygon"))).getPointsCount());
             });
         }
+
         /// <summary>
         /// A palette board placed and selected; the Tools menu converts it to a multiline, its
         /// right-click menu opens the multiline editor, a split handle is dragged, "Применить и

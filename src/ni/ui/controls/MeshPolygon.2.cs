@@ -607,12 +607,13 @@ namespace ni.ui.controls {
         }
 
         /// <summary>
-        /// Points are appended to the existing ones, not replacing them. If the "points" array is
-        /// absent, nothing changes and the mesh is not rebuilt.
+        /// The points read replace the existing ones (serializeExtra writes them all). If the
+        /// "points" array is absent, nothing changes and the mesh is not rebuilt.
         /// </summary>
         public override void unSerializeExtra(JsonSerializer serializer) {
             JsonSerializer.Array array = serializer.getJsonSerializerArray("points");
             if (array != null) {
+                myPolyPoints.Clear();
                 for (int i = 0; i < array.size(); i++) {
                     JsonSerializer serializer1 = array.getItem(i);
                     PolyPoint point = new PolyPoint(new Vector2(serializer1.getFloat("x"), serializer1.getFloat("y")));
