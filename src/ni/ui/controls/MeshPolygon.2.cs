@@ -36,7 +36,7 @@ namespace ni.ui.controls {
 
         /// <summary>
         /// The shader is set once because the mesh is refilled at runtime. Clearing the mesh drops
-        /// any geometry left from an earlier use of the object.
+        /// any geometry left from an earlier use of the object; it is then rebuilt from the points.
         /// </summary>
         public override void onObjectCreated() {
             base.onObjectCreated();
@@ -46,6 +46,8 @@ namespace ni.ui.controls {
             if (mesh != null) {
                 mesh.Clear();
             }
+            // The points read from the description (before this) get their mesh and collider back.
+            applyModifications();
         }
 
         /// <summary>
@@ -605,12 +607,13 @@ namespace ni.ui.controls {
         }
 
         /// <summary>
-        /// Points are appended to the existing ones, not replacing them. If the "points" array is
-        /// absent, nothing changes and the mesh is not rebuilt.
+        /// The points read replace the existing ones (serializeExtra writes them all). If the
+        /// "points" array is absent, nothing changes and the mesh is not rebuilt.
         /// </summary>
         public override void unSerializeExtra(JsonSerializer serializer) {
             JsonSerializer.Array array = serializer.getJsonSerializerArray("points");
             if (array != null) {
+                myPolyPoints.Clear();
                 for (int i = 0; i < array.size(); i++) {
                     JsonSerializer serializer1 = array.getItem(i);
                     PolyPoint point = new PolyPoint(new Vector2(serializer1.getFloat("x"), serializer1.getFloat("y")));
