@@ -255,6 +255,24 @@ namespace Game.Tests
             Assert.Equal(won, reloaded.GetInt("GLOBAL_COINS"));
         }
 
+        [Fact]
+        public void ThePointerOverTheRubbishShowsItsSelectorAndInfoPopup()
+        {
+            startLevel(1);
+            Entity rubbish = GameContext.gameObjectDescriptorManager.getEntitiesWithRole(Str.create("rubbish"))[0];
+            Bounds bounds = rubbish.getComponent<MeshAnimatorComponent>(MeshAnimatorComponent.index).GetMeshAnimator().getCollider().Bounds;
+            Vector3 min = Camera.main.WorldToScreenPoint(bounds.min);
+            Vector3 max = Camera.main.WorldToScreenPoint(bounds.max);
+            // The pointer moves onto the rubbish and stays there, without a click.
+            Input.feedMove((Mathf.Max(min.x, 0f) + Mathf.Min(max.x, Screen.width)) / 2f, (Mathf.Max(min.y, 0f) + Mathf.Min(max.y, Screen.height)) / 2f);
+            Func<bool> selectorShown = () => Array.Exists(EngineLoop.allGameObjects(), go => go.activeInHierarchy && (go.name == "level.selector.small" || go.name == "level.selector.big"));
+            Assert.True(until(selectorShown, 60), "no hover selector");
+            // After the show timeout (sysConfig's levelInfoPopupShowTimeout) its info popup shows.
+            LevelInfoPopup popup = GameContext.GetBootManager().getLevelInfoPopup();
+            Assert.True(until(() => popup.isActive(), 240), "no info popup");
+            Assert.True(selectorShown());
+        }
+
         /// <summary>The active object named so whose class is the given one, or null.</summary>
         private static T findActive<T>(string name) where T : Component
         {

@@ -1367,7 +1367,7 @@ namespace ni.utils
 
             BlackboardComponent tagComponent = entity.get<BlackboardComponent>(BlackboardComponent.index);
             tagComponent.SetGameObjectType(meshAnimatorObjectName);
-            tagComponent.SetName(name);
+            tagComponent.SetNameLocale(name);
             
             DotsComponent selenComp = entity.add<DotsComponent>(GameContext.entityEngine.getComponentPool<DotsComponent>());
             selenComp.ResetDots();
