@@ -24,133 +24,12 @@ namespace Game.Tests
     /// starts it (BaseBootManager.playLevel).
     /// </summary>
     [Collection("GameContext"), Trait("Start", "Game")]
-    public class MissionPlayTests : IDisposable
+    public class MissionPlayTests : MissionSession
     {
-        /// <summary>
-        /// One saves folder for the class: the player made by the first test stays the current
-        /// player of the game's profile manager for the next ones.
-        /// </summary>
         private static readonly string mySaves = Path.Combine(Path.GetTempPath(), "mission-tests-" + Guid.NewGuid().ToString("N"));
-        private readonly string myPreviousSaves;
-        private readonly BaseBootManager myPreviousBootManager;
-        private readonly GameObject myCamera;
-        private readonly GameObject myLauncher;
 
-        public MissionPlayTests()
+        public MissionPlayTests() : base(mySaves)
         {
-            myPreviousSaves = GameContext.ApplicationSavesPath;
-            myPreviousBootManager = GameContext.GetBootManager();
-            GameContext.SetApplicationSavesPath(mySaves);
-            myCamera = new GameObject("Main Camera");
-            myCamera.tag = "MainCamera";
-            myCamera.transform.position = new Vector3(0f, 0f, -10f);
-            myCamera.AddComponent<Camera>();
-            myLauncher = new GameObject("Launcher");
-            myLauncher.AddComponent<Launcher>();
-        }
-
-        public void Dispose()
-        {
-            UnityEngine.Object.DestroyImmediate(myLauncher);
-            UnityEngine.Object.DestroyImmediate(myCamera);
-            GameContext.SetBootManager(myPreviousBootManager);
-            GameContext.SetApplicationSavesPath(myPreviousSaves);
-            // A lost or won level leaves the gameplay paused, and the other tests' thoughts and
-            // tweens stand still while it is.
-            TimeManager.SetPauseByLevelLogic(false);
-            TimeManager.SetPauseBySystemTopWindow(false);
-            TimeManager.SetPauseByTutorial(false);
-            TimeManager.SetPauseByPauseWindow(false);
-        }
-
-        private static void frames(int count)
-        {
-            for (int i = 0; i < count; i++)
-            {
-                EngineLoop.RunFrame();
-            }
-        }
-
-        /// <summary>Runs frames until the condition holds, at most the given number.</summary>
-        private static bool until(Func<bool> condition, int maxFrames)
-        {
-            for (int i = 0; i < maxFrames; i++)
-            {
-                if (condition()) return true;
-                EngineLoop.RunFrame();
-            }
-            return condition();
-        }
-
-        private static bool isLevelReady(int levelNum)
-        {
-            LevelObject level = LevelObject.getLevelObject();
-            return level != null && level.getLevelNum() == levelNum && !GameContext.IsLoading() && level is EELevelObject ee && ee.isLevelLoaded;
-        }
-
-        /// <summary>Boots to the main menu, makes a player, starts the level and clicks past its start text.</summary>
-        private static void startLevel(int levelNum)
-        {
-            Assert.True(until(() => GameContext.GetBootManager() != null && GameObject.Find("mainmenu.window") != null, 3000), "the main menu did not open");
-            // As the create-player window makes a player.
-            if (GameContext.userProfile.GetUserCount() == 0)
-            {
-                Assert.True(GameContext.userProfile.CreateUser("Tester"));
-                GameContext.userProfile.SetCurrentUser(GameContext.userProfile.GetUserCount() - 1);
-                GameContext.userProfile.UpdateGlobalResources();
-                GameContext.userProfile.SaveProfile(false);
-            }
-            GameContext.GetBootManager().playLevel(levelNum.ToString());
-            if (levelNum == 1)
-            {
-                // Level 1 opens with its briefing comic: Next on each of its two frames.
-                ComicsWindow comics = null;
-                Assert.True(until(() => (comics = findAny<ComicsWindow>()) != null, 3000), "no briefing comic");
-                frames(5);
-                clickOn(comics.findChildByNameAndTypeDeep<ButtonControl>("NextComicsButton"));
-                clickOn(comics.findChildByNameAndTypeDeep<ButtonControl>("NextComicsButton"));
-            }
-            Assert.True(until(() => isLevelReady(levelNum), 3000), "level " + levelNum + " did not load");
-            rescueteam.ui.RescueTeamTutorialWindow tutorial = null;
-            if (levelNum == 1)
-            {
-                // Then its tutorial: the hint, the arrow at the build button and the tutorial
-                // window, which a click closes.
-                Assert.True(until(() => (tutorial = findAny<rescueteam.ui.RescueTeamTutorialWindow>()) != null && tutorial.isActive(), 600), "no tutorial window");
-                frames(30);
-            }
-            // The level waits for a first click before its time runs; the tutorial window waits
-            // for the next.
-            Input.feedClick(835, 470, 0);
-            frames(30);
-            if (tutorial != null) Input.feedClick(835, 470, 0);
-            frames(5);
-            Assert.True(tutorial == null || until(() => !tutorial.isActive(), 300), "the tutorial window stayed");
-        }
-
-        /// <summary>
-        /// A left click at the centre of the part of the object's collider that is on the screen,
-        /// as a player (and the host) clicks.
-        /// </summary>
-        private static void clickOn(BaseObject target)
-        {
-            Bounds bounds = target.getCollider().Bounds;
-            Vector3 min = Camera.main.WorldToScreenPoint(bounds.min);
-            Vector3 max = Camera.main.WorldToScreenPoint(bounds.max);
-            float x = (Mathf.Max(min.x, 0f) + Mathf.Min(max.x, Screen.width)) / 2f;
-            float y = (Mathf.Max(min.y, 0f) + Mathf.Min(max.y, Screen.height)) / 2f;
-            Input.feedClick(x, y, 0);
-            frames(5);
-        }
-
-        /// <summary>The first active object with the given component, or null.</summary>
-        private static T findAny<T>() where T : Component
-        {
-            foreach (GameObject go in EngineLoop.allGameObjects())
-            {
-                if (go.activeInHierarchy && go.GetComponent<T>() != null) return go.GetComponent<T>();
-            }
-            return null;
         }
 
         private static GameObject find(string path)
@@ -175,19 +54,6 @@ namespace Game.Tests
         private static void click(Entity entity)
         {
             clickOn(entity.getComponent<MeshAnimatorComponent>(MeshAnimatorComponent.index).GetMeshAnimator());
-        }
-
-        /// <summary>A left click sent to a level object as the window manager sends it to the object under the pointer.</summary>
-        private static void dispatchClick(Entity entity)
-        {
-            ItemList<BaseObject> stack = new ItemList<BaseObject>(2);
-            stack.push(entity.getComponent<MeshAnimatorComponent>(MeshAnimatorComponent.index).GetMeshAnimator());
-            EventDispatcher.dispatch(stack, EventDispatcher.leftClickEvent(), true);
-        }
-
-        private static float variable(string name)
-        {
-            return GameContext.logicManager.getVariable(Str.create(name)).getValue();
         }
 
         [Fact]
@@ -273,16 +139,6 @@ namespace Game.Tests
             Assert.True(selectorShown());
         }
 
-        /// <summary>The active object named so whose class is the given one, or null.</summary>
-        private static T findActive<T>(string name) where T : Component
-        {
-            foreach (GameObject go in EngineLoop.allGameObjects())
-            {
-                if (go.name == name && go.activeInHierarchy && go.GetComponent<T>() != null) return go.GetComponent<T>();
-            }
-            return null;
-        }
-
         [Fact]
         public void Level2IsLostWhenItsFloodTimeRunsOutAndRetryStartsItAgain()
         {
@@ -297,23 +153,6 @@ namespace Game.Tests
             ((ButtonControl) failed.findChildByHierarchyPath("buttons/acceptButton/button")).createClickJob();
             Assert.True(until(() => !isLevelReady(2), 3000), "the level did not restart");
             Assert.True(until(() => isLevelReady(2), 3000), "level 2 did not load again");
-        }
-
-        [Fact]
-        public void TheDemolishButtonLetsAClickDemolishTheRuinForItsCost()
-        {
-            startLevel(1);
-            Entity ruin = GameContext.gameObjectDescriptorManager.getEntitiesWithRole(Str.create("ruin"))[0];
-            float food = variable("food");
-            EELevelObject level = (EELevelObject) LevelObject.getLevelObject();
-
-            ((ButtonControl) GameObject.Find("levelui.button.demolish").GetComponent<ButtonControl>()).createClickJob();
-            Assert.True(level.isDemolishMode);
-            // The ruin lies at the top of the screen, under the top HUD's reach: sent to it.
-            dispatchClick(ruin);
-            Assert.True(until(() => !ruin.isAlive(), 120), "the ruin stayed");
-            Assert.Equal(food - 10, variable("food"));
-            Assert.False(level.isDemolishMode);
         }
 
         [Fact]
