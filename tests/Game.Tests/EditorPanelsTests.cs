@@ -100,7 +100,7 @@ namespace Game.Tests
             LevelEditorController.levelEditorMainWindow.RefreshAllPanels();
             run(3);
             var globals = LevelEditorController.levelEditorMainWindow.findChildByNameAndTypeDeep<LevelEditorPropertyPanels.ObjectPropertiesWindow>("Data_Windows_EditorGlobalsWindow");
-            NISpinControl scaleX = globals.findChildByNameAndTypeDeep<NISpinControl>("ScaleXSpin");
+            NISpinControl scaleX = globals.gameObject.GetComponentInChildren<App.Editor.Transform.ObjectSelectorPanel>().findChildByNameAndTypeDeep<NISpinControl>("ScaleXSpin");
             Str type = stone.B<Spots.BlackboardComponent>(Spots.BlackboardComponent.index).GetGameObjectType();
             scaleX.setValue(1.5f);
             Assert.Equal(1.5f, ni.game.logic.ObjectSelector.getObjectSelectorRegistryItem(type).ScaleX, 2);
