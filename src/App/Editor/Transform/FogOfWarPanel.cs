@@ -499,6 +499,7 @@ namespace App.Editor.Transform
 
     private void OnBrushSizeChanged(float value)
     {
+      LevelEditorConfig.SetInt("FOWBrushSize", (int) value, true);
       if (myMeshAnimator == null || myMeshAnimator.getMode() != MeshAnimator.Mode.FOW || myCurrentRendererHolder == null)
         return;
 
@@ -507,6 +508,7 @@ namespace App.Editor.Transform
 
     private void OnBorderSizeChanged(float value)
     {
+      LevelEditorConfig.SetInt("FOWBorderSize", (int) value, true);
       if (myMeshAnimator == null || myMeshAnimator.getMode() != MeshAnimator.Mode.FOW)
         return;
 
