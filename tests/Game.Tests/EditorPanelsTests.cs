@@ -192,7 +192,7 @@ namespace Game.Tests
                 LevelEditorController.levelEditorMainWindow.RefreshAllPanels();
                 run(3);
                 App.Editor.Transform.FogOfWarPanel fog = panelOf<App.Editor.Transform.FogOfWarPanel>("EditorFOWWindow");
-                // The panel's checkboxes lie on one another (see the note), so this one is clicked through its own click job.
+                // The fog check is pressed through its own click job (the fog window opens over the level's middle).
                 fog.findChildByNameAndTypeDeep<CheckboxControl>("EnableFOWCheckbox").createClickJob();
                 Assert.Equal(MeshAnimator.Mode.FOW, view.getMode());
                 fog.findChildByNameAndTypeDeep<NISpinControl>("BrushSizeSpinControl").setValue(20f);
