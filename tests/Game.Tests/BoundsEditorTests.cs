@@ -1,0 +1,142 @@
+using System.IO;
+using App;
+using Animation2;
+using Core;
+using AnimatorPartsEditor;
+using ni.animation;
+using ni.game.based;
+using ni.leveleditor;
+using ni.serialization;
+using ni.ui.controls;
+using UnityEngine;
+using Xunit;
+
+namespace Game.Tests
+{
+    /// <summary>
+    /// The bounds editor on level 1, opened as a designer opens it (Tools → "Отчет баундсы" → a
+    /// row), given a polygon with its own Circle button and saved with its own save button into the
+    /// test output's copy of Config/meshAnimatorRegistry.txt, which is put back after.
+    /// </summary>
+    [Collection("GameContext"), Trait("Start", "Game")]
+    public class BoundsEditorTests
+    {
+        private const string registryFile = "Assets/Resources/Common/Config/meshAnimatorRegistry.txt";
+
+        private const string editorConfig = "Assets/DontCommit/Resources/Common/Config/levelEditorConfig.txt";
+
+        private static void run(int frames)
+        {
+            for (int i = 0; i < frames; i++) EngineLoop.RunFrame();
+        }
+
+        /// <summary>The editor opened on level 1 (as EditorToolsTests opens it).</summary>
+        private static LevelEditorWindow openEditor()
+        {
+            GameSession.newPlayer("Bounds");
+            if (File.Exists(editorConfig)) File.Delete(editorConfig);
+            bool loaded = false;
+            ni.events.IListenerHolder holder = GameContext.eventRouter.registerListener<SceneLoadedEvent>(e => loaded = true);
+            CheatManager.openEditor("1", false);
+            for (int i = 0; i < 3000 && !loaded; i++) EngineLoop.RunFrame();
+            holder.unlisten();
+            run(30);
+            return LevelEditorController.levelEditorMainWindow.findChildByNameAndTypeDeep<LevelEditorWindow>("Data_Windows_EditorMainPanel");
+        }
+
+        private static Vector3 screenPoint(BaseObject control)
+        {
+            return Camera.main.WorldToScreenPoint(control.getCollider().Bounds.center);
+        }
+
+        private static void click(BaseObject control)
+        {
+            Vector3 p = screenPoint(control);
+            Input.feedClick(p.x, p.y);
+            run(3);
+        }
+
+        /// <summary>The button of a menu or panel that shows the caption.</summary>
+        private static ButtonControl item(BaseObject menu, string caption)
+        {
+            foreach (ni.game.based.text.TextObjectTMP text in menu.GetComponentsInChildren<ni.game.based.text.TextObjectTMP>())
+            {
+                ButtonControl button = text.getText() == caption ? text.transform.parent.gameObject.GetComponentInChildren<ButtonControl>() : null;
+                if (button != null) return button;
+            }
+            return null;
+        }
+
+        /// <summary>The open one (menus closed earlier are only hidden).</summary>
+        private static T open<T>() where T : Component
+        {
+            T found = null;
+            foreach (T o in UnityEngine.Object.FindObjectsOfType(typeof(T))) if (o.gameObject.activeInHierarchy) found = o;
+            return found;
+        }
+
+        /// <summary>
+        /// A row of the report opens the bounds editor on tech.well; Circle adds a hot zone of eight
+        /// points, save writes it under tech.well's key in the registry file, and once the editor is
+        /// closed (the registry read again from the file) the report no longer lists tech.well.
+        /// </summary>
+        [Fact]
+        public void ABoundsPolygonAddedInTheEditorIsSavedAndLeavesTheReport()
+        {
+            string shipped = File.ReadAllText(registryFile);
+            try
+            {
+                LevelEditorWindow main = openEditor();
+                click(main.findChildByNameAndTypeDeep<ButtonControl>("ToolsButton"));
+                click(item(open<SceneOverlayMenu>(), "Отчет баундсы"));
+                run(3);
+                App.Editor.Transform.ReportButtonItem row = null;
+                foreach (App.Editor.Transform.ReportButtonItem r in UnityEngine.Object.FindObjectsOfType(typeof(App.Editor.Transform.ReportButtonItem)))
+                {
+                    if (r.gameObject.activeInHierarchy && r.myAnimatorName == "tech.well") row = r;
+                }
+                click(row.GetButtonControl());
+                Assert.True(EditorController.HasActiveEditor());
+                AnimatorPartsPanel panel = open<AnimatorPartsPanel>();
+                click(item(panel, "Circle"));
+                // The circle's leftmost handle (its point at x -0.5, left of the panel) dragged 40 px left.
+                BaseObject handle = null;
+                LevelObject.getLevelObject().forEachChildren<BaseObject>(o =>
+                {
+                    if (o.name == "rubber square" && (handle == null || screenPoint(o).x < screenPoint(handle).x)) handle = o;
+                    return true;
+                }, false);
+                Vector3 p = screenPoint(handle);
+                Input.feedMove(p.x, p.y);
+                run(1);
+                Input.feedDown(p.x, p.y);
+                run(1);
+                for (int i = 1; i <= 4; i++) { Input.feedMove(p.x - 10 * i, p.y); run(1); }
+                Input.feedUp(p.x - 40, p.y);
+                run(3);
+                click(panel.findChildByNameAndTypeDeep<ButtonControl>("rbtn2"));
+
+                JsonSerializer.Array saved = JsonSerializer.create(registryFile).getJsonSerializerArray("BoundsRegistry");
+                Assert.Equal("tech.well", saved.getItem(0).getString("key", ""));
+                JsonSerializer polygon = saved.getItem(0).getJsonSerializerArray("bounds").getItem(0);
+                Assert.Equal("hotzone", polygon.getString("partType", ""));
+                JsonSerializer.Array points = polygon.getJsonSerializerArray("points");
+                Assert.Equal(8, points.size());
+                float left = 0f;
+                for (int i = 0; i < points.size(); i++) left = Mathf.Min(left, points.getItem(i).getFloat("x", 0f));
+                Assert.True(left < -0.8f, "leftmost x " + left);
+
+                click(panel.findChildByNameAndTypeDeep<ButtonControl>("rsmallbtn12"));
+                Assert.False(EditorController.HasActiveEditor());
+                Assert.DoesNotContain("tech.well", AnimatorRegistry.getObjectsWithoutNewBounds());
+                Assert.Contains("tech.hut", AnimatorRegistry.getObjectsWithoutNewBounds());
+            }
+            finally
+            {
+                File.WriteAllText(registryFile, shipped);
+                AnimatorRegistry.loadRegistry();
+                if (File.Exists(editorConfig)) File.Delete(editorConfig);
+            }
+        }
+    }
+}
