@@ -280,11 +280,17 @@ namespace Core
                 OpenLevelEditor();
             });
             // The scene load destroys the level's children: the grid, the spots and the selected
-            // objects, so the selection goes with them.
-            clearSpots();
-            mySelectedDot = null;
-            SelectionManager.DeselectAll(this, false);
-            SelectionManager.ClearSelection();
+            // objects, so the selection goes with them, when the old scene goes (after the load's
+            // wait, during which the designer may still select objects).
+            IListenerHolder unloaded = null;
+            unloaded = GameContext.eventRouter.registerListener<LevelUnLoadedEvent>(h =>
+            {
+                unloaded.unlisten();
+                clearSpots();
+                mySelectedDot = null;
+                SelectionManager.DeselectAll(this, false);
+                SelectionManager.ClearSelection();
+            });
             GameContext.levelManager.loadLevelAsync(Str.create(filePath), 0, true, true);
         }
 
