@@ -288,5 +288,33 @@ namespace Game.Tests
                 Assert.Equal(string.Join(",", board.myWidths), saved.getString("myWidths", "").Replace(" ", ""));
             });
         }
+
+        /// <summary>
+        /// Save loads the level again after a wait (the shade, then 2 s of real time); an object
+        /// placed and right-clicked in that wait is selected, then destroyed with the old scene: the
+        /// selection is empty once the level is loaded (it held the destroyed object, and the next
+        /// deselect, e.g. a click on an empty spot, failed).
+        /// </summary>
+        [Fact]
+        public void SelectionMadeWhileSaveReloadsGoesWithTheOldScene()
+        {
+            withLevelFile(() =>
+            {
+                LevelEditorWindow main = openEditor();
+                bool loaded = false;
+                ni.events.IListenerHolder holder = GameContext.eventRouter.registerListener<SceneLoadedEvent>(e => loaded = true);
+                click(main.findChildByNameAndTypeDeep<ButtonControl>("SaveButton"));
+                place(main, "tech.board", 1300, 250);
+                Input.feedClick(1370, 300, 1);
+                run(3);
+                Assert.True(!loaded && SelectionManager.GetSelectedCount() > 0);
+                System.Diagnostics.Stopwatch waited = System.Diagnostics.Stopwatch.StartNew();
+                while (!loaded && waited.Elapsed.TotalSeconds < 60) run(1);
+                holder.unlisten();
+                run(3);
+                Assert.True(loaded);
+                Assert.Equal(0, SelectionManager.GetSelectedCount());
+            });
+        }
     }
 }
