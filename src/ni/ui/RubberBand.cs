@@ -51,7 +51,7 @@ namespace ni.ui
             {
                 // A selection starts only when the press lands on the main window or the level
                 // object.
-                if (!GameContext.windowManager.isHovered(GameContext.windowManager.MainVisibleAppWindow) && !GameContext.windowManager.isHovered(LevelObject.getLevelObject()))
+                if (GameContext.windowManager.HoveredObject != GameContext.windowManager.MainVisibleAppWindow && GameContext.windowManager.HoveredObject != LevelObject.getLevelObject())
                 {
                     return;
                 }
