@@ -1,0 +1,174 @@
+using System;
+using System.IO;
+using App;
+using Core;
+using Components;
+using Animation2;
+using AnimatorPartsEditor;
+using ni.animation;
+using ni.animation.mesh;
+using ni.game.based;
+using ni.game.based.ui;
+using ni.game.spots;
+using ni.leveleditor;
+using ni.serialization;
+using ni.ui.controls;
+using ni.utils.str;
+using UnityEngine;
+using Xunit;
+using Entity = Core.Entity;
+
+namespace Game.Tests
+{
+    /// <summary>
+    /// The level editor's dot panels and the window editor's coloring property window, as a
+    /// designer uses them. The editor is opened on the base level (as EditorPanelsTests does) and
+    /// a stone of the palette, which has two dots in the dots registry, placed. Files saved are put
+    /// back after.
+    /// </summary>
+    [Collection("GameContext"), Trait("Start", "Game")]
+    public class EditorDotsColoringTests : IClassFixture<EditorDotsColoringTests.EditorOnBaseLevel>
+    {
+        private const string ConfigFile = "Assets/DontCommit/Resources/Common/Config/levelEditorConfig.txt";
+        private const string DotsFolder = "Assets/Resources/Common/Config/dots/";
+        private const string DotsRegistry = "Assets/Resources/Common/Config/do_not_commit_me_dotsConfig.txt";
+        private const string DotsRegistryWritten = "Assets/DontCommit/Resources/Common/Config/do_not_commit_me_dotsConfig.txt";
+
+        /// <summary>The game started, the editor opened on level 71 and a stone placed, once for the class.</summary>
+        public class EditorOnBaseLevel : IDisposable
+        {
+            private readonly System.Collections.Generic.HashSet<GameObject> myRootsBefore = new System.Collections.Generic.HashSet<GameObject>(EngineLoop.rootObjects());
+            private readonly string myDotsRegistry = File.ReadAllText(DotsRegistry);
+            private readonly string[] myDotFiles = Directory.GetFiles(DotsFolder);
+            private readonly string[] myDotTexts;
+
+            public EditorOnBaseLevel()
+            {
+                myDotTexts = Array.ConvertAll(myDotFiles, File.ReadAllText);
+                Directory.CreateDirectory(Path.GetDirectoryName(ConfigFile));
+                File.Delete(ConfigFile);
+                GameObject camera = new GameObject("Main Camera");
+                camera.tag = "MainCamera";
+                camera.transform.position = new Vector3(0f, 0f, -10f);
+                camera.AddComponent<Camera>();
+                new GameObject("Launcher").AddComponent<ni.core.Launcher>();
+                run(400);
+                LevelEditorConfig.SetString("LastSelectedObjectCategory", "decor", true);
+
+                bool loaded = false;
+                ni.events.IListenerHolder holder = GameContext.eventRouter.registerListener<SceneLoadedEvent>(e => loaded = true);
+                CheatManager.openEditor("71", false);
+                for (int i = 0; i < 3000 && !loaded; i++) EngineLoop.RunFrame();
+                holder.unlisten();
+                run(30);
+                LayerManager.SetCurrentLayer(0, false);
+                LayerManager.SetLayerFrozen(0, false);
+
+                // A stone of the palette is placed with Ctrl+click.
+                ButtonControl stoneButton = null;
+                mainPanel().findChildByNameDeep(Str.create("Content")).forEachChildren<BaseObject>(item =>
+                {
+                    var text = item.findChildByNameAndTypeDeep<ni.game.based.text.TextObjectTMP>("ObjectNameText");
+                    if (text != null && text.getText() == "decor.stone") stoneButton = item.findChildByNameAndTypeDeep<ButtonControl>("ObjectButton");
+                    return true;
+                }, true);
+                click(stoneButton);
+                Input.feedKey(KeyCode.LeftControl);
+                EngineLoop.RunFrame();
+                Input.feedKey(KeyCode.LeftControl);
+                Input.feedClick(835, 470);
+                run(3);
+            }
+
+            public void Dispose()
+            {
+                CheatManager.getLevelEditor()?.CloseLevelEditor();
+                GameContext.SetEditorMode(false);
+                TimeManager.SetPauseByApplicationPause(false);
+                TimeManager.SetPauseByApplicationFocus(false);
+                TimeManager.SetPauseByTutorial(false);
+                TimeManager.SetPauseBySystemTopWindow(false);
+                TimeManager.SetPauseByLevelLogic(false);
+                TimeManager.SetPauseByPauseWindow(false);
+                TimeManager.SetPauseByCheatManager(false);
+                foreach (GameObject root in EngineLoop.rootObjects())
+                {
+                    if (!myRootsBefore.Contains(root)) UnityEngine.Object.DestroyImmediate(root);
+                }
+                File.Delete(ConfigFile);
+                File.Delete(DotsRegistryWritten);
+                File.WriteAllText(DotsRegistry, myDotsRegistry);
+                for (int i = 0; i < myDotFiles.Length; i++) File.WriteAllText(myDotFiles[i], myDotTexts[i]);
+            }
+        }
+
+        private static void run(int frames)
+        {
+            for (int i = 0; i < frames; i++) EngineLoop.RunFrame();
+        }
+
+        private static void click(BaseObject control)
+        {
+            Vector3 p = Camera.main.WorldToScreenPoint(control.getCollider().Bounds.center);
+            Input.feedClick(p.x, p.y);
+            run(3);
+        }
+
+        private static LevelEditorWindow mainPanel()
+        {
+            return LevelEditorController.levelEditorMainWindow.findChildByNameAndTypeDeep<LevelEditorWindow>("Data_Windows_EditorMainPanel");
+        }
+
+        private static T panelOf<T>(string window) where T : Component
+        {
+            return LevelEditorController.levelEditorMainWindow.findChildByNameDeep(Str.create("Data_Windows_" + window)).gameObject.GetComponentInChildren<T>();
+        }
+
+        /// <summary>
+        /// Properties window of the selected stone: the dots list picks its first dot, the local
+        /// dot panel moves it, the global dot panel locks it (the dot's registry file is written),
+        /// and Save writes the moved dot into the stone's level entry.
+        /// </summary>
+        [Fact]
+        public void DotPickedMovedLockedAndSaved()
+        {
+            string file = Application.dataPath + "/Resources/Common/Data/Levels/level071.txt";
+            string shipped = File.ReadAllText(file);
+            try
+            {
+                Entity stone = LevelObject.getLevelObject().findChildByNameDeep(Str.create("decor.stone")).getEntity();
+                SelectionManager.SelectWithGroup(stone, CheatManager.getLevelEditor());
+                LevelEditorController.levelEditorMainWindow.SetAdditionalWindowType(AdditionalWindowType.PROPERTIES);
+                mainPanel().isAdditionalWindowVisible = true;
+                LevelEditorController.levelEditorMainWindow.RefreshAllPanels();
+                run(3);
+
+                // The list's wheel step down picks the first dot.
+                panelOf<App.Coloring.DotsListPanel>("EditorPropertiesWindow").findChildByNameAndTypeDeep<NIDropDownList>("DotsList").prevItem();
+                run(3);
+                Dot dot = CheatManager.getLevelEditor().mySelectedDot;
+                Assert.Equal("porch", dot.myData.String);
+
+                panelOf<App.Editor.Transform.LocalDotPropertiesPanel>("EditorPropertiesWindow").findChildByNameAndTypeDeep<NISpinControl>("PositionXSpin").setValue(0.5f);
+                Assert.Equal(0.5f, dot.myPosition.x, 2);
+                click(panelOf<App.Editor.Transform.GlobalDotPanel>("EditorPropertiesWindow").findChildByNameAndTypeDeep<CheckboxControl>("LockDotMovingCheckbox"));
+                Assert.True(JsonSerializer.create(DotsFolder + dot.myId + ".txt").getBool("lockMovingInEditor", false));
+
+                CheatManager.getLevelEditor().SaveLevel(null);
+                JsonSerializer.Array objects = JsonSerializer.create(file).getJsonSerializerArray("layers").getItem(0).getJsonSerializerArray("objects");
+                JsonSerializer entry = null;
+                for (int i = 0; i < objects.size(); i++)
+                {
+                    if (objects.getItem(i).getString("name", "") == "decor.stone") entry = objects.getItem(i);
+                }
+                JsonSerializer saved = entry.getJsonSerializerArray("dots").getItem(0);
+                Assert.Equal(dot.myId.ToString(), saved.getString("id", ""));
+                Assert.Equal(0.5f, saved.getFloat("x", 0f), 2);
+            }
+            finally
+            {
+                File.WriteAllText(file, shipped);
+            }
+        }
+    }
+}
