@@ -1472,7 +1472,8 @@ namespace App {
         }
 
         public static string GetEmptyPath(string path) {
-            return string.Empty;
+            string file = global::Spots.MeshAnimatorEditor.GetCustomAnimationPath(path);
+            return System.IO.File.Exists(file) ? file : string.Empty;
         }
 
         private static void WriteMeshAnimatorTxt(string animationPath, string localePath, bool isEngine) {

@@ -170,5 +170,61 @@ namespace Game.Tests
                 File.WriteAllText(file, shipped);
             }
         }
+    
+        /// <summary>
+        /// A window element's property window: a window-mode panel (its composite file written as
+        /// the composite editor saves it) is placed and right-clicked, "WindowMode" opens the
+        /// object window, the tree's "label" row binds the property window to that element, its Y
+        /// offset spin is changed, and the window's Save writes the offset into the panel's file.
+        /// </summary>
+        [Fact]
+        public void PropertyWindowChangesAnElementAndSavesTheWindowFile()
+        {
+            string file = Spots.MeshAnimatorEditor.GetCustomAnimationPath("win.panel");
+            Directory.CreateDirectory(Path.GetDirectoryName(file));
+            File.WriteAllText(file, "{\"format\": \"meshAnimator\", \"objects\": [" + AnimatorRegistry.getJson(Str.create("win.panel")).serialize() + "]}");
+            try
+            {
+                Entity panel = CheatManager.getLevelEditor().createEntity(Str.create("win.panel"));
+                CheatManager.getLevelEditor().selectObject(panel);
+                EditorController.ShowContextMenu();
+                run(3);
+                click(buttonBefore<AnimatorPartsEditor.SceneOverlayMenu>("WindowMode"));
+                App.Coloring.PropertyWindow window = null;
+                foreach (GameObject root in EngineLoop.rootObjects()) window = window ?? root.GetComponentInChildren<App.Coloring.PropertyWindow>();
+                click(buttonBefore<App.Coloring.ObjectWindow>("label"));
+                window.findChildByNameAndTypeDeep<ni.game.based.ui.NISpinControlNew>("yOffsetSpinControl").setValue(-0.2f, true);
+                click(window.findChildByNameAndTypeDeep<ButtonControl>("button"));
+                JsonSerializer.Array layouts = JsonSerializer.create(file).getJsonSerializerArray("objects").getItem(0).getJsonSerializerArray("layouts");
+                JsonSerializer label = null;
+                for (int i = 0; i < layouts.size(); i++)
+                {
+                    if (layouts.getItem(i).getString("what", "") == "label") label = layouts.getItem(i);
+                }
+                Assert.Equal(-0.2f, label.getFloat("offsetY", 0f), 2);
+            }
+            finally
+            {
+                File.Delete(file);
+            }
+        }
+
+        /// <summary>The button whose row shows the given text, inside the first T of the scene.</summary>
+        private static ButtonControl buttonBefore<T>(string text) where T : Component
+        {
+            ButtonControl item = null;
+            foreach (GameObject root in EngineLoop.rootObjects())
+            {
+                T holder = root.GetComponentInChildren<T>();
+                if (holder == null) continue;
+                ButtonControl last = null;
+                foreach (var c in holder.GetComponentsInChildren<BaseObject>())
+                {
+                    if (c is ButtonControl button) last = button;
+                    if (c is ni.game.based.text.TextObjectTMP t && t.getText().EndsWith(text)) item = item ?? last;
+                }
+            }
+            return item;
+        }
     }
 }
