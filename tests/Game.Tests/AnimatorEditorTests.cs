@@ -177,7 +177,7 @@ namespace Game.Tests
                     bool loaded = false;
                     ni.events.IListenerHolder holder = GameContext.eventRouter.registerListener<ni.game.based.SceneLoadedEvent>(e => loaded = true);
                     ni.leveleditor.CheatManager.editMeshAnimator();
-                    for (int i = 0; i < 3000 && !loaded; i++) EngineLoop.RunFrame();
+                    GameSession.waitFor(() => loaded);
                     holder.unlisten();
                     run(30);
                     LayerManager.SetCurrentLayer(0, false);

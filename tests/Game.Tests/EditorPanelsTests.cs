@@ -54,7 +54,7 @@ namespace Game.Tests
                 bool loaded = false;
                 ni.events.IListenerHolder holder = GameContext.eventRouter.registerListener<SceneLoadedEvent>(e => loaded = true);
                 CheatManager.openEditor("71", false);
-                for (int i = 0; i < 3000 && !loaded; i++) EngineLoop.RunFrame();
+                GameSession.waitFor(() => loaded);
                 holder.unlisten();
                 run(30);
                 LayerManager.SetCurrentLayer(0, false);

@@ -52,7 +52,7 @@ namespace Game.Tests
                 bool loaded = false;
                 ni.events.IListenerHolder holder = GameContext.eventRouter.registerListener<SceneLoadedEvent>(e => loaded = true);
                 CheatManager.openEditor("1", false);
-                for (int i = 0; i < 3000 && !loaded; i++) EngineLoop.RunFrame();
+                GameSession.waitFor(() => loaded);
                 holder.unlisten();
                 run(30);
             }

@@ -26,6 +26,19 @@ namespace Game.Tests
             }
         }
 
+        /// <summary>
+        /// Runs frames until the condition holds, for at most 60 s of wall-clock time: a load waits
+        /// 2 s of it (the path finder's queue), however few frames that is.
+        /// </summary>
+        public static void waitFor(Func<bool> condition)
+        {
+            System.Diagnostics.Stopwatch waited = System.Diagnostics.Stopwatch.StartNew();
+            while (!condition() && waited.Elapsed.TotalSeconds < 60)
+            {
+                EngineLoop.RunFrame();
+            }
+        }
+
         /// <summary>The scene's camera and the object with the launcher, run to the main menu.</summary>
         public static void boot()
         {
@@ -67,10 +80,7 @@ namespace Game.Tests
             if (mainMenu() == null)
             {
                 GameContext.GetBootManager().openMainMenuWindow();
-                for (int i = 0; i < 3000 && mainMenu() == null; i++)
-                {
-                    frames(1);
-                }
+                waitFor(() => mainMenu() != null);
                 frames(60);
             }
             return mainMenu();
