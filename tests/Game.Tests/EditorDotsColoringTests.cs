@@ -16,6 +16,7 @@ using ni.ui.controls;
 using ni.utils.str;
 using UnityEngine;
 using Xunit;
+using static Game.Tests.EditorStoneSession;
 using Entity = Core.Entity;
 
 namespace Game.Tests
@@ -29,15 +30,13 @@ namespace Game.Tests
     [Collection("GameContext"), Trait("Start", "Game")]
     public class EditorDotsColoringTests : IClassFixture<EditorDotsColoringTests.EditorOnBaseLevel>
     {
-        private const string ConfigFile = "Assets/DontCommit/Resources/Common/Config/levelEditorConfig.txt";
         private const string DotsFolder = "Assets/Resources/Common/Config/dots/";
         private const string DotsRegistry = "Assets/Resources/Common/Config/do_not_commit_me_dotsConfig.txt";
         private const string DotsRegistryWritten = "Assets/DontCommit/Resources/Common/Config/do_not_commit_me_dotsConfig.txt";
 
-        /// <summary>The game started, the editor opened on level 71 and a stone placed, once for the class.</summary>
-        public class EditorOnBaseLevel : IDisposable
+        /// <summary>The editor with a placed stone, once for the class; the dots registry and the dot files are put back.</summary>
+        public class EditorOnBaseLevel : EditorStoneSession
         {
-            private readonly System.Collections.Generic.HashSet<GameObject> myRootsBefore = new System.Collections.Generic.HashSet<GameObject>(EngineLoop.rootObjects());
             private readonly string myDotsRegistry = File.ReadAllText(DotsRegistry);
             private readonly string[] myDotFiles = Directory.GetFiles(DotsFolder);
             private readonly string[] myDotTexts;
@@ -45,83 +44,15 @@ namespace Game.Tests
             public EditorOnBaseLevel()
             {
                 myDotTexts = Array.ConvertAll(myDotFiles, File.ReadAllText);
-                Directory.CreateDirectory(Path.GetDirectoryName(ConfigFile));
-                File.Delete(ConfigFile);
-                GameObject camera = new GameObject("Main Camera");
-                camera.tag = "MainCamera";
-                camera.transform.position = new Vector3(0f, 0f, -10f);
-                camera.AddComponent<Camera>();
-                new GameObject("Launcher").AddComponent<ni.core.Launcher>();
-                run(400);
-                LevelEditorConfig.SetString("LastSelectedObjectCategory", "decor", true);
-
-                bool loaded = false;
-                ni.events.IListenerHolder holder = GameContext.eventRouter.registerListener<SceneLoadedEvent>(e => loaded = true);
-                CheatManager.openEditor("71", false);
-                GameSession.waitFor(() => loaded);
-                holder.unlisten();
-                run(30);
-                LayerManager.SetCurrentLayer(0, false);
-                LayerManager.SetLayerFrozen(0, false);
-
-                // A stone of the palette is placed with Ctrl+click.
-                ButtonControl stoneButton = null;
-                mainPanel().findChildByNameDeep(Str.create("Content")).forEachChildren<BaseObject>(item =>
-                {
-                    var text = item.findChildByNameAndTypeDeep<ni.game.based.text.TextObjectTMP>("ObjectNameText");
-                    if (text != null && text.getText() == "decor.stone") stoneButton = item.findChildByNameAndTypeDeep<ButtonControl>("ObjectButton");
-                    return true;
-                }, true);
-                click(stoneButton);
-                Input.feedKey(KeyCode.LeftControl);
-                EngineLoop.RunFrame();
-                Input.feedKey(KeyCode.LeftControl);
-                Input.feedClick(835, 470);
-                run(3);
             }
 
-            public void Dispose()
+            public override void Dispose()
             {
-                CheatManager.getLevelEditor()?.CloseLevelEditor();
-                GameContext.SetEditorMode(false);
-                TimeManager.SetPauseByApplicationPause(false);
-                TimeManager.SetPauseByApplicationFocus(false);
-                TimeManager.SetPauseByTutorial(false);
-                TimeManager.SetPauseBySystemTopWindow(false);
-                TimeManager.SetPauseByLevelLogic(false);
-                TimeManager.SetPauseByPauseWindow(false);
-                TimeManager.SetPauseByCheatManager(false);
-                foreach (GameObject root in EngineLoop.rootObjects())
-                {
-                    if (!myRootsBefore.Contains(root)) UnityEngine.Object.DestroyImmediate(root);
-                }
-                File.Delete(ConfigFile);
+                base.Dispose();
                 File.Delete(DotsRegistryWritten);
                 File.WriteAllText(DotsRegistry, myDotsRegistry);
                 for (int i = 0; i < myDotFiles.Length; i++) File.WriteAllText(myDotFiles[i], myDotTexts[i]);
             }
-        }
-
-        private static void run(int frames)
-        {
-            for (int i = 0; i < frames; i++) EngineLoop.RunFrame();
-        }
-
-        private static void click(BaseObject control)
-        {
-            Vector3 p = Camera.main.WorldToScreenPoint(control.getCollider().Bounds.center);
-            Input.feedClick(p.x, p.y);
-            run(3);
-        }
-
-        private static LevelEditorWindow mainPanel()
-        {
-            return LevelEditorController.levelEditorMainWindow.findChildByNameAndTypeDeep<LevelEditorWindow>("Data_Windows_EditorMainPanel");
-        }
-
-        private static T panelOf<T>(string window) where T : Component
-        {
-            return LevelEditorController.levelEditorMainWindow.findChildByNameDeep(Str.create("Data_Windows_" + window)).gameObject.GetComponentInChildren<T>();
         }
 
         /// <summary>

@@ -1,0 +1,104 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using App;
+using Core;
+using Animation2;
+using AnimatorPartsEditor;
+using ni.game.based;
+using ni.leveleditor;
+using ni.ui.controls;
+using ni.utils.str;
+using UnityEngine;
+
+namespace Game.Tests
+{
+    /// <summary>
+    /// The start that the editor panel test classes share, once for a class: the game started, the
+    /// level editor opened on level 71 and a stone of the palette placed with Ctrl+click; closed
+    /// after, with the objects it made. A class's fixture adds the files it puts back.
+    /// </summary>
+    public class EditorStoneSession : IDisposable
+    {
+        public const string ConfigFile = "Assets/DontCommit/Resources/Common/Config/levelEditorConfig.txt";
+
+        private readonly HashSet<GameObject> myRootsBefore = new HashSet<GameObject>(EngineLoop.rootObjects());
+
+        public EditorStoneSession()
+        {
+            Directory.CreateDirectory(Path.GetDirectoryName(ConfigFile));
+            File.Delete(ConfigFile);
+            GameObject camera = new GameObject("Main Camera");
+            camera.tag = "MainCamera";
+            camera.transform.position = new Vector3(0f, 0f, -10f);
+            camera.AddComponent<Camera>();
+            new GameObject("Launcher").AddComponent<ni.core.Launcher>();
+            run(400);
+            LevelEditorConfig.SetString("LastSelectedObjectCategory", "decor", true);
+
+            bool loaded = false;
+            ni.events.IListenerHolder holder = GameContext.eventRouter.registerListener<SceneLoadedEvent>(e => loaded = true);
+            CheatManager.openEditor("71", false);
+            GameSession.waitFor(() => loaded);
+            holder.unlisten();
+            run(30);
+            LayerManager.SetCurrentLayer(0, false);
+            LayerManager.SetLayerFrozen(0, false);
+
+            // A stone of the palette is placed with Ctrl+click.
+            ButtonControl stoneButton = null;
+            mainPanel().findChildByNameDeep(Str.create("Content")).forEachChildren<BaseObject>(item =>
+            {
+                var text = item.findChildByNameAndTypeDeep<ni.game.based.text.TextObjectTMP>("ObjectNameText");
+                if (text != null && text.getText() == "decor.stone") stoneButton = item.findChildByNameAndTypeDeep<ButtonControl>("ObjectButton");
+                return true;
+            }, true);
+            click(stoneButton);
+            Input.feedKey(KeyCode.LeftControl);
+            EngineLoop.RunFrame();
+            Input.feedKey(KeyCode.LeftControl);
+            Input.feedClick(835, 470);
+            run(3);
+        }
+
+        public virtual void Dispose()
+        {
+            CheatManager.getLevelEditor()?.CloseLevelEditor();
+            GameContext.SetEditorMode(false);
+            TimeManager.SetPauseByApplicationPause(false);
+            TimeManager.SetPauseByApplicationFocus(false);
+            TimeManager.SetPauseByTutorial(false);
+            TimeManager.SetPauseBySystemTopWindow(false);
+            TimeManager.SetPauseByLevelLogic(false);
+            TimeManager.SetPauseByPauseWindow(false);
+            TimeManager.SetPauseByCheatManager(false);
+            foreach (GameObject root in EngineLoop.rootObjects())
+            {
+                if (!myRootsBefore.Contains(root)) UnityEngine.Object.DestroyImmediate(root);
+            }
+            File.Delete(ConfigFile);
+        }
+
+        public static void run(int frames)
+        {
+            for (int i = 0; i < frames; i++) EngineLoop.RunFrame();
+        }
+
+        public static void click(BaseObject control)
+        {
+            Vector3 p = Camera.main.WorldToScreenPoint(control.getCollider().Bounds.center);
+            Input.feedClick(p.x, p.y);
+            run(3);
+        }
+
+        public static LevelEditorWindow mainPanel()
+        {
+            return LevelEditorController.levelEditorMainWindow.findChildByNameAndTypeDeep<LevelEditorWindow>("Data_Windows_EditorMainPanel");
+        }
+
+        public static T panelOf<T>(string window) where T : Component
+        {
+            return LevelEditorController.levelEditorMainWindow.findChildByNameDeep(Str.create("Data_Windows_" + window)).gameObject.GetComponentInChildren<T>();
+        }
+    }
+}
