@@ -10,6 +10,7 @@ using ni.serialization;
 using ni.ui.controls;
 using UnityEngine;
 using Xunit;
+using static Game.Tests.EditorStoneSession;
 
 namespace Game.Tests
 {
@@ -23,18 +24,11 @@ namespace Game.Tests
     {
         private const string registryFile = "Assets/Resources/Common/Config/meshAnimatorRegistry.txt";
 
-        private const string editorConfig = "Assets/DontCommit/Resources/Common/Config/levelEditorConfig.txt";
-
-        private static void run(int frames)
-        {
-            for (int i = 0; i < frames; i++) EngineLoop.RunFrame();
-        }
-
         /// <summary>The editor opened on level 1 (as EditorToolsTests opens it).</summary>
         private static LevelEditorWindow openEditor()
         {
             GameSession.newPlayer("Bounds");
-            if (File.Exists(editorConfig)) File.Delete(editorConfig);
+            if (File.Exists(ConfigFile)) File.Delete(ConfigFile);
             bool loaded = false;
             ni.events.IListenerHolder holder = GameContext.eventRouter.registerListener<SceneLoadedEvent>(e => loaded = true);
             CheatManager.openEditor("1", false);
@@ -42,37 +36,6 @@ namespace Game.Tests
             holder.unlisten();
             run(30);
             return LevelEditorController.levelEditorMainWindow.findChildByNameAndTypeDeep<LevelEditorWindow>("Data_Windows_EditorMainPanel");
-        }
-
-        private static Vector3 screenPoint(BaseObject control)
-        {
-            return Camera.main.WorldToScreenPoint(control.getCollider().Bounds.center);
-        }
-
-        private static void click(BaseObject control)
-        {
-            Vector3 p = screenPoint(control);
-            Input.feedClick(p.x, p.y);
-            run(3);
-        }
-
-        /// <summary>The button of a menu or panel that shows the caption.</summary>
-        private static ButtonControl item(BaseObject menu, string caption)
-        {
-            foreach (ni.game.based.text.TextObjectTMP text in menu.GetComponentsInChildren<ni.game.based.text.TextObjectTMP>())
-            {
-                ButtonControl button = text.getText() == caption ? text.transform.parent.gameObject.GetComponentInChildren<ButtonControl>() : null;
-                if (button != null) return button;
-            }
-            return null;
-        }
-
-        /// <summary>The open one (menus closed earlier are only hidden).</summary>
-        private static T open<T>() where T : Component
-        {
-            T found = null;
-            foreach (T o in UnityEngine.Object.FindObjectsOfType(typeof(T))) if (o.gameObject.activeInHierarchy) found = o;
-            return found;
         }
 
         /// <summary>
@@ -135,7 +98,7 @@ namespace Game.Tests
             {
                 File.WriteAllText(registryFile, shipped);
                 AnimatorRegistry.loadRegistry();
-                if (File.Exists(editorConfig)) File.Delete(editorConfig);
+                if (File.Exists(ConfigFile)) File.Delete(ConfigFile);
             }
         }
     }

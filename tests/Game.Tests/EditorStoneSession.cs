@@ -84,11 +84,41 @@ namespace Game.Tests
             for (int i = 0; i < frames; i++) EngineLoop.RunFrame();
         }
 
-        public static void click(BaseObject control)
+        public static Vector3 screenPoint(BaseObject control)
         {
-            Vector3 p = Camera.main.WorldToScreenPoint(control.getCollider().Bounds.center);
-            Input.feedClick(p.x, p.y);
+            return Camera.main.WorldToScreenPoint(control.getCollider().Bounds.center);
+        }
+
+        public static void click(BaseObject control, int button = 0)
+        {
+            Vector3 p = screenPoint(control);
+            Input.feedClick(p.x, p.y, button);
             run(3);
+        }
+
+        public static void click(float x, float y)
+        {
+            Input.feedClick(x, y);
+            run(3);
+        }
+
+        /// <summary>The button of a menu or panel that shows the caption.</summary>
+        public static ButtonControl item(BaseObject menu, string caption)
+        {
+            foreach (ni.game.based.text.TextObjectTMP text in menu.GetComponentsInChildren<ni.game.based.text.TextObjectTMP>())
+            {
+                ButtonControl button = text.getText() == caption ? text.transform.parent.gameObject.GetComponentInChildren<ButtonControl>() : null;
+                if (button != null) return button;
+            }
+            return null;
+        }
+
+        /// <summary>The open one (menus closed earlier are only hidden).</summary>
+        public static T open<T>() where T : Component
+        {
+            T found = null;
+            foreach (T o in UnityEngine.Object.FindObjectsOfType(typeof(T))) if (o.gameObject.activeInHierarchy) found = o;
+            return found;
         }
 
         public static LevelEditorWindow mainPanel()

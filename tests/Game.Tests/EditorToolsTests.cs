@@ -13,6 +13,7 @@ using ni.ui.controls;
 using ni.utils.str;
 using UnityEngine;
 using Xunit;
+using static Game.Tests.EditorStoneSession;
 using Entity = Core.Entity;
 
 namespace Game.Tests
@@ -27,13 +28,6 @@ namespace Game.Tests
     {
         private static string levelFile { get { return Application.dataPath + "/Resources/Common/Data/Levels/level001.txt"; } }
 
-        private const string editorConfig = "Assets/DontCommit/Resources/Common/Config/levelEditorConfig.txt";
-
-        private static void run(int frames)
-        {
-            for (int i = 0; i < frames; i++) EngineLoop.RunFrame();
-        }
-
         /// <summary>
         /// The editor opened on level 1 with the palette on the tech category (once for the class:
         /// later tests go on in the open editor, whose Save has loaded the level again) and its
@@ -46,7 +40,7 @@ namespace Game.Tests
                 // A player (the new user's name window closed), as the designer has one.
                 GameSession.newPlayer("Tools");
                 // The editor's remembered settings (a developer's local file) start fresh.
-                if (File.Exists(editorConfig)) File.Delete(editorConfig);
+                if (File.Exists(ConfigFile)) File.Delete(ConfigFile);
                 if (GameContext.EditorMode) CheatManager.getLevelEditor().CloseLevelEditor();
                 LevelEditorConfig.SetString("LastSelectedObjectCategory", "tech", true);
                 bool loaded = false;
@@ -61,36 +55,7 @@ namespace Game.Tests
             return LevelEditorController.levelEditorMainWindow.findChildByNameAndTypeDeep<LevelEditorWindow>("Data_Windows_EditorMainPanel");
         }
 
-        private static Vector3 screenPoint(BaseObject control)
-        {
-            return Camera.main.WorldToScreenPoint(control.getCollider().Bounds.center);
-        }
 
-        private static void click(BaseObject control, int button = 0)
-        {
-            Vector3 p = screenPoint(control);
-            Input.feedClick(p.x, p.y, button);
-            run(3);
-        }
-
-        private static void click(float x, float y)
-        {
-            Input.feedClick(x, y);
-            run(3);
-        }
-
-        /// <summary>The button of a menu or panel that shows the caption.</summary>
-        private static ButtonControl item(BaseObject menu, string caption)
-        {
-            foreach (ni.game.based.text.TextObjectTMP text in menu.GetComponentsInChildren<ni.game.based.text.TextObjectTMP>())
-            {
-                ButtonControl button = text.getText() == caption ? text.transform.parent.gameObject.GetComponentInChildren<ButtonControl>() : null;
-                if (button != null) return button;
-            }
-            return null;
-        }
-
-        /// <summary>The open one (menus closed earlier are only hidden).</summary>
         private static T open<T>() where T : Component
         {
             T found = null;
@@ -151,7 +116,7 @@ namespace Game.Tests
             finally
             {
                 File.WriteAllText(levelFile, shipped);
-                if (File.Exists(editorConfig)) File.Delete(editorConfig);
+                if (File.Exists(ConfigFile)) File.Delete(ConfigFile);
                 EditorController.CloseEditor();
                 SelectionManager.ClearSelection();
             }
