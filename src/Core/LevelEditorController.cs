@@ -610,13 +610,14 @@ namespace Core
         }
 
         /// <summary>
-        /// A dot of the selected object was changed in the panels: the level is dirty and the
-        /// dot's spot shows its new state.
+        /// A dot of the selected object was changed in the panels: the level is dirty, the
+        /// dot's spot shows its new state and the panels hear of the move.
         /// </summary>
         public void AddDot(Dot dot)
         {
             MarkDirty(true);
             updateSpotForDotColor(dot);
+            GameContext.eventRouter.fireEvent(new DotMovedEvent(dot));
         }
 
         /// <summary>

@@ -57,7 +57,7 @@ namespace Game.Tests
 
         /// <summary>
         /// Properties window of the selected stone: the dots list picks its first dot, the local
-        /// dot panel moves it, the global dot panel locks it (the dot's registry file is written),
+        /// dot panel's X arrow moves it, the global dot panel locks it (the dot's registry file is written),
         /// and Save writes the moved dot into the stone's level entry.
         /// </summary>
         [Fact]
@@ -80,8 +80,12 @@ namespace Game.Tests
                 Dot dot = CheatManager.getLevelEditor().mySelectedDot;
                 Assert.Equal("porch", dot.myData.String);
 
-                panelOf<App.Editor.Transform.LocalDotPropertiesPanel>("EditorPropertiesWindow").findChildByNameAndTypeDeep<NISpinControl>("PositionXSpin").setValue(0.5f);
+                // The X spin's up arrow, step 0.1, twice: 0.3 -> 0.5; the global panel tells the dot moved.
+                ButtonControl up = panelOf<App.Editor.Transform.LocalDotPropertiesPanel>("EditorPropertiesWindow").findChildByNameAndTypeDeep<NISpinControl>("PositionXSpin").findChildByNameAndTypeDeep<ButtonControl>("SpinButtonUp");
+                click(up);
+                click(up);
                 Assert.Equal(0.5f, dot.myPosition.x, 2);
+                Assert.Equal("Global dot (moved)", panelOf<App.Editor.Transform.GlobalDotPanel>("EditorPropertiesWindow").findChildByNameAndTypeDeep<ni.game.based.text.TextObjectTMP>("GlobalDotLabel").getText());
                 click(panelOf<App.Editor.Transform.GlobalDotPanel>("EditorPropertiesWindow").findChildByNameAndTypeDeep<CheckboxControl>("LockDotMovingCheckbox"));
                 Assert.True(JsonSerializer.create(DotsFolder + dot.myId + ".txt").getBool("lockMovingInEditor", false));
 
