@@ -141,5 +141,39 @@ namespace Game.Tests
                 File.WriteAllText(file, shipped);
             }
         }
+
+        /// <summary>
+        /// Properties window's layer panel: its spin's up arrow moves the stone to layer 1 (frozen, as
+        /// layer 1 is); the Layers window's freeze check of layer 1 unfreezes it, which the editor's
+        /// settings file keeps; Save writes the stone into the level's second layer.
+        /// </summary>
+        [Fact]
+        public void LayerPanelMovesTheStoneAndLayersWindowKeepsTheLayerState()
+        {
+            string file = Application.dataPath + "/Resources/Common/Data/Levels/level071.txt";
+            string shipped = File.ReadAllText(file);
+            Entity stone = selectStone(AdditionalWindowType.PROPERTIES);
+            NISpinControl layer = panelOf<App.Editor.Transform.LayerComponentPanel>("EditorPropertiesWindow").findChildByNameAndTypeDeep<NISpinControl>("LayerSpinControl");
+            try
+            {
+                click(layer.findChildByNameAndTypeDeep<ButtonControl>("SpinButtonUp"));
+                Assert.Equal(1, stone.B<EntityTransform>(EntityTransform.index).GetLayer());
+                Assert.Equal(1, LayerManager.GetCurrentLayer());
+
+                selectStone(AdditionalWindowType.LAYERS);
+                click(LevelEditorController.levelEditorMainWindow.findChildByNameDeep(Str.create("Data_Windows_EditorLayersWindow")).findChildByNameAndTypeDeep<CheckboxControl>("layer1FreezeCheck"));
+                Assert.False(LayerManager.IsLayerFrozen(1));
+                Assert.Contains("\"Level71_FreezeLayer1\" : false", File.ReadAllText(ConfigFile));
+
+                CheatManager.getLevelEditor().SaveLevel(null);
+                Assert.Contains("decor.stone", JsonSerializer.create(file).getJsonSerializerArray("layers").getItem(1).serialize());
+            }
+            finally
+            {
+                File.WriteAllText(file, shipped);
+                layer.setValue(0f);
+                LayerManager.SetLayerFrozen(1, true);
+            }
+        }
     }
 }
