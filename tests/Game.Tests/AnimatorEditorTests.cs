@@ -7,6 +7,7 @@ using ni.utils.str;
 using Spots;
 using UnityEngine;
 using Xunit;
+using static Game.Tests.EditorStoneSession;
 
 namespace Game.Tests
 {
@@ -132,18 +133,6 @@ namespace Game.Tests
         [Collection("GameContext"), Trait("Start", "Game")]
         public class FromTheWindowEditor
         {
-            private static void run(int frames)
-            {
-                for (int i = 0; i < frames; i++) EngineLoop.RunFrame();
-            }
-
-            private static void click(ni.game.based.BaseObject control)
-            {
-                Vector3 p = Camera.main.WorldToScreenPoint(control.getCollider().Bounds.center);
-                Input.feedClick(p.x, p.y);
-                run(3);
-            }
-
             /// <summary>The field names the animator: Enter on an existing name loads it.</summary>
             private static void enterName(ni.game.based.ui.InputFieldObject field, string name)
             {
@@ -163,26 +152,10 @@ namespace Game.Tests
                 string index = "Assets/Resources/Common/Animation/meshAnimator.txt";
                 string indexText = File.ReadAllText(index);
                 string saved = MeshAnimatorEditor.GetCustomAnimationPath("windowcomposite");
-                string config = "Assets/DontCommit/Resources/Common/Config/levelEditorConfig.txt";
-                File.Delete(config);
-                GameObject camera = new GameObject("Main Camera");
-                camera.tag = "MainCamera";
-                camera.transform.position = new Vector3(0f, 0f, -10f);
-                camera.AddComponent<Camera>();
-                new GameObject("Launcher").AddComponent<ni.core.Launcher>();
                 try
                 {
-                    run(400);
-                    Animation2.LevelEditorConfig.SetString("LastSelectedObjectCategory", "decor", true);
-                    bool loaded = false;
-                    ni.events.IListenerHolder holder = GameContext.eventRouter.registerListener<ni.game.based.SceneLoadedEvent>(e => loaded = true);
-                    ni.leveleditor.CheatManager.editMeshAnimator();
-                    GameSession.waitFor(() => loaded);
-                    holder.unlisten();
-                    run(30);
-                    LayerManager.SetCurrentLayer(0, false);
-                    LayerManager.SetLayerFrozen(0, false);
-                    var main = Core.LevelEditorController.levelEditorMainWindow.findChildByNameAndTypeDeep<AnimatorPartsEditor.LevelEditorWindow>("Data_Windows_EditorMainPanel");
+                    startGame();
+                    var main = openEditor(null);
                     var field = main.findChildByNameAndTypeDeep<ni.game.based.ui.InputFieldObject>("LevelNumberInputField");
                     MeshAnimatorEditor editor = ni.leveleditor.CheatManager.getMeshAnimatorEditor();
 
@@ -190,32 +163,13 @@ namespace Game.Tests
                     Assert.True(GameContext.isMeshAnimatorEditor());
                     Assert.Equal(new[] { "Main", "rbg3" }, editor.PartNames.ConvertAll(name => name.String));
 
-                    ni.ui.controls.ButtonControl stoneButton = null;
-                    main.findChildByNameDeep(Str.create("Content")).forEachChildren<ni.game.based.BaseObject>(item =>
-                    {
-                        var text = item.findChildByNameAndTypeDeep<ni.game.based.text.TextObjectTMP>("ObjectNameText");
-                        if (text != null && text.getText() == "decor.stone") stoneButton = item.findChildByNameAndTypeDeep<ni.ui.controls.ButtonControl>("ObjectButton");
-                        return true;
-                    }, true);
-                    click(stoneButton);
-                    Input.feedKey(KeyCode.LeftControl);
-                    EngineLoop.RunFrame();
-                    Input.feedKey(KeyCode.LeftControl);
-                    Input.feedClick(1100, 300);
-                    run(3);
+                    click(paletteButton("decor.stone"));
+                    controlClick(1100, 300);
                     Transform stone = editor.GetPartEntity(Str.create("decor.stone")).getComponent<EntityTransform>(EntityTransform.index).GetBaseObject().transform;
                     Vector3 placed = stone.localPosition;
 
                     // Dragged 100 px right and 50 px down, as the host's drag line does.
-                    Input.feedDown(1105, 305);
-                    EngineLoop.RunFrame();
-                    for (int i = 1; i <= 10; i++)
-                    {
-                        Input.feedMove(1105 + 10 * i, 305 - 5 * i);
-                        EngineLoop.RunFrame();
-                    }
-                    Input.feedUp(1205, 255);
-                    run(3);
+                    drag(1105, 305, 1205, 255, 10);
                     Vector3 moved = stone.localPosition;
                     Assert.True(moved.x > placed.x + 0.5f && moved.y < placed.y - 0.2f, "dragged from " + placed + " to " + moved);
 
@@ -240,7 +194,7 @@ namespace Game.Tests
                 {
                     File.Delete(saved);
                     File.WriteAllText(index, indexText);
-                    File.Delete(config);
+                    File.Delete(ConfigFile);
                 }
             }
         }

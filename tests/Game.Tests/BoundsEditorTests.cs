@@ -29,13 +29,7 @@ namespace Game.Tests
         {
             GameSession.newPlayer("Bounds");
             if (File.Exists(ConfigFile)) File.Delete(ConfigFile);
-            bool loaded = false;
-            ni.events.IListenerHolder holder = GameContext.eventRouter.registerListener<SceneLoadedEvent>(e => loaded = true);
-            CheatManager.openEditor("1", false);
-            GameSession.waitFor(() => loaded);
-            holder.unlisten();
-            run(30);
-            return LevelEditorController.levelEditorMainWindow.findChildByNameAndTypeDeep<LevelEditorWindow>("Data_Windows_EditorMainPanel");
+            return EditorStoneSession.openEditor("1");
         }
 
         /// <summary>
@@ -72,11 +66,7 @@ namespace Game.Tests
                 Vector3 p = screenPoint(handle);
                 Input.feedMove(p.x, p.y);
                 run(1);
-                Input.feedDown(p.x, p.y);
-                run(1);
-                for (int i = 1; i <= 4; i++) { Input.feedMove(p.x - 10 * i, p.y); run(1); }
-                Input.feedUp(p.x - 40, p.y);
-                run(3);
+                drag(p.x, p.y, p.x - 40, p.y, 4);
                 click(panel.findChildByNameAndTypeDeep<ButtonControl>("rbtn2"));
 
                 JsonSerializer.Array saved = JsonSerializer.create(registryFile).getJsonSerializerArray("BoundsRegistry");

@@ -16,7 +16,8 @@ namespace Game.Tests
     /// <summary>
     /// The start that the editor panel test classes share, once for a class: the game started, the
     /// level editor opened on level 71 and a stone of the palette placed with Ctrl+click; closed
-    /// after, with the objects it made. A class's fixture adds the files it puts back.
+    /// after, with the objects it made. A class's fixture adds the files it puts back. Its helpers
+    /// (the start, the editor opened, clicks, drags, the palette) serve every editor test class.
     /// </summary>
     public class EditorStoneSession : IDisposable
     {
@@ -24,41 +25,51 @@ namespace Game.Tests
 
         private readonly HashSet<GameObject> myRootsBefore = new HashSet<GameObject>(EngineLoop.rootObjects());
 
-        public EditorStoneSession()
+        public EditorStoneSession() : this(true)
+        {
+        }
+
+        /// <summary>With no stone: only the game started (see startGame).</summary>
+        protected EditorStoneSession(bool stone)
+        {
+            startGame();
+            if (!stone) return;
+            openEditor("71");
+            // A stone of the palette is placed with Ctrl+click.
+            click(paletteButton("decor.stone"));
+            controlClick(835, 470);
+        }
+
+        /// <summary>
+        /// The scene's camera and the object with the launcher, run to the main menu; the editor's
+        /// remembered settings (a developer's local file) start fresh, with the palette on the decor category.
+        /// </summary>
+        public static void startGame()
         {
             Directory.CreateDirectory(Path.GetDirectoryName(ConfigFile));
             File.Delete(ConfigFile);
-            GameObject camera = new GameObject("Main Camera");
-            camera.tag = "MainCamera";
-            camera.transform.position = new Vector3(0f, 0f, -10f);
-            camera.AddComponent<Camera>();
+            GameSession.newCamera();
             new GameObject("Launcher").AddComponent<ni.core.Launcher>();
             run(400);
             LevelEditorConfig.SetString("LastSelectedObjectCategory", "decor", true);
+        }
 
+        /// <summary>
+        /// Opens the editor on a level (or, with null, the window editor on the empty window), waits
+        /// for its load, and makes layer 0 the current one, unfrozen.
+        /// </summary>
+        public static LevelEditorWindow openEditor(string levelNum)
+        {
             bool loaded = false;
             ni.events.IListenerHolder holder = GameContext.eventRouter.registerListener<SceneLoadedEvent>(e => loaded = true);
-            CheatManager.openEditor("71", false);
+            if (levelNum == null) CheatManager.editMeshAnimator();
+            else CheatManager.openEditor(levelNum, false);
             GameSession.waitFor(() => loaded);
             holder.unlisten();
             run(30);
             LayerManager.SetCurrentLayer(0, false);
             LayerManager.SetLayerFrozen(0, false);
-
-            // A stone of the palette is placed with Ctrl+click.
-            ButtonControl stoneButton = null;
-            mainPanel().findChildByNameDeep(Str.create("Content")).forEachChildren<BaseObject>(item =>
-            {
-                var text = item.findChildByNameAndTypeDeep<ni.game.based.text.TextObjectTMP>("ObjectNameText");
-                if (text != null && text.getText() == "decor.stone") stoneButton = item.findChildByNameAndTypeDeep<ButtonControl>("ObjectButton");
-                return true;
-            }, true);
-            click(stoneButton);
-            Input.feedKey(KeyCode.LeftControl);
-            EngineLoop.RunFrame();
-            Input.feedKey(KeyCode.LeftControl);
-            Input.feedClick(835, 470);
-            run(3);
+            return mainPanel();
         }
 
         public virtual void Dispose()
@@ -100,6 +111,42 @@ namespace Game.Tests
         {
             Input.feedClick(x, y);
             run(3);
+        }
+
+        /// <summary>Ctrl held a frame before the click and with it, as the host's script holds it.</summary>
+        public static void controlClick(float x, float y)
+        {
+            Input.feedKey(KeyCode.LeftControl);
+            EngineLoop.RunFrame();
+            Input.feedKey(KeyCode.LeftControl);
+            click(x, y);
+        }
+
+        /// <summary>Pressed at x,y, moved to x2,y2 over the given frames and released there, as the host's drag line does.</summary>
+        public static void drag(float x, float y, float x2, float y2, int frames)
+        {
+            Input.feedDown(x, y);
+            EngineLoop.RunFrame();
+            for (int i = 1; i <= frames; i++)
+            {
+                Input.feedMove(x + (x2 - x) * i / frames, y + (y2 - y) * i / frames);
+                EngineLoop.RunFrame();
+            }
+            Input.feedUp(x2, y2);
+            run(3);
+        }
+
+        /// <summary>The main panel's palette button of the object of that name.</summary>
+        public static ButtonControl paletteButton(string name)
+        {
+            ButtonControl button = null;
+            mainPanel().findChildByNameDeep(Str.create("Content")).forEachChildren<BaseObject>(row =>
+            {
+                var text = row.findChildByNameAndTypeDeep<ni.game.based.text.TextObjectTMP>("ObjectNameText");
+                if (text != null && text.getText() == name) button = row.findChildByNameAndTypeDeep<ButtonControl>("ObjectButton");
+                return true;
+            }, true);
+            return button;
         }
 
         /// <summary>The button of a menu or panel that shows the caption.</summary>

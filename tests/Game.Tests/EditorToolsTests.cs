@@ -43,42 +43,18 @@ namespace Game.Tests
                 if (File.Exists(ConfigFile)) File.Delete(ConfigFile);
                 if (GameContext.EditorMode) CheatManager.getLevelEditor().CloseLevelEditor();
                 LevelEditorConfig.SetString("LastSelectedObjectCategory", "tech", true);
-                bool loaded = false;
-                ni.events.IListenerHolder holder = GameContext.eventRouter.registerListener<SceneLoadedEvent>(e => loaded = true);
-                CheatManager.openEditor("1", false);
-                GameSession.waitFor(() => loaded);
-                holder.unlisten();
-                run(30);
+                return EditorStoneSession.openEditor("1");
             }
             LayerManager.SetCurrentLayer(0, false);
             LayerManager.SetLayerFrozen(0, false);
-            return LevelEditorController.levelEditorMainWindow.findChildByNameAndTypeDeep<LevelEditorWindow>("Data_Windows_EditorMainPanel");
-        }
-
-
-        private static T open<T>() where T : Component
-        {
-            T found = null;
-            foreach (T o in UnityEngine.Object.FindObjectsOfType(typeof(T))) if (o.gameObject.activeInHierarchy) found = o;
-            return found;
+            return mainPanel();
         }
 
         /// <summary>The palette's object picked and placed with Ctrl+click at the screen point.</summary>
-        private static BaseObject place(LevelEditorWindow main, string name, float x, float y)
+        private static BaseObject place(string name, float x, float y)
         {
-            BaseObject items = main.findChildByNameDeep(Str.create("Content"));
-            ButtonControl button = null;
-            items.forEachChildren<BaseObject>(row =>
-            {
-                var text = row.findChildByNameAndTypeDeep<ni.game.based.text.TextObjectTMP>("ObjectNameText");
-                if (text != null && text.getText() == name) button = row.findChildByNameAndTypeDeep<ButtonControl>("ObjectButton");
-                return true;
-            }, true);
-            click(button);
-            Input.feedKey(KeyCode.LeftControl);
-            EngineLoop.RunFrame();
-            Input.feedKey(KeyCode.LeftControl);
-            click(x, y);
+            click(paletteButton(name));
+            controlClick(x, y);
             return LevelObject.getLevelObject().findChildByNameDeep(Str.create(name));
         }
 
@@ -138,11 +114,7 @@ namespace Game.Tests
                 TerrainEditorPanel panel = open<TerrainEditorPanel>();
                 Assert.True(panel.isActiveDeeply());
                 float y = Camera.main.WorldToScreenPoint(panel.transform.position).y;
-                Input.feedDown(1000, 700);
-                run(1);
-                for (int i = 1; i <= 10; i++) { Input.feedMove(1000, 700 - 30 * i); run(1); }
-                Input.feedUp(1000, 400);
-                run(3);
+                drag(1000, 700, 1000, 400, 10);
                 Assert.True(Camera.main.WorldToScreenPoint(panel.transform.position).y < y - 250);
                 click(item(panel, "Pen tool"));
                 click(1150, 520);
@@ -177,7 +149,7 @@ namespace Game.Tests
             withLevelFile(() =>
             {
                 LevelEditorWindow main = openEditor();
-                BaseObject polygon = place(main, "tech.polygon", 1000, 250);
+                BaseObject polygon = place("tech.polygon", 1000, 250);
                 Assert.IsType<MeshPolygon>(polygon);
                 SceneOverlayMenu menu = rightClick(polygon);
                 click(item(menu, "Редактировать полигон"));
@@ -207,7 +179,7 @@ namespace Game.Tests
             withLevelFile(() =>
             {
                 LevelEditorWindow main = openEditor();
-                MeshAnimator board = (MeshAnimator)place(main, "tech.board", 1300, 250);
+                MeshAnimator board = (MeshAnimator)place("tech.board", 1300, 250);
                 // Right click selects the board and opens the tools' menu, which offers the conversion.
                 click(item(rightClick(board), "Конвертировать в мультилайн"));
                 Assert.Equal(MeshAnimator.Mode.Multiline, board.getMode());
@@ -220,11 +192,7 @@ namespace Game.Tests
                 Input.feedMove(950, 462);
                 run(1);
                 Assert.Same(sizePanel, GameContext.windowManager.HoveredObject);
-                Input.feedDown(950, 462);
-                run(1);
-                for (int i = 1; i <= 10; i++) { Input.feedMove(950, 462 - 20 * i); run(1); }
-                Input.feedUp(950, 262);
-                run(3);
+                drag(950, 462, 950, 262, 10);
                 // The first split's handle: of the two that move sideways (under the board, right
                 // of the others), the upper one.
                 BaseObject handle = null;
@@ -237,11 +205,7 @@ namespace Game.Tests
                 Vector3 p = screenPoint(handle);
                 Input.feedMove(p.x, p.y);
                 run(1);
-                Input.feedDown(p.x, p.y);
-                run(1);
-                for (int i = 1; i <= 3; i++) { Input.feedMove(p.x - 10 * i, p.y); run(1); }
-                Input.feedUp(p.x - 30, p.y);
-                run(3);
+                drag(p.x, p.y, p.x - 30, p.y, 3);
                 Assert.True(screenPoint(handle).x < p.x - 20);
                 click(main.findChildByNameAndTypeDeep<ButtonControl>("ToolsButton"));
                 click(item(open<SceneOverlayMenu>(), "Применить и Выйти из редактора"));
@@ -269,7 +233,7 @@ namespace Game.Tests
                 bool loaded = false;
                 ni.events.IListenerHolder holder = GameContext.eventRouter.registerListener<SceneLoadedEvent>(e => loaded = true);
                 click(main.findChildByNameAndTypeDeep<ButtonControl>("SaveButton"));
-                place(main, "tech.board", 1300, 250);
+                place("tech.board", 1300, 250);
                 Input.feedClick(1370, 300, 1);
                 run(3);
                 Assert.True(!loaded && SelectionManager.GetSelectedCount() > 0);

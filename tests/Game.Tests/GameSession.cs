@@ -51,13 +51,20 @@ namespace Game.Tests
             GameContext.SetApplicationSavesPath(null);
             if (Camera.main == null)
             {
-                GameObject camera = new GameObject("Main Camera");
-                camera.tag = "MainCamera";
-                camera.transform.position = new Vector3(0f, 0f, -10f);
-                camera.AddComponent<Camera>();
+                newCamera();
             }
             new GameObject("Launcher").AddComponent<ni.core.Launcher>();
             frames(250);
+        }
+
+        /// <summary>The scene's camera, as a new Unity scene has one (the host makes the same).</summary>
+        public static GameObject newCamera()
+        {
+            GameObject camera = new GameObject("Main Camera");
+            camera.tag = "MainCamera";
+            camera.transform.position = new Vector3(0f, 0f, -10f);
+            camera.AddComponent<Camera>();
+            return camera;
         }
 
         private static MainMenuWindow mainMenu()

@@ -15,6 +15,7 @@ using ni.ui.controls;
 using ni.utils.str;
 using UnityEngine;
 using Xunit;
+using static Game.Tests.EditorStoneSession;
 using Entity = Core.Entity;
 
 namespace Game.Tests
@@ -27,50 +28,12 @@ namespace Game.Tests
     [Collection("GameContext"), Trait("Start", "Game")]
     public class LevelEditorJobsTests : IClassFixture<LevelEditorJobsTests.StartedGame>
     {
-        /// <summary>The game started to its main menu, once for the tests of this class.</summary>
-        public class StartedGame : IDisposable
+        /// <summary>The game started to its main menu, once for the tests of this class; the editor closed and the game taken away after.</summary>
+        public class StartedGame : EditorStoneSession
         {
-            private readonly System.Collections.Generic.HashSet<GameObject> myRootsBefore = new System.Collections.Generic.HashSet<GameObject>(EngineLoop.rootObjects());
-
-            public StartedGame()
+            public StartedGame() : base(false)
             {
-                // The editor's remembered settings (a developer's local file) start fresh, with
-                // the palette on the decor category.
-                deleteEditorConfig();
-                GameObject camera = new GameObject("Main Camera");
-                camera.tag = "MainCamera";
-                camera.transform.position = new Vector3(0f, 0f, -10f);
-                camera.AddComponent<Camera>();
-                new GameObject("Launcher").AddComponent<ni.core.Launcher>();
-                run(400);
-                LevelEditorConfig.SetString("LastSelectedObjectCategory", "decor", true);
             }
-
-            /// <summary>The editor is closed and the started game taken away, so other tests tick nothing of it.</summary>
-            public void Dispose()
-            {
-                CheatManager.getLevelEditor()?.CloseLevelEditor();
-                GameContext.SetEditorMode(false);
-                // The started game's pauses (level logic, its windows) are not left to other tests.
-                TimeManager.SetPauseByApplicationPause(false);
-                TimeManager.SetPauseByApplicationFocus(false);
-                TimeManager.SetPauseByTutorial(false);
-                TimeManager.SetPauseBySystemTopWindow(false);
-                TimeManager.SetPauseByLevelLogic(false);
-                TimeManager.SetPauseByPauseWindow(false);
-                TimeManager.SetPauseByCheatManager(false);
-                foreach (GameObject root in EngineLoop.rootObjects())
-                {
-                    if (!myRootsBefore.Contains(root)) UnityEngine.Object.DestroyImmediate(root);
-                }
-                deleteEditorConfig();
-            }
-        }
-
-        /// <summary>The editor's remembered settings, a developer's local file, where there is one.</summary>
-        private static void deleteEditorConfig()
-        {
-            if (File.Exists("Assets/DontCommit/Resources/Common/Config/levelEditorConfig.txt")) File.Delete("Assets/DontCommit/Resources/Common/Config/levelEditorConfig.txt");
         }
 
         private sealed class TargetEvent : IEvent
@@ -79,55 +42,6 @@ namespace Game.Tests
             public TargetEvent(BaseObject target) { myTarget = target; }
             public BaseObject getTarget() { return myTarget; }
             public void setStopPropagation(bool stopPropagation) { }
-        }
-
-        private static void run(int frames)
-        {
-            for (int i = 0; i < frames; i++) EngineLoop.RunFrame();
-        }
-
-        /// <summary>Opens the editor on a level (or, with null, on the empty window) and waits for its windows.</summary>
-        private static LevelEditorWindow openEditor(string levelNum)
-        {
-            bool loaded = false;
-            ni.events.IListenerHolder holder = GameContext.eventRouter.registerListener<SceneLoadedEvent>(e => loaded = true);
-            if (levelNum == null) CheatManager.editMeshAnimator();
-            else CheatManager.openEditor(levelNum, false);
-            // The load waits 2 s of wall-clock time (the path finder's queue) after the fade: the wait is in time, not frames.
-            System.Diagnostics.Stopwatch waited = System.Diagnostics.Stopwatch.StartNew();
-            while (!loaded && waited.Elapsed.TotalSeconds < 60) EngineLoop.RunFrame();
-            holder.unlisten();
-            run(30);
-            LayerManager.SetCurrentLayer(0, false);
-            LayerManager.SetLayerFrozen(0, false);
-            return panel("EditorMainPanel");
-        }
-
-        private static LevelEditorWindow panel(string name)
-        {
-            return LevelEditorController.levelEditorMainWindow.findChildByNameAndTypeDeep<LevelEditorWindow>("Data_Windows_" + name);
-        }
-
-        private static Vector3 screenPoint(BaseObject control)
-        {
-            return Camera.main.WorldToScreenPoint(control.getCollider().Bounds.center);
-        }
-
-        private static void click(BaseObject control)
-        {
-            Vector3 p = screenPoint(control);
-            Input.feedClick(p.x, p.y);
-            run(3);
-        }
-
-        /// <summary>Ctrl held a frame before the click and with it, as the host's script holds it.</summary>
-        private static void controlClick(float x, float y)
-        {
-            Input.feedKey(KeyCode.LeftControl);
-            EngineLoop.RunFrame();
-            Input.feedKey(KeyCode.LeftControl);
-            Input.feedClick(x, y);
-            run(3);
         }
 
         private static Entity placed(string name)
@@ -147,23 +61,12 @@ namespace Game.Tests
             string shipped = File.ReadAllText(file);
             try
             {
-                LevelEditorWindow main = openEditor("71");
+                openEditor("71");
                 Assert.Equal(71, LevelObject.getLevelObject().getLevelNum());
 
-                BaseObject items = main.findChildByNameDeep(Str.create("Content"));
-                ButtonControl stoneButton = null, treeButton = null;
-                items.forEachChildren<BaseObject>(item =>
-                {
-                    var text = item.findChildByNameAndTypeDeep<ni.game.based.text.TextObjectTMP>("ObjectNameText");
-                    if (text == null) return true;
-                    if (text.getText() == "decor.stone") stoneButton = item.findChildByNameAndTypeDeep<ButtonControl>("ObjectButton");
-                    if (text.getText() == "decor.tree") treeButton = item.findChildByNameAndTypeDeep<ButtonControl>("ObjectButton");
-                    return true;
-                }, true);
-
-                click(stoneButton);
+                click(paletteButton("decor.stone"));
                 controlClick(835, 470);
-                click(treeButton);
+                click(paletteButton("decor.tree"));
                 controlClick(1000, 300);
                 Entity stone = placed("decor.stone");
                 Assert.NotNull(stone);
@@ -197,23 +100,6 @@ namespace Game.Tests
             {
                 File.WriteAllText(file, shipped);
             }
-        }
-
-        /// <summary>The button of a menu or panel that shows the caption.</summary>
-        private static ButtonControl item(BaseObject menu, string caption)
-        {
-            foreach (ni.game.based.text.TextObjectTMP text in menu.GetComponentsInChildren<ni.game.based.text.TextObjectTMP>())
-            {
-                if (text.getText() == caption) return text.transform.parent.gameObject.GetComponentInChildren<ButtonControl>();
-            }
-            return null;
-        }
-
-        private static T open<T>() where T : UnityEngine.Object
-        {
-            T found = null;
-            foreach (T o in UnityEngine.Object.FindObjectsOfType(typeof(T))) found = o;
-            return found;
         }
 
         private static BaseObject labelEnding(BaseObject root, string end)
@@ -342,18 +228,10 @@ namespace Game.Tests
             string shipped = File.ReadAllText(file);
             try
             {
-                LevelEditorWindow main = openEditor("1");
+                openEditor("1");
                 Assert.Equal(1, LevelObject.getLevelObject().getLevelNum());
                 Assert.DoesNotContain("decor.stone", shipped);
-                BaseObject items = main.findChildByNameDeep(Str.create("Content"));
-                ButtonControl stoneButton = null;
-                items.forEachChildren<BaseObject>(row =>
-                {
-                    var text = row.findChildByNameAndTypeDeep<ni.game.based.text.TextObjectTMP>("ObjectNameText");
-                    if (text != null && text.getText() == "decor.stone") stoneButton = row.findChildByNameAndTypeDeep<ButtonControl>("ObjectButton");
-                    return true;
-                }, true);
-                click(stoneButton);
+                click(paletteButton("decor.stone"));
                 controlClick(1000, 300);
                 Assert.NotNull(placed("decor.stone"));
 
@@ -375,7 +253,7 @@ namespace Game.Tests
         public void AWrongLevelNumberIsRefused()
         {
             LevelEditorWindow main = LevelObject.getLevelObject() != null && GameContext.EditorMode && LevelEditorController.myLevelMode
-                ? panel("EditorMainPanel") : openEditor("71");
+                ? mainPanel() : openEditor("71");
             InputFieldObject field = main.findChildByNameAndTypeDeep<InputFieldObject>("LevelNumberInputField");
             int level = LevelObject.getLevelObject().getLevelNum();
             field.setText("abc");

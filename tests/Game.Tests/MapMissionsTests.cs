@@ -2,7 +2,6 @@ using System;
 using System.Diagnostics;
 using System.IO;
 using App;
-using ni.core;
 using ni.game.based;
 using ni.game.based.text;
 using ni.game.logic;
@@ -21,74 +20,23 @@ namespace Game.Tests
 {
     /// <summary>
     /// The missions on the base level's map: the game is started as the host starts it (a camera
-    /// and the Launcher, a new player, Play), the map is opened as its button does, and its level
+    /// and the Launcher, a player, the base level), the map is opened as its button does, and its level
     /// buttons, start window, briefing comic, missing-requirements popup, auto mission and archive
     /// are clicked where the player clicks them.
     /// </summary>
     [Collection("GameContext"), Trait("Start", "Game")]
-    public class MapMissionsTests : IDisposable
+    public class MapMissionsTests : MissionSession
     {
-        /// <summary>
-        /// The game is started once for these tests (its statics live as long as the process);
-        /// between tests it is put to sleep, and each test starts on the base level with its
-        /// player's progress reset as the game's own reset does.
-        /// </summary>
-        private static GameObject ourCamera;
-        private static GameObject ourLauncher;
         private static readonly string ourSaves = Path.Combine(Path.GetTempPath(), "map-tests-" + Guid.NewGuid().ToString("N"));
-        private readonly string myPreviousSaves;
 
-        public MapMissionsTests()
+        /// <summary>Each test starts the game (MissionSession: the player made by the first test stays) and opens the base level.</summary>
+        public MapMissionsTests() : base(ourSaves)
         {
-            myPreviousSaves = GameContext.ApplicationSavesPath;
-            GameContext.SetApplicationSavesPath(ourSaves);
-            if (ourLauncher == null)
-            {
-                ourCamera = new GameObject("Main Camera");
-                ourCamera.tag = "MainCamera";
-                ourCamera.transform.position = new Vector3(0f, 0f, -10f);
-                ourCamera.AddComponent<Camera>();
-                ourLauncher = new GameObject("Launcher");
-                ourLauncher.AddComponent<Launcher>();
-                frames(250);
-                Input.feedClick(342, 484);
-                frames(2);
-                Input.feedText(new string('\b', 17) + "Tester");
-                frames(8);
-                Input.feedClick(389, 604);
-                frames(40);
-                Input.feedClick(198, 796);
-                waitFor(() => LevelObject.getLevelObject() is RescueTeamBaseLevel && LevelManager.InLevel);
-            }
-            else
-            {
-                ourCamera.SetActive(true);
-                ourLauncher.SetActive(true);
-            }
+            toMainMenu();
             GameContext.userProfile.SwitchToLastUser();
             LevelObject previous = LevelObject.getLevelObject();
             RescueTeamBootManager.openBaseLevel();
             waitForLevel(71, previous);
-        }
-
-        public void Dispose()
-        {
-            ourLauncher.SetActive(false);
-            ourCamera.SetActive(false);
-            // The game leaves its level paused; the other tests run with the time going.
-            TimeManager.SetPauseByLevelLogic(false);
-            TimeManager.SetPauseBySystemTopWindow(false);
-            TimeManager.SetPauseByTutorial(false);
-            TimeManager.SetPauseByPauseWindow(false);
-            GameContext.SetApplicationSavesPath(myPreviousSaves);
-        }
-
-        private static void frames(int count)
-        {
-            for (int i = 0; i < count; i++)
-            {
-                EngineLoop.RunFrame();
-            }
         }
 
         /// <summary>
@@ -116,28 +64,6 @@ namespace Game.Tests
             frames(60);
         }
 
-        /// <summary> A left click at the screen centre of the object's collider. </summary>
-        private static void click(BaseObject target)
-        {
-            Bounds bounds = target.getCollider().Bounds;
-            Vector3 screen = Camera.main.WorldToScreenPoint(bounds.center);
-            Input.feedClick(screen.x, screen.y);
-            frames(5);
-        }
-
-        private static T find<T>() where T : Component
-        {
-            foreach (GameObject o in EngineLoop.allGameObjects())
-            {
-                T component = o.GetComponent<T>();
-                if (component != null && o.activeInHierarchy)
-                {
-                    return component;
-                }
-            }
-            return null;
-        }
-
         private static MapWindowNew openMap()
         {
             // What the base level's map.button does.
@@ -155,7 +81,7 @@ namespace Game.Tests
 
         private static void clickAccept(BaseObject window)
         {
-            click(window.findChildByNameAndTypeDeep<BaseObject>("acceptButton"));
+            clickOn(window.findChildByNameAndTypeDeep<BaseObject>("acceptButton"));
         }
 
         private static string text(BaseObject parent, string name)
@@ -176,18 +102,18 @@ namespace Game.Tests
         private static void readTheComic()
         {
             ComicsWindow comics = null;
-            waitFor(() => (comics = find<ComicsWindow>()) != null);
+            waitFor(() => (comics = findActive<ComicsWindow>()) != null);
             Assert.Equal("%comics_briefing1_frame1%", text(comics, "ComicsText"));
-            click(comics.findChildByNameAndTypeDeep<ButtonControl>("NextComicsButton"));
+            clickOn(comics.findChildByNameAndTypeDeep<ButtonControl>("NextComicsButton"));
             Assert.Equal("%comics_briefing1_frame2%", text(comics, "ComicsText"));
-            click(comics.findChildByNameAndTypeDeep<ButtonControl>("NextComicsButton"));
+            clickOn(comics.findChildByNameAndTypeDeep<ButtonControl>("NextComicsButton"));
             waitForLevel(1, null);
         }
 
         private static void playLevelOneFromTheMap()
         {
             MapWindowNew map = openMap();
-            click(button<RescueTeamLevelButtonControl>(map, "levelButton1").Back);
+            clickOn(button<RescueTeamLevelButtonControl>(map, "levelButton1").Back);
             acceptAndReadTheComic(StartLevelWindowClass.getInstance());
         }
 
@@ -230,7 +156,7 @@ namespace Game.Tests
             Assert.Equal(level1.Title.String, text(info, "title"));
 
             // Level 1's start window shows its name and its reward, two resources.
-            click(level1.Back);
+            clickOn(level1.Back);
             Assert.False(info.isActive());
             StartLevelWindow start = StartLevelWindowClass.getInstance();
             Assert.True(start.isActive());
@@ -246,7 +172,7 @@ namespace Game.Tests
         public void LevelTwoNamesTheMissingTraineeUntilLevelOneIsWonAndOneIsHired()
         {
             MapWindowNew map = openMap();
-            click(button<RescueTeamLevelButtonControl>(map, "levelButton2").Back);
+            clickOn(button<RescueTeamLevelButtonControl>(map, "levelButton2").Back);
             RTMapMissingRequirementsPopup missing = RTMapMissingRequirementsPopupClass.getInstance();
             Assert.True(missing.isActive());
             Assert.False(StartLevelWindowClass.getInstance().isActive());
@@ -268,7 +194,7 @@ namespace Game.Tests
 
             map = openMap();
             Assert.False(button<RescueTeamLevelButtonControl>(map, "levelButton1").isActive());
-            click(button<RescueTeamLevelButtonControl>(map, "levelButton2").Back);
+            clickOn(button<RescueTeamLevelButtonControl>(map, "levelButton2").Back);
             StartLevelWindow start = StartLevelWindowClass.getInstance();
             Assert.True(start.isActive());
             Assert.True(start.findChildByNameAndTypeDeep<ButtonControl>("acceptButton").isButtonEnabled());
@@ -293,7 +219,7 @@ namespace Game.Tests
             AutoMissionInfoPopup info = AutoMissionInfoPopupClass.getInstance();
             Assert.True(info.gameObject.activeInHierarchy);
             Assert.Equal("00:10", text(info.findChildByNameAndTypeDeep<BaseObject>("timer"), "text"));
-            click(auto.Back);
+            clickOn(auto.Back);
             AutoMissionWindow window = AutoMissionWindowClass.getInstance();
             Assert.True(window.isActive());
             Assert.Equal("00:10", text(window.findChildByNameAndTypeDeep<BaseObject>("timer"), "text"));
@@ -307,7 +233,7 @@ namespace Game.Tests
                 return true;
             }, true);
             ButtonControl inc = workers.findChildByNameAndTypeDeep<ButtonControl>("incButton");
-            click(inc);
+            clickOn(inc);
             Assert.Equal(1, workers.SelectedWorkersCount);
             clickAccept(window);
 
@@ -319,7 +245,7 @@ namespace Game.Tests
             // Ten seconds of the game's time, then the button collects the mission.
             frames(11 * 60);
             Assert.Equal("%missionCompleted%", text(auto, "title"));
-            click(auto.Back);
+            clickOn(auto.Back);
             Assert.Equal(0, LogicHelper.getReservedWorkersCount(Str.create("worker")));
             Assert.True(LogicHelper.isLevelWasCompleted(101));
             Assert.Equal(1, GameContext.userProfile.GetInt("automissionsCompleted"));
@@ -334,7 +260,7 @@ namespace Game.Tests
             winAndGoBackToBase();
 
             MapWindowNew map = openMap();
-            click(map.findChildByNameAndTypeDeep<BaseObject>("archiveButtonItem").findChildByNameAndTypeDeep<ButtonControl>("button"));
+            clickOn(map.findChildByNameAndTypeDeep<BaseObject>("archiveButtonItem").findChildByNameAndTypeDeep<ButtonControl>("button"));
             LevelArchiveWindow archive = map.findChildByNameAndTypeDeep<LevelArchiveWindow>("archiveWindow");
             Assert.True(archive.isActive());
             LevelItemControl item = null;
@@ -348,7 +274,7 @@ namespace Game.Tests
             Assert.Equal(1, items);
             Assert.Equal(StringUtils.createLevelKey(1), item.LevelName.getText());
 
-            click(item.ReplayButton);
+            clickOn(item.ReplayButton);
             readTheComic();
             Assert.True(LogicHelper.isLevelWasCompleted(1));
         }

@@ -29,10 +29,7 @@ namespace Game.Tests
             myPreviousSaves = GameContext.ApplicationSavesPath;
             myPreviousBootManager = GameContext.GetBootManager();
             GameContext.SetApplicationSavesPath(saves);
-            myCamera = new GameObject("Main Camera");
-            myCamera.tag = "MainCamera";
-            myCamera.transform.position = new Vector3(0f, 0f, -10f);
-            myCamera.AddComponent<Camera>();
+            myCamera = GameSession.newCamera();
             myLauncher = new GameObject("Launcher");
             myLauncher.AddComponent<Launcher>();
         }
@@ -110,11 +107,8 @@ namespace Game.Tests
             return level != null && level.getLevelNum() == levelNum && !GameContext.IsLoading() && level is EELevelObject ee && ee.isLevelLoaded;
         }
 
-        /// <summary>
-        /// Boots to the main menu, makes a player, starts the level and clicks past its start text
-        /// (level 1: its briefing comic first, and its tutorial's window after).
-        /// </summary>
-        protected static void startLevel(int levelNum)
+        /// <summary>Boots to the main menu and makes a player where there is none.</summary>
+        protected static void toMainMenu()
         {
             Assert.True(until(() => GameContext.GetBootManager() != null && GameObject.Find("mainmenu.window") != null, 3000), "the main menu did not open");
             // As the create-player window makes a player.
@@ -125,6 +119,15 @@ namespace Game.Tests
                 GameContext.userProfile.UpdateGlobalResources();
                 GameContext.userProfile.SaveProfile(false);
             }
+        }
+
+        /// <summary>
+        /// Boots to the main menu, makes a player, starts the level and clicks past its start text
+        /// (level 1: its briefing comic first, and its tutorial's window after).
+        /// </summary>
+        protected static void startLevel(int levelNum)
+        {
+            toMainMenu();
             GameContext.GetBootManager().playLevel(levelNum.ToString());
             if (levelNum == 1)
             {
