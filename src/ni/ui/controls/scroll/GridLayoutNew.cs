@@ -235,7 +235,9 @@ namespace ni.ui.controls.scroll
 				myRows.Add((int)i, new GridRow((int)i, myColumnCount, myColumnGap, myRowGap, myOnProvideView, this));
 			}
 
-			if (myVisibleColumns < myColumnCount)
+			// The grid lays out myColumnCount columns: a row mode cell narrower than half the
+			// bounds must not count as a second visible column, whose cells would have no row.
+			if (myVisibleColumns != myColumnCount)
 			{
 				myVisibleColumns = myColumnCount;
 			}
