@@ -103,10 +103,11 @@ namespace Game.Tests
         }
     
         /// <summary>
-        /// A window element's property window: a window-mode panel (its composite file written as
-        /// the composite editor saves it) is placed and right-clicked, "WindowMode" opens the
-        /// object window, the tree's "label" row binds the property window to that element, its Y
-        /// offset spin is changed, and the window's Save writes the offset into the panel's file.
+        /// A window element's property window: a window-mode panel (its one-animator file written
+        /// from its own description, which the Save rewrites) is placed and right-clicked,
+        /// "WindowMode" opens the object window, the tree's "label" row binds the property window
+        /// to that element, its Y offset spin is changed, and the window's Save writes the offset
+        /// into the panel's file.
         /// </summary>
         [Fact]
         public void PropertyWindowChangesAnElementAndSavesTheWindowFile()
