@@ -1472,8 +1472,10 @@ namespace App {
         }
 
         public static string GetEmptyPath(string path) {
-            string file = global::Spots.MeshAnimatorEditor.GetCustomAnimationPath(path);
-            return System.IO.File.Exists(file) ? file : string.Empty;
+            // The animator's own file, found by its name: <name>MA.txt under the animations (an
+            // atlas of its own, or the composite editor's custom/ file).
+            string[] files = System.IO.Directory.GetFiles("Assets/Resources/Common/Animation", path + "MA.txt", System.IO.SearchOption.AllDirectories);
+            return files.Length > 0 ? files[0].Replace("\\", "/") : string.Empty;
         }
 
         private static void WriteMeshAnimatorTxt(string animationPath, string localePath, bool isEngine) {

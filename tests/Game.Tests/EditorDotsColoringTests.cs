@@ -107,8 +107,8 @@ namespace Game.Tests
         }
     
         /// <summary>
-        /// A window element's property window: a window-mode panel (its one-animator file written
-        /// from its own description, which the Save rewrites) is placed and right-clicked,
+        /// A window element's property window: a window-mode panel (an atlas file of its own, which
+        /// the Save rewrites) is placed and right-clicked,
         /// "WindowMode" opens the object window, the tree's "label" row binds the property window
         /// to that element, its Y offset spin is changed, and the window's Save writes the offset
         /// into the panel's file.
@@ -116,9 +116,8 @@ namespace Game.Tests
         [Fact]
         public void PropertyWindowChangesAnElementAndSavesTheWindowFile()
         {
-            string file = Spots.MeshAnimatorEditor.GetCustomAnimationPath("win.panel");
-            Directory.CreateDirectory(Path.GetDirectoryName(file));
-            File.WriteAllText(file, "{\"format\": \"meshAnimator\", \"objects\": [" + AnimatorRegistry.getJson(Str.create("win.panel")).serialize() + "]}");
+            string file = "Assets/Resources/Common/Animation/win.panelMA.txt";
+            string shipped = File.ReadAllText(file);
             try
             {
                 Entity panel = CheatManager.getLevelEditor().createEntity(Str.create("win.panel"));
@@ -141,7 +140,7 @@ namespace Game.Tests
             }
             finally
             {
-                File.Delete(file);
+                File.WriteAllText(file, shipped);
             }
         }
 

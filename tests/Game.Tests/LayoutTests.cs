@@ -189,8 +189,8 @@ namespace Game.Tests
             // Zero offsets are left out.
             Assert.Equal(new[] { "anchor", "basis", "offsetY" }, saved.getKeys());
 
-            JsonSerializer data = JsonSerializer.createFromText("{\"anchor\":\"RightTop\",\"basis\":\"rt\",\"offsetY\":0.25}");
-            Layout built = Layout.create(child, parent, data);
+            // What is saved is built back.
+            Layout built = Layout.create(child, parent, saved);
             Assert.IsType<RightTopLayout>(built);
             Assert.Same(Anchor.RIGHT_TOP, built.Anchor);
             Assert.Equal(0f, built.OffsetX);

@@ -212,7 +212,7 @@ namespace ni.ui.alignment
         public override void serialize(JsonSerializer serializer)
         {
             // Subclasses write their own anchor key and then let the base add basis and offsets.
-            serializer.add("anchor","lt");
+            serializer.add("anchor","LeftTop");
             base.serialize(serializer);
         }
     }
@@ -232,7 +232,7 @@ namespace ni.ui.alignment
         
         public override void serialize(JsonSerializer serializer)
         {
-            serializer.add("anchor","lb");
+            serializer.add("anchor","LeftBottom");
             base.serialize(serializer);
         }
     }
@@ -253,7 +253,7 @@ namespace ni.ui.alignment
         
         public override void serialize(JsonSerializer serializer)
         {
-            serializer.add("anchor","lc");
+            serializer.add("anchor","LeftCenter");
             base.serialize(serializer);
         }
     }
@@ -273,7 +273,7 @@ namespace ni.ui.alignment
         
         public override void serialize(JsonSerializer serializer)
         {
-            serializer.add("anchor","rt");
+            serializer.add("anchor","RightTop");
             base.serialize(serializer);
         }
     }
@@ -293,7 +293,7 @@ namespace ni.ui.alignment
         
         public override void serialize(JsonSerializer serializer)
         {
-            serializer.add("anchor","rb");
+            serializer.add("anchor","RightBottom");
             base.serialize(serializer);
         }
     }
@@ -313,7 +313,7 @@ namespace ni.ui.alignment
         
         public override void serialize(JsonSerializer serializer)
         {
-            serializer.add("anchor","rc");
+            serializer.add("anchor","RightCenter");
             base.serialize(serializer);
         }
     }
@@ -333,7 +333,7 @@ namespace ni.ui.alignment
         
         public override void serialize(JsonSerializer serializer)
         {
-            serializer.add("anchor","ct");
+            serializer.add("anchor","CenterTop");
             base.serialize(serializer);
         }
     }
@@ -353,7 +353,7 @@ namespace ni.ui.alignment
         
         public override void serialize(JsonSerializer serializer)
         {
-            serializer.add("anchor","cb");
+            serializer.add("anchor","CenterBottom");
             base.serialize(serializer);
         }
     }
@@ -373,7 +373,7 @@ namespace ni.ui.alignment
         
         public override void serialize(JsonSerializer serializer)
         {
-            serializer.add("anchor","cc");
+            serializer.add("anchor","Center");
             base.serialize(serializer);
         }
     }
@@ -513,7 +513,7 @@ namespace ni.ui.alignment
         }
         public override void serialize(JsonSerializer serializer)
         {
-            serializer.add("anchor","l");
+            serializer.add("anchor","Left");
             base.serialize(serializer);
         }
     }
@@ -533,7 +533,7 @@ namespace ni.ui.alignment
         
         public override void serialize(JsonSerializer serializer)
         {
-            serializer.add("anchor","r");
+            serializer.add("anchor","Right");
             base.serialize(serializer);
         }
     }
@@ -556,7 +556,7 @@ namespace ni.ui.alignment
         
         public override void serialize(JsonSerializer serializer)
         {
-            serializer.add("anchor","t");
+            serializer.add("anchor","Top");
             base.serialize(serializer);
         }
     }
@@ -576,7 +576,7 @@ namespace ni.ui.alignment
         
         public override void serialize(JsonSerializer serializer)
         {
-            serializer.add("anchor","b");
+            serializer.add("anchor","Bottom");
             base.serialize(serializer);
         }
     }
@@ -599,7 +599,7 @@ namespace ni.ui.alignment
         
         public override void serialize(JsonSerializer serializer)
         {
-            serializer.add("anchor","cX");
+            serializer.add("anchor","CenterX");
             base.serialize(serializer);
         }
     }
@@ -623,7 +623,7 @@ namespace ni.ui.alignment
         
         public override void serialize(JsonSerializer serializer)
         {
-            serializer.add("anchor","cY");
+            serializer.add("anchor","CenterY");
             base.serialize(serializer);
         }
     }
