@@ -112,6 +112,7 @@ namespace ni.ui.controls
 
             // set the popup position with mouse constraint
             transform.position = new Vector3(mos.x, mos.y, pos.z);
+            TransformDataComponent.SetPosition(transform.localPosition);
         }
     }
 }
