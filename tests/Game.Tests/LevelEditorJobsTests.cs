@@ -197,8 +197,12 @@ namespace Game.Tests
             {
                 SelectionManager.ClearSelection();
                 SelectionManager.SelectWithGroup(entities[e], null, true);
+                Input.feedMove(600, 500);
+                run(1);
                 EditorController.ShowContextMenu();
                 run(2);
+                // The menu opens under the mouse, left of the screen's middle, not at its right edge.
+                Assert.True(open<SceneOverlayMenu>().transform.position.x < 0f);
                 click(item(open<SceneOverlayMenu>(), "Entity"));
                 ObjectContextMenu menu = open<ObjectContextMenu>();
                 Assert.NotNull(menu);
