@@ -304,7 +304,6 @@ namespace ni.ui.controls.scroll
 
 			onApplyModifications();
 
-			myVisibleColumns = (uint)(myBoundsWidth / (newItem.getWindowWidth() + myColumnGap));
 			uint rows = (uint)(myBoundsHeight / myItemHeight);
 			// Two extra rows cover partly visible rows at both edges while scrolling: bounds 100
 			// with item height 45 give 2 + 2 = 4 rows.
@@ -315,10 +314,10 @@ namespace ni.ui.controls.scroll
 				myRows.Add((int)i, new GridRow((int)i, myColumnCount, myColumnGap, myRowGap, myOnProvideView, this, myOffsets));
 			}
 
-			if (myVisibleColumns < myColumnCount)
-			{
-				myVisibleColumns = myColumnCount;
-			}
+			// The grid lays out myColumnCount columns, whatever the bounds' width would hold: a
+			// cell narrower than half the bounds must not count as a second column, whose cells
+			// would have no row.
+			myVisibleColumns = myColumnCount;
 
 			uint objectCount = myVisibleColumns * myVisibleRows;
 			// When all items fit, no buffer row is made and changePosition does nothing.

@@ -227,7 +227,6 @@ namespace ni.ui.controls.scroll
 
 			setWindowHeight(height);
 
-			myVisibleColumns = (uint)(myBoundsWidth / (newItem.getWindowWidth() + myColumnGap));
 			myVisibleRows = (uint)(myBoundsHeight / myItemHeight) + 1;
 
 			for (uint i = 1; i < myVisibleRows; i++)
@@ -235,12 +234,10 @@ namespace ni.ui.controls.scroll
 				myRows.Add((int)i, new GridRow((int)i, myColumnCount, myColumnGap, myRowGap, myOnProvideView, this));
 			}
 
-			// The grid lays out myColumnCount columns: a row mode cell narrower than half the
-			// bounds must not count as a second visible column, whose cells would have no row.
-			if (myVisibleColumns != myColumnCount)
-			{
-				myVisibleColumns = myColumnCount;
-			}
+			// The grid lays out myColumnCount columns, whatever the bounds' width would hold: a
+			// cell narrower than half the bounds must not count as a second column, whose cells
+			// would have no row.
+			myVisibleColumns = myColumnCount;
 
 			uint objectCount = myVisibleColumns * myVisibleRows;
 			if (objectCount > myItemsCount)
