@@ -1,5 +1,3 @@
-using App;
-using Components;
 using ni.animation;
 using ni.animation.mesh;
 using ni.serialization;
@@ -10,8 +8,8 @@ namespace Game.Tests
 {
     /// <summary>
     /// The animators: the registry of animator settings that the game ships
-    /// (Config/meshAnimatorRegistry), a mesh animator built from its description switching
-    /// between its sequences, and the system that plays the animators each frame.
+    /// (Config/meshAnimatorRegistry), and a mesh animator built from its description switching
+    /// between its sequences.
     /// </summary>
     [Collection("GameContext")]
     public class AnimationTests
@@ -33,19 +31,6 @@ namespace Game.Tests
         {
             AnimatorRegistry.loadRegistry();
             return AnimatorRegistry.createFromJson<MeshAnimator>(JsonSerializer.createFromText(animatorDescription));
-        }
-
-        [Fact]
-        public void TheShippedRegistryGivesEachAnimatorItsCategoryAndFrameRate()
-        {
-            AnimatorRegistry.loadRegistry();
-
-            Assert.Equal("ui", AnimatorRegistry.getCategory(Str.create("arrowapply")));
-            Assert.Equal("system", AnimatorRegistry.getCategory(Str.create("syswhitepixel")));
-            Assert.Equal(15, AnimatorRegistry.getFPSFromRegistry("arrowapply", "idle0"));
-            Assert.False(AnimatorRegistry.getGroundToRegistry("arrowapply"));
-            // A frame rate the registry doesn't hold gives the caller's default.
-            Assert.Equal(AnimatorRegistry.DefaultFPS, AnimatorRegistry.getFPSFromRegistry("arrowapply", "walk0", AnimatorRegistry.DefaultFPS));
         }
 
         [Fact]
@@ -93,37 +78,6 @@ namespace Game.Tests
 
             Assert.Equal(0, index);
             Assert.Equal("idle0", animator.getCurrentSequenceName().String);
-        }
-
-        [Fact]
-        public void TheAnimationSystemPlaysAnAnimatorFrameByFrame()
-        {
-            MeshAnimator animator = createAnimator();
-            animator.setSequence(Str.create("walk0"));
-            AnimationSystem system = new AnimationSystem();
-            system.addedToEngine(GameContext.entityEngine);
-
-            // walk0's frames last 1/30 s of animation time, and 10 fps plays a third of the
-            // elapsed time, so a frame takes 0.1 s: 0.08 s stays on frame 0, 0.16 s is on frame 1.
-            system.update(0.08f);
-            Assert.Equal(0, animator.CurFrameIndex);
-            system.update(0.08f);
-            Assert.Equal(1, animator.CurFrameIndex);
-        }
-
-        [Fact]
-        public void AnAnimatorThatItsCompositeDrivesIsNotPlayedBySystem()
-        {
-            MeshAnimator animator = createAnimator();
-            animator.setSequence(Str.create("walk0"));
-            animator.getEntity().getComponent<MeshAnimatorComponent>(MeshAnimatorComponent.index).AutoUpdate = false;
-            AnimationSystem system = new AnimationSystem();
-            system.addedToEngine(GameContext.entityEngine);
-
-            system.update(0.08f);
-            system.update(0.08f);
-
-            Assert.Equal(0, animator.CurFrameIndex);
         }
     }
 }

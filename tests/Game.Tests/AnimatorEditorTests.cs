@@ -1,8 +1,6 @@
 using System.IO;
 using App;
 using Components;
-using ni.animation;
-using ni.game.based;
 using ni.utils.str;
 using Spots;
 using UnityEngine;
@@ -74,58 +72,6 @@ namespace Game.Tests
             }
         }
 
-        /// <summary>
-        /// The composite animator editor's job: a plain animator loaded becomes a composite with
-        /// it as a part, a part is added and moved, the composite is saved under a new name (which
-        /// exports the animators: the index lists the saved file), the animators are reloaded as
-        /// cheat.reloadAnimators does, and the saved composite loads with the part where it was moved.
-        /// </summary>
-        [Fact]
-        public void ComposedAnimatorIsSavedAndLoadsWithItsMovedPart()
-        {
-            if (GameContext.locale.GetValue() == null) GameContext.locale.SetKey(Str.create("en"));
-            if (!AnimatorRegistry.isObjectExists(Str.create("_sys_"))) GameContext.LoadData();
-            string index = "Assets/Resources/Common/Animation/meshAnimator.txt";
-            string indexText = File.ReadAllText(index);
-            string saved = MeshAnimatorEditor.GetCustomAnimationPath("testcomposite");
-            GameObject camera = new GameObject("Main Camera");
-            camera.tag = "MainCamera";
-            camera.AddComponent<Camera>();
-            MeshAnimatorEditor editor = new MeshAnimatorEditor(null);
-            try
-            {
-                editor.LoadAnimator(Str.create("rbg3"));
-                Core.Entity part = editor.AddPart(Str.create("rcheck1"), Str.create("rcheck1"), PartTypeEnum.normal, false);
-                editor.SelectOnly(part);
-                EntityTransform transform = part.getComponent<EntityTransform>(EntityTransform.index);
-                transform.SetX(1.5f);
-                transform.SetY(-0.5f);
-                // The frame's transform step puts the move on the part.
-                transform.ApplyChanges();
-                editor.SaveAnimator(Str.create("testcomposite"));
-                Assert.Contains("\"Animation/custom/testcomposite\"", File.ReadAllText(index));
-                // The plain animator's sequences are the composite's, each written once.
-                Assert.Single(System.Text.RegularExpressions.Regex.Matches(File.ReadAllText(saved), "\"name\" : \"new\""));
-
-                AnimatorRegistry.loadRegistry();
-                AnimatorRegistry.loadObjectsData();
-                editor.LoadAnimator(Str.create("testcomposite"));
-                Assert.Equal(new[] { "Main", "rbg3", "rcheck1" }, editor.PartNames.ConvertAll(name => name.String));
-                Vector3 moved = editor.GetPartEntity(Str.create("rcheck1")).getComponent<EntityTransform>(EntityTransform.index)
-                    .GetBaseObject().transform.localPosition;
-                Assert.Equal(1.5f, moved.x, 3);
-                Assert.Equal(-0.5f, moved.y, 3);
-            }
-            finally
-            {
-                editor.ResetEditor();
-                editor.destroy();
-                Object.DestroyImmediate(camera);
-                File.Delete(saved);
-                File.WriteAllText(index, indexText);
-                AnimatorRegistry.loadObjectsData();
-            }
-        }
             /// <summary>
         /// The composite animator editor as the designer reaches it: the game started to its main
         /// menu, the window editor opened, and its own controls driven through the Input stand-in.
@@ -177,6 +123,8 @@ namespace Game.Tests
                     click(main.findChildByNameAndTypeDeep<ni.ui.controls.ButtonControl>("SaveButton"));
                     Assert.True(File.Exists(saved));
                     Assert.Contains("\"Animation/custom/windowcomposite\"", File.ReadAllText(index));
+                    // The plain animator's sequences are the composite's, each written once.
+                    Assert.Single(System.Text.RegularExpressions.Regex.Matches(File.ReadAllText(saved), "\"name\" : \"new\""));
 
                     Input.feedKey(KeyCode.LeftControl);
                     EngineLoop.RunFrame();

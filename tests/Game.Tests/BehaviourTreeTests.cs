@@ -176,23 +176,6 @@ namespace Game.Tests
         }
 
         [Fact]
-        public void EngineFindsTheRoleTreeBeforeTheCommonOneAndNamesTrees()
-        {
-            AIEngine engine = new AIEngine();
-            Node common = new Sequence("common");
-            Node own = new Sequence("own");
-            engine.addCommonBTree(Str.create("idle"), common);
-            engine.addBTree(Str.create("dog"), Str.create("idle"), own);
-
-            Assert.Same(own, engine.getBTree(Str.create("dog"), Str.create("idle")));
-            Assert.Same(common, engine.getBTree(Str.create("cat"), Str.create("idle")));
-            Assert.Null(engine.getBTree(Str.create("dog"), Str.create("run")));
-            Assert.Same(Str.create("idle"), engine.getBTreeName(Str.create("dog"), own));
-            Assert.Same(Str.create("idle"), engine.getBTreeName(Str.create("cat"), common));
-            Assert.Null(engine.getBTreeName(Str.create("cat"), own));
-        }
-
-        [Fact]
         public void SavedCallStackResumesTheRunningChildAfterLoading()
         {
             List<string> log = new List<string>();

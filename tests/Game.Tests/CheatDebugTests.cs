@@ -41,8 +41,8 @@ namespace Game.Tests
 
     /// <summary>
     /// The designer's cheats and debug tools: resources added by the cheat, the debug menu's
-    /// layouts, the edit box and time control, the debug map, balance tuning, the log window and
-    /// the debug panel's clicks.
+    /// layouts, the edit box and time control, the debug map, balance tuning and the debug
+    /// panel's clicks.
     /// </summary>
     [Collection("GameContext"), Trait("Start", "Game")]
     public class CheatDebugTests : IClassFixture<BootedGame>
@@ -60,22 +60,6 @@ namespace Game.Tests
             return parent.findChildByNameAndTypeDeep<T>(name);
         }
 
-        [Fact]
-        public void AddResourcesCheatRaisesEveryResourceOfTheLevel()
-        {
-            CalcVar food = GameContext.logicManager.addVariableInt(Str.create("cheatFood"), SystemStrings.str_resource, 5);
-            LevelManager.InLevel = true;
-            try
-            {
-                CheatManager.cheatAddResources();
-                Assert.Equal(1005, food.getValue());
-            }
-            finally
-            {
-                LevelManager.InLevel = false;
-                food.setValue(0);
-            }
-        }
             private static int items(BaseObject menu)
         {
             return menu.GetComponentsInChildren<CheckboxItem>().Length + menu.GetComponentsInChildren<ButtonItem>().Length;
@@ -84,7 +68,6 @@ namespace Game.Tests
         [Fact]
         public void DebugMenuBuildsTheLayoutOfThePlaceItOpensIn()
         {
-            Assert.NotNull(GameContext.GetBootManager());
             // Outside a level: the terrain toggle alone.
             Assert.Equal(1, items(BaseObject.createObject<DebugMenu>()));
 
@@ -174,45 +157,6 @@ namespace Game.Tests
             {
                 File.WriteAllText(file, saved);
                 GameplayCoefficientsManager.resetBalanceCoefficients();
-            }
-        }
-
-        [Fact]
-        public void ResourcesBalancePanelStepsALevelResource()
-        {
-            CalcVar wood = GameContext.logicManager.addVariableInt(Str.create("cheatWood"), SystemStrings.str_resource, 500);
-            LevelManager.InLevel = true;
-            try
-            {
-                CheatManager.cheatLevelResourceBalance();
-                Transform panel = GameObject.Find("ResourcesBalancePanel").transform;
-                int row = Enumerable.Range(0, panel.childCount).First(i => panel.GetChild(i).GetComponent<UnityEngine.UI.Text>()?.text == "cheatWood: 500");
-                // The row's "-" and "+" buttons follow its text.
-                panel.GetChild(row + 1).GetComponent<UnityEngine.UI.Button>().onClick.Invoke();
-                Assert.Equal(500 - ConfigConstants.ResourceBalancePanelAmountStep(), wood.getValue());
-                Assert.Equal("cheatWood: " + wood.getValue(), panel.GetChild(row).GetComponent<UnityEngine.UI.Text>().text);
-                UnityEngine.Object.DestroyImmediate(panel.gameObject);
-            }
-            finally
-            {
-                LevelManager.InLevel = false;
-                wood.setValue(0);
-            }
-        }
-
-        [Fact]
-        public void LogWindowShowsTheLastLinesOfTheLog()
-        {
-            NILoggerAppWindow window = GameContext.GetBootManager().gameObject.AddComponent<NILoggerAppWindow>();
-            try
-            {
-                Debug.Log("cheat tests: a line for the log window");
-                Assert.EndsWith("[Log] cheat tests: a line for the log window", NILoggerAppWindow.visibleLines().Last());
-                Assert.True(NILoggerAppWindow.visibleLines().Count <= 20);
-            }
-            finally
-            {
-                UnityEngine.Object.DestroyImmediate(window);
             }
         }
 

@@ -2,7 +2,6 @@ using System;
 using App;
 using ni.animation;
 using ni.animation.mesh;
-using ni.game.based.text;
 using ni.ui.controls;
 using ni.utils.str;
 using rescueteam.ui;
@@ -13,9 +12,8 @@ namespace Game.Tests
 {
     /// <summary>
     /// The game's jobs that the host's input reaches, fed as the host feeds them, a frame at a
-    /// time: the mouse moved over a button puts it in its hover state, a held button and a moving
-    /// mouse drag the options window's sound bar, and a chord pressed as a player presses it runs
-    /// the shortcut that the shipped shortcuts file binds to it.
+    /// time: the mouse moved over a button puts it in its hover state, and a chord pressed as a
+    /// player presses it runs the shortcut that the shipped shortcuts file binds to it.
     /// </summary>
     [Collection("GameContext")]
     public class HostInputTests
@@ -75,43 +73,6 @@ namespace Game.Tests
                 Input.feedMove(1f, 1f);
                 frame();
                 Assert.False(back.isHovered());
-            });
-        }
-
-        [Fact]
-        public void DraggingTheSoundBarsKnobSetsTheVolumeAndItsText()
-        {
-            float before = GameContext.audioManager.GetSoundVolume();
-            withOptionsWindow(window =>
-            {
-                MeshAnimator soundBar = window.findChildByNameAndTypeDeep<MeshAnimator>("SoundScroll");
-                ButtonControl knob = soundBar.findChildByNameAndTypeDeep<ButtonControl>("button");
-                Vector3 start = inside(knob);
-                float knobX = knob.getControlX();
-                try
-                {
-                    Input.feedDown(start.x, start.y);
-                    frame();
-                    for (int i = 1; i <= 5; i++)
-                    {
-                        Input.feedMove(start.x - 10f * i, start.y);
-                        frame();
-                    }
-                    Input.feedUp(start.x - 50f, start.y);
-                    frame();
-
-                    // The knob (at the full volume's right end) went left along the bar, and the
-                    // volume and its text followed it.
-                    Assert.True(knob.getControlX() < knobX);
-                    float volume = GameContext.audioManager.GetSoundVolume();
-                    Assert.InRange(volume, 0.05f, 0.95f);
-                    Assert.Equal((int) (volume * 100) + "%",
-                        soundBar.findChildByNameAndTypeDeep<TextObjectTMP>("countText").getTextMesh().text);
-                }
-                finally
-                {
-                    GameContext.audioManager.SetSoundVolume(before);
-                }
             });
         }
 

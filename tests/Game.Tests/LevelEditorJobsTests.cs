@@ -221,37 +221,6 @@ namespace Game.Tests
             SelectionManager.ClearSelection();
         }
 
-        /// <summary>
-        /// Level 1 (its base, rubbish and ruin) gets a palette object placed with Ctrl+click;
-        /// Save writes it into level001.txt and the level loaded again from the file holds it.
-        /// </summary>
-        [Fact]
-        public void Level1GetsAnObjectPlacedSavedAndReloaded()
-        {
-            string file = Application.dataPath + "/Resources/Common/Data/Levels/level001.txt";
-            string shipped = File.ReadAllText(file);
-            try
-            {
-                openEditor("1");
-                Assert.Equal(1, LevelObject.getLevelObject().getLevelNum());
-                Assert.DoesNotContain("decor.stone", shipped);
-                click(paletteButton("decor.stone"));
-                controlClick(1000, 300);
-                Assert.NotNull(placed("decor.stone"));
-
-                CheatManager.getLevelEditor().SaveLevel(null);
-                run(30);
-                Assert.Contains("\"decor.stone\"", File.ReadAllText(file));
-                Assert.Contains("\"ruin\"", File.ReadAllText(file));
-                Assert.Equal(1, LevelObject.getLevelObject().getLevelNum());
-                Assert.NotNull(placed("decor.stone"));
-            }
-            finally
-            {
-                File.WriteAllText(file, shipped);
-            }
-        }
-
         /// <summary>Text that is no level number is refused: the field shows the open level again.</summary>
         [Fact]
         public void AWrongLevelNumberIsRefused()

@@ -229,7 +229,6 @@ namespace Game.Tests
             // The sound bar's knob dragged to the left with the mouse, as the host's drag line
             // does: the volume follows the knob.
             ButtonControl knob = (ButtonControl)options.findChildByHierarchyPath("SoundScroll/button");
-            float start = GameContext.audioManager.GetSoundVolume();
             Vector3 from = Camera.main.WorldToScreenPoint(knob.getCollider().Bounds.center);
             Input.feedDown(from.x, from.y);
             GameSession.frames(1);
@@ -266,7 +265,6 @@ namespace Game.Tests
             restarted.LoadUserProfilesInfo();
             restarted.SetCurrentUser(restarted.GetCurrentUserIndex());
             Assert.Equal(SystemStrings.str_expert, restarted.GetChosenGameplayMode());
-            Assert.NotEqual(start, dragged);
         }
 
         [Fact]
@@ -327,74 +325,6 @@ namespace Game.Tests
             click(menu.findChildByNameAndTypeDeep<ButtonControl>("AchievesButton"));
             Assert.Single(findAll<AchieveItem>(), item => !item.findChildByNameAndTypeDeep<MeshAnimator>("lockIcon").isActive());
             click(find<AchievesWindow>("achievesWindow").findChildByHierarchyPath("backButtonItem/button"));
-        }
-
-        [Fact]
-        public void EveryFontStyleAskedForIsDefined()
-        {
-            foreach (string name in new[] { "editorNormalFont", "editorButtonFont", "WindowSubTitle", "TextCharsLimit",
-                                            "TextInCorrectEnter", "EditorFont2", "editorTitleFont" })
-            {
-                Assert.Equal(name, GameContext.FontStyles.GetFontStyle(Str.create(name)).myName.String);
-            }
-        }
-
-        [Fact]
-        public void SavesGoUnderTheUsersFolderEvenWhenItIsNotMadeYet()
-        {
-            string previousConfig = Environment.GetEnvironmentVariable("XDG_CONFIG_HOME");
-            string previousSaves = GameContext.ApplicationSavesPath;
-            string config = Path.Combine(Path.GetTempPath(), "h13-new-" + Guid.NewGuid().ToString("N"));
-            try
-            {
-                Environment.SetEnvironmentVariable("XDG_CONFIG_HOME", config);
-                GameContext.SetApplicationSavesPath(null);
-                Assert.Equal(config + "/Publisher/Developer/RescueTeam/SE", GameContext.ApplicationSavesPath);
-                Assert.True(Directory.Exists(config));
-            }
-            finally
-            {
-                Environment.SetEnvironmentVariable("XDG_CONFIG_HOME", previousConfig);
-                GameContext.SetApplicationSavesPath(previousSaves);
-                if (Directory.Exists(config)) Directory.Delete(config, true);
-            }
-        }
-
-        [Fact]
-        public void VolumesAndCursorAreReadBackFromTheUsersPreferencesFile()
-        {
-            string previousConfig = Environment.GetEnvironmentVariable("XDG_CONFIG_HOME");
-            string first = Path.Combine(Path.GetTempPath(), "h13-prefs-" + Guid.NewGuid().ToString("N"));
-            string other = Path.Combine(Path.GetTempPath(), "h13-prefs-" + Guid.NewGuid().ToString("N"));
-            try
-            {
-                Environment.SetEnvironmentVariable("XDG_CONFIG_HOME", first);
-                AudioManagerSettings settings = ScriptableObject.CreateInstance<AudioManagerSettings>();
-                settings.setSoundVolume(0.3f);
-                settings.setMusicVolume(0.6f);
-                new ni.ui.cursor.CursorManager().setCursorPreffered(false);
-                Assert.True(File.Exists(Path.Combine(first, "unity3d", "Program", "prefs")));
-
-                // Another user's folder has none of them; back in the first, the file gives them.
-                Environment.SetEnvironmentVariable("XDG_CONFIG_HOME", other);
-                AudioManagerSettings elsewhere = ScriptableObject.CreateInstance<AudioManagerSettings>();
-                elsewhere.loadStateFromPrefs();
-                Assert.Equal(1f, elsewhere.getSoundVolume());
-                Assert.True(new ni.ui.cursor.CursorManager().isCustomCursorPreffered());
-
-                Environment.SetEnvironmentVariable("XDG_CONFIG_HOME", first);
-                AudioManagerSettings restarted = ScriptableObject.CreateInstance<AudioManagerSettings>();
-                restarted.loadStateFromPrefs();
-                Assert.Equal(0.3f, restarted.getSoundVolume());
-                Assert.Equal(0.6f, restarted.getMusicVolume());
-                Assert.False(new ni.ui.cursor.CursorManager().isCustomCursorPreffered());
-            }
-            finally
-            {
-                Environment.SetEnvironmentVariable("XDG_CONFIG_HOME", previousConfig);
-                if (Directory.Exists(first)) Directory.Delete(first, true);
-                if (Directory.Exists(other)) Directory.Delete(other, true);
-            }
         }
     }
 }

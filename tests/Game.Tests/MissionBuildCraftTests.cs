@@ -130,6 +130,9 @@ namespace Game.Tests
             rescueteam.ui.RescueTeamNotificationMessageWindow message = findActive<rescueteam.ui.RescueTeamNotificationMessageWindow>();
             Assert.NotNull(message);
             Assert.Equal("%level1_workbench%", message.findChildByNameAndTypeDeep<TextObjectTMP>("text").getText());
+            // The message (Tooltip layer) lies in front of the notification panel, so its OK button takes the click.
+            clickOn(message.findChildByNameAndTypeDeep<ni.animation.mesh.MeshAnimator>("okButton").findChildByNameAndTypeDeep<ButtonControl>("button"));
+            Assert.False(message.isActive());
         }
 
         [Fact]
@@ -148,20 +151,6 @@ namespace Game.Tests
             Assert.False(ruin.isAlive());
             Assert.Equal(food - 10, variable("food"));
             Assert.False(((EELevelObject)LevelObject.getLevelObject()).isDemolishMode);
-        }
-
-        [Fact]
-        public void TheNotificationMessagesOkButtonClosesIt()
-        {
-            startLevel(1);
-            ni.ui.windows.notification.NotificationWindow shown = null;
-            Assert.True(until(() => (shown = findActive<ni.ui.windows.notification.NotificationWindow>()) != null, 600), "no notification");
-            clickOn(shown.findChildByNameAndTypeDeep<ButtonControl>("acceptButton"));
-            rescueteam.ui.RescueTeamNotificationMessageWindow message = findActive<rescueteam.ui.RescueTeamNotificationMessageWindow>();
-            Assert.NotNull(message);
-            // The message (Tooltip layer) lies in front of the notification panel, so its OK button takes the click.
-            clickOn(message.findChildByNameAndTypeDeep<ni.animation.mesh.MeshAnimator>("okButton").findChildByNameAndTypeDeep<ButtonControl>("button"));
-            Assert.False(message.isActive());
         }
     }
 }

@@ -160,14 +160,15 @@ namespace Game.Tests
         {
             rescueteam.ai.RescueTeamAI.initAI();
             // The bird's own tree ends by asking for the common path-following tree (an empty
-            // role), as the helicopter's and the bird box's do; a worker's trees ask for
-            // atomPathFollowing by name.
+            // role), as the helicopter's and the bird box's do: the next think runs that tree.
             ni.ai.b3.Thought thought = new ni.ai.b3.Thought();
             thought.setup(GameContext.entityEngine.createEntity(), Str.create("bird"));
             thought.setRootTask(new ni.ai.b3.nodes.SetB3(SystemStrings.str_pathFollowing, Str.Empty));
             thought.think();
             thought.think();
-            Assert.NotNull(GameContext.aiEngine.getBTree(Str.create("worker"), Str.create("atomPathFollowing")));
+            ni.ai.b3.Node common = GameContext.aiEngine.getBTree(Str.Empty, SystemStrings.str_pathFollowing);
+            Assert.NotNull(common);
+            Assert.Same(common, thought.getRootTask());
         }
     }
 }

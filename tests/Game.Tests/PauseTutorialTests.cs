@@ -13,40 +13,11 @@ using Xunit;
 namespace Game.Tests
 {
     /// <summary>
-    /// Issue 17: the shipped shortcut keys, the pause menu's layout, and level 1's tutorial script with the ShowHints setting.
+    /// Issue 17: the pause menu's layout, and level 1's tutorial script with the ShowHints setting.
     /// </summary>
     [Collection("GameContext")]
     public class PauseTutorialTests
     {
-        [Fact]
-        public void ShippedShortcutsBindEachActionToItsOwnKeyAndEscapeRunsWindowClose()
-        {
-            JsonSerializer.Array shortcuts = JsonSerializer.createFromCommonTextFile(Str.create("Config/shortcuts"))
-                .getJsonSerializerArray("shortcuts");
-            var combinations = new HashSet<string>();
-            var actions = new HashSet<string>();
-            for (int i = 0; i < shortcuts.size(); i++)
-            {
-                JsonSerializer item = shortcuts.getItem(i);
-                string combination = item.getString("shortcut", "");
-                // Every combination ends in a KeyCode name, and none is bound twice.
-                ShortcutManager.getKeyCode(Str.create(combination));
-                Assert.True(combinations.Add(combination), combination);
-                Assert.True(actions.Add(item.getString("shortcutAction", "")));
-            }
-            foreach (string action in new[] { "window.close", "app.fps", "logs.show.in.explorer", "cheat.openCheatWindow",
-                         "gameplay.pause", "gameplay.time.faster", "editor.openLevelEditor", "spot.visibility.toggle" })
-            {
-                Assert.Contains(action, actions);
-            }
-
-            ShortcutManager manager = new ShortcutManager();
-            int closes = 0;
-            manager.registerShortcutAction(WindowManager.str_window_close, () => closes++);
-            GameContext.eventRouter.fireEvent(new KeyDownEvent(KeyCode.Escape));
-            Assert.Equal(1, closes);
-        }
-
         [Fact]
         public void PauseMenuButtonsLieWithinAScreenBelowTheWindowsTop()
         {

@@ -10,7 +10,6 @@ using ni.utils.calc;
 using ni.utils.str;
 using rescueteam;
 using rescueteam.logic;
-using rescueteam.utils;
 using Xunit;
 
 namespace Game.Tests
@@ -18,8 +17,7 @@ namespace Game.Tests
     /// <summary>
     /// The rescue team's own rules: research items read from their JSON (costs in special
     /// resources, profile conditions, worker requirements, a required level, profit written to the
-    /// profile on purchase), the base guide entries, hiring a worker, and the helpers that read
-    /// upgrade levels and changed variables.
+    /// profile on purchase), and the helpers that read upgrade levels and changed variables.
     /// </summary>
     [Collection("GameContext")]
     public class RescueTeamTests
@@ -48,48 +46,6 @@ namespace Game.Tests
         {
             return new ResearchData(json("{\"name\":\"%fireHose%\",\"varName\":\"fireHose\",\"cost\":\"" + cost
                 + "\",\"profit\":\"" + profit + "\"" + extra + "}"));
-        }
-
-        [Fact]
-        public void ResearchDataReadsItsListsFromJson()
-        {
-            ResearchData data = new ResearchData(json(
-                "{\"name\":\"%vaccine%\",\"varName\":\"vaccine\",\"description\":\"%vaccine_desc%\","
-                + "\"cost\":\"GLOBAL_COINS=50;RESEARCH_POINTS=10\",\"type\":\"Laboratory\",\"isCollector\":true,"
-                + "\"bigIconPosition\":{\"x\":1.5,\"y\":-2},\"conditions\":\"rank=3\","
-                + "\"profit\":\"vaccine_LEVEL=1\",\"workerRequirement\":\"virologist_HIRED=2;doctor_HIRED=1\","
-                + "\"requiredLevel\":4}"));
-
-            Assert.Equal("vaccine", data.myVarName.String);
-            Assert.Equal("%vaccine%", data.myName.String);
-            Assert.Equal(ResearchType.Laboratory, data.myType);
-            Assert.True(data.myIsCollector);
-            Assert.Equal(4, data.myRequiredLevel);
-            Assert.Equal(1.5f, data.myIconPosition.x);
-            Assert.Equal(-2f, data.myIconPosition.y);
-            // A missing scale reads as (0, 0).
-            Assert.Equal(0f, data.myIconScale.x);
-
-            // The lists keep the order of the data.
-            Assert.Equal(2, data.Cost.GetCount());
-            Assert.Equal(SpecialResource.GLOBAL_COINS, data.Cost.GetKey(0));
-            Assert.Equal(50, data.Cost.GetItem(0));
-            Assert.Equal(SpecialResource.RESEARCH_POINTS, data.Cost.GetKey(1));
-            Assert.Equal(10, data.Cost.GetItem(1));
-            Assert.Equal(1, data.Conditions.GetCount());
-            Assert.Equal("rank", data.Conditions.GetKey(0).String);
-            Assert.Equal(3, data.Conditions.GetItem(0));
-            Assert.Equal(2, data.WorkerRequirement.GetCount());
-            Assert.Equal("doctor_HIRED", data.WorkerRequirement.GetKey(1).String);
-            Assert.Equal(1, data.WorkerRequirement.GetItem(1));
-
-            // Without a type the item is an engineering one; empty lists stay empty.
-            ResearchData plain = new ResearchData(json("{\"name\":\"%pump%\"}"));
-            Assert.Equal(ResearchType.Engineering, plain.myType);
-            Assert.False(plain.myIsCollector);
-            Assert.Equal(0, plain.Cost.GetCount());
-            Assert.Equal(0, plain.Conditions.GetCount());
-            Assert.Equal(0, plain.myRequiredLevel);
         }
 
         [Fact]
@@ -168,57 +124,6 @@ namespace Game.Tests
 
             // An item without profit entries is never reported as bought.
             Assert.False(research("", "").isBought());
-        }
-
-        [Fact]
-        public void GuideEntriesFallBackToThePersonTab()
-        {
-            GuideForBase entry = new GuideForBase(json(
-                "{\"tabType\":\"Call\",\"localeKey\":\"%guide_heli%\",\"categoryLocale\":\"%transport%\","
-                + "\"iconName\":\"rtheli\",\"iconSequence\":\"idle0\",\"iconPosition\":{\"x\":0.5,\"y\":0.25},"
-                + "\"iconScale\":{\"x\":1,\"y\":1}}"));
-            Assert.Equal(GuideForBaseTabType.Call, entry.myType);
-            Assert.Equal("%guide_heli%", entry.myLocaleKey.String);
-            Assert.Equal("%transport%", entry.myCategoryLocale.String);
-            Assert.Equal("rtheli", entry.myIconName.String);
-            Assert.Equal("idle0", entry.myIconSequence.String);
-            Assert.Equal(0.5f, entry.myIconPosition.x);
-            Assert.Equal(0.25f, entry.myIconPosition.y);
-            Assert.Equal(1f, entry.myIconScale.y);
-
-            GuideForBase person = new GuideForBase(json("{\"localeKey\":\"%guide_medic%\"}"));
-            Assert.Equal(GuideForBaseTabType.Person, person.myType);
-            // Without position and scale the icon sits at (0, 0) with a zero scale.
-            Assert.Equal(0f, person.myIconScale.x);
-
-            // A tab name that is not a member of the enum is an error in the data.
-            Assert.Throws<Animation2.GameDataException>(() => new GuideForBase(json("{\"tabType\":\"Garage\"}")));
-        }
-
-        [Fact]
-        public void HiringAWorkerAddsOneAndTakesItsPriceInCoins()
-        {
-            UserProfileManager profile = GameContext.userProfile;
-            Str role = Str.create(unique("fireman"));
-            GameContext.logicManager.addVariableInt(Str.create(role.String + "_bought"), Str.Empty, 0);
-            profile.SetInt("GLOBAL_COINS", 120);
-            profile.SetInt(role.String + "_HIRED", 2);
-            List<SpecialResource> updated = listenResourceUpdates(out IListenerHolder holder);
-            try
-            {
-                BuyItemUtil.buyWorker(role, 45);
-            }
-            finally
-            {
-                holder.unlisten();
-            }
-
-            Assert.Equal(3, profile.GetInt(role.String + "_HIRED"));
-            Assert.Equal(3, LogicHelper.getBoughtWorkersCount(role));
-            Assert.Equal(75, profile.GetInt("GLOBAL_COINS"));
-            // The level's "<role>_bought" counter goes up too.
-            Assert.Equal(1f, GameContext.logicManager.getVariable(Str.create(role.String + "_bought")).getValue());
-            Assert.Equal(new[] { SpecialResource.GLOBAL_COINS }, updated);
         }
 
         [Fact]

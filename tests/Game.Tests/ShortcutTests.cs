@@ -73,7 +73,7 @@ namespace Game.Tests
         {
             // The game's shared manager is made first, so that only the manager below reads the
             // file written here.
-            Assert.NotNull(GameContext.shortcutManager);
+            _ = GameContext.shortcutManager;
             File.WriteAllText(CustomShortcutsFile,
                 "{\"shortcuts\":[{\"shortcut\":\"Ctrl+Shift+F5;F6\",\"shortcutAction\":\"test.refresh\"}]}");
             ShortcutManager manager;

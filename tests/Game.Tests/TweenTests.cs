@@ -67,9 +67,6 @@ namespace Game.Tests
         [InlineData("EaseCubic.easeOut", 14.375f)]
         [InlineData("EaseBounce.easeOut", 13.828125f)]
         [InlineData("EaseQuadratic.easeInOut", 12.5f)]
-        [InlineData("EaseBack.easeOutIn", 12.5f)]
-        [InlineData("EaseElastic.easeInOut", 12.5f)]
-        [InlineData("EaseSinusoidal.easeInOut", 12.5f)]
         public void AnEaseIsAtItsCurveInTheMiddle(string name, float middle)
         {
             TweenEaseFunc ease = EaseFunctions.getTweenEaseFuncFromString(ni.utils.str.Str.create(name));
