@@ -62,7 +62,7 @@ namespace Core
 					polyPoint.Position = myStartDDPoint - position;
 					meshPolygon.applyModifications();
 					position = default(Vector2);
-					rb.TransformDataComponent.SetPosition(new Vector3(myStartDDPoint.x + position.x, myStartDDPoint.y + position.y, myFogObject.transform.localPosition.z - 0.1f));
+					rb.TransformDataComponent.SetPosition(new Vector3(myStartDDPoint.x + position.x, myStartDDPoint.y + position.y, myFogObject.transform.position.z - 0.1f));
 					rb.TransformDataComponent.ApplyChanges();
 				}
 			});
@@ -162,8 +162,9 @@ namespace Core
 			rubberSquare.name = "rubber square";
 			rubberSquare.TransformDataComponent.SetLocalPosition(false);
 			Vector2 position = polyPoint.Position;
-			// Handles sit 0.1 below the overlay's z so they are hit before it.
-			rubberSquare.TransformDataComponent.SetPosition(new Vector3(position.x + vector.x, position.y + vector.y, myFogObject.transform.localPosition.z - 0.1f));
+			// The handle is placed in world space, so it sits 0.1 before the overlay's world z (the
+			// level's z added to the overlay's own) and is hit before it.
+			rubberSquare.TransformDataComponent.SetPosition(new Vector3(position.x + vector.x, position.y + vector.y, myFogObject.transform.position.z - 0.1f));
 			rubberSquare.TransformDataComponent.ApplyChanges();
 		}
 

@@ -139,12 +139,13 @@ namespace Game.Tests
 
         /// <summary>
         /// The palette's polygon placed, then right click on it → "Редактировать полигон": a click
-        /// on the backdrop adds a fifth point; the Tools menu's "Выйти из редактора" closes the
-        /// tool, and Save writes the polygon with its five points into the level's file and loads
-        /// it again with them.
+        /// on the backdrop adds a fifth point, a point's handle is dragged, another's is clicked and
+        /// Delete removes its point; the Tools menu's "Выйти из редактора" closes the tool, and Save
+        /// writes the polygon with its four points, the moved one where it was dragged, into the
+        /// level's file and loads it again with them.
         /// </summary>
         [Fact]
-        public void PolygonGetsAPointAddedAndIsSaved()
+        public void PolygonPointsAddedMovedDeletedAndSaved()
         {
             withLevelFile(() =>
             {
@@ -155,16 +156,31 @@ namespace Game.Tests
                 click(item(menu, "Редактировать полигон"));
                 Assert.True(EditorController.HasActiveEditor());
                 click(1300, 850);
-                Assert.Equal(5, ((MeshPolygon)polygon).getPointsCount());
+                MeshPolygon mesh = (MeshPolygon)polygon;
+                Assert.Equal(5, mesh.getPointsCount());
+                PolyPoint moved = mesh.getPoint(1);
+                Vector2 before = moved.Position;
+                Vector3 p = screenPoint(moved.RubberSquare);
+                Input.feedMove(p.x, p.y);
+                run(1);
+                drag(p.x, p.y, p.x + 60, p.y - 40, 5);
+                Assert.True(moved.Position.x > before.x + 0.3f && moved.Position.y < before.y - 0.2f);
+                click(mesh.getPoint(3).RubberSquare);
+                Input.feedKey(KeyCode.Delete);
+                run(3);
+                Assert.Equal(4, mesh.getPointsCount());
                 click(main.findChildByNameAndTypeDeep<ButtonControl>("ToolsButton"));
                 click(item(open<SceneOverlayMenu>(), "Выйти из редактора"));
                 Assert.False(EditorController.HasActiveEditor());
 
                 JsonSerializer saved = saveAndFind("tech.polygon");
                 Assert.NotNull(saved);
-                Assert.Equal(5, saved.getJsonSerializerArray("points").size());
-                // The level loaded again from the file has it with the same five points.
-                Assert.Equal(5, ((MeshPolygon)LevelObject.getLevelObject().findChildByNameDeep(Str.create("tech.polygon"))).getPointsCount());
+                JsonSerializer.Array points = saved.getJsonSerializerArray("points");
+                Assert.Equal(4, points.size());
+                Assert.Equal(moved.Position.x, points.getItem(1).getFloat("x", 0f), 3);
+                Assert.Equal(moved.Position.y, points.getItem(1).getFloat("y", 0f), 3);
+                // The level loaded again from the file has it with the same four points.
+                Assert.Equal(4, ((MeshPolygon)LevelObject.getLevelObject().findChildByNameDeep(Str.create("tech.polygon"))).getPointsCount());
             });
         }
 
