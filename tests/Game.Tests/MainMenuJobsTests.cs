@@ -96,6 +96,16 @@ namespace Game.Tests
             return point.x > 0 && point.x < 1670 && point.y > 0 && point.y < 940;
         }
 
+        /// <summary>Every active part of the view lies on the screen, where the hierarchy prints it.</summary>
+        private static void wholeOnScreen(BaseObject view)
+        {
+            foreach (Transform part in view.GetComponentsInChildren<Transform>())
+            {
+                Vector3 point = Camera.main.WorldToScreenPoint(part.position);
+                Assert.True(point.x >= 0 && point.x <= 1670 && point.y >= 0 && point.y <= 940, part.name + " is off the screen at " + point);
+            }
+        }
+
         /// <summary>Leaves only the named players, the first of them current.</summary>
         private static void playersAre(params string[] names)
         {
@@ -315,6 +325,12 @@ namespace Game.Tests
                 }
                 Assert.NotNull(popup);
                 Assert.Equal("%achieve_first_mission%", ((TextObjectTMP)popup.findChildByHierarchyPath("content/description/title")).getText());
+                // A second later it is still shown, whole on the screen; it goes after its time.
+                runFrames(60);
+                Assert.Same(popup, find<AchieveFoundWindow>("achieve.infopopup"));
+                wholeOnScreen(popup);
+                runFrames(300);
+                Assert.Null(find<AchieveFoundWindow>("achieve.infopopup"));
             }
             finally
             {
