@@ -194,6 +194,10 @@ namespace Game.Tests
             Assert.Equal(4, GameContext.userProfile.GetUserCount());
             Assert.Equal(4, findAll<ProfileItemControl>().Count);
             Assert.DoesNotContain(findAll<ProfileItemControl>(), row => row.PlayerName.getText() == "P2");
+            // The first player is current now: the list marks its row and the menu names it.
+            Assert.Equal("P1", GameContext.userProfile.GetCurrentUserName());
+            Assert.Equal("P1", findAll<ProfileItemControl>().Find(row => row.IsSelectedCheckbox.isActive()).PlayerName.getText());
+            Assert.Equal("P1", find<MainMenuWindow>("mainmenu.window").findChildByNameAndTypeDeep<TextObjectTMP>("userName").getText());
             closeWindow("profile.window");
         }
 

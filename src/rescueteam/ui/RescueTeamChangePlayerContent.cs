@@ -105,15 +105,15 @@ namespace rescueteam.ui
 							{
 								// After deletion the selection falls back to profile 0, because
 								// the deleted index may now point past the end or at a different
-								// profile.
+								// profile. destroy() runs no closed delegate, so the list is
+								// rebuilt here for the new profile count and current player.
 								GameContext.userProfile.DeleteUser(mySelectedPlayerIndex);
 								BaseBootManager.tryToChangePlayer(0);
-								mySelectedPlayerIndex = 0;
+								initialize();
 								confirmationWindow.destroy();
 							});
-							// Rebuilding the list when the confirmation closes picks up the new
-							// profile count and current player, whether the user accepted or
-							// cancelled.
+							// Cancel closes the confirmation through its closed delegate, which
+							// rebuilds the list.
 							confirmationWindow.setClosedDelegate(initialize);
 						}
 						else
