@@ -232,6 +232,7 @@ namespace Game.Tests
             MainMenuWindow menu = find<MainMenuWindow>("mainmenu.window");
             click(menu.findChildByNameAndTypeDeep<ButtonControl>("OptionsButton"), 40);
             RescueTeamOptionsContent options = find<RescueTeamOptionsContent>("settingsContent");
+            wholeOnScreen(find<BaseObject>("settings.window"));
             CheckboxControl cursor = (CheckboxControl)options.findChildByHierarchyPath("allCheckboxes/additionalCheckboxes/checkbox2/checkbox");
             CheckboxControl expert = (CheckboxControl)options.findChildByHierarchyPath("allCheckboxes/difficultiesCheckboxes/checkbox2/checkbox");
             bool cursorWas = GameContext.cursorManager.isCustomCursorPreffered();
