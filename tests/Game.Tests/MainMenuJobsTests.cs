@@ -241,6 +241,17 @@ namespace Game.Tests
             Assert.Equal(!cursorWas, GameContext.cursorManager.isCustomCursorPreffered());
             Assert.Equal(SystemStrings.str_expert, GameContext.userProfile.GetChosenGameplayMode());
 
+            // Fullscreen takes the monitor's size, and the screen mode is kept in the preferences
+            // for the next start, as Unity keeps it; turned off, the screen is windowed again.
+            string prefsFile = Path.Combine(ourUserFolder, "unity3d", "Program", "prefs");
+            CheckboxControl fullscreen = (CheckboxControl)options.findChildByHierarchyPath("allCheckboxes/additionalCheckboxes/checkbox1/checkbox");
+            click(fullscreen);
+            Assert.Equal(1920, Screen.width);
+            Assert.Contains("Screenmanager Is Fullscreen mode\tint\t1", File.ReadAllText(prefsFile));
+            click(fullscreen);
+            Assert.Equal(1669, Screen.width);
+            Assert.Contains("Screenmanager Is Fullscreen mode\tint\t0", File.ReadAllText(prefsFile));
+
             // The sound bar's knob dragged to the left with the mouse, as the host's drag line
             // does: the volume follows the knob.
             ButtonControl knob = (ButtonControl)options.findChildByHierarchyPath("SoundScroll/button");
