@@ -96,6 +96,16 @@ namespace Game.Tests
             return point.x > 0 && point.x < 1670 && point.y > 0 && point.y < 940;
         }
 
+        /// <summary>Every active part of the view lies on the screen, where the hierarchy prints it.</summary>
+        private static void wholeOnScreen(BaseObject view)
+        {
+            foreach (Transform part in view.GetComponentsInChildren<Transform>())
+            {
+                Vector3 point = Camera.main.WorldToScreenPoint(part.position);
+                Assert.True(point.x >= 0 && point.x <= 1670 && point.y >= 0 && point.y <= 940, part.name + " is off the screen at " + point);
+            }
+        }
+
         /// <summary>Leaves only the named players, the first of them current.</summary>
         private static void playersAre(params string[] names)
         {
@@ -184,6 +194,10 @@ namespace Game.Tests
             Assert.Equal(4, GameContext.userProfile.GetUserCount());
             Assert.Equal(4, findAll<ProfileItemControl>().Count);
             Assert.DoesNotContain(findAll<ProfileItemControl>(), row => row.PlayerName.getText() == "P2");
+            // The first player is current now: the list marks its row and the menu names it.
+            Assert.Equal("P1", GameContext.userProfile.GetCurrentUserName());
+            Assert.Equal("P1", findAll<ProfileItemControl>().Find(row => row.IsSelectedCheckbox.isActive()).PlayerName.getText());
+            Assert.Equal("P1", find<MainMenuWindow>("mainmenu.window").findChildByNameAndTypeDeep<TextObjectTMP>("userName").getText());
             closeWindow("profile.window");
         }
 
@@ -218,6 +232,7 @@ namespace Game.Tests
             MainMenuWindow menu = find<MainMenuWindow>("mainmenu.window");
             click(menu.findChildByNameAndTypeDeep<ButtonControl>("OptionsButton"), 40);
             RescueTeamOptionsContent options = find<RescueTeamOptionsContent>("settingsContent");
+            wholeOnScreen(find<BaseObject>("settings.window"));
             CheckboxControl cursor = (CheckboxControl)options.findChildByHierarchyPath("allCheckboxes/additionalCheckboxes/checkbox2/checkbox");
             CheckboxControl expert = (CheckboxControl)options.findChildByHierarchyPath("allCheckboxes/difficultiesCheckboxes/checkbox2/checkbox");
             bool cursorWas = GameContext.cursorManager.isCustomCursorPreffered();
@@ -225,6 +240,17 @@ namespace Game.Tests
             click(expert);
             Assert.Equal(!cursorWas, GameContext.cursorManager.isCustomCursorPreffered());
             Assert.Equal(SystemStrings.str_expert, GameContext.userProfile.GetChosenGameplayMode());
+
+            // Fullscreen takes the monitor's size, and the screen mode is kept in the preferences
+            // for the next start, as Unity keeps it; turned off, the screen is windowed again.
+            string prefsFile = Path.Combine(ourUserFolder, "unity3d", "Program", "prefs");
+            CheckboxControl fullscreen = (CheckboxControl)options.findChildByHierarchyPath("allCheckboxes/additionalCheckboxes/checkbox1/checkbox");
+            click(fullscreen);
+            Assert.Equal(1920, Screen.width);
+            Assert.Contains("Screenmanager Is Fullscreen mode\tint\t1", File.ReadAllText(prefsFile));
+            click(fullscreen);
+            Assert.Equal(1669, Screen.width);
+            Assert.Contains("Screenmanager Is Fullscreen mode\tint\t0", File.ReadAllText(prefsFile));
 
             // The sound bar's knob dragged to the left with the mouse, as the host's drag line
             // does: the volume follows the knob.
@@ -313,6 +339,12 @@ namespace Game.Tests
                 }
                 Assert.NotNull(popup);
                 Assert.Equal("%achieve_first_mission%", ((TextObjectTMP)popup.findChildByHierarchyPath("content/description/title")).getText());
+                // A second later it is still shown, whole on the screen; it goes after its time.
+                runFrames(60);
+                Assert.Same(popup, find<AchieveFoundWindow>("achieve.infopopup"));
+                wholeOnScreen(popup);
+                runFrames(300);
+                Assert.Null(find<AchieveFoundWindow>("achieve.infopopup"));
             }
             finally
             {
