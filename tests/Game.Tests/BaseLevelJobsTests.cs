@@ -202,6 +202,22 @@ namespace Game.Tests
         }
     
         [Fact]
+        public void EscapeOpensThePauseMenuWhoseHelpOpensTheBaseGuide()
+        {
+            boot();
+            Input.feedKey(KeyCode.Escape);
+            frames(30);
+            Assert.NotNull(find("standart.pausewindow"));
+            click(120, 630);
+            Assert.NotNull(find("window.guide.for.base"));
+            click(1070, 690);
+            Assert.Null(find("window.guide.for.base"));
+            Input.feedKey(KeyCode.Escape);
+            frames(30);
+            Assert.Null(find("standart.pausewindow"));
+        }
+
+        [Fact]
         public void TheStatusPanelShowsTheGlobalResourcesOnScreen()
         {
             boot();
