@@ -143,7 +143,8 @@ namespace Game.Tests
         }
 
         /// <summary>
-        /// Properties window's layer panel: its spin's up arrow moves the stone to layer 1 (frozen, as
+        /// Properties window's layer panel: its spin's down arrow at layer 0 leaves the stone there
+        /// (in layer 0's list); its up arrow moves the stone to layer 1 (frozen, as
         /// layer 1 is); the Layers window's freeze check of layer 1 unfreezes it, which the editor's
         /// settings file keeps; Save writes the stone into the level's second layer.
         /// </summary>
@@ -156,6 +157,13 @@ namespace Game.Tests
             NISpinControl layer = panelOf<App.Editor.Transform.LayerComponentPanel>("EditorPropertiesWindow").findChildByNameAndTypeDeep<NISpinControl>("LayerSpinControl");
             try
             {
+                click(layer.findChildByNameAndTypeDeep<ButtonControl>("SpinButtonDown"));
+                Assert.Equal(0f, layer.getValue());
+                Collections.EntityList2<Entity> layer0 = ((EELevelObject)LevelObject.getLevelObject()).getEntities(0);
+                bool kept = false;
+                for (int i = 0; i < layer0.size(); i++) kept |= layer0.get(i) == stone;
+                Assert.True(kept);
+
                 click(layer.findChildByNameAndTypeDeep<ButtonControl>("SpinButtonUp"));
                 Assert.Equal(1, stone.B<EntityTransform>(EntityTransform.index).GetLayer());
                 Assert.Equal(1, LayerManager.GetCurrentLayer());
