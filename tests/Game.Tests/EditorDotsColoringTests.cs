@@ -109,9 +109,10 @@ namespace Game.Tests
         /// <summary>
         /// A window element's property window: a window-mode panel (an atlas file of its own, which
         /// the Save rewrites) is placed and right-clicked,
-        /// "WindowMode" opens the object window, the tree's "label" row binds the property window
-        /// to that element, its Y offset spin is changed, and the window's Save writes the offset
-        /// into the panel's file.
+        /// "WindowMode" opens the object window; the tree's "back" row binds the layout window (its
+        /// layout check: back's LeftBottom, the seventh of nine) and the property window to it; the
+        /// "label" row binds the property window to that element, its Y offset spin is changed, and
+        /// the window's Save writes the offset into the panel's file.
         /// </summary>
         [Fact]
         public void PropertyWindowChangesAnElementAndSavesTheWindowFile()
@@ -126,7 +127,15 @@ namespace Game.Tests
                 run(3);
                 click(buttonBefore<AnimatorPartsEditor.SceneOverlayMenu>("WindowMode"));
                 App.Coloring.PropertyWindow window = null;
-                foreach (GameObject root in EngineLoop.rootObjects()) window = window ?? root.GetComponentInChildren<App.Coloring.PropertyWindow>();
+                App.Coloring.LayoutWindow layoutWindow = null;
+                foreach (GameObject root in EngineLoop.rootObjects())
+                {
+                    window = window ?? root.GetComponentInChildren<App.Coloring.PropertyWindow>();
+                    layoutWindow = layoutWindow ?? root.GetComponentInChildren<App.Coloring.LayoutWindow>();
+                }
+                click(buttonBefore<App.Coloring.ObjectWindow>("back"));
+                Assert.True(layoutWindow.findChildByNameAndTypeDeep<ni.ui.CheckBoxItemContainer>("layoutCheckBoxesContainer").getItems()[6].isChecked());
+                Assert.Equal(1.5f, window.findChildByNameAndTypeDeep<ni.game.based.ui.NISpinControlNew>("widthSpinControl").getValue(), 2);
                 click(buttonBefore<App.Coloring.ObjectWindow>("label"));
                 window.findChildByNameAndTypeDeep<ni.game.based.ui.NISpinControlNew>("yOffsetSpinControl").setValue(-0.2f, true);
                 click(window.findChildByNameAndTypeDeep<ButtonControl>("button"));
