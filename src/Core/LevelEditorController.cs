@@ -461,6 +461,8 @@ namespace Core
             {
                 json.add("type", SystemStrings.str_meshAnimator);
                 json.add("name", objectName);
+                // The default camera (6, any camera) that an animator made without saved data gets.
+                json.add("camera", 6);
             }
             json.add("x", position.x);
             json.add("y", position.y);

@@ -51,14 +51,20 @@ namespace Game.Tests
         }
 
         /// <summary>
-        /// The palette's two decor objects are placed with Ctrl+click, one is selected and dragged,
-        /// and Save writes them to the level's file and loads it again.
+        /// The editor opens, the palette's two decor objects are placed with Ctrl+click, and Properties
+        /// on the new stone shows its camera, all without errors; the stone is dragged, the tree
+        /// selected with a click and removed with Delete, and Save writes the stone alone to the
+        /// level's file and loads it again.
         /// </summary>
         [Fact]
         public void BaseLevelGetsTwoObjectsPlacedMovedAndSaved()
         {
             string file = Application.dataPath + "/Resources/Common/Data/Levels/level071.txt";
             string shipped = File.ReadAllText(file);
+            // The log from the editor's start to the Properties of a new stone.
+            System.Collections.Generic.List<string> log = new System.Collections.Generic.List<string>();
+            Application.LogCallback listener = (message, stack, type) => log.Add(message);
+            Application.logMessageReceived += listener;
             try
             {
                 openEditor("71");
@@ -73,6 +79,21 @@ namespace Game.Tests
                 Assert.NotNull(placed("decor.tree"));
                 Assert.True(CheatManager.getLevelEditor().GetDirty());
 
+                // Properties on the new stone: the camera spin shows the stone's camera, which its
+                // sequences offer (a camera they lack is logged as an invalid sequence state); the
+                // editor's windows found every font style they asked for.
+                SelectionManager.SelectWithGroup(stone, CheatManager.getLevelEditor());
+                LevelEditorController.levelEditorMainWindow.SetAdditionalWindowType(AdditionalWindowType.PROPERTIES);
+                mainPanel().isAdditionalWindowVisible = true;
+                LevelEditorController.levelEditorMainWindow.RefreshAllPanels();
+                run(3);
+                Application.logMessageReceived -= listener;
+                Assert.DoesNotContain(log, m => m.Contains("InvalidSequenceState"));
+                Assert.DoesNotContain(log, m => m.Contains("Unknown fontStyle"));
+                ni.animation.mesh.MeshAnimator animator = stone.B<MeshAnimatorComponent>(MeshAnimatorComponent.index).GetMeshAnimator();
+                BaseObject cameraSpin = panelOf<App.Editor.Transform.MeshAnimatorComponentPanel>("EditorPropertiesWindow").findChildByNameDeep(Str.create("mySpinCamerasControl"));
+                Assert.Equal(animator.getCameraIndex().ToString(), cameraSpin.findChildByNameAndTypeDeep<ni.game.based.text.TextObjectTMP>("text").getText());
+
                 // Selected, the stone is dragged 2 units right (the host's script has no drags yet).
                 SelectionManager.SelectWithGroup(stone, CheatManager.getLevelEditor());
                 BaseObject view = stone.B<EntityTransform>(EntityTransform.index).GetBaseObject();
@@ -82,11 +103,17 @@ namespace Game.Tests
                 float moved = view.TransformDataComponent.GetPosition2D().x;
                 Assert.Equal(before + 2f, moved, 2);
 
+                // The tree, selected with a left click, is removed with Delete (the key's handler, which
+                // the developer's settings register).
+                click(1030, 320);
+                CheatManager.getLevelEditor().HandleKeyDownShortcuts(new KeyDownEvent(KeyCode.Delete));
+                run(3);
+
                 // Save (the button saves, then reloads the level from the file).
                 CheatManager.getLevelEditor().SaveLevel(null);
                 Assert.False(CheatManager.getLevelEditor().GetDirty());
                 string saved = File.ReadAllText(file);
-                Assert.Contains("\"decor.tree\"", saved);
+                Assert.DoesNotContain("\"decor.tree\"", saved);
                 // The stone's entry holds the place it was dragged to.
                 JsonSerializer stoneEntry = null;
                 JsonSerializer.Array objects = JsonSerializer.create(file).getJsonSerializerArray("layers").getItem(0).getJsonSerializerArray("objects");

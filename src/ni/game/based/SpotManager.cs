@@ -304,7 +304,7 @@
 
             public static void removeSpot(Core.Entity entity)
             {
-                SpotTypeComponent component = entity.getOrAdd<SpotTypeComponent>(SpotTypeComponent.index);
+                SpotTypeComponent component = entity.get<SpotTypeComponent>(SpotTypeComponent.index);
                 if (component != null)
                 {
                     mySpots.Remove((System.IComparable)component.mySpot.mySpotData);
