@@ -150,6 +150,9 @@ namespace rescueteam.ui
                                                     myArchiveWindow.initialize();
                                                 });
             listenEvents<LevelUnLoadedEvent>((LevelUnLoadedEvent evt) => { LevelUIBase.closeCurrentWindow(); });
+            // A map loaded as a window (Data/Windows/map, BaseBootManager.returnToMap) shows with that
+            // load: its buttons are set up then, as onShowWindow sets them up.
+            listenEvents<UIWindowLoadedEvent>((UIWindowLoadedEvent evt) => { if (isActive()) reinitialize(); });
         }
 
         private void setupWarningPopup()
