@@ -48,6 +48,35 @@ namespace Game.Tests
             }
             Assert.NotNull(find("inventory.panel"));
             Assert.NotNull(find("levelui.panel.lefttop"));
+
+            // The small task buttons: each count under its button's icon, the button a small one.
+            foreach (GameObject button in Array.FindAll(EngineLoop.allGameObjects(), go => go.name == "levelui.smalltaskbutton" && go.activeInHierarchy))
+            {
+                float top = screenY(button);
+                float count = screenY(button.GetComponent<BaseObject>().findChildByNameAndTypeDeep<BaseObject>("countText").gameObject);
+                Assert.True(count >= 0 && top - count < Screen.height / 4, "count at " + count + ", button at " + top);
+            }
+            // The task window, as its button opens it: both of level 1's tasks and their bars on the screen.
+            clickOn(find("levelui.button.taskswindow").GetComponent<ButtonControl>());
+            List<float> bars = taskBars().ConvertAll(bar => screenY(bar.gameObject));
+            Assert.Equal(2, bars.Count);
+            Assert.All(bars, y => Assert.InRange(y, 0, Screen.height));
+        }
+
+        private static float screenY(GameObject go)
+        {
+            return Camera.main.WorldToScreenPoint(go.transform.position).y;
+        }
+
+        /// <summary>The task window's task views' progress bars, in the window's order.</summary>
+        private static List<ProgressBarCompositeAnimator> taskBars()
+        {
+            List<ProgressBarCompositeAnimator> bars = new List<ProgressBarCompositeAnimator>();
+            foreach (GameObject view in Array.FindAll(EngineLoop.allGameObjects(), go => go.name == "levelui.taskview" && go.activeInHierarchy))
+            {
+                bars.Add((ProgressBarCompositeAnimator) view.GetComponent<BaseObject>().findChildByHierarchyPath("content/statusContainer/completeStatus/progressbarContainer/progressBar"));
+            }
+            return bars;
         }
 
         /// <summary>A left click on a level object, at its collider on the screen, as the host clicks.</summary>
@@ -78,6 +107,14 @@ namespace Game.Tests
             Assert.True(until(() => !target.isAlive(), 120), "the rubbish stayed");
             Assert.Equal(food + 20, variable("food"));
             Assert.True(until(() => atBase() == 2, 3000), "the worker did not come back: " + statuses());
+
+            // The clearing task's bar has grown to half: its progress part slid half its width
+            // back under the mask.
+            clickOn(find("levelui.button.taskswindow").GetComponent<ButtonControl>());
+            ProgressBarCompositeAnimator bar = taskBars()[0];
+            Assert.Equal(0.5f, bar.getValue());
+            float slid = bar.findChildByNameAndTypeDeep<BaseObject>("mask").transform.position.x - bar.findChildByNameAndTypeDeep<BaseObject>("progress").transform.position.x;
+            Assert.Equal(bar.getWindowWidth() / 2, slid, 2);
         }
 
         [Fact]
@@ -108,6 +145,13 @@ namespace Game.Tests
             // Won well inside the star times, so with stars; the reward is level 1's profit (LevelsParameters);
             // the "win mission 1" achievement is earned (its popup waits for unpaused play).
             Assert.InRange(LogicHelper.getLevelReceivedStarsCount(1), 1, 5);
+            // The popup shows them: the stars' sequence of that count, and the count of the level's tasks done.
+            BaseObject win = find("winScreen").GetComponent<BaseObject>();
+            Assert.Equal(LogicHelper.getLevelReceivedStarsCount(1), win.findChildByNameAndTypeDeep<MeshAnimator>("stars").getCurrentSequenceIndex());
+            List<ni.ui.window.tasks.Task> tasks = GameContext.GetBootManager().getGameDataModel().getLevelTasks(1);
+            ni.game.based.text.TextObjectTMP count = win.findChildByNameAndTypeDeep<BaseObject>("tasksCount").findChildByNameAndTypeDeep<ni.game.based.text.TextObjectTMP>("text");
+            Assert.NotNull(count);
+            Assert.Equal(tasks.FindAll(t => t.isComplete()).Count + "/" + tasks.Count, count.getText());
             int won = GameContext.userProfile.GetInt("GLOBAL_COINS");
             Assert.True(won >= coins + 100, "coins " + coins + " -> " + won);
             Assert.True(ni.game.achievements.AchieveManager.getAchieve(0).getCompleted());
@@ -140,7 +184,7 @@ namespace Game.Tests
         }
 
         [Fact]
-        public void Level2IsLostWhenItsFloodTimeRunsOutAndRetryStartsItAgain()
+        public void Level2IsLostWhenItsFloodTimeRunsOutRetryStartsItAgainAndMapLeadsToTheNextMission()
         {
             startLevel(2);
             Assert.True(until(() => findActive<rescueteam.ui.RescueTeamConfirmationWindow>("confirmation.window") != null, 2400), "no failed menu");
@@ -153,6 +197,24 @@ namespace Game.Tests
             ((ButtonControl) failed.findChildByHierarchyPath("buttons/acceptButton/button")).createClickJob();
             Assert.True(until(() => !isLevelReady(2), 3000), "the level did not restart");
             Assert.True(until(() => isLevelReady(2), 3000), "level 2 did not load again");
+
+            // Lost again, its Map: the map (Data/Windows/map), where level 1 is started.
+            Input.feedClick(835, 470, 0);
+            Assert.True(until(() => (failed = findActive<rescueteam.ui.RescueTeamConfirmationWindow>("confirmation.window")) != null, 2400), "no failed menu");
+            ((ButtonControl) failed.findChildByHierarchyPath("buttons/cancelButton/button")).createClickJob();
+            rescueteam.ui.MapWindowNew map = null;
+            Assert.True(until(() => (map = findActive<rescueteam.ui.MapWindowNew>("map")) != null, 3000), "no map");
+            frames(60);
+            clickOn(map.findChildByNameAndTypeDeep<rescueteam.ui.components.RescueTeamLevelButtonControl>("levelButton1").Back);
+            rescueteam.ui.StartLevelWindow start = rescueteam.ui.StartLevelWindowClass.getInstance();
+            Assert.True(start.isActive(), "no start window");
+            clickOn(start.findChildByNameAndTypeDeep<BaseObject>("acceptButton"));
+            ComicsWindow comics = null;
+            Assert.True(until(() => (comics = findActive<ComicsWindow>()) != null, 3000), "no briefing comic");
+            frames(5);
+            clickOn(comics.findChildByNameAndTypeDeep<ButtonControl>("NextComicsButton"));
+            clickOn(comics.findChildByNameAndTypeDeep<ButtonControl>("NextComicsButton"));
+            Assert.True(until(() => isLevelReady(1), 3000), "level 1 did not load");
         }
 
         [Fact]
