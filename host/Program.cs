@@ -190,6 +190,8 @@ namespace Host
             }
             TMPro.TMP_Text label = t.GetComponent<TMPro.TMP_Text>();
             if (label != null && !string.IsNullOrEmpty(label.text)) line += "  \"" + label.text + "\"";
+            ni.animation.mesh.MeshAnimator animator = t.GetComponent<ni.animation.mesh.MeshAnimator>();
+            if (animator != null && animator.getCurrentSequence() != null && animator.getCurrentSequenceIndex() > 0) line += "  [" + animator.getCurrentSequenceName() + "]";
             Console.WriteLine(line);
             for (int i = 0; i < t.childCount; i++)
             {
