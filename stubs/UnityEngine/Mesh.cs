@@ -14,10 +14,17 @@ namespace UnityEngine
         private int[] myTriangles = new int[0];
         private Bounds myBounds;
 
+        /// <summary>As in Unity, a new number of vertices resizes the normals, uv and colors that the mesh has (new entries zero).</summary>
         public Vector3[] vertices
         {
             get { return (Vector3[]) myVertices.Clone(); }
-            set { myVertices = copy(value); }
+            set
+            {
+                myVertices = copy(value);
+                resize(ref myNormals);
+                resize(ref myUV);
+                resize(ref myColors);
+            }
         }
 
         public int vertexCount
@@ -65,6 +72,24 @@ namespace UnityEngine
             get { return myTriangles.Length; }
         }
 
+        /// <summary>The vertices themselves, not a copy, for MeshCollider's raycast to read.</summary>
+        internal Vector3[] vertexData
+        {
+            get { return myVertices; }
+        }
+
+        /// <summary>The triangles themselves, not a copy, for MeshCollider's raycast to read.</summary>
+        internal int[] triangleData
+        {
+            get { return myTriangles; }
+        }
+
+        /// <summary>The uv themselves, not a copy, for MeshCollider's raycast to read.</summary>
+        internal Vector2[] uvData
+        {
+            get { return myUV; }
+        }
+
         public Bounds bounds
         {
             get { return myBounds; }
@@ -74,6 +99,11 @@ namespace UnityEngine
         private static T[] copy<T>(T[] source)
         {
             return source == null ? new T[0] : (T[]) source.Clone();
+        }
+
+        private void resize<T>(ref T[] data)
+        {
+            if (data.Length > 0) Array.Resize(ref data, myVertices.Length);
         }
 
         /// <summary>Empties the vertex data and triangles.</summary>

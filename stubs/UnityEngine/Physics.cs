@@ -1,6 +1,6 @@
-// Stand-in for Unity's UnityEngine.Physics (Unity can't be had here): raycasts against the world
-// bounds of each enabled collider on an active object, nearest first. This is how the game finds
-// what the mouse is over.
+// Stand-in for Unity's UnityEngine.Physics (Unity can't be had here): raycasts against each enabled
+// collider on an active object, nearest first: a MeshCollider's triangles, another collider's world
+// bounds. This is how the game finds what the mouse is over.
 using System;
 using System.Collections.Generic;
 
@@ -41,7 +41,9 @@ namespace UnityEngine
         }
 
         // Fills ourHits with every hit, nearest first (equal distances in the order of the scene's
-        // objects). As in Unity, a collider that the ray starts inside is not hit.
+        // objects). As in Unity, a collider other than a MeshCollider that the ray starts inside is not
+        // hit; a MeshCollider is hit on its triangles, and a ray that crosses its bounds but none of
+        // them does not hit it.
         private static void castAll(Ray ray, float maxDistance, int layerMask)
         {
             ourHits.Clear();
@@ -52,13 +54,24 @@ namespace UnityEngine
                 if (!collider.enabled || !collider.hasShape) continue;
                 Bounds bounds = collider.bounds;
                 float distance;
-                if (!bounds.IntersectRay(ray, out distance) || distance < 0f || distance > maxDistance) continue;
+                if (!bounds.IntersectRay(ray, out distance)) continue;
                 RaycastHit hit = new RaycastHit();
                 hit.myCollider = collider;
-                hit.myDistance = distance;
-                hit.myPoint = ray.origin + ray.direction * distance;
-                hit.myNormal = faceNormal(bounds, hit.myPoint);
-                hit.myTriangleIndex = collider is MeshCollider ? 0 : -1;
+                MeshCollider meshCollider = collider as MeshCollider;
+                if (meshCollider != null)
+                {
+                    if (!meshCollider.raycast(ray, ref hit)) continue;
+                }
+                else
+                {
+                    if (distance < 0f) continue;
+                    hit.myDistance = distance;
+                    hit.myPoint = ray.origin + ray.direction * distance;
+                    hit.myNormal = faceNormal(bounds, hit.myPoint);
+                    hit.myTriangleIndex = -1;
+                }
+                distance = hit.myDistance;
+                if (distance > maxDistance) continue;
                 int at = ourHits.Count;
                 while (at > 0 && ourHits[at - 1].myDistance > distance) at--;
                 ourHits.Insert(at, hit);

@@ -8,6 +8,7 @@ namespace UnityEngine
         internal Vector3 myNormal;
         internal float myDistance;
         internal int myTriangleIndex;
+        internal Vector2 myTextureCoord;
 
         public Collider collider
         {
@@ -20,13 +21,13 @@ namespace UnityEngine
             get { return myCollider == null ? null : myCollider.transform; }
         }
 
-        /// <summary>Where the ray entered the collider's world bounds.</summary>
+        /// <summary>Where the ray met a MeshCollider's triangle, or entered another collider's world bounds.</summary>
         public Vector3 point
         {
             get { return myPoint; }
         }
 
-        /// <summary>The normal of the bounds' face that the ray entered.</summary>
+        /// <summary>The hit triangle's face normal, or the normal of the bounds' face that the ray entered.</summary>
         public Vector3 normal
         {
             get { return myNormal; }
@@ -37,16 +38,13 @@ namespace UnityEngine
             get { return myDistance; }
         }
 
-        /// <summary>
-        /// Hits are found on bounds, not on triangles, so there is no texture point: (0, 0), as Unity
-        /// gives for colliders without a mesh.
-        /// </summary>
+        /// <summary>The mesh's uv at the point of a MeshCollider's hit; (0, 0) for other colliders, as in Unity.</summary>
         public Vector2 textureCoord
         {
-            get { return Vector2.zero; }
+            get { return myTextureCoord; }
         }
 
-        /// <summary>-1 unless a MeshCollider was hit; for a MeshCollider its first triangle (hits are found on bounds).</summary>
+        /// <summary>The hit triangle of a MeshCollider (its indices are triangles[3i..3i+2]); -1 for other colliders.</summary>
         public int triangleIndex
         {
             get { return myTriangleIndex; }

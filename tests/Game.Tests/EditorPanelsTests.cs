@@ -175,5 +175,37 @@ namespace Game.Tests
                 LayerManager.SetLayerFrozen(1, true);
             }
         }
+
+        /// <summary>
+        /// Fog window: the stone in fog mode, its fog layer cleared on the left half as a level saved
+        /// so loads it. The editor's hit test reads the alpha of the hit triangle's vertices: a click
+        /// over the clear half passes through the stone (a rubber band, nothing selected), a click over
+        /// the fogged half selects it.
+        /// </summary>
+        [Fact]
+        public void FogTakesClicksOnlyOverItsFoggedPart()
+        {
+            Entity stone = selectStone(AdditionalWindowType.PROPERTIES);
+            MeshAnimator view = (MeshAnimator)stone.B<EntityTransform>(EntityTransform.index).GetBaseObject();
+            LevelEditorController.levelEditorMainWindow.SetFowWindowActive(true);
+            LevelEditorController.levelEditorMainWindow.RefreshAllPanels();
+            run(3);
+            panelOf<App.Editor.Transform.FogOfWarPanel>("EditorFOWWindow").findChildByNameAndTypeDeep<CheckboxControl>("EnableFOWCheckbox").createClickJob();
+            // The fog window lies over the level's middle, where the stone may be.
+            LevelEditorController.levelEditorMainWindow.SetFowWindowActive(false);
+            run(3);
+            // The grid has 251 vertices a row, left to right.
+            float[] alphas = new float[view.getMesh().vertexCount];
+            for (int i = 0; i < alphas.Length; i++) alphas[i] = i % 251 < 125 ? 0f : 1f;
+            view.processFOW(alphas);
+
+            Bounds fog = view.getCollider().Bounds;
+            Vector3 clear = Camera.main.WorldToScreenPoint(fog.center - new Vector3(fog.extents.x / 2f, 0f, 0f));
+            Vector3 fogged = Camera.main.WorldToScreenPoint(fog.center + new Vector3(fog.extents.x / 2f, 0f, 0f));
+            click(clear.x, clear.y);
+            Assert.False(SelectionManager.IsSelected(stone));
+            click(fogged.x, fogged.y);
+            Assert.True(SelectionManager.IsSelected(stone));
+        }
     }
 }

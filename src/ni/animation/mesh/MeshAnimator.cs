@@ -2771,8 +2771,8 @@ public class MeshAnimator : BaseObject {
         }
       }
 			if (myColors == null) {
-        myColors = new Color32[myVertices.Length];
-        for (var i = 0; i < myVertices.Length; i++) {
+        myColors = new Color32[myMesh.vertexCount];
+        for (var i = 0; i < myColors.Length; i++) {
 					myColors[i] = Color.black;
 				}
       }
@@ -2789,8 +2789,8 @@ public class MeshAnimator : BaseObject {
 		}
 
     public void addFOWLayer() {
-			var layer = new float[myVertices.Length];
-			for (var i = 0; i < myVertices.Length; i++) {
+			var layer = new float[myMesh.vertexCount];
+			for (var i = 0; i < layer.Length; i++) {
 				layer[i] = 1.0f;
 			}
 			getColorLayers().Add(layer);
