@@ -1077,7 +1077,7 @@ namespace App
 				{
 					startButton?.createClickJob();
 					// The follow-up click, the click bot and the level timer start one delay after
-					// StartButton is pressed, so timing begins once the level has begun.
+					// the level is found ready to start, so timing begins with the level.
 					GameContext.jobProcessor.Schedule( 1000, ()=>
 					{
 					

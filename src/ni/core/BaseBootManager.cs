@@ -846,9 +846,9 @@ namespace ni.core {
 
         /// <summary>
         /// The three debug modes: open the level editor, repeated rapid reloads, or a single play
-        /// of the fast-run level. All of them need debug mode and a level number above 0.
+        /// of the fast-run level. All of them need debug mode and a level number above 0; called when
+        /// the main menu has loaded, only its first load starts one.
         /// </summary>
-        /// <summary>Called when the main menu has loaded; only its first load starts the fast run.</summary>
         public void tryFastRunLevel() {
             if(myFastRunTried) {
                 return;

@@ -89,7 +89,7 @@ namespace rescueteam.ui
 						if (GameContext.userProfile.CreateUser(value))
 						{
 							// The new profile is last in the list: it is selected right after
-							// addProfile succeeds and gets the starting resources before saving.
+							// CreateUser succeeds and gets the starting resources before saving.
 							GameContext.userProfile.SetCurrentUser(GameContext.userProfile.GetUserCount() - 1);
 							GameContext.userProfile.UpdateGlobalResources();
 							GameContext.userProfile.SaveProfile(false);
@@ -101,7 +101,7 @@ namespace rescueteam.ui
 						}
 						else
 						{
-							// addProfile returning false is reported as a duplicate name, with the
+							// CreateUser returning false is reported as a duplicate name, with the
 							// entered name inserted into the localized message.
 							setErrorText(string.Format(GameContext.locale.GetString(PLAYER_ALREADY_EXISTS), value));
 						}
