@@ -323,5 +323,33 @@ namespace Game.Tests
                 backToMainMenu();
             }
         }
+
+        [Fact]
+        public void ClickOnTheOpenBalancePanelDoesNotReachTheLevel()
+        {
+            CalcVar wood = GameContext.logicManager.addVariableInt(Str.create("panelWood"), SystemStrings.str_resource, 500);
+            LevelManager.InLevel = true;
+            int levelClicks = 0;
+            ni.events.IListenerHolder listener = GameContext.eventRouter.registerListener<ni.ui.MouseClickEvent>(evt => levelClicks++);
+            try
+            {
+                CheatManager.cheatLevelResourceBalance();
+                Transform panel = GameObject.Find("ResourcesBalancePanel").transform;
+                int row = Enumerable.Range(0, panel.childCount).First(i => panel.GetChild(i).GetComponent<UnityEngine.UI.Text>()?.text == "panelWood: 500");
+                RectTransform plus = (RectTransform)panel.GetChild(row + 2);
+                Input.feedClick(plus.position.x + plus.rect.x + plus.rect.width / 2, plus.position.y + plus.rect.y + plus.rect.height / 2);
+                frames(3);
+                // The row's "+" takes the click; the level under the panel gets none.
+                Assert.Equal(500 + ConfigConstants.ResourceBalancePanelAmountStep(), wood.getValue());
+                Assert.Equal(0, levelClicks);
+                UnityEngine.Object.DestroyImmediate(panel.gameObject);
+            }
+            finally
+            {
+                listener.unlisten();
+                LevelManager.InLevel = false;
+                wood.setValue(0);
+            }
+        }
     }
 }

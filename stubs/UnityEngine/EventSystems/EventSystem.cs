@@ -1,7 +1,8 @@
 // Stand-in for Unity's UnityEngine.EventSystems.EventSystem (Unity can't be had here): the current
 // event system and the selected UI object (StandaloneInputModule selects what a click hits).
-// IsPointerOverGameObject does not raycast the UI: the pointer is never reported over a UI object.
+// IsPointerOverGameObject answers from the module's UI hit test: a graphic under the pointer.
 using System.Collections.Generic;
+using UnityEngine.UI;
 
 namespace UnityEngine.EventSystems
 {
@@ -28,7 +29,7 @@ namespace UnityEngine.EventSystems
 
         public bool IsPointerOverGameObject()
         {
-            return false;
+            return StandaloneInputModule.raycast<Graphic>(Input.mousePosition) != null;
         }
 
         private void OnEnable()

@@ -1,7 +1,8 @@
 // Stand-in for Unity's UnityEngine.EventSystems.StandaloneInputModule (Unity can't be had here):
 // turns a left click into a UI click as Unity's module does: the topmost active click handler on a
 // screen-space canvas whose rect holds the pointer is selected and gets OnPointerClick; a click on
-// no such handler clears the selection.
+// no such handler clears the selection. Its UI hit test also tells EventSystem whether the pointer
+// is over a UI graphic.
 namespace UnityEngine.EventSystems
 {
     public class StandaloneInputModule : UIBehaviour
@@ -10,9 +11,23 @@ namespace UnityEngine.EventSystems
         {
             EventSystem system = EventSystem.current;
             if (system == null || !Input.GetMouseButtonDown(0)) return;
-            Vector2 pointer = Input.mousePosition;
-            IPointerClickHandler hit = null;
-            GameObject hitObject = null;
+            IPointerClickHandler hit = raycast<IPointerClickHandler>(Input.mousePosition);
+            if (hit == null)
+            {
+                system.SetSelectedGameObject(null, null);
+                return;
+            }
+            system.SetSelectedGameObject(((Component)hit).gameObject, null);
+            hit.OnPointerClick(new PointerEventData(system));
+        }
+
+        /// <summary>
+        /// The UI hit test: the topmost active and enabled T on an active object of a screen-space
+        /// canvas whose rect holds the pointer, or null.
+        /// </summary>
+        internal static T raycast<T>(Vector2 pointer) where T : class
+        {
+            T hit = null;
             // Objects made later are drawn over earlier ones, so the last hit is the topmost.
             foreach (GameObject go in EngineLoop.allGameObjects())
             {
@@ -24,21 +39,14 @@ namespace UnityEngine.EventSystems
                 Vector3 position = rectTransform.position;
                 float left = position.x + rect.x, bottom = position.y + rect.y;
                 if (pointer.x < left || pointer.x > left + rect.width || pointer.y < bottom || pointer.y > bottom + rect.height) continue;
-                foreach (IPointerClickHandler handler in go.GetComponents<IPointerClickHandler>())
+                foreach (T component in go.GetComponents<T>())
                 {
-                    Behaviour behaviour = handler as Behaviour;
+                    Behaviour behaviour = component as Behaviour;
                     if (behaviour != null && !behaviour.isActiveAndEnabled) continue;
-                    hit = handler;
-                    hitObject = go;
+                    hit = component;
                 }
             }
-            if (hit == null)
-            {
-                system.SetSelectedGameObject(null, null);
-                return;
-            }
-            system.SetSelectedGameObject(hitObject, null);
-            hit.OnPointerClick(new PointerEventData(system));
+            return hit;
         }
     }
 }
