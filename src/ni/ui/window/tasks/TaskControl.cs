@@ -85,7 +85,7 @@ namespace ni.ui.window.tasks
                             failTask();
                             stopTimeUpdaterJob();
                         }
-                    }, "timerUpdater");
+                    }, "timerUpdater", true);
             }
         }
 
