@@ -80,17 +80,25 @@ namespace Game.Tests
             JsonSerializer.Array scenarios = JsonSerializer.createFromCommonTextFile(Str.create("Config/scenarios"))
                 .getJsonSerializerArray("allScenarios");
             JsonSerializer levelOne = null;
+            JsonSerializer endPart = null;
             for (int i = 0; i < scenarios.size(); i++)
             {
-                if (scenarios.getItem(i).getString("level", "") == "1")
+                string name = scenarios.getItem(i).getString("name", "");
+                if (name == "tutorial_level1")
                 {
                     levelOne = scenarios.getItem(i);
                 }
+                if (name == "library_end_tutorial")
+                {
+                    endPart = scenarios.getItem(i);
+                }
             }
-            Assert.NotNull(levelOne);
+            Assert.Equal("1", levelOne.getString("level", ""));
+            Assert.Equal("1", endPart.getString("level", ""));
 
             ManuscriptEngine.removeAll();
             ManuscriptEngine.allowExecution(true);
+            ManuscriptEngine.loadScript(endPart);
             Manuscript script = ManuscriptEngine.loadScript(levelOne);
             Assert.Same(ni.game.logic.SystemStrings.str_tutorial, script.getType());
             var commands = new List<string>();
@@ -98,19 +106,23 @@ namespace Game.Tests
             {
                 commands.Add(levelOne.getJsonSerializerArray("script").getItem(i).getString("cmd", ""));
             }
-            Assert.Equal(new[] { "var", "dialogBox", "findByName", "addTutorialArrow", "tutorialBox", "waitForClick", "closeTutorialBox", "removeTutorialArrow" }, commands);
+            Assert.Equal(new[] { "var", "dialogBox", "findByName", "addTutorialArrow", "tutorialBox", "waitForClick", "script" }, commands);
 
             bool hints = GameContext.userProfile.GetHintCheckboxState();
             GameContext.userProfile.SetHintCheckboxState(false);
             try
             {
-                // With hints off, the holder that runs after each of a tutorial's commands ends
-                // the script at once.
+                // With hints off, the holder that the level runs after each of a tutorial's
+                // commands skips to its library_end_tutorial part (it closes the box and removes
+                // the arrow), and the script ends after it.
                 int completed = 0;
                 script.addCompletedListener(() => completed++);
-                Manuscript.afterTutorialCommandExecuteHolder(script, null);
-                EngineLoop.RunFrame();
-                ManuscriptEngine.update();
+                script.addAfterCommandExecuteDelegate(Manuscript.afterTutorialCommandExecuteHolder);
+                for (int i = 0; i < 10 && completed == 0; i++)
+                {
+                    EngineLoop.RunFrame();
+                    ManuscriptEngine.update();
+                }
                 Assert.Equal(1, completed);
                 Assert.Equal(0, ManuscriptEngine.getCount());
             }
