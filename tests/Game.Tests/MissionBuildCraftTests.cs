@@ -152,5 +152,38 @@ namespace Game.Tests
             Assert.Equal(food - 10, variable("food"));
             Assert.False(((EELevelObject)LevelObject.getLevelObject()).isDemolishMode);
         }
+
+        /// <summary>
+        /// Level 1 won slowly: the hire task's worker has room at the level's warehouse base, and
+        /// the quest task's stars count down with its time, so this win earns fewer than all.
+        /// </summary>
+        [Fact]
+        public void ASlowWinWithAHiredWorkerCompletesBothTasksForFewerStars()
+        {
+            startLevel(1);
+            Core.Entity[] rubbish = GameContext.gameObjectDescriptorManager.getEntitiesWithRole(Str.create("rubbish")).ToArray();
+            clickOn(rubbish[0].getComponent<Components.MeshAnimatorComponent>(Components.MeshAnimatorComponent.index).GetMeshAnimator());
+            Assert.True(until(() => variable("food") >= 70, 3000), "the first rubbish was not cleared");
+            clickOn(findActive<ButtonControl>("levelui.button.hirecats"));
+            rescueteam.ui.BuyWorkerWindow hire = findActive<rescueteam.ui.BuyWorkerWindow>();
+            Assert.NotNull(hire);
+            clickOn(hire.findChildByNameAndTypeDeep<ButtonControl>("generic.component.buttonbuy"));
+            Assert.Equal(1, variable("catBought"));
+            // The second rubbish only after 45 s of play, past the quest task's time for 5 stars.
+            frames(60 * 45);
+            clickOn(rubbish[1].getComponent<Components.MeshAnimatorComponent>(Components.MeshAnimatorComponent.index).GetMeshAnimator());
+            Assert.True(until(() => variable("rubbish.workcompleted") >= 2, 4000), "the rubbish was not cleared");
+            Assert.True(until(() => findActive<rescueteam.ui.RescueTeamDialogWindow>("dialog.window") != null, 600), "no afterword dialog");
+            ButtonControl next = (ButtonControl) findActive<rescueteam.ui.RescueTeamDialogWindow>("dialog.window").findChildByHierarchyPath("confirmationWindow/buttons/acceptButton/button");
+            next.createClickJob();
+            frames(5);
+            next.createClickJob();
+            Assert.True(until(() => findActive<rescueteam.ui.LevelWinPopup>() != null, 600), "no win popup");
+            System.Collections.Generic.List<ni.ui.window.tasks.Task> tasks = GameContext.GetBootManager().getGameDataModel().getLevelTasks(1);
+            Assert.True(tasks.TrueForAll(task => task.isComplete()));
+            int stars = 0, max = 0;
+            tasks.ForEach(task => { stars += task.getStarsCount(); max += task.MaxStarsCount; });
+            Assert.InRange(stars, 1, max - 1);
+        }
     }
 }

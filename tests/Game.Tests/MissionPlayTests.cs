@@ -234,45 +234,6 @@ namespace Game.Tests
         }
 
         [Fact]
-        public void ASlowWinWithAHiredWorkerCompletesBothTasksForFewerStars()
-        {
-            // A player of its own: the profile keeps a player's best stars.
-            toMainMenu();
-            int player = GameContext.userProfile.GetCurrentUserIndex();
-            Assert.True(GameContext.userProfile.CreateUser("Slow"));
-            GameContext.userProfile.SetCurrentUser(GameContext.userProfile.GetUserCount() - 1);
-            try
-            {
-                startLevel(1);
-                Entity[] rubbish = GameContext.gameObjectDescriptorManager.getEntitiesWithRole(Str.create("rubbish")).ToArray();
-                click(rubbish[0]);
-                Assert.True(until(() => variable("food") >= 70, 3000), "the first rubbish was not cleared");
-                // The hire window's one-worker pack: the level's warehouse base has room for it.
-                clickOn(findActive<ButtonControl>("levelui.button.hirecats"));
-                rescueteam.ui.BuyWorkerWindow hire = findActive<rescueteam.ui.BuyWorkerWindow>();
-                Assert.NotNull(hire);
-                clickOn(hire.findChildByNameAndTypeDeep<ButtonControl>("generic.component.buttonbuy"));
-                Assert.Equal(1, variable("catBought"));
-                // The second rubbish only after 45 s of play, past the quest task's time for 5 stars.
-                frames(60 * 45);
-                click(rubbish[1]);
-                Assert.True(until(() => variable("rubbish.workcompleted") >= 2, 4000), "the rubbish was not cleared");
-                Assert.True(until(() => findActive<rescueteam.ui.RescueTeamDialogWindow>("dialog.window") != null, 600), "no afterword dialog");
-                ButtonControl next = (ButtonControl) findActive<rescueteam.ui.RescueTeamDialogWindow>("dialog.window").findChildByHierarchyPath("confirmationWindow/buttons/acceptButton/button");
-                next.createClickJob();
-                frames(5);
-                next.createClickJob();
-                Assert.True(until(() => find("winScreen") != null, 600), "no win popup");
-                Assert.True(GameContext.GetBootManager().getGameDataModel().getLevelTasks(1).TrueForAll(task => task.isComplete()));
-                Assert.InRange(LogicHelper.getLevelReceivedStarsCount(1), 1, 4);
-            }
-            finally
-            {
-                GameContext.userProfile.SetCurrentUser(player);
-            }
-        }
-
-        [Fact]
         public void TheHintBoxsCheckboxTurnsLevelOnesHintsOffAndTheProfileKeepsIt()
         {
             toMainMenu();
