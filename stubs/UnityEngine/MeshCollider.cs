@@ -32,7 +32,8 @@ namespace UnityEngine
         /// <summary>
         /// The nearest of the mesh's triangles that the ray crosses (either face, Möller–Trumbore) into
         /// hit: its distance, point, face normal, index (triangles[3i..3i+2]) and the mesh's uv
-        /// interpolated at the point ((0, 0) for a mesh without uv). False when the ray crosses none.
+        /// interpolated at the point ((0, 0) for a mesh without uv); its edges and corners count as
+        /// its own. False when the ray crosses none.
         /// </summary>
         internal bool raycast(Ray ray, ref RaycastHit hit)
         {
@@ -55,10 +56,10 @@ namespace UnityEngine
                 if (det == 0f) continue;
                 Vector3 s = ray.origin - a;
                 float u = dot(s, p) / det;
-                if (u < 0f || u > 1f) continue;
+                if (u < -EdgeTolerance || u > 1f + EdgeTolerance) continue;
                 Vector3 q = Vector3.Cross(s, ab);
                 float v = dot(ray.direction, q) / det;
-                if (v < 0f || u + v > 1f) continue;
+                if (v < -EdgeTolerance || u + v > 1f + EdgeTolerance) continue;
                 float distance = dot(ac, q) / det;
                 if (distance < 0f || (found && distance >= hit.myDistance)) continue;
                 found = true;
@@ -71,6 +72,9 @@ namespace UnityEngine
             }
             return found;
         }
+
+        // A ray through an edge or a corner hits the triangle, though float rounding puts it a hair outside.
+        private const float EdgeTolerance = 1e-5f;
 
         private static float dot(Vector3 a, Vector3 b)
         {

@@ -259,6 +259,13 @@ namespace Game.Tests
                 CalcVar started = GameContext.logicManager.getVariable(SystemStrings.str_IsGamePlayStarted);
                 waitFor(() => started.getValue() == 1);
                 Assert.Equal(1, started.getValue());
+                // Then, every 3 s, it clicks the level's objects that its ray at each one's place finds.
+                int objectClicks = 0;
+                Application.LogCallback log = (message, stack, type) => { if (message.Contains("feature click")) objectClicks++; };
+                Application.logMessageReceived += log;
+                waitFor(() => objectClicks > 0);
+                Application.logMessageReceived -= log;
+                Assert.True(objectClicks > 0, "the bot clicked no level object");
             }
             finally
             {
