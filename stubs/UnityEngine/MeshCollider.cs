@@ -41,7 +41,9 @@ namespace UnityEngine
             Quaternion rotation;
             transform.world(out position, out rotation, out worldScale);
             Vector3[] vertices = sharedMesh.vertexData;
-            Vector3[] world = new Vector3[vertices.Length];
+            // The world places are kept between casts: a fog grid has tens of thousands of vertices and is cast at every frame.
+            if (myWorldVertices == null || myWorldVertices.Length != vertices.Length) myWorldVertices = new Vector3[vertices.Length];
+            Vector3[] world = myWorldVertices;
             for (int i = 0; i < vertices.Length; i++) world[i] = position + rotation * Transform.scale(worldScale, vertices[i]);
             int[] triangles = sharedMesh.triangleData;
             Vector2[] uv = sharedMesh.uvData;
@@ -72,6 +74,8 @@ namespace UnityEngine
             }
             return found;
         }
+
+        private Vector3[] myWorldVertices;
 
         // A ray through an edge or a corner hits the triangle, though float rounding puts it a hair outside.
         private const float EdgeTolerance = 1e-5f;
