@@ -209,11 +209,7 @@ namespace Game.Tests
             rescueteam.ui.StartLevelWindow start = rescueteam.ui.StartLevelWindowClass.getInstance();
             Assert.True(start.isActive(), "no start window");
             clickOn(start.findChildByNameAndTypeDeep<BaseObject>("acceptButton"));
-            ComicsWindow comics = null;
-            Assert.True(until(() => (comics = findActive<ComicsWindow>()) != null, 3000), "no briefing comic");
-            frames(5);
-            clickOn(comics.findChildByNameAndTypeDeep<ButtonControl>("NextComicsButton"));
-            clickOn(comics.findChildByNameAndTypeDeep<ButtonControl>("NextComicsButton"));
+            clickThroughBriefingComic();
             Assert.True(until(() => isLevelReady(1), 3000), "level 1 did not load");
         }
 
@@ -238,11 +234,7 @@ namespace Game.Tests
         {
             toMainMenu();
             GameContext.GetBootManager().playLevel("1");
-            ComicsWindow comics = null;
-            Assert.True(until(() => (comics = findActive<ComicsWindow>()) != null, 3000), "no briefing comic");
-            frames(5);
-            clickOn(comics.findChildByNameAndTypeDeep<ButtonControl>("NextComicsButton"));
-            clickOn(comics.findChildByNameAndTypeDeep<ButtonControl>("NextComicsButton"));
+            clickThroughBriefingComic();
             Assert.True(until(() => isLevelReady(1), 3000), "level 1 did not load");
             ni.game.tutorial.BaseTutorialWindowOld hint = null;
             Assert.True(until(() => (hint = findActive<ni.game.tutorial.BaseTutorialWindowOld>()) != null, 600), "no hint box");

@@ -125,18 +125,23 @@ namespace Game.Tests
         /// Boots to the main menu, makes a player, starts the level and clicks past its start text
         /// (level 1: its briefing comic first, and its tutorial's window after).
         /// </summary>
+        /// <summary>Level 1 opens with its briefing comic: Next on each of its two frames.</summary>
+        protected static void clickThroughBriefingComic()
+        {
+            ComicsWindow comics = null;
+            Assert.True(until(() => (comics = findActive<ComicsWindow>()) != null, 3000), "no briefing comic");
+            frames(5);
+            clickOn(comics.findChildByNameAndTypeDeep<ButtonControl>("NextComicsButton"));
+            clickOn(comics.findChildByNameAndTypeDeep<ButtonControl>("NextComicsButton"));
+        }
+
         protected static void startLevel(int levelNum)
         {
             toMainMenu();
             GameContext.GetBootManager().playLevel(levelNum.ToString());
             if (levelNum == 1)
             {
-                // Level 1 opens with its briefing comic: Next on each of its two frames.
-                ComicsWindow comics = null;
-                Assert.True(until(() => (comics = findActive<ComicsWindow>()) != null, 3000), "no briefing comic");
-                frames(5);
-                clickOn(comics.findChildByNameAndTypeDeep<ButtonControl>("NextComicsButton"));
-                clickOn(comics.findChildByNameAndTypeDeep<ButtonControl>("NextComicsButton"));
+                clickThroughBriefingComic();
             }
             Assert.True(until(() => isLevelReady(levelNum), 3000), "level " + levelNum + " did not load");
             rescueteam.ui.RescueTeamTutorialWindow tutorial = null;
