@@ -126,7 +126,7 @@ namespace Game.Tests
             boot();
             int coins = profileInt("GLOBAL_COINS");
             int hired = profileInt("worker_HIRED");
-            click(136, 45);
+            click(126, 41);
             Assert.NotNull(find("recruitWindow"));
 
             // Every item's buy button is on the screen, where the player can click it.
@@ -148,7 +148,7 @@ namespace Game.Tests
             boot();
             int coins = profileInt("GLOBAL_COINS");
             int bought = profileInt("firemachine_HIRED");
-            click(1532, 45);
+            click(1542, 41);
             GameObject window = find("technicWindow ");
             Assert.NotNull(window);
             clickOn(buyButtons(window)[0]);
@@ -162,7 +162,7 @@ namespace Game.Tests
         {
             boot();
             int points = profileInt("RESEARCH_POINTS");
-            click(239, 45);
+            click(222, 41);
             GameObject window = find("scienceWindow");
             Assert.NotNull(window);
             clickOn(named(named(window, "science1")[0], "button")[0]);
@@ -180,7 +180,7 @@ namespace Game.Tests
             boot();
             int points = profileInt("RESEARCH_POINTS");
             int coins = profileInt("GLOBAL_COINS");
-            click(1429, 45);
+            click(1447, 41);
             GameObject window = null;
             foreach (GameObject o in EngineLoop.allGameObjects())
             {
@@ -208,9 +208,9 @@ namespace Game.Tests
             Input.feedKey(KeyCode.Escape);
             frames(30);
             Assert.NotNull(find("standart.pausewindow"));
-            click(120, 630);
+            click(124, 610);
             Assert.NotNull(find("window.guide.for.base"));
-            click(1070, 690);
+            click(1058, 662);
             Assert.Null(find("window.guide.for.base"));
             Input.feedKey(KeyCode.Escape);
             frames(30);
@@ -239,7 +239,7 @@ namespace Game.Tests
         {
             boot();
             int coins = profileInt("GLOBAL_COINS");
-            click(40, 45);
+            click(37, 41);
             GameObject window = null;
             foreach (GameObject o in EngineLoop.allGameObjects())
             {
@@ -268,7 +268,7 @@ namespace Game.Tests
             Assert.Null(ni.game.logic.BuildingCreationManager.getCreatedEntity());
             Assert.Equal(coins, profileInt("GLOBAL_COINS"));
             Assert.DoesNotContain(errors, e => e.Contains("NullReferenceException"));
-            click(40, 45);
+            click(37, 41);
             foreach (GameObject o in EngineLoop.allGameObjects())
             {
                 if (o.activeInHierarchy && o.GetComponent<rescueteam.ui.RescueTeamMainBaseBuildingWindow>() != null)

@@ -27,7 +27,7 @@ namespace Game.Tests
             try
             {
                 float top = window.transform.position.y;
-                // The screen is 10 units (940 pixels) high and the window's top is placed about
+                // The screen is 10.8 units (940 pixels) high and the window's top is placed about
                 // 1.2 below the screen's; every button of both contents must reach the screen.
                 foreach (string path in new[] { "baseGameContent/helpButton/button", "baseGameContent/exitButton/button",
                              "baseGameContent/returnToBaseButton/button", "extraGameContent/progressButtons/saveCheckpointButton/button",
