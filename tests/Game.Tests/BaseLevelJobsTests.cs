@@ -221,7 +221,11 @@ namespace Game.Tests
         public void TheStatusPanelShowsTheGlobalResourcesOnScreen()
         {
             boot();
-            System.Collections.Generic.List<GameObject> items = named(find("levelui.panel.statuspanel"), "statuspanel.component.rescount");
+            GameObject panel = find("levelui.panel.statuspanel");
+            // The panel's top is pinned to MainAppWindow's, which is the screen's top only with the
+            // camera that sysConfig's AdjustCamera sets.
+            Assert.InRange(Camera.main.WorldToScreenPoint(panel.transform.position).y, 0, 940);
+            System.Collections.Generic.List<GameObject> items = named(panel, "statuspanel.component.rescount");
             // Coins, research points and honor points, in the order the panel registers them.
             Assert.Equal(3, items.Count);
             string[] resources = { "GLOBAL_COINS", "RESEARCH_POINTS", "HONOR_POINTS" };
