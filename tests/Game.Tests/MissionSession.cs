@@ -121,10 +121,6 @@ namespace Game.Tests
             }
         }
 
-        /// <summary>
-        /// Boots to the main menu, makes a player, starts the level and clicks past its start text
-        /// (level 1: its briefing comic first, and its tutorial's window after).
-        /// </summary>
         /// <summary>Level 1 opens with its briefing comic: Next on each of its two frames.</summary>
         protected static void clickThroughBriefingComic()
         {
@@ -135,6 +131,10 @@ namespace Game.Tests
             clickOn(comics.findChildByNameAndTypeDeep<ButtonControl>("NextComicsButton"));
         }
 
+        /// <summary>
+        /// Boots to the main menu, makes a player, starts the level and clicks past its start text
+        /// (level 1: its briefing comic first, and its tutorial's window after).
+        /// </summary>
         protected static void startLevel(int levelNum)
         {
             toMainMenu();
