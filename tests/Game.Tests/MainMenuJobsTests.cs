@@ -345,6 +345,10 @@ namespace Game.Tests
                 wholeOnScreen(popup);
                 runFrames(300);
                 Assert.Null(find<AchieveFoundWindow>("achieve.infopopup"));
+                // Earned, it is not earned again: a later change of the level time queues no popup.
+                GameContext.logicManager.setVariableValue(SystemStrings.str_lastLevelTime, 62000);
+                Trigger.syncCheckTriggers();
+                Assert.True(AchieveManager.isShowQueueEmpty());
             }
             finally
             {
