@@ -305,6 +305,8 @@ namespace Game.Tests
             // The lines show the credit texts, not their keys.
             Assert.StartsWith("Game design", lines[0].Text.getText());
             Assert.StartsWith("Art", lines[1].Text.getText());
+            // One under the other, apart: the second starts below the first's line.
+            Assert.True(lines[0].Text.transform.position.y - lines[1].Text.transform.position.y >= lines[0].Text.getPreferredHeight());
             closeWindow("settings.window");
         }
 
