@@ -89,6 +89,27 @@ namespace Game.Tests
                 UnityEngine.Object.DestroyImmediate(level.gameObject);
             }
         }
+
+        [Fact]
+        public void DebugMenuOpenedLowKeepsItsLastRowWholeOnScreen()
+        {
+            // Opened as Ctrl+F4 opens it, with the pointer low: the menu is kept on the screen.
+            DebugMenu2 menu = BaseObject.createObject<DebugMenu2>();
+            WindowManager.park(menu);
+            menu.layout();
+            GameContext.windowManager.addWindow(menu, WindowType.SystemTopNoModal);
+            Input.feedMove(255, 100);
+            frames(1);
+            menu.setPositionUnderMouse();
+            Bounds row = find<ButtonControl>(buttonItem(menu, "Time Control"), "button").gameObject.GetComponentInChildren<Collider>().bounds;
+            Assert.InRange(Camera.main.WorldToScreenPoint(row.min).y, 0, Screen.height);
+            Vector3 point = Camera.main.WorldToScreenPoint(row.center);
+            Input.feedClick(point.x, point.y);
+            frames(3);
+            TimeControlWindow window = UnityEngine.Object.FindObjectsOfType(typeof(TimeControlWindow)).Cast<TimeControlWindow>().FirstOrDefault(w => w.isActiveDeeply());
+            Assert.NotNull(window);
+            window.destroy();
+        }
             private static ButtonItem buttonItem(BaseObject menu, string text)
         {
             return menu.GetComponentsInChildren<ButtonItem>().First(item => item.findChildByNameAndTypeDeep<ni.game.based.text.TextObjectTMP>("text").getText() == text);
