@@ -20,6 +20,8 @@
 //   FRAME text TEXT...           text typed in that frame; \b is a backspace
 //   FRAME scroll AMOUNT          the mouse wheel turned
 //   FRAME button CAPTION...      the immediate-mode GUI's button of that caption pressed (OnGUI)
+//   FRAME field LABEL TEXT...    the immediate-mode GUI's text field after the label LABEL (its text
+//                                trimmed, one word, e.g. Name:) set to TEXT in that frame's OnGUI
 using System;
 using System.Collections.Generic;
 using System.Globalization;
@@ -167,6 +169,10 @@ namespace Host
                     break;
                 case "button":
                     GUILayout.press(e[2]);
+                    break;
+                case "field":
+                    string[] field = e[2].Split(' ', 2);
+                    GUILayout.type(field[0], field[1].Trim());
                     break;
                 default:
                     throw new FormatException("unknown input event: " + string.Join(" ", e));

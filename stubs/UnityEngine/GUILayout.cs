@@ -1,6 +1,7 @@
 // Stand-in for Unity's UnityEngine.GUILayout (Unity can't be had here): the immediate-mode GUI
 // draws nothing and lays nothing out. A button reads as pressed in the frame the host presses its
-// caption (press), once; a toggle keeps its value and a text field its text.
+// caption (press), once; a toggle keeps its value, and a text field its text but in the frame the
+// host types into it (type): the first field after a label of that text returns the host's text.
 using System.Collections.Generic;
 
 namespace UnityEngine
@@ -8,11 +9,19 @@ namespace UnityEngine
     public static class GUILayout
     {
         private static readonly List<string> ourPressed = new List<string>();
+        private static readonly Dictionary<string, string> ourTyped = new Dictionary<string, string>();
+        private static string ourLabel;
 
         /// <summary>For the host: the button of that caption is pressed this frame.</summary>
         public static void press(string caption)
         {
             ourPressed.Add(caption);
+        }
+
+        /// <summary>For the host: the text field after the label of that text (trimmed) gets that text this frame.</summary>
+        public static void type(string label, string text)
+        {
+            ourTyped[label] = text;
         }
 
         /// <summary>Whether the host pressed this caption this frame; a press reaches one button.</summary>
@@ -31,14 +40,22 @@ namespace UnityEngine
                 Debug.LogWarning("no GUI button captioned: " + caption);
             }
             ourPressed.Clear();
+            foreach (string label in ourTyped.Keys)
+            {
+                Debug.LogWarning("no GUI text field after the label: " + label);
+            }
+            ourTyped.Clear();
+            ourLabel = null;
         }
 
         public static void Label(string text, params GUILayoutOption[] options)
         {
+            ourLabel = text.Trim();
         }
 
         public static void Label(string text, GUIStyle style, params GUILayoutOption[] options)
         {
+            ourLabel = text.Trim();
         }
 
         public static bool Button(string text, params GUILayoutOption[] options)
@@ -63,7 +80,11 @@ namespace UnityEngine
 
         public static string TextField(string text, int maxLength, params GUILayoutOption[] options)
         {
-            return text;
+            string label = ourLabel;
+            ourLabel = null;
+            if (label == null || !ourTyped.Remove(label, out string typed)) return text;
+            Debug.Log("GUI text field typed: " + label + " " + typed);
+            return typed.Length > maxLength ? typed.Substring(0, maxLength) : typed;
         }
 
         public static void BeginArea(Rect screenRect)
