@@ -1,7 +1,9 @@
 using System.Collections.Generic;
+using System.IO;
 using App;
 using ni.tween;
 using ni.tween.ease;
+using UnityEngine;
 using Xunit;
 
 namespace Game.Tests
@@ -161,6 +163,54 @@ namespace Game.Tests
             Assert.Equal(0, completed);
             Assert.True(TweenEngine.contains(tween));
             TweenEngine.removeTween(tween);
+        }
+
+        /// <summary>
+        /// The host's tween scene: the values panel's fields, typed into as the host's field lines
+        /// do, name the tween and set its duration and values; it plays with them (x from -4 to 6
+        /// in 1 s), is saved under its name, and loads again over other typed values.
+        /// </summary>
+        [Fact]
+        public void ATweenTypedIntoTheSceneFieldsPlaysAndIsSavedAndLoadedUnderItsName()
+        {
+            // The scene's camera, cube and controller, as the host makes them.
+            GameObject camera = new GameObject("Main Camera");
+            camera.tag = "MainCamera";
+            camera.AddComponent<Camera>();
+            GameObject cube = new GameObject("Cube");
+            cube.AddComponent<MeshRenderer>().sharedMaterial = new Material(Shader.Find("Standard"));
+            TweenController controller = new GameObject("TweenController").AddComponent<TweenController>();
+            controller.cube = cube.transform;
+            try
+            {
+                EngineLoop.RunFrame();
+                GUILayout.type("Name:", "Slide");
+                GUILayout.type("duration:", "1");
+                GUILayout.type("startValue:", "-4");
+                GUILayout.type("endValue:", "6");
+                GUILayout.press("play current tween");
+                GUILayout.press("Save Tween");
+                for (int i = 0; i <= 30; i++) EngineLoop.RunFrame();
+                Assert.Equal(1f, cube.transform.position.x, 2);
+                Assert.Contains("\"finishValue\" : 6", File.ReadAllText("Assets/Resources/Tweens/Slide.txt"));
+
+                GUILayout.type("duration:", "3");
+                GUILayout.type("startValue:", "0");
+                GUILayout.press("Load File");
+                EngineLoop.RunFrame();
+                GUILayout.press("play current tween");
+                for (int i = 0; i <= 45; i++) EngineLoop.RunFrame();
+                Assert.Equal(3.5f, cube.transform.position.x, 2);
+            }
+            finally
+            {
+                GUILayout.press("clear chain");
+                EngineLoop.RunFrame();
+                Object.DestroyImmediate(controller.gameObject);
+                Object.DestroyImmediate(cube);
+                Object.DestroyImmediate(camera);
+                File.Delete("Assets/Resources/Tweens/Slide.txt");
+            }
         }
 
         [Fact]
