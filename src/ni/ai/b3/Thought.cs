@@ -384,7 +384,8 @@ namespace ni.ai.b3
 
         public void serialize(JsonSerializer serializer)
         {
-            Str treeName = GameContext.aiEngine.getBTreeName(myRole, myRootTask);
+            // Before its first think a thought has only the root that setRootTask left pending.
+            Str treeName = GameContext.aiEngine.getBTreeName(myRole, myRootTask ?? myNewRootTask);
             serializer.add("root", treeName);
             serializer.add("role", myRole);
 
