@@ -103,5 +103,42 @@ namespace Game.Tests
                 ManuscriptEngine.removeAll();
             }
         }
+
+        /// <summary>Level 1 played from the main menu, and its pause menu.</summary>
+        [Collection("GameContext"), Trait("Start", "Game")]
+        public class InLevelOne : MissionSession
+        {
+            public InLevelOne() : base(System.IO.Path.Combine(System.IO.Path.GetTempPath(), "pause-tests-" + System.Guid.NewGuid().ToString("N")))
+            {
+            }
+
+            /// <summary>Escape, the pause menu's button at the path, and Yes in its confirmation.</summary>
+            private static void pauseMenuButton(string path)
+            {
+                Input.feedKey(KeyCode.Escape);
+                frames(30);
+                clickOn(findActive<rescueteam.ui.RescueTeamPauseWindow>("standart.pausewindow").findChildByHierarchyPath(path));
+                frames(30);
+                clickOn(findActive<ConfirmationWindowBase>("confirmation.window").findChildByHierarchyPath("buttons/acceptButton/button"));
+            }
+
+            /// <summary>
+            /// Restart, then back to base before the restarted level's first click: the level is
+            /// saved (its workers' thoughts have not thought yet) and the base level opens.
+            /// </summary>
+            [Fact]
+            public void BackToBaseAfterARestartSavesTheLevelAndOpensTheBase()
+            {
+                startLevel(1);
+                LevelObject played = LevelObject.getLevelObject();
+                pauseMenuButton("extraGameContent/progressButtons/replayButton/button");
+                clickThroughBriefingComic();
+                Assert.True(until(() => LevelObject.getLevelObject() != played && isLevelReady(1), 3000), "level 1 did not restart");
+                frames(60);
+                pauseMenuButton("extraGameContent/returnToBaseButton/button");
+                Assert.True(until(() => isLevelReady(71), 3000), "the base level did not open");
+                Assert.NotNull(GameContext.userProfile.LoadLevelData(1));
+            }
+        }
     }
 }
