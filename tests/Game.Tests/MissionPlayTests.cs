@@ -56,11 +56,22 @@ namespace Game.Tests
                 float count = screenY(button.GetComponent<BaseObject>().findChildByNameAndTypeDeep<BaseObject>("countText").gameObject);
                 Assert.True(count >= 0 && top - count < Screen.height / 4, "count at " + count + ", button at " + top);
             }
-            // The task window, as its button opens it: both of level 1's tasks and their bars on the screen.
+            // The task window, as its button opens it: both of level 1's tasks, their counts and
+            // bars inside its scroll mask (its origin is its bottom edge), over the total percent
+            // block that stands under the mask.
             clickOn(find("levelui.button.taskswindow").GetComponent<ButtonControl>());
-            List<float> bars = taskBars().ConvertAll(bar => screenY(bar.gameObject));
+            rescueteam.ui.RescueTeamTaskWindow window = rescueteam.ui.RescueTeamTaskWindowClass.getInstance();
+            float maskBottom = screenY(window.findChildByNameAndTypeDeep<BaseObject>("ScrollMask").gameObject);
+            Assert.True(screenY(window.findChildByNameAndTypeDeep<BaseObject>("tasks.completed.percent").gameObject) <= maskBottom);
+            List<ProgressBarCompositeAnimator> bars = taskBars();
             Assert.Equal(2, bars.Count);
-            Assert.All(bars, y => Assert.InRange(y, 0, Screen.height));
+            Assert.All(bars, bar => Assert.InRange(screenY(bar.gameObject), maskBottom, Screen.height));
+            Assert.All(bars, bar => Assert.InRange(screenY(bar.Parent.findChildByNameAndTypeDeep<BaseObject>("text").gameObject), maskBottom, Screen.height));
+            // The bonus tab shows its task in the same place, on the screen.
+            clickOn(window.findChildByNameAndTypeDeep<BaseObject>("fliped.tabcontrol"));
+            BaseObject bonus = window.findChildByNameAndTypeDeep<BaseObject>("bonusTasks");
+            Assert.True(bonus.isActive());
+            Assert.Equal(window.findChildByNameAndTypeDeep<BaseObject>("ScrollMask").transform.position.x, bonus.transform.position.x, 2);
         }
 
         private static float screenY(GameObject go)
