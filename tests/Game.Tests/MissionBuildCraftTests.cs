@@ -86,6 +86,13 @@ namespace Game.Tests
             ButtonControl medkit = items.getChildren().GetItem(0).findChildByNameAndTypeDeep<ButtonControl>("generic.component.buttonbuy");
             ButtonControl bandage = items.getChildren().GetItem(1).findChildByNameAndTypeDeep<ButtonControl>("generic.component.buttonbuy");
             Assert.False(bandage.isButtonEnabled());
+            // Each recipe's owned count ("0") stands on its own item.
+            for (int i = 0; i < 2; i++)
+            {
+                BaseObject item = items.getChildren().GetItem(i);
+                float left = item.transform.position.x;
+                Assert.InRange(item.findChildByNameAndTypeDeep<TextObjectTMP>("count").transform.position.x, left, left + item.getWindowWidth());
+            }
             clickOn(medkit);
             Assert.Equal(food - 10, variable("food"));
             Assert.Equal(1, variable("medkit"));
