@@ -259,13 +259,12 @@ namespace Game.Tests
                 CalcVar started = GameContext.logicManager.getVariable(SystemStrings.str_IsGamePlayStarted);
                 waitFor(() => started.getValue() == 1);
                 Assert.Equal(1, started.getValue());
-                // Then, every 3 s, it clicks the level's objects that its ray at each one's place finds.
-                int objectClicks = 0;
-                Application.LogCallback log = (message, stack, type) => { if (message.Contains("feature click")) objectClicks++; };
-                Application.logMessageReceived += log;
-                waitFor(() => objectClicks > 0);
-                Application.logMessageReceived -= log;
-                Assert.True(objectClicks > 0, "the bot clicked no level object");
+                // Then, every 3 s, it clicks the level's objects that its ray at each one's place (pivot)
+                // finds: both rubbish piles are queued for a worker (or already cleared).
+                List<Core.Entity> piles = new List<Core.Entity>(GameContext.gameObjectDescriptorManager.getEntitiesWithRole(Str.create("rubbish")));
+                Func<bool> bothClicked = () => piles.Count == 2 && piles.TrueForAll(pile => !pile.isAlive() || pile.getComponent<Spots.BlackboardComponent>(Spots.BlackboardComponent.index).HasValue(SystemStrings.str_acceptedForWork));
+                waitFor(bothClicked);
+                Assert.True(bothClicked(), "the bot did not click both rubbish piles");
             }
             finally
             {

@@ -169,8 +169,10 @@ namespace Game.Tests
         public void ThePointerOverTheRubbishShowsItsSelectorAndInfoPopup()
         {
             startLevel(1);
-            Entity rubbish = GameContext.gameObjectDescriptorManager.getEntitiesWithRole(Str.create("rubbish"))[0];
-            Bounds bounds = rubbish.getComponent<MeshAnimatorComponent>(MeshAnimatorComponent.index).GetMeshAnimator().getCollider().Bounds;
+            List<Entity> piles = GameContext.gameObjectDescriptorManager.getEntitiesWithRole(Str.create("rubbish"));
+            Func<Entity, Bounds> boundsOf = pile => pile.getComponent<MeshAnimatorComponent>(MeshAnimatorComponent.index).GetMeshAnimator().getCollider().Bounds;
+            // The lower pile: there is room above it for the popup.
+            Bounds bounds = boundsOf(piles[0]).max.y < boundsOf(piles[1]).max.y ? boundsOf(piles[0]) : boundsOf(piles[1]);
             Vector3 min = Camera.main.WorldToScreenPoint(bounds.min);
             Vector3 max = Camera.main.WorldToScreenPoint(bounds.max);
             // The pointer moves onto the rubbish and stays there, without a click.
@@ -181,6 +183,9 @@ namespace Game.Tests
             LevelInfoPopup popup = GameContext.GetBootManager().getLevelInfoPopup();
             Assert.True(until(() => popup.isActive(), 240), "no info popup");
             Assert.True(selectorShown());
+            // Once in place, it stands just above the pile: its bottom (its arrow's) at the pile's top.
+            Func<float> bottom = () => popup.transform.position.y - popup.getWindowHeight();
+            Assert.True(until(() => Mathf.Abs(bottom() - bounds.max.y) < 0.05f, 60), "popup's bottom at " + bottom() + ", the pile's top at " + bounds.max.y);
         }
 
         [Fact]
