@@ -70,8 +70,10 @@ namespace Game.Tests
                 click(panel.findChildByNameAndTypeDeep<ButtonControl>("rbtn2"));
 
                 JsonSerializer.Array saved = JsonSerializer.create(registryFile).getJsonSerializerArray("BoundsRegistry");
-                Assert.Equal("tech.well", saved.getItem(0).getString("key", ""));
-                JsonSerializer polygon = saved.getItem(0).getJsonSerializerArray("bounds").getItem(0);
+                // Saved after the shipped entries (rubbish's hot zone).
+                JsonSerializer well = saved.getItem(saved.size() - 1);
+                Assert.Equal("tech.well", well.getString("key", ""));
+                JsonSerializer polygon = well.getJsonSerializerArray("bounds").getItem(0);
                 Assert.Equal("hotzone", polygon.getString("partType", ""));
                 JsonSerializer.Array points = polygon.getJsonSerializerArray("points");
                 Assert.Equal(8, points.size());
