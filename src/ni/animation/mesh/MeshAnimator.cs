@@ -949,7 +949,7 @@ public class MeshAnimator : BaseObject {
   }
 
   public override void removeCollider() {
-    if (isComposite()) {
+    if (isComposite() && myMode != Mode.Window) {
       unRegisterForUpdates();
       for (var i = 0; i < myParts.Count; i++) {
         myParts[i].mySequencePart.removeCollider();
