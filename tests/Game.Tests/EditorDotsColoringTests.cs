@@ -56,7 +56,8 @@ namespace Game.Tests
         }
 
         /// <summary>
-        /// Properties window of the selected stone: the dots list picks its first dot, the local
+        /// Properties window of the selected stone: the dots list picks its first dot (the panels
+        /// stacked below stay on the screen), the local
         /// dot panel's X arrow moves it, the global dot panel locks it (the dot's registry file is written),
         /// and Save writes the moved dot into the stone's level entry.
         /// </summary>
@@ -79,6 +80,11 @@ namespace Game.Tests
                 run(3);
                 Dot dot = CheatManager.getLevelEditor().mySelectedDot;
                 Assert.Equal("porch", dot.myData.String);
+                // With the dot panels stacked too, the mesh animator panel, the stack's last, lies on the screen.
+                foreach (ButtonBaseControl control in panelOf<App.Editor.Transform.MeshAnimatorComponentPanel>("EditorPropertiesWindow").GetComponentsInChildren<ButtonBaseControl>())
+                {
+                    Assert.InRange(screenPoint(control).y, 0f, 940f);
+                }
 
                 // The X spin's up arrow, step 0.1, twice: 0.3 -> 0.5; the global panel tells the dot moved.
                 ButtonControl up = panelOf<App.Editor.Transform.LocalDotPropertiesPanel>("EditorPropertiesWindow").findChildByNameAndTypeDeep<NISpinControl>("PositionXSpin").findChildByNameAndTypeDeep<ButtonControl>("SpinButtonUp");

@@ -62,8 +62,8 @@ namespace Game.Tests
 
         /// <summary>
         /// Globals window: the stone type's selector scale, its transform registry scale and its
-        /// animator's ground flag are changed in the window's three panels, and Apply writes the
-        /// object selector, transform and animator registries.
+        /// animator's ground flag are changed in the window's three panels (whose controls lie on the
+        /// screen), and Apply writes the object selector, transform and animator registries.
         /// </summary>
         [Fact]
         public void GlobalsPanelsSaveTheirRegistries()
@@ -77,6 +77,9 @@ namespace Game.Tests
             bool wasGround = AnimatorRegistry.getGroundToRegistry("decor.stone");
             click(ground);
             Assert.Equal(!wasGround, AnimatorRegistry.getGroundToRegistry("decor.stone"));
+            // The move-to-category drop-down's button lies on the screen.
+            BaseObject moveTo = panelOf<App.Editor.Transform.MeshAnimatorGlobalsPanel>("EditorGlobalsWindow").findChildByNameDeep(Str.create("MoveToCategoryDropDownList"));
+            Assert.InRange(screenPoint(moveTo.findChildByNameAndTypeDeep<ButtonControl>("DropdownButton")).x, 0f, 1670f);
 
             click(LevelEditorController.levelEditorMainWindow.findChildByNameDeep(Str.create("Data_Windows_EditorGlobalsWindow")).findChildByNameAndTypeDeep<ButtonControl>("ApplyButton"));
 

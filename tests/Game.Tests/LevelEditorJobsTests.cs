@@ -69,6 +69,11 @@ namespace Game.Tests
             {
                 openEditor("71");
                 Assert.Equal(71, LevelObject.getLevelObject().getLevelNum());
+                // The palette's row shows its preview inside the row, beside its name (not left of the screen).
+                BaseObject rows = mainPanel().findChildByNameDeep(Str.create("Content"));
+                Bounds row = rows.findChildByNameAndTypeDeep<ButtonControl>("ObjectButton").getCollider().Bounds;
+                float preview = rows.findChildByNameDeep(Str.create("ObjectAnimatorContainer")).transform.position.x;
+                Assert.True(row.min.x < preview && preview < row.max.x, "preview at " + preview);
 
                 click(paletteButton("decor.stone"));
                 controlClick(835, 470);
@@ -265,7 +270,7 @@ namespace Game.Tests
 
         /// <summary>
         /// The window editor opens on the empty window, an object placed there is saved into the
-        /// window's file.
+        /// window's file; a window panel placed there can't be dragged while its layer is frozen.
         /// </summary>
         [Fact]
         public void WindowEditorBuildsAWindowAndSavesIt()
@@ -281,6 +286,20 @@ namespace Game.Tests
                 ButtonControl button = items.findChildByNameAndTypeDeep<ButtonControl>("ObjectButton");
                 click(button);
                 controlClick(900, 400);
+
+                // A window panel (a window-mode composite) on a frozen layer stays put when dragged; unfrozen, it follows.
+                Input.feedMove(400, 700);
+                run(1);
+                BaseObject panel = CheatManager.getLevelEditor().createEntity(Str.create("win.panel")).B<EntityTransform>(EntityTransform.index).GetBaseObject();
+                Vector3 p = screenPoint(panel);
+                Vector3 placed = panel.transform.position;
+                LayerManager.SetLayerFrozen(0, true);
+                drag(p.x, p.y, p.x + 100f, p.y - 80f, 10);
+                Assert.Equal(placed.x, panel.transform.position.x, 2);
+                LayerManager.SetLayerFrozen(0, false);
+                drag(p.x, p.y, p.x + 100f, p.y - 80f, 10);
+                Assert.True(panel.transform.position.x > placed.x + 0.5f);
+
                 CheatManager.getLevelEditor().SaveLevel(null);
 
                 Assert.Contains("\"decor.", File.ReadAllText(file));
