@@ -260,11 +260,11 @@ namespace Game.Tests
                 waitFor(() => started.getValue() == 1);
                 Assert.Equal(1, started.getValue());
                 // Then, every 3 s, it clicks the level's objects that its ray at each one's place (pivot)
-                // finds: both rubbish piles are queued for a worker (or already cleared).
-                List<Core.Entity> piles = new List<Core.Entity>(GameContext.gameObjectDescriptorManager.getEntitiesWithRole(Str.create("rubbish")));
-                Func<bool> bothClicked = () => piles.Count == 2 && piles.TrueForAll(pile => !pile.isAlive() || pile.getComponent<Spots.BlackboardComponent>(Spots.BlackboardComponent.index).HasValue(SystemStrings.str_acceptedForWork));
-                waitFor(bothClicked);
-                Assert.True(bothClicked(), "the bot did not click both rubbish piles");
+                // finds: a worker reaches each rubbish pile before the next click (which would take it
+                // off the queue) and clears it, and level 1 is won: its afterword dialog shows.
+                waitFor(() => GameObject.Find("dialog.window") != null);
+                Assert.Equal(2, GameContext.logicManager.getVariable(Str.create("rubbish.workcompleted")).getValue());
+                Assert.NotNull(GameObject.Find("dialog.window"));
             }
             finally
             {
