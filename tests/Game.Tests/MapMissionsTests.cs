@@ -168,6 +168,28 @@ namespace Game.Tests
             Assert.IsType<RescueTeamLevel>(LevelObject.getLevelObject());
         }
 
+        /// <summary> Where each part of the map's buttons (back, icon, selector, name) shows on the screen. </summary>
+        private static string buttonParts(MapWindowNew map)
+        {
+            string parts = "";
+            map.findChildByNameAndTypeDeep<BaseObject>("itemContainer").forEachChildren<BaseObject>(part =>
+            {
+                parts += part.name + Camera.main.WorldToScreenPoint(part.transform.position) + " ";
+                return true;
+            }, true);
+            return parts;
+        }
+
+        [Fact]
+        public void MapShowsItsButtonsAndTheirIconsInTheSamePlacesWhenOpenedAgain()
+        {
+            MapWindowNew map = openMap();
+            string first = buttonParts(map);
+            map.openWindow();
+            frames(5);
+            Assert.Equal(first, buttonParts(openMap()));
+        }
+
         [Fact]
         public void LevelTwoNamesTheMissingTraineeUntilLevelOneIsWonAndOneIsHired()
         {

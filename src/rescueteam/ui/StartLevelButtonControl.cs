@@ -397,7 +397,9 @@ public class StartLevelButtonControl : ButtonControl
         myIcon = MeshAnimatorClass.build(iconName, false);
         myBack.addPart(Str.create("icon"), myIcon, new UnityEngine.Vector3(0, 0, -0.001f),
             PartTypeEnum.normal, false, true);
-        // The icon is pinned to the top-left of the back0 child.
+        // The icon is pinned to the top-left of the back0 child. Its layout is its own, so the
+        // back's layout leaves it out (it would pin it to the screen's origin).
+        myIcon.IgnoredChildForResize = true;
         myIcon.addLayout(new Pivot(myIcon, findChildByNameAndTypeDeep<BaseObject>("back0"),
             Anchor.LEFT_TOP, 0, 0));
         myIcon.layout();

@@ -33,10 +33,10 @@ namespace rescueteam.ui.components {
         
         #region Statics & Const
         /// <summary>
-        /// Button icon for the auto mission, applied again on every setState call so the base class
-        /// cannot swap in its own icon.
+        /// Button icon for the auto mission, set by setState in place of the base class's icon.
         /// </summary>
         private static readonly Str myAutoMissionIconName = Str.create("rtgamemapselectorico2");
+        private static readonly Str str_icon = Str.create("icon");
         private static readonly Str missionIsRunning = Str.create("%missionIsRunning%");
         private static readonly Str missionCompleted = Str.create("%missionCompleted%");
 
@@ -319,7 +319,10 @@ namespace rescueteam.ui.components {
 
         protected override void setState() {
             Back.setSequence(1, SequenceSwitchType.Force);
-            setIcon(myAutoMissionIconName);
+            // setState runs at each setup of the button: the icon is made once.
+            if (Back.getPart(str_icon) == null) {
+                setIcon(myAutoMissionIconName);
+            }
         }
 
         protected override ILevelWindow showConfirmationWindow() {
