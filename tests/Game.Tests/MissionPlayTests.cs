@@ -205,6 +205,13 @@ namespace Game.Tests
             rescueteam.ui.MapWindowNew map = null;
             Assert.True(until(() => (map = findActive<rescueteam.ui.MapWindowNew>("map")) != null, 3000), "no map");
             frames(60);
+            // Its buttons, with their icons, on the screen.
+            map.findChildByNameAndTypeDeep<BaseObject>("itemContainer").forEachChildren<BaseObject>(part =>
+            {
+                Vector3 point = Camera.main.WorldToScreenPoint(part.transform.position);
+                Assert.True(point.x >= 0 && point.x <= Screen.width && point.y >= 0 && point.y <= Screen.height, part.name + " off the screen at " + point);
+                return true;
+            }, true);
             clickOn(map.findChildByNameAndTypeDeep<rescueteam.ui.components.RescueTeamLevelButtonControl>("levelButton1").Back);
             rescueteam.ui.StartLevelWindow start = rescueteam.ui.StartLevelWindowClass.getInstance();
             Assert.True(start.isActive(), "no start window");

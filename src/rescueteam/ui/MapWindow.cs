@@ -151,8 +151,16 @@ namespace rescueteam.ui
                                                 });
             listenEvents<LevelUnLoadedEvent>((LevelUnLoadedEvent evt) => { LevelUIBase.closeCurrentWindow(); });
             // A map loaded as a window (Data/Windows/map, BaseBootManager.returnToMap) shows with that
-            // load: its buttons are set up then, as onShowWindow sets them up.
-            listenEvents<UIWindowLoadedEvent>((UIWindowLoadedEvent evt) => { if (isActive()) reinitialize(); });
+            // load: it takes the base map's place (getInstance), and its buttons are set up then, as
+            // onShowWindow sets them up.
+            listenEvents<UIWindowLoadedEvent>((UIWindowLoadedEvent evt) =>
+                                              {
+                                                  if (evt.windowObject == Parent)
+                                                  {
+                                                      LevelUIBase.placeWindowAtRightSide(this, 0f, -1.6f);
+                                                      reinitialize();
+                                                  }
+                                              });
         }
 
         private void setupWarningPopup()
