@@ -276,29 +276,36 @@ namespace Game.Tests
         }
 
         [Fact]
-        public void ArchiveListsLevelOneOnceWonAndReplaysIt()
+        public void ArchiveListsTheWonLevelsAndReplaysThem()
         {
             playLevelOneFromTheMap();
+            winAndGoBackToBase();
+            // Level 2 won as well: its trainee hired, started from the map.
+            BuyItemUtil.buyWorker(Str.create("firemantrainee"), 0);
+            clickOn(button<RescueTeamLevelButtonControl>(openMap(), "levelButton2").Back);
+            clickAccept(StartLevelWindowClass.getInstance());
+            waitForLevel(2, null);
             winAndGoBackToBase();
 
             MapWindowNew map = openMap();
             clickOn(map.findChildByNameAndTypeDeep<BaseObject>("archiveButtonItem").findChildByNameAndTypeDeep<ButtonControl>("button"));
             LevelArchiveWindow archive = map.findChildByNameAndTypeDeep<LevelArchiveWindow>("archiveWindow");
             Assert.True(archive.isActive());
-            LevelItemControl item = null;
-            int items = 0;
+            Bounds mask = archive.findChildByNameAndTypeDeep<BaseObject>("SliderMask").getCollider().Bounds;
+            var items = new System.Collections.Generic.List<LevelItemControl>();
             archive.forEachChildren<LevelItemControl>(control =>
             {
-                item = control;
-                items++;
+                items.Add(control);
+                // Each row's Replay shows inside the list's mask.
+                Bounds replay = control.ReplayButton.findChildByNameAndTypeDeep<BaseObject>("back").getCollider().Bounds;
+                Assert.True(replay.min.y >= mask.min.y && replay.max.y <= mask.max.y, "Replay outside the list");
                 return true;
             }, true);
-            Assert.Equal(1, items);
-            Assert.Equal(StringUtils.createLevelKey(1), item.LevelName.getText());
-
-            clickOn(item.ReplayButton);
-            readTheComic();
-            Assert.True(LogicHelper.isLevelWasCompleted(1));
+            Assert.Equal(2, items.Count);
+            Assert.Contains(items, item => item.LevelName.getText() == StringUtils.createLevelKey(1));
+            // Level 2's Replay, where the list showed no more than level 1's row.
+            clickOn(items.Find(item => item.LevelName.getText() == StringUtils.createLevelKey(2)).ReplayButton);
+            waitForLevel(2, null);
         }
     }
 }
