@@ -56,11 +56,22 @@ namespace Game.Tests
                 float count = screenY(button.GetComponent<BaseObject>().findChildByNameAndTypeDeep<BaseObject>("countText").gameObject);
                 Assert.True(count >= 0 && top - count < Screen.height / 4, "count at " + count + ", button at " + top);
             }
-            // The task window, as its button opens it: both of level 1's tasks and their bars on the screen.
+            // The task window, as its button opens it: both of level 1's tasks, their counts and
+            // bars inside its scroll mask (its origin is its bottom edge), over the total percent
+            // block that stands under the mask.
             clickOn(find("levelui.button.taskswindow").GetComponent<ButtonControl>());
-            List<float> bars = taskBars().ConvertAll(bar => screenY(bar.gameObject));
+            rescueteam.ui.RescueTeamTaskWindow window = rescueteam.ui.RescueTeamTaskWindowClass.getInstance();
+            float maskBottom = screenY(window.findChildByNameAndTypeDeep<BaseObject>("ScrollMask").gameObject);
+            Assert.True(screenY(window.findChildByNameAndTypeDeep<BaseObject>("tasks.completed.percent").gameObject) <= maskBottom);
+            List<ProgressBarCompositeAnimator> bars = taskBars();
             Assert.Equal(2, bars.Count);
-            Assert.All(bars, y => Assert.InRange(y, 0, Screen.height));
+            Assert.All(bars, bar => Assert.InRange(screenY(bar.gameObject), maskBottom, Screen.height));
+            Assert.All(bars, bar => Assert.InRange(screenY(bar.Parent.findChildByNameAndTypeDeep<BaseObject>("text").gameObject), maskBottom, Screen.height));
+            // The bonus tab shows its task in the same place, on the screen.
+            clickOn(window.findChildByNameAndTypeDeep<BaseObject>("fliped.tabcontrol"));
+            BaseObject bonus = window.findChildByNameAndTypeDeep<BaseObject>("bonusTasks");
+            Assert.True(bonus.isActive());
+            Assert.Equal(window.findChildByNameAndTypeDeep<BaseObject>("ScrollMask").transform.position.x, bonus.transform.position.x, 2);
         }
 
         private static float screenY(GameObject go)
@@ -169,8 +180,10 @@ namespace Game.Tests
         public void ThePointerOverTheRubbishShowsItsSelectorAndInfoPopup()
         {
             startLevel(1);
-            Entity rubbish = GameContext.gameObjectDescriptorManager.getEntitiesWithRole(Str.create("rubbish"))[0];
-            Bounds bounds = rubbish.getComponent<MeshAnimatorComponent>(MeshAnimatorComponent.index).GetMeshAnimator().getCollider().Bounds;
+            List<Entity> piles = GameContext.gameObjectDescriptorManager.getEntitiesWithRole(Str.create("rubbish"));
+            Func<Entity, Bounds> boundsOf = pile => pile.getComponent<MeshAnimatorComponent>(MeshAnimatorComponent.index).GetMeshAnimator().getCollider().Bounds;
+            // The lower pile: there is room above it for the popup.
+            Bounds bounds = boundsOf(piles[0]).max.y < boundsOf(piles[1]).max.y ? boundsOf(piles[0]) : boundsOf(piles[1]);
             Vector3 min = Camera.main.WorldToScreenPoint(bounds.min);
             Vector3 max = Camera.main.WorldToScreenPoint(bounds.max);
             // The pointer moves onto the rubbish and stays there, without a click.
@@ -181,6 +194,9 @@ namespace Game.Tests
             LevelInfoPopup popup = GameContext.GetBootManager().getLevelInfoPopup();
             Assert.True(until(() => popup.isActive(), 240), "no info popup");
             Assert.True(selectorShown());
+            // Once in place, it stands just above the pile: its bottom (its arrow's) at the pile's top.
+            Func<float> bottom = () => popup.transform.position.y - popup.getWindowHeight();
+            Assert.True(until(() => Mathf.Abs(bottom() - bounds.max.y) < 0.05f, 60), "popup's bottom at " + bottom() + ", the pile's top at " + bounds.max.y);
         }
 
         [Fact]
@@ -205,6 +221,13 @@ namespace Game.Tests
             rescueteam.ui.MapWindowNew map = null;
             Assert.True(until(() => (map = findActive<rescueteam.ui.MapWindowNew>("map")) != null, 3000), "no map");
             frames(60);
+            // Its buttons, with their icons, on the screen.
+            map.findChildByNameAndTypeDeep<BaseObject>("itemContainer").forEachChildren<BaseObject>(part =>
+            {
+                Vector3 point = Camera.main.WorldToScreenPoint(part.transform.position);
+                Assert.True(point.x >= 0 && point.x <= Screen.width && point.y >= 0 && point.y <= Screen.height, part.name + " off the screen at " + point);
+                return true;
+            }, true);
             clickOn(map.findChildByNameAndTypeDeep<rescueteam.ui.components.RescueTeamLevelButtonControl>("levelButton1").Back);
             rescueteam.ui.StartLevelWindow start = rescueteam.ui.StartLevelWindowClass.getInstance();
             Assert.True(start.isActive(), "no start window");
