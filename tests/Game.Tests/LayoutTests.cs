@@ -153,14 +153,10 @@ namespace Game.Tests
             parent.getAlignmentHolder().setAbsoluteX(-5f);
             parent.getAlignmentHolder().setAbsoluteY(3f);
 
-            // Without a basis a layout aligns the element's left-top corner.
+            // Without a basis a centre layout centres the element.
             Layout centre = new CenterLayout(child, parent);
-            Assert.Same(Anchor.LEFT_TOP, centre.Anchor);
+            Assert.Same(Anchor.CENTER, centre.Anchor);
             centre.execute();
-            Assert.Equal(0f, x(child.getAlignmentHolder()));
-            Assert.Equal(0f, y(child.getAlignmentHolder()));
-
-            new CenterLayout(child, parent, Anchor.CENTER).execute();
             Assert.Equal(-1f, x(child.getAlignmentHolder()));
             Assert.Equal(0.5f, y(child.getAlignmentHolder()));
 

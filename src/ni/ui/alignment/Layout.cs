@@ -361,7 +361,7 @@ namespace ni.ui.alignment
     public class CenterLayout : Layout
     {
         public CenterLayout(BaseObject what, BaseObject relative, Anchor basis = null, float offsetX = 0, float offsetY = 0)
-            : base(what, relative, basis, offsetX, offsetY)
+            : base(what, relative, basis ?? Anchor.CENTER, offsetX, offsetY)
         {
         }
 

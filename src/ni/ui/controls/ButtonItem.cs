@@ -53,13 +53,13 @@ namespace ni.ui.controls
             // The small negative z keeps the button slightly in front of the container, and the
             // text at -0.001 in front of the button.
             addChild(myButton, new Vector3(0.0F, 0.0F, -0.00001F));
-            addLayout(new CenterLayout(myButton, this, Anchor.CENTER));
+            addLayout(new CenterLayout(myButton, this));
             setColliderEnabled(false);
             
           
             myTextObject = TextObjectTMPClass.build("text", text, buttonFont);
             addChild(myTextObject, new Vector3(0.0F, 0.0F, -0.001F));
-            addLayout(new CenterLayout(myTextObject, myButton, Anchor.CENTER));
+            addLayout(new CenterLayout(myTextObject, myButton));
 
             buttonControl = myButton;
             setWindowWidth(controlWidth);
