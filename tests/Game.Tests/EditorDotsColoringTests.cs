@@ -125,6 +125,9 @@ namespace Game.Tests
         {
             string file = "Assets/Resources/Common/Animation/win.panelMA.txt";
             string shipped = File.ReadAllText(file);
+            // The side window hidden, as the host's script hides it: it lies over the object window's Save.
+            CheckboxControl properties = mainPanel().findChildByNameAndTypeDeep<CheckboxControl>("ShowPropertiesCheckbox");
+            click(properties);
             try
             {
                 Entity panel = CheatManager.getLevelEditor().createEntity(Str.create("win.panel"));
@@ -155,6 +158,7 @@ namespace Game.Tests
             }
             finally
             {
+                click(properties);
                 File.WriteAllText(file, shipped);
             }
         }
