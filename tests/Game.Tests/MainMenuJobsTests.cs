@@ -106,6 +106,21 @@ namespace Game.Tests
             }
         }
 
+        /// <summary>The view's box where its layouts put it (world units, y up), as the hierarchy prints it.</summary>
+        private static Rect box(BaseObject view)
+        {
+            ni.ui.alignment.AlignmentHolder holder = view.getAlignmentHolder();
+            float height = holder.getHeightCalcVar().asFloat();
+            return new Rect(holder.getAbsoluteX().asFloat(), holder.getAbsoluteY().asFloat() - height, holder.getWidthCalcVar().asFloat(), height);
+        }
+
+        /// <summary>The inner box lies whole inside the outer one.</summary>
+        private static bool within(Rect inner, Rect outer)
+        {
+            const float e = 0.001f;
+            return inner.x >= outer.x - e && inner.xMax <= outer.xMax + e && inner.y >= outer.y - e && inner.yMax <= outer.yMax + e;
+        }
+
         /// <summary>Leaves only the named players, the first of them current.</summary>
         private static void playersAre(params string[] names)
         {
@@ -233,6 +248,15 @@ namespace Game.Tests
             click(menu.findChildByNameAndTypeDeep<ButtonControl>("OptionsButton"), 40);
             RescueTeamOptionsContent options = find<RescueTeamOptionsContent>("settingsContent");
             wholeOnScreen(find<BaseObject>("settings.window"));
+            // Each section's title stands right above its own group.
+            foreach (string[] section in new[] { new[] { "volumeTitle", "SoundScroll" },
+                new[] { "allCheckboxes/additionalTitle", "allCheckboxes/additionalCheckboxes" },
+                new[] { "allCheckboxes/difficultiesTitle", "allCheckboxes/difficultiesCheckboxes" } })
+            {
+                Rect title = box(options.findChildByHierarchyPath(section[0]));
+                Rect group = box(options.findChildByHierarchyPath(section[1]));
+                Assert.True(Mathf.Abs(title.y - group.yMax) < 0.01f && title.x == group.x, section[0] + " is not above " + section[1]);
+            }
             CheckboxControl cursor = (CheckboxControl)options.findChildByHierarchyPath("allCheckboxes/additionalCheckboxes/checkbox2/checkbox");
             CheckboxControl expert = (CheckboxControl)options.findChildByHierarchyPath("allCheckboxes/difficultiesCheckboxes/checkbox2/checkbox");
             bool cursorWas = GameContext.cursorManager.isCustomCursorPreffered();
@@ -307,6 +331,15 @@ namespace Game.Tests
             Assert.StartsWith("Art", lines[1].Text.getText());
             // One under the other, apart: the second starts below the first's line.
             Assert.True(lines[0].Text.transform.position.y - lines[1].Text.transform.position.y >= lines[0].Text.getPreferredHeight());
+            // Each line lies whole inside the list's clip, and the list inside the window.
+            BaseObject window = find<BaseObject>("settings.window");
+            Rect list = box(window.findChildByNameAndTypeDeep<BaseObject>("SliderMask"));
+            Assert.True(within(list, box(window)));
+            foreach (AuthorsTextItem line in lines)
+            {
+                Assert.True(within(box(line.Text), list), line.Text.getText() + " is outside the list");
+            }
+            wholeOnScreen(window);
             closeWindow("settings.window");
         }
 
