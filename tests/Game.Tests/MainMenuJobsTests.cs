@@ -106,6 +106,16 @@ namespace Game.Tests
             }
         }
 
+        /// <summary>The part's box lies inside the clip's box (to a hundredth of a unit).</summary>
+        private static void insideOf(BaseObject part, BaseObject clip)
+        {
+            ni.ui.alignment.AlignmentHolder p = part.getAlignmentHolder(), c = clip.getAlignmentHolder();
+            float px = p.getAbsoluteX().asFloat(), py = p.getAbsoluteY().asFloat(), cx = c.getAbsoluteX().asFloat(), cy = c.getAbsoluteY().asFloat();
+            Assert.True(px >= cx - 0.01f && px + p.getWidthCalcVar().asFloat() <= cx + c.getWidthCalcVar().asFloat() + 0.01f
+                && py <= cy + 0.01f && py - p.getHeightCalcVar().asFloat() >= cy - c.getHeightCalcVar().asFloat() - 0.01f,
+                part.name + " lies outside " + clip.name);
+        }
+
         /// <summary>Leaves only the named players, the first of them current.</summary>
         private static void playersAre(params string[] names)
         {
@@ -320,7 +330,22 @@ namespace Game.Tests
             List<AchieveItem> items = findAll<AchieveItem>();
             Assert.Equal(2, items.Count);
             Assert.All(items, item => Assert.True(item.findChildByNameAndTypeDeep<MeshAnimator>("lockIcon").isActive()));
-            click(find<AchievesWindow>("achievesWindow").findChildByHierarchyPath("backButtonItem/button"));
+            // The list lies inside the window, on the screen; each row's icon stands in its slot,
+            // and its icon, name, checkbox and count lie inside the list's clip.
+            AchievesWindow window = find<AchievesWindow>("achievesWindow");
+            BaseObject list = window.findChildByNameAndTypeDeep<BaseObject>("sliderControl");
+            insideOf(list, window);
+            wholeOnScreen(window);
+            foreach (AchieveItem item in items)
+            {
+                NIContainer slot = item.findChildByNameAndTypeDeep<NIContainer>("iconContainer");
+                BaseObject icon = slot.getChildren().GetItem(0);
+                Assert.Equal(slot.getAlignmentHolder().getAbsoluteX().asFloat(), icon.getAlignmentHolder().getAbsoluteX().asFloat(), 2);
+                Assert.Equal(slot.getAlignmentHolder().getAbsoluteY().asFloat(), icon.getAlignmentHolder().getAbsoluteY().asFloat(), 2);
+                foreach (string part in new[] { "content/iconContainer", "content/description/title", "checkboxContainer/checkboxContainer/checkbox", "status/text" })
+                    insideOf((BaseObject)item.getItem().findChildByHierarchyPath(part), list);
+            }
+            click(window.findChildByHierarchyPath("backButtonItem/button"));
 
             // Mission 1 is won: the win sets the level time, which the first achievement waits
             // for while the mission plays (unpaused).
