@@ -353,7 +353,22 @@ namespace Game.Tests
             List<AchieveItem> items = findAll<AchieveItem>();
             Assert.Equal(2, items.Count);
             Assert.All(items, item => Assert.True(item.findChildByNameAndTypeDeep<MeshAnimator>("lockIcon").isActive()));
-            click(find<AchievesWindow>("achievesWindow").findChildByHierarchyPath("backButtonItem/button"));
+            // The list lies inside the window, on the screen; each row's icon stands in its slot,
+            // and its icon, name, checkbox and count lie inside the list's clip.
+            AchievesWindow window = find<AchievesWindow>("achievesWindow");
+            BaseObject list = window.findChildByNameAndTypeDeep<BaseObject>("sliderControl");
+            Assert.True(within(box(list), box(window)), "the list lies outside the window");
+            wholeOnScreen(window);
+            foreach (AchieveItem item in items)
+            {
+                NIContainer slot = item.findChildByNameAndTypeDeep<NIContainer>("iconContainer");
+                BaseObject icon = slot.getChildren().GetItem(0);
+                Assert.Equal(slot.getAlignmentHolder().getAbsoluteX().asFloat(), icon.getAlignmentHolder().getAbsoluteX().asFloat(), 2);
+                Assert.Equal(slot.getAlignmentHolder().getAbsoluteY().asFloat(), icon.getAlignmentHolder().getAbsoluteY().asFloat(), 2);
+                foreach (string part in new[] { "content/iconContainer", "content/description/title", "checkboxContainer/checkboxContainer/checkbox", "status/text" })
+                    Assert.True(within(box((BaseObject)item.getItem().findChildByHierarchyPath(part)), box(list)), part + " lies outside the list");
+            }
+            click(window.findChildByHierarchyPath("backButtonItem/button"));
 
             // Mission 1 is won: the win sets the level time, which the first achievement waits
             // for while the mission plays (unpaused).
