@@ -108,12 +108,42 @@ namespace Game.Tests
                 EntityTransform transform = stone.B<EntityTransform>(EntityTransform.index);
                 MeshAnimator view = (MeshAnimator)transform.GetBaseObject();
 
-                panelOf<App.Editor.Transform.TransformPropertiesPanel>("EditorPropertiesWindow").findChildByNameAndTypeDeep<NISpinControl>("PositionXSpin").setValue(3f);
+                App.Editor.Transform.TransformPropertiesPanel transformPanel = panelOf<App.Editor.Transform.TransformPropertiesPanel>("EditorPropertiesWindow");
+                transformPanel.findChildByNameAndTypeDeep<NISpinControl>("PositionXSpin").setValue(3f);
                 Assert.Equal(3f, transform.GetX(), 2);
+                // Scale Y's down arrow, beside Scale X's up arrow, changes Scale Y only; its up arrow puts it back.
+                float scaleX = transform.GetScaleX(), scaleY = transform.GetScaleY();
+                NISpinControl scaleYSpin = transformPanel.findChildByNameAndTypeDeep<NISpinControl>("ScaleYSpin");
+                click(scaleYSpin.findChildByNameAndTypeDeep<ButtonControl>("SpinButtonDown"));
+                Assert.Equal(scaleX, transform.GetScaleX(), 3);
+                Assert.True(transform.GetScaleY() < scaleY);
+                click(scaleYSpin.findChildByNameAndTypeDeep<ButtonControl>("SpinButtonUp"));
+                Assert.Equal(scaleY, transform.GetScaleY(), 3);
 
-                panelOf<App.Editor.Transform.RendererComponentPanel>("EditorRenderingWindow").findChildByNameAndTypeDeep<NISpinControl>("HueSpinControl").setValue(90f);
+                // The descriptor panel's swatches lie inside the side window, under its title row.
+                BaseObject side = LevelEditorController.levelEditorMainWindow.findChildByNameDeep(Str.create("Data_Windows_EditorPropertiesWindow"));
+                Bounds window = side.getCollider().Bounds;
+                float titleRow = side.findChildByNameAndTypeDeep<ButtonControl>("PropertiesButton").getCollider().Bounds.min.y;
+                foreach (string swatch in new[] { "DescriptorIndicatorName", "DescriptorIndicatorSequence", "DescriptorIndicatorObjName" })
+                {
+                    Bounds box = side.findChildByNameAndTypeDeep<MeshAnimator>(swatch).getCollider().Bounds;
+                    Assert.InRange(box.min.x, window.min.x, window.max.x);
+                    Assert.InRange(box.max.x, window.min.x, window.max.x);
+                    Assert.InRange(box.max.y, window.min.y, titleRow);
+                }
+
+                App.Editor.Transform.RendererComponentPanel renderer = panelOf<App.Editor.Transform.RendererComponentPanel>("EditorRenderingWindow");
+                renderer.findChildByNameAndTypeDeep<NISpinControl>("HueSpinControl").setValue(90f);
                 float hue = view.HSBA.x;
                 Assert.NotEqual(0f, hue);
+                // The tiling spins' up arrows, below the blend lists, change their values.
+                foreach (string name in new[] { "TilingScaleXSpinControl", "TilingScaleYSpinControl" })
+                {
+                    NISpinControl tiling = renderer.findChildByNameAndTypeDeep<NISpinControl>(name);
+                    float before = tiling.getValue();
+                    click(tiling.findChildByNameAndTypeDeep<ButtonControl>("SpinButtonUp"));
+                    Assert.True(tiling.getValue() > before, name);
+                }
                 App.Coloring.ColoringEditorPanel coloring = panelOf<App.Coloring.ColoringEditorPanel>("EditorRenderingWindow");
                 click(coloring.findChildByNameAndTypeDeep<ButtonControl>("AddColoringButton"));
                 Assert.Single(view.HueChangeList);
