@@ -55,6 +55,9 @@ namespace Game.Tests
                 float top = screenY(button);
                 float count = screenY(button.GetComponent<BaseObject>().findChildByNameAndTypeDeep<BaseObject>("countText").gameObject);
                 Assert.True(count >= 0 && top - count < Screen.height / 4, "count at " + count + ", button at " + top);
+                // Its task's icon (Config/LevelTasks' icoName) fills its slot.
+                ni.ui.window.tasks.SmallTaskButton task = button.GetComponent<ni.ui.window.tasks.SmallTaskButton>();
+                assertFills(task.findChildByNameAndTypeDeep<BaseObject>("centerContainer"), task, task.Control.Task.IconName);
             }
             // The task window, as its button opens it: both of level 1's tasks, their counts and
             // bars inside its scroll mask (its origin is its bottom edge), over the total percent
@@ -67,6 +70,13 @@ namespace Game.Tests
             Assert.Equal(2, bars.Count);
             Assert.All(bars, bar => Assert.InRange(screenY(bar.gameObject), maskBottom, Screen.height));
             Assert.All(bars, bar => Assert.InRange(screenY(bar.Parent.findChildByNameAndTypeDeep<BaseObject>("text").gameObject), maskBottom, Screen.height));
+            // Each task's view shows its task's icon filling its slot.
+            List<ni.ui.window.tasks.Task> tasks = GameContext.GetBootManager().getGameDataModel().getLevelTasks(1);
+            List<BaseObject> views = taskViews();
+            for (int i = 0; i < views.Count; i++)
+            {
+                assertFills(views[i].findChildByHierarchyPath("content/iconBack"), views[i], tasks[i].IconName);
+            }
             // The bonus tab shows its task in the same place, on the screen.
             clickOn(window.findChildByNameAndTypeDeep<BaseObject>("fliped.tabcontrol"));
             BaseObject bonus = window.findChildByNameAndTypeDeep<BaseObject>("bonusTasks");
@@ -79,6 +89,12 @@ namespace Game.Tests
             return Camera.main.WorldToScreenPoint(go.transform.position).y;
         }
 
+        /// <summary>The task window's task views, in the window's order.</summary>
+        private static List<BaseObject> taskViews()
+        {
+            return new List<GameObject>(Array.FindAll(EngineLoop.allGameObjects(), go => go.name == "levelui.taskview" && go.activeInHierarchy)).ConvertAll(go => go.GetComponent<BaseObject>());
+        }
+
         /// <summary>The task window's task views' progress bars, in the window's order.</summary>
         private static List<ProgressBarCompositeAnimator> taskBars()
         {
@@ -88,6 +104,26 @@ namespace Game.Tests
                 bars.Add((ProgressBarCompositeAnimator) view.GetComponent<BaseObject>().findChildByHierarchyPath("content/statusContainer/completeStatus/progressbarContainer/progressBar"));
             }
             return bars;
+        }
+
+        /// <summary>An object's box (left, top, width, height) as its layout places it.</summary>
+        private static Rect box(BaseObject o)
+        {
+            ni.ui.alignment.AlignmentHolder a = o.getAlignmentHolder();
+            return new Rect(a.getAbsoluteX().asFloat(), a.getAbsoluteY().asFloat(), a.getWidthCalcVar().asFloat(), a.getHeightCalcVar().asFloat());
+        }
+
+        /// <summary>
+        /// The icon that the data names (an animator of that name, not the missing-art stand-in) lies
+        /// in the slot and fills it.
+        /// </summary>
+        private static void assertFills(BaseObject slot, BaseObject view, Str iconName)
+        {
+            MeshAnimator icon = view.findChildByNameAndTypeDeep<MeshAnimator>(iconName);
+            Assert.True(icon != null, "no icon " + iconName + " in " + view.name);
+            Rect want = box(slot), got = box(icon);
+            Assert.True(Mathf.Abs(want.x - got.x) < 0.01f && Mathf.Abs(want.y - got.y) < 0.01f && Mathf.Abs(want.width - got.width) < 0.01f && Mathf.Abs(want.height - got.height) < 0.01f,
+                iconName + " at " + got + ", its slot at " + want);
         }
 
         /// <summary>A left click on a level object, at its collider on the screen, as the host clicks.</summary>
@@ -143,9 +179,12 @@ namespace Game.Tests
             Assert.True(until(() => findActive<rescueteam.ui.RescueTeamDialogWindow>("dialog.window") != null, 600), "no afterword dialog");
             rescueteam.ui.RescueTeamDialogWindow dialog = findActive<rescueteam.ui.RescueTeamDialogWindow>("dialog.window");
             ButtonControl next = (ButtonControl) dialog.findChildByHierarchyPath("confirmationWindow/buttons/acceptButton/button");
+            // Each frame shows its speaker's portrait (Config/Dialogs' leftRes, rightRes) over its border.
+            assertFills(dialog.findChildByHierarchyPath("confirmationWindow/icon/border"), dialog.findChildByHierarchyPath("confirmationWindow/icon"), Str.create("captain"));
             next.createClickJob();
             frames(5);
             Assert.NotNull(findActive<rescueteam.ui.RescueTeamDialogWindow>("dialog.window"));
+            assertFills(dialog.findChildByHierarchyPath("rightIcon/border"), dialog.findChildByHierarchyPath("rightIcon"), Str.create("pilot"));
             next.createClickJob();
             // Then the win popup shows the time, the stars and the rewards.
             Assert.True(until(() => find("winScreen") != null, 600), "no win popup");
