@@ -90,6 +90,19 @@ namespace Game.Tests
             click(p.x, p.y);
         }
 
+        /// <summary>
+        /// The object's box (its alignment holder's place and size, as the hierarchy prints it) lies
+        /// on the screen.
+        /// </summary>
+        private static void assertOnScreen(GameObject o)
+        {
+            ni.ui.alignment.AlignmentHolder ah = o.GetComponent<BaseObject>().getAlignmentHolder();
+            float x = ah.getAbsoluteX().asFloat(), y = ah.getAbsoluteY().asFloat();
+            Vector3 a = Camera.main.WorldToScreenPoint(new Vector3(x, y, 0));
+            Vector3 b = Camera.main.WorldToScreenPoint(new Vector3(x + ah.getWidthCalcVar().asFloat(), y - ah.getHeightCalcVar().asFloat(), 0));
+            Assert.True(a.x > -0.5f && b.x < Screen.width + 0.5f && b.y > -0.5f && a.y < Screen.height + 0.5f, o.name + " at x " + a.x + ".." + b.x + ", y " + b.y + ".." + a.y);
+        }
+
         private static bool under(Transform t, Transform root)
         {
             for (; t != null; t = t.parent)
@@ -151,6 +164,10 @@ namespace Game.Tests
             click(1542, 41);
             GameObject window = find("technicWindow ");
             Assert.NotNull(window);
+            // Both vehicles' items fit the window, on the screen.
+            System.Collections.Generic.List<GameObject> items = named(window, "shop.item");
+            Assert.Equal(2, items.Count);
+            items.ForEach(assertOnScreen);
             clickOn(buyButtons(window)[0]);
             Assert.Equal(bought + 1, profileInt("firemachine_HIRED"));
             Assert.Equal(coins - 250, profileInt("GLOBAL_COINS"));
@@ -215,6 +232,16 @@ namespace Game.Tests
             Input.feedKey(KeyCode.Escape);
             frames(30);
             Assert.Null(find("standart.pausewindow"));
+        }
+
+        [Fact]
+        public void TheBottomPanelsButtonsLieOnTheScreen()
+        {
+            boot();
+            foreach (string button in new[] { "levelui.button.buildwindow", "levelui.button.hirecats", "mainbase.button.sciencebutton", "researchButton", "mainbase.button.technickwindow", "map.button" })
+            {
+                assertOnScreen(find(button));
+            }
         }
 
         [Fact]

@@ -45,9 +45,13 @@ namespace Game.Tests
             foreach (string button in new[] { "levelui.button.buildwindow", "levelui.button.hirecats", "levelui.button.demolish", "levelui.button.craftwindow", "map.button", "levelui.button.taskswindow" })
             {
                 Assert.True(find(button) != null, button);
+                assertOnScreen(find(button));
             }
             Assert.NotNull(find("inventory.panel"));
             Assert.NotNull(find("levelui.panel.lefttop"));
+            BaseObject leftTop = find("levelui.panel.lefttop").GetComponent<BaseObject>();
+            assertOnScreen(leftTop.findChildByNameAndTypeDeep<BaseObject>("levelName").gameObject);
+            assertOnScreen(leftTop.findChildByNameAndTypeDeep<BaseObject>("levelui.button.pause").gameObject);
 
             // The small task buttons: each count under its button's icon, the button a small one.
             foreach (GameObject button in Array.FindAll(EngineLoop.allGameObjects(), go => go.name == "levelui.smalltaskbutton" && go.activeInHierarchy))
@@ -72,6 +76,19 @@ namespace Game.Tests
             BaseObject bonus = window.findChildByNameAndTypeDeep<BaseObject>("bonusTasks");
             Assert.True(bonus.isActive());
             Assert.Equal(window.findChildByNameAndTypeDeep<BaseObject>("ScrollMask").transform.position.x, bonus.transform.position.x, 2);
+        }
+
+        /// <summary>
+        /// The object's box (its alignment holder's place and size, as the hierarchy prints it) lies
+        /// on the screen.
+        /// </summary>
+        private static void assertOnScreen(GameObject go)
+        {
+            ni.ui.alignment.AlignmentHolder ah = go.GetComponent<BaseObject>().getAlignmentHolder();
+            float x = ah.getAbsoluteX().asFloat(), y = ah.getAbsoluteY().asFloat();
+            Vector3 a = Camera.main.WorldToScreenPoint(new Vector3(x, y, 0));
+            Vector3 b = Camera.main.WorldToScreenPoint(new Vector3(x + ah.getWidthCalcVar().asFloat(), y - ah.getHeightCalcVar().asFloat(), 0));
+            Assert.True(a.x > -0.5f && b.x < Screen.width + 0.5f && b.y > -0.5f && a.y < Screen.height + 0.5f, go.name + " at x " + a.x + ".." + b.x + ", y " + b.y + ".." + a.y);
         }
 
         private static float screenY(GameObject go)
