@@ -176,6 +176,12 @@ namespace Game.Tests
             ButtonControl delete = (ButtonControl)window.findChildByHierarchyPath("changePlayerContent/deletePlayerButton/button");
             Assert.True(onScreen(select));
             Assert.True(onScreen(delete));
+            // Select's caption lies on its back (alignment boxes: left x, top y, width, height).
+            var back = select.findChildByNameAndTypeDeep<BaseObject>("back").getAlignmentHolder();
+            var caption = select.findChildByNameAndTypeDeep<TextObjectTMP>("text").getAlignmentHolder();
+            float left = caption.getAbsoluteX().asFloat() - back.getAbsoluteX().asFloat(), top = back.getAbsoluteY().asFloat() - caption.getAbsoluteY().asFloat();
+            Assert.True(left >= 0 && top >= 0 && left + caption.getWidthCalcVar().asFloat() <= back.getWidthCalcVar().asFloat()
+                && top + caption.getHeightCalcVar().asFloat() <= back.getHeightCalcVar().asFloat(), "Select's caption is off its back");
 
             // The last row is picked and selected: P5 is the current player.
             ProfileItemControl last = rows.Find(row => row.PlayerName.getText() == "P5");
