@@ -12,6 +12,7 @@ using ni.game.logic;
 using ni.animation.mesh;
 using Events;
 using ni.ui;
+using ni.ui.alignment;
 using ni.ui.controls;
 using ni.utils.str;
 using rescueteam.ui;
@@ -106,6 +107,19 @@ namespace Game.Tests
             }
         }
 
+        /// <summary>The view's box as its layout holds it (what the hierarchy prints), in world units.</summary>
+        private static Rect box(BaseObject view)
+        {
+            AlignmentHolder holder = view.getAlignmentHolder();
+            float width = holder.getWidthCalcVar().asFloat(), height = holder.getHeightCalcVar().asFloat();
+            return new Rect(holder.getAbsoluteX().asFloat(), holder.getAbsoluteY().asFloat() - height, width, height);
+        }
+
+        private static bool inside(Rect view, Bounds list)
+        {
+            return view.x >= list.min.x && view.xMax <= list.max.x && view.y >= list.min.y && view.yMax <= list.max.y;
+        }
+
         /// <summary>Leaves only the named players, the first of them current.</summary>
         private static void playersAre(params string[] names)
         {
@@ -162,16 +176,23 @@ namespace Game.Tests
             runFrames(40);
             RescueTeamProfileWindow window = find<RescueTeamProfileWindow>("profile.window");
             BaseObject mask = window.findChildByNameAndTypeDeep<BaseObject>("SliderMask");
+            Bounds list = mask.getCollider().Bounds;
             List<ProfileItemControl> rows = findAll<ProfileItemControl>();
             Assert.Equal(5, rows.Count);
             foreach (ProfileItemControl row in rows)
             {
                 // Each row is inside the list's mask, so a click reaches it.
                 float y = row.PlayerButton.getCollider().Bounds.center.y;
-                Bounds list = mask.getCollider().Bounds;
                 Assert.True(y > list.min.y && y < list.max.y, row.PlayerName.getText() + " is outside the list");
                 Assert.True(onScreen(row.PlayerButton));
+                // Its name and its percent are drawn apart, the percent right of the name, both inside the list.
+                Rect name = box(row.PlayerName), percent = box(row.CompletingPercent);
+                Assert.True(name.xMax < percent.x, row.PlayerName.getText() + "'s name runs into its percent");
+                Assert.True(inside(name, list) && inside(percent, list), row.PlayerName.getText() + "'s texts are outside the list");
             }
+            // The list's scroll bar stands at its right edge, as high as the list.
+            Rect bar = box(window.findChildByNameAndTypeDeep<BaseObject>("vertical.scroll"));
+            Assert.True(Mathf.Abs(bar.x - list.max.x) < 0.01f && Mathf.Abs(bar.yMax - list.max.y) < 0.01f && Mathf.Abs(bar.y - list.min.y) < 0.01f, "the scroll bar stands apart from the list at " + bar);
             ButtonControl select = (ButtonControl)window.findChildByHierarchyPath("changePlayerContent/selectPlayerButton/button");
             ButtonControl delete = (ButtonControl)window.findChildByHierarchyPath("changePlayerContent/deletePlayerButton/button");
             Assert.True(onScreen(select));

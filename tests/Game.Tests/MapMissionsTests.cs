@@ -2,11 +2,13 @@ using System;
 using System.Diagnostics;
 using System.IO;
 using App;
+using ni.animation.mesh;
 using ni.game.based;
 using ni.game.based.text;
 using ni.game.logic;
 using ni.leveleditor;
 using ni.ui;
+using ni.ui.alignment;
 using ni.ui.controls;
 using ni.utils.str;
 using rescueteam;
@@ -64,6 +66,19 @@ namespace Game.Tests
             frames(60);
         }
 
+        /// <summary>The view's box as its layout holds it (what the hierarchy prints), in world units.</summary>
+        private static Rect box(BaseObject view)
+        {
+            AlignmentHolder holder = view.getAlignmentHolder();
+            float width = holder.getWidthCalcVar().asFloat(), height = holder.getHeightCalcVar().asFloat();
+            return new Rect(holder.getAbsoluteX().asFloat(), holder.getAbsoluteY().asFloat() - height, width, height);
+        }
+
+        private static bool inside(Rect view, Bounds list)
+        {
+            return view.x >= list.min.x && view.xMax <= list.max.x && view.y >= list.min.y && view.yMax <= list.max.y;
+        }
+
         private static MapWindowNew openMap()
         {
             // What the base level's map.button does.
@@ -119,7 +134,9 @@ namespace Game.Tests
 
         /// <summary>
         /// Wins the level being played with the game's own completion (what cheat.levelCompleted
-        /// runs) and goes back to the base level as the win popup does.
+        /// runs) and goes back to the base level with the win popup's Finish: the popup keeps the
+        /// level's stars and percent (level 1's afterword dialog comes first, its next button
+        /// through its frames).
         /// </summary>
         private static void winAndGoBackToBase()
         {
@@ -127,9 +144,16 @@ namespace Game.Tests
             Input.feedClick(835, 470);
             frames(5);
             CheatManager.cheatLevelCompleted();
-            frames(10);
             LevelObject mission = LevelObject.getLevelObject();
-            RescueTeamBootManager.openBaseLevel();
+            Assert.True(until(() => findActive<RescueTeamDialogWindow>("dialog.window") != null || findActive<LevelWinPopup>() != null, 600), "no win popup");
+            RescueTeamDialogWindow dialog;
+            while ((dialog = findActive<RescueTeamDialogWindow>("dialog.window")) != null)
+            {
+                ((ButtonControl)dialog.findChildByHierarchyPath("confirmationWindow/buttons/acceptButton/button")).createClickJob();
+                frames(5);
+            }
+            Assert.True(until(() => findActive<LevelWinPopup>() != null, 600), "no win popup");
+            ((ButtonControl)findActive<LevelWinPopup>().findChildByHierarchyPath("endItem/button")).createClickJob();
             waitForLevel(71, mission);
         }
 
@@ -299,6 +323,15 @@ namespace Game.Tests
                 // Each row's Replay shows inside the list's mask.
                 Bounds replay = control.ReplayButton.findChildByNameAndTypeDeep<BaseObject>("back").getCollider().Bounds;
                 Assert.True(replay.min.y >= mask.min.y && replay.max.y <= mask.max.y, "Replay outside the list");
+                // Its stars show the level's count, and the stars, the percent and the name stand
+                // apart, left to right, inside the list.
+                MeshAnimator stars = control.findChildByNameAndTypeDeep<MeshAnimator>("stars");
+                int level = control.LevelName.getText() == StringUtils.createLevelKey(1) ? 1 : 2;
+                Assert.True(GameContext.userProfile.GetStarsOnLevel(level) > 0);
+                Assert.Equal(GameContext.userProfile.GetStarsOnLevel(level), stars.getCurrentSequenceIndex());
+                Rect starsBox = box(stars), percent = box(control.findChildByNameAndTypeDeep<TextObjectTMP>("completingPercent")), name = box(control.LevelName);
+                Assert.True(starsBox.xMax <= percent.x + 0.01f && percent.xMax < name.x, "the row's stars, percent and name overlap");
+                Assert.True(inside(starsBox, mask) && inside(percent, mask) && inside(name, mask), "the row's stars or texts are outside the list");
                 return true;
             }, true);
             Assert.Equal(2, items.Count);

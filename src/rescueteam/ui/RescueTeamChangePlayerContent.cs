@@ -136,7 +136,7 @@ namespace rescueteam.ui
 
 			MeshAnimator bcgScrollAnimator = (MeshAnimator)AnimatorRegistry.createFromJson<MeshAnimator>(ni.utils.str.Str.create("vertical.scroll"), false);
 			scrContainer.addChild(bcgScrollAnimator);
-			bcgScrollAnimator.addLayout(new LeftTopLayout(bcgScrollAnimator, scrContainer, Anchor.LEFT_TOP));
+			scrContainer.addLayout(new LeftTopLayout(bcgScrollAnimator, scrContainer, Anchor.LEFT_TOP));
 			CalcVar height = bcgScrollAnimator.getAlignmentHolder().getHeightCalcVar();
 			// The minimum is pinned to the container height so the background bar keeps its size
 			// as rows are added.
