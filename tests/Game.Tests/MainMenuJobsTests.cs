@@ -329,7 +329,10 @@ namespace Game.Tests
             boot();
             playersAre("Reader");
             click(find<MainMenuWindow>("mainmenu.window").findChildByNameAndTypeDeep<ButtonControl>("OptionsButton"), 40);
-            click(find<BaseObject>("settings.window").findChildByHierarchyPath("twoTabs/tab2"));
+            TabButtonControl authorsTab = (TabButtonControl)find<BaseObject>("settings.window").findChildByHierarchyPath("twoTabs/tab2");
+            click(authorsTab);
+            // The tab's caption lies on its back.
+            Assert.True(within(box(authorsTab.Text), box(authorsTab.Back)), "the authors tab's caption is off its back");
             List<AuthorsTextItem> lines = findAll<AuthorsTextItem>();
             Assert.Equal(2, lines.Count);
             // The lines show the credit texts, not their keys.
