@@ -96,11 +96,43 @@ namespace Game.Tests
         /// </summary>
         private static void assertOnScreen(GameObject o)
         {
+            Rect r = box(o);
+            Assert.True(r.x > -0.5f && r.xMax < Screen.width + 0.5f && r.y > -0.5f && r.yMax < Screen.height + 0.5f, o.name + " at " + r);
+        }
+
+        /// <summary>The object's box on the screen, as the hierarchy prints it.</summary>
+        private static Rect box(GameObject o)
+        {
             ni.ui.alignment.AlignmentHolder ah = o.GetComponent<BaseObject>().getAlignmentHolder();
             float x = ah.getAbsoluteX().asFloat(), y = ah.getAbsoluteY().asFloat();
             Vector3 a = Camera.main.WorldToScreenPoint(new Vector3(x, y, 0));
             Vector3 b = Camera.main.WorldToScreenPoint(new Vector3(x + ah.getWidthCalcVar().asFloat(), y - ah.getHeightCalcVar().asFloat(), 0));
-            Assert.True(a.x > -0.5f && b.x < Screen.width + 0.5f && b.y > -0.5f && a.y < Screen.height + 0.5f, o.name + " at x " + a.x + ".." + b.x + ", y " + b.y + ".." + a.y);
+            return new Rect(a.x, b.y, b.x - a.x, a.y - b.y);
+        }
+
+        /// <summary>
+        /// Every text the window shows lies on the screen, apart from the others (boxes may touch).
+        /// </summary>
+        private static void assertTextsApart(GameObject window)
+        {
+            System.Collections.Generic.List<GameObject> texts = new System.Collections.Generic.List<GameObject>();
+            foreach (TextObjectTMP t in window.GetComponentsInChildren<TextObjectTMP>())
+            {
+                if (t.gameObject.activeInHierarchy && t.getText() != "")
+                {
+                    assertOnScreen(t.gameObject);
+                    texts.Add(t.gameObject);
+                }
+            }
+            for (int i = 0; i < texts.Count; i++)
+            {
+                for (int j = i + 1; j < texts.Count; j++)
+                {
+                    Rect a = box(texts[i]), b = box(texts[j]);
+                    Assert.False(a.x < b.xMax - 0.5f && b.x < a.xMax - 0.5f && a.y < b.yMax - 0.5f && b.y < a.yMax - 0.5f,
+                        "\"" + texts[i].GetComponent<TextObjectTMP>().getText() + "\" at " + a + " over \"" + texts[j].GetComponent<TextObjectTMP>().getText() + "\" at " + b);
+                }
+            }
         }
 
         private static bool under(Transform t, Transform root)
@@ -169,6 +201,8 @@ namespace Game.Tests
             Assert.Equal(2, items.Count);
             items.ForEach(assertOnScreen);
             clickOn(buyButtons(window)[0]);
+            // Its texts, the medic car's requirement among them while it is locked, stand apart.
+            assertTextsApart(window);
             Assert.Equal(bought + 1, profileInt("firemachine_HIRED"));
             Assert.Equal(coins - 250, profileInt("GLOBAL_COINS"));
             Assert.Equal(coins - 250, savedInt("GLOBAL_COINS"));
@@ -189,6 +223,8 @@ namespace Game.Tests
             // The bought item is checked; the one that needed it is open to buy now.
             Assert.Equal(ScienceItemButton.State.Bought, named(window, "science1")[0].GetComponent<ScienceItemButton>().getState());
             Assert.Equal(ScienceItemButton.State.ReadyToBuy, named(window, "science2")[0].GetComponent<ScienceItemButton>().getState());
+            // The bought title, grown in its new font, and the researched count stand apart, on the screen.
+            assertTextsApart(window);
         }
     
         [Fact]
@@ -212,6 +248,8 @@ namespace Game.Tests
             Assert.False(antidote.isButtonEnabled());
             clickOn(buyButtons(window)[0]);
             Assert.True(antidote.isButtonEnabled());
+            // The vaccine's "already researched" stands apart from its title.
+            assertTextsApart(window);
             Assert.Equal(1, profileInt("vaccine_LEVEL"));
             Assert.Equal(points - 5, profileInt("RESEARCH_POINTS"));
             Assert.Equal(coins - 50, profileInt("GLOBAL_COINS"));

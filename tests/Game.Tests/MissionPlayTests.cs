@@ -42,10 +42,17 @@ namespace Game.Tests
         {
             startLevel(1);
             Assert.NotNull(find("levelui.panel.leftbottom"));
-            foreach (string button in new[] { "levelui.button.buildwindow", "levelui.button.hirecats", "levelui.button.demolish", "levelui.button.craftwindow", "map.button", "levelui.button.taskswindow" })
+            string[] buttons = { "levelui.button.buildwindow", "levelui.button.hirecats", "levelui.button.demolish", "levelui.button.craftwindow", "map.button", "levelui.button.taskswindow" };
+            foreach (string button in buttons)
             {
                 Assert.True(find(button) != null, button);
                 assertOnScreen(find(button));
+            }
+            // The workers' and the tasks' counts stand beside the buttons, apart from them.
+            foreach (string count in new[] { "workerstext", "taskCount" })
+            {
+                assertOnScreen(find(count));
+                Assert.All(buttons, button => assertApart(find(count).GetComponent<BaseObject>(), find(button).GetComponent<BaseObject>()));
             }
             Assert.NotNull(find("inventory.panel"));
             Assert.NotNull(find("levelui.panel.lefttop"));
@@ -62,6 +69,15 @@ namespace Game.Tests
                 // Its task's icon (Config/LevelTasks' icoName) fills its slot.
                 ni.ui.window.tasks.SmallTaskButton task = button.GetComponent<ni.ui.window.tasks.SmallTaskButton>();
                 assertFills(task.findChildByNameAndTypeDeep<BaseObject>("centerContainer"), task, task.Control.Task.IconName);
+            }
+            // The hire window's counts, set as it opens, each right of its label.
+            clickOn(find("levelui.button.hirecats").GetComponent<ButtonControl>());
+            rescueteam.ui.BuyWorkerWindow hire = Array.Find(EngineLoop.allGameObjects(), go => go.activeInHierarchy && go.GetComponent<rescueteam.ui.BuyWorkerWindow>() != null).GetComponent<rescueteam.ui.BuyWorkerWindow>();
+            foreach (string line in new[] { "freeCount", "totalCount", "availableCount" })
+            {
+                BaseObject label = hire.findChildByNameAndTypeDeep<BaseObject>(line).findChildByNameAndTypeDeep<BaseObject>("label");
+                BaseObject count = hire.findChildByNameAndTypeDeep<BaseObject>(line).findChildByNameAndTypeDeep<BaseObject>("count");
+                Assert.True(box(count).x >= box(label).xMax - 0.01f, line + "'s count at " + box(count) + ", its label at " + box(label));
             }
             // The task window, as its button opens it: both of level 1's tasks, their counts and
             // bars inside its scroll mask (its origin is its bottom edge), over the total percent
@@ -128,6 +144,13 @@ namespace Game.Tests
         {
             ni.ui.alignment.AlignmentHolder a = o.getAlignmentHolder();
             return new Rect(a.getAbsoluteX().asFloat(), a.getAbsoluteY().asFloat(), a.getWidthCalcVar().asFloat(), a.getHeightCalcVar().asFloat());
+        }
+
+        /// <summary>The two boxes (left, top, width, height, y up) don't overlap; they may touch.</summary>
+        private static void assertApart(BaseObject a, BaseObject b)
+        {
+            Rect p = box(a), q = box(b);
+            Assert.False(p.x < q.xMax - 0.01f && q.x < p.xMax - 0.01f && p.y - p.height < q.y - 0.01f && q.y - q.height < p.y - 0.01f, a.name + " at " + p + " over " + b.name + " at " + q);
         }
 
         /// <summary>
