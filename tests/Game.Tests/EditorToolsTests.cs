@@ -236,7 +236,7 @@ namespace Game.Tests
 
         /// <summary>
         /// Save loads the level again after a wait (the shade, then 2 s of real time); an object
-        /// placed and right-clicked in that wait is selected, then destroyed with the old scene: the
+        /// selected in that wait is destroyed with the old scene: the
         /// selection is empty once the level is loaded (it held the destroyed object, and the next
         /// deselect, e.g. a click on an empty spot, failed).
         /// </summary>
@@ -248,9 +248,11 @@ namespace Game.Tests
                 LevelEditorWindow main = openEditor();
                 bool loaded = false;
                 ni.events.IListenerHolder holder = GameContext.eventRouter.registerListener<SceneLoadedEvent>(e => loaded = true);
+                BaseObject board = place("tech.board", 1300, 250);
                 click(main.findChildByNameAndTypeDeep<ButtonControl>("SaveButton"));
-                place("tech.board", 1300, 250);
-                Input.feedClick(1370, 300, 1);
+                // The shade covers the screen through the wait: the editor's own selectObject
+                // selects the board there.
+                CheatManager.getLevelEditor().selectObject(board.getEntity());
                 run(3);
                 Assert.True(!loaded && SelectionManager.GetSelectedCount() > 0);
                 System.Diagnostics.Stopwatch waited = System.Diagnostics.Stopwatch.StartNew();

@@ -155,15 +155,22 @@ namespace Game.Tests
             ButtonControl tools = main.findChildByNameAndTypeDeep<ButtonControl>("ToolsButton");
             click(tools);
             click(item(open<SceneOverlayMenu>(), "Линейка"));
-            // The tools' backdrop (the white pixel scaled 100 times) lies right of and above
-            // the level's origin, the middle of the screen: the clicks go there.
-            Input.feedClick(1000, 600);
+            // The tools' backdrop (the white pixel scaled 100 times round the level's origin, the
+            // middle of the screen) takes a click left of and below that origin too.
+            Input.feedClick(520, 230);
             run(3);
             Input.feedClick(1200, 600);
             run(3);
             Input.feedMove(1200, 800);
             run(3);
             Assert.NotNull(labelEnding(LevelObject.getLevelObject(), " px"));
+            bool pointLeftBelow = false;
+            LevelObject.getLevelObject().forEachChildren<BaseObject>(o =>
+            {
+                if (o.name == "rubber square" && ((Vector2)Camera.main.WorldToScreenPoint(o.transform.position) - new Vector2(520, 230)).magnitude < 10) pointLeftBelow = true;
+                return true;
+            }, false);
+            Assert.True(pointLeftBelow);
 
             EditorController.CloseEditor();
             EditorController.EditTerrainPolygons(null);

@@ -342,7 +342,9 @@ namespace Game.Tests
             Assert.True(until(() => (hint = findActive<ni.game.tutorial.BaseTutorialWindowOld>()) != null, 600), "no hint box");
             try
             {
-                // The level's first click, then the hint box's checkbox.
+                // The level's first click, once the load's shade (over the whole screen) has faded,
+                // then the hint box's checkbox.
+                Assert.True(until(() => !GameContext.levelManager.getShadeWindow().isActive(), 300), "the shade stayed");
                 Input.feedClick(400, 600, 0);
                 frames(5);
                 clickOn(hint.findChildByNameAndTypeDeep<CheckboxControl>("HideTutorialsCheckbox"));
