@@ -91,26 +91,6 @@ namespace Game.Tests
         }
 
         /// <summary>
-        /// The object's box (its alignment holder's place and size, as the hierarchy prints it) lies
-        /// on the screen.
-        /// </summary>
-        private static void assertOnScreen(GameObject o)
-        {
-            Rect r = box(o);
-            Assert.True(r.x > -0.5f && r.xMax < Screen.width + 0.5f && r.y > -0.5f && r.yMax < Screen.height + 0.5f, o.name + " at " + r);
-        }
-
-        /// <summary>The object's box on the screen, as the hierarchy prints it.</summary>
-        private static Rect box(GameObject o)
-        {
-            ni.ui.alignment.AlignmentHolder ah = o.GetComponent<BaseObject>().getAlignmentHolder();
-            float x = ah.getAbsoluteX().asFloat(), y = ah.getAbsoluteY().asFloat();
-            Vector3 a = Camera.main.WorldToScreenPoint(new Vector3(x, y, 0));
-            Vector3 b = Camera.main.WorldToScreenPoint(new Vector3(x + ah.getWidthCalcVar().asFloat(), y - ah.getHeightCalcVar().asFloat(), 0));
-            return new Rect(a.x, b.y, b.x - a.x, a.y - b.y);
-        }
-
-        /// <summary>
         /// Every text the window shows lies on the screen, apart from the others (boxes may touch).
         /// </summary>
         private static void assertTextsApart(GameObject window)
@@ -120,7 +100,7 @@ namespace Game.Tests
             {
                 if (t.gameObject.activeInHierarchy && t.getText() != "")
                 {
-                    assertOnScreen(t.gameObject);
+                    GameSession.assertOnScreen(t.gameObject);
                     texts.Add(t.gameObject);
                 }
             }
@@ -128,7 +108,7 @@ namespace Game.Tests
             {
                 for (int j = i + 1; j < texts.Count; j++)
                 {
-                    Rect a = box(texts[i]), b = box(texts[j]);
+                    Rect a = GameSession.screenBox(texts[i]), b = GameSession.screenBox(texts[j]);
                     Assert.False(a.x < b.xMax - 0.5f && b.x < a.xMax - 0.5f && a.y < b.yMax - 0.5f && b.y < a.yMax - 0.5f,
                         "\"" + texts[i].GetComponent<TextObjectTMP>().getText() + "\" at " + a + " over \"" + texts[j].GetComponent<TextObjectTMP>().getText() + "\" at " + b);
                 }
@@ -199,7 +179,7 @@ namespace Game.Tests
             // Both vehicles' items fit the window, on the screen.
             System.Collections.Generic.List<GameObject> items = named(window, "shop.item");
             Assert.Equal(2, items.Count);
-            items.ForEach(assertOnScreen);
+            items.ForEach(GameSession.assertOnScreen);
             clickOn(buyButtons(window)[0]);
             // Its texts, the medic car's requirement among them while it is locked, stand apart.
             assertTextsApart(window);
@@ -278,7 +258,7 @@ namespace Game.Tests
             boot();
             foreach (string button in new[] { "levelui.button.buildwindow", "levelui.button.hirecats", "mainbase.button.sciencebutton", "researchButton", "mainbase.button.technickwindow", "map.button" })
             {
-                assertOnScreen(find(button));
+                GameSession.assertOnScreen(find(button));
             }
         }
 

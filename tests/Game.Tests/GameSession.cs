@@ -134,5 +134,29 @@ namespace Game.Tests
             }
             frames(1200);
         }
+
+        /// <summary>The view's box where its layouts put it (world units, y up), as the hierarchy prints it.</summary>
+        public static Rect box(BaseObject view)
+        {
+            ni.ui.alignment.AlignmentHolder holder = view.getAlignmentHolder();
+            float height = holder.getHeightCalcVar().asFloat();
+            return new Rect(holder.getAbsoluteX().asFloat(), holder.getAbsoluteY().asFloat() - height, holder.getWidthCalcVar().asFloat(), height);
+        }
+
+        /// <summary>The object's box on the screen, in pixels.</summary>
+        public static Rect screenBox(GameObject o)
+        {
+            Rect r = box(o.GetComponent<BaseObject>());
+            Vector3 a = Camera.main.WorldToScreenPoint(new Vector3(r.x, r.yMax, 0));
+            Vector3 b = Camera.main.WorldToScreenPoint(new Vector3(r.xMax, r.y, 0));
+            return new Rect(a.x, b.y, b.x - a.x, a.y - b.y);
+        }
+
+        /// <summary>The object's box lies on the screen.</summary>
+        public static void assertOnScreen(GameObject o)
+        {
+            Rect r = screenBox(o);
+            Xunit.Assert.True(r.x > -0.5f && r.xMax < Screen.width + 0.5f && r.y > -0.5f && r.yMax < Screen.height + 0.5f, o.name + " at " + r);
+        }
     }
 }

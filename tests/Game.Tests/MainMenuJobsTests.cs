@@ -12,7 +12,6 @@ using ni.game.logic;
 using ni.animation.mesh;
 using Events;
 using ni.ui;
-using ni.ui.alignment;
 using ni.ui.controls;
 using ni.utils.str;
 using rescueteam.ui;
@@ -107,14 +106,6 @@ namespace Game.Tests
             }
         }
 
-        /// <summary>The view's box where its layouts put it (world units, y up), as the hierarchy prints it.</summary>
-        private static Rect box(BaseObject view)
-        {
-            ni.ui.alignment.AlignmentHolder holder = view.getAlignmentHolder();
-            float height = holder.getHeightCalcVar().asFloat();
-            return new Rect(holder.getAbsoluteX().asFloat(), holder.getAbsoluteY().asFloat() - height, holder.getWidthCalcVar().asFloat(), height);
-        }
-
         /// <summary>The inner box lies whole inside the outer one.</summary>
         private static bool within(Rect inner, Rect outer)
         {
@@ -188,12 +179,12 @@ namespace Game.Tests
                 Assert.True(y > list.min.y && y < list.max.y, row.PlayerName.getText() + " is outside the list");
                 Assert.True(onScreen(row.PlayerButton));
                 // Its name and its percent are drawn apart, the percent right of the name, both inside the list.
-                Rect name = box(row.PlayerName), percent = box(row.CompletingPercent);
+                Rect name = GameSession.box(row.PlayerName), percent = GameSession.box(row.CompletingPercent);
                 Assert.True(name.xMax < percent.x, row.PlayerName.getText() + "'s name runs into its percent");
-                Assert.True(within(name, box(mask)) && within(percent, box(mask)), row.PlayerName.getText() + "'s texts are outside the list");
+                Assert.True(within(name, GameSession.box(mask)) && within(percent, GameSession.box(mask)), row.PlayerName.getText() + "'s texts are outside the list");
             }
             // The list's scroll bar stands at its right edge, as high as the list.
-            Rect bar = box(window.findChildByNameAndTypeDeep<BaseObject>("vertical.scroll"));
+            Rect bar = GameSession.box(window.findChildByNameAndTypeDeep<BaseObject>("vertical.scroll"));
             Assert.True(Mathf.Abs(bar.x - list.max.x) < 0.01f && Mathf.Abs(bar.yMax - list.max.y) < 0.01f && Mathf.Abs(bar.y - list.min.y) < 0.01f, "the scroll bar stands apart from the list at " + bar);
             ButtonControl select = (ButtonControl)window.findChildByHierarchyPath("changePlayerContent/selectPlayerButton/button");
             ButtonControl delete = (ButtonControl)window.findChildByHierarchyPath("changePlayerContent/deletePlayerButton/button");
@@ -267,8 +258,8 @@ namespace Game.Tests
                 new[] { "allCheckboxes/additionalTitle", "allCheckboxes/additionalCheckboxes" },
                 new[] { "allCheckboxes/difficultiesTitle", "allCheckboxes/difficultiesCheckboxes" } })
             {
-                Rect title = box(options.findChildByHierarchyPath(section[0]));
-                Rect group = box(options.findChildByHierarchyPath(section[1]));
+                Rect title = GameSession.box(options.findChildByHierarchyPath(section[0]));
+                Rect group = GameSession.box(options.findChildByHierarchyPath(section[1]));
                 Assert.True(Mathf.Abs(title.y - group.yMax) < 0.01f && title.x == group.x, section[0] + " is not above " + section[1]);
             }
             CheckboxControl cursor = (CheckboxControl)options.findChildByHierarchyPath("allCheckboxes/additionalCheckboxes/checkbox2/checkbox");
@@ -340,7 +331,7 @@ namespace Game.Tests
             TabButtonControl authorsTab = (TabButtonControl)find<BaseObject>("settings.window").findChildByHierarchyPath("twoTabs/tab2");
             click(authorsTab);
             // The tab's caption lies on its back.
-            Assert.True(within(box(authorsTab.Text), box(authorsTab.Back)), "the authors tab's caption is off its back");
+            Assert.True(within(GameSession.box(authorsTab.Text), GameSession.box(authorsTab.Back)), "the authors tab's caption is off its back");
             List<AuthorsTextItem> lines = findAll<AuthorsTextItem>();
             Assert.Equal(2, lines.Count);
             // The lines show the credit texts, not their keys.
@@ -350,11 +341,11 @@ namespace Game.Tests
             Assert.True(lines[0].Text.transform.position.y - lines[1].Text.transform.position.y >= lines[0].Text.getPreferredHeight());
             // Each line lies whole inside the list's clip, and the list inside the window.
             BaseObject window = find<BaseObject>("settings.window");
-            Rect list = box(window.findChildByNameAndTypeDeep<BaseObject>("SliderMask"));
-            Assert.True(within(list, box(window)));
+            Rect list = GameSession.box(window.findChildByNameAndTypeDeep<BaseObject>("SliderMask"));
+            Assert.True(within(list, GameSession.box(window)));
             foreach (AuthorsTextItem line in lines)
             {
-                Assert.True(within(box(line.Text), list), line.Text.getText() + " is outside the list");
+                Assert.True(within(GameSession.box(line.Text), list), line.Text.getText() + " is outside the list");
             }
             wholeOnScreen(window);
             closeWindow("settings.window");
@@ -374,7 +365,7 @@ namespace Game.Tests
             // and its icon, name, checkbox and count lie inside the list's clip.
             AchievesWindow window = find<AchievesWindow>("achievesWindow");
             BaseObject list = window.findChildByNameAndTypeDeep<BaseObject>("sliderControl");
-            Assert.True(within(box(list), box(window)), "the list lies outside the window");
+            Assert.True(within(GameSession.box(list), GameSession.box(window)), "the list lies outside the window");
             wholeOnScreen(window);
             foreach (AchieveItem item in items)
             {
@@ -383,7 +374,7 @@ namespace Game.Tests
                 Assert.Equal(slot.getAlignmentHolder().getAbsoluteX().asFloat(), icon.getAlignmentHolder().getAbsoluteX().asFloat(), 2);
                 Assert.Equal(slot.getAlignmentHolder().getAbsoluteY().asFloat(), icon.getAlignmentHolder().getAbsoluteY().asFloat(), 2);
                 foreach (string part in new[] { "content/iconContainer", "content/description/title", "checkboxContainer/checkboxContainer/checkbox", "status/text" })
-                    Assert.True(within(box((BaseObject)item.getItem().findChildByHierarchyPath(part)), box(list)), part + " lies outside the list");
+                    Assert.True(within(GameSession.box((BaseObject)item.getItem().findChildByHierarchyPath(part)), GameSession.box(list)), part + " lies outside the list");
             }
             click(window.findChildByHierarchyPath("backButtonItem/button"));
 

@@ -8,7 +8,6 @@ using ni.game.based.text;
 using ni.game.logic;
 using ni.leveleditor;
 using ni.ui;
-using ni.ui.alignment;
 using ni.ui.controls;
 using ni.utils.str;
 using rescueteam;
@@ -64,14 +63,6 @@ namespace Game.Tests
                           && LevelObject.getLevelObject().getLevelNum() == levelNum && LevelManager.InLevel);
             // The screen's shade fades out in half a second and takes the clicks until then.
             frames(60);
-        }
-
-        /// <summary>The view's box as its layout holds it (what the hierarchy prints), in world units.</summary>
-        private static Rect box(BaseObject view)
-        {
-            AlignmentHolder holder = view.getAlignmentHolder();
-            float width = holder.getWidthCalcVar().asFloat(), height = holder.getHeightCalcVar().asFloat();
-            return new Rect(holder.getAbsoluteX().asFloat(), holder.getAbsoluteY().asFloat() - height, width, height);
         }
 
         private static bool inside(Rect view, Bounds list)
@@ -329,7 +320,7 @@ namespace Game.Tests
                 int level = control.LevelName.getText() == StringUtils.createLevelKey(1) ? 1 : 2;
                 Assert.True(GameContext.userProfile.GetStarsOnLevel(level) > 0);
                 Assert.Equal(GameContext.userProfile.GetStarsOnLevel(level), stars.getCurrentSequenceIndex());
-                Rect starsBox = box(stars), percent = box(control.findChildByNameAndTypeDeep<TextObjectTMP>("completingPercent")), name = box(control.LevelName);
+                Rect starsBox = GameSession.box(stars), percent = GameSession.box(control.findChildByNameAndTypeDeep<TextObjectTMP>("completingPercent")), name = GameSession.box(control.LevelName);
                 Assert.True(starsBox.xMax <= percent.x + 0.01f && percent.xMax < name.x, "the row's stars, percent and name overlap");
                 Assert.True(inside(starsBox, mask) && inside(percent, mask) && inside(name, mask), "the row's stars or texts are outside the list");
                 return true;

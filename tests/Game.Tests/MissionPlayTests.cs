@@ -46,19 +46,19 @@ namespace Game.Tests
             foreach (string button in buttons)
             {
                 Assert.True(find(button) != null, button);
-                assertOnScreen(find(button));
+                GameSession.assertOnScreen(find(button));
             }
             // The workers' and the tasks' counts stand beside the buttons, apart from them.
             foreach (string count in new[] { "workerstext", "taskCount" })
             {
-                assertOnScreen(find(count));
+                GameSession.assertOnScreen(find(count));
                 Assert.All(buttons, button => assertApart(find(count).GetComponent<BaseObject>(), find(button).GetComponent<BaseObject>()));
             }
             Assert.NotNull(find("inventory.panel"));
             Assert.NotNull(find("levelui.panel.lefttop"));
             BaseObject leftTop = find("levelui.panel.lefttop").GetComponent<BaseObject>();
-            assertOnScreen(leftTop.findChildByNameAndTypeDeep<BaseObject>("levelName").gameObject);
-            assertOnScreen(leftTop.findChildByNameAndTypeDeep<BaseObject>("levelui.button.pause").gameObject);
+            GameSession.assertOnScreen(leftTop.findChildByNameAndTypeDeep<BaseObject>("levelName").gameObject);
+            GameSession.assertOnScreen(leftTop.findChildByNameAndTypeDeep<BaseObject>("levelui.button.pause").gameObject);
 
             // The small task buttons: each count under its button's icon, the button a small one.
             foreach (GameObject button in Array.FindAll(EngineLoop.allGameObjects(), go => go.name == "levelui.smalltaskbutton" && go.activeInHierarchy))
@@ -77,7 +77,7 @@ namespace Game.Tests
             {
                 BaseObject label = hire.findChildByNameAndTypeDeep<BaseObject>(line).findChildByNameAndTypeDeep<BaseObject>("label");
                 BaseObject count = hire.findChildByNameAndTypeDeep<BaseObject>(line).findChildByNameAndTypeDeep<BaseObject>("count");
-                Assert.True(box(count).x >= box(label).xMax - 0.01f, line + "'s count at " + box(count) + ", its label at " + box(label));
+                Assert.True(GameSession.box(count).x >= GameSession.box(label).xMax - 0.01f, line + "'s count at " + GameSession.box(count) + ", its label at " + GameSession.box(label));
             }
             // The task window, as its button opens it: both of level 1's tasks, their counts and
             // bars inside its scroll mask (its origin is its bottom edge), over the total percent
@@ -104,19 +104,6 @@ namespace Game.Tests
             Assert.Equal(window.findChildByNameAndTypeDeep<BaseObject>("ScrollMask").transform.position.x, bonus.transform.position.x, 2);
         }
 
-        /// <summary>
-        /// The object's box (its alignment holder's place and size, as the hierarchy prints it) lies
-        /// on the screen.
-        /// </summary>
-        private static void assertOnScreen(GameObject go)
-        {
-            ni.ui.alignment.AlignmentHolder ah = go.GetComponent<BaseObject>().getAlignmentHolder();
-            float x = ah.getAbsoluteX().asFloat(), y = ah.getAbsoluteY().asFloat();
-            Vector3 a = Camera.main.WorldToScreenPoint(new Vector3(x, y, 0));
-            Vector3 b = Camera.main.WorldToScreenPoint(new Vector3(x + ah.getWidthCalcVar().asFloat(), y - ah.getHeightCalcVar().asFloat(), 0));
-            Assert.True(a.x > -0.5f && b.x < Screen.width + 0.5f && b.y > -0.5f && a.y < Screen.height + 0.5f, go.name + " at x " + a.x + ".." + b.x + ", y " + b.y + ".." + a.y);
-        }
-
         private static float screenY(GameObject go)
         {
             return Camera.main.WorldToScreenPoint(go.transform.position).y;
@@ -139,18 +126,11 @@ namespace Game.Tests
             return bars;
         }
 
-        /// <summary>An object's box (left, top, width, height) as its layout places it.</summary>
-        private static Rect box(BaseObject o)
-        {
-            ni.ui.alignment.AlignmentHolder a = o.getAlignmentHolder();
-            return new Rect(a.getAbsoluteX().asFloat(), a.getAbsoluteY().asFloat(), a.getWidthCalcVar().asFloat(), a.getHeightCalcVar().asFloat());
-        }
-
-        /// <summary>The two boxes (left, top, width, height, y up) don't overlap; they may touch.</summary>
+        /// <summary>The two boxes don't overlap; they may touch.</summary>
         private static void assertApart(BaseObject a, BaseObject b)
         {
-            Rect p = box(a), q = box(b);
-            Assert.False(p.x < q.xMax - 0.01f && q.x < p.xMax - 0.01f && p.y - p.height < q.y - 0.01f && q.y - q.height < p.y - 0.01f, a.name + " at " + p + " over " + b.name + " at " + q);
+            Rect p = GameSession.box(a), q = GameSession.box(b);
+            Assert.False(p.x < q.xMax - 0.01f && q.x < p.xMax - 0.01f && p.y < q.yMax - 0.01f && q.y < p.yMax - 0.01f, a.name + " at " + p + " over " + b.name + " at " + q);
         }
 
         /// <summary>
@@ -161,7 +141,7 @@ namespace Game.Tests
         {
             MeshAnimator icon = view.findChildByNameAndTypeDeep<MeshAnimator>(iconName);
             Assert.True(icon != null, "no icon " + iconName + " in " + view.name);
-            Rect want = box(slot), got = box(icon);
+            Rect want = GameSession.box(slot), got = GameSession.box(icon);
             Assert.True(Mathf.Abs(want.x - got.x) < 0.01f && Mathf.Abs(want.y - got.y) < 0.01f && Mathf.Abs(want.width - got.width) < 0.01f && Mathf.Abs(want.height - got.height) < 0.01f,
                 iconName + " at " + got + ", its slot at " + want);
         }
