@@ -191,7 +191,9 @@ namespace Host
             Camera camera = Camera.main;
             if (camera != null)
             {
-                Vector3 screen = camera.WorldToScreenPoint(t.position);
+                // Under a screen-space canvas positions are already pixels, where the UI's clicks reach them.
+                Canvas canvas = t.GetComponentInParent<Canvas>();
+                Vector3 screen = canvas != null && canvas.renderMode != RenderMode.WorldSpace ? t.position : camera.WorldToScreenPoint(t.position);
                 line += string.Format(CultureInfo.InvariantCulture, "  @({0:0}, {1:0})", screen.x, screen.y);
             }
             TMPro.TMP_Text label = t.GetComponent<TMPro.TMP_Text>();
