@@ -281,6 +281,26 @@ namespace Game.Tests
                 Assert.InRange(p.y, 0, 940);
                 Assert.Equal(profileInt(resources[i]).ToString(), text.GetComponent<TextObjectTMP>().getText());
             }
+            // A four-digit count (1000 coins, as a new player has) stands apart from the next
+            // icon and count, all on the screen.
+            int coins = profileInt("GLOBAL_COINS");
+            GameContext.userProfile.SetInt("GLOBAL_COINS", 1000);
+            GameContext.eventRouter.fireEvent(new GlobalResourceUpdateEvent(SpecialResource.GLOBAL_COINS));
+            frames(2);
+            Assert.Equal("1000", named(items[0], "text")[0].GetComponent<TextObjectTMP>().getText());
+            System.Collections.Generic.List<GameObject> parts = new System.Collections.Generic.List<GameObject>();
+            items.ForEach(item => { parts.Add(named(item, "text")[0]); parts.Add(named(item, "icoContainer")[0]); });
+            parts.ForEach(GameSession.assertOnScreen);
+            for (int i = 0; i < parts.Count; i++)
+            {
+                for (int j = i + 1; j < parts.Count; j++)
+                {
+                    Rect a = GameSession.screenBox(parts[i]), b = GameSession.screenBox(parts[j]);
+                    Assert.False(a.x < b.xMax - 0.5f && b.x < a.xMax - 0.5f && a.y < b.yMax - 0.5f && b.y < a.yMax - 0.5f, parts[i].name + " at " + a + " over " + parts[j].name + " at " + b);
+                }
+            }
+            GameContext.userProfile.SetInt("GLOBAL_COINS", coins);
+            GameContext.eventRouter.fireEvent(new GlobalResourceUpdateEvent(SpecialResource.GLOBAL_COINS));
         }
     
         [Fact]
