@@ -296,11 +296,13 @@ namespace Core
 
         /// <summary>
         /// The file that JsonSerializer.createFromCommonTextFile reads for a resource path:
-        /// "Data/Levels/level007" is "Assets/Resources/Common/Data/Levels/level007.txt".
+        /// "Data/Levels/level007" is "Assets/Resources/Common/Data/Levels/level007.txt", relative to
+        /// the project's folder as there, so the reload gives LevelManager no digits of the
+        /// project's own path to take the level's number from.
         /// </summary>
         private static string getLevelFilePath(Str levelPath)
         {
-            return Application.dataPath + "/Resources/" + JsonSerializer.str_Common.String + "/" + levelPath.String + ".txt";
+            return "Assets/Resources/" + JsonSerializer.str_Common.String + "/" + levelPath.String + ".txt";
         }
 
         /// <summary>

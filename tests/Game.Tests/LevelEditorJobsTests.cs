@@ -54,7 +54,7 @@ namespace Game.Tests
         /// The editor opens, the palette's two decor objects are placed with Ctrl+click, and Properties
         /// on the new stone shows its camera, all without errors; the stone is dragged, the tree
         /// selected with a click and removed with Delete, and Save writes the stone alone to the
-        /// level's file and loads it again.
+        /// level's file and loads it again, as level 71, on which a Ctrl+click places again.
         /// </summary>
         [Fact]
         public void BaseLevelGetsTwoObjectsPlacedMovedAndSaved()
@@ -114,9 +114,22 @@ namespace Game.Tests
                 CheatManager.getLevelEditor().HandleKeyDownShortcuts(new KeyDownEvent(KeyCode.Delete));
                 run(3);
 
-                // Save (the button saves, then reloads the level from the file).
-                CheatManager.getLevelEditor().SaveLevel(null);
+                // Save (the button saves, then reloads the level from the file), with layer 0 kept
+                // unfrozen in the editor's settings, as the Layers window's freeze check keeps it.
+                LevelEditorConfig.SetBool("Level71_FreezeLayer0", false);
+                bool loaded = false;
+                ni.events.IListenerHolder holder = GameContext.eventRouter.registerListener<SceneLoadedEvent>(e => loaded = true);
+                click(mainPanel().findChildByNameAndTypeDeep<ButtonControl>("SaveButton"));
+                GameSession.waitFor(() => loaded);
+                holder.unlisten();
+                run(30);
                 Assert.False(CheatManager.getLevelEditor().GetDirty());
+                // Reloaded, the level keeps its own number, not one with the digits of the working
+                // folder (bin/Debug/net10.0), and so its layer 0 unfrozen: a Ctrl+click places.
+                Assert.Equal(71, LevelObject.getLevelObject().getLevelNum());
+                click(paletteButton("decor.tree"));
+                controlClick(1000, 300);
+                Assert.NotNull(placed("decor.tree"));
                 string saved = File.ReadAllText(file);
                 Assert.DoesNotContain("\"decor.tree\"", saved);
                 // The stone's entry holds the place it was dragged to.
