@@ -293,6 +293,17 @@ namespace Game.Tests
         [Fact]
         public void ArchiveListsTheWonLevelsAndReplaysThem()
         {
+            // The open archive lies over the level list: a click at level 1's place reaches no
+            // level button, so no start window opens.
+            MapWindowNew map = openMap();
+            ButtonControl archiveButton = map.findChildByNameAndTypeDeep<BaseObject>("archiveButtonItem").findChildByNameAndTypeDeep<ButtonControl>("button");
+            clickOn(archiveButton);
+            clickOn(button<RescueTeamLevelButtonControl>(map, "levelButton1").Back);
+            Assert.False(StartLevelWindowClass.getInstance().isActive(), "the click went through the archive to level 1");
+            clickOn(archiveButton);
+            map.openWindow();
+            frames(5);
+
             playLevelOneFromTheMap();
             winAndGoBackToBase();
             // Level 2 won as well: its trainee hired, started from the map.
@@ -302,7 +313,7 @@ namespace Game.Tests
             waitForLevel(2, null);
             winAndGoBackToBase();
 
-            MapWindowNew map = openMap();
+            map = openMap();
             clickOn(map.findChildByNameAndTypeDeep<BaseObject>("archiveButtonItem").findChildByNameAndTypeDeep<ButtonControl>("button"));
             LevelArchiveWindow archive = map.findChildByNameAndTypeDeep<LevelArchiveWindow>("archiveWindow");
             Assert.True(archive.isActive());
@@ -311,9 +322,9 @@ namespace Game.Tests
             archive.forEachChildren<LevelItemControl>(control =>
             {
                 items.Add(control);
-                // Each row's Replay shows inside the list's mask.
+                // Each row's Replay shows inside the list's mask, across and down.
                 Bounds replay = control.ReplayButton.findChildByNameAndTypeDeep<BaseObject>("back").getCollider().Bounds;
-                Assert.True(replay.min.y >= mask.min.y && replay.max.y <= mask.max.y, "Replay outside the list");
+                Assert.True(replay.min.x >= mask.min.x && replay.max.x <= mask.max.x && replay.min.y >= mask.min.y && replay.max.y <= mask.max.y, "Replay outside the list");
                 // Its stars show the level's count, and the stars, the percent and the name stand
                 // apart, left to right, inside the list.
                 MeshAnimator stars = control.findChildByNameAndTypeDeep<MeshAnimator>("stars");
