@@ -152,6 +152,26 @@ namespace Game.Tests
             return new Rect(a.x, b.y, b.x - a.x, a.y - b.y);
         }
 
+        /// <summary>
+        /// The icon that the data names (an animator that the atlases describe, not the missing-art
+        /// stand-in of that name) lies in the slot and fills it.
+        /// </summary>
+        public static void assertFills(BaseObject slot, BaseObject view, ni.utils.str.Str iconName)
+        {
+            ni.animation.mesh.MeshAnimator icon = view.findChildByNameAndTypeDeep<ni.animation.mesh.MeshAnimator>(iconName);
+            Xunit.Assert.True(icon != null, "no icon " + iconName + " in " + view.name);
+            assertIconFills(slot, icon, iconName);
+        }
+
+        /// <summary>The same for an icon that its view keeps under a part name of its own.</summary>
+        public static void assertIconFills(BaseObject slot, BaseObject icon, ni.utils.str.Str iconName)
+        {
+            Xunit.Assert.True(ni.animation.AnimatorRegistry.isObjectExists(iconName), "no animator describes " + iconName);
+            Rect want = box(slot), got = box(icon);
+            Xunit.Assert.True(Mathf.Abs(want.x - got.x) < 0.01f && Mathf.Abs(want.y - got.y) < 0.01f && Mathf.Abs(want.width - got.width) < 0.01f && Mathf.Abs(want.height - got.height) < 0.01f,
+                iconName + " at " + got + ", its slot at " + want);
+        }
+
         /// <summary>The object's box lies on the screen.</summary>
         public static void assertOnScreen(GameObject o)
         {

@@ -159,6 +159,15 @@ namespace Game.Tests
             Assert.Equal(1, level1.CurrentLevel);
             Assert.Equal(2, level2.CurrentLevel);
             Assert.Equal(101, auto.CurrentLevel);
+            // Each button's icon (LevelsParameters' icon; the auto mission's own one) fills the
+            // button's back0.
+            ni.core.DataModel data = GameContext.GetBootManager().getGameDataModel();
+            Str[] icons = { data.getLevelData(1).Icon, data.getLevelData(2).Icon, Str.create("rtgamemapselectorico2") };
+            StartLevelButtonControl[] buttons = { level1, level2, auto };
+            for (int i = 0; i < buttons.Length; i++)
+            {
+                GameSession.assertIconFills(buttons[i].findChildByNameAndTypeDeep<BaseObject>("back0"), buttons[i].Back.getPart(Str.create("icon")), icons[i]);
+            }
 
             // The pointer over level 1 shows its info popup (a right click only moves the pointer
             // there, the stand-in's input has no bare move).
@@ -217,6 +226,7 @@ namespace Game.Tests
             Assert.Equal(1, items.getChildren().GetCount());
             Assert.Equal("1", text(items, "text"));
             Assert.Equal("%firemantrainee%", text(items, "description"));
+            GameSession.assertFills(items.findChildByNameAndTypeDeep<BaseObject>("iconcontainer"), items, Str.create("firemantrainee"));
             map.openWindow();
             frames(5);
 

@@ -68,7 +68,7 @@ namespace Game.Tests
                 Assert.True(count >= 0 && top - count < Screen.height / 4, "count at " + count + ", button at " + top);
                 // Its task's icon (Config/LevelTasks' icoName) fills its slot.
                 ni.ui.window.tasks.SmallTaskButton task = button.GetComponent<ni.ui.window.tasks.SmallTaskButton>();
-                assertFills(task.findChildByNameAndTypeDeep<BaseObject>("centerContainer"), task, task.Control.Task.IconName);
+                GameSession.assertFills(task.findChildByNameAndTypeDeep<BaseObject>("centerContainer"), task, task.Control.Task.IconName);
             }
             // The hire window's counts, set as it opens, each right of its label.
             clickOn(find("levelui.button.hirecats").GetComponent<ButtonControl>());
@@ -78,6 +78,12 @@ namespace Game.Tests
                 BaseObject label = hire.findChildByNameAndTypeDeep<BaseObject>(line).findChildByNameAndTypeDeep<BaseObject>("label");
                 BaseObject count = hire.findChildByNameAndTypeDeep<BaseObject>(line).findChildByNameAndTypeDeep<BaseObject>("count");
                 Assert.True(GameSession.box(count).x >= GameSession.box(label).xMax - 0.01f, line + "'s count at " + GameSession.box(count) + ", its label at " + GameSession.box(label));
+            }
+            // Each pack's picture (hiringsection1itm1..3) fills its item's picture slot.
+            for (int pack = 1; pack <= 3; pack++)
+            {
+                BaseObject item = hire.findChildByNameAndTypeDeep<BaseObject>("itemContainer").getChildren().GetItem(pack - 1);
+                GameSession.assertFills(item.findChildByNameAndTypeDeep<BaseObject>("centerContainer"), item, Str.create("hiringsection1itm" + pack));
             }
             // The task window, as its button opens it: both of level 1's tasks, their counts and
             // bars inside its scroll mask (its origin is its bottom edge), over the total percent
@@ -95,7 +101,7 @@ namespace Game.Tests
             List<BaseObject> views = taskViews();
             for (int i = 0; i < views.Count; i++)
             {
-                assertFills(views[i].findChildByHierarchyPath("content/iconBack"), views[i], tasks[i].IconName);
+                GameSession.assertFills(views[i].findChildByHierarchyPath("content/iconBack"), views[i], tasks[i].IconName);
             }
             // The bonus tab shows its task in the same place, on the screen.
             clickOn(window.findChildByNameAndTypeDeep<BaseObject>("fliped.tabcontrol"));
@@ -131,19 +137,6 @@ namespace Game.Tests
         {
             Rect p = GameSession.box(a), q = GameSession.box(b);
             Assert.False(p.x < q.xMax - 0.01f && q.x < p.xMax - 0.01f && p.y < q.yMax - 0.01f && q.y < p.yMax - 0.01f, a.name + " at " + p + " over " + b.name + " at " + q);
-        }
-
-        /// <summary>
-        /// The icon that the data names (an animator of that name, not the missing-art stand-in) lies
-        /// in the slot and fills it.
-        /// </summary>
-        private static void assertFills(BaseObject slot, BaseObject view, Str iconName)
-        {
-            MeshAnimator icon = view.findChildByNameAndTypeDeep<MeshAnimator>(iconName);
-            Assert.True(icon != null, "no icon " + iconName + " in " + view.name);
-            Rect want = GameSession.box(slot), got = GameSession.box(icon);
-            Assert.True(Mathf.Abs(want.x - got.x) < 0.01f && Mathf.Abs(want.y - got.y) < 0.01f && Mathf.Abs(want.width - got.width) < 0.01f && Mathf.Abs(want.height - got.height) < 0.01f,
-                iconName + " at " + got + ", its slot at " + want);
         }
 
         /// <summary>A left click on a level object, at its collider on the screen, as the host clicks.</summary>
@@ -200,11 +193,11 @@ namespace Game.Tests
             rescueteam.ui.RescueTeamDialogWindow dialog = findActive<rescueteam.ui.RescueTeamDialogWindow>("dialog.window");
             ButtonControl next = (ButtonControl) dialog.findChildByHierarchyPath("confirmationWindow/buttons/acceptButton/button");
             // Each frame shows its speaker's portrait (Config/Dialogs' leftRes, rightRes) over its border.
-            assertFills(dialog.findChildByHierarchyPath("confirmationWindow/icon/border"), dialog.findChildByHierarchyPath("confirmationWindow/icon"), Str.create("captain"));
+            GameSession.assertFills(dialog.findChildByHierarchyPath("confirmationWindow/icon/border"), dialog.findChildByHierarchyPath("confirmationWindow/icon"), Str.create("captain"));
             next.createClickJob();
             frames(5);
             Assert.NotNull(findActive<rescueteam.ui.RescueTeamDialogWindow>("dialog.window"));
-            assertFills(dialog.findChildByHierarchyPath("rightIcon/border"), dialog.findChildByHierarchyPath("rightIcon"), Str.create("pilot"));
+            GameSession.assertFills(dialog.findChildByHierarchyPath("rightIcon/border"), dialog.findChildByHierarchyPath("rightIcon"), Str.create("pilot"));
             next.createClickJob();
             // Then the win popup shows the time, the stars and the rewards.
             Assert.True(until(() => find("winScreen") != null, 600), "no win popup");
