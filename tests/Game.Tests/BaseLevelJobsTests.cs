@@ -100,19 +100,32 @@ namespace Game.Tests
             {
                 if (t.gameObject.activeInHierarchy && t.getText() != "")
                 {
-                    GameSession.assertOnScreen(t.gameObject);
                     texts.Add(t.gameObject);
                 }
             }
-            for (int i = 0; i < texts.Count; i++)
+            assertApart(texts);
+        }
+
+        /// <summary>Each view lies on the screen, apart from the others (boxes may touch).</summary>
+        private static void assertApart(System.Collections.Generic.List<GameObject> views)
+        {
+            views.ForEach(GameSession.assertOnScreen);
+            for (int i = 0; i < views.Count; i++)
             {
-                for (int j = i + 1; j < texts.Count; j++)
+                for (int j = i + 1; j < views.Count; j++)
                 {
-                    Rect a = GameSession.screenBox(texts[i]), b = GameSession.screenBox(texts[j]);
+                    Rect a = GameSession.screenBox(views[i]), b = GameSession.screenBox(views[j]);
                     Assert.False(a.x < b.xMax - 0.5f && b.x < a.xMax - 0.5f && a.y < b.yMax - 0.5f && b.y < a.yMax - 0.5f,
-                        "\"" + texts[i].GetComponent<TextObjectTMP>().getText() + "\" at " + a + " over \"" + texts[j].GetComponent<TextObjectTMP>().getText() + "\" at " + b);
+                        describe(views[i]) + " at " + a + " over " + describe(views[j]) + " at " + b);
                 }
             }
+        }
+
+        /// <summary>A text by its text, another view by its name.</summary>
+        private static string describe(GameObject view)
+        {
+            TextObjectTMP text = view.GetComponent<TextObjectTMP>();
+            return text != null ? "\"" + text.getText() + "\"" : view.name;
         }
 
         private static bool under(Transform t, Transform root)
@@ -290,15 +303,7 @@ namespace Game.Tests
             Assert.Equal("1000", named(items[0], "text")[0].GetComponent<TextObjectTMP>().getText());
             System.Collections.Generic.List<GameObject> parts = new System.Collections.Generic.List<GameObject>();
             items.ForEach(item => { parts.Add(named(item, "text")[0]); parts.Add(named(item, "icoContainer")[0]); });
-            parts.ForEach(GameSession.assertOnScreen);
-            for (int i = 0; i < parts.Count; i++)
-            {
-                for (int j = i + 1; j < parts.Count; j++)
-                {
-                    Rect a = GameSession.screenBox(parts[i]), b = GameSession.screenBox(parts[j]);
-                    Assert.False(a.x < b.xMax - 0.5f && b.x < a.xMax - 0.5f && a.y < b.yMax - 0.5f && b.y < a.yMax - 0.5f, parts[i].name + " at " + a + " over " + parts[j].name + " at " + b);
-                }
-            }
+            assertApart(parts);
             GameContext.userProfile.SetInt("GLOBAL_COINS", coins);
             GameContext.eventRouter.fireEvent(new GlobalResourceUpdateEvent(SpecialResource.GLOBAL_COINS));
         }
