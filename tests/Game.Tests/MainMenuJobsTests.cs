@@ -149,12 +149,20 @@ namespace Game.Tests
             // The standard edition has no extras.
             Assert.Null(menu.findChildByNameAndTypeDeep<ButtonControl>("ExtrasButton"));
 
-            // The create-player window is open; a name in its field (typed: the host's job) makes
-            // the player.
+            // The create-player window is open; a click at the middle of its name field's box
+            // focuses the field, and the name typed there, drawn inside the box, makes the player.
             runFrames(60);
             RescueTeamProfileWindow window = find<RescueTeamProfileWindow>("profile.window");
             Assert.NotNull(window);
-            window.findChildByNameAndTypeDeep<ni.game.based.ui.InputFieldObject>("InputField").setText("Locked");
+            BaseObject field = window.findChildByNameAndTypeDeep<BaseObject>("inputField");
+            Rect back = GameSession.screenBox(field.findChildByNameAndTypeDeep<BaseObject>("back").gameObject);
+            Input.feedClick(back.x + back.width / 2, back.y + back.height / 2);
+            runFrames(20);
+            Input.feedText(new string('\b', 17) + "Locked");
+            runFrames(20);
+            RectTransform text = field.gameObject.GetComponentInChildren<TMPro.TextMeshProUGUI>().rectTransform;
+            Rect name = new Rect(text.position.x + text.rect.x, text.position.y + text.rect.y, text.rect.width, text.rect.height);
+            Assert.True(within(name, new Rect(back.x - 0.5f, back.y - 0.5f, back.width + 1, back.height + 1)), "the name at " + name + ", its box at " + back);
             click(window.findChildByNameAndTypeDeep<BaseObject>("createPlayerButton").findChildByNameAndTypeDeep<ButtonControl>("button"));
             Assert.Equal("Locked", GameContext.userProfile.GetCurrentUserName());
             Assert.True(play.isButtonEnabled());
