@@ -131,5 +131,15 @@ namespace Game.Tests
             Assert.True(AchieveManager.getAchieve(2).getCompleted());
             Assert.False(AchieveManager.getAchieve(1).getCompleted());
         }
+
+        [Fact]
+        public void TheShippedFirstMissionAchievementCountsItsWin()
+        {
+            File.Delete(ConfigPath);
+            AchieveManager.loadConfig("mode" + Guid.NewGuid().ToString("N"));
+            Assert.Equal("0/1", AchieveManager.getAchieve(0).getProgressText());
+            AchieveManager.getAchieve(0).setCompleted(true);
+            Assert.Equal("1/1", AchieveManager.getAchieve(0).getProgressText());
+        }
     }
 }
