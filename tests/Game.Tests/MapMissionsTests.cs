@@ -292,6 +292,12 @@ namespace Game.Tests
             // Ten seconds of the game's time, then the button collects the mission.
             frames(11 * 60);
             Assert.Equal("%missionCompleted%", text(auto, "title"));
+            // Its "quest ready" marker (an animator that the atlases describe, not the missing-art
+            // stand-in) shows on its back.
+            Assert.True(ni.animation.AnimatorRegistry.isObjectExists(Str.create("moving.questready")));
+            Vector3 marker = auto.findChildByNameAndTypeDeep<MeshAnimator>("moving.questready").transform.position;
+            Rect back = GameSession.box(auto.Back);
+            Assert.True(marker.x > back.x && marker.x < back.xMax && marker.y > back.y && marker.y < back.yMax);
             clickOn(auto.Back);
             Assert.Equal(0, LogicHelper.getReservedWorkersCount(Str.create("worker")));
             Assert.True(LogicHelper.isLevelWasCompleted(101));
