@@ -41,6 +41,10 @@ namespace Game.Tests
         public void TheMissionHudShowsItsPanelsButtonsAndTasks()
         {
             startLevel(1);
+            // Level 1's notification shows its icon (NotificationData's iconName) on its iconBack.
+            ni.ui.windows.notification.NotificationWindow note = null;
+            Assert.True(until(() => (note = findActive<ni.ui.windows.notification.NotificationWindow>()) != null, 600), "no notification");
+            assertInside(note.findChildByNameAndTypeDeep<BaseObject>("rtitemmedkit"), note.findChildByNameAndTypeDeep<BaseObject>("iconBack"));
             Assert.NotNull(find("levelui.panel.leftbottom"));
             string[] buttons = { "levelui.button.buildwindow", "levelui.button.hirecats", "levelui.button.demolish", "levelui.button.craftwindow", "map.button", "levelui.button.taskswindow" };
             foreach (string button in buttons)
@@ -84,6 +88,10 @@ namespace Game.Tests
             {
                 BaseObject item = hire.findChildByNameAndTypeDeep<BaseObject>("itemContainer").getChildren().GetItem(pack - 1);
                 GameSession.assertFills(item.findChildByNameAndTypeDeep<BaseObject>("centerContainer"), item, Str.create("hiringsection1itm" + pack));
+                // Its count ("+1") inside the item, apart from the header's counts above the items.
+                BaseObject produce = item.findChildByNameAndTypeDeep<BaseObject>("rightBotContainer").findChildByNameAndTypeDeep<BaseObject>("text");
+                assertInside(produce, item);
+                assertApart(produce, hire.findChildByNameAndTypeDeep<BaseObject>("rightTopContainer"));
             }
             // The task window, as its button opens it: both of level 1's tasks, their counts and
             // bars inside its scroll mask (its origin is its bottom edge), over the total percent
@@ -137,6 +145,13 @@ namespace Game.Tests
         {
             Rect p = GameSession.box(a), q = GameSession.box(b);
             Assert.False(p.x < q.xMax - 0.01f && q.x < p.xMax - 0.01f && p.y < q.yMax - 0.01f && q.y < p.yMax - 0.01f, a.name + " at " + p + " over " + b.name + " at " + q);
+        }
+
+        /// <summary>The first box lies inside the second (edges may touch).</summary>
+        private static void assertInside(BaseObject inner, BaseObject outer)
+        {
+            Rect p = GameSession.box(inner), q = GameSession.box(outer);
+            Assert.True(p.x > q.x - 0.01f && p.xMax < q.xMax + 0.01f && p.y > q.y - 0.01f && p.yMax < q.yMax + 0.01f, inner.name + " at " + p + " outside " + outer.name + " at " + q);
         }
 
         /// <summary>A left click on a level object, at its collider on the screen, as the host clicks.</summary>
