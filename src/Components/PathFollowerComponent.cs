@@ -539,7 +539,7 @@ namespace Components
             jsonSerializer.addIfTrue("myAtPlaceByDistance", myAtPlaceByDistance);
             if (myTarget != null)
             {
-                jsonSerializer.addNotEmpty("myTarget", myTarget.E().ToString());
+                jsonSerializer.addNotEmpty("myTarget", myTarget.getGuid().ToString());
             }
 
             jsonSerializer.addNotZero("myDistance", myDistance);

@@ -203,14 +203,14 @@ namespace Spots
         }
 
         /// <summary>
-        /// Only the entity's E() value is stored, not the entity itself. ResolveValue turns a
+        /// Only the entity's guid is stored, not the entity itself. ResolveValue turns a
         /// stored Guid back into a live Entity on each read, so a stale reference is never kept.
         /// Listeners still receive the Entity object.
         /// </summary>
         public void SetEntity(Str key, Entity value) {
             if (value == null || !value.isAlive())
                 throw new Animation2.GameDataException("data must be not null and entity must be alive");
-            this.myBlackboard.Put(key, (object)value.E());
+            this.myBlackboard.Put(key, (object)value.getGuid());
             this.NotifyListeners(key, (object)value, false);
         }
 
