@@ -113,24 +113,36 @@ namespace Game.Tests
             }
 
             /// <summary>Escape, the pause menu's button at the path, and Yes in its confirmation.</summary>
-            private static void pauseMenuButton(string path)
+            private static void pauseMenuButton(string path, bool confirm = true)
             {
                 Input.feedKey(KeyCode.Escape);
                 frames(30);
                 clickOn(findActive<rescueteam.ui.RescueTeamPauseWindow>("standart.pausewindow").findChildByHierarchyPath(path));
                 frames(30);
-                clickOn(findActive<ConfirmationWindowBase>("confirmation.window").findChildByHierarchyPath("buttons/acceptButton/button"));
+                if (confirm) clickOn(findActive<ConfirmationWindowBase>("confirmation.window").findChildByHierarchyPath("buttons/acceptButton/button"));
             }
 
             /// <summary>
-            /// Restart, then back to base before the restarted level's first click: the level is
-            /// saved (its workers' thoughts have not thought yet) and the base level opens.
+            /// A worker clears the upper pile (food 70), Save, Load: the checkpoint, whose worker
+            /// keeps the pile in its blackboard, loads. Then Restart, and back to base before the
+            /// restarted level's first click: the level is saved (its workers' thoughts have not
+            /// thought yet) and the base level opens.
             /// </summary>
             [Fact]
             public void BackToBaseAfterARestartSavesTheLevelAndOpensTheBase()
             {
                 startLevel(1);
+                Input.feedClick(1160, 878, 0);
+                Assert.True(until(() => variable("food") == 70f, 3000), "no worker cleared the pile");
+                frames(30);
+                pauseMenuButton("extraGameContent/progressButtons/saveCheckpointButton/button", false);
+                Assert.True(until(() => GameContext.userProfile.HasLevelData(1) && !GameContext.levelManager.getShadeWindow().isActive(), 3000), "not saved");
                 LevelObject played = LevelObject.getLevelObject();
+                clickOn(findActive<rescueteam.ui.RescueTeamPauseWindow>("standart.pausewindow").findChildByHierarchyPath("extraGameContent/progressButtons/loadCheckpointButton/button"));
+                clickThroughBriefingComic();
+                Assert.True(until(() => LevelObject.getLevelObject() != played && isLevelReady(1), 3000), "the checkpoint did not load");
+                Assert.Equal(70f, variable("food"));
+                played = LevelObject.getLevelObject();
                 pauseMenuButton("extraGameContent/progressButtons/replayButton/button");
                 clickThroughBriefingComic();
                 Assert.True(until(() => LevelObject.getLevelObject() != played && isLevelReady(1), 3000), "level 1 did not restart");
