@@ -144,6 +144,10 @@ namespace Game.Tests
                     click(tiling.findChildByNameAndTypeDeep<ButtonControl>("SpinButtonUp"));
                     Assert.True(tiling.getValue() > before, name);
                 }
+                // Tiling 4 x 3, as a level loads it, keeps its Y when the stone is selected.
+                view.rendererHolder.tiling(4f, 3f);
+                selectStone(AdditionalWindowType.PROPERTIES);
+                Assert.Equal(3f, view.rendererHolder.getTilingScaleY());
                 App.Coloring.ColoringEditorPanel coloring = panelOf<App.Coloring.ColoringEditorPanel>("EditorRenderingWindow");
                 click(coloring.findChildByNameAndTypeDeep<ButtonControl>("AddColoringButton"));
                 Assert.Single(view.HueChangeList);

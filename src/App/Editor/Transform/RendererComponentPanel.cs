@@ -311,7 +311,7 @@ namespace App.Editor.Transform
                 myDstModeList.setValue(myCurrentBaseObjects[0].DstMode);
 
                 myEnableTilingCheckbox.setChecked(myCurrentBaseObjects[0].rendererHolder.isTiled());
-                myTilingScaleXSpinControl.setValue(myCurrentBaseObjects[0].rendererHolder.getTilingScaleX());
+                myTilingScaleXSpinControl.setValue(myCurrentBaseObjects[0].rendererHolder.getTilingScaleX(), false);
                 myTilingScaleYSpinControl.setValue(myCurrentBaseObjects[0].rendererHolder.getTilingScaleY());
 
                 return true;
