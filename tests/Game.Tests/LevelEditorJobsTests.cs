@@ -288,9 +288,18 @@ namespace Game.Tests
             Assert.Equal(level, LevelObject.getLevelObject().getLevelNum());
         }
 
+        /// <summary>Reload, and the answer's button in the confirmation it opens.</summary>
+        private static void reloadAnswer(string button)
+        {
+            click(mainPanel().findChildByNameAndTypeDeep<ButtonControl>("ReloadButton"));
+            run(40);
+            click(GameObject.Find("sys.confirmation.window").GetComponent<ConfirmationWindowBase>().findChildByNameAndTypeDeep<ButtonControl>(button));
+        }
+
         /// <summary>
         /// The window editor opens on the empty window, an object placed there is saved into the
         /// window's file; a window panel placed there can't be dragged while its layer is frozen.
+        /// Reload asks first (its confirmation's No and Yes).
         /// </summary>
         [Fact]
         public void WindowEditorBuildsAWindowAndSavesIt()
@@ -323,6 +332,17 @@ namespace Game.Tests
                 CheatManager.getLevelEditor().SaveLevel(null);
 
                 Assert.Contains("\"decor.", File.ReadAllText(file));
+
+                // Reload asks first: No keeps an object placed since the save, Yes reads the window again without it.
+                BaseObject extra = CheatManager.getLevelEditor().createEntity(Str.create("arrowapply")).B<EntityTransform>(EntityTransform.index).GetBaseObject();
+                reloadAnswer("cancelButton");
+                Assert.True(extra.isActiveDeeply());
+                bool loaded = false;
+                ni.events.IListenerHolder holder = GameContext.eventRouter.registerListener<SceneLoadedEvent>(e => loaded = true);
+                reloadAnswer("acceptButton");
+                GameSession.waitFor(() => loaded);
+                holder.unlisten();
+                Assert.Null(LevelObject.getLevelObject().findChildByNameDeep(Str.create("arrowapply")));
             }
             finally
             {
