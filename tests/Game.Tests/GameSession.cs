@@ -172,6 +172,13 @@ namespace Game.Tests
                 iconName + " at " + got + ", its slot at " + want);
         }
 
+        /// <summary>The inner box lies whole inside the outer one.</summary>
+        public static bool within(Rect inner, Rect outer)
+        {
+            const float e = 0.001f;
+            return inner.x >= outer.x - e && inner.xMax <= outer.xMax + e && inner.y >= outer.y - e && inner.yMax <= outer.yMax + e;
+        }
+
         /// <summary>The object's box lies on the screen.</summary>
         public static void assertOnScreen(GameObject o)
         {

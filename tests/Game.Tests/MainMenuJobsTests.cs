@@ -106,13 +106,6 @@ namespace Game.Tests
             }
         }
 
-        /// <summary>The inner box lies whole inside the outer one.</summary>
-        private static bool within(Rect inner, Rect outer)
-        {
-            const float e = 0.001f;
-            return inner.x >= outer.x - e && inner.xMax <= outer.xMax + e && inner.y >= outer.y - e && inner.yMax <= outer.yMax + e;
-        }
-
         /// <summary>Leaves only the named players, the first of them current.</summary>
         private static void playersAre(params string[] names)
         {
@@ -162,7 +155,7 @@ namespace Game.Tests
             runFrames(20);
             RectTransform text = field.gameObject.GetComponentInChildren<TMPro.TextMeshProUGUI>().rectTransform;
             Rect name = new Rect(text.position.x + text.rect.x, text.position.y + text.rect.y, text.rect.width, text.rect.height);
-            Assert.True(within(name, new Rect(back.x - 0.5f, back.y - 0.5f, back.width + 1, back.height + 1)), "the name at " + name + ", its box at " + back);
+            Assert.True(GameSession.within(name, new Rect(back.x - 0.5f, back.y - 0.5f, back.width + 1, back.height + 1)), "the name at " + name + ", its box at " + back);
             click(window.findChildByNameAndTypeDeep<BaseObject>("createPlayerButton").findChildByNameAndTypeDeep<ButtonControl>("button"));
             Assert.Equal("Locked", GameContext.userProfile.GetCurrentUserName());
             Assert.True(play.isButtonEnabled());
@@ -189,7 +182,7 @@ namespace Game.Tests
                 // Its name and its percent are drawn apart, the percent right of the name, both inside the list.
                 Rect name = GameSession.box(row.PlayerName), percent = GameSession.box(row.CompletingPercent);
                 Assert.True(name.xMax < percent.x, row.PlayerName.getText() + "'s name runs into its percent");
-                Assert.True(within(name, GameSession.box(mask)) && within(percent, GameSession.box(mask)), row.PlayerName.getText() + "'s texts are outside the list");
+                Assert.True(GameSession.within(name, GameSession.box(mask)) && GameSession.within(percent, GameSession.box(mask)), row.PlayerName.getText() + "'s texts are outside the list");
             }
             // The list's scroll bar stands at its right edge, as high as the list.
             Rect bar = GameSession.box(window.findChildByNameAndTypeDeep<BaseObject>("vertical.scroll"));
@@ -339,7 +332,7 @@ namespace Game.Tests
             TabButtonControl authorsTab = (TabButtonControl)find<BaseObject>("settings.window").findChildByHierarchyPath("twoTabs/tab2");
             click(authorsTab);
             // The tab's caption lies on its back.
-            Assert.True(within(GameSession.box(authorsTab.Text), GameSession.box(authorsTab.Back)), "the authors tab's caption is off its back");
+            Assert.True(GameSession.within(GameSession.box(authorsTab.Text), GameSession.box(authorsTab.Back)), "the authors tab's caption is off its back");
             List<AuthorsTextItem> lines = findAll<AuthorsTextItem>();
             Assert.Equal(2, lines.Count);
             // The lines show the credit texts, not their keys.
@@ -350,10 +343,10 @@ namespace Game.Tests
             // Each line lies whole inside the list's clip, and the list inside the window.
             BaseObject window = find<BaseObject>("settings.window");
             Rect list = GameSession.box(window.findChildByNameAndTypeDeep<BaseObject>("SliderMask"));
-            Assert.True(within(list, GameSession.box(window)));
+            Assert.True(GameSession.within(list, GameSession.box(window)));
             foreach (AuthorsTextItem line in lines)
             {
-                Assert.True(within(GameSession.box(line.Text), list), line.Text.getText() + " is outside the list");
+                Assert.True(GameSession.within(GameSession.box(line.Text), list), line.Text.getText() + " is outside the list");
             }
             wholeOnScreen(window);
             closeWindow("settings.window");
@@ -373,7 +366,7 @@ namespace Game.Tests
             // and its icon, name, checkbox and count lie inside the list's clip.
             AchievesWindow window = find<AchievesWindow>("achievesWindow");
             BaseObject list = window.findChildByNameAndTypeDeep<BaseObject>("sliderControl");
-            Assert.True(within(GameSession.box(list), GameSession.box(window)), "the list lies outside the window");
+            Assert.True(GameSession.within(GameSession.box(list), GameSession.box(window)), "the list lies outside the window");
             wholeOnScreen(window);
             foreach (AchieveItem item in items)
             {
@@ -382,7 +375,7 @@ namespace Game.Tests
                 Assert.Equal(slot.getAlignmentHolder().getAbsoluteX().asFloat(), icon.getAlignmentHolder().getAbsoluteX().asFloat(), 2);
                 Assert.Equal(slot.getAlignmentHolder().getAbsoluteY().asFloat(), icon.getAlignmentHolder().getAbsoluteY().asFloat(), 2);
                 foreach (string part in new[] { "content/iconContainer", "content/description/title", "checkboxContainer/checkboxContainer/checkbox", "status/text" })
-                    Assert.True(within(GameSession.box((BaseObject)item.getItem().findChildByHierarchyPath(part)), GameSession.box(list)), part + " lies outside the list");
+                    Assert.True(GameSession.within(GameSession.box((BaseObject)item.getItem().findChildByHierarchyPath(part)), GameSession.box(list)), part + " lies outside the list");
             }
             click(window.findChildByHierarchyPath("backButtonItem/button"));
 

@@ -151,7 +151,7 @@ namespace Game.Tests
         private static void assertInside(BaseObject inner, BaseObject outer)
         {
             Rect p = GameSession.box(inner), q = GameSession.box(outer);
-            Assert.True(p.x > q.x - 0.01f && p.xMax < q.xMax + 0.01f && p.y > q.y - 0.01f && p.yMax < q.yMax + 0.01f, inner.name + " at " + p + " outside " + outer.name + " at " + q);
+            Assert.True(GameSession.within(p, q), inner.name + " at " + p + " outside " + outer.name + " at " + q);
         }
 
         /// <summary>A left click on a level object, at its collider on the screen, as the host clicks.</summary>
