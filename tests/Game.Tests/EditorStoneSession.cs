@@ -54,18 +54,27 @@ namespace Game.Tests
             LevelEditorConfig.SetString("LastSelectedObjectCategory", "decor", true);
         }
 
+        /// <summary>Does the action and waits for the scene load that it starts.</summary>
+        public static void untilLoaded(Action action)
+        {
+            bool loaded = false;
+            ni.events.IListenerHolder holder = GameContext.eventRouter.registerListener<SceneLoadedEvent>(e => loaded = true);
+            action();
+            GameSession.waitFor(() => loaded);
+            holder.unlisten();
+        }
+
         /// <summary>
         /// Opens the editor on a level (or, with null, the window editor on the empty window), waits
         /// for its load, and makes layer 0 the current one, unfrozen.
         /// </summary>
         public static LevelEditorWindow openEditor(string levelNum)
         {
-            bool loaded = false;
-            ni.events.IListenerHolder holder = GameContext.eventRouter.registerListener<SceneLoadedEvent>(e => loaded = true);
-            if (levelNum == null) CheatManager.editMeshAnimator();
-            else CheatManager.openEditor(levelNum, false);
-            GameSession.waitFor(() => loaded);
-            holder.unlisten();
+            untilLoaded(() =>
+            {
+                if (levelNum == null) CheatManager.editMeshAnimator();
+                else CheatManager.openEditor(levelNum, false);
+            });
             run(30);
             LayerManager.SetCurrentLayer(0, false);
             LayerManager.SetLayerFrozen(0, false);

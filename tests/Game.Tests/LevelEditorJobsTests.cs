@@ -117,11 +117,7 @@ namespace Game.Tests
                 // Save (the button saves, then reloads the level from the file), with layer 0 kept
                 // unfrozen in the editor's settings, as the Layers window's freeze check keeps it.
                 LevelEditorConfig.SetBool("Level71_FreezeLayer0", false);
-                bool loaded = false;
-                ni.events.IListenerHolder holder = GameContext.eventRouter.registerListener<SceneLoadedEvent>(e => loaded = true);
-                click(mainPanel().findChildByNameAndTypeDeep<ButtonControl>("SaveButton"));
-                GameSession.waitFor(() => loaded);
-                holder.unlisten();
+                untilLoaded(() => click(mainPanel().findChildByNameAndTypeDeep<ButtonControl>("SaveButton")));
                 run(30);
                 Assert.False(CheatManager.getLevelEditor().GetDirty());
                 // Reloaded, the level keeps its own number, not one with the digits of the working
@@ -337,11 +333,7 @@ namespace Game.Tests
                 BaseObject extra = CheatManager.getLevelEditor().createEntity(Str.create("arrowapply")).B<EntityTransform>(EntityTransform.index).GetBaseObject();
                 reloadAnswer("cancelButton");
                 Assert.True(extra.isActiveDeeply());
-                bool loaded = false;
-                ni.events.IListenerHolder holder = GameContext.eventRouter.registerListener<SceneLoadedEvent>(e => loaded = true);
-                reloadAnswer("acceptButton");
-                GameSession.waitFor(() => loaded);
-                holder.unlisten();
+                untilLoaded(() => reloadAnswer("acceptButton"));
                 Assert.Null(LevelObject.getLevelObject().findChildByNameDeep(Str.create("arrowapply")));
             }
             finally
