@@ -61,6 +61,23 @@ namespace Game.Tests
         }
 
         /// <summary>
+        /// Typed into a spin as a designer types: a click on its box left of its up arrow opens its
+        /// input field, a second click there focuses it, the text replaces the value, Return ends the edit.
+        /// </summary>
+        private static void type(NISpinControl spin, string text)
+        {
+            Bounds back = spin.findChildByNameAndTypeDeep<MeshAnimator>("SpinBack").getCollider().Bounds;
+            Bounds up = spin.findChildByNameAndTypeDeep<ButtonControl>("SpinButtonUp").getCollider().Bounds;
+            Vector3 p = Camera.main.WorldToScreenPoint(new Vector3((back.min.x + up.min.x) / 2f, back.center.y, back.center.z));
+            click(p.x, p.y);
+            click(p.x, p.y);
+            Input.feedText(new string('\b', 12) + text);
+            run(3);
+            Input.feedKey(KeyCode.Return);
+            run(3);
+        }
+
+        /// <summary>
         /// Globals window: the stone type's selector scale, its transform registry scale and its
         /// animator's ground flag are changed in the window's three panels (whose controls lie on the
         /// screen), and Apply writes the object selector, transform and animator registries.
@@ -91,9 +108,10 @@ namespace Game.Tests
         }
 
         /// <summary>
-        /// Properties, rendering and fog windows change the selected stone itself: its x (transform
-        /// panel), its hue and a new coloring (rendering window), its fog mode (fog window), and the
-        /// fog brush size, which the editor's settings file keeps. Save writes the stone so into the level.
+        /// Properties, rendering and fog windows change the selected stone itself: its x, and its y
+        /// and scale typed (transform panel), its hue and a new coloring (rendering window), its fog
+        /// mode (fog window), and the fog brush size, which the editor's settings file keeps. Save
+        /// writes the stone so into the level.
         /// </summary>
         [Fact]
         public void ObjectPanelsChangeTheStoneAndSaveWithTheLevel()
@@ -111,6 +129,12 @@ namespace Game.Tests
                 App.Editor.Transform.TransformPropertiesPanel transformPanel = panelOf<App.Editor.Transform.TransformPropertiesPanel>("EditorPropertiesWindow");
                 transformPanel.findChildByNameAndTypeDeep<NISpinControl>("PositionXSpin").setValue(3f);
                 Assert.Equal(3f, transform.GetX(), 2);
+                // A negative and a decimal number typed into spins keep their sign and dot.
+                type(transformPanel.findChildByNameAndTypeDeep<NISpinControl>("PositionYSpin"), "-2");
+                Assert.Equal(-2f, transform.GetY(), 2);
+                type(transformPanel.findChildByNameAndTypeDeep<NISpinControl>("ScaleXSpin"), "1.5");
+                float typedScaleX = 1.5f * EntityTransform.GetRegistryEntry(stone.B<Spots.BlackboardComponent>(Spots.BlackboardComponent.index).GetGameObjectType()).ScaleX;
+                Assert.Equal(typedScaleX, transform.GetScaleX(), 3);
                 // Scale Y's down arrow, beside Scale X's up arrow, changes Scale Y only; its up arrow puts it back.
                 float scaleX = transform.GetScaleX(), scaleY = transform.GetScaleY();
                 NISpinControl scaleYSpin = transformPanel.findChildByNameAndTypeDeep<NISpinControl>("ScaleYSpin");
@@ -171,6 +195,8 @@ namespace Game.Tests
                     if (objects.getItem(i).getString("name", "") == "decor.stone") entry = objects.getItem(i);
                 }
                 Assert.Equal(3f, entry.getFloat("x", 0f), 1);
+                Assert.Equal(-2f, entry.getFloat("y", 0f), 1);
+                Assert.Equal(typedScaleX, entry.getFloat("scaleX", 0f), 2);
                 Assert.Contains("isFOW", entry.serialize());
             }
             finally
