@@ -101,6 +101,7 @@ namespace BoundsEditing {
             float lvWindowPosX = CameraUtils.getLeftTopPoint().x + (getWindowSize().x * 2);
             float lvWindowPosY = CameraUtils.getLeftTopPoint().y - (getWindowSize().y / 2);
             transform.position = new Vector3(lvWindowPosX, lvWindowPosY, transform.position.z);
+            TransformDataComponent.SetPosition(transform.localPosition);
             LevelEditorConfig.SetFloat(xPositionConfigKey, lvWindowPosX, true);
             LevelEditorConfig.SetFloat(yPositionConfigKey, lvWindowPosY, true);
         }
