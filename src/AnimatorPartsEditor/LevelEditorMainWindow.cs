@@ -53,6 +53,7 @@ namespace AnimatorPartsEditor
 				myRenderingWindow = GameContext.windowManager.openWindow<RenderingPositionWindow>(Str.create("Data/Windows/EditorRenderingWindow"), WindowType.SystemTopNoModal, null, false);
 				ni.ui.WindowManager.park(myRenderingWindow, Vector3.zero);
 				this.addChild(myRenderingWindow, Vector3.zero, false);
+				myRenderingWindow.ResetPosition();
 			}
 			myRenderingWindow.setActive(LevelEditorConfig.GetBool("ShowRenderingWindow", false));
 			ViewDeformPanel.getInstance().setActive(LevelEditorConfig.GetBool("ShowViewDeformPanel", false));

@@ -120,7 +120,6 @@ namespace Game.Tests
             string shipped = File.ReadAllText(file);
             try
             {
-                // The rendering and fog windows open in the same place: one at a time.
                 LevelEditorController.levelEditorMainWindow.SetRenderingWindowActive(true);
                 Entity stone = selectStone(AdditionalWindowType.PROPERTIES);
                 EntityTransform transform = stone.B<EntityTransform>(EntityTransform.index);
@@ -202,6 +201,44 @@ namespace Game.Tests
             finally
             {
                 File.WriteAllText(file, shipped);
+            }
+        }
+
+        /// <summary>
+        /// Rendering window: its back lies behind its panels, and it leaves the screen's middle to
+        /// the level: a click on the stone there, below the panels, selects it.
+        /// </summary>
+        [Fact]
+        public void RenderingWindowLeavesTheLevelBesideItsPanelsToClicks()
+        {
+            LevelEditorController.levelEditorMainWindow.SetRenderingWindowActive(true);
+            Entity stone = selectStone(AdditionalWindowType.PROPERTIES);
+            EntityTransform transform = stone.B<EntityTransform>(EntityTransform.index);
+            MeshAnimator view = (MeshAnimator)transform.GetBaseObject();
+            try
+            {
+                BaseObject window = LevelEditorController.levelEditorMainWindow.findChildByNameDeep(Str.create("Data_Windows_EditorRenderingWindow"));
+                Bounds back = window.findChildByNameAndTypeDeep<MeshAnimator>("Back").calculateMaxAABB();
+                foreach (string panel in new[] { "EditorRendererComponentPanel", "EditorColoringPanel" })
+                {
+                    Bounds box = window.findChildByNameDeep(Str.create(panel)).findChildByNameAndTypeDeep<MeshAnimator>("Back").calculateMaxAABB();
+                    Assert.InRange(box.min.y, back.min.y, back.max.y);
+                    Assert.InRange(box.max.y, back.min.y, back.max.y);
+                }
+                // The stone moved to (835, 350) (another test may have moved it), unselected, then
+                // clicked on its right half (fogged, should the fog test have cleared its left half).
+                Vector3 shift = Camera.main.ScreenToWorldPoint(new Vector3(835f, 350f, 0f)) - Camera.main.ScreenToWorldPoint(screenPoint(view));
+                transform.SetPositionXY(transform.GetX() + shift.x, transform.GetY() + shift.y);
+                transform.ApplyChanges();
+                SelectionManager.DeselectAll(CheatManager.getLevelEditor());
+                Bounds stoneBox = view.getCollider().Bounds;
+                Vector3 p = Camera.main.WorldToScreenPoint(stoneBox.center + new Vector3(stoneBox.extents.x / 2f, 0f, 0f));
+                click(p.x, p.y);
+                Assert.True(SelectionManager.IsSelected(stone));
+            }
+            finally
+            {
+                LevelEditorController.levelEditorMainWindow.SetRenderingWindowActive(false);
             }
         }
 
