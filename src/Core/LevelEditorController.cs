@@ -277,6 +277,9 @@ namespace Core
             holder = GameContext.eventRouter.registerListener<SceneLoadedEvent>(h =>
             {
                 holder.unlisten();
+                // The load pushed the file as a state, which Exit's Yes would read as a resource
+                // path; the level's own state, pushed when it was opened for editing, is under it.
+                GameContext.levelManager.getPreviousStatePath();
                 OpenLevelEditor();
             });
             // The scene load destroys the level's children: the grid, the spots and the selected

@@ -54,7 +54,8 @@ namespace Game.Tests
         /// The editor opens, the palette's two decor objects are placed with Ctrl+click, and Properties
         /// on the new stone shows its camera, all without errors; the stone is dragged, the tree
         /// selected with a click and removed with Delete, and Save writes the stone alone to the
-        /// level's file and loads it again, as level 71, on which a Ctrl+click places again.
+        /// level's file and loads it again, as level 71, on which a Ctrl+click places again; Exit, Yes
+        /// saves that object too and opens level 71 to play.
         /// </summary>
         [Fact]
         public void BaseLevelGetsTwoObjectsPlacedMovedAndSaved()
@@ -136,6 +137,13 @@ namespace Game.Tests
                     if (objects.getItem(i).getString("name", "") == "decor.stone") stoneEntry = objects.getItem(i);
                 }
                 Assert.Equal(moved, stoneEntry.getFloat("x", 0f), 1);
+                // Exit with that tree unsaved, Yes: it is saved, and level 71 opens to play (the
+                // Save's reload had left its file's path as the level to go back to).
+                untilLoaded(() => answer("ExitButton", "acceptButton"));
+                Assert.Contains("\"decor.tree\"", File.ReadAllText(file));
+                Assert.False(GameContext.EditorMode);
+                Assert.Equal(71, LevelObject.getLevelObject().getLevelNum());
+                Assert.NotNull(placed("mainbase"));
             }
             finally
             {
@@ -284,10 +292,10 @@ namespace Game.Tests
             Assert.Equal(level, LevelObject.getLevelObject().getLevelNum());
         }
 
-        /// <summary>Reload, and the answer's button in the confirmation it opens.</summary>
-        private static void reloadAnswer(string button)
+        /// <summary>The main panel's button (Reload, Exit), and the answer's button in the confirmation it opens.</summary>
+        private static void answer(string panelButton, string button)
         {
-            click(mainPanel().findChildByNameAndTypeDeep<ButtonControl>("ReloadButton"));
+            click(mainPanel().findChildByNameAndTypeDeep<ButtonControl>(panelButton));
             run(40);
             click(GameObject.Find("sys.confirmation.window").GetComponent<ConfirmationWindowBase>().findChildByNameAndTypeDeep<ButtonControl>(button));
         }
@@ -331,9 +339,9 @@ namespace Game.Tests
 
                 // Reload asks first: No keeps an object placed since the save, Yes reads the window again without it.
                 BaseObject extra = CheatManager.getLevelEditor().createEntity(Str.create("arrowapply")).B<EntityTransform>(EntityTransform.index).GetBaseObject();
-                reloadAnswer("cancelButton");
+                answer("ReloadButton", "cancelButton");
                 Assert.True(extra.isActiveDeeply());
-                untilLoaded(() => reloadAnswer("acceptButton"));
+                untilLoaded(() => answer("ReloadButton", "acceptButton"));
                 Assert.Null(LevelObject.getLevelObject().findChildByNameDeep(Str.create("arrowapply")));
             }
             finally
