@@ -45,6 +45,23 @@ namespace Game.Tests
             ni.ui.windows.notification.NotificationWindow note = null;
             Assert.True(until(() => (note = findActive<ni.ui.windows.notification.NotificationWindow>()) != null, 600), "no notification");
             assertInside(note.findChildByNameAndTypeDeep<BaseObject>("rtitemmedkit"), note.findChildByNameAndTypeDeep<BaseObject>("iconBack"));
+            // Its accept and cancel buttons lie apart on it: Cancel closes it, and it shows again
+            // 20 s later.
+            ButtonControl accept = note.findChildByNameAndTypeDeep<ButtonControl>("acceptButton"), cancel = note.findChildByNameAndTypeDeep<ButtonControl>("cancelButton");
+            assertInside(accept, note);
+            assertInside(cancel, note);
+            assertApart(accept, cancel);
+            clickOn(cancel);
+            Assert.Null(findActive<ni.ui.windows.notification.NotificationWindow>());
+            frames(60 * 15);
+            Assert.Null(findActive<ni.ui.windows.notification.NotificationWindow>());
+            Assert.True(until(() => (note = findActive<ni.ui.windows.notification.NotificationWindow>()) != null, 60 * 10), "the notification did not show again");
+            // Accept opens the message, whose OK closes it.
+            clickOn(note.findChildByNameAndTypeDeep<ButtonControl>("acceptButton"));
+            rescueteam.ui.RescueTeamNotificationMessageWindow message = findActive<rescueteam.ui.RescueTeamNotificationMessageWindow>();
+            Assert.NotNull(message);
+            clickOn(message.findChildByNameAndTypeDeep<BaseObject>("okButton").findChildByNameAndTypeDeep<ButtonControl>("button"));
+            Assert.False(message.isActive());
             Assert.NotNull(find("levelui.panel.leftbottom"));
             string[] buttons = { "levelui.button.buildwindow", "levelui.button.hirecats", "levelui.button.demolish", "levelui.button.craftwindow", "map.button", "levelui.button.taskswindow" };
             foreach (string button in buttons)
