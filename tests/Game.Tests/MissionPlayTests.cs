@@ -56,11 +56,17 @@ namespace Game.Tests
             frames(60 * 15);
             Assert.Null(findActive<ni.ui.windows.notification.NotificationWindow>());
             Assert.True(until(() => (note = findActive<ni.ui.windows.notification.NotificationWindow>()) != null, 60 * 10), "the notification did not show again");
-            // Accept opens the message, whose OK closes it.
+            // Accept opens the message: its back behind its title, text and OK, and OK's caption.
             clickOn(note.findChildByNameAndTypeDeep<ButtonControl>("acceptButton"));
             rescueteam.ui.RescueTeamNotificationMessageWindow message = findActive<rescueteam.ui.RescueTeamNotificationMessageWindow>();
             Assert.NotNull(message);
-            clickOn(message.findChildByNameAndTypeDeep<BaseObject>("okButton").findChildByNameAndTypeDeep<ButtonControl>("button"));
+            BaseObject ok = message.findChildByNameAndTypeDeep<BaseObject>("okButton");
+            foreach (string part in new[] { "titleBack", "text", "okButton" })
+            {
+                assertInside(message.findChildByNameAndTypeDeep<BaseObject>(part), message.findChildByNameAndTypeDeep<BaseObject>("back"));
+            }
+            Assert.Equal("%OK_BTN%", ok.findChildByNameAndTypeDeep<ni.game.based.text.TextObjectTMP>("text").getText());
+            clickOn(ok.findChildByNameAndTypeDeep<ButtonControl>("button"));
             Assert.False(message.isActive());
             Assert.NotNull(find("levelui.panel.leftbottom"));
             string[] buttons = { "levelui.button.buildwindow", "levelui.button.hirecats", "levelui.button.demolish", "levelui.button.craftwindow", "map.button", "levelui.button.taskswindow" };
