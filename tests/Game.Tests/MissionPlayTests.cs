@@ -56,10 +56,12 @@ namespace Game.Tests
             frames(60 * 15);
             Assert.Null(findActive<ni.ui.windows.notification.NotificationWindow>());
             Assert.True(until(() => (note = findActive<ni.ui.windows.notification.NotificationWindow>()) != null, 60 * 10), "the notification did not show again");
-            // Accept opens the message: its back behind its title, text and OK, and OK's caption.
+            // Accept opens the message, on the screen: its back behind its title, text and OK, and
+            // OK's caption.
             clickOn(note.findChildByNameAndTypeDeep<ButtonControl>("acceptButton"));
             rescueteam.ui.RescueTeamNotificationMessageWindow message = findActive<rescueteam.ui.RescueTeamNotificationMessageWindow>();
             Assert.NotNull(message);
+            GameSession.assertOnScreen(message.gameObject);
             BaseObject ok = message.findChildByNameAndTypeDeep<BaseObject>("okButton");
             foreach (string part in new[] { "titleBack", "text", "okButton" })
             {
