@@ -279,6 +279,12 @@ namespace Game.Tests
                 }
                 return true;
             }, true);
+            // The row's icon (the worker's icon2) fills its slot: the 0.3 x 0.3 that the slot keeps empty.
+            NIContainer slot = workers.findChildByNameAndTypeDeep<NIContainer>("iconContainer");
+            BaseObject icon = slot.getChildren().GetItem(0);
+            GameSession.assertIconFills(slot, icon, LogicHelper.getIcon2Name(workers.WorkerRole));
+            Rect drawn = GameSession.box(icon);
+            Assert.True(Mathf.Abs(drawn.width - slot.myColliderWidth) < 0.01f && Mathf.Abs(drawn.height - slot.myColliderHeight) < 0.01f, "the worker's icon at " + drawn);
             ButtonControl inc = workers.findChildByNameAndTypeDeep<ButtonControl>("incButton");
             clickOn(inc);
             Assert.Equal(1, workers.SelectedWorkersCount);
@@ -298,6 +304,13 @@ namespace Game.Tests
             Vector3 marker = auto.findChildByNameAndTypeDeep<MeshAnimator>("moving.questready").transform.position;
             Rect back = GameSession.box(auto.Back);
             Assert.True(marker.x > back.x && marker.x < back.xMax && marker.y > back.y && marker.y < back.yMax);
+            // The pointer over it shows the completed popup, its workers line with the worker's icon in its slot.
+            Input.feedClick(point.x, point.y, 1);
+            frames(60);
+            CompletedMissionInfoPopup completed = CompletedMissionInfoPopupClass.getInstance();
+            Assert.True(completed.gameObject.activeInHierarchy);
+            IconTextControl sent = completed.findChildByNameAndTypeDeep<IconTextContainer>("workersContainer").findChildByNameAndTypeDeep<IconTextControl>("map.icontext.item");
+            GameSession.assertFills(sent.getIconContainer(), sent, LogicHelper.getIconName(Str.create("worker")));
             clickOn(auto.Back);
             Assert.Equal(0, LogicHelper.getReservedWorkersCount(Str.create("worker")));
             Assert.True(LogicHelper.isLevelWasCompleted(101));
