@@ -3,10 +3,14 @@ using System.IO;
 using System.Reflection;
 using System.Threading;
 using App;
+using ni.animation;
 using ni.events;
 using ni.game.achievements;
+using ni.game.based;
 using ni.game.logic;
 using ni.utils.str;
+using rescueteam.ui.achieveWindow;
+using UnityEngine;
 using Xunit;
 
 namespace Game.Tests
@@ -140,6 +144,37 @@ namespace Game.Tests
             Assert.Equal("0/1", AchieveManager.getAchieve(0).getProgressText());
             AchieveManager.getAchieve(0).setCompleted(true);
             Assert.Equal("1/1", AchieveManager.getAchieve(0).getProgressText());
+        }
+
+        [Fact]
+        public void ThePopupShowsTheIconInItsSlotUnderItsTitle()
+        {
+            // The popup with the views read as the boot reads them, filled with the shipped food
+            // achievement (the first shown) and laid out as showAchieve fills and shows it.
+            File.Delete(ConfigPath);
+            AchieveManager.loadConfig("mode" + Guid.NewGuid().ToString("N"));
+            if (GameContext.locale.GetValue() == null) GameContext.locale.SetKey(Str.create("en"));
+            if (!AnimatorRegistry.isObjectExists(Str.create("achieve.infopopup"))) GameContext.LoadData();
+            AchieveFoundWindow popup = AnimatorRegistry.createFromJson<AchieveFoundWindow>(Str.create("achieve.infopopup"));
+            try
+            {
+                typeof(AchieveFoundWindow).GetMethod("initialize", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(popup, new object[] { AchieveManager.getAchieve(1) });
+                popup.layout();
+                // The slot lies right under the title (the hidden lock takes no room of its own),
+                // and the icon is drawn over the whole slot.
+                Rect title = GameSession.box((BaseObject)popup.findChildByHierarchyPath("titleBack"));
+                BaseObject slot = (BaseObject)popup.findChildByHierarchyPath("content/iconContainer");
+                Rect want = GameSession.box(slot);
+                Assert.True(Mathf.Abs(want.x - title.x) < 0.01f && Mathf.Abs(want.yMax - title.y) < 0.01f, "the slot at " + want + ", the title at " + title);
+                MeshFilter icon = slot.getChildren().GetItem(0).gameObject.GetComponentInChildren<MeshFilter>();
+                Vector3 min = icon.transform.TransformPoint(icon.sharedMesh.bounds.min), max = icon.transform.TransformPoint(icon.sharedMesh.bounds.max);
+                Assert.True(Mathf.Abs(min.x - want.x) < 0.01f && Mathf.Abs(min.y - want.y) < 0.01f && Mathf.Abs(max.x - want.xMax) < 0.01f && Mathf.Abs(max.y - want.yMax) < 0.01f,
+                    "the icon drawn at " + min + ".." + max + ", its slot at " + want);
+            }
+            finally
+            {
+                popup.destroy();
+            }
         }
     }
 }
