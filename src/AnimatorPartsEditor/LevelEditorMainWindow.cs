@@ -158,6 +158,11 @@ namespace AnimatorPartsEditor
 			{
 				this.updateDescriptorIndicators();
 			});
+			// The editors' status messages show in the red status line at the screen's bottom.
+			this.listenEvents<GameContext.StatusMessageEvent>(delegate(GameContext.StatusMessageEvent e)
+			{
+				CheatManager.showErrorText(e.myMessage);
+			});
 		}
 
 		/// <summary>

@@ -186,7 +186,8 @@ namespace Core
 
         /// <summary>
         /// Writes the level to the text file that it is loaded from (path null: the edited level's
-        /// own path) and clears the dirty flag.
+        /// own path), drops the level cache's copy of it, so that the next load reads what was
+        /// saved, and clears the dirty flag.
         /// </summary>
         public void SaveLevel(Str path)
         {
@@ -194,6 +195,7 @@ namespace Core
             string filePath = getLevelFilePath(levelPath);
             Directory.CreateDirectory(Path.GetDirectoryName(filePath));
             LevelObject.getLevelObject().save(filePath);
+            LevelObject.removeLoadedLevel(levelPath);
             GameContext.GetLogger(null)?.Log("Level saved: " + filePath);
             MarkDirty(false);
         }
@@ -281,6 +283,9 @@ namespace Core
                 // path; the level's own state, pushed when it was opened for editing, is under it.
                 GameContext.levelManager.getPreviousStatePath();
                 OpenLevelEditor();
+                // The scene is the file's; a reload from the temporary copy marks it dirty again
+                // in its own listener, which runs after this one.
+                MarkDirty(false);
             });
             // The scene load destroys the level's children: the grid, the spots and the selected
             // objects, so the selection goes with them, when the old scene goes (after the load's

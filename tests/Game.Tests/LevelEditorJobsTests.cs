@@ -137,6 +137,15 @@ namespace Game.Tests
                     if (objects.getItem(i).getString("name", "") == "decor.stone") stoneEntry = objects.getItem(i);
                 }
                 Assert.Equal(moved, stoneEntry.getFloat("x", 0f), 1);
+                // Reload, Yes: the scene is the file's again, without the tree, and counts as unchanged.
+                untilLoaded(() => answer("ReloadButton", "acceptButton"));
+                Assert.Null(placed("decor.tree"));
+                Assert.False(CheatManager.getLevelEditor().GetDirty());
+                // A reload from the temporary copy (the globals window's Reset) still counts as a change.
+                untilLoaded(() => LevelEditorController.levelEditorMainWindow.gameObject.GetComponentInChildren<LevelEditorPropertyPanels.ObjectPropertiesWindow>(true).SubscribeSceneLoaded());
+                Assert.True(CheatManager.getLevelEditor().GetDirty());
+                click(paletteButton("decor.tree"));
+                controlClick(1000, 300);
                 // Exit with that tree unsaved, Yes: it is saved, and level 71 opens to play (the
                 // Save's reload had left its file's path as the level to go back to).
                 untilLoaded(() => answer("ExitButton", "acceptButton"));
@@ -144,6 +153,9 @@ namespace Game.Tests
                 Assert.False(GameContext.EditorMode);
                 Assert.Equal(71, LevelObject.getLevelObject().getLevelNum());
                 Assert.NotNull(placed("mainbase"));
+                // The level plays as saved, not as the level cache first read it.
+                Assert.NotNull(placed("decor.stone"));
+                Assert.NotNull(placed("decor.tree"));
             }
             finally
             {
@@ -327,6 +339,12 @@ namespace Game.Tests
                 Vector3 p = screenPoint(panel);
                 Vector3 placed = panel.transform.position;
                 LayerManager.SetLayerFrozen(0, true);
+                // A Ctrl+click on the frozen layer places nothing and says why at the screen's bottom.
+                controlClick(700, 200);
+                ni.game.based.text.TextObjectTMP message = GameObject.Find("errorMessage").GetComponent<ni.game.based.text.TextObjectTMP>();
+                Assert.Equal("Не выбран разрешенный слой", message.getText());
+                Vector3 at = Camera.main.WorldToScreenPoint(message.transform.position);
+                Assert.True(at.x > 0f && at.x < Screen.width && at.y > 0f && at.y < Screen.height / 4f, "message at " + at);
                 drag(p.x, p.y, p.x + 100f, p.y - 80f, 10);
                 Assert.Equal(placed.x, panel.transform.position.x, 2);
                 LayerManager.SetLayerFrozen(0, false);

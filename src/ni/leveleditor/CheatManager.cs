@@ -204,7 +204,7 @@ namespace ni.leveleditor
             if (myErrorMessage == null)
             {
                 myErrorMessage = TextObjectTMPClass.build("errorMessage", string.Empty, Str.create("System"));
-                GameContext.windowManager.MainVisibleAppWindow.addChild(myErrorMessage, new Vector3(0f, -4.5f, -50f));
+                GameContext.windowManager.CenterPlaceHolder.addChild(myErrorMessage, new Vector3(0f, -4.5f, -50f));
             }
             return myErrorMessage;
         }

@@ -1181,6 +1181,14 @@ namespace ni.game.based
             onObjectCreated();
         }
 
+        /// <summary>
+        /// Drops the cached copy of a level file, so that the next load reads the file again.
+        /// </summary>
+        public static void removeLoadedLevel(Str path)
+        {
+            loadedLevels.remove(path);
+        }
+
         private void addJsonToLoadedLevels(Str path, JsonSerializer json)
         {
             loadedLevels.put(path, json);
