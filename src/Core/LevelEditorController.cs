@@ -270,7 +270,7 @@ namespace Core
         }
 
         /// <summary>
-        /// Loads the file directly (the level cache holds what the file had when it was first read)
+        /// Loads the file directly, past the level cache,
         /// and opens the editor on the loaded scene.
         /// </summary>
         private void loadForEditing(string filePath)
