@@ -270,8 +270,7 @@ namespace Core
         }
 
         /// <summary>
-        /// Loads the file directly, past the level cache,
-        /// and opens the editor on the loaded scene.
+        /// Loads the file directly, past the level cache, and opens the editor on the loaded scene.
         /// </summary>
         private void loadForEditing(string filePath)
         {

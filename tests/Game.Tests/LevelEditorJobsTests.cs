@@ -54,8 +54,9 @@ namespace Game.Tests
         /// The editor opens, the palette's two decor objects are placed with Ctrl+click, and Properties
         /// on the new stone shows its camera, all without errors; the stone is dragged, the tree
         /// selected with a click and removed with Delete, and Save writes the stone alone to the
-        /// level's file and loads it again, as level 71, on which a Ctrl+click places again; Exit, Yes
-        /// saves that object too and opens level 71 to play.
+        /// level's file and loads it again, as level 71, on which a Ctrl+click places again; Reload, Yes
+        /// drops it and leaves the level unchanged, a reload from the temporary copy counts as a
+        /// change; Exit, Yes saves a new object too and opens level 71 to play as saved.
         /// </summary>
         [Fact]
         public void BaseLevelGetsTwoObjectsPlacedMovedAndSaved()
@@ -314,8 +315,8 @@ namespace Game.Tests
 
         /// <summary>
         /// The window editor opens on the empty window, an object placed there is saved into the
-        /// window's file; a window panel placed there can't be dragged while its layer is frozen.
-        /// Reload asks first (its confirmation's No and Yes).
+        /// window's file; a window panel placed there can't be dragged while its layer is frozen, and a
+        /// Ctrl+click there is refused in the status line. Reload asks first (its confirmation's No and Yes).
         /// </summary>
         [Fact]
         public void WindowEditorBuildsAWindowAndSavesIt()
