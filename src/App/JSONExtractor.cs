@@ -1030,6 +1030,14 @@ namespace App
 				{
 					return true;
 				}
+				// This game's dialog (RescueTeamDialogWindow) has its Next at this path under the window.
+				ni.game.based.BaseObject dialog = ni.game.based.BaseObject.staticFindChildByNameDeep<ni.game.based.BaseObject>( "dialog.window" );
+				ni.ui.controls.ButtonControl dialogNext = (ni.ui.controls.ButtonControl)dialog?.findChildByHierarchyPath( "confirmationWindow/buttons/acceptButton/button" );
+				if( dialogNext != null )
+				{
+					dialogNext.createClickJob();
+					return true;
+				}
 				return false;
 			}
 		}
@@ -1092,7 +1100,7 @@ namespace App
 						}
 					}, "click");
 					// The state moves on right away, without waiting for the delayed job, so the
-					// next tick already looks for NextButton.
+					// next tick already looks for the win popup's Finish.
 					bot.myState = new FinishLevelState();
 				}
 			}
@@ -1107,7 +1115,9 @@ namespace App
 					return;
 				}
 
-				ni.ui.controls.ButtonControl nextButton = ni.game.based.BaseObject.staticFindChildByNameDeep<ni.ui.controls.ButtonControl>("NextButton" );
+				// This game's win popup (LevelWinPopup) has no NextButton: its Finish goes on.
+				ni.game.based.BaseObject winScreen = ni.game.based.BaseObject.staticFindChildByNameDeep<ni.game.based.BaseObject>( "winScreen" );
+				ni.ui.controls.ButtonControl nextButton = (ni.ui.controls.ButtonControl)winScreen?.findChildByHierarchyPath( "endItem/button" );
 
 				if( nextButton != null )
 				{
@@ -1123,7 +1133,7 @@ namespace App
 					bot.myCurrentLevel++;
 					bot.myState = new LoadLevelState();
 				} else {
-					// A level still without a NextButton after more than 180 on the watcher counts
+					// A level still without its win popup's Finish after more than 180 on the watcher counts
 					// as a failed attempt. Below four attempts the same level is reloaded; on the
 					// fourth the bot logs an error, resets the attempt count and skips to the next
 					// level.

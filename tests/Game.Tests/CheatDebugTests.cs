@@ -286,6 +286,13 @@ namespace Game.Tests
                 waitFor(() => GameObject.Find("dialog.window") != null);
                 Assert.Equal(2, GameContext.logicManager.getVariable(Str.create("rubbish.workcompleted")).getValue());
                 Assert.NotNull(GameObject.Find("dialog.window"));
+                // It presses the dialog's Next through to its end and the win popup's Finish, counts
+                // level 1 as passed and loads and starts level 2, with no win popup left.
+                waitFor(() => LevelObject.getLevelObject() != null && LevelObject.getLevelObject().getLevelNum() == 2);
+                Assert.Equal(2, LevelObject.getLevelObject().getLevelNum());
+                waitFor(() => GameContext.logicManager.getVariable(SystemStrings.str_IsGamePlayStarted).getValue() == 1);
+                Assert.Equal(1, GameContext.logicManager.getVariable(SystemStrings.str_IsGamePlayStarted).getValue());
+                Assert.Null(GameObject.Find("winScreen"));
             }
             finally
             {
