@@ -43,7 +43,7 @@ namespace Animation2
             for (var i = 0; i < list.Count; i++)
             {
                 var text = GetFileNameWithoutExtension(list[i]);
-                File.Move(directory + "/" + GetFileName(list[i]), directory + "/" + text + "." + newExtension);
+                File.Move(list[i], GetDirectoryPath(list[i]) + "/" + text + "." + newExtension);
             }
         }
 
