@@ -433,7 +433,7 @@ namespace AnimatorPartsEditor
 				}
 			}
 			MeshAnimator mA = this.myEditor.GetMeshAnimator();
-			Sequence sequence = mA.getSequence(sequenceIndex);
+			Sequence sequence = (sequenceIndex > 0) ? mA.getSequence(item.mySequences.b(sequenceIndex)) : mA.getSequence(sequenceIndex);
 			polygonPart.setBoundsRegistryItem(str, sequence, num, mA.getCamerasCount());
 		}
 
@@ -1049,6 +1049,7 @@ namespace AnimatorPartsEditor
 			MeshAnimator meshAnimator = this.myEditor.GetMeshAnimator();
 			int currentSequenceIndex = meshAnimator.getCurrentSequenceIndex();
 			this.myCurrentMAMaxCameraCount = 0;
+			int currentSequenceValue = 0;
 			ItemList<Str> sequences = meshAnimator.getSequences();
 			for (int i = 0; i < sequences.A(); i++)
 			{
@@ -1056,6 +1057,10 @@ namespace AnimatorPartsEditor
 				if (this.IsEditableSequence(sequenceName))
 				{
 					this.mySequences.b(sequenceName);
+					if (i == currentSequenceIndex)
+					{
+						currentSequenceValue = this.mySequences.A() - 1;
+					}
 				}
 				ItemList<Sequence> cameras = meshAnimator.getSequence(sequenceName).myCameras;
 				if (cameras != null && cameras.A() > this.myCurrentMAMaxCameraCount)
@@ -1071,7 +1076,7 @@ namespace AnimatorPartsEditor
 				return selectedName.String;
 			});
 			this.mySpinSequencesControl.setMaxValue((float)(this.mySequences.A() - 1), true);
-			this.mySpinSequencesControl.setValue((float)currentSequenceIndex, true);
+			this.mySpinSequencesControl.setValue((float)currentSequenceValue, true);
 			this.mySpinSequencesControl.setOnProvideDropdownMenuItemView(() => this.mySequences.A(), delegate(int index, IWindowControl view)
 			{
 				((EditBoxControl.DropdownMenuItem)view).setText("text", this.mySequences.b(index).String, "");
@@ -1200,6 +1205,15 @@ namespace AnimatorPartsEditor
 						return;
 					}
 					this.myEditor.RemovePolygon(id);
+					this.myBoundsRegistry.removeItem(this.myBoundsRegistry.getItem(id));
+					if (this.myCurrentSelectedItem == id)
+					{
+						this.myCurrentSelectedItem = -1;
+					}
+					else if (this.myCurrentSelectedItem > id)
+					{
+						this.myCurrentSelectedItem--;
+					}
 					this.updateData(this.myLayers, this.myBoundsRegistry);
 				});
 			}
