@@ -344,6 +344,11 @@ namespace AnimatorPartsEditor
 
 		public void HideObjectInfoPopup()
 		{
+			if (this.myShowObjectInfoPopupJob > 0)
+			{
+				GameContext.jobProcessor.Cancel(this.myShowObjectInfoPopupJob);
+				this.myShowObjectInfoPopupJob = 0;
+			}
 			if (myObjectInfoPopup != null && myObjectInfoPopup.isActiveDeeply())
 			{
 				myObjectInfoPopup.hideNow();
