@@ -135,6 +135,7 @@ namespace	AnimatorPartsEditor
 				});
 			}
 
+			if (_rootEditorPanel.getComponent<Spots.BlackboardComponent>(Spots.BlackboardComponent.index)!=null)
 			menu.AddButton("Save BlackBoard To File",pressed		:delegate
             {
 				Components.EntityTransform									goc							= _rootEditorPanel.getComponent<Components.EntityTransform>(Components.EntityTransform.index);
@@ -179,12 +180,13 @@ namespace	AnimatorPartsEditor
 				fos.WriteAll(json.serialize());
             });
 
+			if (_rootEditorPanel.getComponent<Spots.ThoughtComponent>(Spots.ThoughtComponent.index)!=null)
 			menu.AddButton("Save AI Callstack To File",pressed: delegate
             {
 				Components.EntityTransform									goc							= _rootEditorPanel.getComponent<Components.EntityTransform>(Components.EntityTransform.index);
 				string														fileName					= "ai_"+goc.GetBaseObject().getName()?.ToString()+"_"+_rootEditorPanel.getEntityId().ToString();
 
-				// Assumes the entity has this component; without it serialize is called on null.
+				// The button is only added when the entity has this component.
 				Spots.ThoughtComponent										aicbCalstack				= _rootEditorPanel.getComponent<Spots.ThoughtComponent>(Spots.ThoughtComponent.index);
 				string														path						= Animation2.ProjectPaths.ConfigFolder();
 				System.IO.Directory.CreateDirectory(path);
