@@ -286,6 +286,10 @@ namespace AnimatorPartsEditor
                     if (lockCheckbox.isChecked())
                         return;
                     myTerrainPolygons.removePolygon(_id);
+                    if (myCurrentSelectedItem == _id)
+                        myCurrentSelectedItem = -1;
+                    else if (myCurrentSelectedItem > _id)
+                        myCurrentSelectedItem--;
                     updateData(myTerrainPolygons);
                 });
             }
