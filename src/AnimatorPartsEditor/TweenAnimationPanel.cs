@@ -420,7 +420,7 @@ public class TweenAnimationPanel : VerticalLayoutPanel
 		CheckboxItem checkboxItem2 = CheckboxItemClass.build(BaseObject.strTitleFont, "Position A", 2.2f, 0.28f, isChecked: false, null, out myCheckboxPosA);
 		addChild(checkboxItem2, new Vector3(0f, 0f, -0.0001f));
 		checkboxItem2.setCalcVars(this);
-		addLayout(new LeftBottomLayout(checkboxItem2, this, Anchor.LEFT_TOP, 0f, -0.25f));
+		addLayout(new LeftBottomLayout(checkboxItem2, checkboxItem, Anchor.LEFT_TOP, 0f, -0.25f));
 		myPosAXControl = CreateEditBox(Str.create("X"), "myPosAXControl");
 		addLayout(new LeftBottomLayout(myPosAXControl, myCheckboxPosA, Anchor.LEFT_TOP, 0f, -0.25f));
 		myPosAYControl = CreateEditBox(Str.create("Y"), "myPosAYControl");
