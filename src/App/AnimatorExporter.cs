@@ -40,8 +40,12 @@ namespace App {
             int valueEnd = line.IndexOf(",", valueStart, System.StringComparison.Ordinal);
             int spaceIndex = line.IndexOf(" ", valueStart, System.StringComparison.Ordinal);
 
-            if (valueEnd > spaceIndex) {
+            if (spaceIndex != -1 && (valueEnd == -1 || valueEnd > spaceIndex)) {
                 valueEnd = spaceIndex;
+            }
+
+            if (valueEnd == -1) {
+                valueEnd = line.Length;
             }
 
             return ni.utils.math.NIMathUtils.ParseToFloat(line.Substring(valueStart, valueEnd - valueStart)) / divider;
@@ -64,7 +68,7 @@ namespace App {
                     int fpsEnd = line.IndexOf(")", System.StringComparison.Ordinal);
                     int fps = ni.utils.math.NIMathUtils.ParseToInt(line.Substring(fpsStart, fpsEnd - fpsStart));
                     sequence.add("fps", fps);
-                    return lineIndex + 1;
+                    return lineIndex;
                 } else if (line.Contains("u=")) {
                     ni.serialization.JsonSerializer frame = frames.addItem();
                     // Sizes and offsets in pixels are divided by 100 to get units. Texture
@@ -1811,14 +1815,14 @@ namespace App {
                 ni.utils.str.Str targetName = mappings.getItem(mappingIndex).getStr("targetName");
                 ni.utils.str.Str targetCategory = mappings.getItem(mappingIndex).getStr("targetCategory");
                 ni.utils.str.Str hideIntoCategory = mappings.getItem(mappingIndex).getStr("hideIntoCategory");
-                ni.serialization.JsonSerializer.Array mappedSequences = mappingConfig.getJsonSerializerArray("sequences");
+                ni.serialization.JsonSerializer.Array mappedSequences = mappings.getItem(mappingIndex).getJsonSerializerArray("sequences");
                 global::Collections.HashMap<ni.utils.str.Str, ni.utils.str.Str> sequenceMap = null;
 
                 if (mappedSequences != null) {
                     sequenceMap = new global::Collections.HashMap<ni.utils.str.Str, ni.utils.str.Str>(false, "");
 
                     for (int sequenceIndex = 0; sequenceIndex < mappedSequences.size(); sequenceIndex++) {
-                        sequenceMap.Put(mappings.getItem(mappingIndex).getStr("name"), mappings.getItem(mappingIndex).getStr("targetName"));
+                        sequenceMap.Put(mappedSequences.getItem(sequenceIndex).getStr("name"), mappedSequences.getItem(sequenceIndex).getStr("targetName"));
                     }
                 }
 
