@@ -107,15 +107,13 @@ namespace App
             }
             if (horizontal)
             {
-                // In this branch "horizontal" cuts the height, although the upper bound is taken
-                // from the width.
-                int split = myRandom.randomNormal(minSize, (int)(myRect.width - (float)minSize));
+                int split = myRandom.randomNormal(minSize, (int)(myRect.height - (float)minSize));
                 myLeft = new BspNode(myRandom, new UnityEngine.Rect(myRect.x, myRect.y, myRect.width, split));
                 myRight = new BspNode(myRandom, new UnityEngine.Rect(myRect.x, myRect.y + (float)split, myRect.width, myRect.height - (float)split));
             }
             else
             {
-                int split = myRandom.randomNormal(minSize, (int)(myRect.height - (float)minSize));
+                int split = myRandom.randomNormal(minSize, (int)(myRect.width - (float)minSize));
                 myLeft = new BspNode(myRandom, new UnityEngine.Rect(myRect.x, myRect.y, split, myRect.height));
                 myRight = new BspNode(myRandom, new UnityEngine.Rect(myRect.x + (float)split, myRect.y, myRect.width - (float)split, myRect.height));
             }
