@@ -163,6 +163,7 @@ namespace App.Coloring {
 				});
 			});
 			this.myFromPipetteButton.addListener(delegate(ni.ui.controls.ButtonBaseControl k) {
+				this.StopPipette();
 				// All layers are shown while picking so any visible mesh can be hit;
 				// LoadLayerStates puts them back after the click.
 				LayerManager.ShowAllLayers();
@@ -180,10 +181,12 @@ namespace App.Coloring {
 						this.myFromHueSpinControl.setValue(ColoringComponent.PickHueUnderCursor(), true);
 						LayerManager.LoadLayerStates();
 						this.myPipetteMouseClickEventListenerHolder.unlisten();
+						this.myPipetteMouseClickEventListenerHolder = null;
 					}
 				});
 			});
 			this.myToPipetteButton.addListener(delegate(ni.ui.controls.ButtonBaseControl k) {
+				this.StopPipette();
 				LayerManager.ShowAllLayers();
 				ni.leveleditor.CheatManager.getLevelEditor().MarkDirty(true);
 				this.myPipetteJob = GameContext.jobProcessor.Schedule(40L, delegate() {
@@ -195,6 +198,7 @@ namespace App.Coloring {
 						this.myToHueSpinControl.setValue(ColoringComponent.PickHueUnderCursor(), true);
 						LayerManager.LoadLayerStates();
 						this.myPipetteMouseClickEventListenerHolder.unlisten();
+						this.myPipetteMouseClickEventListenerHolder = null;
 					}
 				});
 			});
@@ -306,7 +310,7 @@ namespace App.Coloring {
 					try {
 						Color ab;
 						ab = x.GetPixel((int) aa.x, (int) aa.y);
-						if (ab.a <= 0f) {
+						if (ab.a > 0f) {
 							return ni.utils.color.ColorUtil.rgb2hsv(ab).x * 360f;
 						}
 					} catch (UnityException) {
@@ -337,5 +341,13 @@ namespace App.Coloring {
 
 		private int myPipetteJob;
 		private ni.events.IListenerHolder myPipetteMouseClickEventListenerHolder;
+
+		private void StopPipette() {
+			if (this.myPipetteMouseClickEventListenerHolder != null) {
+				GameContext.jobProcessor.Cancel(this.myPipetteJob);
+				this.myPipetteMouseClickEventListenerHolder.unlisten();
+				this.myPipetteMouseClickEventListenerHolder = null;
+			}
+		}
 	}
 }
