@@ -191,10 +191,11 @@ namespace App.Coloring
                     continue;
                 }
 
-                if((v[i] is Left) ||
+                if(v[i].What.Equals(target) &&
+                    ((v[i] is Left) ||
                     (v[i] is Right) ||
                     (v[i] is Top) ||
-                    (v[i] is Bottom))
+                    (v[i] is Bottom)))
                     {
                         GameContext.GetLogger(LogLevel.error)?.Log("Пока нету возможности регулировать данный тип привязок ретур LT");
                         return defaultLayout;
@@ -214,10 +215,11 @@ namespace App.Coloring
                     continue;
                 }
 
-                if ((v[i] is Left) ||
+                if (v[i].What.Equals(target) &&
+                    ((v[i] is Left) ||
                     (v[i] is Right) ||
                     (v[i] is Top) ||
-                    (v[i] is Bottom))
+                    (v[i] is Bottom)))
                 {
                     GameContext.GetLogger(LogLevel.error)?.Log("Пока нету возможности регулировать данный тип привязок ретур LT");
                     return defaultLayout;
