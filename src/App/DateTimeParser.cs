@@ -61,9 +61,9 @@ namespace App
                 }
                 else if (_timeZones[zone] != null)
                 {
-                    // Named US zones are given in hours only, and they are added as found, with no
-                    // inversion.
-                    offsetHours = (int)_timeZones[zone];
+                    // Named US zones are given in hours only, and they are inverted to convert to
+                    // UTC, as for numeric offsets.
+                    offsetHours = -(int)_timeZones[zone];
                     value = value.Substring(0, lastSpace + 1) + "GMT";
                 }
             }
