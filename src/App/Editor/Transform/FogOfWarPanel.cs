@@ -462,7 +462,8 @@ namespace App.Editor.Transform
       RelayoutLayers();
       myMeshAnimator.removeFOWLayer(index);
       myCurrentLayer = 0;
-      GetPanelHeight();
+      if (myFOWLayerComponents.Count > 0)
+        GetPanelHeight();
     }
 
     public void SelectLayer(int index)
