@@ -89,9 +89,9 @@ namespace App.Editor.Transform
                 {
                     var layerDesc = layerDescs.getItem( i );
                     var objectDescs = layerDesc.getJsonSerializerArray( "objects" );
-                    // This assumes every layer has an "objects" array; a layer without one reads
-                    // as null here.
-                    if( objectDescs.size() > 0 )
+                    // A layer without an "objects" array reads as null here and counts as having
+                    // no objects.
+                    if( objectDescs != null && objectDescs.size() > 0 )
                     {
                         isEmpty = false;
                         return;
