@@ -106,7 +106,7 @@ namespace App.Editor.Transform {
 
             // Values are set with false so the change delegates do not fire. Only the angle is set
             // with true, which re-registers the dot once.
-            myDotInputField.setValue(i.myData.String, false);
+            myDotInputField.setValue(Str.isNullOrEmpty(i.myData) ? string.Empty : i.myData.String, false);
             mySpinX.setValue(i.myPosition.x, false);
             mySpinY.setValue(i.myPosition.y, false);
             mySpinZ.setValue(i.myPosition.z, false);
