@@ -83,7 +83,7 @@ namespace App.Editor.Transform {
                 lC.buttonControl.setWindowWidth(2.175f);
                 lC.buttonControl.setWindowHeight(0.25f);
             }
-            lC.buttonControl.addListener(lC.OnButtonPressed);
+            lC.buttonControl.setListener(lC.OnButtonPressed);
             // A disabled button marks the selected item; every other item stays pressable.
             if (mySelectedItemIndex == lC.ItemIndex) {
                 mySelectedButton = lC.buttonControl;
