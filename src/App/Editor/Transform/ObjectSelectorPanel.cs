@@ -113,7 +113,10 @@ namespace App.Editor.Transform
                 labelComponent.SetSelectorScaleX(1f);
                 labelComponent.SetSelectorScaleY(1f);
             }
-            ObjectSelector.getObjectSelectorRegistryItem(myCurrentObjectType).setDefault();
+            ObjectSelectorRegistryItem regItem = ObjectSelector.getObjectSelectorRegistryItem(myCurrentObjectType);
+            regItem.setDefault();
+            myScaleXControl.setValue(regItem.ScaleX, false);
+            myScaleYControl.setValue(regItem.ScaleY, false);
         }
 
         /// <summary>
