@@ -228,6 +228,7 @@ namespace App.Editor.Transform
                 {
                     // E.g. display 2 with a registry scale 0.5 sets an entity scale of 1.
                     float scale = val * regItem.ScaleX;
+                    myTransformDataComponentOfObject.SetScaleX(scale);
                     // A tiled plain mesh animator re-runs tiling and updates its shader on every
                     // scale change.
                     if (mac != null && mac.GetMeshAnimator().getAnimatorType() == ni.game.logic.SystemStrings.str_meshAnimator && mac.GetMeshAnimator().rendererHolder.isTiled())
@@ -235,19 +236,18 @@ namespace App.Editor.Transform
                         mac.GetMeshAnimator().rendererHolder.tiling();
                         mac.GetMeshAnimator().updateShader();
                     }
-                    myTransformDataComponentOfObject.SetScaleX(scale);
                 });
             myScaleXControl.setValue(myTransformDataComponentOfObject.GetScaleX() / regItem.ScaleX, false);
             myScaleYControl.setOnValueChangeDelegate(
                 delegate (float val)
                 {
                     float scale = val * regItem.ScaleY;
+                    myTransformDataComponentOfObject.SetScaleY(scale);
                     if (mac != null && mac.GetMeshAnimator().getAnimatorType() == ni.game.logic.SystemStrings.str_meshAnimator && mac.GetMeshAnimator().rendererHolder.isTiled())
                     {
                         mac.GetMeshAnimator().rendererHolder.tiling();
                         mac.GetMeshAnimator().updateShader();
                     }
-                    myTransformDataComponentOfObject.SetScaleY(scale);
                 });
             myScaleYControl.setValue(myTransformDataComponentOfObject.GetScaleY() / regItem.ScaleY, false);
 
@@ -265,7 +265,7 @@ namespace App.Editor.Transform
                                 val + regItem.XYAngle);
                     return val;
                 });
-            myXYAngleControl.setValue(Mathf.Round(angleDegree), true);
+            myXYAngleControl.setValue(Mathf.Round(angleDegree), false);
 
             // The checkbox listener is added on every bind, not replaced, unlike the buttons
             // below.
