@@ -292,7 +292,7 @@ namespace App
           return;
         }
       }
-      if (entity.B<MeshAnimatorComponent>(MeshAnimatorComponent.index) == null)
+      if (controller == null || entity.B<MeshAnimatorComponent>(MeshAnimatorComponent.index) == null)
         return;
       EntityHelpers.SetChildSpotsVisible(entity, visible, controller);
     }
