@@ -126,6 +126,7 @@ namespace App
             try
             {
                 TextAsset configAsset = Resources.Load<TextAsset>("Common/Config/loggerConfig");
+                if (configAsset == null) throw new System.IO.FileNotFoundException();
                 JsonSerializer serializer = new JsonSerializer();
                 serializer.unSerialize(configAsset.text);
                 Events.LoggerConfig loggerConfig = new Events.LoggerConfig();
