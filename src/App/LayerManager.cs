@@ -214,7 +214,7 @@ namespace App
         }
 
         /// <summary>
-        /// This loop freezes every entity on every layer, and does nothing unless the level object
+        /// This loop shows every entity on every layer, and does nothing unless the level object
         /// is an EELevelObject.
         /// </summary>
         public static void ShowAllLayers()
@@ -227,10 +227,11 @@ namespace App
 
             for (int i = 0; i < global::App.ConfigConstants.LayersNumber(); i++)
             {
+                _layersVisibilityArray.B(i, true);
                 global::Collections.EntityList2<global::Core.Entity> entities = eELevelObject.getEntities(i);
                 for (int num = entities.A() - 1; num >= 0; num--)
                 {
-                    SetEntityFrozen(entities.A(num), freeze: true);
+                    SetEntityVisible(entities.A(num), true);
                 }
             }
         }
