@@ -35,6 +35,11 @@ namespace App.Processing
         /// </summary>
         private volatile bool myIsStopped;
 
+        /// <summary>
+        /// Set by PopDueJob for a job that will not run again. Only the loop thread uses it.
+        /// </summary>
+        private Job myJobToRelease;
+
         public AsyncProcessor(ErrorHandler exceptionHandler = null) {
             myProcessorThread = new Thread(Loop);
             // A background thread does not keep the process alive on exit.
@@ -61,7 +66,7 @@ namespace App.Processing
 
         /// <summary>
         /// inTime is a delay in milliseconds, counted from when the loop applies the operation, not
-        /// from this call. The callback receives the id before the job is queued, so it may cancel
+        /// from this call. The callback receives the id after the job is queued, so it may cancel
         /// it at once.
         /// </summary>
         public int Schedule(long inTime, JobCallback job, string jobName, bool repeat = false, int repeatCount = 0, ValueCallback<int> callback = null) {
@@ -72,10 +77,11 @@ namespace App.Processing
             // When repeat is true, inTime also becomes the repeat interval. repeatCount 0 with
             // repeat means it repeats forever.
             Job DD = myJobsManager.Create(inTime, job, jobName, repeat, repeatCount);
+            int id = Enqueue(inTime, DD);
             if (callback != null) {
-                callback.Invoke(DD.Id);
+                callback.Invoke(id);
             }
-            return Enqueue(inTime, DD);
+            return id;
         }
 
         /// <summary>
@@ -206,21 +212,20 @@ namespace App.Processing
                             // per run, and the job stops being queued once it reaches 0. For
                             // example, repeatCount 3 runs three times.
                             if (job.myRepeatCount == 0) {
-                                Enqueue(job.myRepeatIn, job);
+                                RequeueUnlessCancelled(job);
                                 canRemove = false;
                             } else {
                                 job.myRepeatCount--;
                                 if (job.myRepeatCount > 0) {
-                                    Enqueue(job.myRepeatIn, job);
+                                    RequeueUnlessCancelled(job);
                                     canRemove = false;
                                 }
                             }
                         }
                         if (canRemove) {
-                            // Released before Execute, so the Job may be reset and reused by a new
-                            // Schedule while it is still running. The caller keeps using the
-                            // reference it got back.
-                            myJobsManager.Release(job);
+                            // Released by the loop after Execute returns, so the Job is not reset
+                            // and reused by a new Schedule while it is still running.
+                            myJobToRelease = job;
                         }
                         return job;
                     }
@@ -229,6 +234,32 @@ namespace App.Processing
                 myJobsQueueLock.Exit();
             }
             return null;
+        }
+
+        /// <summary>
+        /// Queues the next run of a repeating job unless a cancel is already its latest operation.
+        /// Checks and appends under one hold of the operations lock. Called on the loop thread,
+        /// which applies the list itself, so no pulse is needed.
+        /// </summary>
+        private void RequeueUnlessCancelled(Job job) {
+            try {
+                myQueueOperationsLock.Enter();
+                JobQueueNode<Job> latest = job.myQueueOP;
+                if (latest != null && latest.myIsCancel && latest.myJob == job) {
+                    return;
+                }
+                job.myInTime = job.myRepeatIn;
+                JobQueueNode<Job> queueOperation = CreateOperation(job, false, null);
+                if (myQueueOperations == null) {
+                    myQueueOperations = queueOperation;
+                } else {
+                    myQueueOperationsTail.myNext = queueOperation;
+                }
+                myQueueOperationsTail = queueOperation;
+                job.myQueueOP = queueOperation;
+            } finally {
+                myQueueOperationsLock.Exit();
+            }
         }
 
 #region ProcessingJobs
@@ -252,6 +283,10 @@ namespace App.Processing
                         GameContext.errorManager.registerException(e.InnerException, "");
                     } catch(System.Exception e) {
                         myExceptionHandler(e);
+                    }
+                    if (job == myJobToRelease) {
+                        myJobToRelease = null;
+                        myJobsManager.Release(job);
                     }
                 }
                 try {
@@ -299,9 +334,11 @@ namespace App.Processing
                 try {
                     myJobsQueueLock.Enter();
                     if (myJobsQueue.Count == 0) {
-                        // Waits with no timeout until QueueOperation pulses. The continue then
-                        // re-reads the clock.
-                        myJobsQueueLock.Wait();
+                        // Waits with no timeout until QueueOperation pulses, unless an operation is
+                        // already pending. The continue then re-reads the clock.
+                        if (myQueueOperations == null) {
+                            myJobsQueueLock.Wait();
+                        }
                         continue;
                     }
                     // The cast to int assumes the next job is due within about 24 days. A negative
