@@ -33,6 +33,8 @@ namespace App.Processing
         /// </summary>
         private readonly HashMap<Str, List<AudioSource>> myAudioSourcesMap = new HashMap<Str, List<AudioSource>>(false, "");
         private readonly HashMap<AudioSource, ITween> myBackMusicFadeTweens = new HashMap<AudioSource, ITween>(false, "");
+        private readonly HashMap<AudioSource, ITween> myMusicFadeTweens = new HashMap<AudioSource, ITween>(false, "");
+        private readonly HashMap<AudioSource, Str> mySourceRequestNames = new HashMap<AudioSource, Str>(false, "");
         private readonly List<AudioSource> activeSoundSources = new List<AudioSource>();
         private readonly List<AudioSource> _backMusicSources = new List<AudioSource>();
 
@@ -228,20 +230,17 @@ namespace App.Processing
 
             configureAudioSource(isLoop, isListenerPauseIgnore, res, true, volume);
             activeSoundSources.Add(res);
+            mySourceRequestNames.Put(res, name);
             return res;
         }
 
         public void StopSound(Str name)
         {
-            float volume;
-            Str path;
-            // This roll is random as well. It may pick a different file than the one playing, or
-            // roll silence, in which case the empty name matches nothing.
-            Str source = _getSourceNameFromRegistry(name, out volume, out path);
-
+            // Sources are matched by the name they were requested with, not by a fresh random
+            // roll, which may name a different file.
             for (int i = activeSoundSources.Count - 1; i >= 0; i--)
             {
-                if (activeSoundSources[i] != null && activeSoundSources[i].clip.name == source.String)
+                if (activeSoundSources[i] != null && mySourceRequestNames[activeSoundSources[i]]?.String == name.String)
                 {
                     _stopSourceWithoutFade(activeSoundSources[i]);
                     activeSoundSources.RemoveAt(i);
@@ -382,9 +381,8 @@ namespace App.Processing
             for (int i = 0; i < _backMusicSources.Count; i++)
             {
                 AudioSource backMusicSource = _backMusicSources[i];
-                // Compares the GameObject name with a "Background music: " prefix. No shown code
-                // sets that name, so do not rely on this check to block duplicates.
-                if (backMusicSource != null && backMusicSource.name == "Background music: " + name)
+                // Compares the registry name each source was requested with.
+                if (backMusicSource != null && mySourceRequestNames[backMusicSource]?.String == name.String)
                 {
                     GameContext.GetLogger(LogLevel.audio)?.Log("blue", "Background music is already playing: " + name);
                     return;
@@ -397,6 +395,7 @@ namespace App.Processing
                 Str path;
                 // The randomly picked file replaces the key. An empty path from a silence roll
                 // makes _setSource return null, and nothing plays.
+                Str requestName = name;
                 name = _getSourceNameFromRegistry(name, out volume, out path);
                 AudioSource source = _setSource(path);
                 if (source == null)
@@ -406,6 +405,7 @@ namespace App.Processing
 
                 configureAudioSource(isLoop, false, source, false, volume);
                 _backMusicSources.Add(source);
+                mySourceRequestNames.Put(source, requestName);
             }
         }
 
@@ -509,18 +509,22 @@ namespace App.Processing
                 fadeTween.setTweenCompletedDelegate(() =>
                 {
                     _stopSourceWithoutFade(source);
+                    if (myMusicFadeTweens[source] == fadeTween) myMusicFadeTweens.Remove(source);
                     fadeTween = null;
                 });
 
+                ITween oldFade = myMusicFadeTweens[source];
+                if (oldFade != null) TweenEngine.removeTween(oldFade);
+                myMusicFadeTweens.Put(source, fadeTween);
                 TweenEngine.addTween(fadeTween);
             }
         }
 
         public bool IsMusicPlaying()
         {
-            // This returns true when the source is free, that is when it is not playing. The
-            // method name suggests the opposite.
-            return isSourceFreeToUse(_musicSource);
+            // This returns true when a music source exists and is not free, that is when it is
+            // playing.
+            return _musicSource != null && !isSourceFreeToUse(_musicSource);
         }
 
         #endregion
@@ -748,6 +752,13 @@ namespace App.Processing
             {
                 if (isSourceFreeToUse(source))
                 {
+                    ITween musicFade = myMusicFadeTweens[source];
+                    if (musicFade != null)
+                    {
+                        TweenEngine.removeTween(musicFade);
+                        myMusicFadeTweens.Remove(source);
+                    }
+
                     //restore params to default before use
                     AudioSource createdSource = source;
                     createdSource.priority = 128;

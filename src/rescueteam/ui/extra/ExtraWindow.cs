@@ -488,7 +488,7 @@ namespace rescueteam.ui.extra
 					scrollButton.setActive (false);
 				} else {
 					// While paused, the stored position is shown instead of the live one.
-					updatePlayingItemUI (musicItem, GameContext.audioManager.IsMusicPlaying() ? mySavedPercentage : -1);
+					updatePlayingItemUI (musicItem, !GameContext.audioManager.IsMusicPlaying() ? mySavedPercentage : -1);
 					musicItem.showPauseButton ();
 
 					scrollButton.setActive (true);
