@@ -394,10 +394,10 @@ namespace WorkNodes
 			if (obj != null)
 			{
 				TableColumn column = (TableColumn)obj;
-				// Blob values must be a Stream, or the cast throws.
+				// Blob values are a Stream, or a stored file that is kept as it is.
 				if (column is BlobColumn)
 				{
-					column.SetValue(new BlobFile(this, (Stream)value));
+					column.SetValue(value as BlobFile ?? new BlobFile(this, (Stream)value));
 				}
 				else
 				{

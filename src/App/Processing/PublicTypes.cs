@@ -266,7 +266,7 @@ namespace Components
 		/// <summary>  compare to  </summary>   
 		public override int CompareTo(object obj)
 		{
-			return _key - ((IntKey)obj)._key;
+			return _key.CompareTo(((IntKey)obj)._key);
 		}
 	}
 
@@ -890,7 +890,13 @@ namespace WorkNodes
 				// the table reports as last committed, while offsets captured earlier, as in a
 				// RowCursor, still hold the old value.
 				_bChanged = false;
-				Update();
+				foreach (HashMap<string, object>.Entry logkvp in _fields)
+				{
+					object o = logkvp.Value;
+					if (o is BlobFile && !ReferenceEquals(o, _changedFields[logkvp.Key]))
+						((BlobFile)o).Delete();
+				}
+				_table.Remove(this);
 				_table.Refresh();
 				foreach (HashMap<string, object>.Entry kvp in _changedFields)
 					_table.Set(kvp.Key, kvp.Value);
