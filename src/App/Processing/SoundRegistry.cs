@@ -33,8 +33,8 @@ namespace App.Processing
                 text = textAsset.text;
             }
 
-            // Only CRLF line endings split rows. A file using LF alone reads as a single row.
-            var lines = text.Split(new[] { "\r\n" }, StringSplitOptions.None);
+            // Both CRLF and LF line endings split rows.
+            var lines = text.Split(new[] { "\r\n", "\n" }, StringSplitOptions.None);
 
             // Rows without a key that come before the first keyed row go into this placeholder
             // entry, which is never stored in the map.
