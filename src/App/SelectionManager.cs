@@ -408,7 +408,7 @@ namespace App
 
     /// <summary>
     /// The group to delete is taken from the first selected entity, and each selected entity then
-    /// drops its last group. Every selected entity is expected to carry a GroupsComponent. The
+    /// drops its last group. A selected entity without a GroupsComponent is skipped. The
     /// component is removed once it holds no groups.
     /// </summary>
     public static void UngroupSelected()
@@ -423,6 +423,8 @@ namespace App
           for (var i = 0; i < selected.Count; i++)
           {
             groups = selected[i].B<GroupsComponent>(GroupsComponent.index);
+            if (groups == null)
+              continue;
             groups.RemoveLastGroup();
             if (groups.GetGroupCount() == 0)
             {
