@@ -164,6 +164,7 @@ namespace App
 			}
 			// Fixed start pose; position X starts at -10, the same as the default start value.
 			cube.position = new Vector3(-10f, -4f, 0f);
+			cube.rotation = Quaternion.identity;
 			cube.localScale = new Vector3(1f, 1f, 1f);
 			((Component)cube).GetComponent<Renderer>().sharedMaterial.SetColor(MaterialUtils._Color, Color.white);
 		}
