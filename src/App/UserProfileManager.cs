@@ -370,6 +370,13 @@ namespace App
       {
         GameContext.GetLogger(LogLevel.core)?.Log("blue", "User profile for delete not found: " + path);
       }
+      lock (this)
+      {
+        if (myCurrentPlayerId == userId)
+        {
+          myCurrentPlayerId = null;
+        }
+      }
       myUsers.removeItem(index);
       GameContext.eventRouter.fireEvent(new ProfileChangedEvent(index));
       SaveUserProfilesInfo();
