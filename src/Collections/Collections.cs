@@ -99,16 +99,17 @@ namespace Collections
 	public static class HashIndexing
 	{
 		/// <summary>
-		/// Maps a hash to a bucket in [0, size) by negating negative hashes. For example, hash -25
-		/// with size 11 gives 25 % 11 = 3.
+		/// Maps a hash to a bucket in [0, size) by negating negative remainders. For example, hash
+		/// -25 with size 11 gives -(-25 % 11) = 3.
 		/// </summary>
 		public static int ComputeBucket(int hash, int size)
 		{
+			hash %= size;
 			if (hash < 0)
 			{
 				hash = -hash;
 			}
-			return hash % size;
+			return hash;
 		}
 
 		/// <summary>
