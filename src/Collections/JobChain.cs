@@ -81,11 +81,17 @@ namespace Collections
                     if (!stepItem.IsCatcher()) {
                         ++myCurrentStep;
                         mySlowStepReporter.Start();
+                        object stepResult = null;
+                        Exception stepError = null;
                         try {
-                            object stepResult = stepItem.Run(result, myBlackboard);
-                            onResult(stepResult);
+                            stepResult = stepItem.Run(result, myBlackboard);
                         } catch (Exception e) {
-                            onError(e);
+                            stepError = e;
+                        }
+                        if (stepError != null) {
+                            onError(stepError);
+                        } else {
+                            onResult(stepResult);
                         }
                         // Logs steps over the threshold, in the PerfTimer's units, with the chain
                         // name.
@@ -179,10 +185,16 @@ namespace Collections
         }
 
         private void RunJobBody() {
+            bool settled = false;
             try {
                 myRunJobBody = false;
-                myCurrentJob.myFunctor(new ChainContinuation(OnFunctorResult), new ChainContinuation(OnFunctorError));
+                myCurrentJob.myFunctor(
+                    new ChainContinuation((r, b) => { settled = true; return OnFunctorResult(r, b); }),
+                    new ChainContinuation((er, b) => { settled = true; return OnFunctorError(er, b); }));
             } catch (Exception e) {
+                if (settled) {
+                    throw;
+                }
                 SetErrorAndContinue(e);
             }
         }
@@ -243,9 +255,12 @@ namespace Collections
 
         private void PopJob() {
             if (myJobStack.Count > 0) {
-                // Pop returns the stack's top, which is normally the job that just finished, so
-                // the outer job is not resumed here.
-                myCurrentJob = myJobStack.Pop();
+                // Pop removes the job that just finished, and the outer job on top, if any, is
+                // resumed.
+                myJobStack.Pop();
+            }
+            if (myJobStack.Count > 0) {
+                myCurrentJob = myJobStack.Peek();
             } else {
                 myCurrentJob = null;
             }
