@@ -16,12 +16,13 @@ namespace Collections
 
     /// <summary>
     /// Locks two objects in hash-code order, so two DualLocks taken over the same pair in opposite
-    /// order do not deadlock. Equal hash codes fall back to argument order.
+    /// order do not deadlock. Equal hash codes are acquired under a shared tie lock.
     /// </summary>
     public class DualLock : IDisposable
     {
         private object _obj1;
         private object _obj2;
+        private static readonly object _tieLock = new object();
 
         public DualLock(object obj1, object obj2) {
             if (obj1.GetHashCode() < obj2.GetHashCode()) {
@@ -31,8 +32,15 @@ namespace Collections
                 _obj2 = obj1;
                 _obj1 = obj2;
             }
-            Monitor.Enter(_obj1);
-            Monitor.Enter(_obj2);
+            if (_obj1.GetHashCode() == _obj2.GetHashCode()) {
+                lock (_tieLock) {
+                    Monitor.Enter(_obj1);
+                    Monitor.Enter(_obj2);
+                }
+            } else {
+                Monitor.Enter(_obj1);
+                Monitor.Enter(_obj2);
+            }
         }
 
         public void Dispose() {
