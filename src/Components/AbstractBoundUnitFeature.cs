@@ -256,9 +256,11 @@ namespace Components {
 
         public void StopWorkProgress() {
             if (myWorkProgressBarWindow != null) {
-                myActiveProgressBars.Remove(myWorkProgressBarWindow);
-                myWorkProgressBarWindow.setActive(false);
-                ProgressBarWindowControl.pushToPool(myWorkProgressBarWindow);
+                // A bar that RemoveAllProgressBars has already pooled is no longer in the list.
+                if (myActiveProgressBars.Remove(myWorkProgressBarWindow)) {
+                    myWorkProgressBarWindow.setActive(false);
+                    ProgressBarWindowControl.pushToPool(myWorkProgressBarWindow);
+                }
                 myWorkProgressBarWindow = null;
             }
 
