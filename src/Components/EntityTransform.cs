@@ -1127,6 +1127,7 @@ namespace Components
 				changeMatrix = true;
 				myViewDeformWasUsedFlag = false;
 				Transform t = myBaseObject._sys_getAnchorObject(IsUseFramePivot()).transform;
+				t.localPosition = Vector3.zero;
 				t.localRotation = Quaternion.Euler(0, 0, 0);
 				t.localScale = Vector3.one;
 			}
@@ -1244,6 +1245,10 @@ namespace Components
 					JsonSerializer animSerializer = serializer.addObject("tweenAnimData"); 
 					GetTweenAnim().serialize(animSerializer);
 				}
+			}
+			if (refTweenAnim != null && !IsUseTweenAnim())
+			{
+				serializer.add("useTweenAnim", false);
 			}
 		}
 		
