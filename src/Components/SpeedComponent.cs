@@ -168,10 +168,9 @@ namespace Components
             var jsonSerializer = k.getObject("SpeedComponent");
             myUseExactSpeed = jsonSerializer.getBool("myUseExactSpeed");
             myExactSpeed = jsonSerializer.getFloat("speed");
-            // These values are read and then thrown away, so both coefficients stay at 1 after
-            // Reset.
-            jsonSerializer.getFloat("mySpeedCoefficientFromSpot", 1f);
-            jsonSerializer.getFloat("mySpeedCoefficientSelf", 1f);
+            // Coefficients missing from the data load as 1, the same value Reset gives them.
+            SetSpeedCoefficientFromSpot(jsonSerializer.getFloat("mySpeedCoefficientFromSpot", 1f));
+            SetSpeedCoefficientSelf(jsonSerializer.getFloat("mySpeedCoefficientSelf", 1f));
             myRole = jsonSerializer.getStr("myRole");
             if (!Str.isNullOrEmpty(myRole))
             {
