@@ -36,15 +36,16 @@ namespace Core
                                                                                                                  pathFollowerComponent.ClearPath();
 
                                                                                                                  // If no direct path exists, a second search targets
-                                                                                                                 // a reachable spot near the workplace instead. This
-                                                                                                                 // retry writes checkpoints from the pathfinder job
-                                                                                                                 // itself, not from the gameplay processor.
+                                                                                                                 // a reachable spot near the workplace instead. Its
+                                                                                                                 // checkpoints are also applied on the gameplay
+                                                                                                                 // processor.
                                                                                                                  if (path.GetCount() == 0) {
                                                                                                                      SpotNode targetSpot = SpotManager.getTargetSpotIfPathExist(startSpot, workPlace
                                                                                                                                                                               , pathFollowerComponent.GetThresholdIndex(), out var isMovingToDot);
 
                                                                                                                      GameContext.pathFinder.queueAsyncJob(() => {
                                                                                                                                                                                   path = PathFinderServer.runPathFinding(worker, startSpot, targetSpot, pathFollowerComponent.GetThresholdIndex() , null, false, null, null, null);
+                                                                                                                                                                                  GameContext.gameplayProcessor.Schedule(0, () => {
                                                          
                                                                                                                                                                                   pathFollowerComponent.SetIsFollowing(true);
                                                                                                                                                                                   for (int i = 0; i < path.GetCount(); i++) {
@@ -67,6 +68,7 @@ namespace Core
                                                                                                                                                                                   }
 
                                                                                                                                                                                   pathFollowerComponent.SetFindingProcess(PathFindingProcess.Found);
+                                                                                                                                                                                  }, "response");
                                                                                                                                                               }    
                                                                                                                                               );
                                                                                                                  }
