@@ -370,6 +370,7 @@ void Hide(  )
 {
 	var m = SizePanel.GetInstance();
 	m.setActive( myOldPanelActive );
+	LevelObject.getLevelObject().transform.position = myLevelObjectPosition;
 	EditorController.ReleaseEditor( this );
 	myFogObject.destroy();
 	clear();
