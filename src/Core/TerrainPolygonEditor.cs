@@ -513,9 +513,8 @@ namespace Core
 					int polygonIndex2 = myEditorPanel.GetSelectedItem();
 					if (polygonIndex2 >= 0 && polygonIndex2 < polygonsCount)
 					{
-						// This cast assumes the chosen item is a TerrainPolygon. A connector
-						// chosen in the panel would make the cast throw.
-						var terrainPolygon = (TerrainPolygon) myTerrainPolygons.getPolygons()[polygonIndex2];
+						// The chosen item may be a TerrainPolygon or a TerrainConnector.
+						BaseObject terrainPolygon = myTerrainPolygons.getPolygons()[polygonIndex2];
 						if (myTerrainPolygons.isLocked(terrainPolygon) || myTerrainPolygons.isHidden(terrainPolygon))
 						{
 							return;
@@ -527,20 +526,52 @@ namespace Core
 						{
 							pointPosition = BaseObject.positionByMagnet(pointPosition.x, pointPosition.y);
 						}
-						if (checkIsPointAlreadyExists(terrainPolygon.getPolyPoints(), pointPosition))
+						if (pointExistsIn(terrainPolygon, pointPosition))
 						{
 							return;
 						}
 						var insertedPoint = insertPoint(terrainPolygon, pointPosition);
 						// The handle is named with the point count after insertion, not with the
 						// index where the point was inserted.
-						addRubberSquare(terrainPolygon, insertedPoint, terrainPolygon.getPointsCount());
+						addRubberSquare(terrainPolygon, insertedPoint, pointsCountOf(terrainPolygon));
 						terrainPolygon.applyModifications();
 					}
 					break;
 				default:
 					return;
 			}
+		}
+
+		private bool pointExistsIn(BaseObject baseObject, Vector2 position)
+		{
+			var polygon = baseObject as TerrainPolygon;
+			if (polygon != null)
+			{
+				return checkIsPointAlreadyExists(polygon.getPolyPoints(), position);
+			}
+			var connector = baseObject as TerrainConnector;
+			if (connector != null)
+			{
+				for (int i = 0; i < connector.getPointsCount(); i++)
+				{
+					if (connector.getPoint(i).Position == position)
+					{
+						return true;
+					}
+				}
+			}
+			return false;
+		}
+
+		private int pointsCountOf(BaseObject baseObject)
+		{
+			var polygon = baseObject as TerrainPolygon;
+			if (polygon != null)
+			{
+				return polygon.getPointsCount();
+			}
+			var connector = baseObject as TerrainConnector;
+			return connector != null ? connector.getPointsCount() : 0;
 		}
 
 		private bool checkIsPointAlreadyExists(IReadOnlyList<PolyPoint> points, Vector2 position)
