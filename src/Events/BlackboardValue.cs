@@ -134,7 +134,9 @@ namespace Events {
                 return serializer.getInt("value", 0);
             }
             if (type == strInt64) {
-                return (long) serializer.getInt("value", 0);
+                long longValue;
+                long.TryParse(serializer.getString("value", ""), NumberStyles.Integer, CultureInfo.InvariantCulture, out longValue);
+                return longValue;
             }
             if (type == strString) {
                 return serializer.getString("value", "");
