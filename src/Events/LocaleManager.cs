@@ -83,8 +83,8 @@ namespace Events
         protected void LoadLocales() {
             myLocales.Clear();
             myLocalesMap.Clear();
-            // Rows split only on CRLF, so a file with bare LF line endings is read as one row.
-            string[] array = LoadLocalizationText().Split(new[] {"\r\n"}, StringSplitOptions.None);
+            // Rows split on CRLF or bare LF line endings.
+            string[] array = LoadLocalizationText().Split(new[] {"\r\n", "\n"}, StringSplitOptions.None);
             // Header row: column 0 holds the keys and each later column is a locale. Empty and
             // repeated locale names are skipped, and positions in list follow the kept columns.
             string[] array2 = array[0].Split('\t');
