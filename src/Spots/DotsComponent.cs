@@ -372,7 +372,7 @@ namespace Spots
         }
 
         /// <summary>
-        /// The per-owner list is matched by reference and the global list by id. Both loops run
+        /// The per-owner list and the global list are both matched by id. Both loops run
         /// backwards so removeAt does not skip the next item.
         /// </summary>
         public static void UnregisterDot( Dot dot )
@@ -384,7 +384,7 @@ namespace Spots
             {
                 for(int i = ownerDots.size()-1; i >= 0; --i )
                 {
-                    if( ownerDots.getItem( i ) == dot )
+                    if( ownerDots.getItem( i ).myId == dot.myId )
                     {
                         ownerDots.removeAt( i );
                     }
