@@ -846,9 +846,9 @@ namespace Spots
                     IReadOnlyList<SequencePart> parts = myMainMeshAnimator.getParts ();
                     
                     for (int j = 0; j < parts.Count; j++) {
-                        MeshAnimator part = (MeshAnimator) parts[j].mySequencePart;
+                        MeshAnimator part = parts[j].mySequencePart as MeshAnimator;
 
-                        if (parts [j].myIndependent) {
+                        if (parts [j].myIndependent && part != null) {
                             Sequence currentSeq = part.getSequence (nameOfAnimation);
 
                             if (currentSeq != null && camIndex > -1 && currentSeq.myCameras != null) {
