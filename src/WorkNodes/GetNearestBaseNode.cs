@@ -139,9 +139,9 @@ public class GetNearestBaseNode : Node {
             }
             
             var behaviorTargetBaseComponent = firstWorkerData.WorkerBase.Entity.getComponent<BlackboardComponent>(BlackboardComponent.index);
-            if (behaviorTargetBaseComponent.GetBool(Str.create("pathFinding.usePorch"))) {
+            if (behaviorTargetBaseComponent.GetBool(Str.create("pathFinding.usePorch")) && firstWorkerData.Path.GetCount() > 0) {
                 // For porch bases an extra portal spot at the worker position is appended after
-                // the last path spot; an empty path throws here.
+                // the last path spot; an empty path is left for SimpleReturnToBaseNode's search.
                 SpotNode preLastSpot = firstWorkerData.Path.GetItem(firstWorkerData.Path.GetCount() - 1);
                 SpotNode portalEndSpot = new SpotNode(-1, 0, 0, 0.1f, preLastSpot.myLayer, null, true) {
                     Position = (Vector2) behaviorTargetBaseComponent.GetVector3(Str.create("workerPosition"))
