@@ -225,9 +225,9 @@ namespace WorkNodes
 		{
 			lock (this)
 			{
-				// QuickIndexOf is used only when the list is sorted by ID alone; every other order
-				// falls back to IndexOf.
-				if (_lastComparer != null && _lastComparer.IsIdOnly())
+				// QuickIndexOf is used only when the list is sorted by ascending ID alone; every
+				// other order falls back to IndexOf.
+				if (_lastComparer != null && _lastComparer.IsIdOnly() && _lastComparer.IsAscending())
 				{
 					return _list.QuickIndexOf(key);
 				}
