@@ -179,7 +179,12 @@ namespace WorkNodes
 			}
 			if (_compoundIndexes.ContainsKey(name))
 			{
+				IStateHolder dropped = (IStateHolder)_compoundIndexes[name];
 				_compoundIndexes.Remove(name);
+				if (object.ReferenceEquals(_compoundIndexesByFirstColumn[dropped.Tooltip()], dropped))
+				{
+					_compoundIndexesByFirstColumn.Remove(dropped.Tooltip());
+				}
 				return;
 			}
 			throw new FieldException(name);
@@ -470,6 +475,8 @@ namespace WorkNodes
 				((IStateHolder)entry.Value).Shrink();
 			}
 			_reader.BaseStream.Seek(0L, SeekOrigin.Begin);
+			_lastCommitted = -1;
+			_currentOffset = -1;
 			_tblStructure.ResetId();
 			// NextId is called once here and once more at the top of each loop pass, including the
 			// pass that hits the end. With 3 records that is 5 calls after ResetId.
@@ -854,6 +861,7 @@ namespace WorkNodes
 					{
 						first.Dispose();
 					}
+					MonitorHelper.Unlock(this);
 					throw;
 				}
 			}
