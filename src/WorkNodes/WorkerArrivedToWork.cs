@@ -81,9 +81,13 @@ namespace WorkNodes
             {
                 bb.SetBool(UnitWorkNode.str_Brigadir, true);
                 bb.RemoveValue(SystemStrings.str_internalJobRequest);
-                // Resets the counter for this role only; counters for other roles stay on the
-                // target.
+                // Resets the arrival counters for this role and every other role of the crew on
+                // the target.
                 bbForTarget.RemoveValue(role);
+                for (int roleIndex = 0; roleIndex < actorRoles.Count; roleIndex++)
+                {
+                    bbForTarget.RemoveValue(actorRoles[roleIndex]);
+                }
                 GameContext.eventRouter.fireEvent(new BeforeWorkOnItemEvent(workerCurrentInteraction));
 
                 for (int i = 0; i < actorRoles.Count; i++)
