@@ -29,10 +29,12 @@ namespace ni.ai.b3
             thought.pushStackEntry(myContent, 0);
             NodeResult isoData = myContent.doJob(entity, thought, blackboard);
 
-            // With -1 the child's entry is never popped, so a finished child stays on the stack
-            // and is resumed by think as its own frame.
+            // With -1 a finished child's entry is popped at once; a Running child's entry stays on
+            // the stack and is resumed by think as its own frame.
             if (myCount == -1) //infinite repeater
             {
+                if (isoData != NodeResult.Running)
+                    thought.popStackEntry(myContent);
                 return NodeResult.Running;
             }
 
