@@ -441,9 +441,9 @@ namespace ni.ai.b3
                 rootTask.setupNodes(this, entry);
                 entry.Int = item.getInt("int", 0);
                 entry.Bool = item.getBool("bool", false);
-                // The float is read back through getInt, so any fractional part saved by serialize
-                // is lost.
-                entry.Float = item.getInt("float", 0);
+                // The float is read back as a float, so any fractional part saved by serialize is
+                // kept.
+                entry.Float = item.getFloat("float", 0.0f);
                 // The child for the next level is chosen by the context id that frame was pushed
                 // with.
                 rootTask = rootTask.getChildByContextId(this, getNextContextId(array, i + 1));
