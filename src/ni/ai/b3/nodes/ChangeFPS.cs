@@ -41,7 +41,7 @@ namespace ni.ai.b3.nodes
 			timeLeft -= TimeManager.GetDeltaTime(true);
 			if (timeLeft <= 0)
 			{
-				mesh.setCurrentSequenceFPS((int)myTargetValue.getValue(entity));
+				mesh.setCurrentSequenceFPS((int)TypeConvert.asFloat(myTargetValue.getValue(entity)));
 				return NodeResult.Success;
 			}
 
