@@ -8,6 +8,11 @@ namespace UnityEngine
             get { return transform.position; }
         }
 
+        public Quaternion rotation
+        {
+            get { return transform.rotation; }
+        }
+
         /// <summary>Nothing is simulated here, so the torque moves nothing.</summary>
         public void AddTorque(Vector3 torque)
         {

@@ -6,7 +6,8 @@ namespace ni.ai.steering {
         public static void lookAtDirection(Vector2 direction, Rigidbody rb, float angle) {
             direction.Normalize();
             if (direction.sqrMagnitude > 0.001f) {
-                rb.AddTorque(new Vector3(0f, 0f, 10f * Time.deltaTime));
+                float delta = Mathf.DeltaAngle(rb.rotation.eulerAngles.z, Mathf.Atan2(direction.y, direction.x) * Mathf.Rad2Deg + angle);
+                rb.AddTorque(new Vector3(0f, 0f, Mathf.Sign(delta) * 10f * Time.deltaTime));
             }
         }
 
