@@ -224,9 +224,9 @@ namespace ni.algo.graph {
 		{
 			SpotNode fromSpot = SpotManager.findNearestSpot(fromPosition);
 			SpotNode toSpot = SpotManager.findNearestSpot(toPosition);
-			// toSpot is dereferenced here before the null check in the overload above, so a
-			// position with no nearby spot fails at this line.
-			finishSpotLayer = toSpot.myLayer;
+			// toSpot may be null when no spot is near the position; the overload above then
+			// handles the missing spot.
+			finishSpotLayer = toSpot != null ? toSpot.myLayer : 0;
 			return runPathFinding(character, fromSpot, toSpot, thresholdIndex, result, ignoreBlocking);
 		}
 
@@ -665,10 +665,10 @@ namespace ni.algo.graph {
 						}
 						if (blockers != null)
 						{
-							for (int i = 0; i < blockers.GetCount(); i++)
+							for (int i = 0; i < searchFinishBlockers.GetCount(); i++)
 							{
 								
-								if (!firstBlocker.Equals(blockers.GetItem(i)))
+								if (!firstBlocker.Equals(searchFinishBlockers.GetItem(i)))
 								{
 									return false;
 								}
@@ -830,6 +830,10 @@ namespace ni.algo.graph {
 			for (int i = 0; i < targets.Count; i++)
 			{
 				var path = deprecatedFindPath(who, targets[i], thresholdIndex);
+				if (path == null)
+				{
+					continue;
+				}
 				var moveComponent = who.get<UnitWorkComponent>(UnitWorkComponent.index);
 				if (isPathPassable(moveComponent != null && moveComponent.CurrentBase != null ? moveComponent.CurrentBase : null, path, SpotManager.getThresholdByIndex(thresholdIndex))) {
 					if (shortestPathSize > path.GetCount())
