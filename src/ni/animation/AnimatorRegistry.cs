@@ -483,7 +483,7 @@ namespace ni.animation
                 }
             }
 
-            // Any exception while loading data is swallowed, and a partly set-up object is still
+            // Any exception while loading data is reported, and a partly set-up object is still
             // returned.
             try
             {
@@ -496,8 +496,9 @@ namespace ni.animation
                 }
                 animator.onObjectCreated();
             }
-            catch (Exception)
+            catch (Exception e)
             {
+                GameContext.errorManager.registerException(e, "");
             }
 
             return animator;
