@@ -712,7 +712,8 @@ public class RendererHolder {
 				ni.utils.material.MaterialUtils.freeMaterial(myRenderer.sharedMaterial);
 		}
 		// The working info returns to the pool, so this holder must not be used afterwards.
-		freeMaterialInfo(myMaterialInfo);
+		myMaterialInfo.reset();
+		materialInfoPool.free(myMaterialInfo);
 	}
 
 	private static Events.PooledList<int> allStencilMasks = initStencilMasks();
