@@ -82,10 +82,10 @@ namespace ni.animation.mesh
                 if (NIMathUtils.insideCircularSegment(frameStart, frameFinish, frame))
                 {
                     int currentFrame = frame - frameStart;
-                    // Wrapped case: start 90, frame 5 and count 20 give -85 + 20 = 5... the offset
-                    // from the start after the wrap.
+                    // Wrapped case: start 90 and frame 5 in a 100-frame sequence give -85 + 100 = 15,
+                    // the offset from the start after the wrap.
                     if (currentFrame < 0)
-                        currentFrame += framesCount;
+                        currentFrame += ma.SequenceFrameCount;
 
                     startTweenParam.processTween(ma, currentFrame, framesCount, startTweenParam, finishTweenParam);
                     return false;
