@@ -46,9 +46,8 @@ namespace ni.animation.mesh
             myCommandsMap.Put(Str.create("createObject"), () => { return new CreateObjectCommand(); });
             myCommandsMap.Put(Str.create("particle"), () => { return new ParticleCommand(); });
             myCommandsMap.Put(Str.create("removePart"), () => { return new RemovePartCommand(); });
-            // These register under playParticle and stopParticle, but PlayParticleCommand saves
-            // its name as "play" or "stop", so a saved file reloads them as PlayCommand or
-            // StopCommand.
+            // These register under playParticle and stopParticle, the same names that
+            // PlayParticleCommand saves.
             myCommandsMap.Put(Str.create("playParticle"), () => { return new PlayParticleCommand(true); });
             myCommandsMap.Put(Str.create("stopParticle"), () => { return new PlayParticleCommand(false); });
         }
@@ -251,8 +250,10 @@ namespace ni.animation.mesh
             if (ma == null)
                 return;
 
-            // A missing or non-MeshAnimator child is null here and is not guarded.
+            // A missing or non-MeshAnimator child is null here and nothing is removed.
             MeshAnimator child = ma.getPart(myPartName) as MeshAnimator;
+            if (child == null)
+                return;
             ma.removePart(child);
             child.destroy();
         }
@@ -364,7 +365,7 @@ namespace ni.animation.mesh
         private readonly bool myPlay;
         private Str myParticleName;
 
-        public PlayParticleCommand(bool play) : base(play ? "play" : "stop")
+        public PlayParticleCommand(bool play) : base(play ? "playParticle" : "stopParticle")
         {
             myPlay = play;
         }
@@ -478,6 +479,7 @@ namespace ni.animation.mesh
 
             var mac = entity.get<MeshAnimatorComponent>(MeshAnimatorComponent.index);
             var mai = mac.GetMeshAnimator();
+            KeyFrameCommand.doCommands(mai, mai, myCommands);
             mai.setEndAnimationHook(() =>
             {
                 dt.SetPaused(true);
@@ -525,8 +527,7 @@ namespace ni.animation.mesh
         }
 
         /// <summary>
-        /// Only the name and X/Y offsets are saved. ZOffset and scale fall back to 0 and 1 on
-        /// reload.
+        /// Saves the name, the X/Y/Z offsets and the scale.
         /// </summary>
         public override void serialize(JsonSerializer serializer)
         {
@@ -535,6 +536,9 @@ namespace ni.animation.mesh
             serializer.add("resName", myResName);
             serializer.add("XOffset", myXOffset);
             serializer.add("YOffset", myYOffset);
+            serializer.add("ZOffset", myZOffset);
+            serializer.add("scaleX", myScaleX);
+            serializer.add("scaleY", myScaleY);
         }
 
         protected override void doCommand(BaseObject composite, BaseObject part)
