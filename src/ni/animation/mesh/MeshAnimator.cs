@@ -1459,10 +1459,12 @@ public class MeshAnimator : BaseObject {
     if (compositeMeshAnimator && myCurrentSequence.myKeyFrames != null) {
       // steps is computed from the full frame period, but each step consumes CurFrameTime, the
       // time left on the current frame.
-      var steps = (int) (time / SequenceFrameTime);
+      var speedCoeff = myCurrentSequence.mySpeedCoeff;
+      var steps = (int) (time * speedCoeff / SequenceFrameTime);
       for (var i = 0; i < steps; i++) {
-        time -= CurFrameTime;   
-        _update(CurFrameTime); 
+        var stepTime = CurFrameTime / speedCoeff;
+        time -= stepTime;   
+        _update(stepTime); 
         processKeyFrame(CurFrameIndex);
       }   
       if (time > 0) {
@@ -1728,7 +1730,7 @@ public class MeshAnimator : BaseObject {
         if (sequence.myCameras != null) {
           for (var i = 0; i < sequence.myCameras.size(); i++) {
             var cameraSequence = sequence.myCameras.at(i);
-            if (cameraSequence.myKeyFrames != null) {
+            if (cameraSequence != null && cameraSequence.myKeyFrames != null) {
               for (var k = cameraSequence.myKeyFrames.size() - 1; k >= 0; k--) {
                 if (cameraSequence.myKeyFrames.at(k).getPart(this) == part) {
                   cameraSequence.myKeyFrames.remove(k);
@@ -2173,6 +2175,10 @@ public class MeshAnimator : BaseObject {
   /// </summary>
   public override void unSerialize(JsonSerializer serializer) {
     myCurrentSequence = null;
+    myNewSequences.Clear();
+    myDelSequences.Clear();
+    myInSequences.Clear();
+    myOutSequences.Clear();
     mySequenceIndexDuringSerialization = 0;
     mySequencesNames.clear();
     mySequences.clear();
@@ -2752,11 +2758,12 @@ public class MeshAnimator : BaseObject {
     
       float sizeX = TransformDataComponent.GetScaleX();
       float sizeY = TransformDataComponent.GetScaleY();
-		  // The scale is divided out twice here, once for gW and gH and again when they are passed
-		  // to buildMesh.
+		  // The scale is divided out once here, for gW and gH, before they are passed to
+		  // buildMesh.
 		  var gW = getFrameWidth(TransformDataComponent) / sizeX / FOW_RESOLUTION;
 		  var gH = getFrameHeight(TransformDataComponent) / sizeY / FOW_RESOLUTION;
-      gridGenOptions.buildMesh(numTilesW, numTilesH, gW / sizeX, gH / sizeY, 0f);
+      gridGenOptions.buildMesh(numTilesW, numTilesH, gW, gH, 0f);
+      myVertices = myMesh.vertices;
       this.updateCollider();
       var currentFrame = myCurrentSequence.myFrames[CurFrameIndex];
 			var unitWKeyFrame = currentFrame.myUVSize.x / FOW_RESOLUTION;
@@ -3387,7 +3394,7 @@ public class MeshAnimator : BaseObject {
 
   public void _sys_setMultilineAs(MeshAnimator meshAnimator) {
     _sys_setMode(Mode.Multiline);
-    _sys_setMultilineInfo(meshAnimator.myWidths, meshAnimator.myHeights);
+    _sys_setMultilineInfo((float[]) meshAnimator.myWidths.Clone(), (float[]) meshAnimator.myHeights.Clone());
     _sys_setMultilineUVs(meshAnimator.InputUVx, meshAnimator.InputUVy);
     setWindowWidth(meshAnimator.getWindowWidth());
     setWindowHeight(meshAnimator.getWindowHeight());
@@ -3435,7 +3442,7 @@ public class MeshAnimator : BaseObject {
     }
     var curSeq = cams.at(camera);
     var oldCam = camera;
-    while (!curSeq.isOriginalSequence && !curSeq.isFlippedSequence) {
+    while (curSeq == null || (!curSeq.isOriginalSequence && !curSeq.isFlippedSequence)) {
       camera++;
       if (camera == cams.size()) {
         camera = 0;
