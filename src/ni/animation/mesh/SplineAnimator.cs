@@ -308,8 +308,10 @@ namespace ni.animation.mesh {
 
 			public void update(float splineTime, Vector4 currentHSBA) {
 				// Finds the first keypoint after index 0 whose time is later than splineTime,
-				// falling back to the last one. This needs at least two keypoints, and equal times
-				// in a and b divide by zero.
+				// falling back to the last one. With fewer than two keypoints the pose stays as it
+				// is, and equal times in a and b divide by zero.
+				if (myKeyPoints.Length < 2)
+					return;
 				int firstKeyIndex = myKeyPoints.Length - 1;
 				for (int i = 1; i < myKeyPoints.Length; i++) {
 					if (myKeyPoints[i].time > splineTime) {
