@@ -663,6 +663,7 @@ namespace ni.game.based
 						{
 							continue;
 						}
+						loadedGuids.Add(guid);
 
 						// Outside the editor a spot becomes only a navigation spot and gets no
 						// entity. In the editor it falls through to createEntity, which builds a
