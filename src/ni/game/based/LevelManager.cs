@@ -212,13 +212,14 @@ namespace ni.game.based
 		
 		/// <summary>
 		/// Fades the shade from 0 to 1 over 0.5 s and then calls tweenCompleted. When fading is
-		/// off, the callback runs at once with the shade shown opaque. While an unshade is running,
-		/// the alpha is left alone so the two fades do not fight over it.
+		/// off, the callback runs at once with the shade shown opaque. A running unshade is
+		/// cancelled first so the two fades do not fight over the alpha.
 		/// </summary>
 		public void createShadingTween(TweenCompleted tweenCompleted = null)
 		{
 			getShadeWindow().setActive(true);
 			destroyTween();
+			myShadingOut = false;
 			if (!myFading)
 			{
 				if (tweenCompleted != null)
@@ -262,6 +263,7 @@ namespace ni.game.based
 			
 			if (!myFading)
 			{
+				getShadeWindow().setActive(false);
 				myShadingOut = false;
 				return;
 			}
