@@ -401,6 +401,10 @@ namespace ni.game.based
 
       myDecors[layer] = anotherDecors;
       myDecors[anotherLayer] = decors;
+
+      LayerEntities<Entity> allObjects = myAllObjects[layer];
+      myAllObjects[layer] = myAllObjects[anotherLayer];
+      myAllObjects[anotherLayer] = allObjects;
     }
 
     /// <summary>
