@@ -49,6 +49,9 @@ namespace ni.game.based
     {
       Stack<MeshAnimator> meshAnimatorPool = getMeshAnimatorPool(resName);
 
+      while (meshAnimatorPool.Count > 0 && (meshAnimatorPool.Peek() == null || !meshAnimatorPool.Peek().isAlive()))
+        meshAnimatorPool.Pop();
+
       // An empty pool falls back to building a new animator from its resource; with returnNull
       // that may yield null.
       if (meshAnimatorPool.Count == 0)
