@@ -228,7 +228,9 @@ namespace ni.game.based
                 // The rate multipliers are set before the rate curves, so the curves assigned next
                 // replace them. The stored curve multipliers are the ones that take effect.
                 emission.rateOverTimeMultiplier = emissionModuleSerializer.getFloat("rateOverTimeMultiplier");
-                emission.rateOverDistance = unSerializeMinMaxCurve(emissionModuleSerializer, "rateOverTimeMultiplier");
+                // The writer keeps the distance curve under this key; a plain number there has none.
+                if (emissionModuleSerializer.getJSONNode("rateOverTimeMultiplier") is ni.utils.json.JSONObject)
+                    emission.rateOverDistance = unSerializeMinMaxCurve(emissionModuleSerializer, "rateOverTimeMultiplier");
                 emission.rateOverTime = unSerializeMinMaxCurve(emissionModuleSerializer, "rateOverTime");
 
             }
