@@ -115,11 +115,11 @@ namespace ni.game.based {
 
         /// <summary>
         /// Every vertex gets the same UV, so the whole circle takes one texel colour. The index is
-        /// checked against the vertex count, not TYPES_COUNT.
+        /// checked against the number of UV points, TYPES_COUNT.
         /// </summary>
         public void setFrame(int index) {
             int vLen = myMesh.vertices.Length;
-            if (index >= vLen) {
+            if (index >= uvPoints.Length) {
                 index = 0;
             }
 
