@@ -548,6 +548,10 @@
                     }
 
                     boundsPolygon = animator.getPartByType(PartTypeEnum.bounds, false) as MeshPolygon;
+                    if (boundsPolygon == null)
+                    {
+                        return;
+                    }
                     cachedListVoxels.Clear();
                     boundsPoints = boundsPolygon.getPolyPoints();
                     for (int i = boundsPoints.Count - 1; i >= 0; i--)
@@ -878,7 +882,11 @@
                                 IIndexedCollection<SpotNode> spots = busySpots.GetBusySpots();
                                 for (int k = 0; k < spots.GetCount(); k++)
                                 {
-                                    FROM_ROOMS.Add(thresholds[spots.GetItem(k)].getValue());
+                                    Node<SpotNode.Room> busyRoom;
+                                    if (thresholds.TryGetValue(spots.GetItem(k), out busyRoom))
+                                    {
+                                        FROM_ROOMS.Add(busyRoom.getValue());
+                                    }
                                 }
                             }
                         }
