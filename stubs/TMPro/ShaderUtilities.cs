@@ -6,6 +6,7 @@ namespace TMPro
 {
     public static class ShaderUtilities
     {
+        public static readonly int ID_MainTex = Shader.PropertyToID("_MainTex");
         public static readonly int ID_FaceColor = Shader.PropertyToID("_FaceColor");
         public static readonly int ID_FaceDilate = Shader.PropertyToID("_FaceDilate");
         public static readonly int ID_OutlineColor = Shader.PropertyToID("_OutlineColor");

@@ -22,7 +22,7 @@ namespace TMPro
         }
 
         /// <summary>The material that texts using this font share unless they are given another.</summary>
-        internal Material material
+        public Material material
         {
             get
             {

@@ -187,6 +187,7 @@ namespace TMPro
             TMP_TextInfo info = new TMP_TextInfo();
             info.characterCount = plain.Length;
             info.lineInfo = new TMP_LineInfo[lengths.Count];
+            info.lineCount = lengths.Count;
             for (int i = 0; i < lengths.Count; i++)
             {
                 float width = lengths[i] * charWidth;

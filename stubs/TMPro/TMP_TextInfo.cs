@@ -5,6 +5,7 @@ namespace TMPro
     public class TMP_TextInfo
     {
         public int characterCount;
+        public int lineCount;
         public TMP_LineInfo[] lineInfo;
     }
 }

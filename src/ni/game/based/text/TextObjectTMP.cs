@@ -98,9 +98,9 @@ namespace ni.game.based.text
 		private bool createOwnMaterial(Str fontStyle)
 		{
 			myUpdated = true;
-			if (myOwnMaterial == null)
+			if (myOwnMaterial == null || myOwnMaterial.GetTexture(ShaderUtilities.ID_MainTex) != getTextMesh().font.material.GetTexture(ShaderUtilities.ID_MainTex))
 			{
-				myOwnMaterial = new Material(getTextMesh().fontSharedMaterial);
+				myOwnMaterial = new Material(myOwnMaterial == null ? getTextMesh().fontSharedMaterial : getTextMesh().font.material);
 				getTextMesh().fontSharedMaterial = myOwnMaterial;
 				return true;
 			}
@@ -214,10 +214,12 @@ namespace ni.game.based.text
 			// Uses the union of line extents rather than mesh bounds for X and Y, while Z still
 			// comes from the mesh bounds. Example: lines spanning x -2..3 and -1..4 give x -2..4,
 			// then multiplied by scale.x.
-			TMP_LineInfo[] lineInfos = textMesh.GetTextInfo(myText).lineInfo;
+			TMP_TextInfo textInfo = textMesh.GetTextInfo(myText);
+			TMP_LineInfo[] lineInfos = textInfo.lineInfo;
+			int lineCount = textInfo.lineCount;
 			// With no lines, falls back to the scaled mesh bounds without storing them in
 			// myBounds.
-			if (lineInfos.Length == 0)
+			if (lineCount == 0)
 			{
 				return _getBounds();
 			}
@@ -226,7 +228,7 @@ namespace ni.game.based.text
 			float maxX = float.MinValue;
 			float maxY = float.MinValue;
 
-			for (int i = 0; i < lineInfos.Length; i++)
+			for (int i = 0; i < lineCount; i++)
 			{
 				TMP_LineInfo lineInfo = lineInfos[i];
 				float minLineX = lineInfo.lineExtents.min.x;
