@@ -400,7 +400,7 @@ namespace ni.game.based.ui
         /// </summary>
         public void setOutline(Color color, float width)
         {
-            if (myOwnMaterial == null)
+            if (myOwnMaterial == null || myTMPInputField.textComponent.fontSharedMaterial != myOwnMaterial)
             {
                 myOwnMaterial = new Material(myTMPInputField.textComponent.fontSharedMaterial);
                 myTMPInputField.textComponent.fontSharedMaterial = myOwnMaterial;
@@ -412,7 +412,7 @@ namespace ni.game.based.ui
 
         public void setUnderlay(Color color, float offsetX, float offsetY, float dilate, float softness)
         {
-            if (myOwnMaterial == null)
+            if (myOwnMaterial == null || myTMPInputField.textComponent.fontSharedMaterial != myOwnMaterial)
             {
                 myOwnMaterial = new Material(myTMPInputField.textComponent.fontSharedMaterial);
                 myTMPInputField.textComponent.fontSharedMaterial = myOwnMaterial;
@@ -433,7 +433,7 @@ namespace ni.game.based.ui
 
         public void setGlow(Color color, float offset, float inner, float outer, float power)
         {
-            if (myOwnMaterial == null)
+            if (myOwnMaterial == null || myTMPInputField.textComponent.fontSharedMaterial != myOwnMaterial)
             {
                 myOwnMaterial = new Material(myTMPInputField.textComponent.fontSharedMaterial);
                 myTMPInputField.textComponent.fontSharedMaterial = myOwnMaterial;
