@@ -233,12 +233,14 @@ namespace ni.game.based.ui
 
         /// <summary>
         /// Keeps the caller's list itself, so later edits to it appear on the next refresh.
-        /// selectedItemIndex sets only the button text, and an out-of-range value leaves the text
-        /// untouched.
+        /// selectedItemIndex sets the stored selection and the button text, and an out-of-range
+        /// value leaves both untouched.
         /// </summary>
         public virtual void initialize(List<ni.utils.str.Str> allItems, int selectedItemIndex = 0)
         {
             myAllItems = allItems;
+            if (myAllItems.Count > selectedItemIndex)
+                mySelectedItemIndex = selectedItemIndex;
             this.setupDropdownList();
 
             if (myButtonText != null && myAllItems.Count > selectedItemIndex)
