@@ -78,12 +78,15 @@ namespace ni.game.based.ui
             }
 
             // Scale is applied only when scaleX or scaleY was present in the saved data.
-            if (isScaleChanged)
+            if (isScaleChanged && mySpinBack != null)
             {
                 PositionUtils.A(mySpinBack.transform, new UnityEngine.Vector3(scaleX, scaleY, 1));
             }
 
-            this.registerHoverCollider(mySpinBack.getCollider());
+            if (mySpinBack != null)
+            {
+                this.registerHoverCollider(mySpinBack.getCollider());
+            }
             this.registerForUpdates();
         }
 
