@@ -180,9 +180,10 @@ namespace ni.game.based.ui
                 else
                 {
                     float newValue;
-                    // A comma is turned into a dot, so "1,5" is read as 1.5.
-                    ni.utils.math.NIMathUtils.TryParse(mySpinInputField.getText().Replace(",", "."), out newValue);
-                    setValue(newValue);
+                    // A comma is turned into a dot, so "1,5" is read as 1.5. A failed parse keeps
+                    // the previous value.
+                    if (ni.utils.math.NIMathUtils.TryParse(mySpinInputField.getText().Replace(",", "."), out newValue))
+                        setValue(newValue);
                 }
 
                 mySpinInputField.setActive(isInputMode);
@@ -320,6 +321,7 @@ namespace ni.game.based.ui
             serializer.add("maxValue", myMaxValue);
             serializer.add("minValue", myMinValue);
             serializer.add("wheelEnabled", IsWheelEnabled);
+            serializer.add("isCycle", myIsCycle);
             serializer.add("roundDigits", myRoundValue);
         }
 
