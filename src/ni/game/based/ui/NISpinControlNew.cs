@@ -204,11 +204,12 @@ namespace ni.game.based.ui
                     else
                     {
                         float newValue;
-                        // Commas are accepted as the decimal separator. The parse result is not
-                        // checked, so the value given by the failed parse is still passed to
-                        // setValue and then clamped.
-                        NIMathUtils.TryParse(mySpinInputField.getText().Replace(",", "."), out newValue);
-                        setValue(newValue);
+                        // Commas are accepted as the decimal separator. A failed parse keeps the
+                        // previous value.
+                        if (NIMathUtils.TryParse(mySpinInputField.getText().Replace(",", "."), out newValue))
+                        {
+                            setValue(newValue);
+                        }
                     }
                     mySpinInputField.setActive(isInputMode);
                     myIsInputMode = isInputMode;
