@@ -167,9 +167,9 @@ namespace ni.game.logic
         public static bool canDoActionsAndSpend(System.Collections.Generic.List<CalcVar> cost,
             System.Collections.Generic.List<CalcVar> specialCost = null)
         {
-            // Both lists are checked before anything is spent, so a failed check never leaves a
-            // partial charge. specialCost is spent first and kept for refund only when it is
-            // affordable.
+            // Both lists are checked, and specialCost is given back if cost no longer fits after
+            // it, so a failed check never leaves a partial charge. specialCost is spent first and
+            // kept for refund only when it is affordable.
             if (isEnoughResources(cost))
             {
                 if (specialCost != null)
@@ -177,6 +177,17 @@ namespace ni.game.logic
                     if (isEnoughResources(specialCost))
                     {
                         spendCost(specialCost);
+
+                        if (!isEnoughResources(cost))
+                        {
+                            for (var i = 0; i < specialCost.Count; i++)
+                            {
+                                GameContext.logicManager.getVariable(specialCost[i].getName()).inc(specialCost[i].getValue());
+                            }
+
+                            return false;
+                        }
+
                         specialRefundVars = specialCost;
                     }
                     else
@@ -399,6 +410,7 @@ namespace ni.game.logic
         {
             myBuildingsBlockArea.Clear();
             myTerrainPolygons.Clear();
+            myLastLevelObject = null;
 
             resetMainReferences();
         }
