@@ -149,6 +149,7 @@ namespace ni.game.logic
 		/// </summary>
 		public void saveProfitToFile()
 		{
+			if (myProfit == null) return;
 			UserProfileManager userProfile = GameContext.userProfile;
 			for (int i = 0; i < myProfit.Count; i++)
 			{
