@@ -159,6 +159,7 @@ namespace ni.game.logic {
 			// with the empty descriptor.
 			if (fabric != null) {
 				entityBase = fabric.Invoke(layer);
+				if (descriptor == null) descriptor = GameObjectDescriptor.emptyDescriptor;
 			} else {
 				if (descriptor == null) {
 					App.Logger dlog = App.GameContext.GetLogger(App.LogLevel.debug);
