@@ -418,8 +418,16 @@ namespace ni.game.logic
                 }
             }
 
-            // Registers the pending search even if no request was sent. In that case the expected
-            // count is 0 and no answer arrives to free the role.
+            // Registers the pending search only when a request was sent. Otherwise no answer
+            // would arrive to free the role, so the role lock is released here.
+            if (_pathFindingRequestWorkersCount == 0)
+            {
+                lock (locked)
+                {
+                    locked.b(role);
+                }
+                return;
+            }
             myRequestWorkersMap.A(_pathFindingRequestId, getArray());
             myRequestsMap.Put(_pathFindingRequestId, _pathFindingRequestWorkersCount);
         }
