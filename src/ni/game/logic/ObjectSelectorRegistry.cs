@@ -116,7 +116,7 @@ namespace ni.game.logic
                 ObjectSelector objectSelector = myBusySelectors.b(i);
                 if (objectSelector.mySelectorEntity != null)
                 {
-                    ObjectSelector.removeObjectSelector(objectSelector.mySelectorEntity);
+                    ObjectSelector.removeObjectSelector(objectSelector.myEntity);
                 }
             }
         }
