@@ -170,8 +170,8 @@ namespace ni.game.logic
         }
 
         /// <summary>
-        /// Writes only action, the condition and a true unlist flag. The parameter and op are not
-        /// written here, though unSerialize reads both.
+        /// Writes action, the condition, a true unlist flag and a non-null parameter as a string.
+        /// Op is not written here, though unSerialize reads it.
         /// </summary>
         public void serialize(JsonSerializer serializer)
         {
@@ -180,6 +180,9 @@ namespace ni.game.logic
 
             if (myUnlistenAfterCompleted)
                 serializer.add("unlistenAfterCompleted", myUnlistenAfterCompleted);
+
+            if (myParameter != null)
+                serializer.add("parameter", myParameter.ToString());
         }
 
         /// <summary>
