@@ -49,8 +49,8 @@ namespace ni.game.logic.actions
         }
 
         /// <summary>
-        /// Operators are tested in the order +, -, =, *, and the first one found wins, so "a=-1"
-        /// splits on '-' into "a=" and 1 and subtracts 1 from a variable named "a=".
+        /// Operators are tested in the order +, -, =, *, and the first one found wins, except that
+        /// '-' is skipped when '=' or '*' is present, so "a=-1" assigns -1 to "a".
         /// </summary>
         private ActionHandler processOperation(string expression)
         {
@@ -69,7 +69,7 @@ namespace ni.game.logic.actions
                 };
             }
 
-            if (expression.Contains("-"))
+            if (expression.Contains("-") && !expression.Contains("=") && !expression.Contains("*"))
             {
                 var split = expression.Split('-');
                 var varName = split[0];
