@@ -127,6 +127,10 @@ namespace ni.game.logic.actions
                         {
                             targetBlackboardComponent.RemoveValue(myVar);
                         }
+                        if (myIsClear && currentBlackboardComponent != null && currentBlackboardComponent != targetBlackboardComponent)
+                        {
+                            currentBlackboardComponent.RemoveValue(myVar);
+                        }
                         // The nested actions get the target, not the entity that triggered the
                         // action.
                         syncIterateActions(feature, myActions, target, complete);
