@@ -192,7 +192,10 @@ namespace ni.game.logic.actions
             actionJson.add("xOffset", myXOffset);
             actionJson.add("yOffset", myYOffset);
             actionJson.add("layerDelta", myLayerDelta);
-            actionJson.add("targetLayer", myTargetLayer);
+            if (isTargetLayer)
+            {
+                actionJson.add("targetLayer", myTargetLayer);
+            }
             actionJson.addNotEmpty("animation", myAnimation);
             actionJson.addNotEmpty("copyDots", copyDots);
             actionJson.add("preserveDotPositions", myPreserveDotPositions);
