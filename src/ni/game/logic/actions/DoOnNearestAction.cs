@@ -40,7 +40,8 @@ namespace ni.game.logic.actions
             json.addNotEmpty("label", myLabel);
             json.addNotEmpty("featureName", myFeatureName);
             json.add("forceComplete", isForceComplete);
-            json.add("distance", myDistance);
+            if (checkDistanceToTarget)
+                json.add("distance", myDistance);
         }
 
         public override void loadFromJson(JsonSerializer json)
