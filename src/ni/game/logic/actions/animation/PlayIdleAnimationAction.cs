@@ -136,6 +136,11 @@ namespace ni.game.logic.actions.animation
                     return true;
                 }
             }
+            else
+            {
+                complete();
+                return true;
+            }
 
             // Returning false means completion is pending on the timer or on the loop hook.
             return false;
