@@ -44,10 +44,10 @@ namespace ni.game.logic.actions.animation
             base.process(feature, entity, complete);
             if (checkAllConditions(entity))
             {
-                var meshAnimator = entity.GetComponent<MeshAnimatorComponent>(MeshAnimatorComponent.index).GetMeshAnimator();
+                var meshAnimator = entity.GetComponent<MeshAnimatorComponent>(MeshAnimatorComponent.index)?.GetMeshAnimator();
                 // An empty name or a part that does not exist is ignored, and the action still
                 // completes.
-                if (!Str.isNullOrEmpty(this.myPartName) && meshAnimator.getPart(this.myPartName) != null)
+                if (meshAnimator != null && !Str.isNullOrEmpty(this.myPartName) && meshAnimator.getPart(this.myPartName) != null)
                 {
                     ni.game.based.BaseObject part = meshAnimator.getPart(this.myPartName);
                     meshAnimator.removePart(part);
