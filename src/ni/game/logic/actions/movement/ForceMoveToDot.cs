@@ -33,6 +33,7 @@ namespace ni.game.logic.actions.movement
         private Str myTargetDot;
         private float myTravelTime;
         private int myDeltaLayer;
+        private int myDotDeltaLayer;
         private bool mySelfTarget;
         private bool myChangeOrientation;
         private bool myIsLinearMovement;
@@ -164,9 +165,8 @@ namespace ni.game.logic.actions.movement
             Dot dot = DotsComponent.FindDot((Core.Entity) destinationE, myTargetDot);
             if (dot != null)
             {
-                // Accumulates into the field, so every run adds the dot's z again to the layer
-                // shift used by later runs of this instance.
-                myDeltaLayer += (int)dot.myPosition.z;
+                // The dot's z is added to the configured layer shift for this run only.
+                myDotDeltaLayer = (int)dot.myPosition.z;
             }
 
             return DotsComponent.GetDotPosition((Core.Entity) destinationE, myTargetDot);
@@ -183,7 +183,8 @@ namespace ni.game.logic.actions.movement
             EntityTransform tc = entity.get<EntityTransform>(EntityTransform.index);
             // Layer is shifted before moving, relative to the current layer, so repeated moves
             // stack.
-            tc.SetLayer(tc.GetLayer() + myDeltaLayer);
+            tc.SetLayer(tc.GetLayer() + myDeltaLayer + myDotDeltaLayer);
+            myDotDeltaLayer = 0;
 
             ITween destinationTween;
 
