@@ -36,7 +36,7 @@ namespace ni.game.logic.actions.movement
 
 		protected Str mySearchBy;
 		protected Str myTargetDot;
-		private Str myAlternativeDot;
+		protected Str myAlternativeDot;
 		private bool isClosestPath = false;
 		private bool sendToFreeDot;
 
@@ -173,19 +173,21 @@ namespace ni.game.logic.actions.movement
 				pathFollowerComponent.a();
 				sendTarget(entity, targets, alternativeTargets, target =>
 				{
+					// A target taken from the alternative list is reached through the alternative dot.
+					var targetDot = targets != alternativeTargets && targets.Contains(target) ? myTargetDot : myAlternativeDot;
 					// Takes the first dot named by targetDot that is not busy and reserves it, so
 					// two characters sent to the same target spread over its dots.
 					if (sendToFreeDot)
 					{
 						var visitedDots = new List<Dot>();
 						var dotsComponent = target.getObject<DotsComponent>(DotsComponent.index);
-						dotsComponent.CollectDotsByDataList(myTargetDot, visitedDots);
+						dotsComponent.CollectDotsByDataList(targetDot, visitedDots);
 						bool sendingIsDone = false;
 						for (int j = 0; j < visitedDots.Count; j++)
 						{
 							if (!dotsComponent.IsBusy(visitedDots[j].myId))
 							{
-								UnitsManager.sendCharacterToFollowTarget(entity, target, myTargetDot, visitedDots[j], () =>
+								UnitsManager.sendCharacterToFollowTarget(entity, target, targetDot, visitedDots[j], () =>
 								{
 									var descriptorComponent = entity.getOrAddObject<GameObjectDescriptorComponent>(GameObjectDescriptorComponent.index);
 									entity.getOrAddObject<ThoughtComponent>(ThoughtComponent.index).SetupMainThought(descriptorComponent.GetGameObjectDescriptor().getRole(), getPathFollowingB3Name());
@@ -208,7 +210,7 @@ namespace ni.game.logic.actions.movement
 						// null dot.
 						if (!sendingIsDone)
 						{
-							UnitsManager.sendCharacterToFollowTarget(entity, target, myTargetDot, null, () =>
+							UnitsManager.sendCharacterToFollowTarget(entity, target, targetDot, null, () =>
 							{
 								var descriptorComponent = entity.getOrAddObject<GameObjectDescriptorComponent>(GameObjectDescriptorComponent.index);
 								entity.getOrAddObject<ThoughtComponent>(ThoughtComponent.index).SetupMainThought(descriptorComponent.GetGameObjectDescriptor().getRole(), getPathFollowingB3Name());
@@ -222,7 +224,7 @@ namespace ni.game.logic.actions.movement
 					}
 					else
 					{
-						UnitsManager.sendCharacterToFollowTarget(entity, target, myTargetDot, null, () =>
+						UnitsManager.sendCharacterToFollowTarget(entity, target, targetDot, null, () =>
 						{
 							var descriptorComponent = entity.getOrAddObject<GameObjectDescriptorComponent>(GameObjectDescriptorComponent.index);
 							entity.getOrAddObject<ThoughtComponent>(ThoughtComponent.index).SetupMainThought(descriptorComponent.GetGameObjectDescriptor().getRole(), getPathFollowingB3Name());
@@ -286,9 +288,8 @@ namespace ni.game.logic.actions.movement
 					return false;
 				}
 
-				// Switching to the alternative list also overwrites myTargetDot on this shared
-				// action object, so later runs keep using the alternative dot.
-				myTargetDot = myAlternativeDot;
+				// Switching to the alternative list; the alternative dot is then chosen per send,
+				// without changing this shared action object.
 				targets = alternativeTargets;
 			}
 
@@ -325,9 +326,6 @@ namespace ni.game.logic.actions.movement
 						if (availableTargets.Count == 0 && alternativeTargets != null && alternativeTargets.Count != 0)
 						{
 							availableTargets = getTargetsWithUnblockedPath(entity, alternativeTargets, thresholdIndex);
-							// Same persistent dot switch as in getTargets, applied when no main
-							// target has an open path.
-							myTargetDot = myAlternativeDot;
 						}
 						if (availableTargets.Count != 0)
 						{

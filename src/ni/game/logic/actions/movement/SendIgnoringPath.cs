@@ -91,7 +91,7 @@ namespace ni.game.logic.actions.movement
 
 				entity.getOrAddObject<SpeedComponent>(SpeedComponent.index).SetExactSpeed(this.mySpeed);
 
-				sendIgnoringSpots(entity, target, myTargetDot);
+				sendIgnoringSpots(entity, target, targets == alternativeTargets ? myAlternativeDot : myTargetDot);
 				var descriptorComponent = entity.getObject<GameObjectDescriptorComponent>(GameObjectDescriptorComponent.index);
 				entity.getOrAddObject<ThoughtComponent>(ThoughtComponent.index).SetupMainThought(descriptorComponent.GetGameObjectDescriptor().getRole(), getPathFollowingB3Name());
 				var meshAnimatorComponent = entity.getObject<MeshAnimatorComponent>(MeshAnimatorComponent.index);
@@ -138,7 +138,7 @@ namespace ni.game.logic.actions.movement
 			if (this.myGetPositionFromBlackBoard)
 			{
 				var characterBlackboardComponent = character.getObject<BlackboardComponent>(BlackboardComponent.index);
-				Str myDotBlackboardPositionKey = Str.create(myTargetDot.String + SystemStrings.str_position.String);
+				Str myDotBlackboardPositionKey = Str.create(dotName.String + SystemStrings.str_position.String);
 				if (characterBlackboardComponent.HasValue(myDotBlackboardPositionKey))
 				{
 					pos = (Vector2) characterBlackboardComponent.GetVector3(myDotBlackboardPositionKey);
