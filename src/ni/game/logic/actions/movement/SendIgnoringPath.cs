@@ -45,9 +45,8 @@ namespace ni.game.logic.actions.movement
 
 		protected override bool process(FeatureBase feature, Entity entity, ActionHandler complete)
 		{
-			// This log reads the blackboard name before the validity check below, so it needs a
-			// live entity that has a blackboard component.
-			GameContext.GetLogger(LogLevel.debug)?.Log("red", "Process SendIgnoringPath action, character =\"" + entity.getObject<BlackboardComponent>(BlackboardComponent.index).GetName() + "\", ,characterSequence=" + myCharacterSequence.String +
+			// This log runs before the validity check below, so it uses the log-safe entity name.
+			GameContext.GetLogger(LogLevel.debug)?.Log("red", "Process SendIgnoringPath action, character =\"" + EntityUtils.getEntityNameForLog(entity) + "\", ,characterSequence=" + myCharacterSequence.String +
 				"\", " + mySearchBy + " =\"" + this.myTarget.String + "\", targetDot =\"" + this.myTargetDot.String + "\", speed = " + this.mySpeed + ", feature:" + feature.getName().String);
 			if (!EntityUtils.isEntityValid(entity))
 			{
