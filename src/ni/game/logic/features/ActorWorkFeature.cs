@@ -654,7 +654,7 @@ public class ActorData
         if (FeatureBeforeWorkWorker != null)
         {
             actorData.myFeatureBeforeWorkWorker = FeatureFabric.loadFromJson(FeatureBeforeWorkWorker,
-                Str.create("FeatureBeforeWorkWorker"), 0, bindKeyChain);
+                Str.create("FeatureBeforeWorkWorker"), index, bindKeyChain);
         }
 
         //Finish work for worker, create and add param
