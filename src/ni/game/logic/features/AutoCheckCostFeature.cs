@@ -82,15 +82,15 @@ public class AutoCheckCostFeature : FeatureBase
             for (int i = 0; i < costVars.Count; i++)
             {
                 CalcVar costVar = costVars[i];
-                ulong listenerId = GameContext.logicManager
-                    .getVariable(costVar.getName(), 0f)
-                    .addValueListener(listener);
+                var variable = GameContext.logicManager
+                    .getVariable(costVar.getName(), 0f);
+                ulong listenerId = variable.addValueListener(listener);
 
                 myUnbinders.Add(() =>
                 {
                     // Set before removal so a notification already in flight is ignored.
                     myUnbinded = true;
-                    costVar.removeValueListener(listenerId);
+                    variable.removeValueListener(listenerId);
                 });
             }
 
