@@ -36,8 +36,8 @@ public class BuyObjectFeature : FeatureBase
             // The event carries the spent cost and the entity's world position.
             GameContext.eventRouter.fireEvent(
                 new ResourcesRemovedAtPositionEvent(getCost(), positionComponent.GetBaseObject().transform.position));
-            // The complete handler is not passed on to the base call.
-            base.doActions(entity);
+            // The complete handler is passed on to the base call.
+            base.doActions(entity, complete);
         }
     }
 }
