@@ -93,7 +93,7 @@ namespace ni.game.logic.features
 
       // Only the next unfired checkpoint is compared; executeCheckpoints then fires every
       // checkpoint already passed, in order.
-      if (myCheckPoints != null && myCheckPoints.size() > 0 && myCurrentValue >= myCheckPoints.get(myCurrentCheckpoint))
+      if (myCheckPoints != null && myCurrentCheckpoint < myCheckPoints.size() && myCurrentValue >= myCheckPoints.get(myCurrentCheckpoint))
       {
         executeCheckpoints();
       }
