@@ -136,14 +136,14 @@ namespace ni.game.logic.workqueue
 		}
 
 		/// <summary>
-		/// Both animators are read from the base's mesh, so newAnimator is the base's own animator.
+		/// The active animator is read from the base's mesh and newAnimator from the worker's mesh.
 		/// The computed index is applied to it and then to the worker's orientation.
 		/// </summary>
 		private static void copyOrientationFromWb(Entity newEntity, Entity wbEntity)
 		{
 			var mesh = wbEntity.get<MeshAnimatorComponent>(MeshAnimatorComponent.index);
 			var activeAnimator = mesh.GetMeshAnimator();
-			var newAnimator = mesh.GetMeshAnimator();
+			var newAnimator = newEntity.get<MeshAnimatorComponent>(MeshAnimatorComponent.index).GetMeshAnimator();
 			// Converts the base's camera index to an angle in degrees, and back to radians when
 			// mapping onto the camera count. For example, index 2 of 8 maps to index 2 of 8, while
 			// a different count rescales it.
@@ -354,14 +354,13 @@ namespace ni.game.logic.workqueue
 		}
 
 		/// <summary>
-		/// The busy counter is incremented before the queue attempt and is not undone if queueing
-		/// fails.
+		/// The busy counter is incremented only when this call newly queued the order.
 		/// </summary>
 		public static void tryAddToQueue(WorkOrder workOrder)
 		{
-			if (workOrder.ActorWorkFeature.isProductionWork())
-				UnitWorkComponent.IncrementBusyWorkers();
             bool isQueued = _tryAddToQueue(workOrder, out bool isMarkChanged);
+			if (isMarkChanged && workOrder.ActorWorkFeature.isProductionWork())
+				UnitWorkComponent.IncrementBusyWorkers();
 			// Fallback actions run only when the order was neither queued nor already present,
 			// such as for a dead target or one under construction.
 			if (!isMarkChanged && !isQueued)
