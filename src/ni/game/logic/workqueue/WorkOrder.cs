@@ -162,8 +162,8 @@ namespace ni.game.logic.workqueue
         public int CompareTo(object obj)
         {
             WorkOrder workOrder = (WorkOrder)obj;
-            // Throws if TargetEntity is null, since Equals is called on it.
-            if (TargetEntity.Equals(workOrder.TargetEntity))
+            // An order with no target is never equal to another; it is ordered by creation.
+            if (TargetEntity != null && TargetEntity.Equals(workOrder.TargetEntity))
                 return 0;
             return __system_index - workOrder.__system_index;
         }
@@ -234,6 +234,8 @@ namespace ni.game.logic.workqueue
                     {
                         System.Guid.TryParse(workersList.getItem(k).getString("guid"), out var guid);
                         var workerEntity = Entity.getEntityByGuid(guid);
+                        if (workerEntity == null)
+                            continue;
                         addWorker(key, workerEntity);
                         // Among the workers of a role, the last one flagged as Brigadir becomes
                         // the anchor for the restored progress bar.
