@@ -200,8 +200,8 @@ namespace ni.game.tutorial
 						myTutorialFogScreen.removeFromDispatcherPump(bo);
 					}
 					
-					// Assumes every tracked entity with a transform has a TweenRegistry.
-					entity.GetComponent<TweenRegistry>(TweenRegistry.index).destroyTween(str_tutorial_brightness_effect);
+					// A tracked entity with a transform may have no TweenRegistry.
+					entity.GetComponent<TweenRegistry>(TweenRegistry.index)?.destroyTween(str_tutorial_brightness_effect);
 					
 					Vector4 hsba = component.GetBaseObject().getEffectHSBA();
 					// Zeroes the brightness channel so the object does not stay frozen mid-pulse.
@@ -251,7 +251,7 @@ namespace ni.game.tutorial
 						myTutorialFogScreen.removeFromDispatcherPump(component.GetBaseObject());
 					}
 					
-					entity.GetComponent<TweenRegistry>(TweenRegistry.index).destroyTween(str_tutorial_brightness_effect);
+					entity.GetComponent<TweenRegistry>(TweenRegistry.index)?.destroyTween(str_tutorial_brightness_effect);
 				}
 			}
 
