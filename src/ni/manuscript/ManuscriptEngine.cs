@@ -204,7 +204,8 @@ namespace ni.manuscript
           // registered by name.
           script.completed();
           myScripts.RemoveAt(ii);
-          myScriptsByName.Remove(script.getName());
+          if (myScriptsByName.TryGetValue(script.getName(), out var named) && named == script)
+            myScriptsByName.Remove(script.getName());
           continue;
         }
 
