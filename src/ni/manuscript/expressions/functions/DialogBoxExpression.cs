@@ -53,7 +53,7 @@ namespace ni.manuscript.expressions.functions
 			// The copy starts its countdown from the full delay.
 			e.myRemainingTime = myFloatTime;
 			
-			return this;
+			return e;
 
 		}	
 		
@@ -212,7 +212,7 @@ namespace ni.manuscript.expressions.functions
 			e.myTargetObjectVarName = myTargetObjectVarName;
             e.myShowMouseIcon = myShowMouseIcon;
 			
-			return this;
+			return e;
 		}	
 		
 		public override void serialize(JsonSerializer serializer)
@@ -229,10 +229,10 @@ namespace ni.manuscript.expressions.functions
 			{
 				serializer.add("target", myTargetObjectVarName);
 			}
-			// Saved as a plain number after the /100 conversion, while load divides by 100 again.
+			// Saved back in hundredths, matching the /100 conversion on load.
 			if (myDistance > 0)
 			{
-			    serializer.add("distance", myDistance);
+			    serializer.add("distance", myDistance * 100f);
 			}
 
             if (!myShowMouseIcon)
