@@ -62,6 +62,7 @@ namespace ni.manuscript.expressions.functions {
 					if (dialog == null) {
 						GameContext.GetLogger(LogLevel.error)?.Log("Диалог для уровня" + level.getWindowName() + ", не найден.Имя диалога=" + myDialogName);
 
+						myIsDialogWorking = false;
 						return true;
 					}//if
 
