@@ -164,7 +164,7 @@ namespace ni.manuscript.expressions.functions {
 			}//if
 
 			// The new value is written only on the step where the condition holds.
-			if (setIfOperationSuccess(script, calcVar)) {
+			if (calcVar != null && setIfOperationSuccess(script, calcVar)) {
 				VarExpression value = script.getVar(myNewValue);
 				calcVar.setValue(value.getValueAsFloat());
 
