@@ -160,6 +160,7 @@ namespace ni.manuscript.expressions.functions {
 
 			myCaught = false;
 			myHasListener = false;
+			myCurrentTimeout = 0;
 		}//clear
 	}//class WaitButtonClick
 }//namespace ni.manuscript.expressions.functions
