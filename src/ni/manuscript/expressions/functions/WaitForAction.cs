@@ -135,6 +135,7 @@ namespace ni.manuscript.expressions.functions {
 
 			myCaught = false;
 			myHasListener = false;
+			myCurrentTimeout = 0;
 
 			// Clearing drops the script reference so the instance does not keep it alive between
 			// runs.
