@@ -107,7 +107,7 @@ namespace ni.manuscript.expressions.functions {
 			}//if
 			
 			VarExpression value = script.getVar(myValue);
-			string op = script.getVar(myOp).getValue();
+			string op = calcVar == null ? "" : script.getVar(myOp).getValue();
 
 			// Only >, <, ==, !=, >= and <= are recognised. Any other operator falls through and
 			// waits for the timeout.
