@@ -26,7 +26,7 @@ namespace ni.manuscript.expressions.functions {
 		private bool isComplete = false;
 
 		public override bool execute(Manuscript script, float deltaTime) {
-			// isComplete is never reset, so a reused instance keeps completing at once.
+			// Once complete, the step keeps completing at once until clear() resets it.
 			if (isComplete) {
 				return true;
 			}//if
@@ -48,6 +48,7 @@ namespace ni.manuscript.expressions.functions {
 
 		public override void clear() {
 			base.clear();
+			isComplete = false;
 			if (myListenerHolder != null) {
 				myListenerHolder.unlisten();
 				myListenerHolder = null;
