@@ -625,7 +625,7 @@ namespace ni.serialization
         {
             JsonSerializer jsonSerializer = create(filePath);
             obj.unSerialize(jsonSerializer);
-            if (jsonSerializer.myObject == null)
+            if (jsonSerializer == null || jsonSerializer.myObject == null)
                 return default;
             
             return obj;
@@ -660,7 +660,7 @@ namespace ni.serialization
         {
             JsonSerializer jsonSerializer = createFromCommonTextFile(Str.create(filePath));
             obj.unSerialize(jsonSerializer);
-            if (jsonSerializer.myObject == null)
+            if (jsonSerializer == null || jsonSerializer.myObject == null)
                 return default;
             
             return obj;
