@@ -205,7 +205,7 @@ namespace ni.serialization
             string[] strings = new string[array.Length];
             for(int i = 0; i < strings.Length; ++i)
             {
-                strings[i] = array[i].ToString();
+                strings[i] = System.Convert.ToString(array[i], System.Globalization.CultureInfo.InvariantCulture);
             }
 
             string resultStr = string.Join(",", strings);
