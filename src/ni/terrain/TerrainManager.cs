@@ -526,6 +526,7 @@ namespace ni.terrain
                                 EntityTransform tdc = outerBoundsOrHole.TransformDataComponent;
                                 int layer = tdc.GetLayer();
                                 tdc.SetAutoUpdate(false);
+                                allTerrains.Add(outerBoundsOrHole);
                                 // Terrain Z is set from one layer below its own and is frozen with
                                 // SetAutoUpdate(false).
                                 tdc.ApplyZ(EntityTransform.CalculateZ(layer - 1, 0f));
@@ -542,6 +543,7 @@ namespace ni.terrain
                         }
                     }
                 }
+                enableTerrainCollider( true );
                 // Non-terrain objects are placed only after every terrain layer is known, because
                 // placement reads myTerrainLayers.
                 for (int index = ConfigConstants.LayersNumber() - 1; index >= 0; index--)
@@ -564,6 +566,7 @@ namespace ni.terrain
                 }
                 // Spots must be built before connectors, because initForSpots fills allTerrains,
                 // which initForConnectors walks.
+                allTerrains.Clear();
                 initForSpots(levelObject, levelObjects);
                 initForConnectors(levelObject);
             }
@@ -671,7 +674,7 @@ namespace ni.terrain
                     // Every second row is shifted by yStep (0.16) to stagger the spots against the
                     // row above.
                     float xOffset = 0;
-                    if (row % 2 == 0)
+                    if (j % 2 == 0)
                     {
                         xOffset += yStep;
                     }
