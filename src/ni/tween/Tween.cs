@@ -170,8 +170,8 @@ namespace ni.tween
 
         bool myExternalSet;
         /// <summary>
-        /// With useExternalSet, the next update adds the clock reading to this value instead of the
-        /// normal frame delta.
+        /// With useExternalSet, the next update adds one frame delta to this value instead of the
+        /// clock difference.
         /// </summary>
         public void setCurrentTime(float currentTime, bool useExternalSet = false)
         {
@@ -229,9 +229,9 @@ namespace ni.tween
             if (myExternalSet)
             {
                 myExternalSet = false;
-                // The externally set time is added to the raw clock reading, not to the delta, and
-                // the flag is cleared so this happens only once.
-                myCurrentTime = previousCurrentTime + currentTimeElasped;
+                // One frame delta is added to the externally set time, and the flag is cleared so
+                // this happens only once.
+                myCurrentTime = previousCurrentTime + TimeManager.GetDeltaTime(isGameplayType);
             }
             
             _update(suppressCompletedDelegate);

@@ -97,8 +97,8 @@ namespace ni.tween
                     myReverse = !myReverse;
                 }
 
-                // External set, so the next update puts elapsed time at the offset plus the clock
-                // reading.
+                // External set, so the next update puts elapsed time at the offset plus one frame
+                // delta.
                 this.setCurrentTime(myDataContainer.myTweenAnimTimeInSeconds * (setRandom / 100.0f), true);
             }
 
