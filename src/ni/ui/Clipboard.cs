@@ -127,9 +127,8 @@ namespace ni.ui
         private static void setString(string value)
         {
             myString = value;
-            // Rewrites the system buffer until it reads back equal to the value. If the platform
-            // never reports the same string, this loop does not end.
-            while (UnityEngine.GUIUtility.systemCopyBuffer != value)
+            // Writes the system buffer once when it does not already read back equal to the value.
+            if (UnityEngine.GUIUtility.systemCopyBuffer != value)
                 UnityEngine.GUIUtility.systemCopyBuffer = value;
         }
 
