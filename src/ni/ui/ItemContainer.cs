@@ -85,6 +85,7 @@ namespace ni.ui {
             serializer.add("itemsCount", myItemsCount);
             serializer.add("item", ItemName);
             serializer.add("horizontal", isHorizontal);
+            serializer.add("maxItemsInColumn", myMaxItemsInColumn);
             // optional
             if (NIMathUtils.notZero(myXOffsetBetweenElements))
                 serializer.add("xOffsetBetweenElements", myXOffsetBetweenElements);
