@@ -101,6 +101,8 @@ namespace ni.ui {
 
 
     public void createLTOffsetContainer(float width, float height) {
+            myLeftXOffset = width;
+            myTopYOffset = height;
             myLTOffsetContainer = NIContainerClass.build("LTOffsetContainer", width, height);
             myLTOffsetContainer.setMinMaxSize(width, height, width, height);
             addChild(myLTOffsetContainer);
@@ -108,6 +110,8 @@ namespace ni.ui {
         }
 
         public void createRBOffsetContainer(float width, float height) {
+            myRightXOffset = width;
+            myBotYOffset = height;
             myRBOffsetContainer = NIContainerClass.build("RBOffsetContainer", width, height);
             myRBOffsetContainer.setMinMaxSize(width, height, width, height);
             addChild(myRBOffsetContainer);
@@ -115,6 +119,8 @@ namespace ni.ui {
         }
 
         public void createContentContainer(Str itemName, Type itemClass) {
+            myItemName = itemName;
+            myItemClass = itemClass ?? typeof(MeshAnimator);
             if (!Str.isNullOrEmpty(itemName)) {
                 JsonSerializer serializer = AnimatorRegistry.getJson(itemName);
                 if (serializer != null) {
