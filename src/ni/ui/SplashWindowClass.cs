@@ -53,7 +53,7 @@ namespace ni.ui
             catch
             {
             }
-            // Runs even when no file was loaded; resizeSprite then reads a sprite that may be
+            // Runs even when no file was loaded; resizeSprite then skips a sprite that is
             // null.
             resizeSprite();
         }
@@ -65,6 +65,10 @@ namespace ni.ui
 
         private void resizeSprite()
         {
+            if (mySpriteRenderer.sprite == null)
+            {
+                return;
+            }
             Vector3 spriteSize = mySpriteRenderer.sprite.bounds.size;
 
             float resizeX = 2 * CameraUtils.getMaxX21x9() / spriteSize.x;
