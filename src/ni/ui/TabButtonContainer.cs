@@ -111,8 +111,8 @@ namespace ni.ui
                 return;
             }
 
-            // Only tabs from index onward are disabled; earlier tabs keep their state.
-            for (int i = index; i < myItems.Count; i++)
+            // All tabs are disabled before the selection is applied.
+            for (int i = 0; i < myItems.Count; i++)
             {
                 myItems[i].disableTab();
             }
