@@ -36,6 +36,7 @@ namespace ni.ui
 
         private static readonly RaycastHit[] myRaycastHits = new RaycastHit[100];
         private static readonly ItemList<BaseObject> myRaycastObjects = new ItemList<BaseObject>(100);
+        private static readonly RaycastHit[] myRaycastObjectHits = new RaycastHit[100];
         private readonly List<WindowsLayer> myLayers = new List<WindowsLayer>();
 
         private int myRaycastHitsCount;
@@ -375,6 +376,10 @@ namespace ni.ui
             for (int i = myLayers.Count - 1; i >= 0; i--)
             {
                 BaseObject top = myLayers[i].getWindowOnTop();
+                if (top != null && top == myOnTopWindow)
+                {
+                    return;
+                }
                 if (top != null && top != myOnTopWindow)
                 {
                     myOnTopWindow = top;
@@ -1221,6 +1226,7 @@ namespace ni.ui
                             if (!GameContext.EditorMode || (baseObject.rendererHolder == null || !baseObject.rendererHolder.useAlphaWithCollider || baseObject.testAlphaForHit(ray0)))
                             {
                                 myHoveredColliders.Add(ray0.collider, ray0);
+                                myRaycastObjectHits[myRaycastObjects.size()] = ray0;
                                 myRaycastObjects.push(baseObject);
                             }
                         }
@@ -1230,12 +1236,12 @@ namespace ni.ui
                 //не знаю почему этого не было, возможно так и задумано, но раз коллайдер относится к объекту под маской, выводить поинт наведения неправильно
                 if (myRaycastHitsCount > 0)
                 {
-                    // This loop indexes myRaycastObjects with the hit index, which lines up only
-                    // while every hit before it also produced an object; the first hit not under a
-                    // mask becomes the top hit and the loop stops there.
-                    for (int i = 0; i < myRaycastHitsCount; i++)
+                    // This loop walks myRaycastObjects together with the hit that produced each
+                    // object; the first hit not under a mask becomes the top hit and the loop
+                    // stops there.
+                    for (int i = 0; i < myRaycastObjects.size(); i++)
                     {
-                        RaycastHit hit = myRaycastHits[i];
+                        RaycastHit hit = myRaycastObjectHits[i];
                         // myTempStack is reused as scratch for the mask walk, so anything loaded
                         // into it earlier in this tick is overwritten here.
                         if (!isObjectUnderMask(myRaycastObjects.get(i), myTempStack))
