@@ -148,6 +148,10 @@ namespace ni.ui.controls
                 // The shortcut only runs while this object still exists and is active and enabled.
                 GameContext.shortcutManager.registerShortcutAction(myShortcutActionName, () =>
                 {
+                    if (!myEnabled)
+                    {
+                        return;
+                    }
                     if (myBlockRepeatedClick)
                     {
                         setButtonEnabled(false);
