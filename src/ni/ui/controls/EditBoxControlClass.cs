@@ -336,7 +336,12 @@ namespace ni.ui.controls
                 {
                     myClickEventListener = listenEvents<MouseClickEvent>(evt =>
                     {
-                        bool clicked = evt.isLeftButtonClick;
+                        if (evt.isLeftButtonClick)
+                        {
+                            setInputMode((GameContext.windowManager.isHovered(this))
+                                    && !GameContext.windowManager.isHovered(myDropdownButtonDown)
+                                    && !GameContext.windowManager.isHovered(myDropdownButtonUp));
+                        }
                     });
                 }
 
