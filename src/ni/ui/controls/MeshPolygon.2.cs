@@ -443,8 +443,8 @@ namespace ni.ui.controls {
 
         /// <summary>
         /// Moves the point along the perpendicular to the nearest edge by a length equal to its
-        /// squared distance plus 0.001. For example, at distance 0.5 it moves 0.251 toward the
-        /// edge, which does not always reach the rim.
+        /// distance plus 0.001. For example, at distance 0.5 it moves 0.501 toward the
+        /// edge, which takes it just past the rim.
         /// </summary>
         public Vector2 getPointOutsideRim(Vector2 point) {
             Vector2 p0;
@@ -453,8 +453,8 @@ namespace ni.ui.controls {
 
             Vector2 offset = SegmentsMath.getSegmentPointFromPerpendicular(p0, p1, point) - point;
 
-            float offsetSqrMagnitude = offset.sqrMagnitude;
-            offset = offset.normalized * (offsetSqrMagnitude + 0.001f) + point; // толкаем точку от движения
+            float offsetMagnitude = offset.magnitude;
+            offset = offset.normalized * (offsetMagnitude + 0.001f) + point; // толкаем точку от движения
             return offset;
         }
 
