@@ -93,10 +93,11 @@ namespace ni.ui.controls
             {
                 if (myProgress != null)
                 {
-                    // Multiline mode stretches the bar to value times width and pins it to the
-                    // top-left. For example, a value of 0.25 in a width of 4 gives a bar 1 wide.
+                    // Multiline mode stretches the bar to the value's fraction of the range times
+                    // width and pins it to the top-left. For example, a fraction of 0.25 in a
+                    // width of 4 gives a bar 1 wide.
                     var w = getWindowWidth();
-                    myProgress.setWindowWidth(myCurrentValue * w);
+                    myProgress.setWindowWidth(getFraction() * w);
                     myProgress.applyModifications();
                     Anchor.AlignLeftTop(myProgress.getAlignmentHolder(), getAlignmentHolder(), 0, 0, Anchor.LEFT_TOP);
                 }
@@ -108,9 +109,10 @@ namespace ni.ui.controls
                     myProgress.applyModifications();
                     var w = myProgress.getWindowWidth();
                     // Single-line mode keeps the full bar width and shifts it left by the missing
-                    // part. For example, a width of 4 and a value of 0.25 gives dx = 1 - 4 = -3,
-                    // so only 1 unit stays under the mask. This assumes values between 0 and 1.
-                    var dx = myCurrentValue * w - w;
+                    // part. For example, a width of 4 and a fraction of 0.25 gives dx = 1 - 4 = -3,
+                    // so only 1 unit stays under the mask. The fraction is the value's share of
+                    // the range between min and max.
+                    var dx = getFraction() * w - w;
                     Anchor.AlignLeftTop(myProgress.getAlignmentHolder(), getAlignmentHolder(), dx, 0, Anchor.LEFT_TOP);
                 }
 
@@ -125,6 +127,11 @@ namespace ni.ui.controls
         public float getValue()
         {
             return myCurrentValue;
+        }
+
+        private float getFraction()
+        {
+            return myRange != 0f ? (myCurrentValue - myMinValue) / myRange : 0f;
         }
 
         public void setListener(ValueCallback<float> voidDelegateFloatParam)
