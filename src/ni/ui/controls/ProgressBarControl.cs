@@ -54,11 +54,11 @@ namespace ni.ui.controls
             // infinity.
             cropBar((myCurrentValue - myMinValue) / (myMaxValue - myMinValue));
 
-            // On destroy the frame is restored by cropping to myMaxValue. That restores the full
-            // bar only when max is 1.
+            // On destroy the frame is restored by cropping to the full fraction of 1, which
+            // restores the full bar.
             addDestroyHandler(() =>
             {
-                cropBar(myMaxValue);
+                cropBar(1f);
             });
         }
 
