@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using App;
 using Collections;
 using Components;
@@ -256,7 +257,7 @@ namespace ni.ui.controls
                 if (str.StartsWith("speedCoefficient="))
                 {
                     float speedCoefficient;
-                    float.TryParse(str.Substring(17), out speedCoefficient);
+                    float.TryParse(str.Substring(17), NumberStyles.Float, CultureInfo.InvariantCulture, out speedCoefficient);
                     spotGroup.SetSpeedCoefficient(speedCoefficient);
                 }
             }
