@@ -54,9 +54,12 @@ namespace ni.ui.controls
 				myIcon = UIUtils.createIcon(myIconContainer, iconName);
 			}
 
-			// This lookup replaces the icon created just above, so myIcon ends up as the child
-			// named "icon" (or null) rather than the created one.
-			myIcon = findChildByNameAndTypeDeep<MeshAnimator>("icon");
+			// This lookup runs only when no icon was created just above, so a created icon is kept
+			// rather than replaced by the child named "icon" (or null).
+			if (myIcon == null)
+			{
+				myIcon = findChildByNameAndTypeDeep<MeshAnimator>("icon");
+			}
 
 			myCountText = findChildByNameAndTypeDeep<TextObjectTMP>("countText");
 			myDecButton = findChildByNameAndTypeDeep<ButtonControl>("decButton");
