@@ -258,6 +258,15 @@ namespace ni.ui.controls.scroll
 		{
 			myItemsCount = count;
 
+			myBufferRow = null;
+			myTopIndex = -1;
+
+			var oldChildren = getChildren();
+			for (int i = oldChildren.GetCount() - 1; i >= 0; i--)
+			{
+				oldChildren.GetItem(i).destroy();
+			}
+
 			// The first view is built before the row math so its size can be measured for height
 			// and visible counts.
 			var newItem = addItemControl();
@@ -386,13 +395,17 @@ namespace ni.ui.controls.scroll
 
 		public bool isAnyItemHovered()
 		{
-			for (int i = myRows.Count - 1; i >= 0; i--)
+			foreach (GridRow row in myRows.Values)
 			{
-				var row = myRows[i];
 				if (row.isAnyItemHovered())
 				{
 					return true;
 				}
+			}
+
+			if (myBufferRow != null && myBufferRow.isAnyItemHovered())
+			{
+				return true;
 			}
 
 			return false;
