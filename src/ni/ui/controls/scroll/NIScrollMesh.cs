@@ -252,6 +252,15 @@ namespace ni.ui.controls.scroll
 					myPercent = (y - bottom) / (top - bottom);
 					setPercentage(myPercent);
 				}
+				else
+				{
+					float px = transform.position.x;
+					float left = px - TOP_OR_LEFT;
+					float right = px + BOTTOM_OR_RIGHT;
+					float x = Mathf.Clamp(mouseWorld.x, left, right);
+					myPercent = (x - left) / (right - left);
+					setPercentage(myPercent);
+				}
 			}
 		}
 
