@@ -119,10 +119,10 @@ namespace ni.ui.controls.scroll
 			myContent.setWindowY(0.0f);
 			myContent.setGridItemTemplate(GRID_ITEM);
             myContent.setBounds(getWindowWidth(), getWindowHeight());
-			// resetContent can be called only after a scroll control has bound, since a null
-			// control would fail the cast call.
-			if (myScrollBinder != null) {
-				((IScroll)myScrollBinder.getControl()).setPercentage(1);
+			// The scroll percentage is reset only when a scroll control has bound.
+			var scrollControl = myScrollBinder != null ? myScrollBinder.getControl() as IScroll : null;
+			if (scrollControl != null) {
+				scrollControl.setPercentage(1);
 			}
 		}
 		
