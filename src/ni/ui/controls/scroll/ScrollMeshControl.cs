@@ -93,7 +93,7 @@ namespace ni.ui.controls.scroll
 			registerForUpdates();
 
 			// With an empty button name no binder is created. setPercentage then only stores the
-			// value, and the drag handlers and initButton would dereference a null binder.
+			// value, and initButton would dereference a null binder.
 			if (!string.IsNullOrEmpty(BUTTON_NAME))
 			{
 				myBinder = new ControlBinder(this, delegate(BaseObject parent)
@@ -126,7 +126,8 @@ namespace ni.ui.controls.scroll
 		//Methods
 		public void showControlButton(bool isEnabled)
 		{
-			ButtonControl buttonControl = findChildByNameAndTypeDeep<ButtonControl>(BUTTON_NAME);
+			if (myBinder != null) myBinder.bindControls();
+			ButtonControl buttonControl = myBinder != null ? myBinder.getControl() as ButtonControl : null;
 			if (buttonControl != null) buttonControl.setActive(isEnabled);
 		}
 
@@ -229,7 +230,7 @@ namespace ni.ui.controls.scroll
 
 		public override void bubbleDDStartEvent(IEvent ddStartEvent)
 		{
-			if (ddStartEvent.getTarget() == myBinder.getControl())
+			if (myBinder != null && ddStartEvent.getTarget() == myBinder.getControl())
 			{
 				myIsDragged = true;
 			}
@@ -237,7 +238,7 @@ namespace ni.ui.controls.scroll
 
 		public override void bubbleDDStopEvent(IEvent ddStopEvent)
 		{
-			if (ddStopEvent.getTarget() == myBinder.getControl())
+			if (myBinder != null && ddStopEvent.getTarget() == myBinder.getControl())
 			{
 				myIsDragged = false;
 				if (myChangeCompletedScrollDelegate is not null)
@@ -296,7 +297,7 @@ namespace ni.ui.controls.scroll
 
 		public override void bubbleDDDragEvent(Vector2 offsetValue, IEvent ddDragEvent)
 		{
-			if (!myIsEnabled)
+			if (!myIsEnabled || myBinder == null)
 			{
 				return;
 			}
