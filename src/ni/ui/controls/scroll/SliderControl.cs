@@ -37,8 +37,8 @@ namespace ni.ui.controls.scroll
          addCollider();
          base.onObjectCreated();
 
-         // The mask lookup below is unchecked when the mask is later given a collider, so this
-         // control expects the mask child to exist after creation.
+         // The mask child may be absent, so it is only set up and given a collider when it is
+         // found.
          NeedRepack = false;
          MeshAnimator mask = findChildByNameAndTypeDeep<MeshAnimator>(SystemStrings.SliderMaskName.String);
          if(mask != null)
@@ -56,7 +56,10 @@ namespace ni.ui.controls.scroll
          // grow the slider itself.
          myContent.IgnoredChildForResize = true;
          myContent.NeedRepack = false;
-         mask.addCollider();
+         if(mask != null)
+         {
+            mask.addCollider();
+         }
          // Routing content events through the mask means items outside the visible window do not
          // receive pointer events.
          myContent.setEventMask(mask);
@@ -102,7 +105,10 @@ namespace ni.ui.controls.scroll
       public override void layout()
       {
          base.layout();
-         _setContentPosition(myScrollControl.getPercentage());
+         if(myScrollControl != null)
+         {
+            _setContentPosition(myScrollControl.getPercentage());
+         }
       }
 
       public bool isAnyItemHovered()
@@ -158,7 +164,7 @@ namespace ni.ui.controls.scroll
       /// </summary>
       public override void bubbleWheelEvent(float wheelValue, IEvent evt)
       {
-         if(myContent.getWheelEnabled())
+         if(isWheelEnabled && myContent.getWheelEnabled())
          {
             IScroll scrollControl = myContent.getScrollControl();
             if(scrollControl != null)
@@ -252,7 +258,7 @@ namespace ni.ui.controls.scroll
          myContent.setGridItemType(GRID_ITEM);
          myContent.setBounds(getWindowWidth(), getWindowHeight());
 
-         if(myScrollBinder != null)
+         if(myScrollBinder != null && myScrollBinder.getControl() != null)
          {
             ((IScroll)myScrollBinder.getControl()).setPercentage(0);
          }
