@@ -272,14 +272,14 @@ namespace ni.ui.controls.scroll
 
       public void setPercent(float percent)
       {
-         setControlX(Mathf.Clamp(buttonStartPosition +  percent * buttonFinishPosition, buttonStartPosition, buttonFinishPosition));
-
          if(IsHorizontal)
          {
+            setControlX(Mathf.Clamp(buttonStartPosition +  percent * buttonDistance, buttonStartPosition, buttonFinishPosition));
             setContentXPosition(percent);
          }
          else
          {
+            setControlY(Mathf.Clamp(buttonStartPosition - percent * buttonDistance, buttonFinishPosition, buttonStartPosition));
             setContentYPosition(percent);
          }
       }
