@@ -172,6 +172,9 @@ namespace ni.ui
 
             Str textureName = json.getStr("atlas");
             setTexture(textureName);
+            myTexturePath = Str.Empty;
+            myResName = maName;
+            mySequenceName = maSequence;
             Frame readFrame = AnimatorRegistry.readFrame(AnimatorRegistry.getSequenceSerializer(json, maSequence).getJsonSerializerArray("frames"), frameIndex);
             myUVX = new float[myUVXOriginal.Length];
             myUVY = new float[myUVYOriginal.Length];
