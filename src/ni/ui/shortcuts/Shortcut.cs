@@ -64,14 +64,14 @@ namespace ni.ui.shortcuts {
         }
 
         /// <summary>
-        /// Returns true only when a running repeat job was cancelled because the combination is no
-        /// longer fully held; the end delegate runs on every call either way.
+        /// Returns true once no repeat job runs: a running one is cancelled when the combination is
+        /// no longer fully held. The end delegate runs on every call either way.
         /// </summary>
         public bool stop() {
-            bool success = false;
+            bool success = myFunctionJob == 0;
             if (myFunctionJob > 0) {
                 if (GameContext.windowManager.isAnyControlPressed() != myCtrl ||
-                    ((GameContext.windowManager.isAnyAltPressed() != myAlt && GameContext.windowManager.isAnyShiftPressed() != myShift) ||
+                    ((GameContext.windowManager.isAnyAltPressed() != myAlt || GameContext.windowManager.isAnyShiftPressed() != myShift) ||
                      !GameContext.windowManager.isKeyPressed(myKeyCode))) {
                     GameContext.jobProcessor.Cancel(myFunctionJob);
                     myFunctionJob = 0;
@@ -126,6 +126,10 @@ namespace ni.ui.shortcuts {
                 }
             }
             else {
+                if (myFunctionJob > 0) {
+                    GameContext.jobProcessor.Cancel(myFunctionJob);
+                    myFunctionJob = 0;
+                }
                 stop();
             }
         }
