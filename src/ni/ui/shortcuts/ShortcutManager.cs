@@ -142,15 +142,20 @@ namespace ni.ui.shortcuts {
 
             // The last registration decides whether the action repeats.
             item.repeatable = repeatable;
+            var firstNew = item.commands.Count;
             for (var i = 0; i < shortcuts.Length; i++) {
                 item.commands.Add(Str.create(shortcuts[i]));
             }
 
             // Configured combinations trigger a named shortcut event through the window manager
             // rather than a direct action.
-            registerShortcutAction(shortcutActionName, () => {
+            // Only the combinations added by this call are bound here.
+            ActionHandler dispatch = () => {
                 GameContext.windowManager._sys_dispatchShortcutEvent(shortcutActionName);
-            });
+            };
+            for (var i = firstNew; i < item.commands.Count; i++) {
+                addShortcut(new Shortcut(item.commands[i], shortcutActionName, dispatch, null, item.repeatable));
+            }
         }
 
         /// <summary>
