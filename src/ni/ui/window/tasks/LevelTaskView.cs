@@ -214,7 +214,8 @@ namespace ni.ui.window.tasks
         {
             float lProgress;
             string status = calculateProgressString(task, out lProgress);
-            myStatusProgressBar.setValue(lProgress, false);
+            if (myStatusProgressBar != null)
+                myStatusProgressBar.setValue(lProgress, false);
             myStatusText.setText(status);
         }
 
