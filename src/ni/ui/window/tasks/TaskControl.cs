@@ -214,8 +214,9 @@ namespace ni.ui.window.tasks
                 else
                 {
                     allTaskControlInstances[i].foreachTaskView(view => view.complete(task));
-                    // Counts every completed task, not only quests, unlike completeTask.
-                    completedQuestTasksCount++;
+                    // Counts only completed quests, as completeTask does.
+                    if (task.TaskType == TaskType.quest)
+                        completedQuestTasksCount++;
                 }
             }
 
