@@ -72,7 +72,8 @@ public class LevelStartWindow : UIWindowBase
                     }
                     // Moves the description under the title's current height while keeping the
                     // stored gap; this needs myDescriptionTitle to be present.
-                    myDescriptionText.transform.localPosition = PositionUtils.addY(myDescriptionTextPosition, myDescriptionTitle.transform.localPosition.y - myDescriptionTitle.getTextHeight() - myHeigthBetweenLines);
+                    if (myDescriptionTitle != null)
+                        myDescriptionText.transform.localPosition = PositionUtils.addY(myDescriptionTextPosition, myDescriptionTitle.transform.localPosition.y - myDescriptionTitle.getTextHeight() - myHeigthBetweenLines);
                 }
 
                 MeshAnimator icon = findChildByNameAndTypeDeep<MeshAnimator>("Icon");
