@@ -458,6 +458,7 @@ namespace ni.ui.windows.notification {
             {
                 NotificationWindow oldWindow = myCurrentActiveWindow;
                 myCurrentActiveWindow.setActive(false);
+                myCurrentActiveWindow = null;
                 onHoverLeaveDelegates += () => {
                     pushWindowToPoolAndRunNext(oldWindow); 
                 };
