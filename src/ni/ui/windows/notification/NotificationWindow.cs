@@ -121,10 +121,13 @@ namespace ni.ui.windows.notification {
             }
 
             // Clicking the icon hides whichever window is active and then activates this one.
-            myIconBackContainer.addBubbleListener(EventDispatcher._leftClickEvent, (evt) => {
-                    NotificationManager.hideCurrentWindow();
-                    activateWindow();
-            });
+            myIconBackContainer.removeBubbleListener(EventDispatcher._leftClickEvent, onIconClick);
+            myIconBackContainer.addBubbleListener(EventDispatcher._leftClickEvent, onIconClick);
+        }
+
+        private void onIconClick(IEvent evt) {
+            NotificationManager.hideCurrentWindow();
+            activateWindow();
         }
         
         public void activateWindow(IEvent param = null) {
@@ -144,9 +147,8 @@ namespace ni.ui.windows.notification {
                 }
             }
 
-            // activateWindow is passed as a method group, which may not match the lambda
-            // registered in initialize.
-            myIconBackContainer.removeBubbleListener(EventDispatcher._leftClickEvent, activateWindow);
+            // Removes the icon click handler registered in initialize.
+            myIconBackContainer.removeBubbleListener(EventDispatcher._leftClickEvent, onIconClick);
         }
     }
 }
