@@ -1151,8 +1151,11 @@ namespace ni.utils
 
                 sequenceFps = workRepeats * mesh.getSequenceFrameCountByName(sequenceName) / durationSeconds;
             }
-            // A missing stored multiplier reads as 0, which would make the FPS 0.
-            sequenceFps *= speedMultiplier;
+            else
+            {
+                // A missing stored multiplier reads as 0, which would make the FPS 0.
+                sequenceFps *= speedMultiplier;
+            }
             mesh.setSequenceFPS(sequenceName, sequenceFps);
         }
         
