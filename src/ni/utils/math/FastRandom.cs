@@ -31,7 +31,7 @@ namespace ni.utils.math {
 		}
 
 		public float getNextFloat() {
-			return REAL_UNIT_INT * getNextInt();
+			return REAL_UNIT_INT * (getNextInt() & ~127);
 		}
 
 		public int randomNormal(int min, int max_notIncluded) {
