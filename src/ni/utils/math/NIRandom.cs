@@ -65,9 +65,9 @@ namespace ni.utils.math {
 				throw new GameDataException("Shape must be strictly positive.");
 
 			if (shape < 1) {
-				// For shape below 1, samples with shape + 1 and scales by U^(-1/shape) to stay in
+				// For shape below 1, samples with shape + 1 and scales by U^(1/shape) to stay in
 				// the shape ≥ 1 branch.
-				return scale * gamma(shape + 1, 1) * Mathf.Pow(uniform(), -shape);
+				return scale * gamma(shape + 1, 1) * Mathf.Pow(uniform(), 1f / shape);
 			}
 
 			var d = shape - (1f / 3);
@@ -114,9 +114,9 @@ namespace ni.utils.math {
 			var radius = Mathf.Sqrt(-2f * Mathf.Log(u1));
 			var theta = NIMathUtils.TWO_PI_F * u2;
 
-			// The % 1f keeps only the fractional part, so every sample lies in (-1, 1).
-			var first = radius * Mathf.Cos(theta) % 1f;
-			myNormalCache = radius * Mathf.Sin(theta) % 1f;
+			// Both values are independent standard normal samples.
+			var first = radius * Mathf.Cos(theta);
+			myNormalCache = radius * Mathf.Sin(theta);
 			myHasNormalCache = true;
 			return first * standard_deviation + mean;
 		}
