@@ -17,6 +17,13 @@ namespace ni.utils.math {
 
 		public Polygon2(List<Vector2> points) {
 			myPoints = points;
+			if (points.Count > 0) {
+				myBoundingBox_xMax = myBoundingBox_xMin = points[0].x;
+				myBoundingBox_yMax = myBoundingBox_yMin = points[0].y;
+			}
+			foreach (var point in points) {
+				updateBoundingBox(point);
+			}
 		}
 
 		/// <summary>
