@@ -303,7 +303,7 @@ namespace ni.utils.mesh {
             triangles.Add(1);
 
             // Triangles use the same fan indexing as createCircleMesh: center, next, previous.
-            for (int i = 0; i < numOfSectors; i++) {
+            for (int i = 0; i < numOfSectors - 1; i++) {
                 triangles.Add(0);
                 triangles.Add(vertexList.Count);
                 triangles.Add(vertexList.Count - 1);
