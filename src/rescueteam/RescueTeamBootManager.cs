@@ -233,7 +233,7 @@ namespace rescueteam
                 SpotManager.registerUnitBaseName(Str.create("policedepartment"), Str.create("policecar"));
                 SpotManager.registerUnitBaseName(Str.create("garagecrane"), Str.create("cranemachine"));
                 SpotManager.registerUnitBaseName(Str.create("garagebulldozer"), Str.create("buldozer"));
-                SpotManager.registerUnitBaseName(Str.create("boatstation"), Str.create("diver0"));
+                SpotManager.registerUnitBaseName(Str.create("boatstation"), Str.create("diver"));
                 SpotManager.registerUnitBaseName(Str.create("boatstation"), Str.create("boat"));
 #endregion
 
