@@ -235,9 +235,8 @@ namespace rescueteam.ui
                     levelReward += Mathf.RoundToInt(levelReward * (starsCount - 1) * 0.1f);
                     break;
                 case SpecialResource.HONOR_POINTS:
-                    // For honor, the shown maximum uses the earned stars rather than 5, so it
-                    // always equals the earned level reward.
-                    maxLevelPotentialReward = levelReward + Mathf.RoundToInt(levelReward * (starsCount - 1) * 0.1f);
+                    // For honor, the shown maximum also assumes 5 stars, as for coins.
+                    maxLevelPotentialReward = levelReward + Mathf.RoundToInt(levelReward * 4 * 0.1f);
                     levelReward += Mathf.RoundToInt(levelReward * (starsCount - 1) * 0.1f);
                     break;
             }
