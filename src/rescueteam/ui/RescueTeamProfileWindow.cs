@@ -88,6 +88,7 @@ namespace rescueteam.ui
 			}
 			else
 			{
+				myTabsContainer.setActive(true);
 				myChangePlayerContent.setClosedDelegate(() =>
 				{
 					GameContext.eventRouter.fireEvent<WindowSoundEvent>(new WindowSoundEvent());
