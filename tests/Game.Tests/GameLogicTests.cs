@@ -98,6 +98,19 @@ namespace Game.Tests
         }
 
         [Fact]
+        public void ProfileVariablesTakeANegativeNumberAssigned()
+        {
+            string lives = "test.lives." + Guid.NewGuid().ToString("N");
+            GameContext.userProfile.SetInt(lives, 3);
+            FeatureBase feature = FeatureFabric.loadFromJson(json(
+                "{\"name\":\"f\",\"sync\":true,\"actions\":[{\"action\":\"changeProfileVariables\",\"variables\":\"" + lives + "=-1\"}]}"),
+                Str.create("k"), 0);
+
+            Assert.True(runActions(feature));
+            Assert.Equal(-1, GameContext.userProfile.GetInt(lives));
+        }
+
+        [Fact]
         public void AnUnknownActionBecomesOneThatOnlyCompletes()
         {
             ActionBase action = ActionFabric.loadFromJson(json("{\"action\":\"noSuchAction\"}"));
