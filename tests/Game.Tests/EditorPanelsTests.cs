@@ -205,6 +205,28 @@ namespace Game.Tests
         }
 
         /// <summary>
+        /// A spin whose text is cleared before Return keeps its value: the stone stays where it was.
+        /// </summary>
+        [Fact]
+        public void AClearedSpinKeepsItsValue()
+        {
+            Entity stone = selectStone(AdditionalWindowType.PROPERTIES);
+            EntityTransform transform = stone.B<EntityTransform>(EntityTransform.index);
+            NISpinControl y = panelOf<App.Editor.Transform.TransformPropertiesPanel>("EditorPropertiesWindow").findChildByNameAndTypeDeep<NISpinControl>("PositionYSpin");
+            float before = transform.GetY();
+            try
+            {
+                type(y, "-1");
+                type(y, "");
+                Assert.Equal(-1f, transform.GetY(), 2);
+            }
+            finally
+            {
+                y.setValue(before);
+            }
+        }
+
+        /// <summary>
         /// Rendering window: its back lies behind its panels, and it leaves the screen's middle to
         /// the level: a click on the stone there, below the panels, selects it.
         /// </summary>
