@@ -238,5 +238,28 @@ namespace Game.Tests
             Assert.False(UnitWorkQueue.isThereWork(roleName));
             Assert.False(UnitWorkQueue.isJobAdded(second));
         }
+
+        [Fact]
+        public void AProductionOrderAskedForTwiceCountsOneBusyWorker()
+        {
+            UnitWorkQueue.clearQueue();
+            string role = "testWorker" + Guid.NewGuid().ToString("N");
+            // A worker who finishes this work gets a brain of its own: production work.
+            ActorWorkFeature work = (ActorWorkFeature)FeatureFabric.loadFromJson(json(
+                "{\"name\":\"actorWork\",\"blockCheckMarkAdd\":true,\"actors\":[{\"actor\":\"" + role + "\","
+                + "\"workCompletedWorker\":{\"actions\":[{\"action\":\"insertBrain\"}]}}]}"),
+                Str.create("farm"), 0);
+            Assert.True(work.isProductionWork());
+            CalcVar busy = GameContext.logicManager.getVariable(SystemStrings.str_busyWorkers, 0f);
+            float before = busy.getValue();
+
+            Entity farm = target();
+            UnitWorkQueue.tryAddToQueue(WorkOrder.getWorkOrder(work, farm));
+            UnitWorkQueue.tryAddToQueue(WorkOrder.getWorkOrder(work, farm));
+            Assert.Equal(before + 1, busy.getValue());
+
+            UnitWorkQueue.clearQueue();
+            GameContext.logicManager.setVariableValue(SystemStrings.str_busyWorkers, before);
+        }
     }
 }
