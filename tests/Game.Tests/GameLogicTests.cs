@@ -261,5 +261,20 @@ namespace Game.Tests
             UnitWorkQueue.clearQueue();
             GameContext.logicManager.setVariableValue(SystemStrings.str_busyWorkers, before);
         }
+
+        [Fact]
+        public void AnIdleAnimationWhoseConditionFailsStillCompletes()
+        {
+            Str level = variable("test.level", 2);
+            FeatureBase feature = FeatureFabric.loadFromJson(json(
+                "{\"name\":\"idle\",\"actions\":[{\"action\":\"playIdleAnimation\",\"sequence\":\"dance\","
+                + "\"conditions\":[{\"type\":\"isStatementValid\",\"varStorage\":\"logicManager\",\"var\":\"" + level.String + "\",\"op\":\">=\",\"value\":3}]}]}"),
+                Str.create("k"), 0);
+
+            // Not sync: the feature's chain goes on only when the action completes.
+            bool completed = false;
+            feature.doActions(GameContext.entityEngine.createEntity(), () => completed = true);
+            Assert.True(completed);
+        }
     }
 }
