@@ -127,6 +127,27 @@ namespace Game.Tests
         }
 
         [Fact]
+        public void AReplacedScriptThatFinishesLeavesItsSuccessorFoundByName()
+        {
+            load("{\"name\":\"same\",\"state\":\"autorun\",\"script\":["
+                + "{\"cmd\":\"var\",\"name\":\"x\",\"value\":\"1\"}]}");
+            ManuscriptEngine.loadScript(JsonSerializer.createFromText(
+                "{\"name\":\"same\",\"state\":\"autorun\",\"script\":["
+                + "{\"cmd\":\"delay\",\"time\":1000}]}"));
+
+            // The first script runs its one command, then is completed and dropped; the second
+            // still waits.
+            for (int frame = 0; frame < 2; frame++)
+            {
+                EngineLoop.RunFrame();
+                ManuscriptEngine.update();
+            }
+
+            Assert.Equal(1, ManuscriptEngine.getCount());
+            Assert.NotNull(ManuscriptEngine.getScript("same"));
+        }
+
+        [Fact]
         public void UnknownCommandIsSkippedAndTheRestRuns()
         {
             Manuscript script = load(
