@@ -143,6 +143,24 @@ namespace Game.Tests
         }
 
         [Fact]
+        public void ATweenSetToAStartTimeGoesOnFromThere()
+        {
+            startClock();
+            List<float> values = new List<float>();
+            Tween tween = new Tween(2f, 0f, 2f, EaseLinear.easeNone, value => values.Add(value));
+            // As an animation with a random start offset sets it: 1 s into its 2 s.
+            tween.setCurrentTime(1f, true);
+            TweenEngine.addTween(tween);
+
+            runFrame();
+            runFrame();
+
+            assertValues(new float[] { 1.25f, 1.5f }, values);
+            Assert.False(tween.isCompleted());
+            TweenEngine.removeTween(tween);
+        }
+
+        [Fact]
         public void ARepeatableTweenStartsOverInsteadOfCompleting()
         {
             startClock();
