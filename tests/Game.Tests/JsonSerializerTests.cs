@@ -94,6 +94,23 @@ namespace Game.Tests
             Assert.Equal("q\"b\\s\nn\r\u0001 \u00e9", reparse(written).getString("s"));
         }
 
+        [Fact]
+        public void AFloatArrayWrittenOnAMachineWithADecimalCommaReadsBackTheSame()
+        {
+            System.Globalization.CultureInfo culture = System.Globalization.CultureInfo.CurrentCulture;
+            System.Globalization.CultureInfo.CurrentCulture = new System.Globalization.CultureInfo("ru-RU");
+            try
+            {
+                string text = SerializerHelper.stringFromArray(new[] { 1.5f, 0.25f });
+
+                Assert.Equal(new[] { 1.5f, 0.25f }, SerializerHelper.floatArrayFromString(text));
+            }
+            finally
+            {
+                System.Globalization.CultureInfo.CurrentCulture = culture;
+            }
+        }
+
         [Theory]
         [InlineData("")]
         [InlineData("{\"a\":1")]
