@@ -34,7 +34,8 @@ namespace ni.game.logic.actions {
             base.saveToJson(actionJson);
             actionJson.add("radius", myRunAroundInternalFeature.myRadius);
             actionJson.add("delay", myRunAroundInternalFeature.myDelay);
-            actionJson.add("speed", mySpeed);
+            if (isSpeedChanged)
+                actionJson.add("speed", mySpeed);
         }
 
         public override void loadFromJson(JsonSerializer actionJson) {
