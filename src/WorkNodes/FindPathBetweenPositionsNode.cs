@@ -40,6 +40,8 @@ public class FindPathBetweenPositionsNode : Node {
             var passabilityFlags = pfc.GetThresholdIndex();
             var foundPath = pfc.GetFoundPath();
             var path = PathFinderServer.runPathFinding(worker, spotA, spotB, passabilityFlags, foundPath);
+            // The results are applied back on the gameplay processor.
+            GameContext.gameplayProcessor.Schedule(0, () => {
             pfc.SetFoundPath(path);
             pfc.SetFindingProcess(PathFindingProcess.Found);
             pfc.SetTempTargetSpot(spotB);
@@ -51,6 +53,7 @@ public class FindPathBetweenPositionsNode : Node {
                 var spot = path.GetItem(i);
                 pfc.AddCheckpoint(spot);
             }
+            }, "response");
         });
 
         return NodeResult.Success;
