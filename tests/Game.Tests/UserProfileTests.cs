@@ -79,6 +79,22 @@ namespace Game.Tests
         }
 
         [Fact]
+        public void DeletingTheCurrentPlayerLeavesNothingForASaveToWrite()
+        {
+            UserProfileManager profiles = new UserProfileManager();
+            profiles.LoadUserProfilesInfo();
+            Assert.True(profiles.CreateUser("Anna"));
+            Assert.True(profiles.CreateUser("Boris"));
+            profiles.SetCurrentUser(1);
+            string file = GameContext.GetProfilesDirectory() + "/" + profiles.GetUserId(1) + ".txt";
+            profiles.DeleteUser(1);
+
+            profiles.SaveProfile(true);
+            Assert.False(File.Exists(file));
+            Assert.Equal(1, profiles.GetUserCount());
+        }
+
+        [Fact]
         public void AFileThatIsNotCodedIsReadAsPlainText()
         {
             Directory.CreateDirectory(mySaves);
