@@ -227,6 +227,28 @@ namespace Game.Tests
         }
 
         /// <summary>
+        /// Selecting a stone turned by a fraction of a degree shows its angle rounded in the
+        /// transform panel and leaves the stone's own angle as it was.
+        /// </summary>
+        [Fact]
+        public void SelectingATurnedStoneKeepsItsAngle()
+        {
+            Entity stone = selectStone(AdditionalWindowType.PROPERTIES);
+            EntityTransform transform = stone.B<EntityTransform>(EntityTransform.index);
+            float angle = transform.GetXYAngle();
+            try
+            {
+                transform.SetXYAngle(angle + 12.4f);
+                selectStone(AdditionalWindowType.PROPERTIES);
+                Assert.Equal(angle + 12.4f, transform.GetXYAngle(), 3);
+            }
+            finally
+            {
+                transform.SetXYAngle(angle);
+            }
+        }
+
+        /// <summary>
         /// Rendering window: its back lies behind its panels, and it leaves the screen's middle to
         /// the level: a click on the stone there, below the panels, selects it.
         /// </summary>
