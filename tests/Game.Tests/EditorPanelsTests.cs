@@ -329,6 +329,35 @@ namespace Game.Tests
         }
 
         /// <summary>
+        /// Fog window: a tree put in fog mode gets one fog layer, whose row's delete button removes
+        /// it, and the window lists no layer.
+        /// </summary>
+        [Fact]
+        public void FogWindowRemovesTheOnlyLayer()
+        {
+            Entity tree = CheatManager.getLevelEditor().createEntity(Str.create("decor.tree"));
+            try
+            {
+                SelectionManager.DeselectAll(CheatManager.getLevelEditor());
+                SelectionManager.SelectWithGroup(tree, CheatManager.getLevelEditor());
+                LevelEditorController.levelEditorMainWindow.SetFowWindowActive(true);
+                LevelEditorController.levelEditorMainWindow.RefreshAllPanels();
+                run(3);
+                App.Editor.Transform.FogOfWarPanel fog = panelOf<App.Editor.Transform.FogOfWarPanel>("EditorFOWWindow");
+                fog.findChildByNameAndTypeDeep<CheckboxControl>("EnableFOWCheckbox").createClickJob();
+                App.Editor.Transform.FowLayerComponent layer = fog.gameObject.GetComponentInChildren<App.Editor.Transform.FowLayerComponent>();
+                layer.findChildByNameAndTypeDeep<ButtonControl>("DeleteButton").createClickJob();
+                run(3);
+                Assert.Null(fog.gameObject.GetComponentInChildren<App.Editor.Transform.FowLayerComponent>());
+            }
+            finally
+            {
+                LevelEditorController.levelEditorMainWindow.SetFowWindowActive(false);
+                CheatManager.getLevelEditor().destroyObject(tree);
+            }
+        }
+
+        /// <summary>
         /// Fog window: the stone in fog mode, its fog layer cleared on the left half as a level saved
         /// so loads it. The editor's hit test reads the alpha of the hit triangle's vertices: a click
         /// over the clear half passes through the stone (a rubber band, nothing selected), a click over
