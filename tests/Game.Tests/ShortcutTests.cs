@@ -1,6 +1,7 @@
 using System.IO;
 using Animation2;
 using App;
+using App.Processing;
 using ni.ui;
 using ni.ui.shortcuts;
 using ni.utils.str;
@@ -128,6 +129,48 @@ namespace Game.Tests
             enabled = true;
             press(KeyCode.F6);
             Assert.Equal(3, runs);
+        }
+
+        [Fact]
+        public void AnActionListedTwiceInTheConfigurationRunsOncePerPress()
+        {
+            _ = GameContext.shortcutManager;
+            File.WriteAllText(CustomShortcutsFile,
+                "{\"shortcuts\":[{\"shortcut\":\"F7\",\"shortcutAction\":\"test.twice\"},{\"shortcut\":\"F8\",\"shortcutAction\":\"test.twice\"}]}");
+            try
+            {
+                new ShortcutManager();
+            }
+            finally
+            {
+                File.Delete(CustomShortcutsFile);
+            }
+
+            // A configured combination sends the action's shortcut event, which the focused
+            // window takes on the window manager's tick.
+            NIContainer focus = NIContainerClass.build("focus", 1f, 1f);
+            int runs = 0;
+            ActionHandler count = () => runs++;
+            focus.addShortcutDelegate(Str.create("test.twice"), count);
+            GameObject camera = new GameObject("Main Camera");
+            camera.tag = "MainCamera";
+            camera.AddComponent<Camera>();
+            try
+            {
+                GameContext.windowManager.setFocus(focus);
+                press(KeyCode.F7);
+                GameContext.windowManager._tick();
+                Assert.Equal(1, runs);
+                press(KeyCode.F8);
+                GameContext.windowManager._tick();
+                Assert.Equal(2, runs);
+            }
+            finally
+            {
+                GameContext.windowManager.setFocus(null);
+                focus.destroy();
+                UnityEngine.Object.DestroyImmediate(camera);
+            }
         }
     }
 }
