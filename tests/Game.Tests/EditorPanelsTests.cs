@@ -287,6 +287,34 @@ namespace Game.Tests
         }
 
         /// <summary>
+        /// Rendering window: the blend list's drop-down, opened a second time, lists each blend
+        /// factor once.
+        /// </summary>
+        [Fact]
+        public void RenderingWindowsBlendListListsEachFactorOnceWhenOpenedAgain()
+        {
+            LevelEditorController.levelEditorMainWindow.SetRenderingWindowActive(true);
+            MeshAnimator view = (MeshAnimator)selectStone(AdditionalWindowType.PROPERTIES).B<EntityTransform>(EntityTransform.index).GetBaseObject();
+            int srcMode = view.SrcMode;
+            try
+            {
+                EditBoxControl list = panelOf<App.Editor.Transform.RendererComponentPanel>("EditorRenderingWindow").findChildByNameAndTypeDeep<EditBoxControl>("mySrcModeList");
+                ButtonControl open = list.findChildByNameAndTypeDeep<ButtonControl>("rsmallbtn1");
+                // Opened and closed twice: its first row lies over the button, a click there picks it.
+                for (int i = 0; i < 4; i++) click(open);
+                Assert.False(list.findChildByNameAndTypeDeep<ni.ui.controls.scroll.SliderControl>("mySlider").isActive());
+                Assert.Equal(App.Editor.Transform.BlendingFactors.Factors.Length,
+                    list.GetComponentsInChildren<EditBoxControl.DropdownMenuItem>(true).Length);
+            }
+            finally
+            {
+                view.SrcMode = srcMode;
+                view.updateShader();
+                LevelEditorController.levelEditorMainWindow.SetRenderingWindowActive(false);
+            }
+        }
+
+        /// <summary>
         /// Properties window's layer panel: its spin's down arrow at layer 0 leaves the stone there
         /// (in layer 0's list); its up arrow moves the stone to layer 1 (frozen, as
         /// layer 1 is); the Layers window's freeze check of layer 1 unfreezes it, which the editor's
