@@ -366,11 +366,12 @@ namespace ni.ui.controls
                 else
                 {
                     float value;
-                    // Commas are turned into dots before parsing. The parse result is ignored, so
-                    // the value stays whatever the parser leaves in value when the text is not a
-                    // number.
-                    NIMathUtils.TryParse(myInputField.getText().Replace(",", "."), out value);
-                    setValue(value);
+                    // Commas are turned into dots before parsing. A failed parse keeps the
+                    // previous value.
+                    if (NIMathUtils.TryParse(myInputField.getText().Replace(",", "."), out value))
+                    {
+                        setValue(value);
+                    }
                 }
                 myInputField.setActive(isInputMode);
                 myIsInputMode = isInputMode;
