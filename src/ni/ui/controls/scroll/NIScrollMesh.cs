@@ -104,7 +104,8 @@ namespace ni.ui.controls.scroll
 		//Methods
 		public void showControlButton(bool isEnabled)
 		{
-			ButtonControl buttonControl = findChildByNameAndTypeDeep<ButtonControl>(BUTTON_NAME);
+			myBinder.bindControls();
+			ButtonControl buttonControl = myBinder.getControl() as ButtonControl;
 			if (buttonControl != null) buttonControl.setActive(isEnabled);
 		}
 
