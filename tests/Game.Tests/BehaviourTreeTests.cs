@@ -207,5 +207,23 @@ namespace Game.Tests
             Assert.Equal(new[] { "b", "c" }, log);
             Assert.Equal(0, restored._sys_callStackCount());
         }
+
+        /// <summary>
+        /// An endless repeater whose child finishes in the same think takes the child off the call
+        /// stack again, so each think runs the child once and the stack holds the repeater alone.
+        /// </summary>
+        [Fact]
+        public void EndlessRepeaterRunsAChildThatFinishesAtOnceOnceAThink()
+        {
+            List<string> log = new List<string>();
+            Thought thought = thoughtFor(new Repeater(new ScriptedNode("a", log, NodeResult.Success), -1));
+
+            Assert.Equal(NodeResult.Running, thought.think());
+            Assert.Equal(1, thought._sys_callStackCount());
+
+            thought.think();
+            Assert.Equal(new[] { "a", "a" }, log);
+            Assert.Equal(1, thought._sys_callStackCount());
+        }
     }
 }
