@@ -225,5 +225,58 @@ namespace Game.Tests
             Assert.Equal(new[] { "a", "a" }, log);
             Assert.Equal(1, thought._sys_callStackCount());
         }
+
+        /// <summary>
+        /// A leaf that keeps 1.5 in its frame's Float on its first run and answers Running, then
+        /// logs the Float it finds when resumed.
+        /// </summary>
+        private class FloatNode : Node
+        {
+            private readonly List<float> myLog;
+
+            public FloatNode(List<float> log) : base("float")
+            {
+                myLog = log;
+            }
+
+            public override NodeResult doJob(Core.Entity entity, Thought thought, BlackboardComponent blackboard, NodeResult childResult = NodeResult.Running)
+            {
+                Thought.StackEntry current = thought.getCurrentNode();
+                if (!current.Bool)
+                {
+                    current.Bool = true;
+                    current.Float = 1.5f;
+                    return NodeResult.Running;
+                }
+                myLog.Add(current.Float);
+                return NodeResult.Success;
+            }
+        }
+
+        /// <summary>
+        /// A saved call stack's frame Float comes back with its fraction: the restored leaf finds
+        /// 1.5, not 1.
+        /// </summary>
+        [Fact]
+        public void SavedCallStackKeepsTheFractionOfAFramesFloat()
+        {
+            List<float> log = new List<float>();
+            Str role = Str.create("behaviourTreeTests.floatSaver");
+            Str treeName = Str.create("behaviourTreeTests.floatSaved");
+            GameContext.aiEngine.addBTree(role, treeName, new FloatNode(log));
+
+            Core.Entity entity = GameContext.entityEngine.createEntity();
+            Thought thought = new Thought();
+            thought.setup(entity, role);
+            thought.setRootTaskByName(treeName);
+            thought.think();
+
+            JsonSerializer saved = new JsonSerializer();
+            thought.serialize(saved);
+            Thought restored = new Thought();
+            restored.unSerialize(entity, JsonSerializer.createFromText(saved.serializeWithoutIndent()));
+            restored.think();
+            Assert.Equal(new[] { 1.5f }, log);
+        }
     }
 }
