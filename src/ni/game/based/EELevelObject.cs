@@ -650,7 +650,7 @@ namespace ni.game.based
 				{
 					int relativeLayerOffset = 1;
 					JsonSerializer.Array levelObjects = layers.getItem(i).getJsonSerializerArray("objects");
-					for (int k = levelObjects.size(), m = 0; m < k; ++m)
+					for (int k = levelObjects?.size() ?? 0, m = 0; m < k; ++m)
 					{
 						JsonSerializer levelObject = levelObjects.getItem(m);
 						string guid = levelObject.getString("guid", "");
