@@ -151,15 +151,7 @@ namespace App.Processing
         private void QueueOperation(Job job, bool cancel) {
             try {
                 myQueueOperationsLock.Enter();
-                JobQueueNode<Job> queueOperation = CreateOperation(job, cancel, null);
-                if (myQueueOperations == null) {
-                    myQueueOperations = queueOperation;
-                }
-                else {
-                    myQueueOperationsTail.myNext = queueOperation;
-                }
-                myQueueOperationsTail = queueOperation;
-                job.myQueueOP = myQueueOperationsTail;
+                AppendOperation(job, cancel);
             } finally {
                 myQueueOperationsLock.Exit();
             }
@@ -249,17 +241,25 @@ namespace App.Processing
                     return;
                 }
                 job.myInTime = job.myRepeatIn;
-                JobQueueNode<Job> queueOperation = CreateOperation(job, false, null);
-                if (myQueueOperations == null) {
-                    myQueueOperations = queueOperation;
-                } else {
-                    myQueueOperationsTail.myNext = queueOperation;
-                }
-                myQueueOperationsTail = queueOperation;
-                job.myQueueOP = queueOperation;
+                AppendOperation(job, false);
             } finally {
                 myQueueOperationsLock.Exit();
             }
+        }
+
+        /// <summary>
+        /// The append itself, for callers that hold the operations lock.
+        /// </summary>
+        private void AppendOperation(Job job, bool cancel) {
+            JobQueueNode<Job> queueOperation = CreateOperation(job, cancel, null);
+            if (myQueueOperations == null) {
+                myQueueOperations = queueOperation;
+            }
+            else {
+                myQueueOperationsTail.myNext = queueOperation;
+            }
+            myQueueOperationsTail = queueOperation;
+            job.myQueueOP = myQueueOperationsTail;
         }
 
 #region ProcessingJobs
