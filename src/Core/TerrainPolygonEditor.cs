@@ -513,8 +513,9 @@ namespace Core
 					int polygonIndex2 = myEditorPanel.GetSelectedItem();
 					if (polygonIndex2 >= 0 && polygonIndex2 < polygonsCount)
 					{
-						// The chosen item may be a TerrainPolygon or a TerrainConnector.
+						// The chosen item may be a TerrainPolygon or a TerrainConnector, both terrain parts.
 						BaseObject terrainPolygon = myTerrainPolygons.getPolygons()[polygonIndex2];
+						ITerrainPart terrainPart = terrainPolygon as ITerrainPart;
 						if (myTerrainPolygons.isLocked(terrainPolygon) || myTerrainPolygons.isHidden(terrainPolygon))
 						{
 							return;
@@ -526,14 +527,14 @@ namespace Core
 						{
 							pointPosition = BaseObject.positionByMagnet(pointPosition.x, pointPosition.y);
 						}
-						if (pointExistsIn(terrainPolygon, pointPosition))
+						if (pointExistsIn(terrainPart, pointPosition))
 						{
 							return;
 						}
 						var insertedPoint = insertPoint(terrainPolygon, pointPosition);
 						// The handle is named with the point count after insertion, not with the
 						// index where the point was inserted.
-						addRubberSquare(terrainPolygon, insertedPoint, pointsCountOf(terrainPolygon));
+						addRubberSquare(terrainPolygon, insertedPoint, terrainPart.getPointsCount());
 						terrainPolygon.applyModifications();
 					}
 					break;
@@ -542,36 +543,16 @@ namespace Core
 			}
 		}
 
-		private bool pointExistsIn(BaseObject baseObject, Vector2 position)
+		private bool pointExistsIn(ITerrainPart terrainPart, Vector2 position)
 		{
-			var polygon = baseObject as TerrainPolygon;
-			if (polygon != null)
+			for (int i = terrainPart.getPointsCount() - 1; i >= 0; i--)
 			{
-				return checkIsPointAlreadyExists(polygon.getPolyPoints(), position);
-			}
-			var connector = baseObject as TerrainConnector;
-			if (connector != null)
-			{
-				for (int i = 0; i < connector.getPointsCount(); i++)
+				if (terrainPart.getPoint(i).Position == position)
 				{
-					if (connector.getPoint(i).Position == position)
-					{
-						return true;
-					}
+					return true;
 				}
 			}
 			return false;
-		}
-
-		private int pointsCountOf(BaseObject baseObject)
-		{
-			var polygon = baseObject as TerrainPolygon;
-			if (polygon != null)
-			{
-				return polygon.getPointsCount();
-			}
-			var connector = baseObject as TerrainConnector;
-			return connector != null ? connector.getPointsCount() : 0;
 		}
 
 		private bool checkIsPointAlreadyExists(IReadOnlyList<PolyPoint> points, Vector2 position)
