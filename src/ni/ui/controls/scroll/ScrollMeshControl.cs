@@ -126,8 +126,9 @@ namespace ni.ui.controls.scroll
 		//Methods
 		public void showControlButton(bool isEnabled)
 		{
-			if (myBinder != null) myBinder.bindControls();
-			ButtonControl buttonControl = myBinder != null ? myBinder.getControl() as ButtonControl : null;
+			if (myBinder == null) return;
+			myBinder.bindControls();
+			ButtonControl buttonControl = myBinder.getControl() as ButtonControl;
 			if (buttonControl != null) buttonControl.setActive(isEnabled);
 		}
 
