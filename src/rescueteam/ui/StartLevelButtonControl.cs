@@ -147,14 +147,14 @@ public class StartLevelButtonControl : ButtonControl
             for (var i = 0; i < myLevelNames.Count(); i++)
             {
                 sb.Append(myLevelNames.Get(i));
-                // A separator follows every second entry, so the numbers 1,2,3,4 are written as
-                // "12;34;".
-                if (i % 2 != 0)
+                // A separator follows every entry but the last, so the numbers 1,2,3,4 are written as
+                // "1;2;3;4".
+                if (i < myLevelNames.Count() - 1)
                 {
                     sb.Append(';');
                 }
             }
-            serializer.add("levelNum", sb.ToString());
+            serializer.add("levelName", sb.ToString());
         }
         serializer.add("description", Description);
     }
@@ -162,7 +162,6 @@ public class StartLevelButtonControl : ButtonControl
     public override void unSerializeExtra(JsonSerializer serializer)
     {
         base.unSerializeExtra(serializer);
-        // The key read here is "levelName", while serializeExtra writes "levelNum".
         string levelName = serializer.getString("levelName", "");
         if (!string.IsNullOrEmpty(levelName))
         {
