@@ -101,7 +101,7 @@ namespace Animation2
 
         private string getFullPath()
         {
-            return Path.Combine(_table.Owner().a(), $"{_id}.blob");
+            return Path.Combine(_table.Owner().BlobFolder(), $"{_id}.blob");
         }
         /// <summary>
         /// Opened with shared read/write and registered with the table, so Delete can close it

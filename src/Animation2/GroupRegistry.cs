@@ -4,7 +4,7 @@ using Events;
 namespace Animation2
 {
     /// <summary>
-    /// Entity groups by group id (P.myGroups). Each entity of a group keeps the id in its
+    /// Entity groups by group id (EntityGroups.myGroups). Each entity of a group keeps the id in its
     /// GroupsComponent.
     /// </summary>
     public class GroupRegistry
@@ -12,21 +12,19 @@ namespace Animation2
         private readonly HashMap<long, PooledList<Core.Entity>> myGroups = new HashMap<long, PooledList<Core.Entity>>(false, "");
 
         /// <summary>The entities of the group, or null when there is no such group.</summary>
-        public PooledList<Core.Entity> B(long groupId)
+        public PooledList<Core.Entity> get(long groupId)
         {
             return myGroups[groupId];
         }
 
-        public PooledList<Core.Entity> get(long groupId) { return B(groupId); }
-
         /// <summary>Registers the entities as the group, in place of any group with that id.</summary>
-        public void A(long groupId, PooledList<Core.Entity> entities)
+        public void put(long groupId, PooledList<Core.Entity> entities)
         {
             myGroups.Put(groupId, entities);
         }
 
         /// <summary>Forgets the group; its entities are left as they are.</summary>
-        public void b(long groupId)
+        public void remove(long groupId)
         {
             myGroups.Remove(groupId);
         }
@@ -37,7 +35,7 @@ namespace Animation2
         /// </summary>
         public static void UnregisterEntity(long groupId, Core.Entity entity)
         {
-            PooledList<Core.Entity> entities = P.myGroups.B(groupId);
+            PooledList<Core.Entity> entities = EntityGroups.myGroups.get(groupId);
             if (entities != null)
             {
                 entities.Remove(entity);

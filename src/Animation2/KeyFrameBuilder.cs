@@ -22,9 +22,9 @@ namespace Animation2
         {
             if (sequence.myCameras != null)
             {
-                for (int i = 0; i < sequence.myCameras.A(); i++)
-                    if (sequence.myCameras.b(i) != null)
-                        AddKeyFrame(keyFrame, sequence.myCameras.b(i));
+                for (int i = 0; i < sequence.myCameras.GetCount(); i++)
+                    if (sequence.myCameras.get(i) != null)
+                        AddKeyFrame(keyFrame, sequence.myCameras.get(i));
 
                 return;
             }
@@ -33,7 +33,7 @@ namespace Animation2
             if (sequence.myKeyFrames == null)
                 sequence.myKeyFrames = new ItemList<KeyFrame>(8);
 
-            sequence.myKeyFrames.b(keyFrame);
+            sequence.myKeyFrames.add(keyFrame);
         }
 
         /// <summary>
@@ -43,11 +43,11 @@ namespace Animation2
         public static KeyFrame FillKeyFrame(KeyFrame keyFrame, ni.utils.str.Str partName, Entity entity,
             int frame = 0)
         {
-            EntityTransform entityTransform = entity.B<EntityTransform>(EntityTransform.index);
+            EntityTransform entityTransform = entity.getComponent<EntityTransform>(EntityTransform.index);
             BaseObject part = entityTransform.GetBaseObject();
             keyFrame.myPart = part;
             keyFrame.myPartName = partName;
-            MeshAnimatorComponent meshAnimatorComponent = entity.B<MeshAnimatorComponent>(MeshAnimatorComponent.index);
+            MeshAnimatorComponent meshAnimatorComponent = entity.getComponent<MeshAnimatorComponent>(MeshAnimatorComponent.index);
 
             // Frame, sequence name and camera are set only when the entity has a mesh animator;
             // otherwise they keep whatever keyFrame already held.
@@ -98,22 +98,22 @@ namespace Animation2
             // are dropped.
             keyFrame.myCommands = new ItemList<KeyFrameCommand>(8);
 
-            AnimationComponent animationComponent = entity.B<AnimationComponent>(AnimationComponent.index);
+            AnimationComponent animationComponent = entity.getComponent<AnimationComponent>(AnimationComponent.index);
 
             // Only entities with an AnimationComponent get a play or stop command; a visibility
             // command is always added.
             if (animationComponent != null)
             {
                 if (animationComponent.IsPlaying())
-                    keyFrame.myCommands.b(new PlayCommand());
+                    keyFrame.myCommands.add(new PlayCommand());
                 else
-                    keyFrame.myCommands.b(new StopCommand());
+                    keyFrame.myCommands.add(new StopCommand());
             }
 
             if (part.Visible)
-                keyFrame.myCommands.b(new VisibleCommand(true));
+                keyFrame.myCommands.add(new VisibleCommand(true));
             else
-                keyFrame.myCommands.b(new VisibleCommand(false));
+                keyFrame.myCommands.add(new VisibleCommand(false));
 
             return keyFrame;
         }
@@ -130,19 +130,19 @@ namespace Animation2
         /// </summary>
         public static void SetVisibility(KeyFrame keyFrame, bool visible)
         {
-            for (int i = 0; i < keyFrame.myCommands.A(); i++)
+            for (int i = 0; i < keyFrame.myCommands.GetCount(); i++)
             {
                 // Only an exact VisibleCommand type matches, not a subclass, and only the first
                 // match is handled before the new command is appended.
-                if (keyFrame.myCommands.b(i).GetType() == typeof(VisibleCommand))
+                if (keyFrame.myCommands.get(i).GetType() == typeof(VisibleCommand))
                 {
-                    keyFrame.myCommands.A(i);
+                    keyFrame.myCommands.removeAt(i);
                     break;
                 }
             }
 
-            if (visible) keyFrame.myCommands.b(new VisibleCommand(true));
-            else keyFrame.myCommands.b(new VisibleCommand(false));
+            if (visible) keyFrame.myCommands.add(new VisibleCommand(true));
+            else keyFrame.myCommands.add(new VisibleCommand(false));
         }
     }
 }

@@ -18,7 +18,7 @@ namespace Animation2
 	{
 		public void OnItemSelected(IPropertyWindow b)
 		{
-			propertyWindows.a(b);
+			propertyWindows.add(b);
 		}
 
 		/// <summary>

@@ -14,6 +14,5 @@ namespace Animation2
 
         public int getIndex() { return myIndex; }
         public int GetIndex() { return myIndex; }
-        public int A() { return myIndex; }
     }
 }

@@ -25,8 +25,6 @@ namespace Animation2
                 return info;
             }
         }
-
-        public static RegisteredType A(Type type) { return getInfo(type); }
         public static RegisteredType Get(Type type) { return getInfo(type); }
         public static RegisteredType GetInfo(Type type) { return getInfo(type); }
         public static RegisteredType getTypeInfo(Type type) { return getInfo(type); }

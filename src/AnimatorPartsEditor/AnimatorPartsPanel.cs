@@ -250,7 +250,7 @@ namespace AnimatorPartsEditor
 				List<Entity> list = SelectionManager.GetSelectedList();
 				if (list.Count == 1)
 				{
-					terrainPolygons = (list[0].B<EntityTransform>(EntityTransform.index).GetBaseObject() as TerrainPolygons);
+					terrainPolygons = (list[0].getComponent<EntityTransform>(EntityTransform.index).GetBaseObject() as TerrainPolygons);
 				}
 				EditorController.EditTerrainPolygons(terrainPolygons);
 			}
@@ -402,7 +402,7 @@ namespace AnimatorPartsEditor
 		/// </summary>
 		private void ApplyItemSequence(SequenceButton item, int index, int sequenceIndex, int cameraIndex)
 		{
-			Str str = item.mySequences.b(sequenceIndex);
+			Str str = item.mySequences.get(sequenceIndex);
 			if (sequenceIndex == 0)
 			{
 				str = AnimatorPartsPanel.str_sysSequenceName;
@@ -433,7 +433,7 @@ namespace AnimatorPartsEditor
 				}
 			}
 			MeshAnimator mA = this.myEditor.GetMeshAnimator();
-			Sequence sequence = (sequenceIndex > 0) ? mA.getSequence(item.mySequences.b(sequenceIndex)) : mA.getSequence(sequenceIndex);
+			Sequence sequence = (sequenceIndex > 0) ? mA.getSequence(item.mySequences.get(sequenceIndex)) : mA.getSequence(sequenceIndex);
 			polygonPart.setBoundsRegistryItem(str, sequence, num, mA.getCamerasCount());
 		}
 
@@ -516,19 +516,19 @@ namespace AnimatorPartsEditor
 		/// </summary>
 		private int GetRealCameraIndex(Sequence sequence, int cameraIndex, bool forward)
 		{
-			if (sequence.myCameras == null || sequence.myCameras.B() || cameraIndex < 0 || cameraIndex >= sequence.myCameras.A())
+			if (sequence.myCameras == null || sequence.myCameras.isEmpty() || cameraIndex < 0 || cameraIndex >= sequence.myCameras.GetCount())
 			{
 				Debug.LogError("Impossible to get real Camera, index: " + cameraIndex.ToString());
 				return -1;
 			}
-			Sequence camera = sequence.myCameras.b(cameraIndex);
+			Sequence camera = sequence.myCameras.get(cameraIndex);
 			int startIndex = cameraIndex;
 			while (!camera.isOriginalSequence && !camera.isFlippedSequence)
 			{
 				if (forward)
 				{
 					cameraIndex++;
-					if (cameraIndex == sequence.myCameras.A())
+					if (cameraIndex == sequence.myCameras.GetCount())
 					{
 						cameraIndex = 0;
 					}
@@ -538,7 +538,7 @@ namespace AnimatorPartsEditor
 					cameraIndex--;
 					if (cameraIndex < 0)
 					{
-						cameraIndex = sequence.myCameras.A() - 1;
+						cameraIndex = sequence.myCameras.GetCount() - 1;
 					}
 				}
 				if (cameraIndex == startIndex)
@@ -546,7 +546,7 @@ namespace AnimatorPartsEditor
 					Debug.LogError("No original/flipped sequences found, probably error in composite: " + this.myEditor.GetMeshAnimator().name);
 					break;
 				}
-				camera = sequence.myCameras.b(cameraIndex);
+				camera = sequence.myCameras.get(cameraIndex);
 			}
 			return cameraIndex;
 		}
@@ -571,21 +571,21 @@ namespace AnimatorPartsEditor
 			// by accident.
 			sequencesControl.IsWheelEnabled = !this.myLayers.isLocked(polygonPart);
 			camerasControl.IsWheelEnabled = !this.myLayers.isLocked(polygonPart);
-			item.mySequences.b();
-			item.mySequences.b(AnimatorPartsPanel.str_sysSequenceNameForUI);
+			item.mySequences.clear();
+			item.mySequences.add(AnimatorPartsPanel.str_sysSequenceNameForUI);
 			MeshAnimator meshAnimator = this.myEditor.GetMeshAnimator();
 			ItemList<Str> sequences = meshAnimator.getSequences();
-			for (int i = 0; i < sequences.A(); i++)
+			for (int i = 0; i < sequences.GetCount(); i++)
 			{
-				Str str = sequences.b(i);
+				Str str = sequences.get(i);
 				if (this.IsEditableSequence(str))
 				{
-					item.mySequences.b(str);
+					item.mySequences.add(str);
 				}
 			}
 			sequencesControl.setOnValueUpdateDelegate(delegate(float value)
 			{
-				Str selectedName = item.mySequences.b((int)value);
+				Str selectedName = item.mySequences.get((int)value);
 				this.UpdateCameraRange(camerasControl, selectedName);
 				this.ApplyItemSequence(item, id, (int)sequencesControl.getValue(), (int)camerasControl.getValue());
 				return selectedName.String;
@@ -619,7 +619,7 @@ namespace AnimatorPartsEditor
 				// on "All", or the values -1 and -2, are used as they are.
 				if (cameraValue >= 0 && sequenceValue > 0)
 				{
-					Str spinSequenceName = item.mySequences.b(sequenceValue);
+					Str spinSequenceName = item.mySequences.get(sequenceValue);
 					int realIndex = this.GetRealCameraIndex(meshAnimator.getSequence(spinSequenceName), cameraValue, forward);
 					if (forward)
 					{
@@ -660,9 +660,9 @@ namespace AnimatorPartsEditor
 			{
 				sequence = AnimatorPartsPanel.str_sysSequenceNameForUI;
 			}
-			for (int j = 0; j < item.mySequences.A(); j++)
+			for (int j = 0; j < item.mySequences.GetCount(); j++)
 			{
-				if (item.mySequences.b(j) == sequence)
+				if (item.mySequences.get(j) == sequence)
 				{
 					sequencesControl.setValue((float)j, false);
 					if (flag)
@@ -679,11 +679,11 @@ namespace AnimatorPartsEditor
 					break;
 				}
 			}
-			sequencesControl.setMaxValue((float)(item.mySequences.A() - 1), true);
-			sequencesControl.setOnProvideDropdownMenuItemView(() => item.mySequences.A(), delegate(int index, IWindowControl view)
+			sequencesControl.setMaxValue((float)(item.mySequences.GetCount() - 1), true);
+			sequencesControl.setOnProvideDropdownMenuItemView(() => item.mySequences.GetCount(), delegate(int index, IWindowControl view)
 			{
 				EditBoxControl.DropdownMenuItem dropdownMenuItem = (EditBoxControl.DropdownMenuItem)view;
-				string newText = item.mySequences.b(index).String;
+				string newText = item.mySequences.get(index).String;
 				dropdownMenuItem.setText("text", newText, "");
 			});
 		}
@@ -959,7 +959,7 @@ namespace AnimatorPartsEditor
 			}
 			if (meshAnimator.getSequence(sequenceName).myCameras != null)
 			{
-				control.setMaxValue((float)(meshAnimator.getSequence(sequenceName).myCameras.A() - 1), true);
+				control.setMaxValue((float)(meshAnimator.getSequence(sequenceName).myCameras.GetCount() - 1), true);
 				int cameraIndex = (int)control.getValue();
 				if (cameraIndex >= 0)
 				{
@@ -1045,41 +1045,41 @@ namespace AnimatorPartsEditor
 		/// </summary>
 		public void InitializeSequenceControls()
 		{
-			this.mySequences.b();
+			this.mySequences.clear();
 			MeshAnimator meshAnimator = this.myEditor.GetMeshAnimator();
 			int currentSequenceIndex = meshAnimator.getCurrentSequenceIndex();
 			this.myCurrentMAMaxCameraCount = 0;
 			int currentSequenceValue = 0;
 			ItemList<Str> sequences = meshAnimator.getSequences();
-			for (int i = 0; i < sequences.A(); i++)
+			for (int i = 0; i < sequences.GetCount(); i++)
 			{
-				Str sequenceName = sequences.b(i);
+				Str sequenceName = sequences.get(i);
 				if (this.IsEditableSequence(sequenceName))
 				{
-					this.mySequences.b(sequenceName);
+					this.mySequences.add(sequenceName);
 					if (i == currentSequenceIndex)
 					{
-						currentSequenceValue = this.mySequences.A() - 1;
+						currentSequenceValue = this.mySequences.GetCount() - 1;
 					}
 				}
 				ItemList<Sequence> cameras = meshAnimator.getSequence(sequenceName).myCameras;
-				if (cameras != null && cameras.A() > this.myCurrentMAMaxCameraCount)
+				if (cameras != null && cameras.GetCount() > this.myCurrentMAMaxCameraCount)
 				{
-					this.myCurrentMAMaxCameraCount = cameras.A();
+					this.myCurrentMAMaxCameraCount = cameras.GetCount();
 				}
 			}
 			this.mySpinSequencesControl.setOnValueUpdateDelegate(delegate(float value)
 			{
-				Str selectedName = this.mySequences.b((int)value);
+				Str selectedName = this.mySequences.get((int)value);
 				meshAnimator.setSequence(selectedName, SequenceSwitchType.Normal);
 				this.mySpinFPSControl.setValue(meshAnimator.getSequenceFPS(meshAnimator.getCurrentSequenceName(false)), true);
 				return selectedName.String;
 			});
-			this.mySpinSequencesControl.setMaxValue((float)(this.mySequences.A() - 1), true);
+			this.mySpinSequencesControl.setMaxValue((float)(this.mySequences.GetCount() - 1), true);
 			this.mySpinSequencesControl.setValue((float)currentSequenceValue, true);
-			this.mySpinSequencesControl.setOnProvideDropdownMenuItemView(() => this.mySequences.A(), delegate(int index, IWindowControl view)
+			this.mySpinSequencesControl.setOnProvideDropdownMenuItemView(() => this.mySequences.GetCount(), delegate(int index, IWindowControl view)
 			{
-				((EditBoxControl.DropdownMenuItem)view).setText("text", this.mySequences.b(index).String, "");
+				((EditBoxControl.DropdownMenuItem)view).setText("text", this.mySequences.get(index).String, "");
 			});
 			// The starting camera is moved to a usable one before it is applied to the animator.
 			this.mySpinCamerasControl.setValue((float)this.GetRealCameraIndex(meshAnimator, meshAnimator.getCameraIndex(), true), true);

@@ -27,14 +27,14 @@ namespace AnimatorPartsEditor
 		{
 			base.onObjectCreated();
 			myTitle.setTextAsIs("BlackBoard");
-			EntityList<Core.ComponentKey> componentKeys = ((Core.Entity)myEntity).e();
-			for (int i = 0;i < componentKeys.A();i++)
+			EntityList<Core.ComponentKey> componentKeys = ((Core.Entity)myEntity).getUsedComponents();
+			for (int i = 0;i < componentKeys.GetCount();i++)
 			{
-				Debug.LogError(i.ToString() + " : " + componentKeys.b(i));
+				Debug.LogError(i.ToString() + " : " + componentKeys.get(i));
 			}
 			// The panel reads the entity's blackboard component and copies every current entry
 			// into myData, so the list starts out filled.
-			myComponent = myEntity.B<BlackboardComponent>(BlackboardComponent.index);
+			myComponent = myEntity.getComponent<BlackboardComponent>(BlackboardComponent.index);
 			myComponent.ForEachEntry(this.AddEntry);
 			myComponent.RemoveListener(this.OnValueChanged);
 			addDestroyHandler(this.OnDestroyed, null);
@@ -44,7 +44,7 @@ namespace AnimatorPartsEditor
 			myBlackboardVars.setParameters(1, 0, 0.0f, 0.0f, new Vector2(0.0f, 0.0f));
 			// The grid is sized from myData's count at this moment; each row is then filled in by
 			// BindVarItem.
-			myBlackboardVars.setup((uint) myData.A(), this.BindVarItem, null);
+			myBlackboardVars.setup((uint) myData.GetCount(), this.BindVarItem, null);
 		    addContainerItem(j2_control);
 		    layout();
 		}
@@ -67,15 +67,15 @@ namespace AnimatorPartsEditor
 		{
 			if (removed)
 			{
-				myData.B(key);
+				myData.Remove(key);
 			}
 			else
 			{
 				// This calls ToString on value with no null check, so a null value throws here.
-				myData.A(key, value.ToString());
+				myData.Put(key, value.ToString());
 			}
 			myBlackboardVars.resetContent();
-			myBlackboardVars.setup((uint) myData.A(), this.BindVarItem, null);
+			myBlackboardVars.setup((uint) myData.GetCount(), this.BindVarItem, null);
 			ReleaseBreakLock();
 		}
 	
@@ -86,8 +86,8 @@ namespace AnimatorPartsEditor
 	        TextObjectTMP j2_txt = item.findChildByNameAndTypeDeep<TextObjectTMP>("txt");
 	        
 	        // Row i shows the key and value stored at index i of myData, written as "key = value".
-	        Str key = myData.A(i);
-	        string value = myData.a(i);
+	        Str key = myData.GetKey(i);
+	        string value = myData.GetItem(i);
 	        j2_txt.setTextAsIs(key.String + " = " + value);
             item.layoutPreservingPosition();
 	    }
@@ -95,7 +95,7 @@ namespace AnimatorPartsEditor
 		private void AddEntry(Str key, object value, bool removed)
 		{
 			// This gathers the initial entries; the removed flag is not used here.
-			myData.A(key, value.ToString());
+			myData.Put(key, value.ToString());
 		}
 
 		private class BlackboardVarItem : ButtonItem

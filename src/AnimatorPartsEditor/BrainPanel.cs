@@ -55,7 +55,7 @@ namespace AnimatorPartsEditor
 		{
 			base.onObjectCreated();
 			myTitle.setTextAsIs("brain");
-			ThoughtComponent j2_component = myEntity.B<ThoughtComponent>(global::Spots.ThoughtComponent.index);
+			ThoughtComponent j2_component = myEntity.getComponent<ThoughtComponent>(global::Spots.ThoughtComponent.index);
 			// The main thought is cast to ni.ai.b3.Thought, and every later step relies on that
 			// type.
 			myBrain = (global::ni.ai.b3.Thought) j2_component.GetMainThought();
@@ -77,7 +77,7 @@ namespace AnimatorPartsEditor
 			// myCallStackArray holds the storage reference, so each rebuild reads the current
 			// stack depth from it.
 			myCallStackArray = myBrain.getStackInfo();
-			myCallStackGrid.setup((uint) myCallStackArray.A(), this.BindCallStackItem, null);
+			myCallStackGrid.setup((uint) myCallStackArray.count(), this.BindCallStackItem, null);
 			addContainerItem(j3_callStackControl);
 			TextObjectTMP j4_varTextControl;
 			AddTextRow(BaseObject.strNormalFont, "variables", out j4_varTextControl);
@@ -95,7 +95,7 @@ namespace AnimatorPartsEditor
 			// The whole call-stack grid is rebuilt on every change. The tree-name label is updated
 			// only when the name changes.
 			myCallStackGrid.resetContent();
-			myCallStackGrid.setup((uint) myCallStackArray.A(), this.BindCallStackItem, null);
+			myCallStackGrid.setup((uint) myCallStackArray.count(), this.BindCallStackItem, null);
 			Str j2_name = global::App.GameContext.aiEngine.getBTreeName(myBrain.getRole(), myBrain.getRootTask());
 			// Names are compared by reference, so two Str objects with equal text but different
 			// identity still count as a change.
@@ -112,7 +112,7 @@ namespace AnimatorPartsEditor
 			BrainRowItem j2_item = (BrainRowItem) control;
 
 			// Each row shows the node name of stack entry i.
-			j2_item.findChildByNameAndTypeDeep<TextObjectTMP>("txt").setTextAsIs(myCallStackArray.A(i).Node.getName());
+			j2_item.findChildByNameAndTypeDeep<TextObjectTMP>("txt").setTextAsIs(myCallStackArray.get(i).Node.getName());
 			j2_item.layoutPreservingPosition();
 		}
 

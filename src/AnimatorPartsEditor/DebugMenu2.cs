@@ -170,7 +170,7 @@ namespace AnimatorPartsEditor {
 			this.AddCheckboxItem("Не брать для работы свободных бегущих рабочих", DebugConfig.getBool("BlockGetFreeRunningWorkers", false), DebugMenuHandlers.BlockFreeWorkersHandler ?? (DebugMenuHandlers.BlockFreeWorkersHandler = new ni.ui.controls.ButtonBaseControl.onButtonPressed(DebugMenuHandlers.Instance.SetBlockFreeWorkers)));
 			// Initial state comes from GameContext, not DebugConfig, even though ApplyClickDebug
 			// also saves "EnableClickDebug".
-			this.AddCheckboxItem("Щуп для дебага", GameContext.F(), DebugMenuHandlers.DebugProbeHandler ?? (DebugMenuHandlers.DebugProbeHandler = new ni.ui.controls.ButtonBaseControl.onButtonPressed(DebugMenuHandlers.Instance.ToggleClickDebug)));
+			this.AddCheckboxItem("Щуп для дебага", GameContext.isClickDebug(), DebugMenuHandlers.DebugProbeHandler ?? (DebugMenuHandlers.DebugProbeHandler = new ni.ui.controls.ButtonBaseControl.onButtonPressed(DebugMenuHandlers.Instance.ToggleClickDebug)));
 			this.AddCheckboxItem("Мгновенная работа", DebugConfig.getBool("ImmediateWork", false), DebugMenuHandlers.ImmediateWorkHandler ?? (DebugMenuHandlers.ImmediateWorkHandler = new ni.ui.controls.ButtonBaseControl.onButtonPressed(DebugMenuHandlers.Instance.SetImmediateWork)));
 			this.AddCheckboxItem("Бег героя по ПКМ", DebugConfig.getBool("EnableHeroRun", false), DebugMenuHandlers.EnableHeroRunHandler ?? (DebugMenuHandlers.EnableHeroRunHandler = new ni.ui.controls.ButtonBaseControl.onButtonPressed(DebugMenuHandlers.Instance.SetEnableHeroRun)));
 			this.AddCheckboxItem("Показать споты", DebugConfig.getBool("DebugShowSpots", false), DebugMenuHandlers.ShowSpotsHandler ?? (DebugMenuHandlers.ShowSpotsHandler = new ni.ui.controls.ButtonBaseControl.onButtonPressed(DebugMenuHandlers.Instance.ShowSpots)));
@@ -193,7 +193,7 @@ namespace AnimatorPartsEditor {
 		/// every worker mesh so workers can be clicked.
 		/// </summary>
 		public static void ApplyClickDebug(bool h) {
-			GameContext.a(h);
+			GameContext.setClickDebug(h);
 			DebugConfig.activateMouseClickListener(h);
 			ni.game.logic.WorkerBase j;
 			EntityList<Entity> m;
@@ -207,10 +207,10 @@ namespace AnimatorPartsEditor {
 						j = u[v];
 						if (j != null) {
 							m = j.Workers;
-							for (int w = m.A() - 1; w >= 0; w--) {
-								n = m.b(w);
+							for (int w = m.GetCount() - 1; w >= 0; w--) {
+								n = m.get(w);
 								if (n != null) {
-									n.B<MeshAnimatorComponent>(MeshAnimatorComponent.index).GetMeshAnimator().addCollider(null);
+									n.getComponent<MeshAnimatorComponent>(MeshAnimatorComponent.index).GetMeshAnimator().addCollider(null);
 								}
 							}
 						}

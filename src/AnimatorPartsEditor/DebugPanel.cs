@@ -53,7 +53,7 @@ namespace AnimatorPartsEditor
 			myTitle.setTextAsIs("debug");
 			// The panel writes the descriptor's binding key and every feature name to the error
 			// log each time it is created.
-			GameObjectDescriptorComponent j2_component = myEntity.B<GameObjectDescriptorComponent>(global::Components.GameObjectDescriptorComponent.index);
+			GameObjectDescriptorComponent j2_component = myEntity.getComponent<GameObjectDescriptorComponent>(global::Components.GameObjectDescriptorComponent.index);
 			IReadOnlyList<FeatureBase> j3_features = j2_component.GetGameObjectDescriptor().getAllFeatures();
 			Debug.LogError("*********** " + j2_component.GetGameObjectDescriptor().getBindingKey());
 			for (int i = 0;i < j3_features.Count;i++)
@@ -61,10 +61,10 @@ namespace AnimatorPartsEditor
 				Debug.LogError("feature: " + j3_features[i].getName());
 			}
 			
-			myComponent = myEntity.B<LogComponent>(global::Spots.LogComponent.index);
+			myComponent = myEntity.getComponent<LogComponent>(global::Spots.LogComponent.index);
 			myComponent.RemoveListener(this.OnLogsChanged);
 			
-			BlackboardComponent j2_nameComponent = myEntity.B<BlackboardComponent>(global::Spots.BlackboardComponent.index);
+			BlackboardComponent j2_nameComponent = myEntity.getComponent<BlackboardComponent>(global::Spots.BlackboardComponent.index);
 			// These rows are filled once and are not refreshed later.
 			AddTextRow(BaseObject.strNormalFont, "Name = " + j2_nameComponent.GetName(), out myNameField);
 			AddTextRow(BaseObject.strNormalFont, "LocName = " + j2_nameComponent.GetNameLocale(), out myNameLocaleField);
@@ -81,7 +81,7 @@ namespace AnimatorPartsEditor
 			myLogsControl.setParameters(1, 0, 0.0f, 0.0f, new Vector2(0.0f, 0.0f));
 			// The grid's size is fixed from the log count at this point and changes only through
 			// OnLogsChanged or OnClearClicked.
-			myLogsControl.setup((uint) myData.A(), this.BindLogItem, null);
+			myLogsControl.setup((uint) myData.GetCount(), this.BindLogItem, null);
 		    addContainerItem(j4_logsControl);
 		    addButtonItem(BaseObject.strButtonFont, "clear", 2.5f, 0.2f, this.OnClearClicked);
 		    addButtonItem(BaseObject.strButtonFont, "to clipboard", 2.5f, 0.2f, this.OnCopyClicked);
@@ -93,7 +93,7 @@ namespace AnimatorPartsEditor
 			// resetContent clears the grid before setup, so a change to the log count replaces the
 			// rows instead of piling them up.
 			myLogsControl.resetContent();
-			myLogsControl.setup((uint) myData.A(), this.BindLogItem, null);
+			myLogsControl.setup((uint) myData.GetCount(), this.BindLogItem, null);
 			ReleaseBreakLock();
 		}
 	
@@ -102,7 +102,7 @@ namespace AnimatorPartsEditor
 	        DebugLogItem item = (DebugLogItem) control;
 	        TextObjectTMP j2_txt = item.findChildByNameAndTypeDeep<TextObjectTMP>("txt");
 
-	        string log = myData.b(i);
+	        string log = myData.get(i);
 	        j2_txt.setTextAsIs(log);
             item.layoutPreservingPosition();
 	    }
@@ -116,17 +116,17 @@ namespace AnimatorPartsEditor
 		{
 			myComponent.ClearLogs();
 			// The grid is set up again after the clear, with no resetContent call before it.
-			myLogsControl.setup((uint) myData.A(), this.BindLogItem, null);
+			myLogsControl.setup((uint) myData.GetCount(), this.BindLogItem, null);
 		}
 
 		private void OnCopyClicked(ButtonBaseControl btn)
 		{
 			StringBuilder j2_sb = new StringBuilder();
-			for (int i = 0;i < myData.A();i++)
+			for (int i = 0;i < myData.GetCount();i++)
 			{
 				// Each line ends with "\r\n", so three logs produce three terminated lines. An
 				// empty log list copies an empty string.
-				j2_sb.Append(myData.b(i)).Append("\r\n");
+				j2_sb.Append(myData.get(i)).Append("\r\n");
 			}
 			Clipboard.String = j2_sb.ToString();
 		}

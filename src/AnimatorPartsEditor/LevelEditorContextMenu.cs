@@ -83,10 +83,10 @@ namespace AnimatorPartsEditor
       // Visits every layer and entity; backward order has no effect on the result here.
       for (int layer = ConfigConstants.LayersNumber() - 1; layer >= 0; --layer)
       {
-        EntityList2<Core.Entity> entities = ((EELevelObject) LevelObject.getLevelObject()).getEntities(layer);
-        for (int index = entities.A() - 1; index >= 0; --index)
+        LayerEntityList<Core.Entity> entities = ((EELevelObject) LevelObject.getLevelObject()).getEntities(layer);
+        for (int index = entities.GetCount() - 1; index >= 0; --index)
         {
-          MeshAnimatorComponent animatorComponent = entities.A(index).B<MeshAnimatorComponent>(MeshAnimatorComponent.index);
+          MeshAnimatorComponent animatorComponent = entities.GetItem(index).getComponent<MeshAnimatorComponent>(MeshAnimatorComponent.index);
           if (animatorComponent != null && !((UnityEngine.Object) animatorComponent.GetMeshAnimator() == (UnityEngine.Object) null))
           {
             TerrainPolygons terrainPolygons = animatorComponent.GetMeshAnimator() as TerrainPolygons;
@@ -111,9 +111,9 @@ namespace AnimatorPartsEditor
     {
       for (int layer = ConfigConstants.LayersNumber() - 1; layer >= 0; --layer)
       {
-        EntityList2<Core.Entity> entities = ((EELevelObject) LevelObject.getLevelObject()).getEntities(layer);
-        for (int index = entities.A() - 1; index >= 0; --index)
-          LevelEditorContextMenu.SetEntityProductionArea(entities.A(index), visible);
+        LayerEntityList<Core.Entity> entities = ((EELevelObject) LevelObject.getLevelObject()).getEntities(layer);
+        for (int index = entities.GetCount() - 1; index >= 0; --index)
+          LevelEditorContextMenu.SetEntityProductionArea(entities.GetItem(index), visible);
       }
     }
 
@@ -121,9 +121,9 @@ namespace AnimatorPartsEditor
     {
       // Compares references, so this relies on Str.create returning the same instance for the same
       // text; only "electrohouse" entities are handled.
-      if ((object) entity.B<BlackboardComponent>(BlackboardComponent.index).GetName() != (object) Str.create("electrohouse"))
+      if ((object) entity.getComponent<BlackboardComponent>(BlackboardComponent.index).GetName() != (object) Str.create("electrohouse"))
         return;
-      MeshAnimatorComponent animatorComponent = entity.B<MeshAnimatorComponent>(MeshAnimatorComponent.index);
+      MeshAnimatorComponent animatorComponent = entity.getComponent<MeshAnimatorComponent>(MeshAnimatorComponent.index);
       BaseObject productionArea = animatorComponent.GetMeshAnimator().getPartByType(PartTypeEnum.productionArea, false);
       if ((UnityEngine.Object) productionArea == (UnityEngine.Object) null)
         productionArea = ni.game.logic.BuildingCreationManager.addProductionPart(animatorComponent.GetMeshAnimator(), Str.create("productionArea"));

@@ -259,7 +259,7 @@ namespace AnimatorPartsEditor
 						GroupsComponent component = this.myLastHoveredObject.getEntity().getComponent<GroupsComponent>(GroupsComponent.index);
 						if (component != null)
 						{
-							PooledList<Entity> myList = P.myGroups.get(component.PopGroup());
+							PooledList<Entity> myList = EntityGroups.myGroups.get(component.PopGroup());
 							for (int i = 0; i < myList.count(); i++)
 							{
 								SelectionManager.SetHoverOutline(myList.get(i), false, default(Color));
@@ -275,7 +275,7 @@ namespace AnimatorPartsEditor
 						GroupsComponent component2 = hoveredObject.getEntity().getComponent<GroupsComponent>(GroupsComponent.index);
 						if (component2 != null)
 						{
-							PooledList<Entity> myList2 = P.myGroups.get(component2.PopGroup());
+							PooledList<Entity> myList2 = EntityGroups.myGroups.get(component2.PopGroup());
 							for (int j = 0; j < myList2.count(); j++)
 							{
 								SelectionManager.SetHoverOutline(myList2.get(j), true, LevelEditorMainWindow.myHoveredColor);

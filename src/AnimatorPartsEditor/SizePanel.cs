@@ -129,7 +129,7 @@ namespace AnimatorPartsEditor
             }
             if (object0 != null)
             {
-                EntityTransform tc = object0.B<EntityTransform>(EntityTransform.index);
+                EntityTransform tc = object0.getComponent<EntityTransform>(EntityTransform.index);
                 MeshAnimator mesh = (tc.GetBaseObject() as MeshAnimator);
                 if (mesh != null)
                 {

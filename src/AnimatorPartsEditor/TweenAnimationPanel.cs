@@ -27,7 +27,7 @@ public class TweenAnimationPanel : VerticalLayoutPanel
 
 	private static string yPositionConfigKey = "TweenAnimationPanelPositionY";
 
-	private static readonly IIndexedCollection<Core.Entity> allTransforms = GameContext.entityEngine.a(GameContext.entityEngine.a(typeof(EntityTransform)).a());
+	private static readonly IIndexedCollection<Core.Entity> allTransforms = GameContext.entityEngine.getEntitiesFor(GameContext.entityEngine.allOf(typeof(EntityTransform)).build());
 
 	private EditBoxControl myPosAXControl;
 
@@ -608,7 +608,7 @@ public class TweenAnimationPanel : VerticalLayoutPanel
 			// stored but no instance is changed.
 			for (int num = allTransforms.GetCount() - 1; num >= 0; num--)
 			{
-				EntityTransform entityTransform = allTransforms.GetItem(num).B<EntityTransform>(EntityTransform.index);
+				EntityTransform entityTransform = allTransforms.GetItem(num).getComponent<EntityTransform>(EntityTransform.index);
 				BaseObject baseObject = entityTransform.GetBaseObject();
 				// The name is compared by reference, so only objects holding the same Str instance
 				// as the selection count as matches. An equal string held in a different Str
@@ -637,7 +637,7 @@ public class TweenAnimationPanel : VerticalLayoutPanel
 		{
 			// myTDC keeps the last entity that had a transform even when its tween is off. The
 			// controls are hidden in that case, so no handler reaches it.
-			myTDC = selected.B<EntityTransform>(EntityTransform.index);
+			myTDC = selected.getComponent<EntityTransform>(EntityTransform.index);
 			if (myTDC.IsUseTweenAnim())
 			{
 				myPosAXControl.setActive(isActive: true);

@@ -141,7 +141,7 @@ namespace AnimatorPartsEditor
 			{
 				// The delegates below capture this transformData, so edits keep going to this
 				// object until refreshFromSelection runs again.
-				EntityTransform transformData = entry.B<EntityTransform>(EntityTransform.index);
+				EntityTransform transformData = entry.getComponent<EntityTransform>(EntityTransform.index);
 				myTDC  = transformData;
                 mySpinScaleXControl.setActive(true);
                 mySpinScaleYControl.setActive(true);

@@ -255,22 +255,22 @@ namespace App {
                     global::Collections.ItemList<AnimationSequence> sequenceData = entry.Value.SequenceData;
                     int cameraCount;
 
-                    for (int camera = 0; camera < sequenceData.A(); camera++) {
-                        if (sequenceData.b(camera) != null) {
+                    for (int camera = 0; camera < sequenceData.GetCount(); camera++) {
+                        if (sequenceData.get(camera) != null) {
                             filledCount++;
                             // Sequences that come from the atlas are marked as originals before
                             // any mirrored or copied ones are added.
-                            sequenceData.b(camera).IsOriginalSequence = true;
+                            sequenceData.get(camera).IsOriginalSequence = true;
                         }
                     }
 
-                    cameraCount = RoundUpCameraCount(sequenceData.A());
+                    cameraCount = RoundUpCameraCount(sequenceData.GetCount());
 
                     // Mirroring is tried first and only for empty slots. Any slot it cannot fill
                     // is then filled by copying a neighbour.
                     if (filledCount < cameraCount) {
                         for (int camera = 0; camera < cameraCount; camera++) {
-                            if (sequenceData.b(camera) == null) {
+                            if (sequenceData.get(camera) == null) {
                                 int mirrorCamera = MirrorCameraIndex(camera, cameraCount);
 
                                 if (mirrorCamera != -1) {
@@ -282,8 +282,8 @@ namespace App {
 
                     // These slots pad the list up to the rounded camera count, so that the
                     // empty-slot loop below sees every camera.
-                    for (int camera = sequenceData.A(); camera < cameraCount; camera++) {
-                        sequenceData.B(camera, null);
+                    for (int camera = sequenceData.GetCount(); camera < cameraCount; camera++) {
+                        sequenceData.set(camera, null);
                     }
 
                     // This repeats until no camera slot is empty. Each pass copies frames only
@@ -296,11 +296,11 @@ namespace App {
                         AnimationSequence firstCamera;
                         AnimationSequence lastCamera;
 
-                        for (int camera = 0; camera < sequenceData.A(); camera++) {
-                            if (sequenceData.b(camera) == null) {
+                        for (int camera = 0; camera < sequenceData.GetCount(); camera++) {
+                            if (sequenceData.get(camera) == null) {
                                 emptyCount++;
                             } else {
-                                lastSequence = sequenceData.b(camera);
+                                lastSequence = sequenceData.get(camera);
                             }
                         }
 
@@ -310,17 +310,17 @@ namespace App {
 
                         lastSequence.Owner.IsEnabled = true;
 
-                        firstCamera = sequenceData.b(0);
-                        lastCamera = sequenceData.b(sequenceData.A() - 1);
+                        firstCamera = sequenceData.get(0);
+                        lastCamera = sequenceData.get(sequenceData.GetCount() - 1);
 
                         if (firstCamera == null && lastCamera != null) {
-                            CopySequenceFrames(entry.Value, sequenceData, sequenceData.A() - 1, 0);
+                            CopySequenceFrames(entry.Value, sequenceData, sequenceData.GetCount() - 1, 0);
                         } else if (firstCamera != null && lastCamera == null) {
-                            CopySequenceFrames(entry.Value, sequenceData, 0, sequenceData.A() - 1);
+                            CopySequenceFrames(entry.Value, sequenceData, 0, sequenceData.GetCount() - 1);
                         }
 
-                        for (int camera = 1; camera < sequenceData.A(); ++camera) {
-                            if (sequenceData.b(camera) == null) {
+                        for (int camera = 1; camera < sequenceData.GetCount(); ++camera) {
+                            if (sequenceData.get(camera) == null) {
                                 CopySequenceFrames(entry.Value, sequenceData, camera - 1, camera);
                                 // The just-filled slot is skipped, so that a copy made in this
                                 // pass does not feed the next slot in the same pass.
@@ -328,8 +328,8 @@ namespace App {
                             }
                         }
 
-                        for (int camera = sequenceData.A() - 2; camera >= 0; camera--) {
-                            if (sequenceData.b(camera) == null) {
+                        for (int camera = sequenceData.GetCount() - 2; camera >= 0; camera--) {
+                            if (sequenceData.get(camera) == null) {
                                 CopySequenceFrames(entry.Value, sequenceData, camera + 1, camera);
                                 --camera;
                             }
@@ -561,7 +561,7 @@ namespace App {
         private static void CreateAlignedKeyFrame(global::Spots.MeshAnimatorEditor editor, ni.utils.str.Str baseName, AnimationSequence sequence, string partSequence, AnimatorExporter.PartEntry part, out FrameEntry keyFrame) {
             keyFrame = null;
             ni.game.based.BaseObject basePart = editor.MainMeshAnimator.getPart(baseName);
-            global::Components.MeshAnimatorComponent component = basePart.getEntity().B<global::Components.MeshAnimatorComponent>(global::Components.MeshAnimatorComponent.index);
+            global::Components.MeshAnimatorComponent component = basePart.getEntity().getComponent<global::Components.MeshAnimatorComponent>(global::Components.MeshAnimatorComponent.index);
             // The base is forced to frame 0 of this sequence before the bounds are measured, so
             // the bounds match this sequence.
             component.GetMeshAnimator().setSequence(ni.utils.str.Str.create(sequence.Name), ni.animation.mesh.SequenceSwitchType.Force);
@@ -1067,18 +1067,18 @@ namespace App {
             ni.serialization.JsonSerializer.Array sourceFrames;
             ni.serialization.JsonSerializer.Array targetFrames;
 
-            if (sequenceData.b(sourceIndex) == null) {
+            if (sequenceData.get(sourceIndex) == null) {
                 return;
             }
 
             // The generated name keeps the base sequence name and replaces the camera part with
             // the target index. For example, "walk/3" copied to camera 5 becomes "walk/5".
-            string sequenceName = sequenceData.b(sourceIndex).Name.Split('/')[0] + "/" + targetIndex.ToString();
-            sequenceJson = sequenceSet.AddSequence(targetIndex, sequenceName, sequenceData.b(sourceIndex).Fps);
+            string sequenceName = sequenceData.get(sourceIndex).Name.Split('/')[0] + "/" + targetIndex.ToString();
+            sequenceJson = sequenceSet.AddSequence(targetIndex, sequenceName, sequenceData.get(sourceIndex).Fps);
             sequenceJson.add("name", sequenceName);
-            sequenceJson.add("fps", sequenceData.b(sourceIndex).Fps);
-            sourceFrames = sequenceData.b(sourceIndex).Frames;
-            targetFrames = sequenceData.b(targetIndex).Frames;
+            sequenceJson.add("fps", sequenceData.get(sourceIndex).Fps);
+            sourceFrames = sequenceData.get(sourceIndex).Frames;
+            targetFrames = sequenceData.get(targetIndex).Frames;
 
             for (int frameIndex = 0; frameIndex < sourceFrames.size(); frameIndex++) {
                 ni.serialization.JsonSerializer sourceFrame = sourceFrames.getItem(frameIndex);
@@ -1114,7 +1114,7 @@ namespace App {
 
             // The target is flagged as flipped so that its frames are known to be mirrored copies
             // and not originals.
-            sequenceData.b(targetIndex).IsFlippedSequence = true;
+            sequenceData.get(targetIndex).IsFlippedSequence = true;
         }
 
         public static void CopySequenceFrames(AnimatorExporter.SequenceSet sequenceSet, global::Collections.ItemList<AnimationSequence> sequenceData, int sourceIndex, int targetIndex) {
@@ -1122,16 +1122,16 @@ namespace App {
             ni.serialization.JsonSerializer.Array sourceFrames;
             ni.serialization.JsonSerializer.Array targetFrames;
 
-            if (sequenceData.b(sourceIndex) == null) {
+            if (sequenceData.get(sourceIndex) == null) {
                 return;
             }
 
-            string sequenceName = sequenceData.b(sourceIndex).Name.Split('/')[0] + "/" + targetIndex.ToString();
-            sequenceJson = sequenceSet.AddSequence(targetIndex, sequenceName, sequenceData.b(sourceIndex).Fps);
+            string sequenceName = sequenceData.get(sourceIndex).Name.Split('/')[0] + "/" + targetIndex.ToString();
+            sequenceJson = sequenceSet.AddSequence(targetIndex, sequenceName, sequenceData.get(sourceIndex).Fps);
             sequenceJson.add("name", sequenceName);
-            sequenceJson.add("fps", sequenceData.b(sourceIndex).Fps);
-            sourceFrames = sequenceData.b(sourceIndex).Frames;
-            targetFrames = sequenceData.b(targetIndex).Frames;
+            sequenceJson.add("fps", sequenceData.get(sourceIndex).Fps);
+            sourceFrames = sequenceData.get(sourceIndex).Frames;
+            targetFrames = sequenceData.get(targetIndex).Frames;
 
             for (int frameIndex = 0; frameIndex < sourceFrames.size(); frameIndex++) {
                 ni.serialization.JsonSerializer sourceFrame = sourceFrames.getItem(frameIndex);
@@ -1149,15 +1149,15 @@ namespace App {
 
             // CopyCamera always points at the first real source. Copying from a copy passes on the
             // original index instead of the intermediate one.
-            if (sequenceData.b(sourceIndex).CopyCamera != -1) {
-                sequenceData.b(targetIndex).CopyCamera = sequenceData.b(sourceIndex).CopyCamera;
+            if (sequenceData.get(sourceIndex).CopyCamera != -1) {
+                sequenceData.get(targetIndex).CopyCamera = sequenceData.get(sourceIndex).CopyCamera;
             } else {
-                sequenceData.b(targetIndex).CopyCamera = sourceIndex;
+                sequenceData.get(targetIndex).CopyCamera = sourceIndex;
             }
 
             // Both the source and the copy are paused once they share frames.
-            sequenceData.b(sourceIndex).IsPaused = true;
-            sequenceData.b(targetIndex).IsPaused = true;
+            sequenceData.get(sourceIndex).IsPaused = true;
+            sequenceData.get(targetIndex).IsPaused = true;
         }
 
         /// <summary>
@@ -1745,8 +1745,8 @@ namespace App {
         }
 
         private static void CheckSequenceName(ni.utils.str.Str objectName, ni.utils.str.Str sequenceName, string atlasName) {
-            for (int entryIndex = 0; entryIndex < SEQUENCE_DICTIONARY.A(); entryIndex++) {
-                if (sequenceName.String.StartsWith(SEQUENCE_DICTIONARY.b(entryIndex))) {
+            for (int entryIndex = 0; entryIndex < SEQUENCE_DICTIONARY.GetCount(); entryIndex++) {
+                if (sequenceName.String.StartsWith(SEQUENCE_DICTIONARY.get(entryIndex))) {
                     return;
                 }
             }
@@ -1764,7 +1764,7 @@ namespace App {
             SEQ_REVERT_REGISTRY.Clear();
             MAPPING_REGISTRY.Clear();
             MAPPING_TARGET_NAMES.Clear();
-            SEQUENCE_DICTIONARY.b();
+            SEQUENCE_DICTIONARY.clear();
             ni.serialization.JsonSerializer revertConfig = ni.serialization.JsonSerializer.createFromCommonTextFile(ni.utils.str.Str.create("Config/sequenceRevert"), false);
 
             if (revertConfig != null) {
@@ -1797,7 +1797,7 @@ namespace App {
                 if (dictionarySequences != null) {
                     for (int sequenceIndex = 0; sequenceIndex < dictionarySequences.size(); sequenceIndex++) {
                         ni.serialization.JsonSerializer sequence = dictionarySequences.getItem(sequenceIndex);
-                        SEQUENCE_DICTIONARY.b(sequence.getString("name", ""));
+                        SEQUENCE_DICTIONARY.add(sequence.getString("name", ""));
                     }
                 }
             }
@@ -1851,14 +1851,14 @@ namespace App {
 
             public void SetSequence(ni.serialization.JsonSerializer.Array sequences, int index, AnimationSequence sequence) {
                 mySequences = sequences;
-                mySequencesData.B(index, sequence);
+                mySequencesData.set(index, sequence);
             }
 
             public ni.serialization.JsonSerializer AddSequence(int index, string name, int fps) {
                 AnimationSequence sequence = new AnimationSequence(this.Owner, name, fps);
                 ni.serialization.JsonSerializer serializer = sequence.Serializer;
                 mySequences.addItem(serializer);
-                mySequencesData.B(index, sequence);
+                mySequencesData.set(index, sequence);
                 this.Owner.Sequences.Add(sequence);
                 return serializer;
             }

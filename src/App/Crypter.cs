@@ -5,8 +5,8 @@ using Animation2;
 
 namespace App {
   public class Crypter {
-    private readonly r myEncoder = new r();
-    private readonly r myDecoder = new r();
+    private readonly ByteCoder myEncoder = new ByteCoder();
+    private readonly ByteCoder myDecoder = new ByteCoder();
     
     
     public Crypter() {
@@ -15,16 +15,16 @@ namespace App {
         dictionary[i] = (byte) i;
       }
 
-      var leftFactors = r.A(dictionary, false); //first array is for decoding
-      var rightFactors = r.A(dictionary, true); //second array is for encoding
+      var leftFactors = ByteCoder.MakeTable(dictionary, false); //first array is for decoding
+      var rightFactors = ByteCoder.MakeTable(dictionary, true); //second array is for encoding
 
-      myDecoder.A(false, leftFactors);
-      myEncoder.A(true, rightFactors);
+      myDecoder.Init(false, leftFactors);
+      myEncoder.Init(true, rightFactors);
     }
 
     public void EncryptToFile(string path, string text) {
       var stream = new TextFileWriter(path, Encoding.UTF8);
-      var bytes = myEncoder.A(text, true);
+      var bytes = myEncoder.Encode(text, true);
       stream.WriteBytes(bytes, 0, bytes.Length);
     }
 
@@ -42,7 +42,7 @@ namespace App {
           throw new GameDataException("wrong encrypted string");
         }
 
-        return myDecoder.a(bytes, true);
+        return myDecoder.Decode(bytes, true);
       }
       catch (Exception) {
         return file.ReadAll().Trim();

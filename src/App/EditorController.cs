@@ -48,11 +48,11 @@ namespace App
     private static PooledList<IContextMenuHost> CreateEditors()
     {
       PooledList<IContextMenuHost> editors = new PooledList<IContextMenuHost>(4, false, "");
-      editors.a((IContextMenuHost) new PolygonEditTool());
-      editors.a((IContextMenuHost) new TerrainPolygonEditor());
-      editors.a((IContextMenuHost) new BoundsEditor());
-      editors.a((IContextMenuHost) new MultilineEditor());
-      editors.a((IContextMenuHost) new ObjectWindowController());
+      editors.add((IContextMenuHost) new PolygonEditTool());
+      editors.add((IContextMenuHost) new TerrainPolygonEditor());
+      editors.add((IContextMenuHost) new BoundsEditor());
+      editors.add((IContextMenuHost) new MultilineEditor());
+      editors.add((IContextMenuHost) new ObjectWindowController());
       return editors;
     }
 
@@ -65,7 +65,7 @@ namespace App
       BaseObject selectedObject = (BaseObject) null;
       Core.Entity selected = SelectionManager.GetSingleSelected();
       if (selected != null)
-        selectedObject = (BaseObject) selected.B<EntityTransform>(EntityTransform.index).GetBaseObject();
+        selectedObject = (BaseObject) selected.getComponent<EntityTransform>(EntityTransform.index).GetBaseObject();
       SceneOverlayMenu menu = BaseObject.createObject<SceneOverlayMenu>((System.Type) null);
       // The current tool adds its items first, so they appear before the per-object items from the
       // editors list.
@@ -75,9 +75,9 @@ namespace App
       // current tool contributes.
       if ((UnityEngine.Object) selectedObject != (UnityEngine.Object) null)
       {
-        for (int index = 0; index < myEditors.A(); ++index)
+        for (int index = 0; index < myEditors.GetCount(); ++index)
         {
-          IContextMenuHost editor = myEditors.A(index);
+          IContextMenuHost editor = myEditors.GetItem(index);
           if (editor.CanOpenFor(selectedObject))
             editor.Show(selectedObject, (ContextMenuControl) menu);
         }
@@ -111,7 +111,7 @@ namespace App
     {
       if (myCurrentEditor != editor)
         return;
-      // Passes the update callback to the job processor's a() method, paired with the A() call
+      // Takes the update callback off the job processor, paired with the AddFrameListener call
       // used by every Edit* method when a tool opens.
       GameContext.jobProcessor.RemoveFrameListener(new ProgressHandler(EditorController.UpdateCurrentEditor));
       myCurrentEditor = (IContextMenuHost) null;

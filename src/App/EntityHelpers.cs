@@ -23,7 +23,7 @@ namespace App
     /// </summary>
     public static void SetColliderEnabled(Core.Entity entity, bool enabled)
     {
-      SpotTypeComponent spotType = entity.B<SpotTypeComponent>(SpotTypeComponent.index);
+      SpotTypeComponent spotType = entity.getComponent<SpotTypeComponent>(SpotTypeComponent.index);
       if (spotType != null)
       {
         UnityEngine.Collider collider = spotType.mySpot.getCollider().getPhysicCollider();
@@ -40,7 +40,7 @@ namespace App
       }
       else
       {
-        EntityTransform transform = entity.B<EntityTransform>(EntityTransform.index);
+        EntityTransform transform = entity.getComponent<EntityTransform>(EntityTransform.index);
         // Entities with neither a spot nor a transform are left as they are.
         if (transform == null)
           return;
@@ -60,14 +60,14 @@ namespace App
 
     public static void AddSpotChild(Core.Entity entity, Spot spot)
     {
-      SpotTypeComponent spotType = entity.B<SpotTypeComponent>(SpotTypeComponent.index);
+      SpotTypeComponent spotType = entity.getComponent<SpotTypeComponent>(SpotTypeComponent.index);
       if (spotType != null)
       {
         spotType.mySpot.addChild((BaseObject) spot, new UnityEngine.Vector3(), false);
       }
       else
       {
-        EntityTransform transform = entity.B<EntityTransform>(EntityTransform.index);
+        EntityTransform transform = entity.getComponent<EntityTransform>(EntityTransform.index);
         if (transform == null)
           return;
         transform.GetBaseObject().addChild((BaseObject) spot, new UnityEngine.Vector3(), false);
@@ -80,7 +80,7 @@ namespace App
     /// </summary>
     public static void BindSpotListeners(Core.Entity entity, ValueCallback<IEvent> onLeftClick, ValueCallback<IEvent> onRightClick, ActionHandler onDragStart, DragDelegate onDrag, ActionHandler onDragEnd, ValueCallback<IEvent> onHoverEnter, ValueCallback<IEvent> onHoverLeave)
     {
-      SpotTypeComponent spotType = entity.B<SpotTypeComponent>(SpotTypeComponent.index);
+      SpotTypeComponent spotType = entity.getComponent<SpotTypeComponent>(SpotTypeComponent.index);
       if (spotType != null)
       {
         spotType.mySpot.setBubbleListener(EventDispatcher._leftClickEvent, onLeftClick);
@@ -92,7 +92,7 @@ namespace App
       }
       else
       {
-        EntityTransform transform = entity.B<EntityTransform>(EntityTransform.index);
+        EntityTransform transform = entity.getComponent<EntityTransform>(EntityTransform.index);
         if (transform == null)
           return;
         BaseObject baseObject = transform.GetBaseObject();
@@ -113,27 +113,27 @@ namespace App
     /// </summary>
     public static void RebuildChildSpots(Core.Entity entity, IDotSpotController controller)
     {
-      DotsComponent dots = entity.B<DotsComponent>(DotsComponent.index);
+      DotsComponent dots = entity.getComponent<DotsComponent>(DotsComponent.index);
       if (dots == null)
         return;
       ItemList<Spot> spots = controller.GetSpots();
       // Walks backwards so destroying a spot cannot disturb indices still to be visited.
-      for (int index = spots.A() - 1; index >= 0; --index)
-        spots.A(index).destroy();
+      for (int index = spots.GetCount() - 1; index >= 0; --index)
+        spots.removeAt(index).destroy();
       // Clears the list after destroy so no destroyed spots remain in it.
-      spots.b();
+      spots.clear();
       // This null check comes after controller was already used above, so a null controller has
       // thrown by here.
       if (controller != null)
         controller.Refresh();
       EntityList<Dot> dotList = dots.GetDots();
-      for (int index = 0; index < dotList.A(); ++index)
-        controller.AttachDotToEntity(entity, dotList.b(index));
+      for (int index = 0; index < dotList.GetCount(); ++index)
+        controller.AttachDotToEntity(entity, dotList.get(index));
     }
 
     public static void SetChildSpotsVisible(Core.Entity entity, bool visible, IDotSpotController controller)
     {
-      DotsComponent dots = entity.B<DotsComponent>(DotsComponent.index);
+      DotsComponent dots = entity.getComponent<DotsComponent>(DotsComponent.index);
       if (dots == null)
         return;
       EntityList<Dot> dotList = dots.GetDots();
@@ -142,15 +142,15 @@ namespace App
       // spots twice.
       if (visible)
       {
-        for (index1 = 0; index1 < dotList.A(); ++index1)
-          controller.AttachDotToEntity(entity, dotList.b(index1));
+        for (index1 = 0; index1 < dotList.GetCount(); ++index1)
+          controller.AttachDotToEntity(entity, dotList.get(index1));
       }
       else
       {
         ItemList<Spot> spots = controller.GetSpots();
-        for (int index2 = spots.A() - 1; index2 >= 0; --index2)
-          spots.A(index2).destroy();
-        spots.b();
+        for (int index2 = spots.GetCount() - 1; index2 >= 0; --index2)
+          spots.removeAt(index2).destroy();
+        spots.clear();
         if (controller != null)
           controller.Refresh();
       }
@@ -173,7 +173,7 @@ namespace App
     {
       // Decor never shows blocker bounds whatever is requested; the marker is then set to false,
       // and to true for non-decor, only when ShowMarkForNotDecor is on.
-      if (entity.B<EntityTransform>(EntityTransform.index).IsDecor())
+      if (entity.getComponent<EntityTransform>(EntityTransform.index).IsDecor())
       {
         EntityUtils.setPartVisibility(entity, false, PartTypeEnum.blockerBounds);
         if (!LevelEditorConfig.GetBool("ShowMarkForNotDecor", false))
@@ -191,7 +191,7 @@ namespace App
 
     public static void SetBoundsVisibility(Core.Entity entity, bool visible)
     {
-      if (entity.B<EntityTransform>(EntityTransform.index).IsDecor())
+      if (entity.getComponent<EntityTransform>(EntityTransform.index).IsDecor())
       {
         EntityUtils.setPartVisibility(entity, false, PartTypeEnum.bounds);
         EntityUtils.setPartVisibility(entity, false, PartTypeEnum.gameLogicBounds);
@@ -251,8 +251,8 @@ namespace App
       Core.Entity clone = EntityUtils.cloneEntity(entity);
       // Clones get a collider enabled, one being created if missing, so they can be picked.
       EntityHelpers.SetColliderEnabled((Core.Entity) clone, true);
-      EntityTransform source = entity.B<EntityTransform>(EntityTransform.index);
-      EntityTransform target = clone.B<EntityTransform>(EntityTransform.index);
+      EntityTransform source = entity.getComponent<EntityTransform>(EntityTransform.index);
+      EntityTransform target = clone.getComponent<EntityTransform>(EntityTransform.index);
       target.SetX(source.GetX() + offset.x);
       target.SetY(source.GetY() + offset.y);
       // Called after moving the clone so it picks up the new X and Y.
@@ -266,7 +266,7 @@ namespace App
     /// </summary>
     public static void SetSelectorVisible(Core.Entity entity, bool visible, IDotSpotController controller)
     {
-      SpotTypeComponent spotType = entity.B<SpotTypeComponent>(SpotTypeComponent.index);
+      SpotTypeComponent spotType = entity.getComponent<SpotTypeComponent>(SpotTypeComponent.index);
       if (spotType != null)
       {
         if (visible)
@@ -292,7 +292,7 @@ namespace App
           return;
         }
       }
-      if (controller == null || entity.B<MeshAnimatorComponent>(MeshAnimatorComponent.index) == null)
+      if (controller == null || entity.getComponent<MeshAnimatorComponent>(MeshAnimatorComponent.index) == null)
         return;
       EntityHelpers.SetChildSpotsVisible(entity, visible, controller);
     }

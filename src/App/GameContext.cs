@@ -231,26 +231,26 @@ namespace App
         private static GameWorld CreateEntityEngine()
         {
             GameWorld world = new GameWorld(2048, 4096);
-            eventRouter.registerListener<EntityEvent2>(delegate(EntityEvent2 releaseEvent)
+            eventRouter.registerListener<EntityRemovedEvent>(delegate(EntityRemovedEvent releaseEvent)
             {
                 Core.Entity entity;
 
                 if ((entity = releaseEvent.myEntity as Core.Entity) == null) return;
 
-                EntityTransform entityTransform = entity.B<EntityTransform>(EntityTransform.index);
+                EntityTransform entityTransform = entity.getComponent<EntityTransform>(EntityTransform.index);
                 if (entityTransform == null) return;
 
                 BaseObject baseObject = entityTransform.GetBaseObject();
                 if (baseObject == null) return;
 
-                GameObjectDescriptorComponent descriptor = entity.B<GameObjectDescriptorComponent>(GameObjectDescriptorComponent.index);
+                GameObjectDescriptorComponent descriptor = entity.getComponent<GameObjectDescriptorComponent>(GameObjectDescriptorComponent.index);
                 if (descriptor != null)
                 {
                     ni.game.logic.workqueue.UnitWorkQueue.tryCancelWorkOnItem(entity);
                     descriptor.GetGameObjectDescriptor().unbind(entity);
                 }
 
-                BlackboardComponent blackboard = entity.B<BlackboardComponent>(BlackboardComponent.index);
+                BlackboardComponent blackboard = entity.getComponent<BlackboardComponent>(BlackboardComponent.index);
                 if (blackboard != null)
                 {
                     BlackboardComponent.RemoveNamedEntity(blackboard.GetName(), entity);
@@ -388,12 +388,12 @@ namespace App
         /// <summary>
         /// Click debugging: the debug menu's probe checkbox sets it.
         /// </summary>
-        public static bool F()
+        public static bool isClickDebug()
         {
             return myClickDebug;
         }
 
-        public static void a(bool clickDebug)
+        public static void setClickDebug(bool clickDebug)
         {
             myClickDebug = clickDebug;
         }
@@ -453,12 +453,12 @@ namespace App
 
         public static void AddTickListener(ActionHandler listener)
         {
-            myTickListeners.b(listener);
+            myTickListeners.add(listener);
         }
 
         public static void RemoveTickListener(ActionHandler listener)
         {
-            myTickListeners.A(listener);
+            myTickListeners.Remove(listener);
         }
 
         private static IPropertyStore CreateLocale()
@@ -553,9 +553,9 @@ namespace App
         /// </summary>
         public static void Tick()
         {
-            for (int index = myTickListeners.A() - 1; index >= 0; index--)
+            for (int index = myTickListeners.GetCount() - 1; index >= 0; index--)
             {
-                myTickListeners.b(index).Invoke();
+                myTickListeners.get(index).Invoke();
             }
 
             // Delta time must be updated before levelTime and the entity engine read it. Example:

@@ -825,13 +825,13 @@ namespace App
 
 			myBotJob = GameContext.gameplayProcessor.Schedule( 3000, ()=>
 			{      
-				IIndexedCollection<Core.Entity> clickables = GameContext.entityEngine.a( GameContext.entityEngine.A( new System.Type[]{ typeof( MeshAnimatorComponent ), typeof( BlackboardComponent ), typeof( GameObjectDescriptorComponent ) } ).a() );
+				IIndexedCollection<Core.Entity> clickables = GameContext.entityEngine.getEntitiesFor( GameContext.entityEngine.allOf( new System.Type[]{ typeof( MeshAnimatorComponent ), typeof( BlackboardComponent ), typeof( GameObjectDescriptorComponent ) } ).build() );
 				// Entities are walked from last to first; each pass gathers left-click listeners
 				// from every visible, non-decor animator.
 				for( int i = clickables.GetCount()-1; i>= 0; --i )
 				{
-					Core.Entity entity = (Core.Entity)clickables.GetItem(i).E();
-					EntityTransform transform = entity.B<EntityTransform>( EntityTransform.index );
+					Core.Entity entity = (Core.Entity)clickables.GetItem(i).getEntity();
+					EntityTransform transform = entity.getComponent<EntityTransform>( EntityTransform.index );
 
 					if( transform.IsDecor() )
 					{
@@ -840,7 +840,7 @@ namespace App
 					
 					ni.animation.mesh.MeshAnimator meshAnimator = null;
 					
-					MeshAnimatorComponent animatorComponent = entity.B<MeshAnimatorComponent>( MeshAnimatorComponent.index );
+					MeshAnimatorComponent animatorComponent = entity.getComponent<MeshAnimatorComponent>( MeshAnimatorComponent.index );
 					if( animatorComponent.GetMeshAnimator() != null )
 					{
 						// An animator is clicked only when the raycast at its own position returns
@@ -861,9 +861,9 @@ namespace App
 					if( meshAnimator != null )
 					{
 					   	PooledList<ValueCallback<ni.ui.IEvent>> delegates = meshAnimator.getBubbleListener( ni.ui.EventDispatcher._leftClickEvent );
-						for( int j = 0; j < delegates.A(); j++ )
+						for( int j = 0; j < delegates.GetCount(); j++ )
 						{
-							myEventDelegates.Add( delegates.A( j ) );
+							myEventDelegates.Add( delegates.GetItem( j ) );
 						}
 					}   
 				}
@@ -888,7 +888,7 @@ namespace App
 		private static void DoRandomFeature( Core.Entity entity )
 		{
 			bool clickable = false;
-			BlackboardComponent blackboard = entity.B<BlackboardComponent>( BlackboardComponent.index );
+			BlackboardComponent blackboard = entity.getComponent<BlackboardComponent>( BlackboardComponent.index );
 			if( blackboard != null )
 			{
 			   // An entity already accepted for work, or with click actions disabled, is never
@@ -898,7 +898,7 @@ namespace App
 		
 			if( clickable && !ni.utils.EntityUtils.isUnderConstruction( entity ) )
 			{
-				GameObjectDescriptorComponent descriptor = entity.B<GameObjectDescriptorComponent>(GameObjectDescriptorComponent.index );
+				GameObjectDescriptorComponent descriptor = entity.getComponent<GameObjectDescriptorComponent>(GameObjectDescriptorComponent.index );
 				if( descriptor != null && GameContext.gameObjectDescriptorManager.isEntityBindedToRole( descriptor.GetGameObjectDescriptor().getRole(), entity ) )
 				{
 					ni.game.logic.features.FeaturesMenuFeature menuFeature =  descriptor.GetGameObjectDescriptor().getFeature( ni.game.logic.SystemStrings.str_featuresMenu ) as ni.game.logic.features.FeaturesMenuFeature;

@@ -36,8 +36,8 @@ namespace App
         {
             for (int i = 0; i < global::App.ConfigConstants.LayersNumber(); i++)
             {
-                _layersVisibilityArray.B(i, val: true);
-                _layersFreezingArray.B(i, val: false);
+                _layersVisibilityArray.set(i, item: true);
+                _layersFreezingArray.set(i, item: false);
             }
         }
 
@@ -48,7 +48,7 @@ namespace App
         {
             try
             {
-                return _layersFreezingArray.b(i);
+                return _layersFreezingArray.get(i);
             }
             catch (System.IndexOutOfRangeException)
             {
@@ -126,18 +126,18 @@ namespace App
                 return;
             }
 
-            _layersFreezingArray.B(i, flag);
-            global::Collections.EntityList2<global::Core.Entity> entities = eELevelObject.getEntities(i);
+            _layersFreezingArray.set(i, flag);
+            global::Collections.LayerEntityList<global::Core.Entity> entities = eELevelObject.getEntities(i);
             // Walks backwards over the layer's entities.
-            for (int num = entities.A() - 1; num >= 0; num--)
+            for (int num = entities.GetCount() - 1; num >= 0; num--)
             {
-                SetEntityFrozen(entities.A(num), flag);
+                SetEntityFrozen(entities.GetItem(num), flag);
             }
         }
 
         public static void SetEntityFrozen(global::Core.Entity dataEE, bool freeze)
         {
-            global::Components.EntityTransform transform = dataEE.B<global::Components.EntityTransform>(global::Components.EntityTransform.index);
+            global::Components.EntityTransform transform = dataEE.getComponent<global::Components.EntityTransform>(global::Components.EntityTransform.index);
             if (transform != null)
             {
                 BaseObject baseObject = transform.GetBaseObject();
@@ -154,7 +154,7 @@ namespace App
                 }
             }
 
-            global::Components.SpotTypeComponent spotType = dataEE.B<global::Components.SpotTypeComponent>(global::Components.SpotTypeComponent.index);
+            global::Components.SpotTypeComponent spotType = dataEE.getComponent<global::Components.SpotTypeComponent>(global::Components.SpotTypeComponent.index);
             if (spotType != null)
             {
                 Spot mySpot = spotType.mySpot;
@@ -171,7 +171,7 @@ namespace App
 
         public static bool IsLayerVisible(int i)
         {
-            return _layersVisibilityArray.b(i);
+            return _layersVisibilityArray.get(i);
         }
 
         public static bool IsCurrentLayerVisible()
@@ -187,17 +187,17 @@ namespace App
                 return;
             }
 
-            _layersVisibilityArray.B(i, v);
-            global::Collections.EntityList2<global::Core.Entity> entities = eELevelObject.getEntities(i);
-            for (int num = entities.A() - 1; num >= 0; num--)
+            _layersVisibilityArray.set(i, v);
+            global::Collections.LayerEntityList<global::Core.Entity> entities = eELevelObject.getEntities(i);
+            for (int num = entities.GetCount() - 1; num >= 0; num--)
             {
-                SetEntityVisible(entities.A(num), v);
+                SetEntityVisible(entities.GetItem(num), v);
             }
         }
 
         public static void SetEntityVisible(global::Core.Entity dataEE, bool v)
         {
-            global::Components.SpotTypeComponent spotType = dataEE.B<global::Components.SpotTypeComponent>(global::Components.SpotTypeComponent.index);
+            global::Components.SpotTypeComponent spotType = dataEE.getComponent<global::Components.SpotTypeComponent>(global::Components.SpotTypeComponent.index);
             if (spotType != null)
             {
                 // Spots show only if their layer is visible and the global show-spots option is on
@@ -206,7 +206,7 @@ namespace App
                 return;
             }
 
-            global::Components.EntityTransform transform = dataEE.B<global::Components.EntityTransform>(global::Components.EntityTransform.index);
+            global::Components.EntityTransform transform = dataEE.getComponent<global::Components.EntityTransform>(global::Components.EntityTransform.index);
             if (transform != null)
             {
                 transform.GetBaseObject().setActive(v);
@@ -227,11 +227,11 @@ namespace App
 
             for (int i = 0; i < global::App.ConfigConstants.LayersNumber(); i++)
             {
-                _layersVisibilityArray.B(i, true);
-                global::Collections.EntityList2<global::Core.Entity> entities = eELevelObject.getEntities(i);
-                for (int num = entities.A() - 1; num >= 0; num--)
+                _layersVisibilityArray.set(i, true);
+                global::Collections.LayerEntityList<global::Core.Entity> entities = eELevelObject.getEntities(i);
+                for (int num = entities.GetCount() - 1; num >= 0; num--)
                 {
-                    SetEntityVisible(entities.A(num), true);
+                    SetEntityVisible(entities.GetItem(num), true);
                 }
             }
         }

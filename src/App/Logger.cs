@@ -50,7 +50,7 @@ namespace App
             if (entity != null)
             {
                 Spots.LogComponent logComponent;
-                if ((logComponent = entity.B<Spots.LogComponent>(Spots.LogComponent.index)) != null)
+                if ((logComponent = entity.getComponent<Spots.LogComponent>(Spots.LogComponent.index)) != null)
                 {
                     logComponent.Log(null, myChannel, null, mySeverity, message, message, par);
                 }

@@ -18,7 +18,7 @@ namespace App
         }
 
         /// <summary>Moves the transform to world height y, keeping its world x and z.</summary>
-        public static void C(UnityEngine.Transform transform, float y)
+        public static void SetY(UnityEngine.Transform transform, float y)
         {
             UnityEngine.Vector3 position = transform.position;
             transform.position = new UnityEngine.Vector3(position.x, y, position.z);
@@ -44,11 +44,6 @@ namespace App
             return new Vector3(vector.x, vector.y, z);
         }
 
-        public static Vector3 A(Vector3 vector, float x)
-        {
-            return WithX(vector, x);
-        }
-
         public static Vector3 setX(this Vector3 vector, float x)
         {
             return WithX(vector, x);
@@ -62,11 +57,6 @@ namespace App
         public static Vector3 getLocalPositionWithX(Vector3 position, float x)
         {
             return WithX(position, x);
-        }
-
-        public static Vector3 a(Vector3 vector, float y)
-        {
-            return WithY(vector, y);
         }
 
         public static Vector3 withY(this Vector3 vector, float y)
@@ -86,11 +76,6 @@ namespace App
         public static Vector3 addY(Vector3 vector, float y)
         {
             return WithY(vector, y);
-        }
-
-        public static Vector3 B(Vector3 vector, float z)
-        {
-            return SetZ(vector, z);
         }
 
         public static Vector3 setZ(Vector3 vector, float z)
@@ -129,11 +114,6 @@ namespace App
             transform.position = SetZ(transform.position, z);
         }
 
-        public static void b(this Transform transform, float x)
-        {
-            setLocalX(transform, x);
-        }
-
         public static void setPositionX(this Transform transform, float x)
         {
             setLocalX(transform, x);
@@ -147,11 +127,6 @@ namespace App
         public static void setLocalPositionXImmediately(Transform transform, float x)
         {
             setLocalX(transform, x);
-        }
-
-        public static void adv(this Transform transform, float y)
-        {
-            setLocalY(transform, y);
         }
 
         public static void setPositionY(this Transform transform, float y)
@@ -185,7 +160,7 @@ namespace App
         }
 
         /// <summary>Sets the transform's scale in its parent.</summary>
-        public static void A(Transform transform, Vector3 scale)
+        public static void setLocalScale(Transform transform, Vector3 scale)
         {
             transform.localScale = scale;
         }
@@ -201,13 +176,13 @@ namespace App
         #region Numbers
 
         /// <summary>The value kept within 0..1.</summary>
-        public static float A(float value)
+        public static float clamp01(float value)
         {
             return Mathf.Clamp01(value);
         }
 
         /// <summary>The value kept within min..max.</summary>
-        public static float A(float value, float min, float max)
+        public static float clamp(float value, float min, float max)
         {
             return Mathf.Clamp(value, min, max);
         }
@@ -228,16 +203,6 @@ namespace App
         }
 
         public static T GetOrAddComponent<T>(this Component owner) where T : Component
-        {
-            return GetOrAddComponent<T>(owner.gameObject);
-        }
-
-        public static T A<T>(this GameObject gameObject) where T : Component
-        {
-            return GetOrAddComponent<T>(gameObject);
-        }
-
-        public static T A<T>(this Component owner) where T : Component
         {
             return GetOrAddComponent<T>(owner.gameObject);
         }

@@ -50,7 +50,7 @@ namespace App
         GameContext.eventRouter.fireEvent(new SelectionChangedEvent(false));
 
       // Clearing the selection also lifts every selection block set through SetBlockedState.
-      myBlockedSelectionObjects.b();
+      myBlockedSelectionObjects.clear();
     }
 
     /// <summary>
@@ -60,11 +60,11 @@ namespace App
     {
       if (!selectable)
       {
-        myBlockedSelectionObjects.a(entity);
+        myBlockedSelectionObjects.add(entity);
       }
       else
       {
-        myBlockedSelectionObjects.b(entity);
+        myBlockedSelectionObjects.Remove(entity);
       }
     }
     
@@ -90,7 +90,7 @@ namespace App
     public static PooledList<Core.Entity> GetSelectedGroup()
     {
       var group = new PooledList<Core.Entity>(4, false, "");
-      group.A(mySelectedObjects);
+      group.addAll(mySelectedObjects);
       return group;
     }
 
@@ -126,16 +126,16 @@ namespace App
     public static bool CanSelect(Core.Entity entity)
     {
       if (!entity.isAlive())
-        throw new Animation2.GameLoadException("Entity not alive: " + ((Core.Entity) entity).D());
+        throw new Animation2.GameLoadException("Entity not alive: " + ((Core.Entity) entity).getId());
       
-      if (entity.B<SpotTypeComponent>(SpotTypeComponent.index) != null && !Animation2.LevelEditorConfig.GetBool("GlobalShowSpotsCheckbox", true))
+      if (entity.getComponent<SpotTypeComponent>(SpotTypeComponent.index) != null && !Animation2.LevelEditorConfig.GetBool("GlobalShowSpotsCheckbox", true))
         return false;
 
-      var entityTransform = entity.B<EntityTransform>(EntityTransform.index);
+      var entityTransform = entity.getComponent<EntityTransform>(EntityTransform.index);
       if (entityTransform == null)
-        throw new Animation2.GameLoadException("TDC == NULL for entity: " + ((Core.Entity) entity).D());
+        throw new Animation2.GameLoadException("TDC == NULL for entity: " + ((Core.Entity) entity).getId());
 
-      return !LayerManager.IsLayerFrozen(entityTransform.GetLayer()) && LayerManager.IsLayerVisible(entityTransform.GetLayer()) && !myBlockedSelectionObjects.A(entity);
+      return !LayerManager.IsLayerFrozen(entityTransform.GetLayer()) && LayerManager.IsLayerVisible(entityTransform.GetLayer()) && !myBlockedSelectionObjects.Contains(entity);
     }
 
     public static void SetHoverOutline(Core.Entity entity, bool visible, Color color = default)
@@ -144,14 +144,14 @@ namespace App
       // while that option is set.
       visible = Animation2.LevelEditorConfig.GetBool("AllShowHoverHotzone", false) || visible;
 
-      var entityTransform = entity.B<EntityTransform>(EntityTransform.index);
+      var entityTransform = entity.getComponent<EntityTransform>(EntityTransform.index);
       
       // For non-spot entities that have an animator, the outline goes on the hotzone part instead
       // of the entity. A polygon hotzone is toggled directly, and an animator with no hotzone gets
       // no outline at all.
-      if (entity.B<SpotTypeComponent>(SpotTypeComponent.index) == null)
+      if (entity.getComponent<SpotTypeComponent>(SpotTypeComponent.index) == null)
       {
-        var animatorComponent = entity.B<MeshAnimatorComponent>(MeshAnimatorComponent.index);
+        var animatorComponent = entity.getComponent<MeshAnimatorComponent>(MeshAnimatorComponent.index);
         if (animatorComponent != null)
         {
           var hotzone = animatorComponent.GetMeshAnimator().getPartByType(PartTypeEnum.hotzone, false);
@@ -167,7 +167,7 @@ namespace App
             return;
           }
 
-          entityTransform = hotzone.getEntity().B<EntityTransform>(EntityTransform.index);
+          entityTransform = hotzone.getEntity().getComponent<EntityTransform>(EntityTransform.index);
         }
       }
 
@@ -222,16 +222,16 @@ namespace App
     /// </summary>
     public static void SelectWithGroup(Core.Entity entity, IDotSpotController controller, bool force = false)
     {
-      var groups = entity.B<GroupsComponent>(GroupsComponent.index);
+      var groups = entity.getComponent<GroupsComponent>(GroupsComponent.index);
 
       if (groups != null && 0 < groups.GetGroupCount())
       {
         // PopGroup is used here to choose which group to select.
-        var group = Animation2.P.myGroups.B(groups.PopGroup());
+        var group = Animation2.EntityGroups.myGroups.get(groups.PopGroup());
 
-        for (var i = group.A() - 1; 0 <= i; i--)
+        for (var i = group.GetCount() - 1; 0 <= i; i--)
         {
-          Select(group.A(i), controller, force, false);
+          Select(group.GetItem(i), controller, force, false);
         }
       }
       else
@@ -242,11 +242,11 @@ namespace App
     /// Each element is expanded through its group, so a collection can select more entities than it
     /// holds.
     /// </summary>
-    public static void SelectCollection(EntityList2<Core.Entity> entities, IDotSpotController controller, bool force = false)
+    public static void SelectCollection(LayerEntityList<Core.Entity> entities, IDotSpotController controller, bool force = false)
     {
-      for (var i = entities.A() - 1; i >= 0; i--)
+      for (var i = entities.GetCount() - 1; i >= 0; i--)
       {
-        SelectWithGroup(entities.A(i), controller, force);
+        SelectWithGroup(entities.GetItem(i), controller, force);
       }
     }
 
@@ -304,7 +304,7 @@ namespace App
 
       for (var i = selected.Count - 1; 0 <= i; i--)
       {
-        if (selected[i].B<EntityTransform>(EntityTransform.index).GetLayer() == layer)
+        if (selected[i].getComponent<EntityTransform>(EntityTransform.index).GetLayer() == layer)
           if (Deselect(selected[i], controller, false))
             removed = true;
       }
@@ -334,7 +334,7 @@ namespace App
         if (GetSelectedCount() == 1)
         {
           var entity = GetSingleSelected();
-          if (entity.B<SpotTypeComponent>(SpotTypeComponent.index) != null)
+          if (entity.getComponent<SpotTypeComponent>(SpotTypeComponent.index) != null)
           {
             myShowNearestSpotForSelectedEntityJob = 0;
             
@@ -365,44 +365,44 @@ namespace App
     {
       var selected = GetSelectedGroup();
 
-      if (selected.A() > 1)
+      if (selected.GetCount() > 1)
       {
         var groupId = GameContext.GetNanoseconds();
 
-        for (var i = 0; i < selected.A(); i++)
+        for (var i = 0; i < selected.GetCount(); i++)
         {
-          var groups = selected.A(i).B<GroupsComponent>(GroupsComponent.index);
+          var groups = selected.GetItem(i).getComponent<GroupsComponent>(GroupsComponent.index);
           if (groups == null)
           {
-            groups = selected.A(i).a<GroupsComponent>(GameContext.entityEngine.B<GroupsComponent>());
+            groups = selected.GetItem(i).add<GroupsComponent>(GameContext.entityEngine.getComponent<GroupsComponent>());
           }
 
           groups.AddGroup(groupId);
         }
 
-        Animation2.P.myGroups.A(groupId, selected);
+        Animation2.EntityGroups.myGroups.put(groupId, selected);
       }
     }
 
     public static void AddToGroup(long groupId, Core.Entity entity)
     {
-      if (Animation2.P.myGroups.B(groupId) == null)
+      if (Animation2.EntityGroups.myGroups.get(groupId) == null)
       {
-        Animation2.P.myGroups.A(groupId, new PooledList<Core.Entity>(4, false, ""));
+        Animation2.EntityGroups.myGroups.put(groupId, new PooledList<Core.Entity>(4, false, ""));
       }
 
-      var groups = entity.B<GroupsComponent>(GroupsComponent.index);
+      var groups = entity.getComponent<GroupsComponent>(GroupsComponent.index);
       if (groups == null)
       {
-        groups = entity.a<GroupsComponent>(GameContext.entityEngine.B<GroupsComponent>());
+        groups = entity.add<GroupsComponent>(GameContext.entityEngine.getComponent<GroupsComponent>());
       }
 
       // Adding an entity that is already in the group leaves both the component and the list
       // unchanged.
-      if (!Animation2.P.myGroups.B(groupId).A(entity))
+      if (!Animation2.EntityGroups.myGroups.get(groupId).Contains(entity))
       {
         groups.AddGroup(groupId);
-        Animation2.P.myGroups.B(groupId).a(entity);
+        Animation2.EntityGroups.myGroups.get(groupId).add(entity);
       }
     }
 
@@ -416,19 +416,19 @@ namespace App
       var selected = GetSelectedList();
       if (selected.Count > 1)
       {
-        var groups = selected[0].B<GroupsComponent>(GroupsComponent.index);
+        var groups = selected[0].getComponent<GroupsComponent>(GroupsComponent.index);
         if (groups != null)
         {
-          Animation2.P.myGroups.b(groups.PopGroup());
+          Animation2.EntityGroups.myGroups.remove(groups.PopGroup());
           for (var i = 0; i < selected.Count; i++)
           {
-            groups = selected[i].B<GroupsComponent>(GroupsComponent.index);
+            groups = selected[i].getComponent<GroupsComponent>(GroupsComponent.index);
             if (groups == null)
               continue;
             groups.RemoveLastGroup();
             if (groups.GetGroupCount() == 0)
             {
-              selected[i].A(typeof(GroupsComponent));
+              selected[i].removeComponent(typeof(GroupsComponent));
             }
           }
         }

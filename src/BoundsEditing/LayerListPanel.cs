@@ -111,8 +111,8 @@ public class LayerListPanel : LevelEditorToolbarWindow {
 		bool flag = layer != -1 && layer < global::App.ConfigConstants.LayersNumber();
 		if (flag)
 		{
-			global::Collections.EntityList2<global::Core.Entity> entities = levelObject.getEntities(layer);
-			bool flag2 = entities.A() > 0;
+			global::Collections.LayerEntityList<global::Core.Entity> entities = levelObject.getEntities(layer);
+			bool flag2 = entities.GetCount() > 0;
 			if (flag2)
 			{
 				bool hasDecor = false;
@@ -123,13 +123,13 @@ public class LayerListPanel : LevelEditorToolbarWindow {
 				// A layer that has content tints its current-layer checkbox with the on color. An
 				// empty layer gets the off color in the branch below.
 				this.myCurrentLayerCheckboxes[layer].rendererHolder.setColor(LayerListPanel.myIndicatorOnColor);
-				for (int i = 0; i < entities.A(); i++)
+				for (int i = 0; i < entities.GetCount(); i++)
 				{
-					global::Core.Entity entity = entities.A(i);
+					global::Core.Entity entity = entities.GetItem(i);
 					bool isDecor = false;
 					bool isTerrain = false;
 					bool isBounds = false;
-					global::Components.EntityTransform entityTransform = entity.B<global::Components.EntityTransform>(global::Components.EntityTransform.index);
+					global::Components.EntityTransform entityTransform = entity.getComponent<global::Components.EntityTransform>(global::Components.EntityTransform.index);
 					bool flag11 = entityTransform != null;
 					if (flag11)
 					{
@@ -149,7 +149,7 @@ public class LayerListPanel : LevelEditorToolbarWindow {
 					}
 					else
 					{
-						bool flag13 = entity.B<global::Components.SpotTypeComponent>(global::Components.SpotTypeComponent.index) != null;
+						bool flag13 = entity.getComponent<global::Components.SpotTypeComponent>(global::Components.SpotTypeComponent.index) != null;
 						if (flag13)
 						{
 							hasSpots = true;

@@ -76,7 +76,7 @@ namespace BoundsEditing
                 x = ni.camera.CameraUtils.getLeftTopPoint().x;
             }
 
-            transform.position = global::App.PositionUtils.A(transform.position, x);
+            transform.position = global::App.PositionUtils.WithX(transform.position, x);
             // Each drag step writes the position to the config file, since SetFloat saves by
             // default.
             global::Animation2.LevelEditorConfig.SetFloat("AdditionalWindowPositionX", x);

@@ -47,15 +47,15 @@ namespace BoundsEditing
 
             this.myTitle.setTextAsIs("WorkerBase");
 
-            var components = ((global::Core.Entity)this.myEntity).e();
+            var components = ((global::Core.Entity)this.myEntity).getUsedComponents();
             // Logs every component of the entity with its index, at error level, each time the
             // panel is created.
-            for(var index = 0; index < components.A(); index++)
+            for(var index = 0; index < components.GetCount(); index++)
             {
-                UnityEngine.Debug.LogError(index.ToString() + " : " + components.b(index)?.ToString());
+                UnityEngine.Debug.LogError(index.ToString() + " : " + components.get(index)?.ToString());
             }
 
-            this.myComponent = this.myEntity.B<global::Components.WorkerBaseComponent>(global::Components.WorkerBaseComponent.index);
+            this.myComponent = this.myEntity.getComponent<global::Components.WorkerBaseComponent>(global::Components.WorkerBaseComponent.index);
             this.addDestroyHandler(OnDestroy, null);
 
             var slider = SliderControlClass.build("slider", 2.5f, 2.2f, false, new Vector3(2.14f, 3f, 0f));
@@ -68,9 +68,9 @@ namespace BoundsEditing
             var totalWorkers = 0;
             // The grid size is the sum of workers across all bases. For example, bases with 3 and
             // 2 workers give 5 cells.
-            for(int i=0; i<bases.A(); i++)
+            for(int i=0; i<bases.GetCount(); i++)
             {
-                totalWorkers += bases.b(i).Workers.A();
+                totalWorkers += bases.get(i).Workers.GetCount();
             }
 
             // The cell count is fixed here. If workers are added or removed later,
@@ -107,10 +107,10 @@ namespace BoundsEditing
             var nextBaseWorkers = 0;
             // Only the bases before the last one are scanned. Any index not matched here falls
             // into the last base.
-            for(int l=0; l<bases.A() - 1; l++)
+            for(int l=0; l<bases.GetCount() - 1; l++)
             {
-                var b = bases.b(l);
-                totalWorkers += b.Workers.A();
+                var b = bases.get(l);
+                totalWorkers += b.Workers.GetCount();
                 if(h < totalWorkers)
                 {
                     this.SetItemText(k, j, b.WorkerRole.String + " " + (h - nextBaseWorkers).ToString());
@@ -118,12 +118,12 @@ namespace BoundsEditing
                 }
                 // Running start index of the next base, subtracted from h to get the worker number
                 // local to its base.
-                nextBaseWorkers += b.Workers.A();
+                nextBaseWorkers += b.Workers.GetCount();
             }
             {
                 // Fallback for indexes past all earlier bases. If there are no bases at all, this
                 // reads at index -1.
-                var b = bases.b(bases.A() - 1);
+                var b = bases.get(bases.GetCount() - 1);
                 this.SetItemText(k, j, b.WorkerRole.String + " " + (h - nextBaseWorkers).ToString());
             }
         }

@@ -20,7 +20,7 @@ namespace BoundsEditing
 			base.onObjectCreated();
 			myTitle.setTextAsIs("PathFollower");
 			
-			myComponent = myEntity.B<global::Components.PathFollowerComponent>(global::Components.PathFollowerComponent.index);
+			myComponent = myEntity.getComponent<global::Components.PathFollowerComponent>(global::Components.PathFollowerComponent.index);
 			AddTextRow(BaseObject.strNormalFont, "FindingProcess = " + myComponent.GetFindingProcess().ToString(), out myFindingProcess);
 			AddTextRow(BaseObject.strNormalFont, "ThresholdIndex = " + myComponent.GetThresholdIndex().ToString(), out myThresholdIndex);
 			// The cost threshold is looked up from the current threshold index, so the two rows

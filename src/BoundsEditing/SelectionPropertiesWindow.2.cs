@@ -18,8 +18,8 @@ namespace BoundsEditing {
         /// </summary>
         private void SetupTransformCheckboxes() {
             Core.Entity lvSelectedEntity = SelectionManager.GetSingleSelected();
-            EntityTransform lvTranformDataComponent = lvSelectedEntity.B<EntityTransform>(EntityTransform.index);
-            BlackboardComponent lvDescriptorComponent = lvSelectedEntity.B<BlackboardComponent>(BlackboardComponent.index);
+            EntityTransform lvTranformDataComponent = lvSelectedEntity.getComponent<EntityTransform>(EntityTransform.index);
+            BlackboardComponent lvDescriptorComponent = lvSelectedEntity.getComponent<BlackboardComponent>(BlackboardComponent.index);
             setTextAsIs("TitleText", lvDescriptorComponent.GetGameObjectType().String);
             myDecorCheckbox.setActive(true);
             myDecorLabel.setActive(true);

@@ -134,8 +134,8 @@ namespace BoundsEditing {
             if (lvSelectedEntity != null) {
                 // The component is added only when the entity has DotsComponent and it can be
                 // fetched.
-                if (lvSelectedEntity.a(DotsComponent.index)) {
-                    DotsComponent lvDotsListComponent = lvSelectedEntity.B<DotsComponent>(DotsComponent.index);
+                if (lvSelectedEntity.hasComponent(DotsComponent.index)) {
+                    DotsComponent lvDotsListComponent = lvSelectedEntity.getComponent<DotsComponent>(DotsComponent.index);
                     if (lvDotsListComponent != null) {
                         myDotsListPanel.OnDotsChanged(lvDotsListComponent.FilterDots(new List<Dot>()));
                         // Each later panel gets a slightly larger z (0.01 per panel already
@@ -159,7 +159,7 @@ namespace BoundsEditing {
             Dot lvSelectedDot = CheatManager.getLevelEditor().mySelectedDot;
             // This relies on a single selection being present; ResetProperties calls it only in
             // that case.
-            if (lvSelectedDot != null && SelectionManager.GetSingleSelected().a(DotsComponent.index)) {
+            if (lvSelectedDot != null && SelectionManager.GetSingleSelected().hasComponent(DotsComponent.index)) {
                 myGlobalDotPanel.OnDotSelected(lvSelectedDot);
                 myGlobalDotPanel.transform.localPosition = new UnityEngine.Vector3(0f, myCurrentComponentY, -0.1f + (myPropertyList.Count*0.01f));
                 myPropertyList.Add(myGlobalDotPanel);

@@ -9,8 +9,6 @@ namespace Collections
 	{
 		int GetCount();
 
-		int A();
-
 		int size();
 
 		int count();
@@ -21,8 +19,6 @@ namespace Collections
 		/// The item at index; an index at or past the count reads as default(T).
 		/// </summary>
 		T get(int index);
-
-		T b(int index);
 
 		T Get(int index);
 

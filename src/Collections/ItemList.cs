@@ -21,11 +21,6 @@ namespace Collections
 			return myItems.Count;
 		}
 
-		public int A()
-		{
-			return GetCount();
-		}
-
 		public int size()
 		{
 			return GetCount();
@@ -56,11 +51,6 @@ namespace Collections
 			return myItems.Count == 0;
 		}
 
-		public bool B()
-		{
-			return isEmpty();
-		}
-
 		public bool IsEmpty()
 		{
 			return isEmpty();
@@ -76,14 +66,6 @@ namespace Collections
 				return default(T);
 			}
 			return myItems[index];
-		}
-
-		/// <summary>
-		/// For an ItemList of int, b(int) is this read: the int overload is chosen over b(T).
-		/// </summary>
-		public T b(int index)
-		{
-			return get(index);
 		}
 
 		public T Get(int index)
@@ -134,11 +116,6 @@ namespace Collections
 			myItems.Add(item);
 		}
 
-		public void b(T item)
-		{
-			add(item);
-		}
-
 		public void Add(T item)
 		{
 			add(item);
@@ -165,11 +142,6 @@ namespace Collections
 				myItems.Add(default(T));
 			}
 			myItems[index] = item;
-		}
-
-		public void B(int index, T val)
-		{
-			set(index, val);
 		}
 
 		public void put(int index, T item)
@@ -215,11 +187,6 @@ namespace Collections
 			return item;
 		}
 
-		public T A(int index)
-		{
-			return removeAt(index);
-		}
-
 		/// <summary>
 		/// For an ItemList of int, remove(int) is this removal by index: the int overload is
 		/// chosen over remove(T).
@@ -243,11 +210,6 @@ namespace Collections
 			return myItems.Remove(item);
 		}
 
-		public bool A(T item)
-		{
-			return remove(item);
-		}
-
 		public bool Remove(T item)
 		{
 			return remove(item);
@@ -256,11 +218,6 @@ namespace Collections
 		public void clear()
 		{
 			myItems.Clear();
-		}
-
-		public void b()
-		{
-			clear();
 		}
 
 		public void Clear()
@@ -296,7 +253,7 @@ namespace Collections
 		/// <summary>
 		/// Appends every item, in order, to the given list and returns that list.
 		/// </summary>
-		public List<T> A(List<T> list)
+		public List<T> copyTo(List<T> list)
 		{
 			list.AddRange(myItems);
 			return list;
@@ -304,7 +261,7 @@ namespace Collections
 
 		public List<T> getItemsByName(List<T> list)
 		{
-			return A(list);
+			return copyTo(list);
 		}
 
 		/// <summary>

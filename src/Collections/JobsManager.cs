@@ -18,16 +18,14 @@ namespace Collections
             try {
                 myLock.Enter();
                 Job DD;
-                // A() is read as the cache size and a(index) as taking the entry at that index.
-                // These are inferred from this use only.
-                int cachedJobsNumber = myJobsCache.A();
+                int cachedJobsNumber = myJobsCache.GetCount();
                 if (cachedJobsNumber == 0) {
                     // myRepeatIn is 0 for a one-shot job. Both processors use that 0 to decide
                     // whether to re-queue.
                     DD = new Job(job, jobName, repeat ? ((long)inTime) : 0L, repeatCount);
                     ++count;
                 } else {
-                    DD = myJobsCache.a(cachedJobsNumber - 1);
+                    DD = myJobsCache.removeAt(cachedJobsNumber - 1);
                     DD.Reset(job, jobName, repeat ? ((long)inTime) : 0L, repeatCount);
                 }
                 myJobs.Put(DD.Id, DD);
@@ -44,7 +42,7 @@ namespace Collections
                 // once.
                 if (myJobs.ContainsKey(job.Id)) {
                     myJobs.Remove(job.Id);
-                    myJobsCache.a(job);
+                    myJobsCache.add(job);
                 }
             } finally {
                 myLock.Exit();
@@ -67,7 +65,7 @@ namespace Collections
                 // outside that range are not returned to the cache.
                 for (int i = 0; i < myJobs.Count; ++i) {
                     if (myJobs[i] != null) {
-                        myJobsCache.a(myJobs[i]);
+                        myJobsCache.add(myJobs[i]);
                     }
                 }
                 myJobs.Clear();

@@ -20,11 +20,6 @@ namespace Collections
 			return myItems.Count;
 		}
 
-		public int A()
-		{
-			return count();
-		}
-
 		public int Size()
 		{
 			return count();
@@ -51,11 +46,6 @@ namespace Collections
 		}
 
 		public void add(T item)
-		{
-			push(item);
-		}
-
-		public void B(T item)
 		{
 			push(item);
 		}
@@ -91,11 +81,6 @@ namespace Collections
 			return pop();
 		}
 
-		public T a()
-		{
-			return pop();
-		}
-
 		public T retrieve()
 		{
 			return pop();
@@ -120,11 +105,6 @@ namespace Collections
 		public T get(int index)
 		{
 			return myItems[index];
-		}
-
-		public T A(int index)
-		{
-			return get(index);
 		}
 
 		public void clear()

@@ -6,8 +6,8 @@ namespace Collections
 	/// </summary>
 	public interface StackStorage<T>
 	{
-		int A();
+		int count();
 
-		T A(int index);
+		T get(int index);
 	}
 }

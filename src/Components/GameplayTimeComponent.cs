@@ -7,7 +7,7 @@ namespace Components
     /// </summary>
     public class GameplayTimeComponent : ComponentKey
     {
-        public static readonly int index = Animation2.TypeRegistry.A(typeof(GameplayTimeComponent)).A();
+        public static readonly int index = Animation2.TypeRegistry.getInfo(typeof(GameplayTimeComponent)).getIndex();
 
         public bool gameplayTime;
 

@@ -7,7 +7,7 @@ namespace Components
     /// </summary>
     public class NoOpComponent : ComponentKey
     {
-        public static readonly int index = Animation2.TypeRegistry.A(typeof(NoOpComponent)).A();
+        public static readonly int index = Animation2.TypeRegistry.getInfo(typeof(NoOpComponent)).getIndex();
 
         public override void Reset()
         {

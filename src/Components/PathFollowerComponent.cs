@@ -40,9 +40,9 @@ namespace Components
 
         /// <summary>
         /// Slot number this component type gets in the registry. Lookups such as
-        /// C().B&lt;T&gt;(index) use it.
+        /// GetOwner().getComponent&lt;T&gt;(index) use it.
         /// </summary>
-        public static readonly int index = Animation2.TypeRegistry.A(typeof(PathFollowerComponent)).A();
+        public static readonly int index = Animation2.TypeRegistry.getInfo(typeof(PathFollowerComponent)).getIndex();
 
 #region init and alloc
 
@@ -86,7 +86,7 @@ namespace Components
         /// Clears the per-trip state (target, checkpoints, distance mode, following flag). The
         /// found path, ground types and the pending job survive; Reset clears those too.
         /// </summary>
-        public override void a()
+        public override void ClearTrip()
         {
             myAtPlaceByDistance = false;
             SetIsFollowing(false);
@@ -99,7 +99,7 @@ namespace Components
 
         public override void Reset()
         {
-            a();
+            ClearTrip();
             myThresholdIndex = 0;
             SetCurrentGroundType(TerrainType.None);
             SetNextGroundType(TerrainType.None);
@@ -167,10 +167,10 @@ namespace Components
 
             if (myAtPlaceByDistance)
             {
-                return PathFinderServer.atDistance((Entity) base.C().E(), this, myTarget, myDistance);
+                return PathFinderServer.atDistance((Entity) base.GetOwner().getEntity(), this, myTarget, myDistance);
             }
 
-            return PathFinderServer.atPlace((Entity) base.C().E(), this, myTarget);
+            return PathFinderServer.atPlace((Entity) base.GetOwner().getEntity(), this, myTarget);
         }
 
         [System.Runtime.CompilerServices.SpecialName]
@@ -201,7 +201,7 @@ namespace Components
 
         public void ClearPath()
         {
-            myPath.b();
+            myPath.clear();
         }
 
         /// <summary>
@@ -212,7 +212,7 @@ namespace Components
             ClearPath();
             if (n != null)
             {
-                myPath.A(n);
+                myPath.addAll(n);
             }
         }
 
@@ -242,9 +242,9 @@ namespace Components
         {
             if (myIsFollowing != n)
             {
-                if (GameContext.F())
+                if (GameContext.isClickDebug())
                 {
-                    GameContext.GetLogger(LogLevel.debug)?.Log((Entity) base.C().E(), "isFollowing: " + n, Array.Empty<object>());
+                    GameContext.GetLogger(LogLevel.debug)?.Log((Entity) base.GetOwner().getEntity(), "isFollowing: " + n, Array.Empty<object>());
                 }
 
                 myIsFollowing = n;
@@ -289,12 +289,12 @@ namespace Components
 
         public void ClearCheckpoints()
         {
-            myCheckpoints.b();
+            myCheckpoints.clear();
         }
 
         public void AddCheckpoint(SpotNode n)
         {
-            myCheckpoints.a(n);
+            myCheckpoints.add(n);
         }
 
         public int GetCheckpointCount()
@@ -319,7 +319,7 @@ namespace Components
                 return result;
             }
 
-            SpotNode result2 = ni.game.based.SpotManager.findNearestSpot(base.C().B<EntityTransform>(EntityTransform.index).GetPosition2D());
+            SpotNode result2 = ni.game.based.SpotManager.findNearestSpot(base.GetOwner().getComponent<EntityTransform>(EntityTransform.index).GetPosition2D());
             return result2;
         }
 
@@ -344,7 +344,7 @@ namespace Components
                 myLastCheckPoint = null;
             }
 
-            GameObjectDescriptorComponent descriptor = base.C().B<GameObjectDescriptorComponent>(GameObjectDescriptorComponent.index);
+            GameObjectDescriptorComponent descriptor = base.GetOwner().getComponent<GameObjectDescriptorComponent>(GameObjectDescriptorComponent.index);
             if (descriptor != null)
             {
                 descriptor.StopFollowingAtPlace();
@@ -364,7 +364,7 @@ namespace Components
                     return myCheckpoints.GetItem(myCurrentCheckpoint);
                 }
 
-                return ni.game.based.SpotManager.findNearestSpot((Vector3)base.C().B<EntityTransform>(EntityTransform.index).GetPosition2D());
+                return ni.game.based.SpotManager.findNearestSpot((Vector3)base.GetOwner().getComponent<EntityTransform>(EntityTransform.index).GetPosition2D());
             }
 
             return FindResumeSpot();
@@ -425,41 +425,41 @@ namespace Components
         /// </summary>
         public void StartPathTo(Entity n)
         {
-            GameObjectDescriptorComponent descriptor = base.C().B<GameObjectDescriptorComponent>(GameObjectDescriptorComponent.index);
+            GameObjectDescriptorComponent descriptor = base.GetOwner().getComponent<GameObjectDescriptorComponent>(GameObjectDescriptorComponent.index);
             // Entities that ignore spots get one terminator checkpoint at the target's dot
             // position, on the target's layer.
             if (descriptor.GetGameObjectDescriptor() != null && descriptor.GetGameObjectDescriptor().isIgnoreSpots())
             {
-                a();
+                ClearTrip();
                 Vector2 vector = DotsComponent.GetDotPosition((Core.Entity) n, (Str) null);
-                int num = n.B<EntityTransform>(EntityTransform.index).GetLayer();
-                myCheckpoints.a(new SpotNode(-1, vector.x, vector.y, 0.1f, num, null, true));
+                int num = n.getComponent<EntityTransform>(EntityTransform.index).GetLayer();
+                myCheckpoints.add(new SpotNode(-1, vector.x, vector.y, 0.1f, num, null, true));
                 return;
             }
 
             // With exact paths the whole path is copied and the index stays at 0.
-            if (base.C().B<BlackboardComponent>(BlackboardComponent.index).GetBool(Str.create("pathFinding.useExactPath")))
+            if (base.GetOwner().getComponent<BlackboardComponent>(BlackboardComponent.index).GetBool(Str.create("pathFinding.useExactPath")))
             {
-                a();
+                ClearTrip();
                 for (int i = 0; i < myPath.GetCount(); i++)
                 {
-                    myCheckpoints.a(myPath.GetItem(i));
+                    myCheckpoints.add(myPath.GetItem(i));
                 }
 
                 return;
             }
 
-            // The next spot must be read before a() clears the checkpoints and the following flag,
+            // The next spot must be read before ClearTrip() clears the checkpoints and the following flag,
             // or GetNextSpot would see the emptied state.
             SpotNode spotNode = GetNextSpot();
-            a();
+            ClearTrip();
             for (int j = 0; j < myPath.GetCount(); j++)
             {
-                myCheckpoints.a(myPath.GetItem(j));
+                myCheckpoints.add(myPath.GetItem(j));
             }
 
             // Continues from the matching spot in the new path. When nothing matches, the index
-            // stays at the 0 set by a().
+            // stays at the 0 set by ClearTrip().
             int num2 = FindCheckpointIndex(spotNode, myCheckpoints);
             if (num2 != -1)
             {
@@ -513,7 +513,7 @@ namespace Components
                         item.getFloat("y", 0.0f)));
                 }
 
-                o.a(spotNode);
+                o.add(spotNode);
             }
         }
 
@@ -576,7 +576,7 @@ namespace Components
                 JsonSerializer item = jsonSerializerArray.getItem(i);
                 SpotNode spotNode = ni.game.based.SpotManager.findNearestSpot(
                     new Vector3(item.getFloat("x"), item.getFloat("y")));
-                myPath.a(spotNode);
+                myPath.add(spotNode);
             }
 
             DeserializeSpots(jsonSerializer, myCheckpoints, "myCheckpoints");
@@ -590,7 +590,7 @@ namespace Components
                 // The target is found only after all entities are loaded.
                 ni.game.based.LevelObject.addDeferredLink(new ActionHandler(() =>
                 {
-                    myTarget = Entity.A(guid);
+                    myTarget = Entity.getEntityByGuid(guid);
                 }));
             }
 
@@ -599,7 +599,7 @@ namespace Components
 
 #region path finding
 
-        public override void B()
+        public override void EnableAutostart()
         {
         }
 

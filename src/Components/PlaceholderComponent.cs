@@ -7,7 +7,7 @@ namespace Components
     /// </summary>
     public class PlaceholderComponent : ComponentKey
     {
-        public static int index = Animation2.TypeRegistry.A(typeof(PlaceholderComponent)).A();
+        public static int index = Animation2.TypeRegistry.getInfo(typeof(PlaceholderComponent)).getIndex();
 
         public override void Reset()
         {

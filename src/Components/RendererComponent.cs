@@ -15,7 +15,7 @@ namespace Components
     /// </summary>
     public class RendererComponent : ComponentKey
     {
-        public static readonly int index = Animation2.TypeRegistry.A(typeof(RendererComponent)).A();
+        public static readonly int index = Animation2.TypeRegistry.getInfo(typeof(RendererComponent)).getIndex();
 
         public ni.game.based.BaseObject baseObject;
 
@@ -211,7 +211,7 @@ namespace Components
                     {
                         GameContext.GetLogger(LogLevel.error)?.Log("red",
                             "Duplicate HueChange parameters. Entity name: " +
-                            base.C().B<BlackboardComponent>(BlackboardComponent.index).GetName()?.ToString(),
+                            base.GetOwner().getComponent<BlackboardComponent>(BlackboardComponent.index).GetName()?.ToString(),
                             Array.Empty<object>());
                         return;
                     }

@@ -13,7 +13,7 @@ namespace Components
     /// </summary>
     public class SpeedComponent : ComponentKey
     {
-        public static readonly int index = Animation2.TypeRegistry.A(typeof(SpeedComponent)).A();
+        public static readonly int index = Animation2.TypeRegistry.getInfo(typeof(SpeedComponent)).getIndex();
 
         private float mySpeedCoefficientFromSpot = 1f;
 
@@ -77,7 +77,7 @@ namespace Components
 
             if (myRole == null)
             {
-                GameObjectDescriptorComponent descriptor = base.C().B<GameObjectDescriptorComponent>(GameObjectDescriptorComponent.index);
+                GameObjectDescriptorComponent descriptor = base.GetOwner().getComponent<GameObjectDescriptorComponent>(GameObjectDescriptorComponent.index);
                 if (descriptor != null)
                 {
                     myRole = descriptor.GetGameObjectDescriptor().getRole();

@@ -10,7 +10,7 @@ namespace Components
     /// </summary>
     public class SpineAnimatorComponent : ComponentKey
     {
-        public static readonly int index = Animation2.TypeRegistry.A(typeof(SpineAnimatorComponent)).A();
+        public static readonly int index = Animation2.TypeRegistry.getInfo(typeof(SpineAnimatorComponent)).getIndex();
 
         public SpineAnimator spineAnimator;
 

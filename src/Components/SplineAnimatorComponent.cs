@@ -10,7 +10,7 @@ namespace Components
     /// </summary>
     public class SplineAnimatorComponent : ComponentKey
     {
-        public static readonly int index = Animation2.TypeRegistry.A(typeof(SplineAnimatorComponent)).A();
+        public static readonly int index = Animation2.TypeRegistry.getInfo(typeof(SplineAnimatorComponent)).getIndex();
 
         public static readonly Str str_splineAnimator = Str.create("splineAnimator");
 

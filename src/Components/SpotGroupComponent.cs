@@ -9,7 +9,7 @@ namespace Components
     /// </summary>
     public class SpotGroupComponent : ComponentKey
     {
-        public static readonly int index = Animation2.TypeRegistry.A(typeof(SpotGroupComponent)).A();
+        public static readonly int index = Animation2.TypeRegistry.getInfo(typeof(SpotGroupComponent)).getIndex();
 
         private readonly ItemList<SpotNode> mySpots = new ItemList<SpotNode>(8);
 
@@ -17,7 +17,7 @@ namespace Components
 
         public void AddSpot(SpotNode k)
         {
-            mySpots.b(k);
+            mySpots.add(k);
             // A spot added to the group takes on the group's current coefficient right away.
             k.SpeedCoefficient = mySpeedCoefficient;
         }
@@ -25,16 +25,16 @@ namespace Components
         public void SetSpeedCoefficient(float k)
         {
             mySpeedCoefficient = k;
-            for (var i = 0; i < mySpots.A(); i++)
+            for (var i = 0; i < mySpots.GetCount(); i++)
             {
-                mySpots.b(i).SpeedCoefficient = k;
+                mySpots.get(i).SpeedCoefficient = k;
             }
         }
 
         public override void Reset()
         {
             // Only the group list is cleared. The spots keep the coefficient they were last given.
-            mySpots.b();
+            mySpots.clear();
             mySpeedCoefficient = 1f;
         }
     }

@@ -9,7 +9,7 @@ namespace Components
     /// </summary>
     public class SpotTypeComponent : ComponentKey
     {
-        public static readonly int index = Animation2.TypeRegistry.A(typeof(SpotTypeComponent)).A();
+        public static readonly int index = Animation2.TypeRegistry.getInfo(typeof(SpotTypeComponent)).getIndex();
 
         public Spot mySpot;
 

@@ -8,7 +8,7 @@ namespace Components
     /// </summary>
     public class TargetPositionComponent : ComponentKey
     {
-        public static int index = Animation2.TypeRegistry.A(typeof(TargetPositionComponent)).A();
+        public static int index = Animation2.TypeRegistry.getInfo(typeof(TargetPositionComponent)).getIndex();
 
         public Vector3 myTarget;
 

@@ -18,9 +18,6 @@ namespace Core
         {
             myOwner = owner;
         }
-
-        /// <summary>The entity this component belongs to, or null.</summary>
-        public Entity C() { return myOwner; }
         public Entity GetOwner() { return myOwner; }
         public Entity getParent() { return myOwner; }
 
@@ -45,8 +42,8 @@ namespace Core
         public virtual void PrepareForSerialization() { }
 
         // Hooks that single components declare as overrides and call themselves.
-        public virtual void a() { }
-        public virtual void B() { }
+        public virtual void ClearTrip() { }
+        public virtual void EnableAutostart() { }
         public virtual void ClearState() { }
         public virtual void ResetComponent() { }
         public virtual void ClearBases() { }

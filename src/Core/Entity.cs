@@ -50,7 +50,6 @@ namespace Core
         public int getID() { return myId; }
         public int getEntityId() { return myId; }
         public int getEntityIndex() { return myId; }
-        public int D() { return myId; }
 
         public int getVersion() { return myVersion; }
         public int GetVersion() { return myVersion; }
@@ -61,7 +60,6 @@ namespace Core
         public Entity GetEntity() { return this; }
         public Entity getCoreEntity() { return this; }
         public Entity getTarget() { return this; }
-        public Entity E() { return this; }
         public Entity getEntityNodeObject() { return this; }
         public Entity getCurrentItemWorkOn() { return this; }
 
@@ -81,7 +79,6 @@ namespace Core
 
         public T get<T>(int index) where T : ComponentKey { return getComponent<T>(index); }
         public T Get<T>(int index) where T : ComponentKey { return getComponent<T>(index); }
-        public T B<T>(int index) where T : ComponentKey { return getComponent<T>(index); }
         public T GetComponent<T>(int index) where T : ComponentKey { return getComponent<T>(index); }
         public T getObject<T>(int index) where T : ComponentKey { return getComponent<T>(index); }
         public T getValue<T>(int index) where T : ComponentKey { return getComponent<T>(index); }
@@ -91,7 +88,7 @@ namespace Core
         public T getExistingFeature<T>(int index) where T : ComponentKey { return getComponent<T>(index); }
 
         /// <summary>Whether the entity has a component at that index.</summary>
-        public bool a(int index) { return getComponent<ComponentKey>(index) != null; }
+        public bool hasComponent(int index) { return getComponent<ComponentKey>(index) != null; }
 
         /// <summary>The component at that index; its absence is an error in the data.</summary>
         public T requireComponent<T>(int index) where T : ComponentKey
@@ -116,7 +113,6 @@ namespace Core
         public T getOrAddComponent<T>(int index) where T : ComponentKey, new() { return getOrAdd<T>(index); }
         public T getOrAddObject<T>(int index) where T : ComponentKey, new() { return getOrAdd<T>(index); }
         public T addUnique<T>(int index) where T : ComponentKey, new() { return getOrAdd<T>(index); }
-        public T b<T>(int index) where T : ComponentKey, new() { return getOrAdd<T>(index); }
 
         /// <summary>
         /// Puts the component at its type's index, in place of any component already there, and
@@ -140,8 +136,6 @@ namespace Core
             myEngine.componentsChanged();
             return component;
         }
-
-        public T a<T>(T component) where T : ComponentKey { return add(component); }
         public T AddComponent<T>(T component) where T : ComponentKey { return add(component); }
         public T addComponent<T>(T component) where T : ComponentKey { return add(component); }
         public T addComponentToEntity<T>(T component) where T : ComponentKey { return add(component); }
@@ -171,13 +165,10 @@ namespace Core
                 removeComponent(component);
             }
         }
-
-        public void A(Type type) { removeComponent(type); }
         public void removeObject(Type type) { removeComponent(type); }
 
         /// <summary>The entity's components in the order they were added.</summary>
         public EntityList<ComponentKey> getUsedComponents() { return myUsedComponents; }
-        public EntityList<ComponentKey> e() { return myUsedComponents; }
 
         // Guids.
 
@@ -212,7 +203,6 @@ namespace Core
         }
 
         public static Entity GetEntityByGuid(Guid guid) { return getEntityByGuid(guid); }
-        public static Entity A(Guid guid) { return getEntityByGuid(guid); }
         public static Entity get(Guid guid) { return getEntityByGuid(guid); }
         public static Entity getKey(Guid guid) { return getEntityByGuid(guid); }
 

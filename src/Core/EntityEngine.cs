@@ -9,7 +9,7 @@ namespace Core
     /// <summary>
     /// Holds the live entities and the systems that update them each frame. An entity made by
     /// createEntity is handed to the engine with addEntity once its components are attached.
-    /// Removing it (removeEntity and its other names) kills it and posts EntityEvent2, whose
+    /// Removing it (removeEntity and its other names) kills it and posts EntityRemovedEvent, whose
     /// listeners still see its components; the components are then taken off and reset.
     /// Families (entities that have all of some component types) are live views, refreshed when
     /// entities or their components change.
@@ -63,7 +63,7 @@ namespace Core
             myEntities.remove(entity);
             entity.release();
             myChangeCount++;
-            GameContext.eventRouter.fireEvent(new EntityEvent2(entity));
+            GameContext.eventRouter.fireEvent(new EntityRemovedEvent(entity));
             EntityList<ComponentKey> components = entity.getUsedComponents();
             for (int i = components.GetCount() - 1; i >= 0; i--)
             {
@@ -76,7 +76,7 @@ namespace Core
         public void deactivateEntity(Entity entity) { removeEntity(entity); }
 
         /// <summary>The engine's entities.</summary>
-        public ItemList<Entity> C() { return myEntities; }
+        public ItemList<Entity> getEntities() { return myEntities; }
 
         internal Entity getEntityAt(int index) { return myEntities.get(index); }
 
@@ -102,7 +102,6 @@ namespace Core
         public T getComponentKey<T>() where T : ComponentKey, new() { return getComponent<T>(); }
         public T GetComponentKey<T>() where T : ComponentKey, new() { return getComponent<T>(); }
         public T getValue<T>() where T : ComponentKey, new() { return getComponent<T>(); }
-        public T B<T>() where T : ComponentKey, new() { return getComponent<T>(); }
 
         /// <summary>The index under which entities keep components of that type.</summary>
         public int getIndexOf<T>() where T : ComponentKey
@@ -123,8 +122,6 @@ namespace Core
         public EntityFamilyBuilder createFilterBuilder(params Type[] types) { return allOf(types); }
         public EntityFamilyBuilder createTypesRequest(params Type[] types) { return allOf(types); }
         public EntityFamilyBuilder EGetBuilder(params Type[] types) { return allOf(types); }
-        public EntityFamilyBuilder A(params Type[] types) { return allOf(types); }
-        public EntityFamilyBuilder a(params Type[] types) { return allOf(types); }
 
         /// <summary>The family's entities: a live view.</summary>
         public EntityFamily getEntitiesFor(EntityFamily family)
@@ -134,7 +131,6 @@ namespace Core
 
         public EntityFamily collectEntities(EntityFamily family) { return getEntitiesFor(family); }
         public EntityFamily getNodesByTypes(EntityFamily family) { return getEntitiesFor(family); }
-        public EntityFamily a(EntityFamily family) { return getEntitiesFor(family); }
 
         // Systems.
 

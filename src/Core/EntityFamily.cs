@@ -32,7 +32,7 @@ namespace Core
                 for (int i = 0; i < myEngine.getEntityCount(); i++)
                 {
                     Entity entity = myEngine.getEntityAt(i);
-                    if (Array.TrueForAll(myIndexes, entity.a))
+                    if (Array.TrueForAll(myIndexes, entity.hasComponent))
                     {
                         myEntities.Add(entity);
                     }

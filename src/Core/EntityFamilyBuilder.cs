@@ -23,7 +23,6 @@ namespace Core
         }
 
         public EntityFamily get() { return build(); }
-        public EntityFamily a() { return build(); }
         public EntityFamily generateTypesArray() { return build(); }
     }
 }

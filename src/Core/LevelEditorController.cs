@@ -412,7 +412,7 @@ namespace Core
         /// </summary>
         public static void SetNotDecorMarkVisible(Entity entity, bool visible)
         {
-            EntityTransform transform = entity.B<EntityTransform>(EntityTransform.index);
+            EntityTransform transform = entity.getComponent<EntityTransform>(EntityTransform.index);
             if (transform == null || transform.GetBaseObject() == null)
                 return;
             BaseObject baseObject = transform.GetBaseObject();
@@ -438,7 +438,7 @@ namespace Core
                 return;
             for (int layer = ConfigConstants.LayersNumber() - 1; layer >= 0; layer--)
             {
-                EntityList2<Entity> entities = level.getEntities(layer);
+                LayerEntityList<Entity> entities = level.getEntities(layer);
                 for (int i = entities.GetCount() - 1; i >= 0; i--)
                     action(entities.GetItem(i));
             }
@@ -504,7 +504,7 @@ namespace Core
         public void destroyObject(Entity entity)
         {
             SelectionManager.Deselect(entity, this);
-            EntityTransform transform = entity.B<EntityTransform>(EntityTransform.index);
+            EntityTransform transform = entity.getComponent<EntityTransform>(EntityTransform.index);
             ((EELevelObject)LevelObject.getLevelObject()).removeEntity(entity);
             if (transform != null && transform.GetBaseObject() != null)
                 transform.GetBaseObject().destroy();
@@ -553,7 +553,7 @@ namespace Core
 
         private static void moveEntity(Entity entity, Vector3 delta)
         {
-            EntityTransform transform = entity.B<EntityTransform>(EntityTransform.index);
+            EntityTransform transform = entity.getComponent<EntityTransform>(EntityTransform.index);
             if (transform == null)
                 return;
             transform.SetPositionXY(transform.GetX() + delta.x, transform.GetY() + delta.y);
@@ -586,7 +586,7 @@ namespace Core
             Camera camera = GameContext.MainCamera;
             forEachLevelEntity(entity =>
             {
-                EntityTransform transform = entity.B<EntityTransform>(EntityTransform.index);
+                EntityTransform transform = entity.getComponent<EntityTransform>(EntityTransform.index);
                 if (transform == null || transform.GetBaseObject() == null)
                     return;
                 Vector3 point = camera.ScreenToViewportPoint(camera.WorldToScreenPoint(transform.GetBaseObject().transform.position));

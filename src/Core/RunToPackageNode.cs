@@ -23,7 +23,7 @@ public class RunToPackageNode : Node {
         
         // The spot queue is cleared before the next spot is read, so the route starts fresh from
         // wherever the worker is heading now.
-        pfc.a();
+        pfc.ClearTrip();
         pfc.SetIsFollowing(true);
         MeshAnimatorComponent smc = worker.getComponent<MeshAnimatorComponent>(MeshAnimatorComponent.index);
         MeshAnimator animator = smc.GetMeshAnimator();

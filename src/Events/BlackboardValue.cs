@@ -45,8 +45,8 @@ namespace Events {
         public void Serialize(JsonSerializer serializer, string key) {
             JsonSerializer.Array array = serializer.addArray(key, null);
             int num = 0;
-            while (num < this.myArray.A()) {
-                object value = this.myArray.b(num);
+            while (num < this.myArray.GetCount()) {
+                object value = this.myArray.get(num);
                 SerializeValue(array.addItem(), value);
                 num++;
             }
@@ -64,24 +64,24 @@ namespace Events {
             for (int num = 0; num < jsonSerializerArray.size(); num++) {
                 JsonSerializer item = jsonSerializerArray.getItem(num);
                 object value = DeserializeValue(item.getStr("type"), item);
-                this.myArray.b(value);
+                this.myArray.add(value);
             }
         }
 
         public void Add(object value) {
-            this.myArray.b(value);
+            this.myArray.add(value);
         }
 
         public void Insert(int index, object value) {
-            this.myArray.B(index, value);
+            this.myArray.set(index, value);
         }
 
         public object GetItem(int index) {
-            return this.myArray.b(index);
+            return this.myArray.get(index);
         }
 
         public int Count() {
-            return this.myArray.A();
+            return this.myArray.GetCount();
         }
 
         /// <summary>

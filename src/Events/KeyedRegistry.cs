@@ -8,7 +8,7 @@ namespace Events
     /// by index as well as read by key. Putting a value under a key already present replaces the
     /// value in place; removing an entry moves the later ones down one index. Reading a missing
     /// key gives default(V). Keys are compared with Equals and GetHashCode.
-    /// Count() and A(index) are in KeyedRegistryBase.
+    /// Count() is in KeyedRegistryBase.
     /// </summary>
     public class KeyedRegistry<K, V> : KeyedRegistryBase<K, V>, IIndexedMap<K, V>, IEnumerable
     {
@@ -32,7 +32,6 @@ namespace Events
         public int getCount() { return Count; }
         public int size() { return Count; }
         public int count() { return Count; }
-        public int A() { return Count; }
 
         public V Get(K key)
         {
@@ -41,7 +40,6 @@ namespace Events
         }
 
         public V get(K key) { return Get(key); }
-        public V A(K key) { return Get(key); }
         public V GetValueByKey(K key) { return Get(key); }
         public V GetValue(K key) { return Get(key); }
         public V getData(K key) { return Get(key); }
@@ -67,7 +65,6 @@ namespace Events
         }
 
         public void put(K key, V value) { Put(key, value); }
-        public void A(K key, V value) { Put(key, value); }
         public void Add(K key, V value) { Put(key, value); }
         public void add(K key, V value) { Put(key, value); }
         public void Set(K key, V value) { Put(key, value); }
@@ -94,7 +91,6 @@ namespace Events
         }
 
         public void remove(K key) { Remove(key); }
-        public void B(K key) { Remove(key); }
 
         public void Clear()
         {
@@ -104,7 +100,6 @@ namespace Events
         }
 
         public void clear() { Clear(); }
-        public void b() { Clear(); }
 
         public bool ContainsKey(K key)
         {
@@ -144,7 +139,6 @@ namespace Events
         public V GetAt(int index) { return GetItem(index); }
         public V getAt(int index) { return GetItem(index); }
         public V At(int index) { return GetItem(index); }
-        public V a(int index) { return GetItem(index); }
         public V get(int index) { return GetItem(index); }
         public V GetValue(int index) { return GetItem(index); }
         public V ContainsKey(int index) { return GetItem(index); }

@@ -1,9 +1,8 @@
 namespace Events
 {
     /// <summary>
-    /// The two names of KeyedRegistry that can't be declared in KeyedRegistry itself: Count(),
-    /// which can't sit beside the Count property, and A(index), which in a registry with int keys
-    /// would take the place of A(key). Declared in the base class, they are picked only where
+    /// The name of KeyedRegistry that can't be declared in KeyedRegistry itself: Count(), which
+    /// can't sit beside the Count property. Declared in the base class, it is picked only where
     /// KeyedRegistry has no member that fits.
     /// </summary>
     public abstract class KeyedRegistryBase<K, V>
@@ -15,14 +14,6 @@ namespace Events
         public int Count()
         {
             return GetCount();
-        }
-
-        /// <summary>
-        /// The key at the index.
-        /// </summary>
-        public K A(int index)
-        {
-            return GetKey(index);
         }
     }
 }

@@ -7,11 +7,11 @@ namespace Events {
         private readonly ItemList<ActionHandler> myListeners = new ItemList<ActionHandler>(8);
 
         public void AddListener(ActionHandler listener) {
-            this.myListeners.b(listener);
+            this.myListeners.add(listener);
         }
 
         public void RemoveListener(ActionHandler listener) {
-            this.myListeners.A(listener);
+            this.myListeners.Remove(listener);
         }
 
         /// <summary>
@@ -19,10 +19,10 @@ namespace Events {
         /// shift the ones not yet called.
         /// </summary>
         public void InvokeAll() {
-            int num = this.myListeners.A() - 1;
+            int num = this.myListeners.GetCount() - 1;
             while (num >= 0) {
                 try {
-                    this.myListeners.b(num)();
+                    this.myListeners.get(num)();
                 } catch (System.Exception ex) {
                     GameContext.errorManager.registerException(ex, "");
                 }

@@ -29,17 +29,12 @@ namespace Events
 		public PooledList(IIndexedCollection<T> items, bool isSerializing = false, string hint = "")
 			: this(items.GetCount(), isSerializing, hint)
 		{
-			A(items);
+			addAll(items);
 		}
 
 		public int GetCount()
 		{
 			return myItems.Count;
-		}
-
-		public int A()
-		{
-			return GetCount();
 		}
 
 		public int size()
@@ -67,11 +62,6 @@ namespace Events
 			return myItems[index];
 		}
 
-		public T A(int index)
-		{
-			return GetItem(index);
-		}
-
 		/// <summary>
 		/// Reads the item at index. For a PooledList of int, Contains(int) is this read: the int
 		/// overload is chosen over Contains(T).
@@ -96,11 +86,6 @@ namespace Events
 			return myIndex.ContainsKey(item);
 		}
 
-		public bool A(T item)
-		{
-			return Contains(item);
-		}
-
 		/// <summary>
 		/// Appends the item unless it is already held; true when it was appended.
 		/// </summary>
@@ -114,11 +99,6 @@ namespace Events
 			return true;
 		}
 
-		public bool a(T item)
-		{
-			return add(item);
-		}
-
 		public bool Add(T item)
 		{
 			return add(item);
@@ -127,7 +107,7 @@ namespace Events
 		/// <summary>
 		/// Adds each item of the collection in turn, skipping those already held.
 		/// </summary>
-		public void A(IIndexedCollection<T> items)
+		public void addAll(IIndexedCollection<T> items)
 		{
 			for (int i = 0; i < items.GetCount(); i++)
 			{
@@ -137,13 +117,13 @@ namespace Events
 
 		public void Contains(IIndexedCollection<T> items)
 		{
-			A(items);
+			addAll(items);
 		}
 
 		/// <summary>
 		/// Adds each item of the list in turn, skipping those already held.
 		/// </summary>
-		public void A(List<T> items)
+		public void addAll(List<T> items)
 		{
 			for (int i = 0; i < items.Count; i++)
 			{
@@ -163,11 +143,6 @@ namespace Events
 			myIndex.Remove(item);
 			myItems.Remove(item);
 			return true;
-		}
-
-		public bool b(T item)
-		{
-			return remove(item);
 		}
 
 		public bool Remove(T item)
@@ -197,20 +172,10 @@ namespace Events
 			return removeAt(index);
 		}
 
-		public T a(int index)
-		{
-			return removeAt(index);
-		}
-
 		public void clear()
 		{
 			myItems.Clear();
 			myIndex.Clear();
-		}
-
-		public void b()
-		{
-			clear();
 		}
 
 		public void Clear()

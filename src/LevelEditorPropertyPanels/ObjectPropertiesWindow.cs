@@ -82,7 +82,7 @@ namespace LevelEditorPropertyPanels
 			{
                 // Assumes every single-selected object has a BlackboardComponent; its result
                 // becomes the object type used by all panels below.
-                var gameComponent = global::App.SelectionManager.GetSingleSelected().B<global::Spots.BlackboardComponent>(global::Spots.BlackboardComponent.index);
+                var gameComponent = global::App.SelectionManager.GetSingleSelected().getComponent<global::Spots.BlackboardComponent>(global::Spots.BlackboardComponent.index);
                 myCurrentObjectType = gameComponent.GetGameObjectType();
                 ShowMeshAnimatorPanel();
                 ShowTransformPanel();
@@ -108,7 +108,7 @@ namespace LevelEditorPropertyPanels
 
 			setTextAsIs("TitleText", type.String);
 			
-			global::Components.MeshAnimatorComponent componentMesh = global::App.SelectionManager.GetSingleSelected().B<global::Components.MeshAnimatorComponent>(global::Components.MeshAnimatorComponent.index);
+			global::Components.MeshAnimatorComponent componentMesh = global::App.SelectionManager.GetSingleSelected().getComponent<global::Components.MeshAnimatorComponent>(global::Components.MeshAnimatorComponent.index);
 			if (componentMesh != null)
 			{
 				myMeshAnimatorPanel.OnAnimatorSelected(componentMesh);
@@ -121,7 +121,7 @@ namespace LevelEditorPropertyPanels
 
 		void ShowTransformPanel()
 		{	
-			var componentTransform = global::App.SelectionManager.GetSingleSelected().B<global::Components.EntityTransform>(global::Components.EntityTransform.index);
+			var componentTransform = global::App.SelectionManager.GetSingleSelected().getComponent<global::Components.EntityTransform>(global::Components.EntityTransform.index);
 			if (componentTransform != null)
 			{
 				myTransformGlobalPropertiesPanel.BindToObjectType(myCurrentObjectType, componentTransform);

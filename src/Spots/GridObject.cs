@@ -35,7 +35,7 @@ namespace Spots
             // The line lists are cleared before the base object is created, so building again does
             // not keep old lines.
             for (int i = 0; i < myLines.Length; i++)
-                myLines[i].b();
+                myLines[i].clear();
 
             base.onObjectCreated();
 
@@ -47,7 +47,7 @@ namespace Spots
 
         public float GetCurrentSize()
         {
-            return mySizes.b(GetCurrentStep());
+            return mySizes.get(GetCurrentStep());
         }
 
         public int GetStepIndex()
@@ -67,9 +67,9 @@ namespace Spots
             ItemList<Line> 
                 myCurrentLines = myLines[GetCurrentStep()];
 
-            for (int i = myCurrentLines.A() - 1;
+            for (int i = myCurrentLines.GetCount() - 1;
                  i >= 0; i--)
-                SetLineColor(myCurrentLines.b(i),
+                SetLineColor(myCurrentLines.get(i),
                     Color.white, 0.5F);
         }
 
@@ -85,9 +85,9 @@ namespace Spots
                 myCurrentLines = myLines[GetCurrentStep()];
 
             int i;
-            for (i = myCurrentLines.A() - 1;
+            for (i = myCurrentLines.GetCount() - 1;
                  i >= 0; i--)
-                SetLineColor(myCurrentLines.b(i), color, 0.2F);
+                SetLineColor(myCurrentLines.get(i), color, 0.2F);
 
             int step = GetCurrentStep();
             SetCurrentStep(step - 1);
@@ -141,7 +141,7 @@ namespace Spots
             SetLineColor(line,
                 myColors[step], 0.2F);
 
-            myLines[step].b(line);
+            myLines[step].add(line);
         }
 
         // меняет цвет

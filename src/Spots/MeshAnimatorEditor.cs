@@ -171,7 +171,7 @@ namespace Spots
                 if (seq.myCameras == null || changeFrameForCameras == false) {
                     _UpdateMainMeshAnimatorKeyFramesFor (frameIndex, myMainMeshAnimator.getCurrentSequence ());
                 } else {
-                    for (int i = 0; i < seq.myCameras.A (); i++) {
+                    for (int i = 0; i < seq.myCameras.GetCount (); i++) {
                         if (seq.myCameras.getElement (i) != null) {
                                _UpdateMainMeshAnimatorKeyFramesFor (frameIndex, seq.myCameras.getElement (i), i);
                         }
@@ -230,7 +230,7 @@ namespace Spots
                 
                 UpdateKeyframesForCompositeSequence (parts, seq);
             } else {
-                for (int i = 0; i < seq.myCameras.A (); i++) {
+                for (int i = 0; i < seq.myCameras.GetCount (); i++) {
                     if (seq.myCameras.getElement (i) != null) {
                         UpdateKeyframesForCompositeSequence (parts, seq.myCameras.getElement (i), i);
                     }
@@ -265,7 +265,7 @@ namespace Spots
                     seq.myKeyFrames.add (currentKeyFrame);
                     lastCreatedOrUpdatedKeyFrame = currentKeyFrame;
                 } else {
-                    for (int j = 0; j < keyFrames.A (); j++) {
+                    for (int j = 0; j < keyFrames.GetCount (); j++) {
                         currentKeyFrame = keyFrames.getElement (j);
                         currentKeyFrame.clearTweenParameters();
                         
@@ -305,10 +305,10 @@ namespace Spots
         private void UpdateAllOtherSequencesKeyframe (IReadOnlyList<SequencePart> parts) {
             ItemList<Str> sequenceNames = myMainMeshAnimator.getSequences ();
             
-            for (int sequenceIndex = 0; sequenceIndex < sequenceNames.A (); sequenceIndex++) {
+            for (int sequenceIndex = 0; sequenceIndex < sequenceNames.GetCount (); sequenceIndex++) {
                 Sequence seq = myMainMeshAnimator.getSequence (sequenceNames.getElement (sequenceIndex));
                 if (seq.myCameras != null) {
-                    for (int camIndex = 0; camIndex < seq.myCameras.A (); camIndex++) {
+                    for (int camIndex = 0; camIndex < seq.myCameras.GetCount (); camIndex++) {
                         if (seq.myCameras.getElement (camIndex) != null && seq.myCameras.getElement (camIndex).myKeyFrames == null) {
                             
                             for (int i = 0; i < parts.Count; i++) {
@@ -753,7 +753,7 @@ namespace Spots
             ItemList<Str> sequenceNames = meshAnimator.getSequences ();
 
 
-            for (int i = 0; i < sequenceNames.A (); i++) {
+            for (int i = 0; i < sequenceNames.GetCount (); i++) {
                 Str name = sequenceNames.getElement (i);
 
                 Sequence seq = meshAnimator.getSequence (name);
@@ -768,9 +768,9 @@ namespace Spots
                     Sequence camSequence = new Sequence ();
                     camSequence.myCameras = new ItemList<Sequence> (8);
 
-                    for (int j = 0; j < seq.myCameras.A (); j++) {
+                    for (int j = 0; j < seq.myCameras.GetCount (); j++) {
                         if (seq.myCameras.getElement (j) != null) {
-                            camSequence.myCameras.B (j, new Sequence ());
+                            camSequence.myCameras.set (j, new Sequence ());
                             camSequence.myCameras.getElement (j).isOriginalSequence = seq.myCameras.getElement (j).isOriginalSequence;
                             camSequence.myCameras.getElement (j).isFlippedSequence = seq.myCameras.getElement (j).isFlippedSequence;
                             camSequence.myCameras.getElement (j).myCopyCamera = seq.myCameras.getElement (j).myCopyCamera;
@@ -823,7 +823,7 @@ namespace Spots
 
 
             if (seq.myCameras != null) {
-                for (int i = 0; i < seq.myCameras.A (); i++) {
+                for (int i = 0; i < seq.myCameras.GetCount (); i++) {
                     SerializeMeshAnimatorSequenceIntoJson (exportedJson, seq.myCameras.getElement (i), nameOfAnimation, i);
                 }
             } else {
@@ -870,9 +870,9 @@ namespace Spots
                 exportedSequenceJson.IsFlippedSequence = seq.isFlippedSequence;
                 exportedSequenceJson.CopyCamera = seq.myCopyCamera;
 
-                if (seq.myKeyFrames != null && seq.myKeyFrames.A () > 0) {
+                if (seq.myKeyFrames != null && seq.myKeyFrames.GetCount () > 0) {
                     JsonSerializer.Array keyFramesJsonArray = exportedSequenceJson.Serializer.addArray ("keyframes", null);
-                    for (int i = 0; i < seq.myKeyFrames.A (); i++) {
+                    for (int i = 0; i < seq.myKeyFrames.GetCount (); i++) {
                         JsonSerializer keyFrameJson = keyFramesJsonArray.addItem ();
 
                         KeyFrame keyFrame = seq.myKeyFrames.getElement (i);
@@ -910,7 +910,7 @@ namespace Spots
             exportedNameJson.AddObject (exportedJson);
             ItemList<Str> sequenceNames = myMainMeshAnimator.getSequences ();
 
-            for (int i = 0; i < sequenceNames.A (); i++) {
+            for (int i = 0; i < sequenceNames.GetCount (); i++) {
                 Str nameOfAnimation = sequenceNames.getElement (i);
 
 
@@ -1026,7 +1026,7 @@ namespace Spots
                 dummy.myCameras = new ItemList<Sequence> (defaultNumberOfSequenceCameras);
                 for (int i = 0; i < defaultNumberOfSequenceCameras; i++)
                 {
-                    dummy.myCameras.B (i, createDummySequence());
+                    dummy.myCameras.set (i, createDummySequence());
                 }
                 myMainMeshAnimator._sys_addSequence(sequenceMame, dummy);
                 

@@ -6,7 +6,7 @@ namespace Spots
 {
     public class AnimationComponent : ComponentKey
     {
-        public static readonly int index = Animation2.TypeRegistry.A(typeof(AnimationComponent)).A();
+        public static readonly int index = Animation2.TypeRegistry.getInfo(typeof(AnimationComponent)).getIndex();
         private bool myPlaying = true;
         private bool myUpdateEnabled = true;
         private bool myEnableAtRuntime = true;

@@ -12,7 +12,7 @@ namespace Spots
     /// </summary>
     public class AudioComponent : ComponentKey
     {
-        public static readonly int index = Animation2.TypeRegistry.A(typeof(AudioComponent)).A();
+        public static readonly int index = Animation2.TypeRegistry.getInfo(typeof(AudioComponent)).getIndex();
         private readonly HashMap<Str, AudioSource> mySources = new HashMap<Str, AudioSource>(false, "");
 
         /// <summary>

@@ -21,7 +21,7 @@ namespace Spots
     [System.Reflection.DefaultMemberAttribute("Item")]
     public class BlackboardComponent : ComponentKey
     {
-        public static readonly int index = Animation2.TypeRegistry.A(typeof(BlackboardComponent)).A();
+        public static readonly int index = Animation2.TypeRegistry.getInfo(typeof(BlackboardComponent)).getIndex();
         /// <summary>
         /// Registry shared by all instances that maps a nameComponentData value to every entity
         /// carrying it. Entries are only removed through SetNameComponentData, Reset and
@@ -52,11 +52,11 @@ namespace Spots
         }
         public ActionHandler onSelectorScaleChangedDelegate;
         public void RemoveListener(BlackboardComponent.BlackboardListener listener) {
-            this.myListeners.b(listener);
+            this.myListeners.add(listener);
         }
 
         public void AddListener(BlackboardComponent.BlackboardListener listener) {
-            this.myListeners.A(listener);
+            this.myListeners.Remove(listener);
         }
 
         /// <summary>
@@ -65,27 +65,27 @@ namespace Spots
         /// "added" only appears when the key is missing at that moment.
         /// </summary>
         private void NotifyListeners(Str key, object value, bool removed) {
-            if (GameContext.F() && base.C() != null) {
+            if (GameContext.isClickDebug() && base.GetOwner() != null) {
                 if (removed) {
                     App.Logger logger = GameContext.GetLogger(LogLevel.debug);
                     if (logger != null)
-                        logger.Log((Entity)base.C().E(), "BB removed: " + (key == null ? (string)null : key.ToString()));
+                        logger.Log((Entity)base.GetOwner().getEntity(), "BB removed: " + (key == null ? (string)null : key.ToString()));
                 } else if (this.myBlackboard.ContainsKey(key)) {
                     App.Logger logger = GameContext.GetLogger(LogLevel.debug);
                     if (logger != null)
-                        logger.Log((Entity)base.C().E(), "BB set: " + (key == null ? (string)null : key.ToString()) + " = " + (value == null ? (string)null : value.ToString()));
+                        logger.Log((Entity)base.GetOwner().getEntity(), "BB set: " + (key == null ? (string)null : key.ToString()) + " = " + (value == null ? (string)null : value.ToString()));
                 } else {
                     App.Logger logger = GameContext.GetLogger(LogLevel.debug);
                     if (logger != null)
-                        logger.Log((Entity)base.C().E(), "BB added: " + (key == null ? (string)null : key.ToString()) + " = " + (value == null ? (string)null : value.ToString()));
+                        logger.Log((Entity)base.GetOwner().getEntity(), "BB added: " + (key == null ? (string)null : key.ToString()) + " = " + (value == null ? (string)null : value.ToString()));
                 }
             }
             // Listeners run from last to first, so one that removes itself during the callback
             // does not cause the next one to be skipped. Each call is wrapped so that one throwing
             // listener cannot stop the others.
-            for (int index = this.myListeners.A() - 1; index >= 0; --index) {
+            for (int index = this.myListeners.GetCount() - 1; index >= 0; --index) {
                 try {
-                    this.myListeners.b(index)(key, value, removed);
+                    this.myListeners.get(index)(key, value, removed);
                 } catch (System.Exception ex) {
                     GameContext.errorManager.registerException(ex, "");
                 }
@@ -104,7 +104,7 @@ namespace Spots
             // Unregisters from the name registry before the name field is cleared, because the
             // field is the only record of which list holds this entity.
             if (!Str.isNullOrEmpty(this.myNameComponentData))
-                BlackboardComponent.myNamedEntities[this.myNameComponentData].Remove((Entity)base.C().E());
+                BlackboardComponent.myNamedEntities[this.myNameComponentData].Remove((Entity)base.GetOwner().getEntity());
             this.myName = Str.Empty;
             this.myNameComponentData = Str.Empty;
             this.myNameLocale = Str.Empty;
@@ -263,7 +263,7 @@ namespace Spots
             if (!(obj is System.Guid))
                 return obj;
             System.Guid guid = (System.Guid)obj;
-            return (object)Entity.A(guid);
+            return (object)Entity.getEntityByGuid(guid);
         }
 
         public bool HasValue(Str key) {
@@ -356,7 +356,7 @@ namespace Spots
         public void SetNameComponentData(Str name) {
             if ((object)name == (object)this.myNameComponentData)
                 return;
-            Entity entity = (Entity)base.C().E();
+            Entity entity = (Entity)base.GetOwner().getEntity();
             if (!Str.isNullOrEmpty(this.myNameComponentData))
                 BlackboardComponent.GetNamedEntities(this.myNameComponentData).Remove(entity);
             this.myNameComponentData = name;
@@ -389,7 +389,7 @@ namespace Spots
             // Uses the static helper, which reads this component's current myLabels, so it has to
             // run before the list is cleared.
             if (this.myLabels.Count > 0)
-                BlackboardComponent.RemoveEntityLabels((Entity)base.C().E());
+                BlackboardComponent.RemoveEntityLabels((Entity)base.GetOwner().getEntity());
             this.myLabels.Clear();
             if (string.IsNullOrEmpty(labels))
                 return;
@@ -404,7 +404,7 @@ namespace Spots
         public void ClearLabels() {
             if (this.myLabels.Count <= 0)
                 return;
-            Entity entity = (Entity)base.C().E();
+            Entity entity = (Entity)base.GetOwner().getEntity();
             for (int index = 0; index < this.myLabels.Count; ++index)
                 BlackboardComponent.myLabeledEntities[this.myLabels[index]].Remove(entity);
             this.myLabels.Clear();
@@ -413,14 +413,14 @@ namespace Spots
         public void AddLabel(Str label) {
             if (Str.isNullOrEmpty(label) || this.myLabels.Contains(label))
                 return;
-            BlackboardComponent.GetLabeledEntities(label).Add((Entity)base.C().E());
+            BlackboardComponent.GetLabeledEntities(label).Add((Entity)base.GetOwner().getEntity());
             this.myLabels.Add(label);
         }
 
         public void RemoveLabel(Str label) {
             if (Str.isNullOrEmpty(label) || !this.myLabels.Contains(label))
                 return;
-            BlackboardComponent.GetLabeledEntities(label).Remove((Entity)base.C().E());
+            BlackboardComponent.GetLabeledEntities(label).Remove((Entity)base.GetOwner().getEntity());
             this.myLabels.Remove(label);
         }
 
@@ -465,12 +465,12 @@ namespace Spots
         /// to clear the list themselves, as SetLabels does.
         /// </summary>
         public static void RemoveEntityLabels(Entity entity) {
-            BlackboardComponent component = entity.B<BlackboardComponent>(BlackboardComponent.index);
+            BlackboardComponent component = entity.getComponent<BlackboardComponent>(BlackboardComponent.index);
             if (component == null)
                 return;
             System.Collections.Generic.List<Str> labels = component.myLabels;
             for (int i = 0; i < labels.Count; ++i)
-                BlackboardComponent.GetLabeledEntities(labels[i]).Remove((Entity)((Core.Entity)entity).E());
+                BlackboardComponent.GetLabeledEntities(labels[i]).Remove((Entity)((Core.Entity)entity).getEntity());
         }
 
         /// <summary>
@@ -478,7 +478,7 @@ namespace Spots
         /// item. The scale callback fires once for X and once for Y.
         /// </summary>
         public static void ApplySelectorScale(Entity entity) {
-            BlackboardComponent component = entity.B<BlackboardComponent>(BlackboardComponent.index);
+            BlackboardComponent component = entity.getComponent<BlackboardComponent>(BlackboardComponent.index);
             ObjectSelectorRegistryItem selectorObject = ObjectSelector.getObjectSelectorRegistryItem(component.GetGameObjectType());
             component.SetSelectorScaleX(selectorObject.ScaleX);
             component.SetSelectorScaleY(selectorObject.ScaleY);
@@ -531,8 +531,8 @@ namespace Spots
             }
             // Selector scale comes from the game-object type set by the base unSerialize, so it
             // has to run after that and only when an owner is attached.
-            if (base.C() != null)
-                BlackboardComponent.ApplySelectorScale((Entity)base.C().E());
+            if (base.GetOwner() != null)
+                BlackboardComponent.ApplySelectorScale((Entity)base.GetOwner().getEntity());
             ni.serialization.JsonSerializer.Array jsonSerializerArray = json.getJsonSerializerArray("blackboard");
             if (jsonSerializerArray == null)
                 return;

@@ -10,16 +10,16 @@ namespace Spots
 {
     public class LogComponent : ComponentKey
     {
-        public static readonly int index = Animation2.TypeRegistry.A(typeof(LogComponent)).A();
+        public static readonly int index = Animation2.TypeRegistry.getInfo(typeof(LogComponent)).getIndex();
         private readonly ItemList<string> myLogs = new ItemList<string>(8);
         private readonly ItemList<ActionHandler> myListeners = new ItemList<ActionHandler>(8);
 
         public void RemoveListener(ActionHandler listener) {
-            this.myListeners.b(listener);
+            this.myListeners.add(listener);
         }
 
         public void AddListener(ActionHandler listener) {
-            this.myListeners.A(listener);
+            this.myListeners.Remove(listener);
         }
 
         public EntityList<string> GetLogs() {
@@ -37,12 +37,12 @@ namespace Spots
                 message = (object) ("Exception = " + exception.Message + "\n" + "stackTrace = " + exception.StackTrace + "\n" + "type = " + ((object) exception.GetType()).ToString() + "\n");
                 severity = LogSeverity.Error;
             }
-            this.myLogs.b((string) message);
+            this.myLogs.add((string) message);
             // Listeners get no arguments. They run last to first, and each failure is reported
             // without stopping the rest.
-            for (int index = this.myListeners.A() - 1; index >= 0; --index) {
+            for (int index = this.myListeners.GetCount() - 1; index >= 0; --index) {
                 try {
-                    this.myListeners.b(index)();
+                    this.myListeners.get(index)();
                 } catch (System.Exception ex) {
                     GameContext.errorManager.registerException(ex, "");
                 }
@@ -50,7 +50,7 @@ namespace Spots
         }
 
         public void ClearLogs() {
-            this.myLogs.b();
+            this.myLogs.clear();
         }
 
         public override void Reset() {

@@ -9,7 +9,7 @@ namespace Spots
     public class ThoughtComponent : ComponentKey
     {
         private bool myExecutionAborted;
-        public static readonly int index = Animation2.TypeRegistry.A(typeof(ThoughtComponent)).A();
+        public static readonly int index = Animation2.TypeRegistry.getInfo(typeof(ThoughtComponent)).getIndex();
         public static readonly Str MAIN_THOUGHT = Str.create("main");
         public static readonly Str SECOND_THOUGHT = Str.create("second");
         private readonly KeyedRegistry<Str, Thought> myThoughts = new KeyedRegistry<Str, Thought>(false);
@@ -26,8 +26,8 @@ namespace Spots
         /// </summary>
         public void SetExecutionAborted(bool aborted) {
             this.myExecutionAborted = aborted;
-            for (int index = this.myThoughts.A() - 1; index >= 0; --index)
-                this.myThoughts.a(index)._sys_isExecutionAborted = aborted;
+            for (int index = this.myThoughts.GetCount() - 1; index >= 0; --index)
+                this.myThoughts.GetItem(index)._sys_isExecutionAborted = aborted;
         }
 
         public void SetupMainThought(Str treeName, Str rootTaskName) {
@@ -40,15 +40,15 @@ namespace Spots
         /// </summary>
         public void SetupThought(Str thoughtName, Str treeName, Str rootTaskName) {
             Thought thought = this.GetOrCreateThought(thoughtName);
-            thought.setup((Entity) base.C().E(), treeName);
+            thought.setup((Entity) base.GetOwner().getEntity(), treeName);
             thought.setRootTaskByName(rootTaskName, null);
         }
 
         private Thought GetOrCreateThought(Str thoughtName) {
-            Thought thought = this.myThoughts.A(thoughtName);
+            Thought thought = this.myThoughts.Get(thoughtName);
             if (thought == null) {
                 thought = new Thought();
-                this.myThoughts.A(thoughtName, thought);
+                this.myThoughts.Put(thoughtName, thought);
             }
             return thought;
         }
@@ -58,7 +58,7 @@ namespace Spots
         }
 
         public Thought GetThought(Str thoughtName) {
-            return this.myThoughts.A(thoughtName);
+            return this.myThoughts.Get(thoughtName);
         }
 
         public bool Paused() {
@@ -67,8 +67,8 @@ namespace Spots
 
         public void SetPaused(bool paused) {
             this.myPaused = paused;
-            for (int index = this.myThoughts.A() - 1; index >= 0; --index)
-                this.myThoughts.a(index).Pause = paused;
+            for (int index = this.myThoughts.GetCount() - 1; index >= 0; --index)
+                this.myThoughts.GetItem(index).Pause = paused;
         }
 
         /// <summary>
@@ -76,9 +76,9 @@ namespace Spots
         /// tasks after being dropped.
         /// </summary>
         public override void Reset() {
-            for (int index = this.myThoughts.A() - 1; index >= 0; --index)
-                this.myThoughts.a(index).clearCallStack();
-            this.myThoughts.b();
+            for (int index = this.myThoughts.GetCount() - 1; index >= 0; --index)
+                this.myThoughts.GetItem(index).clearCallStack();
+            this.myThoughts.Clear();
             this.myName = Str.Empty;
             this.myPaused = false;
         }
@@ -94,10 +94,10 @@ namespace Spots
         public override void serialize(ni.serialization.JsonSerializer json) {
             base.serialize(json);
             ni.serialization.JsonSerializer.Array array = json.addArray("thoughts", null);
-            for (int index = 0; index < this.myThoughts.A(); ++index) {
+            for (int index = 0; index < this.myThoughts.GetCount(); ++index) {
                 ni.serialization.JsonSerializer itemNoArray = array.addItem();
-                itemNoArray.add("thoughtName", this.myThoughts.A(index));
-                this.myThoughts.a(index).serialize(itemNoArray);
+                itemNoArray.add("thoughtName", this.myThoughts.GetKey(index));
+                this.myThoughts.GetItem(index).serialize(itemNoArray);
             }
         }
 
@@ -113,7 +113,7 @@ namespace Spots
             for (int i = 0; i < jsonSerializerArray.size(); ++i) {
                 ni.serialization.JsonSerializer jsonSerializer = jsonSerializerArray.getItem(i);
                 Str name = jsonSerializer.getStr("thoughtName");
-                this.GetOrCreateThought(name).unSerialize((Entity) base.C().E(), jsonSerializer);
+                this.GetOrCreateThought(name).unSerialize((Entity) base.GetOwner().getEntity(), jsonSerializer);
             }
         }
 
@@ -121,8 +121,8 @@ namespace Spots
         /// Thoughts run in reverse registration order, one think step each per call.
         /// </summary>
         public void Think() {
-            for (int index = this.myThoughts.A() - 1; index >= 0; --index)
-                this.myThoughts.a(index).think();
+            for (int index = this.myThoughts.GetCount() - 1; index >= 0; --index)
+                this.myThoughts.GetItem(index).think();
         }
     }
 }

@@ -56,7 +56,7 @@ namespace WorkNodes
 		}
 
 		/// <summary> Blob files are kept in the database's folder. </summary>
-		public string a()
+		public string BlobFolder()
 		{
 			return GlobalPath();
 		}

@@ -23,7 +23,7 @@ namespace WorkNodes
 
         public override NodeResult doJob(Entity entity, Thought thought, BlackboardComponent blackboard, NodeResult previousResult = NodeResult.Running) 
         {
-            UnitWorkComponent uwc = entity.B<UnitWorkComponent>(UnitWorkComponent.index);
+            UnitWorkComponent uwc = entity.getComponent<UnitWorkComponent>(UnitWorkComponent.index);
             // Assumes the blackboard holds an ActorWorkFeature under the key the finishing leader
             // stored.
             FeatureBase returnedToBaseFeature = ((ActorWorkFeature)blackboard.GetFeature(SystemStrings.str_actorWorkFeatureKey))
@@ -40,7 +40,7 @@ namespace WorkNodes
                     if (myVariables.Count > 0)
                     {
                         GameContext.eventRouter.fireEvent(new ResourcesAddedAtPositionEvent(myVariables,
-                            uwc.TargetBase.B<EntityTransform>(EntityTransform.index).GetPosition()));
+                            uwc.TargetBase.getComponent<EntityTransform>(EntityTransform.index).GetPosition()));
                     }
                 }
 

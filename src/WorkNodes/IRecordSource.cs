@@ -8,7 +8,7 @@ namespace WorkNodes
 	internal interface IRecordSource
 	{
 		/// <summary> The folder of the blob files (BlobFile). </summary>
-		string a();
+		string BlobFolder();
 
 		/// <summary> The folder of the database's files. </summary>
 		string GlobalPath();

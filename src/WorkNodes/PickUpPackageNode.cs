@@ -34,9 +34,9 @@ namespace WorkNodes
 
         public override NodeResult doJob(Core.Entity source, Thought thought, BlackboardComponent originalBlackBoard, NodeResult lastResult = NodeResult.Running)
         {
-            BlackboardComponent wbbc = source.B<BlackboardComponent>(BlackboardComponent.index);
-            GameObjectDescriptorComponent itemGC = source.B<GameObjectDescriptorComponent>(GameObjectDescriptorComponent.index);
-            UnitWorkComponent uwc = source.B<UnitWorkComponent>(UnitWorkComponent.index);
+            BlackboardComponent wbbc = source.getComponent<BlackboardComponent>(BlackboardComponent.index);
+            GameObjectDescriptorComponent itemGC = source.getComponent<GameObjectDescriptorComponent>(GameObjectDescriptorComponent.index);
+            UnitWorkComponent uwc = source.getComponent<UnitWorkComponent>(UnitWorkComponent.index);
 
             var itemWorkOn = itemGC.GetItemCreated();
             if (!itemWorkOn.isAlive())
@@ -45,16 +45,16 @@ namespace WorkNodes
                 return NodeResult.Success;
             }
 
-            GameObjectDescriptorComponent actorGC = itemWorkOn.B<GameObjectDescriptorComponent>(GameObjectDescriptorComponent.index);
+            GameObjectDescriptorComponent actorGC = itemWorkOn.getComponent<GameObjectDescriptorComponent>(GameObjectDescriptorComponent.index);
             ActorWorkFeature actorWorkFeature = (ActorWorkFeature)actorGC.GetGameObjectDescriptor().getFeature(SystemStrings.str_actorWork);
 
             var actorRoles = actorWorkFeature.getActorRoles();
-            BlackboardComponent itemBlackboard = itemWorkOn.B<BlackboardComponent>(BlackboardComponent.index);
-            MeshAnimatorComponent workerBC = source.B<MeshAnimatorComponent>(MeshAnimatorComponent.index);
+            BlackboardComponent itemBlackboard = itemWorkOn.getComponent<BlackboardComponent>(BlackboardComponent.index);
+            MeshAnimatorComponent workerBC = source.getComponent<MeshAnimatorComponent>(MeshAnimatorComponent.index);
             MeshAnimator workerMA = workerBC.GetMeshAnimator();
 
             var workerRole = itemGC.GetGameObjectDescriptor().getRole();
-            GameObjectDescriptorComponent itemActor = itemWorkOn.B<GameObjectDescriptorComponent>(GameObjectDescriptorComponent.index);
+            GameObjectDescriptorComponent itemActor = itemWorkOn.getComponent<GameObjectDescriptorComponent>(GameObjectDescriptorComponent.index);
 
             // Recomputed every tick so the target time follows animation fps changes made during
             // the work.
@@ -172,12 +172,12 @@ namespace WorkNodes
                 // Frees the interaction dots of every role on the item, not only this worker's.
                 for (int i = 0; i < actorRoles.Count; i++)
                 {
-                    myDotsResult.b();
-                    itemWorkOn.B<DotsComponent>(DotsComponent.index).CollectDotsByData(actorWorkFeature.getActorData(actorRoles[i], 0).myInteractionDot, myDotsResult);
+                    myDotsResult.clear();
+                    itemWorkOn.getComponent<DotsComponent>(DotsComponent.index).CollectDotsByData(actorWorkFeature.getActorData(actorRoles[i], 0).myInteractionDot, myDotsResult);
 
-                    for (int j = 0; j < myDotsResult.A(); ++j) 
+                    for (int j = 0; j < myDotsResult.GetCount(); ++j) 
                     {
-                        itemWorkOn.B<DotsComponent>(DotsComponent.index).UnmarkBusy(myDotsResult.b(j).myId);
+                        itemWorkOn.getComponent<DotsComponent>(DotsComponent.index).UnmarkBusy(myDotsResult.get(j).myId);
                     }
                 }
 
@@ -231,7 +231,7 @@ namespace WorkNodes
                 ni.game.logic.actions.PlaySoundAction.stopAudioSource(source, actorWorkFeature.mySoundLabel);
             }
 
-            var sequence = source.B<AnimationComponent>(AnimationComponent.index);
+            var sequence = source.getComponent<AnimationComponent>(AnimationComponent.index);
             // The callback restores fps, restarts the sequence and marks Stopped. Completion is
             // handled on a later tick.
             sequence.Stop(() =>

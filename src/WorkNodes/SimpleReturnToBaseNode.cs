@@ -23,7 +23,7 @@ namespace WorkNodes
 
         public override NodeResult doJob(Entity entity, Thought thought, BlackboardComponent blackboard, NodeResult previousResult = NodeResult.Running) 
         {
-            PathFollowerComponent pfc = entity.B<PathFollowerComponent>(PathFollowerComponent.index);
+            PathFollowerComponent pfc = entity.getComponent<PathFollowerComponent>(PathFollowerComponent.index);
             var shortestPath = pfc.GetPath();
             // An empty path means either a search is still in flight or none has been started, so
             // the node keeps returning Running until the async job fills the path.
@@ -35,14 +35,14 @@ namespace WorkNodes
                 }
 
                 GameContext.GetLogger(LogLevel.debug)?.Log(
-                    "Путь на базу НЕ найден. Запуск поиска пути с игнором блокеров! Версия рабочего = ver." + ((Core.Entity) entity).D(),
+                    "Путь на базу НЕ найден. Запуск поиска пути с игнором блокеров! Версия рабочего = ver." + ((Core.Entity) entity).getId(),
                     Array.Empty<object>());
                 // The state is set to Finding before the job is queued, so later ticks wait on the
                 // running search instead of queueing a second one.
                 pfc.SetFindingProcess(PathFindingProcess.Finding);
 
                 var fromPosition = DotsComponent.GetDotPosition((Core.Entity) entity, null);
-                var toPosition = DotsComponent.GetDotPosition((Core.Entity) entity.B<UnitWorkComponent>(UnitWorkComponent.index).TargetBase, Str.create("spawn.character"));
+                var toPosition = DotsComponent.GetDotPosition((Core.Entity) entity.getComponent<UnitWorkComponent>(UnitWorkComponent.index).TargetBase, Str.create("spawn.character"));
                 GameContext.pathFinder.queueAsyncJob(() =>
                 {
                     // This runs on the path finder's async queue, so the worker reads the new path
@@ -55,7 +55,7 @@ namespace WorkNodes
                 return NodeResult.Running;
             }
 
-            pfc.a();
+            pfc.ClearTrip();
             pfc.SetIsFollowing(true);
 
             // Every node of the path is copied into checkpoints in order; following starts from

@@ -18,13 +18,13 @@ namespace WorkNodes
 
         public override NodeResult doJob(Entity entity, Thought thought, BlackboardComponent blackboard, NodeResult previousResult = NodeResult.Running) 
         {
-            PathFollowerComponent pfc = entity.B<PathFollowerComponent>(PathFollowerComponent.index);
+            PathFollowerComponent pfc = entity.getComponent<PathFollowerComponent>(PathFollowerComponent.index);
             pfc.AdvanceCheckpoint();
-            pfc.a();
+            pfc.ClearTrip();
 
-            blackboard.SetString(SystemStrings.str_actorSequenceOnFinish, entity.B<MeshAnimatorComponent>(MeshAnimatorComponent.index).GetMeshAnimator().getCurrentSequenceName(false).String);
+            blackboard.SetString(SystemStrings.str_actorSequenceOnFinish, entity.getComponent<MeshAnimatorComponent>(MeshAnimatorComponent.index).GetMeshAnimator().getCurrentSequenceName(false).String);
             // Marks the work actions as complete so later steps can tell the crew has finished.
-            entity.B<UnitWorkComponent>(UnitWorkComponent.index).myWorkingProcess = ni.ee.components.WorkingProcess.ActionsComplete;
+            entity.getComponent<UnitWorkComponent>(UnitWorkComponent.index).myWorkingProcess = ni.ee.components.WorkingProcess.ActionsComplete;
 
             return NodeResult.Success;
         }

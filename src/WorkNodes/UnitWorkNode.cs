@@ -42,20 +42,20 @@ namespace WorkNodes
         {
             for (var index = 0; index < feature.getActorRoles().Count; ++index)
             {
-                myDotsResult.b();
-                DotsComponent scanner = target.B<DotsComponent>(DotsComponent.index);
+                myDotsResult.clear();
+                DotsComponent scanner = target.getComponent<DotsComponent>(DotsComponent.index);
                 scanner.CollectDotsByData(feature.getActorData(feature.getActorRoles()[index], 0).myInteractionDot, myDotsResult);
-                for (var index1 = 0; index1 < myDotsResult.A(); index1++)
+                for (var index1 = 0; index1 < myDotsResult.GetCount(); index1++)
                 {
-                    scanner.UnmarkBusy(myDotsResult.b(index1).myId);
+                    scanner.UnmarkBusy(myDotsResult.get(index1).myId);
                 }
             }
         }
 
         public override NodeResult doJob(Entity entity, Thought thought, BlackboardComponent blackboard, NodeResult previousResult = NodeResult.Running) 
         {
-            var bb = entity.B<BlackboardComponent>(BlackboardComponent.index);
-            UnitWorkComponent uwc = entity.B<UnitWorkComponent>(UnitWorkComponent.index);
+            var bb = entity.getComponent<BlackboardComponent>(BlackboardComponent.index);
+            UnitWorkComponent uwc = entity.getComponent<UnitWorkComponent>(UnitWorkComponent.index);
             WorkOrder currentWork = uwc.GetWorkOrder();
             // With no order or a dead target there is nothing left to do, so the node succeeds and
             // the tree moves on.
@@ -72,10 +72,10 @@ namespace WorkNodes
             }
 
             ActorWorkFeature actorWorkFeature = currentWork.ActorWorkFeature;
-            var vc = targetEntity.B<BlackboardComponent>(BlackboardComponent.index);
-            ni.animation.mesh.MeshAnimator meshAnimator = entity.B<MeshAnimatorComponent>(MeshAnimatorComponent.index).GetMeshAnimator();
-            GameObjectDescriptorComponent workerDescriptor = entity.B<GameObjectDescriptorComponent>(GameObjectDescriptorComponent.index);
-            GameObjectDescriptorComponent targetDescriptor = targetEntity.B<GameObjectDescriptorComponent>(GameObjectDescriptorComponent.index);
+            var vc = targetEntity.getComponent<BlackboardComponent>(BlackboardComponent.index);
+            ni.animation.mesh.MeshAnimator meshAnimator = entity.getComponent<MeshAnimatorComponent>(MeshAnimatorComponent.index).GetMeshAnimator();
+            GameObjectDescriptorComponent workerDescriptor = entity.getComponent<GameObjectDescriptorComponent>(GameObjectDescriptorComponent.index);
+            GameObjectDescriptorComponent targetDescriptor = targetEntity.getComponent<GameObjectDescriptorComponent>(GameObjectDescriptorComponent.index);
 
             if (uwc.myWorkingProcess == ni.ee.components.WorkingProcess.Stopping)
             {
@@ -179,7 +179,7 @@ namespace WorkNodes
 
         private void BeginStopping(Entity worker, UnitWorkComponent unitWorkComponent, GameObjectDescriptorComponent descriptor) 
         {
-            AnimationComponent sequenceSwitcher = worker.B<AnimationComponent>(AnimationComponent.index);
+            AnimationComponent sequenceSwitcher = worker.getComponent<AnimationComponent>(AnimationComponent.index);
             // The callback fires when the animation switch completes. It restores the frame rate,
             // resumes playback and moves the state to Stopped.
             sequenceSwitcher.Stop(() =>
@@ -198,7 +198,7 @@ namespace WorkNodes
         /// </summary>
         private void RestorePreWorkFps(Entity worker) 
         {
-            var workerBlackboard = worker.B<BlackboardComponent>(BlackboardComponent.index);
+            var workerBlackboard = worker.getComponent<BlackboardComponent>(BlackboardComponent.index);
             if (workerBlackboard.HasValue(SystemStrings.str_preWorkFps))
             {
                 if (!workerBlackboard.HasValue(SystemStrings.str_actorSequenceOnWork))
@@ -210,7 +210,7 @@ namespace WorkNodes
                     return;
                 }
 
-                worker.B<MeshAnimatorComponent>(MeshAnimatorComponent.index).GetMeshAnimator().setSequenceFPS(workerBlackboard.GetStr(SystemStrings.str_actorSequenceOnWork),
+                worker.getComponent<MeshAnimatorComponent>(MeshAnimatorComponent.index).GetMeshAnimator().setSequenceFPS(workerBlackboard.GetStr(SystemStrings.str_actorSequenceOnWork),
                     workerBlackboard.GetFloat(SystemStrings.str_preWorkFps, 0f));
                 workerBlackboard.RemoveValue(SystemStrings.str_preWorkFps);
             }

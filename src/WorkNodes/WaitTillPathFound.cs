@@ -29,7 +29,7 @@ namespace WorkNodes
 
         public override NodeResult doJob(Entity entity, Thought thought, BlackboardComponent blackboard, NodeResult previousResult = NodeResult.Running) 
         {
-            PathFollowerComponent pfc = entity.B<PathFollowerComponent>(PathFollowerComponent.index);
+            PathFollowerComponent pfc = entity.getComponent<PathFollowerComponent>(PathFollowerComponent.index);
 
             if (pfc.GetFindingProcess() == PathFindingProcess.Found)
             {
@@ -39,7 +39,7 @@ namespace WorkNodes
                 if (shortestPath != null && shortestPath.GetCount() == 0)
                 {
                     GameContext.GetLogger(LogLevel.debug)?.Log(
-                        "Путь НЕ найден. Запуск поиска пути с игнором блокеров! Версия рабочего = ver." + ((Core.Entity) entity).D(),
+                        "Путь НЕ найден. Запуск поиска пути с игнором блокеров! Версия рабочего = ver." + ((Core.Entity) entity).getId(),
                         Array.Empty<object>());
                     pfc.SetFindingProcess(PathFindingProcess.Finding);
 

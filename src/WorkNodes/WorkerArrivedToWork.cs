@@ -28,7 +28,7 @@ namespace WorkNodes
 
         public override NodeResult doJob(Entity entity, Thought thought, BlackboardComponent blackboard, NodeResult previousResult = NodeResult.Running) 
         {
-            UnitWorkComponent uwc = entity.B<UnitWorkComponent>(UnitWorkComponent.index);
+            UnitWorkComponent uwc = entity.getComponent<UnitWorkComponent>(UnitWorkComponent.index);
             WorkOrder currentWork = uwc.GetWorkOrder();
             if (currentWork == null)
             {
@@ -42,15 +42,15 @@ namespace WorkNodes
                 return NodeResult.Success;
             }
 
-            BlackboardComponent bb = entity.B<BlackboardComponent>(BlackboardComponent.index);
+            BlackboardComponent bb = entity.getComponent<BlackboardComponent>(BlackboardComponent.index);
             
             ActorWorkFeature actorWorkFeature = currentWork.ActorWorkFeature;
             IReadOnlyList<Str> actorRoles = actorWorkFeature.getActorRoles();
 
-            BlackboardComponent bbForTarget = workerCurrentInteraction.B<BlackboardComponent>(BlackboardComponent.index);
-            ni.animation.mesh.MeshAnimator meshAnimator = entity.B<MeshAnimatorComponent>(MeshAnimatorComponent.index).GetMeshAnimator();
-            Str role = entity.B<GameObjectDescriptorComponent>(GameObjectDescriptorComponent.index).GetGameObjectDescriptor().getRole();
-            GameObjectDescriptorComponent entityreferenceholder = workerCurrentInteraction.B<GameObjectDescriptorComponent>(GameObjectDescriptorComponent.index);
+            BlackboardComponent bbForTarget = workerCurrentInteraction.getComponent<BlackboardComponent>(BlackboardComponent.index);
+            ni.animation.mesh.MeshAnimator meshAnimator = entity.getComponent<MeshAnimatorComponent>(MeshAnimatorComponent.index).GetMeshAnimator();
+            Str role = entity.getComponent<GameObjectDescriptorComponent>(GameObjectDescriptorComponent.index).GetGameObjectDescriptor().getRole();
+            GameObjectDescriptorComponent entityreferenceholder = workerCurrentInteraction.getComponent<GameObjectDescriptorComponent>(GameObjectDescriptorComponent.index);
 
             // Clears any leader flag left from earlier work; it is set again only for the final
             // arrival.
@@ -111,7 +111,7 @@ namespace WorkNodes
                 float workTotalTime = EntityUtils.getWorkTotalTimeWithFpsChanges(entity, workerCurrentInteraction, actorWorkFeature);
                 actorWorkFeature.doActionsBeforeWorkTarget(workerCurrentInteraction);
 
-                GameObjectDescriptorComponent targetDescriptor = workerCurrentInteraction.B<GameObjectDescriptorComponent>(GameObjectDescriptorComponent.index);
+                GameObjectDescriptorComponent targetDescriptor = workerCurrentInteraction.getComponent<GameObjectDescriptorComponent>(GameObjectDescriptorComponent.index);
                 // A progress bar is shown only when there is positive work time and the feature
                 // allows it. Zero-time work shows none.
                 bool showProgressBar = workTotalTime > 0 && actorWorkFeature.isProgressBarVisible();

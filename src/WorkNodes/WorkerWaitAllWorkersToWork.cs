@@ -21,7 +21,7 @@ namespace WorkNodes
 
         public override NodeResult doJob(Entity entity, Thought thought, BlackboardComponent blackboard, NodeResult previousResult = NodeResult.Running) 
         {
-            UnitWorkComponent uwc = entity.B<UnitWorkComponent>(UnitWorkComponent.index);
+            UnitWorkComponent uwc = entity.getComponent<UnitWorkComponent>(UnitWorkComponent.index);
             WorkOrder workOrder = uwc.GetWorkOrder();
             if (workOrder == null)
             {

@@ -530,7 +530,7 @@ namespace rescueteam
                 List<ChildAlphaPair<Str, int>> list = myTrainLimitIncreasesByLevel[levelNum];
                 for (int x = 0; x < list.Count; x++)
                 {
-                    GameContext.userProfile.IncrementInt(list[x].A().String, list[x].a());
+                    GameContext.userProfile.IncrementInt(list[x].getFirst().String, list[x].getSecond());
                 }
             }
         }

@@ -469,7 +469,7 @@ namespace rescueteam
 
             UnityEngine.Vector2 pos = targetTdC.GetPosition2D();
             PathFollowerComponent pathFollowerComponent = newEntity.getComponent<PathFollowerComponent>(PathFollowerComponent.index);
-            pathFollowerComponent.a();
+            pathFollowerComponent.ClearTrip();
             pathFollowerComponent.SetIsFollowing(true);
             pathFollowerComponent.AddCheckpoint(new SpotNode(-1, pos.x, pos.y, 0.1f, 20, null, true));
 

@@ -87,7 +87,7 @@ namespace rescueteam {
 				foreach(Str str in profitsTemp)
 				{
 					Str[] profitRes = str.split(new char[] { '=' });
-					this.myWorkerRequirement.A(profitRes[0], NIMathUtils.ParseToInt(profitRes[1].ToString()));
+					this.myWorkerRequirement.Put(profitRes[0], NIMathUtils.ParseToInt(profitRes[1].ToString()));
 				}
 			}
 		}
@@ -101,7 +101,7 @@ namespace rescueteam {
 				foreach(Str str in profitsTemp)
 				{
 					Str[] profitRes = str.split(new char[] { '=' });
-					this.myProfit.A(profitRes[0], NIMathUtils.ParseToInt(profitRes[1].ToString()));
+					this.myProfit.Put(profitRes[0], NIMathUtils.ParseToInt(profitRes[1].ToString()));
 				}
 			}
 		}
@@ -115,7 +115,7 @@ namespace rescueteam {
 				foreach(Str str in conditionsTemp)
 				{
 					Str[] condition = str.split(new char[] { '=' });
-					this.myConditions.A(condition[0], NIMathUtils.ParseToInt(condition[1].String));
+					this.myConditions.Put(condition[0], NIMathUtils.ParseToInt(condition[1].String));
 				}
 			}
 		}
@@ -130,7 +130,7 @@ namespace rescueteam {
 					Str[] cost = str.split(new char[] { '=' });
 					// Enum.Parse is case-sensitive and throws on unknown names; for example
 					// "GLOBAL_COINS=50" costs 50 of that resource.
-					this.myCost.A((SpecialResource) System.Enum.Parse(typeof(SpecialResource), cost[0].ToString()), NIMathUtils.ParseToInt(cost[1].ToString()));
+					this.myCost.Put((SpecialResource) System.Enum.Parse(typeof(SpecialResource), cost[0].ToString()), NIMathUtils.ParseToInt(cost[1].ToString()));
 				}
 			}
 		}

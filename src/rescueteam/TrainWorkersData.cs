@@ -58,7 +58,7 @@ namespace rescueteam {
 			{
 				// Keyed by role; another entry with the same role goes into the same registry
 				// under that key.
-				myWorkerDataByRole.A(WorkerRole, this);
+				myWorkerDataByRole.Put(WorkerRole, this);
 			}
 
 			ni.serialization.JsonSerializer.Array workersTypes = item.getJsonSerializerArray("workers");
@@ -73,7 +73,7 @@ namespace rescueteam {
 				foreach(Str str in conditionsTemp)
 				{
 					Str[] condition = str.split(new char[] { '=' });
-					this.myConditions.A(condition[0], NIMathUtils.ParseToInt(condition[1].String));
+					this.myConditions.Put(condition[0], NIMathUtils.ParseToInt(condition[1].String));
 				}
 			}
 		}

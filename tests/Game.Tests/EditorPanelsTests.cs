@@ -86,10 +86,10 @@ namespace Game.Tests
         public void GlobalsPanelsSaveTheirRegistries()
         {
             Entity stone = selectStone(AdditionalWindowType.GLOBALS);
-            Str type = stone.B<Spots.BlackboardComponent>(Spots.BlackboardComponent.index).GetGameObjectType();
+            Str type = stone.getComponent<Spots.BlackboardComponent>(Spots.BlackboardComponent.index).GetGameObjectType();
             panelOf<App.Editor.Transform.ObjectSelectorPanel>("EditorGlobalsWindow").findChildByNameAndTypeDeep<NISpinControl>("ScaleXSpin").setValue(1.5f);
             panelOf<App.Editor.Transform.GlobalTransformPanel>("EditorGlobalsWindow").findChildByNameAndTypeDeep<NISpinControl>("ScaleXSpin").setValue(2f);
-            Assert.Equal(2f, stone.B<EntityTransform>(EntityTransform.index).GetScaleX(), 2);
+            Assert.Equal(2f, stone.getComponent<EntityTransform>(EntityTransform.index).GetScaleX(), 2);
             CheckboxControl ground = panelOf<App.Editor.Transform.MeshAnimatorGlobalsPanel>("EditorGlobalsWindow").findChildByNameAndTypeDeep<CheckboxControl>("GroundCheckbox");
             bool wasGround = AnimatorRegistry.getGroundToRegistry("decor.stone");
             click(ground);
@@ -122,7 +122,7 @@ namespace Game.Tests
             {
                 LevelEditorController.levelEditorMainWindow.SetRenderingWindowActive(true);
                 Entity stone = selectStone(AdditionalWindowType.PROPERTIES);
-                EntityTransform transform = stone.B<EntityTransform>(EntityTransform.index);
+                EntityTransform transform = stone.getComponent<EntityTransform>(EntityTransform.index);
                 MeshAnimator view = (MeshAnimator)transform.GetBaseObject();
 
                 App.Editor.Transform.TransformPropertiesPanel transformPanel = panelOf<App.Editor.Transform.TransformPropertiesPanel>("EditorPropertiesWindow");
@@ -132,7 +132,7 @@ namespace Game.Tests
                 type(transformPanel.findChildByNameAndTypeDeep<NISpinControl>("PositionYSpin"), "-2");
                 Assert.Equal(-2f, transform.GetY(), 2);
                 type(transformPanel.findChildByNameAndTypeDeep<NISpinControl>("ScaleXSpin"), "1.5");
-                float typedScaleX = 1.5f * EntityTransform.GetRegistryEntry(stone.B<Spots.BlackboardComponent>(Spots.BlackboardComponent.index).GetGameObjectType()).ScaleX;
+                float typedScaleX = 1.5f * EntityTransform.GetRegistryEntry(stone.getComponent<Spots.BlackboardComponent>(Spots.BlackboardComponent.index).GetGameObjectType()).ScaleX;
                 Assert.Equal(typedScaleX, transform.GetScaleX(), 3);
                 // Scale Y's down arrow, beside Scale X's up arrow, changes Scale Y only; its up arrow puts it back.
                 float scaleX = transform.GetScaleX(), scaleY = transform.GetScaleY();
@@ -211,7 +211,7 @@ namespace Game.Tests
         public void AClearedSpinKeepsItsValue()
         {
             Entity stone = selectStone(AdditionalWindowType.PROPERTIES);
-            EntityTransform transform = stone.B<EntityTransform>(EntityTransform.index);
+            EntityTransform transform = stone.getComponent<EntityTransform>(EntityTransform.index);
             NISpinControl y = panelOf<App.Editor.Transform.TransformPropertiesPanel>("EditorPropertiesWindow").findChildByNameAndTypeDeep<NISpinControl>("PositionYSpin");
             float before = transform.GetY();
             try
@@ -234,7 +234,7 @@ namespace Game.Tests
         public void SelectingATurnedStoneKeepsItsAngle()
         {
             Entity stone = selectStone(AdditionalWindowType.PROPERTIES);
-            EntityTransform transform = stone.B<EntityTransform>(EntityTransform.index);
+            EntityTransform transform = stone.getComponent<EntityTransform>(EntityTransform.index);
             float angle = transform.GetXYAngle();
             try
             {
@@ -257,7 +257,7 @@ namespace Game.Tests
         {
             LevelEditorController.levelEditorMainWindow.SetRenderingWindowActive(true);
             Entity stone = selectStone(AdditionalWindowType.PROPERTIES);
-            EntityTransform transform = stone.B<EntityTransform>(EntityTransform.index);
+            EntityTransform transform = stone.getComponent<EntityTransform>(EntityTransform.index);
             MeshAnimator view = (MeshAnimator)transform.GetBaseObject();
             try
             {
@@ -294,7 +294,7 @@ namespace Game.Tests
         public void RenderingWindowsBlendListListsEachFactorOnceWhenOpenedAgain()
         {
             LevelEditorController.levelEditorMainWindow.SetRenderingWindowActive(true);
-            MeshAnimator view = (MeshAnimator)selectStone(AdditionalWindowType.PROPERTIES).B<EntityTransform>(EntityTransform.index).GetBaseObject();
+            MeshAnimator view = (MeshAnimator)selectStone(AdditionalWindowType.PROPERTIES).getComponent<EntityTransform>(EntityTransform.index).GetBaseObject();
             int srcMode = view.SrcMode;
             try
             {
@@ -331,13 +331,13 @@ namespace Game.Tests
             {
                 click(layer.findChildByNameAndTypeDeep<ButtonControl>("SpinButtonDown"));
                 Assert.Equal(0f, layer.getValue());
-                Collections.EntityList2<Entity> layer0 = ((EELevelObject)LevelObject.getLevelObject()).getEntities(0);
+                Collections.LayerEntityList<Entity> layer0 = ((EELevelObject)LevelObject.getLevelObject()).getEntities(0);
                 bool kept = false;
                 for (int i = 0; i < layer0.size(); i++) kept |= layer0.get(i) == stone;
                 Assert.True(kept);
 
                 click(layer.findChildByNameAndTypeDeep<ButtonControl>("SpinButtonUp"));
-                Assert.Equal(1, stone.B<EntityTransform>(EntityTransform.index).GetLayer());
+                Assert.Equal(1, stone.getComponent<EntityTransform>(EntityTransform.index).GetLayer());
                 Assert.Equal(1, LayerManager.GetCurrentLayer());
 
                 selectStone(AdditionalWindowType.LAYERS);
@@ -395,7 +395,7 @@ namespace Game.Tests
         public void FogTakesClicksOnlyOverItsFoggedPart()
         {
             Entity stone = selectStone(AdditionalWindowType.PROPERTIES);
-            MeshAnimator view = (MeshAnimator)stone.B<EntityTransform>(EntityTransform.index).GetBaseObject();
+            MeshAnimator view = (MeshAnimator)stone.getComponent<EntityTransform>(EntityTransform.index).GetBaseObject();
             LevelEditorController.levelEditorMainWindow.SetFowWindowActive(true);
             LevelEditorController.levelEditorMainWindow.RefreshAllPanels();
             run(3);

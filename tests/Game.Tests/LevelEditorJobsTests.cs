@@ -97,13 +97,13 @@ namespace Game.Tests
                 Application.logMessageReceived -= listener;
                 Assert.DoesNotContain(log, m => m.Contains("InvalidSequenceState"));
                 Assert.DoesNotContain(log, m => m.Contains("Unknown fontStyle"));
-                ni.animation.mesh.MeshAnimator animator = stone.B<MeshAnimatorComponent>(MeshAnimatorComponent.index).GetMeshAnimator();
+                ni.animation.mesh.MeshAnimator animator = stone.getComponent<MeshAnimatorComponent>(MeshAnimatorComponent.index).GetMeshAnimator();
                 BaseObject cameraSpin = panelOf<App.Editor.Transform.MeshAnimatorComponentPanel>("EditorPropertiesWindow").findChildByNameDeep(Str.create("mySpinCamerasControl"));
                 Assert.Equal(animator.getCameraIndex().ToString(), cameraSpin.findChildByNameAndTypeDeep<ni.game.based.text.TextObjectTMP>("text").getText());
 
                 // Selected, the stone is dragged 2 units right (the host's script has no drags yet).
                 SelectionManager.SelectWithGroup(stone, CheatManager.getLevelEditor());
-                BaseObject view = stone.B<EntityTransform>(EntityTransform.index).GetBaseObject();
+                BaseObject view = stone.getComponent<EntityTransform>(EntityTransform.index).GetBaseObject();
                 float before = view.TransformDataComponent.GetPosition2D().x;
                 view.bubbleDDStartEvent(new TargetEvent(view));
                 view.bubbleDDDragEvent(new Vector2(2f * LevelObject.levelScale, 0f), new TargetEvent(view));
@@ -254,10 +254,10 @@ namespace Game.Tests
             Assert.True(workers.Count > 0, "no workers on " + LevelObject.getLevelObject()?.getLevelNum());
             Entity worker = workers[0];
             Entity workerBase = null;
-            EntityList2<Entity> entities0 = ((EELevelObject)LevelObject.getLevelObject()).getEntities(0);
-            for (int i = 0; i < entities0.A(); i++)
+            LayerEntityList<Entity> entities0 = ((EELevelObject)LevelObject.getLevelObject()).getEntities(0);
+            for (int i = 0; i < entities0.GetCount(); i++)
             {
-                if (entities0.A(i).B<WorkerBaseComponent>(WorkerBaseComponent.index) != null) workerBase = entities0.A(i);
+                if (entities0.GetItem(i).getComponent<WorkerBaseComponent>(WorkerBaseComponent.index) != null) workerBase = entities0.GetItem(i);
             }
 
             string[][] panels = { new[] { "Blackboard", "Brain", "Path Follower", "Logs" }, new[] { "WorkerBase" } };
@@ -336,7 +336,7 @@ namespace Game.Tests
                 // A window panel (a window-mode composite) on a frozen layer stays put when dragged; unfrozen, it follows.
                 Input.feedMove(400, 700);
                 run(1);
-                BaseObject panel = CheatManager.getLevelEditor().createEntity(Str.create("win.panel")).B<EntityTransform>(EntityTransform.index).GetBaseObject();
+                BaseObject panel = CheatManager.getLevelEditor().createEntity(Str.create("win.panel")).getComponent<EntityTransform>(EntityTransform.index).GetBaseObject();
                 Vector3 p = screenPoint(panel);
                 Vector3 placed = panel.transform.position;
                 LayerManager.SetLayerFrozen(0, true);
@@ -357,7 +357,7 @@ namespace Game.Tests
                 Assert.Contains("\"decor.", File.ReadAllText(file));
 
                 // Reload asks first: No keeps an object placed since the save, Yes reads the window again without it.
-                BaseObject extra = CheatManager.getLevelEditor().createEntity(Str.create("arrowapply")).B<EntityTransform>(EntityTransform.index).GetBaseObject();
+                BaseObject extra = CheatManager.getLevelEditor().createEntity(Str.create("arrowapply")).getComponent<EntityTransform>(EntityTransform.index).GetBaseObject();
                 answer("ReloadButton", "cancelButton");
                 Assert.True(extra.isActiveDeeply());
                 untilLoaded(() => answer("ReloadButton", "acceptButton"));

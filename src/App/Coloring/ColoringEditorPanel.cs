@@ -118,8 +118,8 @@ namespace App.Coloring
 
 			for (int i = 0; i < staticObjectItems.Count; i++)
 			{
-				RendererComponent renderComponent = staticObjectItems[i].B<RendererComponent>(RendererComponent.index);
-				EntityTransform entityTransform = staticObjectItems[i].B<EntityTransform>(EntityTransform.index);
+				RendererComponent renderComponent = staticObjectItems[i].getComponent<RendererComponent>(RendererComponent.index);
+				EntityTransform entityTransform = staticObjectItems[i].getComponent<EntityTransform>(EntityTransform.index);
 				if (RendererComponent.IsValid(renderComponent) && EntityTransform.HasBaseObject(entityTransform))
 				{
 					myCurrentMeshAnimators.Add(entityTransform.GetBaseObject());

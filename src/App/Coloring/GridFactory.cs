@@ -33,20 +33,20 @@ namespace App.Coloring
 
             // The static size and step tables are cleared and refilled, so every grid shares the
             // tables of the last one built.
-            mySizes.b();
-            mySteps.b();
+            mySizes.clear();
+            mySteps.clear();
 
             grid.onObjectCreated();
             grid.myGridSteps = steps;
 
             for (int i = 0; i < steps; i++)
             {
-                mySizes.B(i, size);
+                mySizes.set(i, size);
                 size /= 2;
 
                 // The step divisors are powers of two: with 6 steps they are 64, 32, 16, 8, 4, 2,
                 // each size being half the one before.
-                mySteps.B(i, 1 << (steps - i));
+                mySteps.set(i, 1 << (steps - i));
             }
 
             const int NUM_GRID_UNITS = 7000;
@@ -69,11 +69,11 @@ namespace App.Coloring
             {
                 startX = column * spacing;
 
-                for (int stepIndex = 0; stepIndex < mySteps.A(); stepIndex++)
+                for (int stepIndex = 0; stepIndex < mySteps.GetCount(); stepIndex++)
                 {
                     // если текущий номер
                     // кратен шагу, то стройм линию сетки
-                    int step = mySteps.b(stepIndex);
+                    int step = mySteps.get(stepIndex);
 
                     // A line gets the coarsest step whose divisor it fits and is drawn once; lines
                     // at odd positions match no divisor and are left out.
@@ -97,9 +97,9 @@ namespace App.Coloring
             {
                 startY = row * spacing;
 
-                for (int stepIndex = 0; stepIndex < mySteps.A(); stepIndex++)
+                for (int stepIndex = 0; stepIndex < mySteps.GetCount(); stepIndex++)
                 {
-                    int step = mySteps.b(stepIndex);
+                    int step = mySteps.get(stepIndex);
 
                     if (row % step == 0)
                     {
@@ -113,8 +113,8 @@ namespace App.Coloring
             ItemList<Line> firstStepLines = grid.myLines[0];
 
             // красит все линии в белый цвет
-            for (int i = firstStepLines.A() - 1; i >= 0; i--)
-                SetLineColor(firstStepLines.b(i), Color.white, 0.5F);
+            for (int i = firstStepLines.GetCount() - 1; i >= 0; i--)
+                SetLineColor(firstStepLines.get(i), Color.white, 0.5F);
 
             holder.transform.localRotation = Quaternion.Euler(0, 0, 45);
             // The 45 degree turn plus halving the height gives a diamond shaped grid.

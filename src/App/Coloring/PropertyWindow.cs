@@ -127,30 +127,30 @@ public class PropertyWindow : MeshAnimator, IPropertyWindow
 
         // The list is reset every frame; without this the positions would pile up beyond the eight
         // reserved slots.
-        rubberPosition.b();
+        rubberPosition.clear();
 
-        rubberPosition.b(new Vector3(minX, minY, 0));
-        rubberPosition.b(new Vector3(minX, maxY, 0));
-        rubberPosition.b(new Vector3(maxX, maxY, 0));
-        rubberPosition.b(new Vector3(maxX, minY, 0));
+        rubberPosition.add(new Vector3(minX, minY, 0));
+        rubberPosition.add(new Vector3(minX, maxY, 0));
+        rubberPosition.add(new Vector3(maxX, maxY, 0));
+        rubberPosition.add(new Vector3(maxX, minY, 0));
         // The center is skipped during a drag, so the move loop only covers the four corners and
         // the dragged square keeps its own position.
         if (!dragActivated)
         {
-            rubberPosition.b(new Vector3(centerX, centerY, 0));
+            rubberPosition.add(new Vector3(centerX, centerY, 0));
         }
         // Assumes the squares already match the positions; squares are only built on a frame with
         // all five positions, so index 4 exists.
         if (myRubberSquares.Count > 0)
         {
-            for (int i = 0; i < rubberPosition.A(); i++)
+            for (int i = 0; i < rubberPosition.GetCount(); i++)
             {
-                myRubberSquares[i].transform.position = rubberPosition.b(i);
+                myRubberSquares[i].transform.position = rubberPosition.get(i);
             }
         }
             else
         {
-            for (int i = 0; i < rubberPosition.A(); i++)
+            for (int i = 0; i < rubberPosition.GetCount(); i++)
             {
                 // Markers are parented to the element's parent, not the element, so they are not
                 // counted in its size.
@@ -159,7 +159,7 @@ public class PropertyWindow : MeshAnimator, IPropertyWindow
                 square.IgnoredChildForResize = true;
                 myRubberSquares.Add(square);
                 square.name = "rubber square";
-                square.transform.position = rubberPosition.b(i);
+                square.transform.position = rubberPosition.get(i);
             }
                 // Index 4 is the center square, which is the only draggable marker. When the drag
                 // ends, the panel is bound again so the controls show the new offsets.

@@ -634,7 +634,7 @@ namespace App.Processing
                     var item = sounds.getItem(i);
 
                     var path = item.getStr("path");
-                    myPreloadingSounds.B(path);
+                    myPreloadingSounds.push(path);
                 }
             }
 
@@ -645,13 +645,13 @@ namespace App.Processing
         {
             // One clip is loaded per job, and the next job is scheduled 10 ms later. This spreads
             // loading over frames.
-            if (myPreloadingSounds.A() > 0)
+            if (myPreloadingSounds.count() > 0)
             {
-                var path = myPreloadingSounds.a();
+                var path = myPreloadingSounds.pop();
                 tryLoadSound(path, true);
             }
 
-            if (myPreloadingSounds.A() > 0)
+            if (myPreloadingSounds.count() > 0)
             {
                 GameContext.jobProcessor.Schedule(10L, preloadNextSound, "loadSound", false, 0, null);
             }

@@ -65,7 +65,7 @@ namespace ni.animation
         {
             for (int i = 0; i < myExcluded.Length; i++)
             {
-                if (entity.a(Animation2.TypeRegistry.getInfo(myExcluded[i]).getIndex()))
+                if (entity.hasComponent(Animation2.TypeRegistry.getInfo(myExcluded[i]).getIndex()))
                 {
                     return true;
                 }

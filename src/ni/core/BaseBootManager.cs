@@ -499,7 +499,7 @@ namespace ni.core {
             myLandingPlace.listenEvents<EntityLeaveHoverEvent>(delegate(EntityLeaveHoverEvent evt) {
                 processLeaveHover(evt.myEntity);
             });
-            myLandingPlace.listenEvents<EntityEvent2>(delegate(EntityEvent2 evt) {
+            myLandingPlace.listenEvents<EntityRemovedEvent>(delegate(EntityRemovedEvent evt) {
                 processLeaveHover(evt.myEntity);
             });
             myLandingPlace.listenEvents<EntityShowHideEvent>(delegate(EntityShowHideEvent evt) {

@@ -513,7 +513,7 @@ namespace ni.terrain
             {
                 for (int index = ConfigConstants.LayersNumber() - 1; index >= 0; index--)
                 {
-                    EntityList2<Entity> layerObjects = levelObjects.getLayerEntities(index);
+                    LayerEntityList<Entity> layerObjects = levelObjects.getLayerEntities(index);
                     for (int i = layerObjects.size() - 1; i >= 0; i--)
                     {
                         Entity entity = layerObjects.get(i);
@@ -548,7 +548,7 @@ namespace ni.terrain
                 // placement reads myTerrainLayers.
                 for (int index = ConfigConstants.LayersNumber() - 1; index >= 0; index--)
                 {
-                    EntityList2<Entity> layerObjects = levelObjects.getLayerEntities(index);
+                    LayerEntityList<Entity> layerObjects = levelObjects.getLayerEntities(index);
                     for (int i = layerObjects.size() - 1; i >= 0; i--)
                     {
                         Entity entity = layerObjects.get(i);
@@ -586,7 +586,7 @@ namespace ni.terrain
             // initTerrain clears the per-layer lists before calling initForSpots so that nothing
             // is added twice.
             List<TerrainPolygons> layerTerrains = allTerrainsByLayers[layer];
-            EntityList2<Entity> layerObjects = levelObjects.getLayerEntities(layer);
+            LayerEntityList<Entity> layerObjects = levelObjects.getLayerEntities(layer);
             for (int i = layerObjects.size() - 1; i >= 0; i--)
             {
                 Entity entity = layerObjects.get(i);
@@ -1038,7 +1038,7 @@ namespace ni.terrain
             bool hasAny = false;
             for (int i = 0; i < ConfigConstants.LayersNumber(); i++)
             {
-                EntityList2<Entity> layerObjects = levelObjects.getLayerEntities(i);
+                LayerEntityList<Entity> layerObjects = levelObjects.getLayerEntities(i);
                 for (int j = 0; j < layerObjects.size(); j++)
                 {
                     hasAny = true;

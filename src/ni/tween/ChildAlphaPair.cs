@@ -16,9 +16,9 @@ namespace ni.tween
         }
 
         /// <summary>The first value: the child, or the resource.</summary>
-        public TFirst A() { return myFirst; }
+        public TFirst getFirst() { return myFirst; }
 
         /// <summary>The second value: the alpha, or the amount.</summary>
-        public TSecond a() { return mySecond; }
+        public TSecond getSecond() { return mySecond; }
     }
 }

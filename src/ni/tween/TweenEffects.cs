@@ -90,8 +90,8 @@ namespace ni.tween
                     new Tween( duration, 0f, 1f, ease.EaseQuadratic.easeInOut, ( float value ) => {
 						float alpha = (float)value;
                         for( int i=0; i<alphableChildren.Count; ++i ) {
-                            float mult = alphableChildren[i].a(); 
-                            alphableChildren[i].A().setAlpha(alpha * mult);
+                            float mult = alphableChildren[i].getSecond(); 
+                            alphableChildren[i].getFirst().setAlpha(alpha * mult);
                         }
                     }, useGameplayTime ) ,
                     useGameplayTime );
@@ -246,7 +246,7 @@ namespace ni.tween
 
             // The scale is stored as factors of the current scale, so fromScale and toScale are
             // relative: 1 means unchanged.
-            EntityTransform transformDataComponent = entity.B<EntityTransform>( EntityTransform.index );
+            EntityTransform transformDataComponent = entity.getComponent<EntityTransform>( EntityTransform.index );
             if( transformDataComponent == null ) return Tween.Empty;
             float scaleX0 = transformDataComponent.GetScaleX();
             float scaleY0 = transformDataComponent.GetScaleY();
@@ -426,7 +426,7 @@ namespace ni.tween
         {
             if( ! EntityUtils.isEntityValid( entity ) ) return Tween.Empty;
 
-            EntityTransform transformDataComponent = entity.B<EntityTransform>( EntityTransform.index );
+            EntityTransform transformDataComponent = entity.getComponent<EntityTransform>( EntityTransform.index );
             if( transformDataComponent == null ) return Tween.Empty;
 
             float x0 = transformDataComponent.GetX();
@@ -470,7 +470,7 @@ namespace ni.tween
 
             // The entity is also checked here after the validity check; both must pass.
             if( entity == null || !entity.isAlive() ) return Tween.Empty;
-            var tdc = entity.B<EntityTransform>(EntityTransform.index);
+            var tdc = entity.getComponent<EntityTransform>(EntityTransform.index);
 			if( tdc == null ) return Tween.Empty;
 			return moveEntityTween( tdc, start, destination, useGameplayTime, timeInSeconds, tweenFunc, null );
 		}
@@ -482,7 +482,7 @@ namespace ni.tween
 	    {
             if( ! EntityUtils.isEntityValid( entity ) ) return Tween.Empty;
 
-            var tdc = entity.B<EntityTransform>(EntityTransform.index);
+            var tdc = entity.getComponent<EntityTransform>(EntityTransform.index);
 			if( tdc == null ) return Tween.Empty;
             if( tweenFunc == null ) tweenFunc = ease.EaseQuadratic.easeInOut;
 			// Starts from the entity's current 2D position, read when the tween is created.
@@ -495,7 +495,7 @@ namespace ni.tween
 		public static void moveLevelWithCinemaEffect( Vector2 destination, App.Processing.ActionHandler completeDelegate, bool useGameplayTime = false, bool lockScrollAtPlace = false )
 		{
 			var levelObject = LevelObject.getLevelObject();
-			var tdc = levelObject.getEntity().B<EntityTransform>( EntityTransform.index );
+			var tdc = levelObject.getEntity().getComponent<EntityTransform>( EntityTransform.index );
 			var currPos = tdc.GetPosition2D();
 			// Returns early when already at the destination, so the scroll lock is not changed and
 			// completeDelegate is not called in that case.
@@ -556,10 +556,10 @@ namespace ni.tween
 						new Tween( 1, 0, distance, ease.EaseQuadratic.easeInOut, (float value) => {
 							// Positions relative to the Y captured at creation, so every cycle
 							// returns to the same base height.
-							App.PositionUtils.C( baseObject.transform, pos.y + value );
+							App.PositionUtils.SetY( baseObject.transform, pos.y + value );
 						}, false),
 						new Tween( 1, distance, 0, ease.EaseQuadratic.easeInOut, (float value) => {
-							App.PositionUtils.C( baseObject.transform, pos.y + value );
+							App.PositionUtils.SetY( baseObject.transform, pos.y + value );
 						}, false)},
 					useGamePlayTime );
 			tween.repeatable( true );
@@ -662,7 +662,7 @@ namespace ni.tween
         {   
             if( entity == null || !entity.isAlive() ) return Tween.Empty;
 
-            EntityTransform transformDataComponent = entity.B<EntityTransform>( EntityTransform.index );
+            EntityTransform transformDataComponent = entity.getComponent<EntityTransform>( EntityTransform.index );
             if( transformDataComponent == null ) return Tween.Empty;
             BaseObject baseObject = transformDataComponent.GetBaseObject();
             float scaleX0 = transformDataComponent.GetScaleX();
@@ -700,7 +700,7 @@ namespace ni.tween
         {   
             if( entity == null || !entity.isAlive() ) return Tween.Empty;
 
-			EntityTransform transformDataComponent = entity.B<EntityTransform>( EntityTransform.index );
+			EntityTransform transformDataComponent = entity.getComponent<EntityTransform>( EntityTransform.index );
 			if( transformDataComponent == null ) return Tween.Empty;
 			float scaleX0 = transformDataComponent.GetScaleX();
 			float scaleY0 = transformDataComponent.GetScaleY();
@@ -821,7 +821,7 @@ namespace ni.tween
         {   
             if( entity == null || !entity.isAlive() ) return Tween.Empty;
 
-			EntityTransform transformDataComponent = entity.B<EntityTransform>( EntityTransform.index );
+			EntityTransform transformDataComponent = entity.getComponent<EntityTransform>( EntityTransform.index );
 			if( transformDataComponent == null ) return Tween.Empty;
 			float scaleX0 = transformDataComponent.GetScaleX();
 			float scaleY0 = transformDataComponent.GetScaleY();
@@ -851,7 +851,7 @@ namespace ni.tween
         {
             if( ! EntityUtils.isEntityValid( entity ) ) return Tween.Empty;
 
-			EntityTransform transformDataComponent = entity.B<EntityTransform>( EntityTransform.index );
+			EntityTransform transformDataComponent = entity.getComponent<EntityTransform>( EntityTransform.index );
 			if( transformDataComponent == null ) return Tween.Empty;
 			float scaleX0 = transformDataComponent.GetScaleX();
 			float scaleY0 = transformDataComponent.GetScaleY();
@@ -912,7 +912,7 @@ namespace ni.tween
         {   
             if( entity == null || !entity.isAlive() ) return Tween.Empty;
 
-			EntityTransform tdc = entity.B<EntityTransform>( EntityTransform.index );
+			EntityTransform tdc = entity.getComponent<EntityTransform>( EntityTransform.index );
 			if( tdc == null ) return Tween.Empty;
 			float scaleX0 = tdc.GetScaleX();
 			float scaleY0 = tdc.GetScaleY();
@@ -941,7 +941,7 @@ namespace ni.tween
         {   
             if( entity == null || !entity.isAlive() ) return Tween.Empty;
 
-			EntityTransform tdc = entity.B<EntityTransform>( EntityTransform.index );
+			EntityTransform tdc = entity.getComponent<EntityTransform>( EntityTransform.index );
 			if( tdc == null ) return Tween.Empty;
 			// Uses the view scale rather than the transform scale, so the click pulse does not
 			// change the entity's stored scale.
@@ -1053,7 +1053,7 @@ namespace ni.tween
         {   
             if( entity == null || !entity.isAlive() ) return Tween.Empty;
 
-            EntityTransform tdc = entity.B<EntityTransform>( EntityTransform.index );
+            EntityTransform tdc = entity.getComponent<EntityTransform>( EntityTransform.index );
             if( tdc == null ) return Tween.Empty;
             float scaleX0 = tdc.GetScaleX();
             float scaleY0 = tdc.GetScaleY();
@@ -1128,7 +1128,7 @@ namespace ni.tween
 
             // This component is used without a null check, so radar entities must have an
             // EntityTransform.
-            EntityTransform radarTdc = radar.B<EntityTransform>( EntityTransform.index );
+            EntityTransform radarTdc = radar.getComponent<EntityTransform>( EntityTransform.index );
 			// Frame pivot and view deform are switched on before the view angle is driven by the
 			// tween.
 			radarTdc.SetUseFramePivot(true);

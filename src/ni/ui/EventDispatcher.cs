@@ -348,7 +348,7 @@ namespace ni.ui
 		/// </summary>
 		public static bool dispatch(ItemList<BaseObject> objects, EventBase eventObject, bool checkGuard = true)
 		{
-			var count = objects.A();
+			var count = objects.GetCount();
 			var baseObjectId = count - 1;
 			
 			// The shared event instance still holds the stop flag from its previous dispatch, so
@@ -362,21 +362,21 @@ namespace ni.ui
 					return eventObject.isStopped();
 				}
 
-				if (!eventObject.myIsThrough && !GameContext.windowManager.isWindowAccessibleForEvents(objects.b(baseObjectId)))
+				if (!eventObject.myIsThrough && !GameContext.windowManager.isWindowAccessibleForEvents(objects.get(baseObjectId)))
 				{
 					return eventObject.isStopped();
 				}
 			}
 
 			// With checkGuard false and an empty list, this still reads index 0.
-			eventObject.setTarget(objects.b(0));
+			eventObject.setTarget(objects.get(0));
 
 			int i = 0;
 			for (var ix = baseObjectId; ix >= 0 && !eventObject.isStopped(); ix--)
 			{
 				try
 				{
-					var baseObject = objects.b(ix);
+					var baseObject = objects.get(ix);
 
 					// A null entry cuts the chain. If the outermost entry is null, nothing is
 					// dispatched. Otherwise bubble starts one below the null entry, so only the
@@ -408,7 +408,7 @@ namespace ni.ui
 			{
 				try
 				{
-					var baseObject = objects.b(ix);
+					var baseObject = objects.get(ix);
 
 					if (baseObject == null)
 					{

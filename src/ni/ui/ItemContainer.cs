@@ -134,7 +134,7 @@ namespace ni.ui {
                                     : getSecondLayout(item, offsetX, offsetY);
 
             addLayout(firstLayout);
-            myLayoutsMap.A(item, firstLayout);
+            myLayoutsMap.Put(item, firstLayout);
             myItems.Add(item);
         }
 
@@ -147,7 +147,7 @@ namespace ni.ui {
             {
                 var firstLayout = getLayoutToFirstItem(item);
                 addLayout(firstLayout);
-                myLayoutsMap.A(item, firstLayout);
+                myLayoutsMap.Put(item, firstLayout);
                 myItems.Add(item);
                 return;
             }
@@ -172,35 +172,35 @@ namespace ni.ui {
                 return layout;
             }
 
-            var layoutOld = myLayoutsMap.A(oldItem);
+            var layoutOld = myLayoutsMap.Get(oldItem);
             layoutOld.What = item;
-            myLayoutsMap.A(item, layoutOld);
+            myLayoutsMap.Put(item, layoutOld);
             myItems.Insert(index, item);
 
 
             var newLayout = getNew();
-            myLayoutsMap.A(oldItem, newLayout);
+            myLayoutsMap.Put(oldItem, newLayout);
             addLayout(newLayout);
         }
 
         public void removeItem(T item, bool destroy) {
-            var layout = myLayoutsMap.A(item);
+            var layout = myLayoutsMap.Get(item);
             if (layout != null) {
                 int idx = myItems.IndexOf(item);
                 if (myItems.Count - 1 > idx) {
                     int newIdx = idx + 1;
                     var newBaseObject = myItems[newIdx];
-                    var newLayout = myLayoutsMap.A(newBaseObject);
+                    var newLayout = myLayoutsMap.Get(newBaseObject);
 
                     layout.What = newBaseObject;
                     removeLayout(newLayout);
-                    myLayoutsMap.A(newBaseObject, layout);
+                    myLayoutsMap.Put(newBaseObject, layout);
                 }
                 else {
                     removeLayout(layout);
                 }
 
-                myLayoutsMap.B(item);
+                myLayoutsMap.Remove(item);
                 myItems.Remove(item);
             }
 
@@ -217,7 +217,7 @@ namespace ni.ui {
             for (int i = 0; i < myItems.Count; i++)
                 myItems[i].destroy();
             myItems.Clear();
-            myLayoutsMap.b();
+            myLayoutsMap.Clear();
 
             clearLayouts();
         }
@@ -334,7 +334,7 @@ namespace ni.ui {
 
             //remove all layouts including last binded layout
             clearLayouts();
-            myLayoutsMap.b();
+            myLayoutsMap.Clear();
 
             QuickSorter.Sort(myItems, 0, myItems.Count, comparer);
 
@@ -342,7 +342,7 @@ namespace ni.ui {
             var firstLayout = getLayoutToFirstItem(item);
 
             addLayout(firstLayout);
-            myLayoutsMap.A(item, firstLayout);
+            myLayoutsMap.Put(item, firstLayout);
 
             for (int i = 1; i < myItems.Count; i++)
             {
@@ -365,7 +365,7 @@ namespace ni.ui {
                 }
 
                 addLayout(layout);
-                myLayoutsMap.A(scrollItem, layout);
+                myLayoutsMap.Put(scrollItem, layout);
             }
         }
     }

@@ -103,7 +103,7 @@ namespace ni.ui {
             });
 
             listenEvents<CheckMarkEvent>((CheckMarkEvent evt) => {
-                if (this.myListenEvents == true && ((Core.Entity)evt.targetEntity).E().Equals(myLastEntity)) {
+                if (this.myListenEvents == true && ((Core.Entity)evt.targetEntity).getEntity().Equals(myLastEntity)) {
                     hidePopup(true);
                 }
             });
@@ -115,19 +115,19 @@ namespace ni.ui {
             });
 
             listenEvents<EntityBindEvent>((EntityBindEvent evt) => {
-                if (this.myListenEvents == true && evt.myIsBind == false && ((Core.Entity)evt.myEntity).E().Equals(myLastEntity)) {
+                if (this.myListenEvents == true && evt.myIsBind == false && ((Core.Entity)evt.myEntity).getEntity().Equals(myLastEntity)) {
                     hidePopup(true);
                 }
             });
 
-            listenEvents<EntityEvent2>((EntityEvent2 evt) => {
+            listenEvents<EntityRemovedEvent>((EntityRemovedEvent evt) => {
                 if (this.myListenEvents == true && evt.myEntity.Equals(myLastEntity)) {
                     hidePopup(true);
                 }
             });
 
             listenEvents<EntityShowHideEvent>((EntityShowHideEvent evt) => {
-                if (this.myListenEvents == true && evt.myEntity.E().Equals(myLastEntity)) {
+                if (this.myListenEvents == true && evt.myEntity.getEntity().Equals(myLastEntity)) {
                     hidePopup(true);
                 }
             });
@@ -149,7 +149,7 @@ namespace ni.ui {
 
                 // Only a click on the entity currently shown recomputes the view type. A refresh
                 // is queued for every other unmarked click too.
-                if (this.myListenEvents == true && ((Core.Entity)evt.myEntity).E().Equals(myLastEntity)) {
+                if (this.myListenEvents == true && ((Core.Entity)evt.myEntity).getEntity().Equals(myLastEntity)) {
                     setPopupType();
                 }
 
@@ -190,7 +190,7 @@ namespace ni.ui {
         protected virtual void onUpdateInformation() {
             // Entities without a descriptor component get no dynamic info. The lines stay as
             // cleared by clearPopup.
-            GameObjectDescriptorComponent noa_bindComponent = myLastEntity.B<GameObjectDescriptorComponent>(GameObjectDescriptorComponent.index);
+            GameObjectDescriptorComponent noa_bindComponent = myLastEntity.getComponent<GameObjectDescriptorComponent>(GameObjectDescriptorComponent.index);
             if (noa_bindComponent == null) {
                 return;
             }
@@ -223,7 +223,7 @@ namespace ni.ui {
             // The description is computed after the cost line. fillLineRequiredResourcesAndWorkers
             // writes only the attention text, while myStrDescription is set here and shown by
             // updatePopupInfo.
-            BlackboardComponent blackboardComponent = myLastEntity.B<BlackboardComponent>(BlackboardComponent.index);
+            BlackboardComponent blackboardComponent = myLastEntity.getComponent<BlackboardComponent>(BlackboardComponent.index);
             updateDescription(blackboardComponent, actorWorkFeature, gameObjectDescriptor);
 
             // Production and "will provide" rows are filled only in the "required" view. The "not
@@ -595,7 +595,7 @@ namespace ni.ui {
                 InfoPopupUtils.addToLine(this, myCostItemContainer, costItems);
                 // Button objects are coloured only by cost and actors and never get a path
                 // warning.
-                if (myLastEntity.B<MeshAnimatorComponent>(MeshAnimatorComponent.index).GetMeshAnimator().getName() == buttonName) {
+                if (myLastEntity.getComponent<MeshAnimatorComponent>(MeshAnimatorComponent.index).GetMeshAnimator().getName() == buttonName) {
                     setPopupColor(costIsEnough && actorsIsEnough, true);
                 } else {
                     // With worker roles needed, a missing path from the worker base to the entity
@@ -725,7 +725,7 @@ namespace ni.ui {
                 return;
             }
 
-            EntityTransform entityTransform = myLastEntity.B<EntityTransform>(EntityTransform.index);
+            EntityTransform entityTransform = myLastEntity.getComponent<EntityTransform>(EntityTransform.index);
             if (entityTransform != null) {
                 Vector3 lastEntityPosition = getLastEntityPosition();
 
@@ -927,7 +927,7 @@ namespace ni.ui {
         }
         
         protected bool isEnoughResourcesAndWorkersToWorkWithMyLastEntity() {
-            GameObjectDescriptorComponent bindComponent = myLastEntity.B<GameObjectDescriptorComponent>(GameObjectDescriptorComponent.index);
+            GameObjectDescriptorComponent bindComponent = myLastEntity.getComponent<GameObjectDescriptorComponent>(GameObjectDescriptorComponent.index);
             if (bindComponent != null) {
                 ActorWorkFeature actorWork = (ActorWorkFeature)bindComponent.GetGameObjectDescriptor().getFeature(SystemStrings.str_actorWork);
                 if (actorWork != null) {
@@ -960,7 +960,7 @@ namespace ni.ui {
                 return myLastEntityPosition;
             }
 
-            EntityTransform entityTransform = myLastEntity.B<EntityTransform>(EntityTransform.index);
+            EntityTransform entityTransform = myLastEntity.getComponent<EntityTransform>(EntityTransform.index);
             if (entityTransform != null) {
                 return entityTransform.GetBaseObject().transform.position;
             }

@@ -717,7 +717,7 @@ namespace ni.ui
                     // Without the alpha effect the window starts 0.3 units low and at 0.6 scale,
                     // grows to 1.06 over 0.5 s and settles back to 1 in 0.1 s, while it rises to y
                     // 0.
-                    PositionUtils.adv(windowToOpen.transform, -0.3f);
+                    PositionUtils.setPositionY(windowToOpen.transform, -0.3f);
                     windowToOpen.TransformDataComponent.SetY(-0.3f);
                     ITween callbackTween = new Tween(0.5f, 0.6f, 1.06f, EaseExponential.easeOut, delegate(float value)
                     {

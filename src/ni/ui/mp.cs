@@ -144,7 +144,7 @@ namespace ni.ui
         /// </summary>
         public override void onObjectCreated()
         {
-            MeshCollider meshCollider = _sys_getViewObject().A<MeshCollider>();
+            MeshCollider meshCollider = _sys_getViewObject().GetOrAddComponent<MeshCollider>();
             GameContext.windowManager.addColliderToIgnoreList(meshCollider);
             addDestroyHandler(new HookHandler(() =>
             {
@@ -216,7 +216,7 @@ namespace ni.ui
             // so the renderer receives only the first texture.
             if (rendererHolder == null)
             {
-                MeshRenderer meshRenderer = _sys_getViewObject().A<MeshRenderer>();
+                MeshRenderer meshRenderer = _sys_getViewObject().GetOrAddComponent<MeshRenderer>();
                 Entity entity = getEntity();
                 rendererHolder = new RendererHolder(meshRenderer, TransformDataComponent, new ConditionCheck(() => true));
 
@@ -224,7 +224,7 @@ namespace ni.ui
                     "Multiline: " + name,
                     MaterialUtils.shaderHSBA
                 );
-                entity.B<RendererComponent>(RendererComponent.index).baseObject = this;
+                entity.getComponent<RendererComponent>(RendererComponent.index).baseObject = this;
                 rendererHolder.setTexture(myTexture);
                 updateShader();
             }
@@ -232,13 +232,13 @@ namespace ni.ui
 
         public override void setWindowX(float x)
         {
-            transform.b(x);
+            transform.setPositionX(x);
             TransformDataComponent.SetX(x);
         }
 
         public override void setWindowY(float y)
         {
-            transform.adv(y);
+            transform.setPositionY(y);
             TransformDataComponent.SetY(y);
         }
 
@@ -623,9 +623,9 @@ namespace ni.ui
 
             myMesh.uv = myUV;
 
-            MeshFilter mf = _sys_getViewObject().A<MeshFilter>();
+            MeshFilter mf = _sys_getViewObject().GetOrAddComponent<MeshFilter>();
 
-            MeshCollider meshCollider = _sys_getViewObject().A<MeshCollider>();
+            MeshCollider meshCollider = _sys_getViewObject().GetOrAddComponent<MeshCollider>();
             // The same mesh feeds both rendering and the collider, so hit testing follows every
             // resize.
             mf.mesh = myMesh;
@@ -882,7 +882,7 @@ namespace ni.ui
         {
             if (myCollider == null)
             {
-                myCollider = new BaseCollider(this, ((Component)this).A<BoxCollider>(), null);
+                myCollider = new BaseCollider(this, ((Component)this).GetOrAddComponent<BoxCollider>(), null);
             }
             return myCollider;
         }

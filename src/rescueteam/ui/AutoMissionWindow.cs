@@ -227,11 +227,11 @@ namespace rescueteam.ui
             var profits = levelData.Profit;
             if (profits != null)
             {
-                for (int i = 0; i < profits.A(); i++)
+                for (int i = 0; i < profits.GetCount(); i++)
                 {
                     var control = myProvideContainer.addItem();
-                    control.setIcon(BuyItemUtil.getSpecialResourceIconName(profits.A(i)), 0.6f);
-                    control.setText("+" + profits.a(i));
+                    control.setIcon(BuyItemUtil.getSpecialResourceIconName(profits.GetKey(i)), 0.6f);
+                    control.setText("+" + profits.GetItem(i));
                 }
             }
             
@@ -280,7 +280,7 @@ namespace rescueteam.ui
                 Str workerRole = workerRoles[i];
                 // Cost values are read by the same index as workerRoles, so both lists must line
                 // up.
-                int workerCost = workersCost.a(i);
+                int workerCost = workersCost.GetItem(i);
                 myMaxSendWorkersCount += workerCost;
 
                 // Remove means a required role is matched only once and is never offered again as

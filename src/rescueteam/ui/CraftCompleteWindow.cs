@@ -77,27 +77,27 @@ namespace rescueteam.ui
         // entries are ignored, and slots beyond the list keep their previous image.
         if ((Object) this.myIcon0 != (Object) null && evt.cost.Count > 0)
         {
-          Str icon2Name = LogicHelper.getIcon2Name(evt.cost[0].A());
+          Str icon2Name = LogicHelper.getIcon2Name(evt.cost[0].getFirst());
           AnimatorRegistry.reloadFromResource(this.myIcon0, icon2Name);
         }
         if ((Object) this.myIcon1 != (Object) null && evt.cost.Count > 1)
         {
-          Str icon2Name = LogicHelper.getIcon2Name(evt.cost[1].A());
+          Str icon2Name = LogicHelper.getIcon2Name(evt.cost[1].getFirst());
           AnimatorRegistry.reloadFromResource(this.myIcon1, icon2Name);
         }
         if ((Object) this.myIcon2 != (Object) null && evt.cost.Count > 2)
         {
-          Str icon2Name = LogicHelper.getIcon2Name(evt.cost[2].A());
+          Str icon2Name = LogicHelper.getIcon2Name(evt.cost[2].getFirst());
           AnimatorRegistry.reloadFromResource(this.myIcon2, icon2Name);
         }
         if ((Object) this.myIcon3 != (Object) null && evt.result.Count > 0)
         {
-          Str icon2Name = LogicHelper.getIcon2Name(evt.result[0].A());
+          Str icon2Name = LogicHelper.getIcon2Name(evt.result[0].getFirst());
           AnimatorRegistry.reloadFromResource(this.myIcon3, icon2Name);
           // Title and description keys are built from the result resource name; with no result
           // they keep the previous craft's text.
-          this.myTitleText.setText("%" + evt.result[0].A()?.ToString() + "_crafted_label%");
-          this.myDescriptionText.setText("%" + evt.result[0].A()?.ToString() + "_crafted_desc%");
+          this.myTitleText.setText("%" + evt.result[0].getFirst()?.ToString() + "_crafted_label%");
+          this.myDescriptionText.setText("%" + evt.result[0].getFirst()?.ToString() + "_crafted_desc%");
         }
         this.showNow();
         // Set after showNow; cancelShow checks this flag, so a hide before this point would not
@@ -122,7 +122,7 @@ namespace rescueteam.ui
       // Start state for the pop-in: scale 0.6 and offset down 0.3, matching the tweens' start
       // values below.
       this.transform.localScale = new Vector3(0.6f, 0.6f, this.transform.localScale.z);
-      this.transform.adv(-0.3f);
+      this.transform.setPositionY(-0.3f);
       if (this.myTween1 == null)
       {
         // 0.5s ease-out from 0.6 to 1.06 overshoots, then 0.1s linear back to 1; built once and

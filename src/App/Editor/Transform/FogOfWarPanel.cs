@@ -409,14 +409,14 @@ namespace App.Editor.Transform
     {
       reset();
 
-      var animatorComponent = entity.B<MeshAnimatorComponent>(MeshAnimatorComponent.index);
+      var animatorComponent = entity.getComponent<MeshAnimatorComponent>(MeshAnimatorComponent.index);
       if (animatorComponent == null)
         return false;
 
       myMeshAnimator = animatorComponent.GetMeshAnimator();
 
-      var rendererComponent = entity.B<RendererComponent>(RendererComponent.index);
-      var entityTransform = entity.B<EntityTransform>(EntityTransform.index);
+      var rendererComponent = entity.getComponent<RendererComponent>(RendererComponent.index);
+      var entityTransform = entity.getComponent<EntityTransform>(EntityTransform.index);
 
       if (rendererComponent == null || entityTransform == null || entityTransform.GetBaseObject() == null || rendererComponent.baseObject.rendererHolder == null)
         return false;

@@ -67,9 +67,9 @@ namespace App.Editor.Transform
     {
       // Scales the button by the target width divided by its current frame width. For example, a
       // target of 4 against a current width of 2 doubles the scale.
-      myUnfoldingButton.transform.localScale = PositionUtils.A(myUnfoldingButton.transform.localScale, width / myUnfoldingButton.calculateFrameAABB().size.x);
+      myUnfoldingButton.transform.localScale = PositionUtils.WithX(myUnfoldingButton.transform.localScale, width / myUnfoldingButton.calculateFrameAABB().size.x);
       // Places the small button at the right edge: half the width minus half of its own width.
-      myUnfoldingButtonSmall.transform.localPosition = PositionUtils.A(myUnfoldingButtonSmall.transform.localPosition, width / 2f - myUnfoldingButtonSmall.calculateFrameAABB().size.x / 2);
+      myUnfoldingButtonSmall.transform.localPosition = PositionUtils.WithX(myUnfoldingButtonSmall.transform.localPosition, width / 2f - myUnfoldingButtonSmall.calculateFrameAABB().size.x / 2);
     }
 
     public void SetPanelTitle(string title)

@@ -72,15 +72,15 @@ namespace App.Editor.Transform
             {
                 for (int i = 0; i < App.ConfigConstants.LayersNumber(); i++)
                 {
-                    EntityList2<Core.Entity> entityCollection = lo.getEntities(i);
+                    LayerEntityList<Core.Entity> entityCollection = lo.getEntities(i);
                     // Iterates from the end of each layer's list.
-                    for (int j = entityCollection.A() - 1; j >= 0; j--)
+                    for (int j = entityCollection.GetCount() - 1; j >= 0; j--)
                     {
-                        var entity = entityCollection.A(j);
-                        var dsc = entity.B<BlackboardComponent>(BlackboardComponent.index);
+                        var entity = entityCollection.GetItem(j);
+                        var dsc = entity.getComponent<BlackboardComponent>(BlackboardComponent.index);
                         if (objectType == dsc.GetGameObjectType())
                         {
-                            var transform = entity.B<EntityTransform>(EntityTransform.index);
+                            var transform = entity.getComponent<EntityTransform>(EntityTransform.index);
                             transformDataDelegate?.Invoke(transform);
                         }
                     }

@@ -31,7 +31,7 @@ namespace App.Editor.Transform
             mySelectorScaleXSpinControl.setOnValueChangeDelegate(delegate(float value)
             {
                 // Objects without a BlackboardComponent are left alone.
-                global::Spots.BlackboardComponent obj = global::App.SelectionManager.GetSingleSelected().B<global::Spots.BlackboardComponent>(global::Spots.BlackboardComponent.index);
+                global::Spots.BlackboardComponent obj = global::App.SelectionManager.GetSingleSelected().getComponent<global::Spots.BlackboardComponent>(global::Spots.BlackboardComponent.index);
                 if (obj != null)
                 {
                     obj.SetSelectorScaleX(value);
@@ -40,7 +40,7 @@ namespace App.Editor.Transform
             mySelectorScaleYSpinControl = findChildByNameAndTypeDeep<NISpinControl>("ScaleYSpin");
             mySelectorScaleYSpinControl.setOnValueChangeDelegate(delegate(float value)
             {
-                global::Spots.BlackboardComponent obj = global::App.SelectionManager.GetSingleSelected().B<global::Spots.BlackboardComponent>(global::Spots.BlackboardComponent.index);
+                global::Spots.BlackboardComponent obj = global::App.SelectionManager.GetSingleSelected().getComponent<global::Spots.BlackboardComponent>(global::Spots.BlackboardComponent.index);
                 if (obj != null)
                 {
                     obj.SetSelectorScaleY(value);
@@ -59,7 +59,7 @@ namespace App.Editor.Transform
                 return true;
             }
 
-            global::Spots.BlackboardComponent blackboard = entity.B<global::Spots.BlackboardComponent>(global::Spots.BlackboardComponent.index);
+            global::Spots.BlackboardComponent blackboard = entity.getComponent<global::Spots.BlackboardComponent>(global::Spots.BlackboardComponent.index);
             if (blackboard != null)
             {
                 // Values are set without sending change events so that showing them does not write

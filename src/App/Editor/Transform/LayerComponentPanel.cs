@@ -46,7 +46,7 @@ namespace App.Editor.Transform
                 return true;
             }
 
-            global::Components.EntityTransform transform = entity.B<global::Components.EntityTransform>(global::Components.EntityTransform.index);
+            global::Components.EntityTransform transform = entity.getComponent<global::Components.EntityTransform>(global::Components.EntityTransform.index);
             if (transform != null)
             {
                 // Set without a change event so that showing the layer does not move the object.

@@ -37,7 +37,7 @@ namespace App.Editor.Transform {
             mySpinX.setOnValueChangeDelegate(i => {
                 Dot lvDot = CheatManager.getLevelEditor().mySelectedDot;
                 if (lvDot != null) {
-                    lvDot.myPosition = PositionUtils.A(lvDot.myPosition, i);
+                    lvDot.myPosition = PositionUtils.WithX(lvDot.myPosition, i);
                     LevelEditorController lvEditor = CheatManager.getLevelEditor();
                     lvEditor.AddDot(lvDot);
                     lvEditor.AttachDotToEntity(SelectionManager.GetSingleSelected(), lvDot);
@@ -47,7 +47,7 @@ namespace App.Editor.Transform {
             mySpinY.setOnValueChangeDelegate(i => {
                 Dot lvDot = CheatManager.getLevelEditor().mySelectedDot;
                 if (lvDot != null) {
-                    lvDot.myPosition = PositionUtils.a(lvDot.myPosition, i);
+                    lvDot.myPosition = PositionUtils.WithY(lvDot.myPosition, i);
                     LevelEditorController lvEditor = CheatManager.getLevelEditor();
                     lvEditor.AddDot(lvDot);
                     lvEditor.AttachDotToEntity(SelectionManager.GetSingleSelected(), lvDot);
@@ -57,7 +57,7 @@ namespace App.Editor.Transform {
             mySpinZ.setOnValueChangeDelegate(i => {
                 Dot lvDot = CheatManager.getLevelEditor().mySelectedDot;
                 if (lvDot != null) {
-                    lvDot.myPosition = PositionUtils.B(lvDot.myPosition, i);
+                    lvDot.myPosition = PositionUtils.SetZ(lvDot.myPosition, i);
                     LevelEditorController lvEditor = CheatManager.getLevelEditor();
                     lvEditor.AddDot(lvDot);
                     lvEditor.AttachDotToEntity(SelectionManager.GetSingleSelected(), lvDot);

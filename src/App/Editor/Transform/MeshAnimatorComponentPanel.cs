@@ -170,7 +170,7 @@ namespace App.Editor.Transform
 
 		public bool CanEditEntity(global::Core.Entity mEntity)
 		{
-			MeshAnimatorComponent meshAnimatorComponent = mEntity.B<MeshAnimatorComponent>(MeshAnimatorComponent.index);
+			MeshAnimatorComponent meshAnimatorComponent = mEntity.getComponent<MeshAnimatorComponent>(MeshAnimatorComponent.index);
 			// Terrain polygons are refused here even though they carry a MeshAnimatorComponent.
 			if (meshAnimatorComponent != null && !(meshAnimatorComponent.GetMeshAnimator() is TerrainPolygons) && LoadAnimator(meshAnimatorComponent.GetMeshAnimator()))
 			{
@@ -190,7 +190,7 @@ namespace App.Editor.Transform
 			if (meshAnimator != null)
 			{
 				List<Str> list = new List<Str>();
-				meshAnimator.getSequences().A(list);
+				meshAnimator.getSequences().copyTo(list);
 				if (!LevelEditorConfig.GetBool("ShowSystemSequences", false))
 				{
 					// Walks backwards so removing an entry does not shift entries still to be
@@ -230,7 +230,7 @@ namespace App.Editor.Transform
 				{
 					for (int i = 0; i < camerasCount; i++)
 					{
-						Sequence sequence = meshAnimator.getBaseSequence().myCameras.b(i);
+						Sequence sequence = meshAnimator.getBaseSequence().myCameras.get(i);
 						if (sequence != null && (sequence.isOriginalSequence || sequence.isFlippedSequence))
 						{
 							cameraList.Add(i);
@@ -362,8 +362,8 @@ namespace App.Editor.Transform
 		{
 			if (myCurrentMeshAnimator != null)
 			{
-				// The c(true) call on the updater is made before the frame is forced; reset undoes
-				// it with c(false).
+				// The SetPaused(true) call on the updater is made before the frame is forced; reset undoes
+				// it with SetPaused(false).
 				myCurrentMeshAnimator.DeltaTimeUpdaterComponent.SetPaused(true);
 				myCurrentMeshAnimator.forceSetFrame((int)v);
 			}
@@ -398,7 +398,7 @@ namespace App.Editor.Transform
 			if (myCurrentMeshAnimator != null)
 			{
 				myCurrentMeshAnimator.DeltaTimeUpdaterComponent.SetStopAnimation(myStopAnimationCheckbox.isChecked());
-				AnimationComponent z = myCurrentMeshAnimator.getEntity().B<AnimationComponent>(AnimationComponent.index);
+				AnimationComponent z = myCurrentMeshAnimator.getEntity().getComponent<AnimationComponent>(AnimationComponent.index);
 				// The animation is stopped or started straight away, so the editor view matches
 				// the checkbox.
 				if (myStopAnimationCheckbox.isChecked())

@@ -110,16 +110,16 @@ namespace App.Editor.Transform
 			}
 			for (int i = 0; i < ConfigConstants.LayersNumber(); i++)
 			{
-				EntityList2<global::Core.Entity> entities = eELevelObject.getEntities(i);
+				LayerEntityList<global::Core.Entity> entities = eELevelObject.getEntities(i);
 				// Entities are visited from last to first on every layer. Only those whose
 				// blackboard name matches and that have a MeshAnimatorComponent are changed.
-				for (int num = entities.A() - 1; num >= 0; num--)
+				for (int num = entities.GetCount() - 1; num >= 0; num--)
 				{
-					global::Core.Entity k = entities.A(num);
-					BlackboardComponent x = k.B<BlackboardComponent>(BlackboardComponent.index);
-					if (!(objectName != x.GetGameObjectType()) && k.a(MeshAnimatorComponent.index))
+					global::Core.Entity k = entities.GetItem(num);
+					BlackboardComponent x = k.getComponent<BlackboardComponent>(BlackboardComponent.index);
+					if (!(objectName != x.GetGameObjectType()) && k.hasComponent(MeshAnimatorComponent.index))
 					{
-						MeshAnimator meshAnimator = k.B<MeshAnimatorComponent>(MeshAnimatorComponent.index).GetMeshAnimator();
+						MeshAnimator meshAnimator = k.getComponent<MeshAnimatorComponent>(MeshAnimatorComponent.index).GetMeshAnimator();
 						if (meshAnimator != null)
 						{
 							meshAnimator.setSequenceFPS(currentSequence, fps);
@@ -132,11 +132,11 @@ namespace App.Editor.Transform
 		public void GetPanelWidth()
 		{
 			ItemList<Str> sequences = myMeshAnimator.getSequences();
-			for (int i = 0; i < sequences.A(); i++)
+			for (int i = 0; i < sequences.GetCount(); i++)
 			{
 				// Every sequence is set to 30 FPS and the category is removed, and the registry is
 				// saved at once instead of waiting for apply.
-				AnimatorRegistry.setFPSToRegistry(myMeshAnimator.getName().String, sequences.b(i).String, 30);
+				AnimatorRegistry.setFPSToRegistry(myMeshAnimator.getName().String, sequences.get(i).String, 30);
 			}
 			AnimatorRegistry.removeObjectCategoryFromRegistry(myMeshAnimator.getName().String);
 			AnimatorRegistry.saveRegistry();

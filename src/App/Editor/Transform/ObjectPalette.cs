@@ -148,7 +148,7 @@ namespace App.Editor.Transform {
                         lvU = Mathf.Min(lvV.x/lvT.extents.x, lvV.y/lvT.extents.y);
                     }
                     lvP.transform.localScale *= lvU;
-                    AnimationComponent lvW = lvP.getEntity().B<AnimationComponent>(AnimationComponent.index);
+                    AnimationComponent lvW = lvP.getEntity().getComponent<AnimationComponent>(AnimationComponent.index);
                     if (lvW != null) {
                         lvW.SetPaused(true);
                     }

@@ -154,10 +154,10 @@ namespace App.Editor.Transform
                 return true;
             }
 
-            EntityTransform transformDataComponent = pContainer.B<EntityTransform>(EntityTransform.index);
+            EntityTransform transformDataComponent = pContainer.getComponent<EntityTransform>(EntityTransform.index);
             MeshAnimatorComponent tc;
 
-            tc = pContainer.B<MeshAnimatorComponent>(MeshAnimatorComponent.index);
+            tc = pContainer.getComponent<MeshAnimatorComponent>(MeshAnimatorComponent.index);
 
             if (transformDataComponent != null)
             {
@@ -207,9 +207,9 @@ namespace App.Editor.Transform
         /// </summary>
         private void switchToScaleDataComponent(Core.Entity pContainer)
         {
-            MeshAnimatorComponent mac = pContainer.B<MeshAnimatorComponent>(MeshAnimatorComponent.index);
+            MeshAnimatorComponent mac = pContainer.getComponent<MeshAnimatorComponent>(MeshAnimatorComponent.index);
 
-            var regItem = EntityTransform.GetRegistryEntry(pContainer.B<BlackboardComponent>(BlackboardComponent.index)
+            var regItem = EntityTransform.GetRegistryEntry(pContainer.getComponent<BlackboardComponent>(BlackboardComponent.index)
                 .GetGameObjectType());
 
             myScaleXControl.setActive(true);

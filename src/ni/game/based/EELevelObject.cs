@@ -81,7 +81,7 @@ namespace ni.game.based
 			// costs are equal.
 			for (int i = ConfigConstants.LayersNumber() - 1; i >= 0; --i)
 			{
-				EntityList2<Core.Entity> layerEntities = myLevelObjects.getLayerEntities(i);
+				LayerEntityList<Core.Entity> layerEntities = myLevelObjects.getLayerEntities(i);
 				for (int j = layerEntities.GetCount() - 1; j >= 0; --j)
 				{
 					Core.Entity entity = layerEntities.GetItem(j);
@@ -124,7 +124,7 @@ namespace ni.game.based
 
 
 
-		public EntityList2<Core.Entity> getEntities(int layer)
+		public LayerEntityList<Core.Entity> getEntities(int layer)
 		{
 			return myLevelObjects.getLayerEntities(layer);
 		}
@@ -508,7 +508,7 @@ namespace ni.game.based
 			for (int i = 0; i < ConfigConstants.LayersNumber(); ++i)
 			{
 				JsonSerializer layerJson = arrayOfLevel.addItem();
-				EntityList2<Core.Entity> levelObjects = myLevelObjects.getLayerEntities(i);
+				LayerEntityList<Core.Entity> levelObjects = myLevelObjects.getLayerEntities(i);
 				JsonSerializer.Array arrayOfObjects = layerJson.addArray("objects");
 				for (int j = 0; j < levelObjects.GetCount(); ++j)
 				{

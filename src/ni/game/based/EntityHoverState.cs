@@ -14,7 +14,7 @@ namespace ni.game.based
         {
             Core.Entity left = ENTITY_LEFT;
             Core.Entity entered = ENTITY_ENTERED;
-            A();
+            clearEnterAndLeave();
             if (left != null)
             {
                 EntityLeaveHoverEvent.apply(left);
@@ -29,7 +29,7 @@ namespace ni.game.based
         /// Forgets this frame's enter and leave without firing them (a menu button of the hovered
         /// entity calls it, so moving onto the button keeps the entity's hover state).
         /// </summary>
-        public static void A()
+        public static void clearEnterAndLeave()
         {
             ENTITY_ENTERED = null;
             ENTITY_LEFT = null;

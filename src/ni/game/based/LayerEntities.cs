@@ -7,7 +7,7 @@ namespace ni.game.based
   /// One layer's objects as a single list: the given lists one after another (ordinary objects,
   /// then decorations). It wraps the lists themselves, so what is added to them later shows here.
   /// </summary>
-  public class LayerEntities<T> : EntityList2<T>
+  public class LayerEntities<T> : LayerEntityList<T>
   {
     readonly List<T>[] myLists;
 
@@ -24,8 +24,6 @@ namespace ni.game.based
       return count;
     }
 
-    public int A() { return GetCount(); }
-
     public int size() { return GetCount(); }
 
     /// <summary>
@@ -41,8 +39,6 @@ namespace ni.game.based
       }
       throw new System.ArgumentOutOfRangeException("index");
     }
-
-    public T A(int index) { return GetItem(index); }
 
     public T get(int index) { return GetItem(index); }
   }

@@ -55,7 +55,7 @@ namespace ni.game.based
       return myGameObjects;
     }
 
-    public EntityList2<Entity> getLayerEntities(int layer)
+    public LayerEntityList<Entity> getLayerEntities(int layer)
     {
       return myAllObjects[layer];
     }

@@ -40,7 +40,7 @@ namespace ni.game.based {
             // The renderer holder wraps the particle renderer; its material is allocated below,
             // after the entity's renderer component points back at this object.
             particlesObject.rendererHolder = new RendererHolder(particlesObject.PSRenderer, particlesObject.TransformDataComponent, () => true);
-            particlesObject.getEntity().B<RendererComponent>(RendererComponent.index).baseObject = particlesObject;
+            particlesObject.getEntity().getComponent<RendererComponent>(RendererComponent.index).baseObject = particlesObject;
 
             particlesObject.rendererHolder.allocMaterial("ParticleSystem", ni.utils.material.MaterialUtils.shaderHSBA);
 
@@ -74,7 +74,7 @@ namespace ni.game.based {
             myRenderer = myParticleSystem.GetComponent<ParticleSystemRenderer>();
 
             rendererHolder = new RendererHolder(myRenderer, TransformDataComponent, () => true);
-            getEntity().B<RendererComponent>(RendererComponent.index).baseObject = this;
+            getEntity().getComponent<RendererComponent>(RendererComponent.index).baseObject = this;
 
             rendererHolder.allocMaterial("ParticleSystem", ni.utils.material.MaterialUtils.shaderHSBA);
         }

@@ -50,9 +50,9 @@ namespace ni.game.based
                 var entity = mySplineAnimator.getEntity();
                 // Turns animation on, adds a mesh animator component and points the renderer at
                 // the child so it draws and animates.
-                entity.B<AnimationComponent>(AnimationComponent.index).SetUpdateEnabled(true);
-                entity.add(GameContext.entityEngine.B<MeshAnimatorComponent>());
-                entity.B<RendererComponent>(RendererComponent.index).baseObject = mySplineAnimator;
+                entity.getComponent<AnimationComponent>(AnimationComponent.index).SetUpdateEnabled(true);
+                entity.add(GameContext.entityEngine.getComponent<MeshAnimatorComponent>());
+                entity.getComponent<RendererComponent>(RendererComponent.index).baseObject = mySplineAnimator;
             }
         }
 

@@ -79,7 +79,7 @@ namespace ni.game.based {
         public override BaseCollider getCollider() {
             if (myCollider == null) {
                 // Cooking is turned off for the mesh collider.
-                var meshcollidr = PositionUtils.A<MeshCollider>(_sys_getViewObject());
+                var meshcollidr = PositionUtils.GetOrAddComponent<MeshCollider>(_sys_getViewObject());
                 meshcollidr.cookingOptions = MeshColliderCookingOptions.None;
                 myCollider = new BaseCollider(this, meshcollidr, null);
             }

@@ -118,7 +118,7 @@ namespace ni.game.logic
                 return false;
             }
 
-            var meshAnimator = newEntity.B<MeshAnimatorComponent>(MeshAnimatorComponent.index).GetMeshAnimator();
+            var meshAnimator = newEntity.getComponent<MeshAnimatorComponent>(MeshAnimatorComponent.index).GetMeshAnimator();
             meshAnimator.setSequence(SystemStrings.str_work1, SequenceSwitchType.Force);
             meshAnimator.setCameraIndex(5);
 
@@ -131,7 +131,7 @@ namespace ni.game.logic
 
             // Auto update is on, so the transform follows the position changes made while the
             // preview is moved.
-            newEntity.B<EntityTransform>(EntityTransform.index).SetAutoUpdate(true);
+            newEntity.getComponent<EntityTransform>(EntityTransform.index).SetAutoUpdate(true);
 
             TerrainType terrainType;
 
@@ -139,13 +139,13 @@ namespace ni.game.logic
             {
                 // This blackboard flag is what setBuildingPosition and
                 // createCorrectPerimeterForEntity later read to pick the terrain type.
-                newEntity.B<BlackboardComponent>(BlackboardComponent.index).SetBool(SystemStrings.str_isDecorBuilding, true);
+                newEntity.getComponent<BlackboardComponent>(BlackboardComponent.index).SetBool(SystemStrings.str_isDecorBuilding, true);
 
                 terrainType = TerrainType.DecorBuilding;
             }
             else if (isWaterBuilding)
             {
-                newEntity.B<BlackboardComponent>(BlackboardComponent.index).SetBool(SystemStrings.str_isWaterBuilding, true);
+                newEntity.getComponent<BlackboardComponent>(BlackboardComponent.index).SetBool(SystemStrings.str_isWaterBuilding, true);
 
                 terrainType = TerrainType.WaterBuilding;
             }
@@ -293,7 +293,7 @@ namespace ni.game.logic
                             // and placed at its terrain's position.
                             polygon = TerrainPolygonClass.createByPoints(points, terrain.getTerrainType(poly), true, 0.16f, true);
 
-                            polygon.getEntity().B<BlackboardComponent>(BlackboardComponent.index).SetIgnoreSerialization(true);
+                            polygon.getEntity().getComponent<BlackboardComponent>(BlackboardComponent.index).SetIgnoreSerialization(true);
                             polygon.setupAppearance(28, TerrainManager.myBuildingBorderColor,
                                 TerrainManager.myBuildingAreaColor);
                             // The overlay starts fully hidden. HIDE_ALPHA is never set here, so it
@@ -443,7 +443,7 @@ namespace ni.game.logic
 
         /// <summary>
         /// With the profile flag set, only refundResources goes back, into the user profile, and
-        /// the profile is then saved through a(false). Otherwise the logic variables get
+        /// the profile is then saved through SaveProfile(false). Otherwise the logic variables get
         /// refundResources and any specialRefundVars back. specialRefundVars is then cleared so it
         /// cannot be refunded twice. refundResources must not be null here.
         /// </summary>
@@ -531,7 +531,7 @@ namespace ni.game.logic
         /// </summary>
         public static void forgetBuildingBlockArea(Entity entity)
         {
-            var meshAnimator = entity.B<MeshAnimatorComponent>(MeshAnimatorComponent.index).GetMeshAnimator();
+            var meshAnimator = entity.getComponent<MeshAnimatorComponent>(MeshAnimatorComponent.index).GetMeshAnimator();
             myBuildingsBlockArea.RemoveAll(perimeter => perimeter.Parent == meshAnimator);
         }
 
@@ -574,8 +574,8 @@ namespace ni.game.logic
 
         public static void createCorrectPerimeterForEntity(Entity entity)
         {
-            var isDecorBuilding = entity.B<BlackboardComponent>(BlackboardComponent.index);
-            var meshAnimator = entity.B<MeshAnimatorComponent>(MeshAnimatorComponent.index).GetMeshAnimator();
+            var isDecorBuilding = entity.getComponent<BlackboardComponent>(BlackboardComponent.index);
+            var meshAnimator = entity.getComponent<MeshAnimatorComponent>(MeshAnimatorComponent.index).GetMeshAnimator();
             TerrainType buildTerrainType;
 
             if (isDecorBuilding.GetBool(SystemStrings.str_isDecorBuilding))
@@ -616,7 +616,7 @@ namespace ni.game.logic
 
                 perimeter = TerrainPolygonClass.createByPoints(points, buildTerrainType, true, checkStep, false);
 
-                perimeter.getEntity().B<BlackboardComponent>(BlackboardComponent.index).SetIgnoreSerialization(true);
+                perimeter.getEntity().getComponent<BlackboardComponent>(BlackboardComponent.index).SetIgnoreSerialization(true);
                 perimeter.setupAppearance(blockPart.TransformDataComponent.GetLayer(), TerrainManager.myBuildingBorderColor,
                     TerrainManager.myBuildingAreaColor);
                 meshAnimator.addChild(perimeter, BaseObject.defaultChildPosition);
@@ -659,7 +659,7 @@ namespace ni.game.logic
         private static void setBuildStateAndPosition(bool hasFreeSpace, Vector2 position, int layer)
         {
             isBuildEnable = hasFreeSpace;
-            var meshAnimator = newEntity.B<MeshAnimatorComponent>(MeshAnimatorComponent.index).GetMeshAnimator();
+            var meshAnimator = newEntity.getComponent<MeshAnimatorComponent>(MeshAnimatorComponent.index).GetMeshAnimator();
             var transform = meshAnimator.TransformDataComponent;
             var perimeter = meshAnimator.getChildByName(str_Perimeter.String) as MeshPolygon;
 
@@ -770,7 +770,7 @@ namespace ni.game.logic
 
         private static void _setupNewEntity(bool hideOnBuild = true)
         {
-            var newMeshAnimator = newEntity.B<MeshAnimatorComponent>(MeshAnimatorComponent.index).GetMeshAnimator();
+            var newMeshAnimator = newEntity.getComponent<MeshAnimatorComponent>(MeshAnimatorComponent.index).GetMeshAnimator();
             // With the default hideOnBuild, the preview mesh is turned off once the building is
             // bound.
             newMeshAnimator.setActive(!hideOnBuild);
@@ -790,7 +790,7 @@ namespace ni.game.logic
                 (Vector2)((GameContext.MainCamera.ScreenToWorldPoint(WindowManager.getMousePoint()) -
                           levelObject.TransformDataComponent.GetPosition()) / levelObject.transform.localScale.x);
 
-            var newBuildingDataComponent = newEntity.B<BlackboardComponent>(BlackboardComponent.index);
+            var newBuildingDataComponent = newEntity.getComponent<BlackboardComponent>(BlackboardComponent.index);
             Vector2 moveMagnetPosition;
             TimeManagerLevel.moveWithMagnet(newPosition.x, newPosition.y, out moveMagnetPosition);
 

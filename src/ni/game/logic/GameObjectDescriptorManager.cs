@@ -63,7 +63,7 @@ namespace ni.game.logic {
 		/// feature is absent.
 		/// </summary>
 		public static void bindFeature(Entity entity, Str featureName, bool isBind = true) {
-			var agent = entity.B<GameObjectDescriptorComponent>(GameObjectDescriptorComponent.index);
+			var agent = entity.getComponent<GameObjectDescriptorComponent>(GameObjectDescriptorComponent.index);
 			if (agent != null) {
 				var feature = agent.GetGameObjectDescriptor().getFeature(featureName);
 				if (feature != null) {
@@ -170,7 +170,7 @@ namespace ni.game.logic {
 				} else {
 					entityBase = EntityUtils.createEntityForAnimator(descriptor.getName(), layer, null, null, SequenceSwitchType.Normal);
 				}
-				entityBase.B<BlackboardComponent>(BlackboardComponent.index).SetNameComponentData(descriptor.getObjName());
+				entityBase.getComponent<BlackboardComponent>(BlackboardComponent.index).SetNameComponentData(descriptor.getObjName());
 			}
 			// Passing safe false means an unknown role type gets no handler at all rather than the
 			// worker fallback.
@@ -180,9 +180,9 @@ namespace ni.game.logic {
 			}
 			// Sequence is set before the entity is parented and bound, since binding looks
 			// descriptors up by the current sequence name.
-			entityBase.B<MeshAnimatorComponent>(MeshAnimatorComponent.index).GetMeshAnimator().setSequence(descriptor.getSequence(), SequenceSwitchType.New);
-			entityBase.e();
-			EntityTransform transformHolder = entityBase.B<EntityTransform>(EntityTransform.index);
+			entityBase.getComponent<MeshAnimatorComponent>(MeshAnimatorComponent.index).GetMeshAnimator().setSequence(descriptor.getSequence(), SequenceSwitchType.New);
+			entityBase.getUsedComponents();
+			EntityTransform transformHolder = entityBase.getComponent<EntityTransform>(EntityTransform.index);
 			levelObject.addChild(transformHolder.GetBaseObject(), Vector3.zero, false);
 			if (bind) bindEntity(entityBase);
 			levelObject.restoreLevelScaleAfterTemporaryReset();
@@ -218,12 +218,12 @@ namespace ni.game.logic {
 		/// </summary>
 		public void bindEntity(Entity entity, Str targetSignature = null) {
 			if (!entity.isAlive()) {
-				throw new Animation2.GameLoadException("Attempt to bind not alive entity: " + ((Core.Entity)entity).D());
+				throw new Animation2.GameLoadException("Attempt to bind not alive entity: " + ((Core.Entity)entity).getId());
 			}
-			GameObjectDescriptorComponent agent = entity.B<GameObjectDescriptorComponent>(GameObjectDescriptorComponent.index);
+			GameObjectDescriptorComponent agent = entity.getComponent<GameObjectDescriptorComponent>(GameObjectDescriptorComponent.index);
 			if (agent == null) {
-				string cause = "Attempt to bind entity: " + ((Core.Entity)entity).D();
-				BlackboardComponent transformer = entity.B<BlackboardComponent>(BlackboardComponent.index);
+				string cause = "Attempt to bind entity: " + ((Core.Entity)entity).getId();
+				BlackboardComponent transformer = entity.getComponent<BlackboardComponent>(BlackboardComponent.index);
 				if (transformer != null) {
 					cause += " object name = " + transformer.GetName();
 				}
@@ -245,7 +245,7 @@ namespace ni.game.logic {
 				agent.SetGameObjectDescriptor(gameObjectDescriptor);
 			} else {
 				if (gameObjectDescriptor == null) {
-					App.GameContext.GetLogger(App.LogLevel.debug)?.Log("Cannot find gameDescriptor for entity = " + entity.E());
+					App.GameContext.GetLogger(App.LogLevel.debug)?.Log("Cannot find gameDescriptor for entity = " + entity.getEntity());
 					gameObjectDescriptor = GameObjectDescriptor.emptyDescriptor;
 				}
 				agent.wasLoadedFromSnapshot = false;
@@ -254,14 +254,14 @@ namespace ni.game.logic {
 			gameObjectDescriptor.bind(entity);
 			// Buildings with an animator get a building block part and perimeter only when none
 			// exists, so rebinding does not add duplicates.
-			if (entity.B<MeshAnimatorComponent>(MeshAnimatorComponent.index) != null && gameObjectDescriptor.getRoleType().String == "building") {
+			if (entity.getComponent<MeshAnimatorComponent>(MeshAnimatorComponent.index) != null && gameObjectDescriptor.getRoleType().String == "building") {
 				addCorrectBuildingBlock(entity, gameObjectDescriptor.getName());
 			}
 			App.GameContext.eventRouter.fireEvent<EntityBindEvent>(new EntityBindEvent(entity, true, targetSignature));
 		}
 
 		void addCorrectBuildingBlock(Entity entity, Str name) {
-			MeshAnimator meshAnimator = entity.B<MeshAnimatorComponent>(MeshAnimatorComponent.index).GetMeshAnimator();
+			MeshAnimator meshAnimator = entity.getComponent<MeshAnimatorComponent>(MeshAnimatorComponent.index).GetMeshAnimator();
 			// Matches building data by icon name against the descriptor name; the first match
 			// wins.
 			List<BuildingData> allBuildings = App.GameContext.GetBootManager().getGameDataModel().getAllBuildingData();
@@ -286,9 +286,9 @@ namespace ni.game.logic {
 		/// present.
 		/// </summary>
 		public GameObjectDescriptor getGameObjectDescriptor(Entity entity) {
-			MeshAnimatorComponent animator = entity.B<MeshAnimatorComponent>(MeshAnimatorComponent.index);
+			MeshAnimatorComponent animator = entity.getComponent<MeshAnimatorComponent>(MeshAnimatorComponent.index);
 			if (animator == null) return null;
-			BlackboardComponent transformer = entity.B<BlackboardComponent>(BlackboardComponent.index);
+			BlackboardComponent transformer = entity.getComponent<BlackboardComponent>(BlackboardComponent.index);
 			return getGameObjectDescriptor(animator.GetMeshAnimator().getName(), animator.GetMeshAnimator().getCurrentSequenceName(true), transformer.GetName());
 		} 
 
@@ -323,15 +323,15 @@ namespace ni.game.logic {
 				roleEntities = new List<Entity>();
 				myEntityRoles.Put(role, roleEntities);
 			}
-			// Stores the result of E() on the entity rather than the passed reference; _removeRole
+			// Stores the result of getEntity() on the entity rather than the passed reference; _removeRole
 			// removes by the same call so the two stay matched.
-			roleEntities.Add((Entity)((Core.Entity)entity).E());
+			roleEntities.Add((Entity)((Core.Entity)entity).getEntity());
 		}
 
 		public void _removeRole(Str role, Core.Entity entity) {
 			List<Entity> roleEntities = myEntityRoles[role];
 			if (roleEntities != null) {
-				roleEntities.Remove((Entity)entity.E());
+				roleEntities.Remove((Entity)entity.getEntity());
 			}
 		}
 
@@ -366,7 +366,7 @@ namespace ni.game.logic {
 		/// listeners are notified.
 		/// </summary>
 		public static void changeObjName(Entity entity, Str name) {
-			BlackboardComponent transformer = entity.B<BlackboardComponent>(BlackboardComponent.index);
+			BlackboardComponent transformer = entity.getComponent<BlackboardComponent>(BlackboardComponent.index);
 			transformer.SetNameComponentData(name);
 			App.GameContext.gameObjectDescriptorManager.bindEntity(entity);
 			App.GameContext.eventRouter.fireEvent<ChangeObjNameEvent>(new ChangeObjNameEvent(entity, name));

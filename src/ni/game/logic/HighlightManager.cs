@@ -33,7 +33,7 @@ public static class HighlightManager
         // Any entity event or start of work drops an untimed highlight; if the entity is also
         // timed, only its untimed membership is cleared and the visuals stay until the timer
         // fires.
-        eventRouter.registerListener<EntityEvent2>(evt => removeHighlight((Entity)evt.myEntity.getTarget()));
+        eventRouter.registerListener<EntityRemovedEvent>(evt => removeHighlight((Entity)evt.myEntity.getTarget()));
 
         //Highlight on task selected or hovered
         eventRouter.registerListener<TaskSelectedEvent>(evt =>

@@ -33,9 +33,9 @@ namespace ni.game.logic
         {
             lock (locked)
             {
-                for (int i = 0; i < locked.A(); i++)
+                for (int i = 0; i < locked.GetCount(); i++)
                 {
-                    locks.b(locked.A(i));
+                    locks.add(locked.GetItem(i));
                 }
             }
         }
@@ -109,18 +109,18 @@ namespace ni.game.logic
             myRequestsMap.Clear();
             // Walks backwards, so the lists can be freed while the registry is indexed. The
             // registry itself is cleared after the loop.
-            for (int i = myRequestWorkersMap.A() - 1; i >= 0; i--)
+            for (int i = myRequestWorkersMap.GetCount() - 1; i >= 0; i--)
             {
-                freeArray(myRequestWorkersMap.a(i));
+                freeArray(myRequestWorkersMap.GetItem(i));
             }
             
-            myRequestWorkersMap.b();
+            myRequestWorkersMap.Clear();
 
-            runJobs.b();
+            runJobs.clear();
             
             lock (locked)
             {
-                locked.b();
+                locked.clear();
             }
         }
         
@@ -142,7 +142,7 @@ namespace ni.game.logic
         /// </summary>
         private static void freeArray(PooledList<Core.Entity> array)
         {
-            array.b();
+            array.clear();
             myCache.Push(array);
         }
         
@@ -156,20 +156,20 @@ namespace ni.game.logic
             {
                 //Дается информация о рабочем искавшем путь. Убираем его из списка ожидавших ответа
                 int requestId = (int) evt.PARAMETER;
-                PooledList<Core.Entity> requestWorkers = myRequestWorkersMap.A(requestId);
+                PooledList<Core.Entity> requestWorkers = myRequestWorkersMap.Get(requestId);
                 // No worker list means the id is unknown, for example after stop or after the
                 // request was already resolved. The map entries are dropped and the answer is
                 // ignored.
                 if (requestWorkers == null)
                 {
                     myRequestsMap.Remove(requestId);
-                    myRequestWorkersMap.B(requestId);
+                    myRequestWorkersMap.Remove(requestId);
                     return;
                 }
                 
                 // Clears the pending flag, so this worker can be asked again in a later search.
-                evt.myEntity.B<BlackboardComponent>(BlackboardComponent.index).RemoveValue(SystemStrings.str_pathFindingRequestAccepted);
-                requestWorkers.a(evt.myEntity);
+                evt.myEntity.getComponent<BlackboardComponent>(BlackboardComponent.index).RemoveValue(SystemStrings.str_pathFindingRequestAccepted);
+                requestWorkers.add(evt.myEntity);
                 
                 // The stored value is the number of answers still outstanding, counting this one.
                 // A value of 1 therefore means this is the final answer.
@@ -177,31 +177,31 @@ namespace ni.game.logic
                 if (requestsCount == 1)
                 {
                     myRequestsMap.Remove(requestId);
-                    myRequestWorkersMap.B(requestId);
+                    myRequestWorkersMap.Remove(requestId);
                     
                     int nearestWorkerIndex = -1;
                     int minPathCost = int.MaxValue;
                     // An empty path counts as no path. For example, with path lengths 0, 7 and 4,
                     // the worker with 4 wins. On equal lengths the lower index wins, because the
                     // loop runs downward and uses a strict less-than.
-                    for (int i = requestWorkers.A() - 1; i >= 0; i--)
+                    for (int i = requestWorkers.GetCount() - 1; i >= 0; i--)
                     {
-                        PooledList<SpotNode> foundPath = requestWorkers.A(i).B<PathFollowerComponent>(PathFollowerComponent.index).GetFoundPath();
-                        if (minPathCost > foundPath.A() && foundPath.A() > 0)
+                        PooledList<SpotNode> foundPath = requestWorkers.GetItem(i).getComponent<PathFollowerComponent>(PathFollowerComponent.index).GetFoundPath();
+                        if (minPathCost > foundPath.GetCount() && foundPath.GetCount() > 0)
                         {
                             nearestWorkerIndex = i;
-                            minPathCost = foundPath.A();
+                            minPathCost = foundPath.GetCount();
                         }
                     }
                     
                     Str role;
                     if (nearestWorkerIndex != -1)
                     {
-                        Core.Entity worker = requestWorkers.A(nearestWorkerIndex);
-                        role = worker.B<GameObjectDescriptorComponent>(GameObjectDescriptorComponent.index).GetGameObjectDescriptor().getRole();
+                        Core.Entity worker = requestWorkers.GetItem(nearestWorkerIndex);
+                        role = worker.getComponent<GameObjectDescriptorComponent>(GameObjectDescriptorComponent.index).GetGameObjectDescriptor().getRole();
 
-                        UnitWorkComponent unitWorkComponent = worker.B<UnitWorkComponent>(UnitWorkComponent.index);
-                        PathFollowerComponent pathFollowerComponent = worker.B<PathFollowerComponent>(PathFollowerComponent.index);
+                        UnitWorkComponent unitWorkComponent = worker.getComponent<UnitWorkComponent>(UnitWorkComponent.index);
+                        PathFollowerComponent pathFollowerComponent = worker.getComponent<PathFollowerComponent>(PathFollowerComponent.index);
                         // The worker's position spot is set to the temporary target spot recorded
                         // when its request was sent.
                         unitWorkComponent.SetPositionSpot(pathFollowerComponent.GetTempTargetSpot());
@@ -213,7 +213,7 @@ namespace ni.game.logic
                         // No one found a path, so the role is taken from the answering worker only
                         // to release its lock below. The order stays in the queue.
                         Core.Entity worker = evt.myEntity;
-                        role = worker.B<GameObjectDescriptorComponent>(GameObjectDescriptorComponent.index).GetGameObjectDescriptor().getRole();
+                        role = worker.getComponent<GameObjectDescriptorComponent>(GameObjectDescriptorComponent.index).GetGameObjectDescriptor().getRole();
                         GameContext.GetLogger(LogLevel.debug)?.Log("red", "Путь не найден для " + EntityUtils.getEntityNameForLog(worker, true));
                     }
                     
@@ -223,7 +223,7 @@ namespace ni.game.logic
                     // runs when no path was found.
                     lock (locked)
                     {
-                        if (!locked.b(role))
+                        if (!locked.Remove(role))
                         {
                             App.Logger logger = GameContext.GetLogger(LogLevel.core);
                             if (logger == null)
@@ -252,8 +252,8 @@ namespace ni.game.logic
         {
             if (evt.Count == 0)
             {
-                runJobs.b(evt.WorkerRole);
-                if (runJobs.A() == 0)
+                runJobs.Remove(evt.WorkerRole);
+                if (runJobs.GetCount() == 0)
                 {
                     GameContext.gameplayProcessor.Cancel(myFunctionJob);
                     myFunctionJob = 0;
@@ -262,10 +262,10 @@ namespace ni.game.logic
             if (evt.Count == 1)
             {
                 Str workerRole = evt.WorkerRole;
-                if (!runJobs.A(workerRole))
+                if (!runJobs.Contains(workerRole))
                 {
-                    runJobs.a(workerRole);
-                    if (runJobs.A() == 1)
+                    runJobs.add(workerRole);
+                    if (runJobs.GetCount() == 1)
                     {
                         // Only one periodic job may exist. A leftover job id here means the active
                         // set and the job have gone out of sync.
@@ -278,14 +278,14 @@ namespace ni.game.logic
                         // new search under a fresh request id.
                         myFunctionJob = GameContext.gameplayProcessor.Schedule(150, delegate ()
                         {
-                            for (int i = 0; i < runJobs.A(); i++)
+                            for (int i = 0; i < runJobs.GetCount(); i++)
                             {
-                                Str str = runJobs.A(i);
+                                Str str = runJobs.GetItem(i);
                                 lock (locked)
                                 {
-                                    if (!locked.A(str))
+                                    if (!locked.Contains(str))
                                     {
-                                        locked.a(str);
+                                        locked.add(str);
                                         
                                         // The request id and the counter are reset before the
                                         // search, because sendPathFindingRequest reads both.
@@ -313,7 +313,7 @@ namespace ni.game.logic
                 UnitWorkQueue.acceptWork(role, worker, null);
                 lock (locked)
                 {
-                    locked.b(role);
+                    locked.Remove(role);
                 }
                 return;
             }
@@ -338,13 +338,13 @@ namespace ni.game.logic
             }
 
             _pathFindingRequestWorkersCount++;
-            worker.B<ThoughtComponent>(ThoughtComponent.index).SetupThought(ThoughtComponent.SECOND_THOUGHT, role, SystemStrings.str_findNearestWorker);
+            worker.getComponent<ThoughtComponent>(ThoughtComponent.index).SetupThought(ThoughtComponent.SECOND_THOUGHT, role, SystemStrings.str_findNearestWorker);
             bbcWorker.SetBool(SystemStrings.str_pathFindingRequestAccepted, true);
             bbcWorker.SetEntity(SystemStrings.str_pathFinding_targetEntity, targetEntity);
             bbcWorker.SetVector3(SystemStrings.str_pathFinding_targetPosition, targetPosition);
             bbcWorker.SetInt(SystemStrings.str_pathFinding_request, _pathFindingRequestId);
 
-            worker.B<PathFollowerComponent>(PathFollowerComponent.index).SetTempTargetSpot(targetSpot);
+            worker.getComponent<PathFollowerComponent>(PathFollowerComponent.index).SetTempTargetSpot(targetSpot);
         }
         
         /// <summary>
@@ -358,7 +358,7 @@ namespace ni.game.logic
             {
                 lock (locked)
                 {
-                    locked.b(role);
+                    locked.Remove(role);
                 }
                 return;
             }
@@ -370,7 +370,7 @@ namespace ni.game.logic
             {
                 lock (locked)
                 {
-                    locked.b(role);
+                    locked.Remove(role);
                 }
                 return;
             }
@@ -388,10 +388,10 @@ namespace ni.game.logic
                 for (int i = 0; i < roleUnitWorkers.Count; i++)
                 {
                     EntityList<Core.Entity> workers = roleUnitWorkers[i].Workers;
-                    for (int j = 0; j < workers.A(); j++)
+                    for (int j = 0; j < workers.GetCount(); j++)
                     {
-                        Core.Entity worker = workers.b(j);
-                        BlackboardComponent blackBoardComponent = worker.B<BlackboardComponent>(BlackboardComponent.index);
+                        Core.Entity worker = workers.get(j);
+                        BlackboardComponent blackBoardComponent = worker.getComponent<BlackboardComponent>(BlackboardComponent.index);
                         if (blackBoardComponent.HasValue(SystemStrings.str_worker_parked))
                         {
                             sendPathFindingRequest(hackToSendIgnoringPath, worker, role, blackBoardComponent, targetEntity, targetPosition, targetSpot);
@@ -410,7 +410,7 @@ namespace ni.game.logic
             for (int i = 0; i < workersDescriptors.GetCount(); i++)
             {
                 Core.Entity worker = workersDescriptors.GetItem(i);
-                sendPathFindingRequest(hackToSendIgnoringPath, worker, role, worker.B<BlackboardComponent>(BlackboardComponent.index),
+                sendPathFindingRequest(hackToSendIgnoringPath, worker, role, worker.getComponent<BlackboardComponent>(BlackboardComponent.index),
                     targetEntity, targetPosition, targetSpot);
                 if (hackToSendIgnoringPath)
                 {
@@ -424,11 +424,11 @@ namespace ni.game.logic
             {
                 lock (locked)
                 {
-                    locked.b(role);
+                    locked.Remove(role);
                 }
                 return;
             }
-            myRequestWorkersMap.A(_pathFindingRequestId, getArray());
+            myRequestWorkersMap.Put(_pathFindingRequestId, getArray());
             myRequestsMap.Put(_pathFindingRequestId, _pathFindingRequestWorkersCount);
         }
     }

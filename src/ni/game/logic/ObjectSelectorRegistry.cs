@@ -54,24 +54,24 @@ namespace ni.game.logic
         private static ObjectSelector allocObjectSelector(Core.Entity entity, Str customSelectorResourceName = null)
         {
             ObjectSelector objectSelector;
-            if (myFreeStack.A() == 0)
+            if (myFreeStack.count() == 0)
             {
                 objectSelector = new ObjectSelector();
             }
             else
             {
-                objectSelector = myFreeStack.a();
+                objectSelector = myFreeStack.pop();
             }
 
-            myBusySelectors.b(objectSelector);
+            myBusySelectors.add(objectSelector);
             objectSelector.init(entity, customSelectorResourceName);
             return objectSelector;
         }
 
         private static void freeObjectSelector(ObjectSelector objectSelector)
         {
-            myFreeStack.B(objectSelector);
-            myBusySelectors.A(objectSelector);
+            myFreeStack.push(objectSelector);
+            myBusySelectors.Remove(objectSelector);
         }
 
         /// <summary>
@@ -84,7 +84,7 @@ namespace ni.game.logic
 
             myEntity = entity;
             myCustomSelectorResourceName = customSelectorResourceName;
-            MeshAnimatorComponent meshAnimatorComponent = entity.B<MeshAnimatorComponent>(MeshAnimatorComponent.index);
+            MeshAnimatorComponent meshAnimatorComponent = entity.getComponent<MeshAnimatorComponent>(MeshAnimatorComponent.index);
             objMA = meshAnimatorComponent.GetMeshAnimator();
             objMAForSelector = objMA;
             if (objMAForSelector.getShadow() != null)
@@ -111,9 +111,9 @@ namespace ni.game.logic
         {
             // Walks backwards, because removeObjectSelector changes myBusySelectors during the
             // loop.
-            for (int i = myBusySelectors.A() - 1; i >= 0; i--)
+            for (int i = myBusySelectors.GetCount() - 1; i >= 0; i--)
             {
-                ObjectSelector objectSelector = myBusySelectors.b(i);
+                ObjectSelector objectSelector = myBusySelectors.get(i);
                 if (objectSelector.mySelectorEntity != null)
                 {
                     ObjectSelector.removeObjectSelector(objectSelector.myEntity);
@@ -143,20 +143,20 @@ namespace ni.game.logic
             
             Bounds rect = obj.calculateMaxAABB();
 
-            EntityTransform objEntityTransform = entity.B<EntityTransform>(EntityTransform.index);
+            EntityTransform objEntityTransform = entity.getComponent<EntityTransform>(EntityTransform.index);
             Vector3 objPos = obj.transform.position;
             float topZ = objPos.z + obj.calculateBottomLocalZ();
             bool hasZ = false;
             float minD = float.MaxValue;
             for (int layer = objEntityTransform.GetLayer(); layer >= 0; layer--)
             {
-                EntityList2<Core.Entity> list = lo.getEntities(layer);
-                for (int i = list.A() - 1; i >= 0; i--)
+                LayerEntityList<Core.Entity> list = lo.getEntities(layer);
+                for (int i = list.GetCount() - 1; i >= 0; i--)
                 {
-                    Core.Entity intrEntity = list.A(i);
-                    if (intrEntity.isAlive() && intrEntity.B<SpotTypeComponent>(SpotTypeComponent.index) == null)
+                    Core.Entity intrEntity = list.GetItem(i);
+                    if (intrEntity.isAlive() && intrEntity.getComponent<SpotTypeComponent>(SpotTypeComponent.index) == null)
                     {
-                        EntityTransform intrTransform = intrEntity.B<EntityTransform>(EntityTransform.index);
+                        EntityTransform intrTransform = intrEntity.getComponent<EntityTransform>(EntityTransform.index);
                         if (intrTransform != null)
                         {
                             BaseObject intrObj = intrTransform.GetBaseObject();
@@ -202,7 +202,7 @@ namespace ni.game.logic
                 return false;
             }
 
-            GameObjectDescriptorComponent gdc = entity.B<GameObjectDescriptorComponent>(GameObjectDescriptorComponent.index);
+            GameObjectDescriptorComponent gdc = entity.getComponent<GameObjectDescriptorComponent>(GameObjectDescriptorComponent.index);
             if (gdc == null)
             {
                 return false;
@@ -233,7 +233,7 @@ namespace ni.game.logic
                 return;
             }
 
-            GameObjectDescriptorComponent gdc = entity.B<GameObjectDescriptorComponent>(GameObjectDescriptorComponent.index);
+            GameObjectDescriptorComponent gdc = entity.getComponent<GameObjectDescriptorComponent>(GameObjectDescriptorComponent.index);
             if (gdc == null)
             {
                 return;
@@ -328,7 +328,7 @@ namespace ni.game.logic
                 mySelectorEntity = meshAnimator.getEntity();
             }
             
-            BlackboardComponent blackboardComponent = myEntity.B<BlackboardComponent>(BlackboardComponent.index);
+            BlackboardComponent blackboardComponent = myEntity.getComponent<BlackboardComponent>(BlackboardComponent.index);
             
             float width = blackboardComponent.GetSelectorScaleX();
             float height = blackboardComponent.GetSelectorScaleY();
@@ -375,13 +375,13 @@ namespace ni.game.logic
                 }
             }
             
-            MeshAnimator smA = mySelectorEntity.B<MeshAnimatorComponent>(MeshAnimatorComponent.index).GetMeshAnimator();
+            MeshAnimator smA = mySelectorEntity.getComponent<MeshAnimatorComponent>(MeshAnimatorComponent.index).GetMeshAnimator();
 
             EELevelObject lo = (EELevelObject) LevelObject.getLevelObject();
             lo.addChild(smA, default(Vector3), false);
 
-            EntityTransform smAcbboc = mySelectorEntity.B<EntityTransform>(EntityTransform.index);
-            EntityTransform marcbboc = myEntity.B<EntityTransform>(EntityTransform.index);
+            EntityTransform smAcbboc = mySelectorEntity.getComponent<EntityTransform>(EntityTransform.index);
+            EntityTransform marcbboc = myEntity.getComponent<EntityTransform>(EntityTransform.index);
             smAcbboc.SetScale(width * Mathf.Abs(marcbboc.GetScaleX()), height * Mathf.Abs(marcbboc.GetScaleY()));
             smAcbboc.ApplyChanges();
             if (dotSelector != null)
@@ -467,7 +467,7 @@ namespace ni.game.logic
             ObjectSelector objectSelector = allocObjectSelector(entity, customSelectorResourceName);
             hasSelectors.Put(entity, objectSelector);
             
-            GameObjectDescriptorComponent gdc = entity.B<GameObjectDescriptorComponent>(GameObjectDescriptorComponent.index);
+            GameObjectDescriptorComponent gdc = entity.getComponent<GameObjectDescriptorComponent>(GameObjectDescriptorComponent.index);
             bool isSmall = gdc.GetGameObjectDescriptor().getSelectorType() != "big";
             objectSelector.createSelectorMA(SystemStrings.str_idle0, isSmall);
         }
@@ -496,7 +496,7 @@ namespace ni.game.logic
                 return;
             }
             
-            MeshAnimatorComponent meshAnimatorComponent = mySelectorEntity.B<MeshAnimatorComponent>(MeshAnimatorComponent.index);
+            MeshAnimatorComponent meshAnimatorComponent = mySelectorEntity.getComponent<MeshAnimatorComponent>(MeshAnimatorComponent.index);
             // The tween handler is run before the animator returns to the pool, which stops the
             // pulse on the selected object.
             HookHandler hookHandler = meshAnimatorComponent.GetMeshAnimator().getHandlerAndRemove(str_selectorTween);
@@ -513,7 +513,7 @@ namespace ni.game.logic
         /// </summary>
         private void checkPathAndAction(Core.Entity entity, CheckPathAndActionResult checkPathAndActionResult)
         {
-            GameObjectDescriptorComponent gdc = entity.B<GameObjectDescriptorComponent>(GameObjectDescriptorComponent.index);
+            GameObjectDescriptorComponent gdc = entity.getComponent<GameObjectDescriptorComponent>(GameObjectDescriptorComponent.index);
             bool isSmall = gdc.GetGameObjectDescriptor().getSelectorType() != "big";
                 
             if (checkForPredefinedSelectorColor(gdc, checkPathAndActionResult))
@@ -598,7 +598,7 @@ namespace ni.game.logic
                 
                 logger.Log("red", "Incorrect selector color: " + selectorColor, new object[]
                 {
-                    ", entity : " + EntityUtils.getEntityNameForLog(((ComponentKey) gdc).C(), true)
+                    ", entity : " + EntityUtils.getEntityNameForLog(((ComponentKey) gdc).GetOwner(), true)
                 });
             }
             
@@ -611,7 +611,7 @@ namespace ni.game.logic
         /// </summary>
         private bool checkForMenuFeature(out ActorWorkFeature actorWorkFeature, Core.Entity entity, CheckPathAndActionResult checkPathAndActionResult)
         {
-            GameObjectDescriptorComponent gdc = entity.B<GameObjectDescriptorComponent>(GameObjectDescriptorComponent.index);
+            GameObjectDescriptorComponent gdc = entity.getComponent<GameObjectDescriptorComponent>(GameObjectDescriptorComponent.index);
             actorWorkFeature = null;
             bool isSmall = gdc.GetGameObjectDescriptor().getSelectorType() != "big";
             
@@ -633,18 +633,18 @@ namespace ni.game.logic
 
             ItemList<FeatureBase> featuresInMenu = featuresMenuFeature.getFeaturesInMenu();
 
-            if (featuresInMenu.B())
+            if (featuresInMenu.isEmpty())
             {
                 checkPathAndActionResult(null, isSmall);
                 return true;
             }
-            if (featuresInMenu.b(0).GetType() != typeof(ActorWorkFeature))
+            if (featuresInMenu.get(0).GetType() != typeof(ActorWorkFeature))
             {
                 checkPathAndActionResult(SystemStrings.str_idle2, isSmall);
                 return true;
             }
             
-            actorWorkFeature = (ActorWorkFeature) featuresInMenu.b(0);
+            actorWorkFeature = (ActorWorkFeature) featuresInMenu.get(0);
             return false;
         }
 

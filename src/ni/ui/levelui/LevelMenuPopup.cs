@@ -38,7 +38,7 @@ public class LevelMenuPopup : UIWindowBase {
         // half-scaled popup.
         this.listenEvents((FeaturesMenuEvent evt) => {
             var entity = getEntity();
-            var menuComponent = entity.B<TweenRegistry>(TweenRegistry.index);
+            var menuComponent = entity.getComponent<TweenRegistry>(TweenRegistry.index);
             var tween = menuComponent.FindTween(str_menuFeature);
 
             if(tween!=null){
@@ -61,7 +61,7 @@ public class LevelMenuPopup : UIWindowBase {
             
             myTargetEntity = evt.myEntity;
             if(myTargetEntity!=null && myTargetEntity.isAlive()){
-                var meshAnimator = myTargetEntity.B<MeshAnimatorComponent>(MeshAnimatorComponent.index).GetMeshAnimator();
+                var meshAnimator = myTargetEntity.getComponent<MeshAnimatorComponent>(MeshAnimatorComponent.index).GetMeshAnimator();
                 
                 myTargetBounds = meshAnimator.calculateFrameAABB();
                 var hotZone = meshAnimator.getPartByType(PartTypeEnum.hotzone);
@@ -129,7 +129,7 @@ public class LevelMenuPopup : UIWindowBase {
     private void freeTargetEntity(){
         // A dead or null target is skipped, and the field is then left as it was.
         if(myTargetEntity!=null && myTargetEntity.isAlive()){
-            var animator = myTargetEntity.B<MeshAnimatorComponent>(MeshAnimatorComponent.index);
+            var animator = myTargetEntity.getComponent<MeshAnimatorComponent>(MeshAnimatorComponent.index);
             var meshAnimator = animator.GetMeshAnimator();
             var hotZone = meshAnimator.getPartByType(PartTypeEnum.hotzone);
             if(hotZone!=null) {

@@ -49,11 +49,11 @@ class MenuButtonComponent : UIWindowBase {
         myButtonIconPressedPosition = new Vector3(myButtonIconOriginalPosition.x, myButtonIconOriginalPosition.y-.02f, myButtonIconOriginalPosition.z);
         
         var entity = getEntity();
-        var icon = entity.a<MeshAnimatorComponent>(GameContext.entityEngine.B<MeshAnimatorComponent>());
+        var icon = entity.add<MeshAnimatorComponent>(GameContext.entityEngine.getComponent<MeshAnimatorComponent>());
         icon.SetMeshAnimator(myButtonIcon);
-        entity.B<RendererComponent>(RendererComponent.index).baseObject = icon.GetMeshAnimator();
-        entity.b<GameObjectDescriptorComponent>(GameObjectDescriptorComponent.index).SetGameObjectDescriptor(new GameObjectDescriptor());
-        entity.B<EntityTransform>(EntityTransform.index).SetBaseObject(myButtonIcon);
+        entity.getComponent<RendererComponent>(RendererComponent.index).baseObject = icon.GetMeshAnimator();
+        entity.getOrAdd<GameObjectDescriptorComponent>(GameObjectDescriptorComponent.index).SetGameObjectDescriptor(new GameObjectDescriptor());
+        entity.getComponent<EntityTransform>(EntityTransform.index).SetBaseObject(myButtonIcon);
         if(myButtonMesh!=null){
             // The icon copies the button's frame and hover tint on every state change so the two
             // stay in step.
@@ -70,7 +70,7 @@ class MenuButtonComponent : UIWindowBase {
             });
             myButtonMesh.addBubbleListener(EventDispatcher._hoverEnterEvent, (IEvent evt) => {
                 GameContext.GetBootManager().getLevelInfoPopup().showPopup(entity);
-                EntityHoverState.A();
+                EntityHoverState.clearEnterAndLeave();
             });
             myButtonMesh.addBubbleListener(EventDispatcher._hoverLeaveEvent, (IEvent evt) => {
                 GameContext.GetBootManager().getLevelInfoPopup().hidePopup();
@@ -126,14 +126,14 @@ class MenuButtonComponent : UIWindowBase {
     public void initialize(FeatureBase feature, Entity targetEntity) {
         myFeature = feature;
         var button = getEntity();
-        var transformD = button.B<EntityTransform>(EntityTransform.index);
+        var transformD = button.getComponent<EntityTransform>(EntityTransform.index);
         transformD.SetPosition(transform.position);
         // Each initialize adds the feature to the descriptor again, since pooled buttons are
         // reused.
-        var objectDescriptor = button.B<GameObjectDescriptorComponent>(GameObjectDescriptorComponent.index).GetGameObjectDescriptor();
+        var objectDescriptor = button.getComponent<GameObjectDescriptorComponent>(GameObjectDescriptorComponent.index).GetGameObjectDescriptor();
         objectDescriptor.addFeature(feature);
 
-        var levelObjectData = targetEntity.B<MeshAnimatorComponent>(MeshAnimatorComponent.index);
+        var levelObjectData = targetEntity.getComponent<MeshAnimatorComponent>(MeshAnimatorComponent.index);
         if(levelObjectData != null) {
             objectDescriptor.setName(levelObjectData.GetMeshAnimator().getName());
         }

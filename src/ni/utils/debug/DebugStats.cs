@@ -179,7 +179,7 @@ namespace ni.utils.debug
 			GUI.Label(TrianglesRect, "Triangles: " + totalTriangles.ToString(), getStyle());
 			GUI.Label(VideoMemoryRect, "Video Mem: " + SystemInfo.graphicsMemorySize.ToString(), getStyle());
 			GUI.Label(MeshCountRect, "Meshes: " + MeshUtils.getMeshCount().ToString(), getStyle());
-			GUI.Label(EntitiesCountRect, "Entities: " + GameContext.entityEngine.C().A().ToString(), getStyle());
+			GUI.Label(EntitiesCountRect, "Entities: " + GameContext.entityEngine.getEntities().GetCount().ToString(), getStyle());
 			GUI.Label(TotalMaterialCountRect, "Materials: " + MaterialUtils.getMaterialsCount().ToString(), getStyle());
 
 			GUI.Label( StrInfoRect, "Str total: " + Str.StrCount.ToString() + " Str symbols = " + Str.SymbolsCount.ToString(), getStyle() );
@@ -190,15 +190,15 @@ namespace ni.utils.debug
 
 			GUI.Label( TutorialsRect, "Tutorial scripts: " + ( ManuscriptEngine.isEnabledScriptsForType( SystemStrings.str_tutorial ) ? "On" : "Off" ), getStyle() );
 
-			myJobsLocks.b();
+			myJobsLocks.clear();
 			NearestWorkerFinder.loadLockQueueInfo(myJobsLocks);
 			Rect jobsLocksRect = JobQueueRect;
 			// All lock names are appended to the single label on JobQueueRect.
 			string jobs = "Jobs Locks: ";
-			for (int i = 0; i < myJobsLocks.A(); i++)
+			for (int i = 0; i < myJobsLocks.GetCount(); i++)
 			{
 				jobsLocksRect.y += 20;
-				Str name = myJobsLocks.b( i );
+				Str name = myJobsLocks.get( i );
 				jobs += name.String;
 			}
 			GUI.Label(JobQueueRect, jobs, getStyle());

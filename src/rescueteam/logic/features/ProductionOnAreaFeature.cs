@@ -51,8 +51,8 @@ namespace rescueteam.logic.features
 
 		protected override void checkConnectionToProductionArea(Entity entity)
 		{
-			EntityTransform pos = entity.B<EntityTransform>(EntityTransform.index);
-			BlackboardComponent pd = entity.B<BlackboardComponent>(BlackboardComponent.index);
+			EntityTransform pos = entity.getComponent<EntityTransform>(EntityTransform.index);
+			BlackboardComponent pd = entity.getComponent<BlackboardComponent>(BlackboardComponent.index);
 			
 			// Connected: clear the warning text and resume; disconnected: force the no-connection
 			// animation, set the warning and pause.
@@ -65,7 +65,7 @@ namespace rescueteam.logic.features
 			{
 				if (!Str.isNullOrEmpty(noConnectionSequence))
 				{
-					MeshAnimatorComponent sanim = entity.B<MeshAnimatorComponent>(MeshAnimatorComponent.index);
+					MeshAnimatorComponent sanim = entity.getComponent<MeshAnimatorComponent>(MeshAnimatorComponent.index);
 					// Force makes the no-connection look apply at once rather than waiting for the
 					// current sequence.
 					sanim.GetMeshAnimator().setSequence(noConnectionSequence, ni.animation.mesh.SequenceSwitchType.Force);
@@ -78,9 +78,9 @@ namespace rescueteam.logic.features
 
 		protected override void onProductionStart(Entity entity)
 		{
-			BlackboardComponent pd = entity.B<BlackboardComponent>(BlackboardComponent.index);
+			BlackboardComponent pd = entity.getComponent<BlackboardComponent>(BlackboardComponent.index);
 			
-			MeshAnimatorComponent sanim = entity.B<MeshAnimatorComponent>(MeshAnimatorComponent.index);
+			MeshAnimatorComponent sanim = entity.getComponent<MeshAnimatorComponent>(MeshAnimatorComponent.index);
 			sanim.GetMeshAnimator().setSequence(productionActiveSequence, ni.animation.mesh.SequenceSwitchType.Normal);
 			
 			pd.RemoveValue(SystemStrings.str_descriptionText);
@@ -97,11 +97,11 @@ namespace rescueteam.logic.features
 
 		protected override void onProductionStop(Entity entity)
 		{
-			EntityTransform pos = entity.B<EntityTransform>(EntityTransform.index);
+			EntityTransform pos = entity.getComponent<EntityTransform>(EntityTransform.index);
 			
-			MeshAnimatorComponent sanim = entity.B<MeshAnimatorComponent>(MeshAnimatorComponent.index);
+			MeshAnimatorComponent sanim = entity.getComponent<MeshAnimatorComponent>(MeshAnimatorComponent.index);
 			
-			BlackboardComponent pd = entity.B<BlackboardComponent>(BlackboardComponent.index);
+			BlackboardComponent pd = entity.getComponent<BlackboardComponent>(BlackboardComponent.index);
 			
 			// The area is rechecked because a stop may be an ordinary idle stop or a lost
 			// connection; only the latter raises the warning.

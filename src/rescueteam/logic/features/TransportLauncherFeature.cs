@@ -84,7 +84,7 @@ namespace rescueteam.logic.features
 				myTransportDelayTime = 5000f;
 			}
 			
-			GameObjectDescriptorComponent godc = entity.B<GameObjectDescriptorComponent>(GameObjectDescriptorComponent.index);
+			GameObjectDescriptorComponent godc = entity.getComponent<GameObjectDescriptorComponent>(GameObjectDescriptorComponent.index);
 			var timerInfo = godc.FindTimerInfo(BindingKey);
 			// A completed timer with auto-run blocked is not restarted on rebind.
 			if (BlockAutoRun && timerInfo != null && timerInfo.myDone)
@@ -101,7 +101,7 @@ namespace rescueteam.logic.features
 			// continues progress instead of restarting it.
 			timerInfo.myDone = false;
 			createTimerTween(entity, false, timerInfo, new ActionHandler(delegate() {
-				BlackboardComponent pd = entity.B<BlackboardComponent>(BlackboardComponent.index);
+				BlackboardComponent pd = entity.getComponent<BlackboardComponent>(BlackboardComponent.index);
 				pd.SetBool(str_isFirstTrainDone, true);
 				pd.SetStr(SystemStrings.str_descriptionText, Str.Empty);
 				timerInfo.myDone = true;
@@ -118,8 +118,8 @@ namespace rescueteam.logic.features
 		
 		protected override TimerTween createTimerTween (Entity entity, bool isRepeatable, BindingProgress timerInfo, ActionHandler tweenCompletedDelegate)
 		{
-			GameObjectDescriptorComponent godc = entity.B<GameObjectDescriptorComponent>(GameObjectDescriptorComponent.index);
-			BlackboardComponent pd = entity.B<BlackboardComponent>(BlackboardComponent.index);
+			GameObjectDescriptorComponent godc = entity.getComponent<GameObjectDescriptorComponent>(GameObjectDescriptorComponent.index);
+			BlackboardComponent pd = entity.getComponent<BlackboardComponent>(BlackboardComponent.index);
 
 			// The first train flag is absent until the first tween is created, so only that tween
 			// uses the arrival time alone.

@@ -36,8 +36,8 @@ namespace ni.ai.utility.evaluators {
             if (tweenEaseFunc == null) {
                 throw new GameDataException("tweenEaseFunc cannot be null");
             }
-            this.myPointA = new Vector2(pointA.x, PositionUtils.A(pointA.y));
-            this.myPointB = new Vector2(pointB.x, PositionUtils.A(pointB.y));
+            this.myPointA = new Vector2(pointA.x, PositionUtils.clamp01(pointA.y));
+            this.myPointB = new Vector2(pointB.x, PositionUtils.clamp01(pointB.y));
             this.myTweenEaseFunc = tweenEaseFunc;
         }
 
@@ -68,8 +68,8 @@ namespace ni.ai.utility.evaluators {
         public virtual float evaluate(float x) {
             // x is made relative to MinX. The ease call then takes (time from 0, duration MaxX -
             // MinX, start PointA.y, change PointB.y - PointA.y).
-            x = PositionUtils.A(x, this.MinX, this.MaxX) - this.MinX;
-            return PositionUtils.A(this.myTweenEaseFunc(x, this.MaxX - this.MinX, this.myPointA.y, this.myPointB.y - this.myPointA.y));
+            x = PositionUtils.clamp(x, this.MinX, this.MaxX) - this.MinX;
+            return PositionUtils.clamp01(this.myTweenEaseFunc(x, this.MaxX - this.MinX, this.myPointA.y, this.myPointB.y - this.myPointA.y));
         }
 
         public class EvaluatorDxZeroException : Exception {

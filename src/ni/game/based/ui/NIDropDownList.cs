@@ -339,7 +339,7 @@ namespace ni.game.based.ui
 
         public void initialize(ItemList<Str> allItems)
         {
-            initialize(allItems.A(new List<Str>()));
+            initialize(allItems.copyTo(new List<Str>()));
         }
 
         public void initialize(List<string> allItems)

@@ -217,7 +217,7 @@ namespace ni.game.based.ui
 
         public void initialize(ItemList<ni.utils.str.Str> allItems, int selectedItemIndex = 0)
         {
-            this.initialize(allItems.A(new List<ni.utils.str.Str>()), selectedItemIndex);
+            this.initialize(allItems.copyTo(new List<ni.utils.str.Str>()), selectedItemIndex);
         }
 
         public void initialize(List<string> allItems, int selectedItemIndex = 0)

@@ -80,7 +80,7 @@ namespace ni.game.based.ui
             // Scale is applied only when scaleX or scaleY was present in the saved data.
             if (isScaleChanged && mySpinBack != null)
             {
-                PositionUtils.A(mySpinBack.transform, new UnityEngine.Vector3(scaleX, scaleY, 1));
+                PositionUtils.setLocalScale(mySpinBack.transform, new UnityEngine.Vector3(scaleX, scaleY, 1));
             }
 
             if (mySpinBack != null)

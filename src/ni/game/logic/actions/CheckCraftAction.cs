@@ -128,12 +128,12 @@ namespace ni.game.logic.actions
                 for (int i = 0; i < myCost.Count; i++)
                 {
                     var cost = myCost[i];
-                    GameContext.logicManager.getVariable(cost.A(), 0f).dec(cost.a());
+                    GameContext.logicManager.getVariable(cost.getFirst(), 0f).dec(cost.getSecond());
                 }
                 for (int i = 0; i < myResult.Count; i++)
                 {
                     var result = myResult[i];
-                    GameContext.logicManager.getVariable(result.A(), 0f).inc(result.a());
+                    GameContext.logicManager.getVariable(result.getFirst(), 0f).inc(result.getSecond());
                 }
                 
                 GameContext.eventRouter.fireEvent(new CheckCraftActionEvent(myCost, myResult));
@@ -149,10 +149,10 @@ namespace ni.game.logic.actions
             for (int i = 0; i < myCost.Count; i++)
             {
                 var cost = myCost[i];
-                int value = GameContext.logicManager.getVariableValueAsInt(cost.A(), 0);
+                int value = GameContext.logicManager.getVariableValueAsInt(cost.getFirst(), 0);
                 // The check compares integer values against each cost separately, so a key listed
                 // twice is checked twice against the full stock, not against the combined amount.
-                if (value < cost.a())
+                if (value < cost.getSecond())
                 {
                     return false;
                 }

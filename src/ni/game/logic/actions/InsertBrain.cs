@@ -44,7 +44,7 @@ namespace ni.game.logic.actions
 				// The current pathfinding process is reset before the brain is re-enabled, so the
 				// new task does not resume an old search.
 				unitBrain.SetFindingProcess(PathFindingProcess.None);
-				unitBrain.B();
+				unitBrain.EnableAutostart();
 				// The task is set only after autostart is enabled, and the entity must have
 				// PathFollowerComponent.
 				UnitsManager.setTaskToBrain(entity, myStartBrainTask);

@@ -120,7 +120,7 @@ namespace ni.game.logic.actions {
                 float x = Mathf.Cos(angle) * myRadius;
                 float y = Mathf.Sin(angle) * myRadius;
                 PathFollowerComponent pfc = entity.get<PathFollowerComponent>(PathFollowerComponent.index);
-                pfc.a();
+                pfc.ClearTrip();
                 pfc.SetIsFollowing(true);
                 // The source z is truncated to an int and passed as the spot's layer.
                 pfc.AddCheckpoint(new SpotNode(-1, sourcePosition.x + x, sourcePosition.y + y, 0.1f,

@@ -65,7 +65,7 @@ namespace ni.game.logic.actions {
             IIndexedCollection<SpotNode> checkPoints = pfc.GetCheckpoints();
             if (checkPoints.GetCount() == 0) {
                 GameContext.GetLogger(LogLevel.debug)?.Log("red", "no checkpoints to revert for DeprecatedOnFinishAction2");
-                pfc.a();
+                pfc.ClearTrip();
                 pfc.SetIsFollowing(true);
                 EntityTransform transformComponent = entity.get<EntityTransform>(EntityTransform.index);
                 pfc.AddCheckpoint(new SpotNode(-1, startPosition.x, startPosition.y, 0.1f, transformComponent.GetLayer()));
@@ -76,7 +76,7 @@ namespace ni.game.logic.actions {
                 for (int i = 0; i < checkPoints.GetCount(); i++) {
                     list.Add(checkPoints.GetItem(i));
                 }
-                pfc.a();
+                pfc.ClearTrip();
                 pfc.SetIsFollowing(true);
                 // Re-adding them from last to first reverses the route. For example, A,B,C becomes
                 // C,B,A.

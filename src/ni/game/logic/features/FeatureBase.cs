@@ -251,7 +251,7 @@ namespace ni.game.logic.features
 		{
 			for (int i = 0; i < actions.size (); i++) {
 				JsonSerializer action = actions.getItem (i);
-				myActions.b (ActionFabric.loadFromJson (action));
+				myActions.add (ActionFabric.loadFromJson (action));
 			}
 		}
 
@@ -265,7 +265,7 @@ namespace ni.game.logic.features
 			bool unbindFound = false;
 			for (int i = 0; i < actions.size (); i++) {
 				JsonSerializer action = actions.getItem (i);
-				myActions.b (ActionFabric.loadFromJson (action));
+				myActions.add (ActionFabric.loadFromJson (action));
 
 				Str actionType = action.getStr ("action");
 				if (actionType == SystemStrings.str_changeObjName) {
@@ -378,9 +378,9 @@ namespace ni.game.logic.features
 		/// </summary>
 		public ActionBase getActionByType (Str actionType)
 		{
-			for (int i = 0; i < myActions.A (); i++) {
-				if (myActions.b (i).getType () == actionType) {
-					return myActions.b (i);
+			for (int i = 0; i < myActions.GetCount (); i++) {
+				if (myActions.get (i).getType () == actionType) {
+					return myActions.get (i);
 				}
 			}
 
@@ -400,9 +400,9 @@ namespace ni.game.logic.features
 		public virtual IReadOnlyList<ActionBase> getActionsByType (Str actionType)
 		{
 			var ret = new List<ActionBase> ();
-			for (int i = 0; i < myActions.A (); i++) {
-				if (myActions.b (i).getType () == actionType) {
-					ret.Add (myActions.b (i));
+			for (int i = 0; i < myActions.GetCount (); i++) {
+				if (myActions.get (i).getType () == actionType) {
+					ret.Add (myActions.get (i));
 				}
 			}
 
@@ -438,7 +438,7 @@ namespace ni.game.logic.features
 
 			bool flag;
 			if (conditionDelegate == null) {
-				BlackboardComponent component = entity.B<BlackboardComponent> (BlackboardComponent.index);
+				BlackboardComponent component = entity.getComponent<BlackboardComponent> (BlackboardComponent.index);
 				flag = component != null && component.HasValue (SystemStrings.str_acceptedForWork) ||
 				       canDoActions ();
 			}
@@ -520,7 +520,7 @@ namespace ni.game.logic.features
 			}
 
 			updateChangeVariableActionsFromVar (entity);
-			GameObjectDescriptorComponent component = entity.B<GameObjectDescriptorComponent> (GameObjectDescriptorComponent.index);
+			GameObjectDescriptorComponent component = entity.getComponent<GameObjectDescriptorComponent> (GameObjectDescriptorComponent.index);
 			// The entity must have a GameObjectDescriptorComponent; it is used here without a null
 			// check.
 			if (!Str.isNullOrEmpty (myIndicator)) {
@@ -553,7 +553,7 @@ namespace ni.game.logic.features
 			}
 
 			if (myConditions != null && entity != null) {
-				GameObjectDescriptorComponent component = entity.B<GameObjectDescriptorComponent> (GameObjectDescriptorComponent.index);
+				GameObjectDescriptorComponent component = entity.getComponent<GameObjectDescriptorComponent> (GameObjectDescriptorComponent.index);
 				// The block is stored under a key that includes the id, so
 				// checkAllConditions(entity) can reuse it instead of building a new one.
 				component.SetObject (Str.create (SystemStrings.str_conditionBlock.String + myId), conditionBlock);
@@ -562,7 +562,7 @@ namespace ni.game.logic.features
 
 		private void createActivators (Entity entity, ConditionBlock conditionBlock, JsonSerializer.Array activators)
 		{
-			GameObjectDescriptorComponent go = entity.B<GameObjectDescriptorComponent> (GameObjectDescriptorComponent.index);
+			GameObjectDescriptorComponent go = entity.getComponent<GameObjectDescriptorComponent> (GameObjectDescriptorComponent.index);
 			for (int i = 0; i < activators.size (); i++) {
 				JsonSerializer json = activators.getItem (i);
 				// An activator with no "type" defaults to click.
@@ -676,7 +676,7 @@ namespace ni.game.logic.features
 					if (cpActions != null) {
 						for (int j = 0; j < cpActions.size (); j++) {
 							JsonSerializer cpAction = cpActions.getItem (j);
-							checkpointActions.b (ActionFabric.loadFromJson (cpAction));
+							checkpointActions.add (ActionFabric.loadFromJson (cpAction));
 						}
 					}
 
@@ -703,7 +703,7 @@ namespace ni.game.logic.features
 
 		private void processHoverLeaveActivator (Entity entity, ConditionBlock conditionBlock, GameObjectDescriptorComponent godc)
 		{
-			MeshAnimatorComponent component = entity.B<MeshAnimatorComponent> (MeshAnimatorComponent.index);
+			MeshAnimatorComponent component = entity.getComponent<MeshAnimatorComponent> (MeshAnimatorComponent.index);
 			BaseObject meshAnimator = component.GetMeshAnimator ();
 			meshAnimator.addCollider ();
 
@@ -721,7 +721,7 @@ namespace ni.game.logic.features
 		private void processHoverEnterActivator (Entity entity, ConditionBlock conditionBlock, GameObjectDescriptorComponent godc,
 		                                         bool hoverEnterOnce)
 		{
-			MeshAnimatorComponent component = entity.B<MeshAnimatorComponent> (MeshAnimatorComponent.index);
+			MeshAnimatorComponent component = entity.getComponent<MeshAnimatorComponent> (MeshAnimatorComponent.index);
 			BaseObject meshAnimator = component.GetMeshAnimator ();
 			meshAnimator.addCollider ();
 
@@ -749,7 +749,7 @@ namespace ni.game.logic.features
 
 		private void processClickActivator (Entity entity, ConditionBlock conditionBlock, GameObjectDescriptorComponent godc)
 		{
-			MeshAnimatorComponent component = entity.B<MeshAnimatorComponent> (MeshAnimatorComponent.index);
+			MeshAnimatorComponent component = entity.getComponent<MeshAnimatorComponent> (MeshAnimatorComponent.index);
 			MeshAnimator meshAnimator = component.GetMeshAnimator ();
 			meshAnimator.addCollider ();
 
@@ -771,9 +771,9 @@ namespace ni.game.logic.features
 			{
 				meshAnimator.removeCollider ();
 				meshAnimator.removeBubbleListener (EventDispatcher._leftClickEvent, leftClick);
-				// Unbinding also calls A(true) on the entity's AnimationComponent in addition to
+				// Unbinding also calls SetUpdateEnabled(true) on the entity's AnimationComponent in addition to
 				// removing the click wiring.
-				entity.B<AnimationComponent> (AnimationComponent.index).SetUpdateEnabled (true);
+				entity.getComponent<AnimationComponent> (AnimationComponent.index).SetUpdateEnabled (true);
 			});
 		}
 
@@ -939,8 +939,8 @@ namespace ni.game.logic.features
 
 		protected void setupTimerProgressBar (Entity entity, Str timerCondition)
 		{
-			EntityTransform component = entity.B<EntityTransform> (EntityTransform.index);
-			GameObjectDescriptorComponent godc = entity.B<GameObjectDescriptorComponent> (GameObjectDescriptorComponent.index);
+			EntityTransform component = entity.getComponent<EntityTransform> (EntityTransform.index);
+			GameObjectDescriptorComponent godc = entity.getComponent<GameObjectDescriptorComponent> (GameObjectDescriptorComponent.index);
 			// Any other condition value, including empty, creates no bar.
 			if (timerCondition.Equals (SystemStrings.str_timerProgressBarAlways)) {
 				godc.CreateProgressBar (entity, myStrWorkProgressBar, false).setAlpha (1f);
@@ -1046,7 +1046,7 @@ namespace ni.game.logic.features
 
 		public bool hasTimerTween (Entity entity)
 		{
-			return entity.B<GameObjectDescriptorComponent> (GameObjectDescriptorComponent.index).GetTimer (myId) != null;
+			return entity.getComponent<GameObjectDescriptorComponent> (GameObjectDescriptorComponent.index).GetTimer (myId) != null;
 		}
 
 		/// <summary>
@@ -1063,7 +1063,7 @@ namespace ni.game.logic.features
 		protected virtual TimerTween createTimerTween (Entity entity, bool isRepeatable, BindingProgress timerInfo,
 		                                               ActionHandler tweenCompletedDelegate)
 		{
-			GameObjectDescriptorComponent godc = entity.B<GameObjectDescriptorComponent> (GameObjectDescriptorComponent.index);
+			GameObjectDescriptorComponent godc = entity.getComponent<GameObjectDescriptorComponent> (GameObjectDescriptorComponent.index);
 
 			TimerTween timerTween = null;
 			timerTween = new TimerTween (getTimeForTimerTween (),
@@ -1085,7 +1085,7 @@ namespace ni.game.logic.features
 
 		public void cancelTimerTween (Entity entity)
 		{
-			GameObjectDescriptorComponent godc = entity.B<GameObjectDescriptorComponent> (GameObjectDescriptorComponent.index);
+			GameObjectDescriptorComponent godc = entity.getComponent<GameObjectDescriptorComponent> (GameObjectDescriptorComponent.index);
 			TimerTween tween = godc.GetTimer (myId);
 			if (tween != null) {
 				tween.stop ();
@@ -1095,7 +1095,7 @@ namespace ni.game.logic.features
 
 		public void cancelTimerTween (Entity entity, Guid id, Str strWorkProgressBar = null)
 		{
-			GameObjectDescriptorComponent godc = entity.B<GameObjectDescriptorComponent> (GameObjectDescriptorComponent.index);
+			GameObjectDescriptorComponent godc = entity.getComponent<GameObjectDescriptorComponent> (GameObjectDescriptorComponent.index);
 			TimerTween tween = godc.GetTimer (id);
 			if (tween != null) {
 				tween.stop ();
@@ -1109,7 +1109,7 @@ namespace ni.game.logic.features
 		/// </summary>
 		public void restartTimerTween (Entity entity)
 		{
-			GameObjectDescriptorComponent component = entity.B<GameObjectDescriptorComponent> (GameObjectDescriptorComponent.index);
+			GameObjectDescriptorComponent component = entity.getComponent<GameObjectDescriptorComponent> (GameObjectDescriptorComponent.index);
 			var timerTween = component.GetTimer (myId);
 			if (timerTween != null) {
 				cancelTimerTween (entity);
@@ -1122,7 +1122,7 @@ namespace ni.game.logic.features
 
 		public virtual void unbind (Entity entity)
 		{
-			GameObjectDescriptorComponent go = entity.B<GameObjectDescriptorComponent> (GameObjectDescriptorComponent.index);
+			GameObjectDescriptorComponent go = entity.getComponent<GameObjectDescriptorComponent> (GameObjectDescriptorComponent.index);
 			go.UnbindFeature (this);
 		}
 
@@ -1133,7 +1133,7 @@ namespace ni.game.logic.features
 		public bool checkAllConditions (Entity entity = null)
 		{
 			if (entity != null) {
-				GameObjectDescriptorComponent go = entity.B<GameObjectDescriptorComponent> (GameObjectDescriptorComponent.index);
+				GameObjectDescriptorComponent go = entity.getComponent<GameObjectDescriptorComponent> (GameObjectDescriptorComponent.index);
 				if (go == null) {
 					return false;
 				}

@@ -170,7 +170,7 @@ namespace ni.game.logic.features
             // Removing the flag lets a later bind set the patrol up again; the path follower is
             // stopped so the unit does not keep walking the old route.
             entity.get<BlackboardComponent>(BlackboardComponent.index).RemoveValue(str_patrolBinded);
-            entity.get<PathFollowerComponent>(PathFollowerComponent.index).a();
+            entity.get<PathFollowerComponent>(PathFollowerComponent.index).ClearTrip();
         }
     }
 }

@@ -120,7 +120,7 @@ namespace ni.game.logic.features
                     {
                         // Если юнит не делает ничего полезного
                         meshAnimator.setSequence(SystemStrings.str_run0, SequenceSwitchType.Force);
-                        pathFollowerComponent.a();
+                        pathFollowerComponent.ClearTrip();
                         pathFollowerComponent.SetIsFollowing(true);
                         // Starts at 1 because the first path node is the start spot the unit is
                         // already heading to.

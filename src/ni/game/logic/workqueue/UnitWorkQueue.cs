@@ -237,7 +237,7 @@ namespace ni.game.logic.workqueue
 			// A path follower is added if missing, because processWorkRequest later calls
 			// ReplacePath on it without a null check.
 			PathFollowerComponent pathFollowerComponent = worker.get<PathFollowerComponent>(PathFollowerComponent.index) ?? (PathFollowerComponent)worker.add(GameContext.entityEngine.getComponentPool<PathFollowerComponent>());
-			pathFollowerComponent.a();
+			pathFollowerComponent.ClearTrip();
 			workerStatusComponent.ApplyWorkerStatus(WorkerStatus.AtBase);
 			meshAnimator.setActive(blackboardComponent.GetBool(Str.create("visibleAtBase")));
 			GameContext.eventRouter.fireEvent(new WorkerParkedEvent(role));

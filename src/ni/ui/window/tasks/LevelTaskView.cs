@@ -536,7 +536,7 @@ namespace ni.ui.window.tasks
         {
             base.setTimerText(time);
             var lEntity = getEntity();
-            var lTweenComponent = lEntity.B<TweenRegistry>(TweenRegistry.index);
+            var lTweenComponent = lEntity.getComponent<TweenRegistry>(TweenRegistry.index);
             var lBlinkingTween = lTweenComponent.FindTween(str_blinkingTween);
             if(time < 10)
             {
@@ -567,7 +567,7 @@ namespace ni.ui.window.tasks
             {
                 //отключить таймер
                 var lEntity = getEntity();
-                var lTweenComponent = lEntity.B<TweenRegistry>(TweenRegistry.index);
+                var lTweenComponent = lEntity.getComponent<TweenRegistry>(TweenRegistry.index);
                 var lBlinkingTween = lTweenComponent.FindTween(str_blinkingTween);
                 if(lBlinkingTween != null)
                 {

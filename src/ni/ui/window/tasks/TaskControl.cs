@@ -125,9 +125,9 @@ namespace ni.ui.window.tasks
 
         private void updateCurrentValue()
         {
-            for (var i = myTaskView.A() - 1; i >= 0; i--)
+            for (var i = myTaskView.GetCount() - 1; i >= 0; i--)
             {
-                myTaskView.A(i).setProgressStatus(Task);
+                myTaskView.GetItem(i).setProgressStatus(Task);
             }
         }
 
@@ -172,15 +172,15 @@ namespace ni.ui.window.tasks
 
         private void foreachTaskView(VoidDelegateTaskViewParam voidDelegate)
         {
-            for (int i = myTaskView.A() - 1; i >= 0; i--)
+            for (int i = myTaskView.GetCount() - 1; i >= 0; i--)
             {
-                voidDelegate(myTaskView.A(i));
+                voidDelegate(myTaskView.GetItem(i));
             }
         }
 
         public void removeView(LevelTaskView levelTaskView)
         {
-            myTaskView.b(levelTaskView);
+            myTaskView.Remove(levelTaskView);
         }
 
         public static int totalQuestTasksCount;
@@ -189,7 +189,7 @@ namespace ni.ui.window.tasks
 
         public void addAndInitializeView(LevelTaskView taskView)
         {
-            myTaskView.a(taskView);
+            myTaskView.add(taskView);
             taskView.initialize(this);
         }
 

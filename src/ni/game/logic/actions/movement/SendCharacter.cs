@@ -170,7 +170,7 @@ namespace ni.game.logic.actions.movement
 				var pathFollowerComponent = entity.getOrAddObject<PathFollowerComponent>(PathFollowerComponent.index);
 				// Clears any previous route before the new send so an older checkpoint list is not
 				// followed.
-				pathFollowerComponent.a();
+				pathFollowerComponent.ClearTrip();
 				sendTarget(entity, targets, alternativeTargets, target =>
 				{
 					// A target taken from the alternative list is reached through the alternative dot.

@@ -171,7 +171,7 @@ namespace ni.game.logic.actions.movement
 			layerOut = Mathf.Clamp(layerOut, 0, ConfigConstants.LayersNumber() - 1);
 
 			var pathFollower = character.getObject<PathFollowerComponent>(PathFollowerComponent.index);
-			pathFollower.a();
+			pathFollower.ClearTrip();
 			pathFollower.SetIsFollowing(true);
 			// Checkpoint id -1 marks a point that is not a spot node.
 			pathFollower.AddCheckpoint(new SpotNode(-1, pos.x, pos.y, 0.1f, layerOut, null));

@@ -2,13 +2,13 @@ using System.Text;
 
 namespace App {
   /// <summary>
-  /// Byte coder behind Crypter. A table made by the static A from a dictionary of 32 bytes swaps
+  /// Byte coder behind Crypter. A table made by MakeTable from a dictionary of 32 bytes swaps
   /// the low five bits of every byte, shifted by the byte's position, so equal characters code
   /// differently along the text; the top three bits stay as they are. The encoding table and the
   /// decoding table are inverses of each other, so a decoder made from the same dictionary reads
   /// back what an encoder wrote.
   /// </summary>
-  public class r {
+  public class ByteCoder {
     private const int TABLE_SIZE = 32;
     private const int LOW_BITS = TABLE_SIZE - 1;
     /// <summary>
@@ -22,7 +22,7 @@ namespace App {
     /// Builds the encoding table (a permutation of the dictionary's entries) or, for decoding, its
     /// inverse. The dictionary holds the 32 values 0..31 in any order.
     /// </summary>
-    public static byte[] A(byte[] dictionary, bool forEncoding) {
+    public static byte[] MakeTable(byte[] dictionary, bool forEncoding) {
       var encoding = new byte[TABLE_SIZE];
       for (var i = 0; i < TABLE_SIZE; i++) {
         encoding[i] = dictionary[(i * STRIDE + 7) % TABLE_SIZE];
@@ -38,10 +38,10 @@ namespace App {
     }
 
     /// <summary>
-    /// Sets this coder up with a table from the static A: the encoding table makes an encoder, the
+    /// Sets this coder up with a table from MakeTable: the encoding table makes an encoder, the
     /// decoding one a decoder (isEncoder says which one it is; the table alone decides the work).
     /// </summary>
-    public void A(bool isEncoder, byte[] table) {
+    public void Init(bool isEncoder, byte[] table) {
       myTable = table;
     }
 
@@ -49,7 +49,7 @@ namespace App {
     /// Codes the text. With unicode each character takes two bytes (UTF-16), so the result has an
     /// even length; without it the text is taken as UTF-8.
     /// </summary>
-    public byte[] A(string text, bool unicode) {
+    public byte[] Encode(string text, bool unicode) {
       var bytes = GetEncoding(unicode).GetBytes(text);
       for (var i = 0; i < bytes.Length; i++) {
         var low = (bytes[i] + i) & LOW_BITS;
@@ -59,9 +59,9 @@ namespace App {
     }
 
     /// <summary>
-    /// Reads back text coded by A(text, unicode) with the same unicode flag.
+    /// Reads back text coded by Encode(text, unicode) with the same unicode flag.
     /// </summary>
-    public string a(byte[] bytes, bool unicode) {
+    public string Decode(byte[] bytes, bool unicode) {
       var decoded = new byte[bytes.Length];
       for (var i = 0; i < bytes.Length; i++) {
         var low = (myTable[bytes[i] & LOW_BITS] - i) & LOW_BITS;

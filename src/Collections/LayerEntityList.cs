@@ -2,20 +2,15 @@ namespace Collections
 {
 	/// <summary>
 	/// Read-only view of the entities of one level layer, addressed by position
-	/// (LevelObjectsManager.getLayerEntities). A different type from EntityList: here A(int)
-	/// reads the item at an index.
+	/// (LevelObjectsManager.getLayerEntities).
 	/// </summary>
-	public interface EntityList2<T>
+	public interface LayerEntityList<T>
 	{
 		int GetCount();
-
-		int A();
 
 		int size();
 
 		T GetItem(int index);
-
-		T A(int index);
 
 		T get(int index);
 	}

@@ -5,11 +5,11 @@ namespace Core
     /// <summary>
     /// Posted when the entity engine removes an entity, while its components are still attached.
     /// </summary>
-    public class EntityEvent2 : AbstractEvent
+    public class EntityRemovedEvent : AbstractEvent
     {
         public readonly Entity myEntity;
 
-        public EntityEvent2(Entity entity)
+        public EntityRemovedEvent(Entity entity)
         {
             myEntity = entity;
         }
