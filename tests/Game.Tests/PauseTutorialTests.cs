@@ -13,7 +13,7 @@ using Xunit;
 namespace Game.Tests
 {
     /// <summary>
-    /// Issue 17: the pause menu's layout, and level 1's tutorial script with the ShowHints setting.
+    /// The pause menu's layout, and level 1's tutorial script with the ShowHints setting.
     /// </summary>
     [Collection("GameContext")]
     public class PauseTutorialTests
