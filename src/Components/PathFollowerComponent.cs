@@ -53,9 +53,9 @@ namespace Components
         }
 
         [System.Runtime.CompilerServices.SpecialName]
-        public void SetCurrentGroundType(TerrainType n)
+        public void SetCurrentGroundType(TerrainType groundType)
         {
-            myCurrentGroundType = n;
+            myCurrentGroundType = groundType;
         }
 
         [System.Runtime.CompilerServices.SpecialName]
@@ -65,9 +65,9 @@ namespace Components
         }
 
         [System.Runtime.CompilerServices.SpecialName]
-        public void SetNextGroundType(TerrainType n)
+        public void SetNextGroundType(TerrainType groundType)
         {
-            myNextGroundType = n;
+            myNextGroundType = groundType;
         }
 
         [System.Runtime.CompilerServices.SpecialName]
@@ -77,9 +77,9 @@ namespace Components
         }
 
         [System.Runtime.CompilerServices.SpecialName]
-        public void SetIsSnapped(bool n)
+        public void SetIsSnapped(bool isSnapped)
         {
-            myIsSnapped = n;
+            myIsSnapped = isSnapped;
         }
 
         /// <summary>
@@ -125,9 +125,9 @@ namespace Components
         }
 
         [System.Runtime.CompilerServices.SpecialName]
-        public void SetTargetPlaceName(Str n)
+        public void SetTargetPlaceName(Str placeName)
         {
-            myTargetPlaceName = n;
+            myTargetPlaceName = placeName;
         }
 
         public Entity GetTarget()
@@ -138,20 +138,20 @@ namespace Components
         /// <summary>
         /// A plain target means arrival at the place, so the distance mode is switched off.
         /// </summary>
-        public void SetTarget(Entity n)
+        public void SetTarget(Entity target)
         {
-            myTarget = n;
+            myTarget = target;
             myAtPlaceByDistance = false;
         }
 
         /// <summary>
-        /// Arrival is tested against the distance o rather than the exact place, until SetTarget is
+        /// Arrival is tested against distance rather than the exact place, until SetTarget is
         /// called again.
         /// </summary>
-        public void SetTargetAtDistance(Entity n, float o)
+        public void SetTargetAtDistance(Entity target, float distance)
         {
-            myTarget = n;
-            myDistance = o;
+            myTarget = target;
+            myDistance = distance;
             myAtPlaceByDistance = true;
         }
 
@@ -167,10 +167,10 @@ namespace Components
 
             if (myAtPlaceByDistance)
             {
-                return PathFinderServer.atDistance((Entity) base.GetOwner().getEntity(), this, myTarget, myDistance);
+                return PathFinderServer.atDistance(base.GetOwner().getEntity(), this, myTarget, myDistance);
             }
 
-            return PathFinderServer.atPlace((Entity) base.GetOwner().getEntity(), this, myTarget);
+            return PathFinderServer.atPlace(base.GetOwner().getEntity(), this, myTarget);
         }
 
         [System.Runtime.CompilerServices.SpecialName]
@@ -186,15 +186,15 @@ namespace Components
         }
 
         [System.Runtime.CompilerServices.SpecialName]
-        public void SetFoundPath(PooledList<SpotNode> n)
+        public void SetFoundPath(PooledList<SpotNode> foundPath)
         {
-            myFoundPath = n;
+            myFoundPath = foundPath;
         }
 
         /// <summary>
         /// Takes the argument and does nothing with it; myPath stays as it was.
         /// </summary>
-        public void SetPathNoOp(IIndexedCollection<SpotNode> n)
+        public void SetPathNoOp(IIndexedCollection<SpotNode> path)
         {
 
         }
@@ -207,12 +207,12 @@ namespace Components
         /// <summary>
         /// A null argument leaves the path empty rather than unchanged.
         /// </summary>
-        public void ReplacePath(IIndexedCollection<SpotNode> n)
+        public void ReplacePath(IIndexedCollection<SpotNode> path)
         {
             ClearPath();
-            if (n != null)
+            if (path != null)
             {
-                myPath.addAll(n);
+                myPath.addAll(path);
             }
         }
 
@@ -223,9 +223,9 @@ namespace Components
         }
 
         [System.Runtime.CompilerServices.SpecialName]
-        public void SetCurrentCheckpointIndex(int n)
+        public void SetCurrentCheckpointIndex(int checkpointIndex)
         {
-            myCurrentCheckpoint = n;
+            myCurrentCheckpoint = checkpointIndex;
         }
 
         [System.Runtime.CompilerServices.SpecialName]
@@ -238,16 +238,16 @@ namespace Components
         /// Logs only on a real change, so setting the same value twice writes no log line.
         /// </summary>
         [System.Runtime.CompilerServices.SpecialName]
-        public void SetIsFollowing(bool n)
+        public void SetIsFollowing(bool isFollowing)
         {
-            if (myIsFollowing != n)
+            if (myIsFollowing != isFollowing)
             {
                 if (GameContext.isClickDebug())
                 {
-                    GameContext.GetLogger(LogLevel.debug)?.Log((Entity) base.GetOwner().getEntity(), "isFollowing: " + n, Array.Empty<object>());
+                    GameContext.GetLogger(LogLevel.debug)?.Log(base.GetOwner().getEntity(), "isFollowing: " + isFollowing, Array.Empty<object>());
                 }
 
-                myIsFollowing = n;
+                myIsFollowing = isFollowing;
             }
         }
 
@@ -263,15 +263,15 @@ namespace Components
         /// stopped.
         /// </summary>
         [System.Runtime.CompilerServices.SpecialName]
-        public void SetFindingProcess(PathFindingProcess n)
+        public void SetFindingProcess(PathFindingProcess findingProcess)
         {
             if (pathFindingJob.FindingProcess == PathFindingProcess.Finding)
             {
-                pathFindingJob.cancelPathFinding(n);
+                pathFindingJob.cancelPathFinding(findingProcess);
             }
             else
             {
-                pathFindingJob.FindingProcess = n;
+                pathFindingJob.FindingProcess = findingProcess;
             }
         }
 
@@ -282,9 +282,9 @@ namespace Components
         }
 
         [System.Runtime.CompilerServices.SpecialName]
-        public void SetThresholdIndex(int n)
+        public void SetThresholdIndex(int thresholdIndex)
         {
-            myThresholdIndex = n;
+            myThresholdIndex = thresholdIndex;
         }
 
         public void ClearCheckpoints()
@@ -292,9 +292,9 @@ namespace Components
             myCheckpoints.clear();
         }
 
-        public void AddCheckpoint(SpotNode n)
+        public void AddCheckpoint(SpotNode checkpoint)
         {
-            myCheckpoints.add(n);
+            myCheckpoints.add(checkpoint);
         }
 
         public int GetCheckpointCount()
@@ -315,12 +315,10 @@ namespace Components
         {
             if (myLastCheckPoint != null)
             {
-                SpotNode result = ni.game.based.SpotManager.findNearestSpot(myLastCheckPoint.Position);
-                return result;
+                return ni.game.based.SpotManager.findNearestSpot(myLastCheckPoint.Position);
             }
 
-            SpotNode result2 = ni.game.based.SpotManager.findNearestSpot(base.GetOwner().getComponent<EntityTransform>(EntityTransform.index).GetPosition2D());
-            return result2;
+            return ni.game.based.SpotManager.findNearestSpot(base.GetOwner().getComponent<EntityTransform>(EntityTransform.index).GetPosition2D());
         }
 
         /// <summary>
@@ -372,30 +370,30 @@ namespace Components
 
         public void ColorCheckpoints()
         {
-            int num = 0;
-            while (num < myCheckpoints.GetCount())
+            int i = 0;
+            while (i < myCheckpoints.GetCount())
             {
-                SpotNode spotNode = myCheckpoints.GetItem(num);
+                SpotNode spotNode = myCheckpoints.GetItem(i);
                 var arenaItemObject = spotNode.getSpot();
                 if (arenaItemObject != null)
                 {
                     arenaItemObject.setCustomColor("FF000080");
                 }
 
-                num++;
+                i++;
             }
         }
 
         /// <summary>
-        /// Index of the first spot whose squared distance to n is below HalfSquareSpotSize, or -1
+        /// Index of the first spot whose squared distance to spot is below HalfSquareSpotSize, or -1
         /// if none matches. Both overloads compare squared lengths, so no square root is taken.
         /// </summary>
-        private int FindCheckpointIndex(SpotNode n, IReadOnlyList<SpotNode> o)
+        private int FindCheckpointIndex(SpotNode spot, IReadOnlyList<SpotNode> spots)
         {
-            Vector2 position = n.Position;
-            for (int i = 0; i < o.Count; i++)
+            Vector2 position = spot.Position;
+            for (int i = 0; i < spots.Count; i++)
             {
-                SpotNode spotNode = o[i];
+                SpotNode spotNode = spots[i];
                 if ((position - spotNode.Position).SqrMagnitude() < ni.game.based.SpotManager.HalfSquareSpotSize)
                 {
                     return i;
@@ -405,12 +403,12 @@ namespace Components
             return -1;
         }
 
-        private int FindCheckpointIndex(SpotNode n, PooledList<SpotNode> o)
+        private int FindCheckpointIndex(SpotNode spot, PooledList<SpotNode> spots)
         {
-            Vector2 position = n.Position;
-            for (int i = 0; i < o.GetCount(); i++)
+            Vector2 position = spot.Position;
+            for (int i = 0; i < spots.GetCount(); i++)
             {
-                SpotNode spotNode = o.GetItem(i);
+                SpotNode spotNode = spots.GetItem(i);
                 if ((position - spotNode.Position).SqrMagnitude() < ni.game.based.SpotManager.HalfSquareSpotSize)
                 {
                     return i;
@@ -423,7 +421,7 @@ namespace Components
         /// <summary>
         /// Rebuilds the checkpoints from myPath in one of three ways.
         /// </summary>
-        public void StartPathTo(Entity n)
+        public void StartPathTo(Entity target)
         {
             GameObjectDescriptorComponent descriptor = base.GetOwner().getComponent<GameObjectDescriptorComponent>(GameObjectDescriptorComponent.index);
             // Entities that ignore spots get one terminator checkpoint at the target's dot
@@ -431,9 +429,9 @@ namespace Components
             if (descriptor.GetGameObjectDescriptor() != null && descriptor.GetGameObjectDescriptor().isIgnoreSpots())
             {
                 ClearTrip();
-                Vector2 vector = DotsComponent.GetDotPosition((Core.Entity) n, (Str) null);
-                int num = n.getComponent<EntityTransform>(EntityTransform.index).GetLayer();
-                myCheckpoints.add(new SpotNode(-1, vector.x, vector.y, 0.1f, num, null, true));
+                Vector2 vector = DotsComponent.GetDotPosition(target, null);
+                int layer = target.getComponent<EntityTransform>(EntityTransform.index).GetLayer();
+                myCheckpoints.add(new SpotNode(-1, vector.x, vector.y, 0.1f, layer, null, true));
                 return;
             }
 
@@ -460,10 +458,10 @@ namespace Components
 
             // Continues from the matching spot in the new path. When nothing matches, the index
             // stays at the 0 set by ClearTrip().
-            int num2 = FindCheckpointIndex(spotNode, myCheckpoints);
-            if (num2 != -1)
+            int checkpointIndex = FindCheckpointIndex(spotNode, myCheckpoints);
+            if (checkpointIndex != -1)
             {
-                SetCurrentCheckpointIndex(num2);
+                SetCurrentCheckpointIndex(checkpointIndex);
             }
         }
 
@@ -471,12 +469,12 @@ namespace Components
         /// Terminator spots are not in the spot graph, so their layer and flag are written out as
         /// well. Ordinary spots store only a position.
         /// </summary>
-        private void SerializeSpots(JsonSerializer n, PooledList<SpotNode> o, string p)
+        private void SerializeSpots(JsonSerializer serializer, PooledList<SpotNode> spots, string key)
         {
-            JsonSerializer.Array array = n.addArray(p);
-            for (int i = 0; i < o.GetCount(); i++)
+            JsonSerializer.Array array = serializer.addArray(key);
+            for (int i = 0; i < spots.GetCount(); i++)
             {
-                SpotNode spotNode = o.GetItem(i);
+                SpotNode spotNode = spots.GetItem(i);
                 JsonSerializer jsonSerializer = array.addItem();
                 Vector2 position = spotNode.Position;
                 jsonSerializer.add("x", position.x);
@@ -493,9 +491,9 @@ namespace Components
         /// Terminators are rebuilt as new nodes. Other entries are looked up again as the spot
         /// nearest the stored position.
         /// </summary>
-        private void DeserializeSpots(JsonSerializer n, PooledList<SpotNode> o, string p)
+        private void DeserializeSpots(JsonSerializer serializer, PooledList<SpotNode> spots, string key)
         {
-            JsonSerializer.Array jsonSerializerArray = n.getJsonSerializerArray(p);
+            JsonSerializer.Array jsonSerializerArray = serializer.getJsonSerializerArray(key);
             for (int i = 0; i < jsonSerializerArray.size(); i++)
             {
                 JsonSerializer item = jsonSerializerArray.getItem(i);
@@ -513,14 +511,14 @@ namespace Components
                         item.getFloat("y", 0.0f)));
                 }
 
-                o.add(spotNode);
+                spots.add(spotNode);
             }
         }
 
-        public override void serialize(JsonSerializer n)
+        public override void serialize(JsonSerializer serializer)
         {
-            base.serialize(n);
-            JsonSerializer jsonSerializer = n.addObject("PathFollowerComponent");
+            base.serialize(serializer);
+            JsonSerializer jsonSerializer = serializer.addObject("PathFollowerComponent");
             jsonSerializer.add("FindingProcess", GetFindingProcess().ToString());
             jsonSerializer.add("ThresholdIndex", GetThresholdIndex());
             jsonSerializer.add("isFollowing", GetIsFollowing());
@@ -549,20 +547,20 @@ namespace Components
         /// Loading waits until navigation links are set up, because findNearestSpot needs the spot
         /// graph.
         /// </summary>
-        public override void unSerialize(JsonSerializer n)
+        public override void unSerialize(JsonSerializer serializer)
         {
-            ni.game.based.LevelObject.addDeferredNavigationLink(new ActionHandler(() => DeserializeDeferred(n)));
+            ni.game.based.LevelObject.addDeferredNavigationLink(new ActionHandler(() => DeserializeDeferred(serializer)));
         }
 
-        private void DeserializeDeferred(JsonSerializer n)
+        private void DeserializeDeferred(JsonSerializer serializer)
         {
-            base.unSerialize(n);
-            JsonSerializer jsonSerializer = n.getObject("PathFollowerComponent");
-            string @string = jsonSerializer.getString("FindingProcess", "");
-            PathFindingProcess on;
-            if (!string.IsNullOrEmpty(@string) && Enum.TryParse<PathFindingProcess>(@string, out on))
+            base.unSerialize(serializer);
+            JsonSerializer jsonSerializer = serializer.getObject("PathFollowerComponent");
+            string findingProcessName = jsonSerializer.getString("FindingProcess", "");
+            PathFindingProcess findingProcess;
+            if (!string.IsNullOrEmpty(findingProcessName) && Enum.TryParse<PathFindingProcess>(findingProcessName, out findingProcess))
             {
-                SetFindingProcess(on);
+                SetFindingProcess(findingProcess);
             }
 
             SetThresholdIndex(jsonSerializer.getInt("ThresholdIndex", 0));
@@ -581,12 +579,12 @@ namespace Components
 
             DeserializeSpots(jsonSerializer, myCheckpoints, "myCheckpoints");
             myAtPlaceByDistance = jsonSerializer.getBool("myAtPlaceByDistance");
-            string string2 = jsonSerializer.getString("myTarget");
-            if (!string.IsNullOrEmpty(string2))
+            string targetGuid = jsonSerializer.getString("myTarget");
+            if (!string.IsNullOrEmpty(targetGuid))
             {
                 Guid guid;
                 // If parsing fails, guid stays empty and the target lookup runs with that value.
-                Guid.TryParse(string2, out guid);
+                Guid.TryParse(targetGuid, out guid);
                 // The target is found only after all entities are loaded.
                 ni.game.based.LevelObject.addDeferredLink(new ActionHandler(() =>
                 {
@@ -603,9 +601,9 @@ namespace Components
         {
         }
 
-        public void QueuePathFinding(SpotNode n, SpotNode o, int p, PathFinderServer.PathFindingResult u)
+        public void QueuePathFinding(SpotNode from, SpotNode to, int thresholdIndex, PathFinderServer.PathFindingResult pathFindingResult)
         {
-            pathFindingJob.queuePathFinding(n, o, p, u, myPath);
+            pathFindingJob.queuePathFinding(from, to, thresholdIndex, pathFindingResult, myPath);
         }
 
         public void CancelPathFinding()
@@ -613,16 +611,16 @@ namespace Components
             pathFindingJob.cancelPathFinding(PathFindingProcess.None);
         }
 
-        public void AddListener(ActionHandler n)
+        public void AddListener(ActionHandler listener)
         {
-            pathFindingJob.getListeners().AddListener(n);
+            pathFindingJob.getListeners().AddListener(listener);
         }
 
 #endregion
 
-        public void SetTempTargetSpot(SpotNode n)
+        public void SetTempTargetSpot(SpotNode spot)
         {
-            _temp_targetSpot = n;
+            _temp_targetSpot = spot;
         }
 
         public SpotNode GetTempTargetSpot()
