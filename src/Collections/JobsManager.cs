@@ -17,19 +17,19 @@ namespace Collections
         public Job Create(long inTime, JobCallback job, string jobName, bool repeat = false, int repeatCount = 0) {
             try {
                 myLock.Enter();
-                Job DD;
+                Job created;
                 int cachedJobsNumber = myJobsCache.GetCount();
                 if (cachedJobsNumber == 0) {
                     // myRepeatIn is 0 for a one-shot job. Both processors use that 0 to decide
                     // whether to re-queue.
-                    DD = new Job(job, jobName, repeat ? ((long)inTime) : 0L, repeatCount);
+                    created = new Job(job, jobName, repeat ? inTime : 0L, repeatCount);
                     ++count;
                 } else {
-                    DD = myJobsCache.removeAt(cachedJobsNumber - 1);
-                    DD.Reset(job, jobName, repeat ? ((long)inTime) : 0L, repeatCount);
+                    created = myJobsCache.removeAt(cachedJobsNumber - 1);
+                    created.Reset(job, jobName, repeat ? inTime : 0L, repeatCount);
                 }
-                myJobs.Put(DD.Id, DD);
-                return DD;
+                myJobs.Put(created.Id, created);
+                return created;
             } finally {
                 myLock.Exit();
             }
