@@ -79,12 +79,12 @@ namespace Collections
             if (repeat && inTime == 0L) {
                 throw new GameDataException("repeatable job cannot exectute each 0 milliseconds");
             }
-            Job DD = myJobsManager.Create(inTime, job, jobName, repeat, repeatCount);
+            Job created = myJobsManager.Create(inTime, job, jobName, repeat, repeatCount);
             if (callback != null) {
-                callback(DD.Id);
+                callback(created.Id);
             }
             // Cancel may be called from any thread. The queue itself is touched only in Update.
-            return Enqueue(inTime, DD).Id;
+            return Enqueue(inTime, created).Id;
         }
 
         public int ScheduleRandom(int mean, int deviation, JobCallback job, string jobName) {
@@ -92,11 +92,11 @@ namespace Collections
         }
 
         public void Cancel(int jobId) {
-            Job DD = myJobsManager.GetById(jobId);
-            if (DD == null) {
+            Job job = myJobsManager.GetById(jobId);
+            if (job == null) {
                 return;
             }
-            QueueOperation(DD, true);
+            QueueOperation(job, true);
         }
 
         public void SetExceptionHandler(ErrorHandler exceptionHandler) {
@@ -123,9 +123,9 @@ namespace Collections
         /// its scheduled time.
         /// </summary>
         public void RunJob(int jobId) {
-            Job DD = myJobsManager.GetById(jobId);
-            if (DD != null) {
-                DD.Execute();
+            Job job = myJobsManager.GetById(jobId);
+            if (job != null) {
+                job.Execute();
             }
         }
 
@@ -194,10 +194,10 @@ namespace Collections
             return jobList;
         }
 
-        private Job Enqueue(long inTime, Job DD) {
-            DD.myInTime = inTime;
-            QueueOperation(DD, false);
-            return DD;
+        private Job Enqueue(long inTime, Job job) {
+            job.myInTime = inTime;
+            QueueOperation(job, false);
+            return job;
         }
 
         private JobQueueNode<Job> CreateOperation(Job job, bool cancel, JobQueueNode<Job> next) {
@@ -251,35 +251,35 @@ namespace Collections
             // Truncates milliseconds to a whole number. A float this large loses precision after
             // long sessions.
             long now = (long)(TimeManager.GetRealtimeSinceStartup(myIsGameplayTime) * 1000f);
-            bool isWorkingIJO = false;
+            bool operationsApplied = false;
             try {
                 myQueueOperationsLock.Enter();
                 if (myQueueOperations != null) {
                     // myNext is read after RecycleOperation. This works because nodes are not
                     // popped again until this loop ends.
                     for (JobQueueNode<Job> begin = myQueueOperations; begin != null; begin = begin.myNext) {
-                        Job DD = begin.myJob;
-                        if (begin == DD.myQueueOP) {
+                        Job job = begin.myJob;
+                        if (begin == job.myQueueOP) {
                             if (begin.myIsCancel) {
-                                myJobsQueue.Remove(DD);
-                                myJobsManager.Release(DD);
+                                myJobsQueue.Remove(job);
+                                myJobsManager.Release(job);
                             }
                             else {
-                                DD.myStartTime = now;
-                                DD.myExecutionTime = now + DD.myInTime;
-                                myJobsQueue.Insert(DD);
+                                job.myStartTime = now;
+                                job.myExecutionTime = now + job.myInTime;
+                                myJobsQueue.Insert(job);
                             }
                         }
                         RecycleOperation(begin);
                     }
                     myQueueOperations = null;
-                    isWorkingIJO = true;
+                    operationsApplied = true;
                 }
             } finally {
                 myQueueOperationsLock.Exit();
             }
             // Recomputes the wake-up time only when operations changed the tree.
-            if (isWorkingIJO) {
+            if (operationsApplied) {
                 if (myJobsQueue.Count == 0) {
                     myAwaitingTime = FLOAT_MAX_VALUE;
                 }
