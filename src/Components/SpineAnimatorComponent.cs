@@ -21,13 +21,13 @@ namespace Components
             spineAnimator = null;
         }
 
-        public override void serialize(JsonSerializer n)
+        public override void serialize(JsonSerializer serializer)
         {
             // Name and type go into the same object the base class writes into, not into a
             // sub-object.
-            n.add("name", spineAnimator.getName());
-            n.add("type", str_spineAnimator);
-            base.serialize(n);
+            serializer.add("name", spineAnimator.getName());
+            serializer.add("type", str_spineAnimator);
+            base.serialize(serializer);
         }
     }
 }

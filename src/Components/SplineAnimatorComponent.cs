@@ -21,12 +21,12 @@ namespace Components
             splineAnimator = null;
         }
 
-        public override void serialize(JsonSerializer n)
+        public override void serialize(JsonSerializer serializer)
         {
             // Writes into the same object as the base class, as the spine animator component does.
-            n.add("name", splineAnimator.getName());
-            n.add("type", str_splineAnimator);
-            base.serialize(n);
+            serializer.add("name", splineAnimator.getName());
+            serializer.add("type", str_splineAnimator);
+            base.serialize(serializer);
         }
     }
 }

@@ -18,17 +18,17 @@ namespace Components
             mySpot = null;
         }
 
-        public override void serialize(JsonSerializer n)
+        public override void serialize(JsonSerializer serializer)
         {
-            base.serialize(n);
-            n.add("type", "spot");
-            n.add("t", mySpot.myType);
+            base.serialize(serializer);
+            serializer.add("type", "spot");
+            serializer.add("t", mySpot.myType);
         }
 
-        public override void unSerialize(JsonSerializer n)
+        public override void unSerialize(JsonSerializer serializer)
         {
-            base.unSerialize(n);
-            mySpot.myType = n.getInt("t");
+            base.unSerialize(serializer);
+            mySpot.myType = serializer.getInt("t");
         }
     }
 }
