@@ -11,8 +11,8 @@ namespace Events
             { this.locale = locale; }
         }
         
-        public static void AddListener(EventCallback<LocaleChangedEvent> a1) {
-            GameContext.eventRouter.registerListener(a1);
+        public static void AddListener(EventCallback<LocaleChangedEvent> listener) {
+            GameContext.eventRouter.registerListener(listener);
         }
 
         /// <summary>

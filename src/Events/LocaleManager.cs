@@ -43,31 +43,31 @@ namespace Events
         /// <summary>
         /// Until SetKey has run, the current table is null, so lookups throw.
         /// </summary>
-        public bool HasKey(Str a1) {
-            return myCurrentLoc.ContainsKey(a1);
+        public bool HasKey(Str key) {
+            return myCurrentLoc.ContainsKey(key);
         }
 
-        public string Resolve(string a1) {
-            if (!global::ni.utils.str.StringUtils.isValidLocalizationKey(a1)) 
-                return a1;
+        public string Resolve(string text) {
+            if (!global::ni.utils.str.StringUtils.isValidLocalizationKey(text)) 
+                return text;
             // Keys are stored lower-cased, so lookups lower-case too. A string with no existing
             // Str is returned unchanged.
-            Str str = Str.get(a1.ToLower());
+            Str str = Str.get(text.ToLower());
             if (str != null) 
                 return LookupLocalized(str);
-            return a1;
+            return text;
         }
 
-        public string GetString(Str a1) {
-            if (!a1.isValidLocalizationKey()) 
-                return a1.String;
-            return LookupLocalized(a1);
+        public string GetString(Str key) {
+            if (!key.isValidLocalizationKey()) 
+                return key.String;
+            return LookupLocalized(key);
         }
 
-        public string LookupLocalized(Str a1) {
-            myCurrentLoc.TryGetValue(a1.toLower(), out string text);
+        public string LookupLocalized(Str key) {
+            myCurrentLoc.TryGetValue(key.toLower(), out string text);
             // An unknown key falls back to the key text itself.
-            if (text == null) return a1.String;
+            if (text == null) return key.String;
             return text;
         }
         private static string LoadLocalizationText() {
@@ -84,40 +84,40 @@ namespace Events
             myLocales.Clear();
             myLocalesMap.Clear();
             // Rows split on CRLF or bare LF line endings.
-            string[] array = LoadLocalizationText().Split(new[] {"\r\n", "\n"}, StringSplitOptions.None);
+            string[] lines = LoadLocalizationText().Split(new[] {"\r\n", "\n"}, StringSplitOptions.None);
             // Header row: column 0 holds the keys and each later column is a locale. Empty and
             // repeated locale names are skipped, and positions in list follow the kept columns.
-            string[] array2 = array[0].Split('\t');
+            string[] header = lines[0].Split('\t');
             List<Dictionary<Str, string>> list = new List<Dictionary<Str, string>>();
-            for (int i = 1; i < array2.Length; i++) {
-                Str ruu = Str.create(array2[i]);
-                ResourceGroup localeOut = new ResourceGroup(ruu);
-                if (!string.IsNullOrEmpty(ruu.String) && !myLocales.ContainsKey(localeOut))
+            for (int i = 1; i < header.Length; i++) {
+                Str localeName = Str.create(header[i]);
+                ResourceGroup localeOut = new ResourceGroup(localeName);
+                if (!string.IsNullOrEmpty(localeName.String) && !myLocales.ContainsKey(localeOut))
                 {
                     Dictionary<Str, string> hashtable = new Dictionary<Str, string>();
                     myLocales.Add(localeOut, hashtable);
                     list.Add(hashtable);
 
-                    myLocalesMap.Add(ruu, localeOut);
+                    myLocalesMap.Add(localeName, localeOut);
                 }
             }
-            for (int j = 1; j < array.Length; j++) {
-                string[] array3 = array[j].Split('\t');
+            for (int j = 1; j < lines.Length; j++) {
+                string[] row = lines[j].Split('\t');
                 // Index k assumes no header column was skipped; after a skip, later locales read
                 // the wrong column.
                 for (int k = 0; k < list.Count; k++)
                 {
-                    Str key = Str.create(array3[0].Trim().ToLower());
+                    Str key = Str.create(row[0].Trim().ToLower());
                     // For a duplicate key the first row wins, and the duplicate is logged once for
                     // each locale.
                     if (list[k].ContainsKey(key))
                         GameContext.GetLogger(LogLevel.error)?.Log("red", "Дубликат ключа локализации: " + key);
-                    else if (array3.Length <= k + 1)
+                    else if (row.Length <= k + 1)
                     {
                         Debug.LogError("missing locale entry: " + key);
                         list[k].Add(key, string.Empty);
                     }
-                    else list[k].Add(key, array3[k + 1]);
+                    else list[k].Add(key, row[k + 1]);
                 }
             }
         }
