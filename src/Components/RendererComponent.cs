@@ -24,9 +24,9 @@ namespace Components
             baseObject = null;
         }
 
-        public override void serialize(JsonSerializer k)
+        public override void serialize(JsonSerializer serializer)
         {
-            base.serialize(k);
+            base.serialize(serializer);
             // Without a renderer holder nothing is written, and on load nothing is read.
             if (baseObject == null || baseObject.rendererHolder == null)
             {
@@ -38,57 +38,57 @@ namespace Components
             // 5, dst 1, tiling scale 1.
             if (!baseObject.rendererHolder.useAlphaWithCollider)
             {
-                k.add("useAlphaWithCollider", false);
+                serializer.add("useAlphaWithCollider", false);
             }
 
             var hsba = baseObject.HSBA;
             if (hsba.x != 0.0f)
             {
-                k.add("hue", ni.utils.color.ColorUtil.unityHueToEditorHue(hsba.x));
+                serializer.add("hue", ni.utils.color.ColorUtil.unityHueToEditorHue(hsba.x));
             }
 
             if (hsba.y != 0.0f)
             {
-                k.add("saturation",
+                serializer.add("saturation",
                     ni.utils.color.ColorUtil.unitySaturationToEditorSaturation(hsba.y));
             }
 
             if (hsba.z != 0.0f)
             {
-                k.add("lightness",
+                serializer.add("lightness",
                     ni.utils.color.ColorUtil.unityLightnessToEditorLightness(hsba.z));
             }
 
             if (hsba.w < 1.0f)
             {
-                k.add("alpha", ni.utils.color.ColorUtil.unityAlphaToEditorAlpha(hsba.w));
+                serializer.add("alpha", ni.utils.color.ColorUtil.unityAlphaToEditorAlpha(hsba.w));
             }
 
             var rgbt = baseObject.RGBT;
             if (rgbt.x != 1.0f)
             {
-                k.add("redTint", rgbt.x);
+                serializer.add("redTint", rgbt.x);
             }
 
             if (rgbt.y != 1.0f)
             {
-                k.add("greenTint", rgbt.y);
+                serializer.add("greenTint", rgbt.y);
             }
 
             if (rgbt.z != 1.0f)
             {
-                k.add("blueTint", rgbt.z);
+                serializer.add("blueTint", rgbt.z);
             }
 
             if (rgbt.w != 0.0f)
             {
-                k.add("alphaTint", rgbt.w);
+                serializer.add("alphaTint", rgbt.w);
             }
 
             var hueChanges = baseObject.HueChangeList;
             if (hueChanges != null)
             {
-                var array = k.addArray("hueChanges");
+                var array = serializer.addArray("hueChanges");
 
                 for (var index = 0; index < hueChanges.Count; index++)
                 {
@@ -99,73 +99,71 @@ namespace Components
 
             if (baseObject.isBlending)
             {
-                k.add("isBlending", true);
+                serializer.add("isBlending", true);
             }
 
             if (baseObject.SrcMode != 5)
             {
-                k.add("srcMode", baseObject.SrcMode);
+                serializer.add("srcMode", baseObject.SrcMode);
             }
 
             if (baseObject.DstMode != 1)
             {
-                k.add("dstMode", baseObject.DstMode);
+                serializer.add("dstMode", baseObject.DstMode);
             }
 
             if (baseObject.rendererHolder.isTiled())
             {
-                k.add("useTiling", true);
+                serializer.add("useTiling", true);
 
                 var scaleX = baseObject.rendererHolder.getTilingScaleX();
                 var scaleY = baseObject.rendererHolder.getTilingScaleY();
                 if (scaleX != 1.0f)
                 {
-                    k.add("tilingScaleX", scaleX);
+                    serializer.add("tilingScaleX", scaleX);
                 }
 
                 if (scaleY != 1.0f)
                 {
-                    k.add("tilingScaleY", scaleY);
+                    serializer.add("tilingScaleY", scaleY);
                 }
             }
         }
 
-        public override void unSerialize(JsonSerializer k)
+        public override void unSerialize(JsonSerializer serializer)
         {
-            base.unSerialize(k);
+            base.unSerialize(serializer);
             if (baseObject == null || baseObject.rendererHolder == null)
             {
                 return;
             }
 
-            var flag = k.getBool("useAlphaWithCollider", true);
-
-            baseObject.rendererHolder.useAlphaWithCollider = flag;
+            baseObject.rendererHolder.useAlphaWithCollider = serializer.getBool("useAlphaWithCollider", true);
 
             var hueInInt =
-                k.getInt("hue", 0);
+                serializer.getInt("hue", 0);
             var saturationInInt =
-                k.getInt("saturation", 0);
+                serializer.getInt("saturation", 0);
             var lightnessInInt =
-                k.getInt("lightness", 0);
+                serializer.getInt("lightness", 0);
             var alphaInInt =
-                k.getInt("alpha", 100);
+                serializer.getInt("alpha", 100);
 
-            var num = ni.utils.color.ColorUtil.editorHueToUnityHue(hueInInt);
-            var num2 = ni.utils.color.ColorUtil.editorSaturationToUnitySaturation(saturationInInt);
-            var num3 = ni.utils.color.ColorUtil.editorLightnessToUnityLightness(lightnessInInt);
-            var num4 = ni.utils.color.ColorUtil.editorAlphaToUnityAlpha(alphaInInt);
+            var hue = ni.utils.color.ColorUtil.editorHueToUnityHue(hueInInt);
+            var saturation = ni.utils.color.ColorUtil.editorSaturationToUnitySaturation(saturationInInt);
+            var lightness = ni.utils.color.ColorUtil.editorLightnessToUnityLightness(lightnessInInt);
+            var alpha = ni.utils.color.ColorUtil.editorAlphaToUnityAlpha(alphaInInt);
 
-            baseObject.HSBA = new UnityEngine.Vector4(num, num2, num3, num4);
+            baseObject.HSBA = new UnityEngine.Vector4(hue, saturation, lightness, alpha);
 
-            var redTint = k.getFloat("redTint", 1.0f);
-            var greenTint = k.getFloat("greenTint", 1.0f);
-            var blueTint = k.getFloat("blueTint", 1.0f);
-            var alphaTint = k.getFloat("alphaTint", 0.0f);
+            var redTint = serializer.getFloat("redTint", 1.0f);
+            var greenTint = serializer.getFloat("greenTint", 1.0f);
+            var blueTint = serializer.getFloat("blueTint", 1.0f);
+            var alphaTint = serializer.getFloat("alphaTint", 0.0f);
 
             baseObject.RGBT = new UnityEngine.Vector4(redTint, greenTint, blueTint, alphaTint);
 
-            var jsonSerializerArray = k.getJsonSerializerArray("hueChanges");
+            var jsonSerializerArray = serializer.getJsonSerializerArray("hueChanges");
             // Cleared first so that loaded hue changes replace the old list instead of adding to
             // it.
             baseObject.HueChangeList = null;
@@ -180,14 +178,14 @@ namespace Components
                 }
             }
 
-            baseObject.isBlending = k.getBool("isBlending", false);
+            baseObject.isBlending = serializer.getBool("isBlending", false);
 
-            baseObject.SrcMode = k.getInt("srcMode", 5);
-            baseObject.DstMode = k.getInt("dstMode", 1);
-            if (k.getBool("useTiling"))
+            baseObject.SrcMode = serializer.getInt("srcMode", 5);
+            baseObject.DstMode = serializer.getInt("dstMode", 1);
+            if (serializer.getBool("useTiling"))
             {
-                var scaleX = k.getFloat("tilingScaleX", 1);
-                var scaleY = k.getFloat("tilingScaleY", 1);
+                var scaleX = serializer.getFloat("tilingScaleX", 1);
+                var scaleY = serializer.getFloat("tilingScaleY", 1);
                 baseObject.rendererHolder.tiling(scaleX, scaleY);
             }
 
@@ -203,11 +201,11 @@ namespace Components
         private void CheckDuplicateHueChanges()
         {
             var hueChangeList = baseObject.HueChangeList;
-            for (var num = 0; num < hueChangeList.Count; num++)
+            for (var i = 0; i < hueChangeList.Count; i++)
             {
-                for (var num2 = num + 1; num2 < hueChangeList.Count; num2++)
+                for (var j = i + 1; j < hueChangeList.Count; j++)
                 {
-                    if (hueChangeList[num].Equals(hueChangeList[num2]))
+                    if (hueChangeList[i].Equals(hueChangeList[j]))
                     {
                         GameContext.GetLogger(LogLevel.error)?.Log("red",
                             "Duplicate HueChange parameters. Entity name: " +
@@ -219,9 +217,9 @@ namespace Components
             }
         }
 
-        public static bool IsValid(RendererComponent k)
+        public static bool IsValid(RendererComponent component)
         {
-            if (k == null || k.baseObject == null || k.baseObject.rendererHolder == null)
+            if (component == null || component.baseObject == null || component.baseObject.rendererHolder == null)
             {
                 return false;
             }
