@@ -310,8 +310,7 @@ namespace Components {
         /// created by ShowWorkProgressBar.
         /// </summary>
         public bool updateWorkProgressByClick(int totalClickCount) {
-            float value = (totalClickCount / (float)100);
-            myWorkPercentage += value;
+            myWorkPercentage += (totalClickCount / (float)100);
             myWorkProgressBarWindow.setValue(myWorkPercentage, false);
             return myWorkPercentage >= 1;
         }
@@ -394,11 +393,11 @@ namespace Components {
             // IsFeatureUnbinded already sees true.
             myUnbindedFeatures.Add(featureInFeatures);
 
-            List<ActionHandler> keys;
-            myUnbindMap.TryGetValue(featureInFeatures, out keys);
-            if (keys != null) {
-                for (int i = 0; i < keys.Count; i++) {
-                    keys[i]();
+            List<ActionHandler> unbindCallbacks;
+            myUnbindMap.TryGetValue(featureInFeatures, out unbindCallbacks);
+            if (unbindCallbacks != null) {
+                for (int i = 0; i < unbindCallbacks.Count; i++) {
+                    unbindCallbacks[i]();
                 }
 
                 // The callback list is emptied but kept, so a second unbind does not run the
@@ -497,13 +496,13 @@ namespace Components {
             return myTargetSpots.GetCount() > 0;
         }
 
-        public void UnblockSpots(ActionHandler vd) {
+        public void UnblockSpots(ActionHandler onUnblocked) {
             // Cost providers are removed right away. The callback and the events are deferred to a
             // gameplay job, so listeners run after this frame's changes.
-            SpotManager.removeBlocker((Entity)GetOwner().GetEntity(), myBusySpots);
+            SpotManager.removeBlocker(GetOwner().GetEntity(), myBusySpots);
             myBusySpots.Clear();
             GameContext.gameplayProcessor.Schedule(0L, new JobCallback(delegate () {
-                vd();
+                onUnblocked();
                 GameContext.eventRouter.fireEvent(mySpotUnblocked);
                 GameContext.eventRouter.fireEvent(mySpotUnblockedEvent);
             }), "removeBlockedSpots", false, 0, null);
@@ -559,8 +558,7 @@ namespace Components {
             base.PrepareForSerialization();
 
             if (myGameObjectDescriptor != null && !myGameObjectDescriptor.isEmptyDescriptor()) {
-                Entity owner = (Entity)GetOwner().GetEntity();
-                myGameObjectDescriptor.beforeSerialization(owner);
+                myGameObjectDescriptor.beforeSerialization(GetOwner().GetEntity());
             }
         }
 
@@ -617,7 +615,7 @@ namespace Components {
         }
 
         public void StopFollowingAtPlace() {
-            myGameObjectDescriptor.stopFollowingAtPlace((Entity)GetOwner().GetEntity());
+            myGameObjectDescriptor.stopFollowingAtPlace(GetOwner().GetEntity());
         }
 
 
