@@ -103,7 +103,7 @@ namespace Components
         /// </summary>
         public void ApplyWorkerStatus(WorkerStatus status) {
             myWorkerStatus = status;
-            var worker = (Entity) GetOwner().getEntity();
+            var worker = GetOwner().getEntity();
             switch (GetWorkerStatus()) {
                 // None only removes the worker from the at-base list. Its membership in the other
                 // two lists is left as it was.
@@ -131,9 +131,9 @@ namespace Components
                     removeFromWorkersAtBaseQueue(myRole, worker);
                     GameContext.eventRouter.fireEvent(new WorkerBusyEvent(myRole));
                     
-                    var wp = worker.getComponent<BlackboardComponent>(BlackboardComponent.index);
-                    if (wp.HasValue(SystemStrings.str_worker_parked)) {
-                        wp.RemoveValue(SystemStrings.str_worker_parked);
+                    var blackboard = worker.getComponent<BlackboardComponent>(BlackboardComponent.index);
+                    if (blackboard.HasValue(SystemStrings.str_worker_parked)) {
+                        blackboard.RemoveValue(SystemStrings.str_worker_parked);
                     }
                     
                     GameContext.eventRouter.fireEvent(new WorkersAmountAtBaseChangedEvent(myRole, CountWorkersAtBase(myRole)));
@@ -143,9 +143,9 @@ namespace Components
             }
         }
 
-        public override void serialize(JsonSerializer pool) {
-            base.serialize(pool);
-            var dto = pool.addObject("UnitWorkComponent");
+        public override void serialize(JsonSerializer serializer) {
+            base.serialize(serializer);
+            var dto = serializer.addObject("UnitWorkComponent");
             // The working process is saved only together with a work order. On load, a missing
             // value makes TryParse leave the enum at its default.
             if (GetWorkOrder() != null) {
@@ -170,9 +170,9 @@ namespace Components
         /// base entities may not be loaded yet. The status is applied right away, so the worker
         /// enters the role lists during load.
         /// </summary>
-        public override void unSerialize(JsonSerializer dto) {
-            base.unSerialize(dto);
-            var data = dto.getObject("UnitWorkComponent");
+        public override void unSerialize(JsonSerializer serializer) {
+            base.unSerialize(serializer);
+            var data = serializer.getObject("UnitWorkComponent");
 
             if (data != null) {
                 var woD = data.getObject("WorkOrder");
@@ -287,9 +287,9 @@ namespace Components
                 for (var i = 0; i < list.GetCount(); i++) {
                     list.GetItem(i).getComponent<BlackboardComponent>(BlackboardComponent.index).SetVector3(SystemStrings.str_workerParkedPosition, sPos);
 
-                    var mi = list.GetItem(i).getComponent<EntityTransform>(EntityTransform.index);
-                    mi.SetPosition(sPos);
-                    mi.ApplyChanges();
+                    var transform = list.GetItem(i).getComponent<EntityTransform>(EntityTransform.index);
+                    transform.SetPosition(sPos);
+                    transform.ApplyChanges();
                 }
             }
         }
@@ -334,17 +334,17 @@ namespace Components
         }
 
         /// <summary>
-        /// Removes up to num of the first at-base workers. If removing an entity also removes it
-        /// from this list, the index skips items, so fewer than num may actually be destroyed.
+        /// Removes up to count of the first at-base workers. If removing an entity also removes it
+        /// from this list, the index skips items, so fewer than count may actually be destroyed.
         /// </summary>
-        public static void DestroyWorkersAtBase(Str workerRole, int num) {
-            if (num == 0) {
+        public static void DestroyWorkersAtBase(Str workerRole, int count) {
+            if (count == 0) {
                 return;
             }
 
             var queue = GetWorkersAtBase(workerRole);
 
-            for (var i = 0; i < queue.GetCount() && num != 0; num--, i++) {
+            for (var i = 0; i < queue.GetCount() && count != 0; count--, i++) {
                 DestroyWorkerEntity(queue.GetItem(i));
             }
         }
@@ -401,7 +401,7 @@ namespace Components
             var fw = GetWorkOrder().ActorWorkFeature.getWorkCompletedWorkerFeature(myRole);
 
             if (fw != null) {
-                fw.doActions((Entity) GetOwner().getEntity(), null);
+                fw.doActions(GetOwner().getEntity(), null);
                 return;
             }
 
