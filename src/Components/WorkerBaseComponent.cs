@@ -28,8 +28,8 @@ namespace Components
         /// The added event is fired before the base is stored and registered, so a listener will
         /// not yet see it in the role lists.
         /// </summary>
-        public WorkerBase CreateWorkerBase(Str role, int rad, bool isMainBase) {
-            var wb = new WorkerBase((Entity) GetOwner().getEntity(), role, rad, isMainBase);
+        public WorkerBase CreateWorkerBase(Str role, int capacity, bool isMainBase) {
+            var wb = new WorkerBase(GetOwner().getEntity(), role, capacity, isMainBase);
             
             WorkerBaseAddedEvent.Publish(wb);
             
@@ -189,27 +189,27 @@ namespace Components
             
             myBases.clear();
             
-            GameContext.eventRouter.fireEvent(new WorkerBaseReadyForRemove((Entity) GetOwner().getEntity()));
+            GameContext.eventRouter.fireEvent(new WorkerBaseReadyForRemove(GetOwner().getEntity()));
         }
 
-        public override void serialize(JsonSerializer pool) {
-            base.serialize(pool);
-            var dto = pool.addObject("WorkerBaseComponent");
+        public override void serialize(JsonSerializer serializer) {
+            base.serialize(serializer);
+            var dto = serializer.addObject("WorkerBaseComponent");
             
             if (myBases.size() > 0) {
                 var arr = dto.addArray("bases");
 
                 for (var i = 0; i < myBases.size(); i++) {
-                    var wb = arr.addItem();
+                    var item = arr.addItem();
                     
-                    myBases.get(i).serialize(wb);
+                    myBases.get(i).serialize(item);
                 }
             }
         }
 
-        public override void unSerialize(JsonSerializer dto) {
-            base.unSerialize(dto);
-            var data = dto.getObject("WorkerBaseComponent");
+        public override void unSerialize(JsonSerializer serializer) {
+            base.unSerialize(serializer);
+            var data = serializer.getObject("WorkerBaseComponent");
             if (data != null) {
                 var arr = data.getJsonSerializerArray("bases");
                 if (arr != null) {
@@ -222,7 +222,7 @@ namespace Components
                         // is replaced, and the loaded base takes over that base's indicator if it
                         // has none of its own.
                         LevelObject.addDeferredLink(() => {
-                                                        WorkersCountIndicator flag = null;
+                                                        WorkersCountIndicator oldIndicator = null;
                                                         
                                                         for (int j = 0; j < myBases.size(); j++) {
                                                             var wb = myBases.get(j);
@@ -235,7 +235,7 @@ namespace Components
                                                                     break;
                                                                 }
 
-                                                                flag = wb.Indicator as WorkersCountIndicator;
+                                                                oldIndicator = wb.Indicator as WorkersCountIndicator;
 
                                                                 break;
                                                             }
@@ -243,9 +243,9 @@ namespace Components
 
                                                         myBases.add(workerBase);
                                                         addWorkerByRole(workerBase);
-                                                        if (flag != null && workerBase.Indicator == null) {
-                                                            flag.WorkerBase = workerBase;
-                                                            workerBase.Indicator = flag;
+                                                        if (oldIndicator != null && workerBase.Indicator == null) {
+                                                            oldIndicator.WorkerBase = workerBase;
+                                                            workerBase.Indicator = oldIndicator;
                                                             workerBase.Indicator.update();
                                                         }
                                                     }
