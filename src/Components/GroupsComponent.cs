@@ -43,7 +43,7 @@ namespace Components {
             // the entity leaves every group it joined. Needs a mesh animator already set.
             GetOwner().Get<MeshAnimatorComponent>(MeshAnimatorComponent.index).GetMeshAnimator().addDestroyHandler(new HookHandler(delegate () {
                 if (GetOwner() != null) {
-                    GroupRegistry.UnregisterEntity(groupId, (Entity)GetOwner().GetEntity());
+                    GroupRegistry.UnregisterEntity(groupId, GetOwner().GetEntity());
                 }
             }), null);
         }

@@ -37,7 +37,7 @@ public class RunToPackageNode : Node {
         if (package == null || !package.isAlive()) {
             return NodeResult.Failure;
         }
-        SpotNode exactTarget = SpotManager.findNearestSpot(DotsComponent.GetDotPosition((Core.Entity) package, null));
+        SpotNode exactTarget = SpotManager.findNearestSpot(DotsComponent.GetDotPosition(package, null));
         
         // The start checkpoint is added even when no spot is found near the package, so the path
         // can hold just one checkpoint.
