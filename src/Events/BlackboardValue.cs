@@ -44,11 +44,11 @@ namespace Events {
         /// </summary>
         public void Serialize(JsonSerializer serializer, string key) {
             JsonSerializer.Array array = serializer.addArray(key, null);
-            int num = 0;
-            while (num < this.myArray.GetCount()) {
-                object value = this.myArray.get(num);
+            int i = 0;
+            while (i < this.myArray.GetCount()) {
+                object value = this.myArray.get(i);
                 SerializeValue(array.addItem(), value);
-                num++;
+                i++;
             }
         }
 
@@ -61,8 +61,8 @@ namespace Events {
             if (jsonSerializerArray == null) {
                 throw new GameLoadException("myBindKeys.Count == 0");
             }
-            for (int num = 0; num < jsonSerializerArray.size(); num++) {
-                JsonSerializer item = jsonSerializerArray.getItem(num);
+            for (int i = 0; i < jsonSerializerArray.size(); i++) {
+                JsonSerializer item = jsonSerializerArray.getItem(i);
                 object value = DeserializeValue(item.getStr("type"), item);
                 this.myArray.add(value);
             }
@@ -111,8 +111,8 @@ namespace Events {
             // Invariant culture keeps '.' as the decimal separator whatever the machine locale is,
             // so 1.5 is written as "1.5" and never as "1,5".
             if (value is float) {
-                float num = (float) value;
-                serializer.add("value", num.ToString(CultureInfo.InvariantCulture));
+                float floatValue = (float) value;
+                serializer.add("value", floatValue.ToString(CultureInfo.InvariantCulture));
                 return;
             }
             // Any other type is written with ToString(), but only the types listed in

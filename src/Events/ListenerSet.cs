@@ -19,14 +19,14 @@ namespace Events {
         /// shift the ones not yet called.
         /// </summary>
         public void InvokeAll() {
-            int num = this.myListeners.GetCount() - 1;
-            while (num >= 0) {
+            int i = this.myListeners.GetCount() - 1;
+            while (i >= 0) {
                 try {
-                    this.myListeners.get(num)();
+                    this.myListeners.get(i)();
                 } catch (System.Exception ex) {
                     GameContext.errorManager.registerException(ex, "");
                 }
-                num--;
+                i--;
             }
         }
     }
