@@ -63,8 +63,7 @@ namespace Collections
 
 		public void Push(T element)
 		{
-			LinkedListNode<T> node = new LinkedListNode<T>(element);
-			AddLast(node);
+			AddLast(new LinkedListNode<T>(element));
 			// Adds first and then trims, so Count briefly exceeds the cap by one. With a cap of 3,
 			// pushing a fourth element evicts the first one pushed.
 			if (base.Count > myMaxSize)
@@ -127,12 +126,12 @@ namespace Collections
 
 		public static int ComputeBucket(object key, int size)
 		{
-			int num = key.GetHashCode();
-			if (num < 0)
+			int hash = key.GetHashCode();
+			if (hash < 0)
 			{
-				num = -num;
+				hash = -hash;
 			}
-			return num % size;
+			return hash % size;
 		}
 	}
 	/// <summary>
@@ -204,9 +203,9 @@ namespace Collections
 				while (m_Current == null)
 				{
 					Entry[] hashTable = m_HashTable;
-					int num;
-					m_iCurrentIndex = (num = m_iCurrentIndex + 1);
-					m_Current = hashTable[num];
+					int nextIndex;
+					m_iCurrentIndex = (nextIndex = m_iCurrentIndex + 1);
+					m_Current = hashTable[nextIndex];
 				}
 				m_iReturned++;
 				return true;
@@ -302,11 +301,11 @@ namespace Collections
 			// the bucket that key hashes to.
 			entry.Next = m_HashTable[ppIndex];
 			m_HashTable[ppIndex] = entry;
-			int num = m_iCount + 1;
-			m_iCount = num;
+			int newCount = m_iCount + 1;
+			m_iCount = newCount;
 			// Grows once the count exceeds 2 × buckets + 8. Asking for Length + 1 selects the next
 			// size in TableSizes; with 11 buckets, the 31st entry grows the table to 23.
-			if (num > m_iMaxCountBeforeResize)
+			if (newCount > m_iMaxCountBeforeResize)
 			{
 				Resize(m_HashTable.Length + 1);
 			}
@@ -327,9 +326,9 @@ namespace Collections
 			entry = new Entry(pKey, pValue);
 			entry.Next = m_HashTable[ppIndex];
 			m_HashTable[ppIndex] = entry;
-			int num = m_iCount + 1;
-			m_iCount = num;
-			if (num > m_iMaxCountBeforeResize)
+			int newCount = m_iCount + 1;
+			m_iCount = newCount;
+			if (newCount > m_iMaxCountBeforeResize)
 			{
 				Resize(m_HashTable.Length + 1);
 			}
@@ -340,13 +339,13 @@ namespace Collections
 		{
 			// Takes the remainder before negating, which yields the same bucket as FindEntry and
 			// Resize.
-			int num = pKey.GetHashCode() % m_HashTable.Length;
-			if (num < 0)
+			int bucket = pKey.GetHashCode() % m_HashTable.Length;
+			if (bucket < 0)
 			{
-				num = -num;
+				bucket = -bucket;
 			}
 			Entry previous = null;
-			for (Entry entry = m_HashTable[num]; entry != null; entry = entry.Next)
+			for (Entry entry = m_HashTable[bucket]; entry != null; entry = entry.Next)
 			{
 				if (pKey.Equals(entry.Key))
 				{
@@ -356,12 +355,12 @@ namespace Collections
 					}
 					else
 					{
-						m_HashTable[num] = entry.Next;
+						m_HashTable[bucket] = entry.Next;
 					}
-					int num2;
-					m_iCount = (num2 = m_iCount - 1);
+					int newCount;
+					m_iCount = (newCount = m_iCount - 1);
 					// Removing the last entry shrinks the table back to the smallest size.
-					if (num2 == 0)
+					if (newCount == 0)
 					{
 						Resize(0);
 					}
@@ -380,8 +379,8 @@ namespace Collections
 			m_iCount = 0;
 			if (m_HashTable != null)
 			{
-				int num = m_HashTable.Length;
-				for (int i = 0; i < num; i++)
+				int length = m_HashTable.Length;
+				for (int i = 0; i < length; i++)
 				{
 					m_HashTable[i] = null;
 				}
@@ -430,40 +429,40 @@ namespace Collections
 		/// </summary>
 		protected internal void Resize(int capacity)
 		{
-			int num = 0;
-			while (capacity > HashSizes.TableSizes[num])
+			int i = 0;
+			while (capacity > HashSizes.TableSizes[i])
 			{
-				num++;
+				i++;
 			}
-			int num2 = HashSizes.TableSizes[num];
-			m_iMaxCountBeforeResize = HashSizes.MaxMeanValuesPerIndex * num2 + 8;
+			int tableSize = HashSizes.TableSizes[i];
+			m_iMaxCountBeforeResize = HashSizes.MaxMeanValuesPerIndex * tableSize + 8;
 			// An empty table keeps its array if it is already the right size, so Clear and Remove
 			// do not reallocate needlessly.
 			if (m_iCount == 0)
 			{
-				if (m_HashTable != null && m_HashTable.Length == num2)
+				if (m_HashTable != null && m_HashTable.Length == tableSize)
 				{
 					return;
 				}
-				m_HashTable = new Entry[num2];
+				m_HashTable = new Entry[tableSize];
 				return;
 			}
 			Entry[] array = new Entry[m_iCount];
 			CopyTo(array, 0);
-			m_HashTable = new Entry[num2];
-			for (num = 0; num < m_iCount; num++)
+			m_HashTable = new Entry[tableSize];
+			for (i = 0; i < m_iCount; i++)
 			{
-				Entry entry = array[num];
-				int num3 = entry.Key.GetHashCode() % num2;
-				if (num3 < 0)
+				Entry entry = array[i];
+				int bucket = entry.Key.GetHashCode() % tableSize;
+				if (bucket < 0)
 				{
-					num3 = -num3;
+					bucket = -bucket;
 				}
-				entry.Next = m_HashTable[num3];
-				m_HashTable[num3] = entry;
+				entry.Next = m_HashTable[bucket];
+				m_HashTable[bucket] = entry;
 			}
-			// After the loop num equals m_iCount, so this assignment leaves the count unchanged.
-			m_iCount = num;
+			// After the loop i equals m_iCount, so this assignment leaves the count unchanged.
+			m_iCount = i;
 		}
 
 		/// <summary>
@@ -555,9 +554,9 @@ namespace Collections
 				while (m_Current == null)
 				{
 					SetNode[] hashTable = m_HashTable;
-					int num;
-					m_iCurrentIndex = (num = m_iCurrentIndex + 1);
-					m_Current = hashTable[num];
+					int nextIndex;
+					m_iCurrentIndex = (nextIndex = m_iCurrentIndex + 1);
+					m_Current = hashTable[nextIndex];
 				}
 				m_iReturned++;
 				return true;
@@ -606,9 +605,9 @@ namespace Collections
 				node = new SetNode(pKey);
 				node.Next = m_HashTable[ppIndex];
 				m_HashTable[ppIndex] = node;
-				int num = m_iCount + 1;
-				m_iCount = num;
-				if (num > m_iMaxCountBeforeResize)
+				int newCount = m_iCount + 1;
+				m_iCount = newCount;
+				if (newCount > m_iMaxCountBeforeResize)
 				{
 					Resize(m_HashTable.Length + 1);
 				}
@@ -617,13 +616,13 @@ namespace Collections
 
 		public void Remove(T pKey)
 		{
-			int num = pKey.GetHashCode() % m_HashTable.Length;
-			if (num < 0)
+			int bucket = pKey.GetHashCode() % m_HashTable.Length;
+			if (bucket < 0)
 			{
-				num = -num;
+				bucket = -bucket;
 			}
 			SetNode previous = null;
-			for (SetNode node = m_HashTable[num]; node != null; node = node.Next)
+			for (SetNode node = m_HashTable[bucket]; node != null; node = node.Next)
 			{
 				if (pKey.Equals(node.Key))
 				{
@@ -633,11 +632,11 @@ namespace Collections
 					}
 					else
 					{
-						m_HashTable[num] = node.Next;
+						m_HashTable[bucket] = node.Next;
 					}
-					int num2;
-					m_iCount = (num2 = m_iCount - 1);
-					if (num2 == 0)
+					int newCount;
+					m_iCount = (newCount = m_iCount - 1);
+					if (newCount == 0)
 					{
 						Resize(0);
 					}
@@ -685,37 +684,37 @@ namespace Collections
 
 		protected internal void Resize(int capacity)
 		{
-			int num = 0;
-			while (capacity > HashSizes.TableSizes[num])
+			int i = 0;
+			while (capacity > HashSizes.TableSizes[i])
 			{
-				num++;
+				i++;
 			}
-			int num2 = HashSizes.TableSizes[num];
-			m_iMaxCountBeforeResize = HashSizes.MaxMeanValuesPerIndex * num2 + 8;
+			int tableSize = HashSizes.TableSizes[i];
+			m_iMaxCountBeforeResize = HashSizes.MaxMeanValuesPerIndex * tableSize + 8;
 			if (m_iCount == 0)
 			{
-				if (m_HashTable != null && m_HashTable.Length == num2)
+				if (m_HashTable != null && m_HashTable.Length == tableSize)
 				{
 					return;
 				}
-				m_HashTable = new SetNode[num2];
+				m_HashTable = new SetNode[tableSize];
 				return;
 			}
 			SetNode[] array = new SetNode[m_iCount];
 			CopyTo(array, 0);
-			m_HashTable = new SetNode[num2];
-			for (num = 0; num < m_iCount; num++)
+			m_HashTable = new SetNode[tableSize];
+			for (i = 0; i < m_iCount; i++)
 			{
-				SetNode node = array[num];
-				int num3 = node.Key.GetHashCode() % num2;
-				if (num3 < 0)
+				SetNode node = array[i];
+				int bucket = node.Key.GetHashCode() % tableSize;
+				if (bucket < 0)
 				{
-					num3 = -num3;
+					bucket = -bucket;
 				}
-				node.Next = m_HashTable[num3];
-				m_HashTable[num3] = node;
+				node.Next = m_HashTable[bucket];
+				m_HashTable[bucket] = node;
 			}
-			m_iCount = num;
+			m_iCount = i;
 		}
 
 		/// <summary>
@@ -793,9 +792,9 @@ namespace Collections
 				while (m_Current == null)
 				{
 					IntObjectEntry[] hashTable = m_HashTable;
-					int num;
-					m_iCurrentIndex = (num = m_iCurrentIndex + 1);
-					m_Current = hashTable[num];
+					int nextIndex;
+					m_iCurrentIndex = (nextIndex = m_iCurrentIndex + 1);
+					m_Current = hashTable[nextIndex];
 				}
 				m_iReturned++;
 				return true;
@@ -888,9 +887,9 @@ namespace Collections
 			entry = new IntObjectEntry(pKey, pValue);
 			entry.Next = m_HashTable[ppIndex];
 			m_HashTable[ppIndex] = entry;
-			int num = m_iCount + 1;
-			m_iCount = num;
-			if (num > m_iMaxCountBeforeResize)
+			int newCount = m_iCount + 1;
+			m_iCount = newCount;
+			if (newCount > m_iMaxCountBeforeResize)
 			{
 				Resize(m_HashTable.Length + 1);
 			}
@@ -899,9 +898,9 @@ namespace Collections
 
 		public bool Remove(int pKey)
 		{
-			int num = HashIndexing.ComputeBucket(pKey, m_HashTable.Length);
+			int bucket = HashIndexing.ComputeBucket(pKey, m_HashTable.Length);
 			IntObjectEntry previous = null;
-			for (IntObjectEntry entry = m_HashTable[num]; entry != null; entry = entry.Next)
+			for (IntObjectEntry entry = m_HashTable[bucket]; entry != null; entry = entry.Next)
 			{
 				if (entry.Key == pKey)
 				{
@@ -911,11 +910,11 @@ namespace Collections
 					}
 					else
 					{
-						m_HashTable[num] = entry.Next;
+						m_HashTable[bucket] = entry.Next;
 					}
-					int num2;
-					m_iCount = (num2 = m_iCount - 1);
-					if (num2 == 0)
+					int newCount;
+					m_iCount = (newCount = m_iCount - 1);
+					if (newCount == 0)
 					{
 						Resize(0);
 					}
@@ -962,39 +961,39 @@ namespace Collections
 
 		protected internal void Resize(int capacity)
 		{
-			int num = 0;
-			while (capacity > HashSizes.TableSizes[num])
+			int i = 0;
+			while (capacity > HashSizes.TableSizes[i])
 			{
-				num++;
+				i++;
 			}
-			int num2 = HashSizes.TableSizes[num];
-			m_iMaxCountBeforeResize = HashSizes.MaxMeanValuesPerIndex * num2 + 8;
+			int tableSize = HashSizes.TableSizes[i];
+			m_iMaxCountBeforeResize = HashSizes.MaxMeanValuesPerIndex * tableSize + 8;
 			if (m_iCount == 0)
 			{
-				if (m_HashTable != null && m_HashTable.Length == num2)
+				if (m_HashTable != null && m_HashTable.Length == tableSize)
 				{
 					return;
 				}
-				m_HashTable = new IntObjectEntry[num2];
+				m_HashTable = new IntObjectEntry[tableSize];
 				return;
 			}
 			IntObjectEntry[] array = new IntObjectEntry[m_iCount];
 			CopyTo(array, 0);
-			m_HashTable = new IntObjectEntry[num2];
-			for (num = 0; num < m_iCount; num++)
+			m_HashTable = new IntObjectEntry[tableSize];
+			for (i = 0; i < m_iCount; i++)
 			{
-				IntObjectEntry entry = array[num];
+				IntObjectEntry entry = array[i];
 				// Stops at the first empty slot, and the count is then set to the number of
 				// entries actually rehashed.
 				if (entry == null)
 				{
 					break;
 				}
-				int num3 = HashIndexing.ComputeBucket(entry.Key, num2);
-				entry.Next = m_HashTable[num3];
-				m_HashTable[num3] = entry;
+				int bucket = HashIndexing.ComputeBucket(entry.Key, tableSize);
+				entry.Next = m_HashTable[bucket];
+				m_HashTable[bucket] = entry;
 			}
-			m_iCount = num;
+			m_iCount = i;
 		}
 
 		protected internal IntObjectEntry FindEntry(int pKey, out int ppIndex)
@@ -1065,9 +1064,9 @@ namespace Collections
 				while (m_Current == null)
 				{
 					IntIntEntry[] hashTable = m_HashTable;
-					int num;
-					m_iCurrentIndex = (num = m_iCurrentIndex + 1);
-					m_Current = hashTable[num];
+					int nextIndex;
+					m_iCurrentIndex = (nextIndex = m_iCurrentIndex + 1);
+					m_Current = hashTable[nextIndex];
 				}
 				m_iReturned++;
 				return true;
@@ -1146,9 +1145,9 @@ namespace Collections
 			entry = new IntIntEntry(pKey, pValue);
 			entry.Next = m_HashTable[ppIndex];
 			m_HashTable[ppIndex] = entry;
-			int num = m_iCount + 1;
-			m_iCount = num;
-			if (num > m_iMaxCountBeforeResize)
+			int newCount = m_iCount + 1;
+			m_iCount = newCount;
+			if (newCount > m_iMaxCountBeforeResize)
 			{
 				Resize(m_HashTable.Length + 1);
 			}
@@ -1156,9 +1155,9 @@ namespace Collections
 
 		public void Remove(int pKey)
 		{
-			int num = HashIndexing.ComputeBucket(pKey, m_HashTable.Length);
+			int bucket = HashIndexing.ComputeBucket(pKey, m_HashTable.Length);
 			IntIntEntry previous = null;
-			for (IntIntEntry entry = m_HashTable[num]; entry != null; entry = entry.Next)
+			for (IntIntEntry entry = m_HashTable[bucket]; entry != null; entry = entry.Next)
 			{
 				if (entry.Key == pKey)
 				{
@@ -1168,11 +1167,11 @@ namespace Collections
 					}
 					else
 					{
-						m_HashTable[num] = entry.Next;
+						m_HashTable[bucket] = entry.Next;
 					}
-					int num2;
-					m_iCount = (num2 = m_iCount - 1);
-					if (num2 == 0)
+					int newCount;
+					m_iCount = (newCount = m_iCount - 1);
+					if (newCount == 0)
 					{
 						Resize(0);
 					}
@@ -1218,33 +1217,33 @@ namespace Collections
 
 		protected internal void Resize(int capacity)
 		{
-			int num = 0;
-			while (capacity > HashSizes.TableSizes[num])
+			int i = 0;
+			while (capacity > HashSizes.TableSizes[i])
 			{
-				num++;
+				i++;
 			}
-			int num2 = HashSizes.TableSizes[num];
-			m_iMaxCountBeforeResize = HashSizes.MaxMeanValuesPerIndex * num2 + 8;
+			int tableSize = HashSizes.TableSizes[i];
+			m_iMaxCountBeforeResize = HashSizes.MaxMeanValuesPerIndex * tableSize + 8;
 			if (m_iCount == 0)
 			{
-				if (m_HashTable != null && m_HashTable.Length == num2)
+				if (m_HashTable != null && m_HashTable.Length == tableSize)
 				{
 					return;
 				}
-				m_HashTable = new IntIntEntry[num2];
+				m_HashTable = new IntIntEntry[tableSize];
 				return;
 			}
 			IntIntEntry[] array = new IntIntEntry[m_iCount];
 			CopyTo(array, 0);
-			m_HashTable = new IntIntEntry[num2];
-			for (num = 0; num < m_iCount; num++)
+			m_HashTable = new IntIntEntry[tableSize];
+			for (i = 0; i < m_iCount; i++)
 			{
-				IntIntEntry entry = array[num];
-				int num3 = HashIndexing.ComputeBucket(entry.Key, num2);
-				entry.Next = m_HashTable[num3];
-				m_HashTable[num3] = entry;
+				IntIntEntry entry = array[i];
+				int bucket = HashIndexing.ComputeBucket(entry.Key, tableSize);
+				entry.Next = m_HashTable[bucket];
+				m_HashTable[bucket] = entry;
 			}
-			m_iCount = num;
+			m_iCount = i;
 		}
 
 		protected internal IntIntEntry FindEntry(int pKey, out int ppIndex)
