@@ -13,21 +13,21 @@ namespace Components
         /// Inverts a base-node Failure into Success. When the worker is at its place, its mesh is
         /// hidden if it overlaps the workplace bounds.
         /// </summary>
-        public override NodeResult doJob(Entity worker, Thought t, BlackboardComponent d,
+        public override NodeResult doJob(Entity worker, Thought thought, BlackboardComponent blackboard,
                                          NodeResult currentResult = NodeResult.Running) {
-            var res = base.doJob(worker, t, d, currentResult);
+            var res = base.doJob(worker, thought, blackboard, currentResult);
             if (res == NodeResult.Failure) {
                 return NodeResult.Success;
             }
 
             var wp = worker.getComponent<GameObjectDescriptorComponent>(GameObjectDescriptorComponent.index).GetWorkplaceEntity();
             if (wp != null) {
-                var indicator = worker.getComponent<MeshAnimatorComponent>(MeshAnimatorComponent.index);
-                if (indicator != null) {
+                var meshAnimator = worker.getComponent<MeshAnimatorComponent>(MeshAnimatorComponent.index);
+                if (meshAnimator != null) {
                     if (wp.getComponent<EntityTransform>(EntityTransform.index)
                           .GetBaseObject()
-                          .areBoundsIntersects(indicator.GetMeshAnimator(), out _, out _)) {
-                        indicator.GetMeshAnimator().setActive(false);
+                          .areBoundsIntersects(meshAnimator.GetMeshAnimator(), out _, out _)) {
+                        meshAnimator.GetMeshAnimator().setActive(false);
                     }
                 }
             }

@@ -12,7 +12,7 @@ namespace Core
         /// Fails while the workplace is still alive. Once it is gone, the worker is released: the
         /// link and the building flag are cleared and the busy counter drops by one.
         /// </summary>
-        public override NodeResult doJob(Entity worker, Thought t, BlackboardComponent d,
+        public override NodeResult doJob(Entity worker, Thought thought, BlackboardComponent blackboard,
                                          NodeResult currentResult = NodeResult.Running) {
             var wc  = worker.getComponent<GameObjectDescriptorComponent>(GameObjectDescriptorComponent.index);
             var wp = wc.GetWorkplaceEntity();
@@ -23,7 +23,7 @@ namespace Core
 
             wc.SetWorkplaceEntity(null);
 
-            d.SetBool(SystemStrings.str_requiredByBuilding, false);
+            blackboard.SetBool(SystemStrings.str_requiredByBuilding, false);
 
             UnitWorkComponent.DecrementBusyWorkers();
             return NodeResult.Success;

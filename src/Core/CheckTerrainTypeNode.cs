@@ -18,11 +18,11 @@ namespace Core
         readonly AIVar        myEntityVariable;
         readonly TerrainType myTerrainType;
 
-        public override NodeResult doJob(Entity s, Thought t, BlackboardComponent d,
+        public override NodeResult doJob(Entity entity, Thought thought, BlackboardComponent blackboard,
                                          NodeResult currentResult = NodeResult.Running) {
-            var pm = myEntityVariable.getEntity(s).getComponent<PathFollowerComponent>(PathFollowerComponent.index);
+            var pathFollower = myEntityVariable.getEntity(entity).getComponent<PathFollowerComponent>(PathFollowerComponent.index);
 
-            if (myTerrainType == pm.GetNextGroundType()) {
+            if (myTerrainType == pathFollower.GetNextGroundType()) {
                 return NodeResult.Success;
             }
 

@@ -14,7 +14,7 @@ namespace Core
         /// A non-empty internal job request reroutes the worker to that order and switches its root
         /// task to running to work. Parse throws on a malformed Guid string.
         /// </summary>
-        public override NodeResult doJob(Entity worker, Thought t, BlackboardComponent d,
+        public override NodeResult doJob(Entity worker, Thought thought, BlackboardComponent blackboard,
                                          NodeResult currentResult = NodeResult.Running) {
             var strGuid = worker.getComponent<BlackboardComponent>(BlackboardComponent.index).GetString(SystemStrings.str_internalJobRequest);
             

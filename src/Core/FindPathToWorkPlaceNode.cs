@@ -16,7 +16,7 @@ namespace Core
         /// Returns Success at once. The path is built asynchronously, and callers must wait for the
         /// finding process to reach Found.
         /// </summary>
-        public override NodeResult doJob(Entity worker, Thought t, BlackboardComponent v,
+        public override NodeResult doJob(Entity worker, Thought thought, BlackboardComponent blackboard,
                                          NodeResult currentResult = NodeResult.Running) {
             var pathFollowerComponent = worker.getComponent<PathFollowerComponent>(PathFollowerComponent.index);
             pathFollowerComponent.SetFindingProcess(PathFindingProcess.Finding);

@@ -14,13 +14,13 @@ namespace Core
         /// Waits in Running until the workplace has its production feature. Having no workplace at
         /// all counts as Success.
         /// </summary>
-        public override NodeResult doJob(Entity worker, Thought t, BlackboardComponent d,
+        public override NodeResult doJob(Entity worker, Thought thought, BlackboardComponent blackboard,
                                          NodeResult currentResult = NodeResult.Running) {
             var wp = worker.getComponent<GameObjectDescriptorComponent>(GameObjectDescriptorComponent.index).GetWorkplaceEntity();
  
             if (wp != null) {
-                var b = (ProductionFeature) wp.getComponent<GameObjectDescriptorComponent>(GameObjectDescriptorComponent.index).GetGameObjectDescriptor().getFeature(GameContext.GetBootManager().productionFeatureName);
-                if (b == null) {
+                var productionFeature = (ProductionFeature) wp.getComponent<GameObjectDescriptorComponent>(GameObjectDescriptorComponent.index).GetGameObjectDescriptor().getFeature(GameContext.GetBootManager().productionFeatureName);
+                if (productionFeature == null) {
                     return NodeResult.Running;
                 }
  
