@@ -15,21 +15,21 @@ public class WaitForPackageNode : Node {
 
     public override NodeResult doJob(Entity worker, Thought thought, BlackboardComponent blackboard, NodeResult result = NodeResult.Running) {
         
-        GameObjectDescriptorComponent packageFinderComponent = worker.getComponent<GameObjectDescriptorComponent>(GameObjectDescriptorComponent.index);
-        Entity centerEntity = packageFinderComponent.GetWorkplaceEntity();
+        GameObjectDescriptorComponent workerDescriptor = worker.getComponent<GameObjectDescriptorComponent>(GameObjectDescriptorComponent.index);
+        Entity centerEntity = workerDescriptor.GetWorkplaceEntity();
         // A dead or missing workplace, or one without a descriptor, fails quietly so the tree can
         // retry later.
         if (centerEntity != null && centerEntity.isAlive()) {
-            GameObjectDescriptorComponent centerEventRouter = centerEntity.getComponent<GameObjectDescriptorComponent>(GameObjectDescriptorComponent.index);
-            if (centerEventRouter != null) {
-                if (!centerEventRouter.GetBlockItem()) {
-                    Entity packageEntity = centerEventRouter.GetItemCreated();
+            GameObjectDescriptorComponent centerDescriptor = centerEntity.getComponent<GameObjectDescriptorComponent>(GameObjectDescriptorComponent.index);
+            if (centerDescriptor != null) {
+                if (!centerDescriptor.GetBlockItem()) {
+                    Entity packageEntity = centerDescriptor.GetItemCreated();
                     if (packageEntity != null) {
-                        packageFinderComponent.SetItemCreated(packageEntity);
+                        workerDescriptor.SetItemCreated(packageEntity);
                         return NodeResult.Success;
                     }
                 }
-                else if (centerEventRouter.GetItemCreated() == null) {
+                else if (centerDescriptor.GetItemCreated() == null) {
                     string str = $"created item is removed, but still blocking production!; entity: + {EntityUtils.getEntityNameForLog(centerEntity, true)}";
                     GameContext.GetErrorLogger()?.Log(str);
                 }
