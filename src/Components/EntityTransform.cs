@@ -1318,10 +1318,10 @@ namespace Components
 			myLayer = serializer.getInt("layerNumber", -1);
 
 			//tween
-			bool b;
+			bool useTweenAnim;
 			// When the key is missing, a registry tween for the asset turns the tween on
 			// automatically. When the key is present, the saved flag decides.
-			if (!serializer.getBool("useTweenAnim", out b, false))
+			if (!serializer.getBool("useTweenAnim", out useTweenAnim, false))
 			{
 				TweenAnimDataContainer refTweenAnim = AnimatorRegistry.getTweenAnimRegistry(frameId.String);
 				if (refTweenAnim != null)
@@ -1333,7 +1333,7 @@ namespace Components
 			}
 			else 
 			{
-				deserializeTweenAnim(b, serializer);
+				deserializeTweenAnim(useTweenAnim, serializer);
 			}
 			
 			// The transform is applied before the tween starts so the tween begins from the loaded

@@ -79,9 +79,9 @@ namespace Components {
 
             // The class name is written only for subclasses of MeshAnimator. The plain type is the
             // default.
-            Type v = GetMeshAnimator().GetType();
-            if (v != typeof(MeshAnimator)) {
-                js.add("class", v.ToString());
+            Type animatorType = GetMeshAnimator().GetType();
+            if (animatorType != typeof(MeshAnimator)) {
+                js.add("class", animatorType.ToString());
             }
 
             js.add("type", SystemStrings.str_meshAnimator);
