@@ -40,17 +40,17 @@ namespace Components
         /// <summary>
         /// Picking a role switches off any exact speed.
         /// </summary>
-        public void SetRole(Str k)
+        public void SetRole(Str role)
         {
             DisableExactSpeed();
-            myRole = k;
-            myRoleSpeed = GameContext.GetBootManager().getSpeed(k);
+            myRole = role;
+            myRoleSpeed = GameContext.GetBootManager().getSpeed(role);
         }
 
-        public void SetExactSpeed(float k)
+        public void SetExactSpeed(float speed)
         {
             myUseExactSpeed = true;
-            myExactSpeed = k;
+            myExactSpeed = speed;
         }
 
         public float GetExactSpeed()
@@ -109,15 +109,15 @@ namespace Components
         }
 
         [System.Runtime.CompilerServices.SpecialName]
-        public void SetSpeedCoefficientFromSpot(float k)
+        public void SetSpeedCoefficientFromSpot(float coefficient)
         {
-            mySpeedCoefficientFromSpot = k;
+            mySpeedCoefficientFromSpot = coefficient;
         }
 
         [System.Runtime.CompilerServices.SpecialName]
-        public void SetSpeedCoefficientSelf(float k)
+        public void SetSpeedCoefficientSelf(float coefficient)
         {
-            mySpeedCoefficientSelf = k;
+            mySpeedCoefficientSelf = coefficient;
         }
 
         /// <summary>
@@ -129,14 +129,14 @@ namespace Components
             return mySpeedCoefficientFromSpot * mySpeedCoefficientSelf;
         }
 
-        private void OnRoleChanged(Str k)
+        private void OnRoleChanged(Str role)
         {
         }
 
-        public override void serialize(JsonSerializer k)
+        public override void serialize(JsonSerializer serializer)
         {
-            base.serialize(k);
-            var jsonSerializer = k.addObject("SpeedComponent");
+            base.serialize(serializer);
+            var jsonSerializer = serializer.addObject("SpeedComponent");
             if (!Str.isNullOrEmpty(myRole))
             {
                 jsonSerializer.add("myRole", myRole);
@@ -160,12 +160,12 @@ namespace Components
             }
         }
 
-        public override void unSerialize(JsonSerializer k)
+        public override void unSerialize(JsonSerializer serializer)
         {
             // Reset comes first so that fields missing from the data keep their defaults.
             Reset();
-            base.unSerialize(k);
-            var jsonSerializer = k.getObject("SpeedComponent");
+            base.unSerialize(serializer);
+            var jsonSerializer = serializer.getObject("SpeedComponent");
             myUseExactSpeed = jsonSerializer.getBool("myUseExactSpeed");
             myExactSpeed = jsonSerializer.getFloat("speed");
             // Coefficients missing from the data load as 1, the same value Reset gives them.

@@ -15,19 +15,19 @@ namespace Components
 
         private float mySpeedCoefficient = 1f;
 
-        public void AddSpot(SpotNode k)
+        public void AddSpot(SpotNode spot)
         {
-            mySpots.add(k);
+            mySpots.add(spot);
             // A spot added to the group takes on the group's current coefficient right away.
-            k.SpeedCoefficient = mySpeedCoefficient;
+            spot.SpeedCoefficient = mySpeedCoefficient;
         }
 
-        public void SetSpeedCoefficient(float k)
+        public void SetSpeedCoefficient(float coefficient)
         {
-            mySpeedCoefficient = k;
+            mySpeedCoefficient = coefficient;
             for (var i = 0; i < mySpots.GetCount(); i++)
             {
-                mySpots.get(i).SpeedCoefficient = k;
+                mySpots.get(i).SpeedCoefficient = coefficient;
             }
         }
 
