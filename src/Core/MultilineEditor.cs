@@ -44,7 +44,7 @@ bool myOldPanelActive;
 
 
 public
-bool CanOpenFor( BaseObject bo ) { MeshAnimator mo = bo as MeshAnimator; return mo != null && mo.getMode() == MeshAnimator.Mode.Multiline; }
+bool CanOpenFor( BaseObject baseObject ) { MeshAnimator meshAnimator = baseObject as MeshAnimator; return meshAnimator != null && meshAnimator.getMode() == MeshAnimator.Mode.Multiline; }
 
 
 public
@@ -60,11 +60,11 @@ private readonly static float Z_FOR_FOG = EntityTransform.CalculateZ( 50, 0f );
 void LevelScaleChanged( LevelObject.LevelScaleChangedEvent e )
 {
 	for (int i = 0; i < myRubberSquares.Count; i++) {
-		MeshAnimator ra = myRubberSquares[i];
+		MeshAnimator rubberSquare = myRubberSquares[i];
 		float size = 0.2f / LevelObject.levelScale;
-		ra.transform.localScale = new Vector3( size, size, myFogObject.transform.localPosition.z - 0.1f );
-		ra.TransformDataComponent.SetScale( size, size );
-		ra.TransformDataComponent.ApplyChanges();
+		rubberSquare.transform.localScale = new Vector3( size, size, myFogObject.transform.localPosition.z - 0.1f );
+		rubberSquare.TransformDataComponent.SetScale( size, size );
+		rubberSquare.TransformDataComponent.ApplyChanges();
 	}
 }
 
@@ -74,26 +74,26 @@ void LevelScaleChanged( LevelObject.LevelScaleChangedEvent e )
 /// </summary>
 MeshAnimator createRubberSquare( int index, bool isHorizontal )
 {
-	MeshAnimator rs = null;
-	rs = MeshAnimator
+	MeshAnimator rubberSquare = null;
+	rubberSquare = MeshAnimator
 		.createRubberSquare( LevelObject.getLevelObject(),
 			                    isHorizontal
 				                    ? createYDragDelegate( index ) 
 				                    : createXDragDelegate( index ),
-		                    () => { selectedPoint = rs; },
+		                    () => { selectedPoint = rubberSquare; },
 		                    () => {} );
-	rs.name = "rubber square";
+	rubberSquare.name = "rubber square";
 	// Placed just in front of the fog layer so the handle is drawn over it and receives the
 	// clicks.
-	rs.TransformDataComponent.SetPositionXYZ( 0, 0, myFogObject.transform.localPosition.z - 0.1f );
-	rs.TransformDataComponent.ApplyChanges();
-	rs.setBubbleListener( EventDispatcher._leftClickEvent, (IEvent l) => {} );
-	rs.addBubbleListener( EventDispatcher._hoverEnterEvent, (IEvent e) => { rs.setEffectRGBT( new Vector4( 1, 1, 1, 1 ) ); rs.updateShader(); } );
-	rs.addBubbleListener( EventDispatcher._hoverLeaveEvent, (IEvent e) => { rs.setEffectRGBT( RendererHolder.DefaultRGBT ); rs.updateShader(); } );
+	rubberSquare.TransformDataComponent.SetPositionXYZ( 0, 0, myFogObject.transform.localPosition.z - 0.1f );
+	rubberSquare.TransformDataComponent.ApplyChanges();
+	rubberSquare.setBubbleListener( EventDispatcher._leftClickEvent, (IEvent l) => {} );
+	rubberSquare.addBubbleListener( EventDispatcher._hoverEnterEvent, (IEvent e) => { rubberSquare.setEffectRGBT( new Vector4( 1, 1, 1, 1 ) ); rubberSquare.updateShader(); } );
+	rubberSquare.addBubbleListener( EventDispatcher._hoverLeaveEvent, (IEvent e) => { rubberSquare.setEffectRGBT( RendererHolder.DefaultRGBT ); rubberSquare.updateShader(); } );
 
-	rs.TransformDataComponent.ApplyChanges();
-	myRubberSquares.Add( rs );
-	return rs;
+	rubberSquare.TransformDataComponent.ApplyChanges();
+	myRubberSquares.Add( rubberSquare );
+	return rubberSquare;
 }
 
 /// <summary>
@@ -189,18 +189,18 @@ MeshAnimator mySelectedPoint;
 /// Saves the size panel state and the level position so Hide can restore them, then builds an
 /// original copy and a preview copy of the edited animator.
 /// </summary>
-public void OpenEditor( MeshAnimator mo )
+public void OpenEditor( MeshAnimator meshAnimator )
 {
-	var m = SizePanel.GetInstance();
-	myOldPanelActive = m.isActive();
-	m.setActive( true );
+	var sizePanel = SizePanel.GetInstance();
+	myOldPanelActive = sizePanel.isActive();
+	sizePanel.setActive( true );
 	mySelectedPoint = null;
 	myOpened = true;
-	myMeshAnimator = mo;
-	var lo = LevelObject.getLevelObject();
-	myLevelObjectPosition = lo.transform.position;
+	myMeshAnimator = meshAnimator;
+	var levelObject = LevelObject.getLevelObject();
+	myLevelObjectPosition = levelObject.transform.position;
 	// Resets the level to the origin so that handle and copy coordinates match world positions.
-	lo.transform.position = new Vector3( 0, 0, myLevelObjectPosition.z );
+	levelObject.transform.position = new Vector3( 0, 0, myLevelObjectPosition.z );
 	myOriginal = AnimatorRegistry.createFromJson<MeshAnimator>( myMeshAnimator.getName() );
 	myOriginal.setSequence( myMeshAnimator.getCurrentSequenceIndex() );
 	myOriginal.addCollider( null );
@@ -210,7 +210,7 @@ public void OpenEditor( MeshAnimator mo )
 	myPreview.addCollider( null );
 	myPreview.setCalcVars( null );
 	myPreview._sys_setMultilineAs( myMeshAnimator );
-	m.RefreshForSelection( myPreview.getEntity() );
+	sizePanel.RefreshForSelection( myPreview.getEntity() );
 	myWidthsOnOriginals = myPreview.myWidths;
 	myHeightsOnOriginals = myPreview.myHeights;
 	protoInputUVx = myPreview.InputUVx;
@@ -238,7 +238,7 @@ public void OpenEditor( MeshAnimator mo )
 	boBackground.updateShader();
 	myFogObject.addChild( boBackground, new Vector3( 0, 0, 3 ) );
 	myFogObject.name = "FogObject";
-	lo.addChild( myFogObject );
+	levelObject.addChild( myFogObject );
 	myFogObject.IgnoredChildForResize = true;
 	myFogObject.HSBA = new Vector4( 0, 0, 0, 0 );
 	myFogObject.updateShader();
@@ -249,11 +249,11 @@ public void OpenEditor( MeshAnimator mo )
 	myFogObject.registerForUpdates();
 	myFogObject.registerHoverCollider( myFogObject.getCollider() );
 
-	lo.addChild(
+	levelObject.addChild(
 		myOriginal,
 		new Vector3( 0, 0, myFogObject.transform.localPosition.z - 0.1f ),
 		false );
-	lo.addChild(
+	levelObject.addChild(
 		myPreview,
 		new Vector3( 0, 0, myFogObject.transform.localPosition.z - 0.1f ),
 		false );
@@ -275,22 +275,22 @@ public void OpenEditor( MeshAnimator mo )
 	myPreview.transform.position = pos;
 
 	for (int i = 1; i <= 2; i++) {
-		var vc = createRubberSquare( i, false );
+		var handle = createRubberSquare( i, false );
 		// Each handle sits below the frame, offset 0.2 per index so the two handles are staggered.
-		vc.TransformDataComponent.SetPositionXYZ( positionsX[i], aabb.min.y - ( 0.2f * i ), vc.transform.localPosition.z );
-		vc.TransformDataComponent.ApplyChanges();
+		handle.TransformDataComponent.SetPositionXYZ( positionsX[i], aabb.min.y - ( 0.2f * i ), handle.transform.localPosition.z );
+		handle.TransformDataComponent.ApplyChanges();
 
-		var line = LineClass.build( Color.red, 1.0f, new Vector3( 0, 0, -10 ), new Vector3( 0, 10000, -10 ), 0.01f, lo );
-		vc.addChild( line );
+		var line = LineClass.build( Color.red, 1.0f, new Vector3( 0, 0, -10 ), new Vector3( 0, 10000, -10 ), 0.01f, levelObject );
+		handle.addChild( line );
 	}
 
 	for (int i = 1; i <= 2; i++) {
-		var vc = createRubberSquare( i, true );
-		vc.TransformDataComponent.SetPositionXYZ( aabb.min.x - ( 0.2f * i ), positionsY[i], vc.transform.localPosition.z );
-		vc.TransformDataComponent.ApplyChanges();
+		var handle = createRubberSquare( i, true );
+		handle.TransformDataComponent.SetPositionXYZ( aabb.min.x - ( 0.2f * i ), positionsY[i], handle.transform.localPosition.z );
+		handle.TransformDataComponent.ApplyChanges();
 
-		var line = LineClass.build( Color.red, 1, new Vector3( 0, 0, -10 ), new Vector3( 10000, 0, -10 ), 0.01f, lo );
-		vc.addChild( line );
+		var line = LineClass.build( Color.red, 1, new Vector3( 0, 0, -10 ), new Vector3( 10000, 0, -10 ), 0.01f, levelObject );
+		handle.addChild( line );
 	}
 
 	GameContext.eventRouter.registerListener<LevelObject.LevelScaleChangedEvent>(
@@ -368,15 +368,15 @@ void Show( BaseObject baseObject, ContextMenuControl contextMenu )
 public
 void Hide(  )
 {
-	var m = SizePanel.GetInstance();
-	m.setActive( myOldPanelActive );
+	var sizePanel = SizePanel.GetInstance();
+	sizePanel.setActive( myOldPanelActive );
 	LevelObject.getLevelObject().transform.position = myLevelObjectPosition;
 	EditorController.ReleaseEditor( this );
 	myFogObject.destroy();
 	clear();
 	myMeshAnimator = null;
 	myOpened = false;
-	m.RefreshForSelection( null );
+	sizePanel.RefreshForSelection( null );
 }
 
 public
