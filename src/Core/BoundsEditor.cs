@@ -67,8 +67,8 @@ namespace Core
 		}
 
 		private void setRubberSquare(PolygonPart meshPolygon, PolyPoint polyPoint) {
-			MeshAnimator rs = null;
-			rs = MeshAnimator.createRubberSquare(LevelObject.getLevelObject(),
+			MeshAnimator rubberSquare = null;
+			rubberSquare = MeshAnimator.createRubberSquare(LevelObject.getLevelObject(),
 				delegate(Vector3 loc, BaseObject baseObj) {
 				// Locked or hidden polygons ignore drags, so the square stays where it was and the
 				// point is not changed.
@@ -91,7 +91,7 @@ namespace Core
 				},
 				delegate {
 					// onDragStartCallback
-					myStartDDPoint = rs.transform.position;
+					myStartDDPoint = rubberSquare.transform.position;
 				}, delegate {
 					// onDragCancelCallback
 					if (meshPolygon.valid() == false) {
@@ -108,16 +108,16 @@ namespace Core
 						}
 
 						meshPolygon.applyModifications();
-						rs.TransformDataComponent.SetPosition(
+						rubberSquare.TransformDataComponent.SetPosition(
 							new Vector3(myStartDDPoint.x, myStartDDPoint.y,
 								myFogObject.transform.localPosition.z - 0.1f));
-						rs.TransformDataComponent.ApplyChanges();
+						rubberSquare.TransformDataComponent.ApplyChanges();
 					}
 				});
 
-			myRubberSquares.Add(rs);
-			polyPoint.RubberSquare = rs;
-			rs.name = "rubber square";
+			myRubberSquares.Add(rubberSquare);
+			polyPoint.RubberSquare = rubberSquare;
+			rubberSquare.name = "rubber square";
 			// The square sits in level space, so the polygon's offset from the level object,
 			// divided by the level scale, is added to the point's local position.
 			Vector2 positionToUse = polyPoint.Position +
@@ -126,16 +126,16 @@ namespace Core
 			if (meshPolygon.isAuto()) {
 				// Auto polygons store Y doubled, so Y is halved for display; this must mirror the
 				// doubling in the drag callbacks or squares drift on every drag.
-				rs.TransformDataComponent.SetPosition(new Vector3(positionToUse.x, positionToUse.y / 2f,
+				rubberSquare.TransformDataComponent.SetPosition(new Vector3(positionToUse.x, positionToUse.y / 2f,
 					myFogObject.transform.localPosition.z - 0.1f));
 			}
 			else {
-				rs.TransformDataComponent.SetPosition(new Vector3(positionToUse.x, positionToUse.y,
+				rubberSquare.TransformDataComponent.SetPosition(new Vector3(positionToUse.x, positionToUse.y,
 					myFogObject.transform.localPosition.z - 0.1f));
 			}
 
-			rs.TransformDataComponent.ApplyChanges();
-			rs.setBubbleListener(EventDispatcher._leftClickEvent, delegate {
+			rubberSquare.TransformDataComponent.ApplyChanges();
+			rubberSquare.setBubbleListener(EventDispatcher._leftClickEvent, delegate {
 				SetSelectedPoint(polyPoint);
 				if (myMode == Mode.RemovePoint) {
 					int partIndex = myEditorPanel.GetSelectedItem();
@@ -154,27 +154,27 @@ namespace Core
 						if (userRemovePoint(baseObject, GetSelectedPoint())) {
 							BaseObject.staticDestroy(GetSelectedPoint().LineRenderer, 0f);
 							SetSelectedPoint(null);
-							myRubberSquares.Remove(rs);
-							rs.destroy();
+							myRubberSquares.Remove(rubberSquare);
+							rubberSquare.destroy();
 							baseObject.applyModifications();
 						}
 					}
 				}
 			});
 
-			rs.addBubbleListener(EventDispatcher._hoverEnterEvent, delegate {
+			rubberSquare.addBubbleListener(EventDispatcher._hoverEnterEvent, delegate {
 				if (isBoundsValid(meshPolygon)) {
-					rs.setEffectRGBT(new Vector4(1, 1, 1, 1));
+					rubberSquare.setEffectRGBT(new Vector4(1, 1, 1, 1));
 				}
 				else {
-					rs.setEffectRGBT(new Vector4(1f, 0, 0, 1));
+					rubberSquare.setEffectRGBT(new Vector4(1f, 0, 0, 1));
 				}
 
-				rs.updateShader();
+				rubberSquare.updateShader();
 			});
-			rs.addBubbleListener(EventDispatcher._hoverLeaveEvent, delegate {
-				rs.setEffectRGBT(RendererHolder.DefaultRGBT);
-				rs.updateShader();
+			rubberSquare.addBubbleListener(EventDispatcher._hoverLeaveEvent, delegate {
+				rubberSquare.setEffectRGBT(RendererHolder.DefaultRGBT);
+				rubberSquare.updateShader();
 			});
 		}
 
@@ -302,11 +302,11 @@ namespace Core
 		private void createBgr(LevelObject levelObject) {
 			myFogObject = AnimatorRegistry.createFromJson<MeshAnimator>(SystemStrings.strsyswhitepixel, false);
 			
-			BaseObject bo = AnimatorRegistry.createFromJson<MeshAnimator>(SystemStrings.strsyswhitepixel, false);
-			bo.HSBA = new Vector4(0, 0, 0, 0.95f);
-			bo.RGBT = new Vector4(0.5f, 0.5f, 0.5f, 1);
-			bo.updateShader();
-			myFogObject.addChild(bo, new Vector3(0, 0, 3), false);
+			BaseObject background = AnimatorRegistry.createFromJson<MeshAnimator>(SystemStrings.strsyswhitepixel, false);
+			background.HSBA = new Vector4(0, 0, 0, 0.95f);
+			background.RGBT = new Vector4(0.5f, 0.5f, 0.5f, 1);
+			background.updateShader();
+			myFogObject.addChild(background, new Vector3(0, 0, 3), false);
 			myFogObject.name = "FogObject";
 			levelObject.addChild(myFogObject);
 

@@ -47,8 +47,8 @@ namespace Core
 
 		private MeshAnimator CreateRubberSquare(MeshPolygon meshPolygon, PolyPoint polyPoint)
 		{
-			MeshAnimator rb = null;
-			rb = MeshAnimator.createRubberSquare(myFogObject, CreateDragDelegate(meshPolygon, polyPoint), delegate
+			MeshAnimator rubberSquare = null;
+			rubberSquare = MeshAnimator.createRubberSquare(myFogObject, CreateDragDelegate(meshPolygon, polyPoint), delegate
 			{
 				// The drag start is recorded in world space so an invalid result can be put back.
 				myStartDDPoint = polyPoint.Position + meshPolygon.TransformDataComponent.GetPosition2D();
@@ -62,11 +62,11 @@ namespace Core
 					polyPoint.Position = myStartDDPoint - position;
 					meshPolygon.applyModifications();
 					position = default(Vector2);
-					rb.TransformDataComponent.SetPosition(new Vector3(myStartDDPoint.x + position.x, myStartDDPoint.y + position.y, myFogObject.transform.position.z - 0.1f));
-					rb.TransformDataComponent.ApplyChanges();
+					rubberSquare.TransformDataComponent.SetPosition(new Vector3(myStartDDPoint.x + position.x, myStartDDPoint.y + position.y, myFogObject.transform.position.z - 0.1f));
+					rubberSquare.TransformDataComponent.ApplyChanges();
 				}
 			});
-			return rb;
+			return rubberSquare;
 		}
 
 		public PolyPoint SelectedPoint()

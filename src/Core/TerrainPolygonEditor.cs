@@ -46,10 +46,10 @@ namespace Core
 
 		private void addRubberSquare(BaseObject meshPolygon, PolyPoint polyPoint, int number)
 		{
-			MeshAnimator rs = null;
+			MeshAnimator rubberSquare = null;
 			// The move callback ignores locked or hidden shapes, so their points cannot be dragged
 			// even though their handles exist.
-			rs = MeshAnimator.createRubberSquare(LevelObject.getLevelObject(), (Vector3 startPosition, BaseObject baseObject) =>
+			rubberSquare = MeshAnimator.createRubberSquare(LevelObject.getLevelObject(), (Vector3 startPosition, BaseObject baseObject) =>
 			{
 				if (myTerrainPolygons.isLocked(meshPolygon) || myTerrainPolygons.isHidden(meshPolygon))
 				{
@@ -64,34 +64,34 @@ namespace Core
 				// point is (2, 2).
 				polyPoint.Position = (newPolyPointPosition - meshPolygon.transform.position) / LevelObject.levelScale;
 				meshPolygon.applyModifications();
-			}, () => { myStartDDPoint = rs.transform.position; }, () =>
+			}, () => { myStartDDPoint = rubberSquare.transform.position; }, () =>
 			{
-				if (!this.pMeshPolygonValid(meshPolygon))
+				if (!this.isMeshPolygonValid(meshPolygon))
 				{
 					// A drag that leaves the polygon invalid is undone: the point, mesh and handle
 					// go back to where the drag started, with the handle kept just in front of the
 					// fog.
 					polyPoint.Position = (myStartDDPoint - (Vector2)meshPolygon.transform.position) / LevelObject.levelScale;
 					meshPolygon.applyModifications();
-					rs.TransformDataComponent.SetPosition(new Vector3(myStartDDPoint.x,
+					rubberSquare.TransformDataComponent.SetPosition(new Vector3(myStartDDPoint.x,
 						myStartDDPoint.y, myFogObject.transform.localPosition.z - 0.1f));
-					rs.TransformDataComponent.ApplyChanges();
+					rubberSquare.TransformDataComponent.ApplyChanges();
 				}
 			});
-			myRubberSquares.Add(rs);
+			myRubberSquares.Add(rubberSquare);
 			// The handle removes itself from the list when destroyed, so the list holds only live
 			// handles whoever destroys them.
-			rs.addDestroyHandler(() => { myRubberSquares.Remove(rs); }, null);
-			polyPoint.RubberSquare = rs;
-			rs.name = number.ToString();
+			rubberSquare.addDestroyHandler(() => { myRubberSquares.Remove(rubberSquare); }, null);
+			polyPoint.RubberSquare = rubberSquare;
+			rubberSquare.name = number.ToString();
 			// The handle is placed from the point's local position plus the shape's offset from
 			// the level object, converted back to unscaled units.
 			Vector2 positionByMagnetPP = polyPoint.Position + (Vector2)(meshPolygon.transform.position - LevelObject.getLevelObject().transform.position) / LevelObject.levelScale;
 			// The handle's z is 0.1 in front of the fog, so it is hit before the overlay and
 			// receives clicks and hover.
-			rs.TransformDataComponent.SetPosition(new Vector3(positionByMagnetPP.x, positionByMagnetPP.y, myFogObject.transform.localPosition.z - 0.1f));
-			rs.TransformDataComponent.ApplyChanges();
-			rs.setBubbleListener(EventDispatcher._leftClickEvent, evt =>
+			rubberSquare.TransformDataComponent.SetPosition(new Vector3(positionByMagnetPP.x, positionByMagnetPP.y, myFogObject.transform.localPosition.z - 0.1f));
+			rubberSquare.TransformDataComponent.ApplyChanges();
+			rubberSquare.setBubbleListener(EventDispatcher._leftClickEvent, evt =>
 			{
 				if (myTerrainPolygons.isLocked(meshPolygon) || myTerrainPolygons.isHidden(meshPolygon))
 				{
@@ -117,23 +117,23 @@ namespace Core
 							// cleared, because the selection is what links it to this point.
 							BaseObject.staticDestroy(getSelectedPolyPoint().LineRenderer, 0f);
 							selectPoint(null);
-							rs.destroy();
+							rubberSquare.destroy();
 							polygon.applyModifications();
 						}
 					}
 				}
 			});
-			rs.addBubbleListener(EventDispatcher._hoverEnterEvent, evt =>
+			rubberSquare.addBubbleListener(EventDispatcher._hoverEnterEvent, evt =>
 			{
 				// On hover the handle turns red while its shape is invalid, as a warning before a
 				// drag ends.
-				rs.setEffectRGBT(pMeshPolygonValid(meshPolygon) ? new Vector4(1f, 1f, 1f, 1f) : new Vector4(1f, 0f, 0f, 1f));
-				rs.updateShader();
+				rubberSquare.setEffectRGBT(isMeshPolygonValid(meshPolygon) ? new Vector4(1f, 1f, 1f, 1f) : new Vector4(1f, 0f, 0f, 1f));
+				rubberSquare.updateShader();
 			});
-			rs.addBubbleListener(EventDispatcher._hoverLeaveEvent, evt =>
+			rubberSquare.addBubbleListener(EventDispatcher._hoverLeaveEvent, evt =>
 			{
-				rs.setEffectRGBT(RendererHolder.DefaultRGBT);
-				rs.updateShader();
+				rubberSquare.setEffectRGBT(RendererHolder.DefaultRGBT);
+				rubberSquare.updateShader();
 			});
 		}
 
@@ -319,7 +319,7 @@ namespace Core
 			}
 		}
 
-		private bool pMeshPolygonValid(BaseObject baseObject)
+		private bool isMeshPolygonValid(BaseObject baseObject)
 		{
 			var terrainPolygon = baseObject as TerrainPolygon;
 			if (terrainPolygon == null)
@@ -401,7 +401,7 @@ namespace Core
 			myEditorPanel.SelectItem(myTerrainPolygons.getPolygons().Count - 1);
 		}
 
-		private void leftClickHandler(IEvent obj)
+		private void leftClickHandler(IEvent e)
 		{
 			// Converting the mouse position gives level-local, unscaled coordinates, the same
 			// space the pen points use.
@@ -452,8 +452,8 @@ namespace Core
 
 					Vector3 positionByMagnet = new Vector3(polyPoint.Position.x, polyPoint.Position.y, TerrainPolygons.Z_FOR_GIZMO);
 					
-					var rs = MeshAnimator.createRubberSquare(levelObject, 0.2f);
-					rs.addBubbleListener(EventDispatcher._hoverEnterEvent, evt =>
+					var rubberSquare = MeshAnimator.createRubberSquare(levelObject, 0.2f);
+					rubberSquare.addBubbleListener(EventDispatcher._hoverEnterEvent, evt =>
 					{
 						// A closed shape is finished by clicking the first point once at least
 						// three exist. A connector is finished by clicking its last point once it
@@ -462,22 +462,22 @@ namespace Core
 						bool connectorValid = myEditorPanel.GetTerrainMode() == TerrainType.Connector && myPolyPoints.Count >= 2 && myPolyPoints.IndexOf(polyPoint) == myPolyPoints.Count - 1;
 						if (terrainConnectorValid || connectorValid)
 						{
-							rs.setEffectRGBT(new Vector4(1f, 1f, 1f, 1f));
+							rubberSquare.setEffectRGBT(new Vector4(1f, 1f, 1f, 1f));
 						}
 						else
 						{
-							rs.setEffectRGBT(new Vector4(1f, 0f, 0f, 1f));
+							rubberSquare.setEffectRGBT(new Vector4(1f, 0f, 0f, 1f));
 						}
-						rs.updateShader();
+						rubberSquare.updateShader();
 					});
-					rs.addBubbleListener(EventDispatcher._hoverLeaveEvent, evt =>
+					rubberSquare.addBubbleListener(EventDispatcher._hoverLeaveEvent, evt =>
 					{
-						rs.setEffectRGBT(RendererHolder.DefaultRGBT);
-						rs.updateShader();
+						rubberSquare.setEffectRGBT(RendererHolder.DefaultRGBT);
+						rubberSquare.updateShader();
 					});
-					myRubberSquares.Add(rs);
-					rs.addDestroyHandler(() => { myRubberSquares.Remove(rs); }, null);
-					polyPoint.RubberSquare = rs;
+					myRubberSquares.Add(rubberSquare);
+					rubberSquare.addDestroyHandler(() => { myRubberSquares.Remove(rubberSquare); }, null);
+					polyPoint.RubberSquare = rubberSquare;
 					myCurrentLine = LineClass.build(Color.magenta, 1f, positionByMagnet,
 						new Vector3(polyPoint.Position.x, polyPoint.Position.y), 0.02f);
 					levelObject.addChild(myCurrentLine, Vector3.zero);
@@ -485,7 +485,7 @@ namespace Core
 					myCurrentLine.setColor(Color.red, 1f);
 					polyPoint.LineRenderer = myCurrentLine.getLineRenderer();
 
-					rs.setBubbleListener(EventDispatcher._leftClickEvent, evt =>
+					rubberSquare.setBubbleListener(EventDispatcher._leftClickEvent, evt =>
 					{
 						bool terrainConnectorValid = myEditorPanel.GetTerrainMode() != TerrainType.Connector && myPolyPoints.Count >= 3 && myPolyPoints.IndexOf(polyPoint) == 0;
 						bool connectorValid = myEditorPanel.GetTerrainMode() == TerrainType.Connector && myPolyPoints.Count >= 2 && myPolyPoints.IndexOf(polyPoint) == myPolyPoints.Count - 1;
@@ -497,17 +497,17 @@ namespace Core
 							createPolygon();
 							// The handle's click listener is cleared after the shape is created,
 							// so a second click cannot create it again.
-							rs.clearBubbleListeners(EventDispatcher._leftClickEvent);
+							rubberSquare.clearBubbleListeners(EventDispatcher._leftClickEvent);
 						}
 						else if (connectorValid)
 						{
 							createConnector();
-							rs.clearBubbleListeners(EventDispatcher._leftClickEvent);
+							rubberSquare.clearBubbleListeners(EventDispatcher._leftClickEvent);
 						}
 					});
-					rs.name = "rubber square";
-					rs.TransformDataComponent.SetPosition(new Vector3(gamePosition.x, gamePosition.y, myFogObject.transform.localPosition.z - 0.1f));
-					rs.TransformDataComponent.ApplyChanges();
+					rubberSquare.name = "rubber square";
+					rubberSquare.TransformDataComponent.SetPosition(new Vector3(gamePosition.x, gamePosition.y, myFogObject.transform.localPosition.z - 0.1f));
+					rubberSquare.TransformDataComponent.ApplyChanges();
 					break;
 				case Mode.AddPoint:
 					int polygonIndex2 = myEditorPanel.GetSelectedItem();
