@@ -82,9 +82,9 @@ namespace Core
     {
       if (name.String != "Arial")
       {
-        ResourceHandle<Font> d = GameContext.resourceManager.Load<Font>(Str.create("Fonts/" + name.String));
-        if (d != null)
-          return d.Asset();
+        ResourceHandle<Font> fontHandle = GameContext.resourceManager.Load<Font>(Str.create("Fonts/" + name.String));
+        if (fontHandle != null)
+          return fontHandle.Asset();
       }
       return (Font)Resources.GetBuiltinResource(typeof(Font), "Arial.ttf");
     }

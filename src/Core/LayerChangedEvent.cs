@@ -15,9 +15,9 @@ namespace Core
 		/// <summary>
 		/// The object may be null when the layer is set before a BaseObject is attached.
 		/// </summary>
-		public LayerChangedEvent(BaseObject o, int oldLayer, int newLayer)
+		public LayerChangedEvent(BaseObject baseObject, int oldLayer, int newLayer)
 		{
-			myObject = o;
+			myObject = baseObject;
 			myOldLayer = oldLayer;
 			myNewLayer = newLayer;
 		}
