@@ -7,7 +7,7 @@ namespace Events
 	{
 		protected object myTarget;
 
-		public abstract void SetValue(float p0);
+		public abstract void SetValue(float value);
 
 		/// <summary>
 		/// Default reads nothing; override when a setter writes extra fields in serialize.
