@@ -20,33 +20,33 @@ namespace Collections
     /// </summary>
     public class DualLock : IDisposable
     {
-        private object _obj1;
-        private object _obj2;
+        private object _first;
+        private object _second;
         private static readonly object _tieLock = new object();
 
         public DualLock(object obj1, object obj2) {
             if (obj1.GetHashCode() < obj2.GetHashCode()) {
-                _obj1 = obj1;
-                _obj2 = obj2;
+                _first = obj1;
+                _second = obj2;
             } else {
-                _obj2 = obj1;
-                _obj1 = obj2;
+                _second = obj1;
+                _first = obj2;
             }
-            if (_obj1.GetHashCode() == _obj2.GetHashCode()) {
+            if (_first.GetHashCode() == _second.GetHashCode()) {
                 lock (_tieLock) {
-                    Monitor.Enter(_obj1);
-                    Monitor.Enter(_obj2);
+                    Monitor.Enter(_first);
+                    Monitor.Enter(_second);
                 }
             } else {
-                Monitor.Enter(_obj1);
-                Monitor.Enter(_obj2);
+                Monitor.Enter(_first);
+                Monitor.Enter(_second);
             }
         }
 
         public void Dispose() {
             // Releases in the reverse order of acquiring.
-            Monitor.Exit(_obj2);
-            Monitor.Exit(_obj1);
+            Monitor.Exit(_second);
+            Monitor.Exit(_first);
         }
     }
 

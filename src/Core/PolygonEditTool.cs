@@ -126,10 +126,10 @@ namespace Core
 				Vector2 vector = GameContext.MainCamera.ScreenToWorldPoint(ni.ui.WindowManager.getMousePoint());
 				// A click on the overlay inserts a point at the mouse, turned from screen to world
 				// and then into polygon-local space.
-				PolyPoint polyPoint2 = meshPolygon.insertPoint(vector - meshPolygon.TransformDataComponent.GetPosition2D());
-				AddPointHandle(meshPolygon, polyPoint2);
+				PolyPoint insertedPoint = meshPolygon.insertPoint(vector - meshPolygon.TransformDataComponent.GetPosition2D());
+				AddPointHandle(meshPolygon, insertedPoint);
 				meshPolygon.applyModifications();
-				SetSelectedPoint(polyPoint2);
+				SetSelectedPoint(insertedPoint);
 			});
 			myFogObject.listenEvents(delegate(ni.ui.KeyDownEvent keyEvent)
 			{
