@@ -620,17 +620,17 @@ namespace Components
 
         public void SetTempTargetSpot(SpotNode spot)
         {
-            _temp_targetSpot = spot;
+            myTempTargetSpot = spot;
         }
 
         public SpotNode GetTempTargetSpot()
         {
-            return _temp_targetSpot;
+            return myTempTargetSpot;
         }
 
         private TerrainType myCurrentGroundType;
         private TerrainType myNextGroundType;
         private bool myIsSnapped;
-        private SpotNode _temp_targetSpot = null;
+        private SpotNode myTempTargetSpot = null;
     }
 }
