@@ -76,21 +76,21 @@ namespace ni.ui.controls
         private int evaluateTwoPoints(Vector2 point, Vector2 p0, Vector2 p1)
         {
             float sqrMagnitude = (p0 - p1).sqrMagnitude;
-            float num2 = (point - p0).sqrMagnitude;
-            float num3 = (point - p1).sqrMagnitude;
-            if ((num2 > sqrMagnitude) && (num3 > sqrMagnitude))
+            float sqrDistanceToP0 = (point - p0).sqrMagnitude;
+            float sqrDistanceToP1 = (point - p1).sqrMagnitude;
+            if ((sqrDistanceToP0 > sqrMagnitude) && (sqrDistanceToP1 > sqrMagnitude))
             {
-                if (num2 < num3)
+                if (sqrDistanceToP0 < sqrDistanceToP1)
                 {
                     return -1;
                 }
                 return 1;
             }
-            if ((num2 < sqrMagnitude) && (num3 > sqrMagnitude))
+            if ((sqrDistanceToP0 < sqrMagnitude) && (sqrDistanceToP1 > sqrMagnitude))
             {
                 return -1;
             }
-            if ((num2 > sqrMagnitude) && (num3 < sqrMagnitude))
+            if ((sqrDistanceToP0 > sqrMagnitude) && (sqrDistanceToP1 < sqrMagnitude))
             {
                 return 1;
             }
@@ -125,11 +125,11 @@ namespace ni.ui.controls
             }
             else
             {
-                int num;
+                int secondSegmentIndex;
                 // Only the returned segment index is used; the out value is ignored.
-                int num2 = ni.utils.math.SegmentsMath.findNearestSegment(myPolyPoints, point, false, out num);
+                int segmentIndex = ni.utils.math.SegmentsMath.findNearestSegment(myPolyPoints, point, false, out secondSegmentIndex);
                 // On the first segment, a point lying beyond the start becomes the new start.
-                if (num2 == 0)
+                if (segmentIndex == 0)
                 {
                     if (evaluateTwoPoints(point, myPolyPoints[0].Position, myPolyPoints[1].Position) == -1)
                     {
@@ -140,20 +140,20 @@ namespace ni.ui.controls
                         myPolyPoints.Insert(1, polyPoint);
                     }
                 }
-                else if (num2 == (myPolyPoints.Count - 2))
+                else if (segmentIndex == (myPolyPoints.Count - 2))
                 {
-                    if (evaluateTwoPoints(point, myPolyPoints[num2].Position, myPolyPoints[num2 + 1].Position) == 1)
+                    if (evaluateTwoPoints(point, myPolyPoints[segmentIndex].Position, myPolyPoints[segmentIndex + 1].Position) == 1)
                     {
                         myPolyPoints.Add(polyPoint);
                     }
                     else
                     {
-                        myPolyPoints.Insert(num2 + 1, polyPoint);
+                        myPolyPoints.Insert(segmentIndex + 1, polyPoint);
                     }
                 }
                 else
                 {
-                    _addPoint(num2, polyPoint);
+                    _addPoint(segmentIndex, polyPoint);
                 }
             }
             return polyPoint;
