@@ -158,8 +158,7 @@ namespace ni.algo.cache {
                         // PoolEntry is a struct, so the created object is written through a ref
                         // into the array slot. A copy would lose it.
                         ref PoolEntry ptr = ref this.pool[this.lastIndex];
-                        object obj2 = (ptr.obj = this.creator.create());
-                        obj = obj2;
+                        obj = (ptr.obj = this.creator.create());
                     }
                     if (this.allocator != null) {
                         this.allocator.allocate(obj);
@@ -183,8 +182,7 @@ namespace ni.algo.cache {
                     object obj = this.pool[this.lastIndex].obj;
                     if (obj == null) {
                         ref PoolEntry ptr = ref this.pool[this.lastIndex];
-                        object obj2 = (ptr.obj = this.creator.create(_allocator));
-                        obj = obj2;
+                        obj = (ptr.obj = this.creator.create(_allocator));
                     }
                     if (this.allocator != null) {
                         this.allocator.allocate(obj);
