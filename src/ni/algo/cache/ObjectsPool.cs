@@ -73,7 +73,7 @@ namespace ni.algo.cache {
         /// </summary>
         public object allocPooledObject(string allocator) {
             lock (this.mutex) {
-                int num = this.lastIndex;
+                int startIndex = this.lastIndex;
                 object obj = this.allocElement(this.pool.Length, allocator);
                 if (obj != null) {
                     return obj;
@@ -83,7 +83,7 @@ namespace ni.algo.cache {
                 if (this.lastIndex == this.pool.Length) {
                     this.lastIndex = 0;
                 }
-                obj = this.allocElement(num, allocator);
+                obj = this.allocElement(startIndex, allocator);
                 if (obj != null) {
                     return obj;
                 }
@@ -100,7 +100,7 @@ namespace ni.algo.cache {
 
         public object allocPooledObject() {
             lock (this.mutex) {
-                int num = this.lastIndex;
+                int startIndex = this.lastIndex;
                 object obj = this.allocElement(this.pool.Length);
                 if (obj != null) {
                     return obj;
@@ -108,7 +108,7 @@ namespace ni.algo.cache {
                 if (this.lastIndex == this.pool.Length) {
                     this.lastIndex = 0;
                 }
-                obj = this.allocElement(num);
+                obj = this.allocElement(startIndex);
                 if (obj != null) {
                     return obj;
                 }
@@ -128,14 +128,14 @@ namespace ni.algo.cache {
         /// </summary>
         public void dispose(object obj) {
             lock (this.mutex) {
-                int num = this.lastIndex;
+                int startIndex = this.lastIndex;
                 if (this.disposeElement(obj, this.pool.Length)) {
                     return;
                 }
                 if (this.lastIndex == this.pool.Length) {
                     this.lastIndex = 0;
                 }
-                if (this.disposeElement(obj, num)) {
+                if (this.disposeElement(obj, startIndex)) {
                     return;
                 }
             }
