@@ -399,10 +399,10 @@ namespace ni.leveleditor
             LevelEditorController.ClearUndoHistory();
             GameContext.GetBootManager().showDebugStats(false);
 
-            LevelObject o = LevelObject.getLevelObject();
+            LevelObject levelObject = LevelObject.getLevelObject();
             // When checkLevelObject is set and no level object exists, the editor is not opened,
             // though the cleanup above has already run.
-            if (checkLevelObject && o == null)
+            if (checkLevelObject && levelObject == null)
                 return;
 
             // The editor opens after a 500 ms delay, through a queued job.
