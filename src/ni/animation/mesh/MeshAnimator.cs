@@ -187,12 +187,12 @@ public class MeshAnimator : BaseObject {
 
   public static TAnimator createErrorAnimator<TAnimator>(Str objectName, Type type= null)
   where TAnimator : BaseObject {
-    var o = createErrorAnimator(objectName, type);
-    if (o is TAnimator animator) {
+    var errorAnimator = createErrorAnimator(objectName, type);
+    if (errorAnimator is TAnimator animator) {
       return animator;
     }
     var newBase = BaseObject.createObject<TAnimator>(type);
-    newBase.addChild(o);
+    newBase.addChild(errorAnimator);
     return newBase;
   }
 
