@@ -27,15 +27,15 @@ namespace ni.ai.b3.nodes
         /// <summary>
         /// A Str or string on the right is compared by text; any other type counts as not equal.
         /// </summary>
-        private NodeResult compareAsStrings(string a, object o)
+        private NodeResult compareAsStrings(string srcText, object dest)
         {
-            if(o is Str)
+            if(dest is Str)
             {
-                return compareEquals(a, ((Str)o).String);
+                return compareEquals(srcText, ((Str)dest).String);
             }
-            if(o is string)
+            if(dest is string)
             {
-                return compareEquals(a, (string)o);
+                return compareEquals(srcText, (string)dest);
             }
             return myNotEqual;
         }
