@@ -7,9 +7,9 @@ namespace ni.utils.math {
             try {
                 if (value is float f) return (int) f;
 
-                if (value is double num1) return (int) num1;
+                if (value is double doubleValue) return (int) doubleValue;
 
-                if (value is long num2) return (int) num2;
+                if (value is long longValue) return (int) longValue;
 
                 // Unboxing needs the exact type. A boxed short or uint throws here, is logged and
                 // is rethrown.
