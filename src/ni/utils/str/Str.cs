@@ -146,9 +146,9 @@ namespace ni.utils.str
         }
 
         [MethodImpl(MethodImplOptions.AggressiveInlining)]
-        public Str replace(string n0, string n1)
+        public Str replace(string oldValue, string newValue)
         {
-            return create(String.Replace(n0, n1));
+            return create(String.Replace(oldValue, newValue));
         }
 
         [MethodImpl(MethodImplOptions.AggressiveInlining)]
