@@ -256,15 +256,15 @@ namespace ni.terrain
             // Both candidates start at LayersNumber(), which no real layer can have. When the ray
             // hits no terrain polygon at all, the final comparison returns that value, and callers
             // treat it as "no terrain found".
-            int topValidLayer = ConfigConstants.LayersNumber();
-            int bottomValidLayer = ConfigConstants.LayersNumber();
+            int nearestLayerBelow = ConfigConstants.LayersNumber();
+            int nearestLayerAbove = ConfigConstants.LayersNumber();
             int topLowestDifference = int.MaxValue;
             int bottomLowestDifference = int.MinValue;
             for (int i = 0; i < amount; i++)
             {
                 BaseCollider bc = GameContext.windowManager.getRegisteredCollider(hits[i].collider);
-                TerrainPolygon p = bc?.getObject() as TerrainPolygon;
-                if (p != null)
+                TerrainPolygon polygon = bc?.getObject() as TerrainPolygon;
+                if (polygon != null)
                 {
                     int layer = bc.getListener().TransformDataComponent.GetLayer();
                     // An exact layer match ends the search at once. No nearer candidate can exist.
@@ -278,7 +278,7 @@ namespace ni.terrain
                         if (difference > bottomLowestDifference)
                         {
                             bottomLowestDifference = difference;
-                            topValidLayer = layer;
+                            nearestLayerBelow = layer;
                         }
                     }
                     else
@@ -286,19 +286,19 @@ namespace ni.terrain
                         if (difference < topLowestDifference)
                         {
                             topLowestDifference = difference;
-                            bottomValidLayer = layer;
+                            nearestLayerAbove = layer;
                         }
                     }
                 }
             }
 
-            // Despite their names, topValidLayer holds the nearest layer below initialLayer and
-            // bottomValidLayer the nearest layer above it. Example with initialLayer 5: hits on 3
+            // nearestLayerBelow holds the nearest layer below initialLayer and nearestLayerAbove
+            // the nearest layer above it. Example with initialLayer 5: hits on 3
             // and 6 return 6, hits on 4 and 7 return 4, and hits on 4 and 6 return 6, so a tie
             // goes to the higher layer. With hits only below, topLowestDifference stays
             // int.MaxValue and the layer below wins. With hits only above, bottomLowestDifference
             // stays int.MinValue and the layer above wins.
-            return -topLowestDifference >= bottomLowestDifference ? bottomValidLayer : topValidLayer;
+            return -topLowestDifference >= bottomLowestDifference ? nearestLayerAbove : nearestLayerBelow;
         }
 
         public bool checkBuildingOnTerrain(Entity entity, Vector2 buildingPos, out bool isPivotOnTerrain, out int layer)
