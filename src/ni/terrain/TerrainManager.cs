@@ -761,11 +761,11 @@ namespace ni.terrain
                                     GameObjectDescriptorComponent blocker = entity.getComponent<GameObjectDescriptorComponent>(GameObjectDescriptorComponent.index);
                                     if (blocker != null)
                                     {
-                                        BlockerType type2 = blocker.GetBlockerType();
+                                        BlockerType blockerType = blocker.GetBlockerType();
                                         // A None-type blocker disables the spot outright and
                                         // removes it from the busy lists of every blocker that
                                         // already supplied a cost for it.
-                                        if (type2 == BlockerType.None)
+                                        if (blockerType == BlockerType.None)
                                         {
                                             spotNode.Enabled = false;
                                             IIndexedCollection<SpotNode.CostProvider> costProviders = spotNode.getCostProviders();
@@ -779,7 +779,7 @@ namespace ni.terrain
                                             }
                                         } else if (spotNode.Enabled && !blocker.IsUnblocked())
                                         {
-                                            switch (type2)
+                                            switch (blockerType)
                                             {
                                                 case BlockerType.HardBlocker:
                                                     blocker.BlockSpot(spotNode, entity, 100000f);
