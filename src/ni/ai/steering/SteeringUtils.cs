@@ -20,10 +20,10 @@ namespace ni.ai.steering {
             if (desiredSpeed > maxSpeed) {
                 desiredSpeed = maxSpeed;
             }
-            float num = desiredSpeed - currentSpeed;
-            if (num > maxAcceleration) {
-                num = maxAcceleration;
-                currentSpeed += num;
+            float speedChange = desiredSpeed - currentSpeed;
+            if (speedChange > maxAcceleration) {
+                speedChange = maxAcceleration;
+                currentSpeed += speedChange;
             } else {
                 currentSpeed = desiredSpeed;
             }
@@ -123,10 +123,10 @@ namespace ni.ai.steering {
             firstHit = default(RaycastHit);
             bool result = false;
             for (int i = 0; i < rayDirs.Length; i++) {
-                float num = (i == 0) ? mainProbeLength : sideProbeLength;
-                Debug.DrawLine(objectPosition, objectPosition + rayDirs[i] * num);
+                float probeLength = (i == 0) ? mainProbeLength : sideProbeLength;
+                Debug.DrawLine(objectPosition, objectPosition + rayDirs[i] * probeLength);
                 RaycastHit raycastHit;
-                if (Physics.Raycast(objectPosition, rayDirs[i], out raycastHit, num)) {
+                if (Physics.Raycast(objectPosition, rayDirs[i], out raycastHit, probeLength)) {
                     result = true;
                     firstHit = raycastHit;
                     break;
