@@ -83,7 +83,7 @@ namespace ni.ai.steering {
 
             foreach (Rigidbody target in targets) {
                 if ((objectPosition - target.position).magnitude < maxSepDist) {
-                    b += SteeringUtils.separation(objectPosition, objectRadius, ((Rigidbody) target).position, SteeringUtils.getBoundingRadius(((Rigidbody) target).transform), maxSepDist, sepMaxAcceleration);
+                    b += SteeringUtils.separation(objectPosition, objectRadius, target.position, SteeringUtils.getBoundingRadius(target.transform), maxSepDist, sepMaxAcceleration);
                 }
             }
             return b;
@@ -109,7 +109,7 @@ namespace ni.ai.steering {
         /// SphereCollider.
         /// </summary>
         public static float getBoundingRadius(Transform t) {
-            SphereCollider component = ((Component) t).GetComponent<SphereCollider>();
+            SphereCollider component = t.GetComponent<SphereCollider>();
             Vector3 localScale = t.localScale;
             return Mathf.Max(localScale.x, Mathf.Max(localScale.y, localScale.z)) * component.radius;
         }
