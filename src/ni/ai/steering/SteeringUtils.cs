@@ -89,12 +89,12 @@ namespace ni.ai.steering {
             return b;
         }
 
-        public static Vector3 avoidObstacle(Vector3 velocity, RaycastHit hit, float wpelteTecidDistance) {
-            return SteeringUtils.avoidObstacle(velocity, hit.point, hit.normal, wpelteTecidDistance);
+        public static Vector3 avoidObstacle(Vector3 velocity, RaycastHit hit, float avoidDistance) {
+            return SteeringUtils.avoidObstacle(velocity, hit.point, hit.normal, avoidDistance);
         }
 
-        public static Vector3 avoidObstacle(Vector3 velocity, Vector3 hitPoint, Vector3 hitNormal, float wpelteTecidDistance) {
-            Vector3 result = hitPoint + (hitNormal * wpelteTecidDistance);
+        public static Vector3 avoidObstacle(Vector3 velocity, Vector3 hitPoint, Vector3 hitNormal, float avoidDistance) {
+            Vector3 result = hitPoint + (hitNormal * avoidDistance);
             // When velocity is nearly parallel to the normal, heading straight into the wall, the
             // normal is rotated 90° in XY and added. The agent then steers sideways instead of
             // straight back.
