@@ -46,14 +46,14 @@ namespace ni.ai.steering {
             if (magnitude < targetRadius) {
                 return Vector3.zero;
             }
-            float d;
+            float speed;
             if (magnitude > slowRadius) {
-                d = maxVelocity;
+                speed = maxVelocity;
             } else {
-                d = maxVelocity * (magnitude / slowRadius);
+                speed = maxVelocity * (magnitude / slowRadius);
             }
             vector.Normalize();
-            vector *= d;
+            vector *= speed;
             return vector;
         }
 
@@ -67,9 +67,9 @@ namespace ni.ai.steering {
             Vector3 vector = objectPosition - targetPosition;
             float magnitude = vector.magnitude;
             if (magnitude < maxSepDist) {
-                float d = sepMaxAcceleration * (maxSepDist - magnitude) / (maxSepDist - objectRadius - targetRadius);
+                float strength = sepMaxAcceleration * (maxSepDist - magnitude) / (maxSepDist - objectRadius - targetRadius);
                 vector.Normalize();
-                return vector * d;
+                return vector * strength;
             }
             return Vector3.zero;
         }
@@ -79,14 +79,14 @@ namespace ni.ai.steering {
         /// getBoundingRadius.
         /// </summary>
         public static Vector3 separation(Vector3 objectPosition, float objectRadius, ICollection<Rigidbody> targets, float maxSepDist, float sepMaxAcceleration) {
-            Vector3 b = Vector3.zero;
+            Vector3 sum = Vector3.zero;
 
             foreach (Rigidbody target in targets) {
                 if ((objectPosition - target.position).magnitude < maxSepDist) {
-                    b += SteeringUtils.separation(objectPosition, objectRadius, target.position, SteeringUtils.getBoundingRadius(target.transform), maxSepDist, sepMaxAcceleration);
+                    sum += SteeringUtils.separation(objectPosition, objectRadius, target.position, SteeringUtils.getBoundingRadius(target.transform), maxSepDist, sepMaxAcceleration);
                 }
             }
-            return b;
+            return sum;
         }
 
         public static Vector3 avoidObstacle(Vector3 velocity, RaycastHit hit, float avoidDistance) {
