@@ -15,7 +15,7 @@ namespace ni.ai.b3.nodes {
         }
 
         public override NodeResult doJob(Entity entity, Thought thought, BlackboardComponent blackboard, NodeResult childResult = NodeResult.Running) {
-            Entity item = (Entity)((Core.Entity) myItemWorkOn.getEntity(entity)).getCurrentItemWorkOn();
+            Entity item = myItemWorkOn.getEntity(entity).getCurrentItemWorkOn();
             EntityUtils.setUnderConstruction(item, true);
             return NodeResult.Success;
         }
