@@ -171,7 +171,7 @@ namespace ni.ui.levelui
       // Only logs. Layout still runs without a parent.
       if (window.Parent == null)
       {
-        GameContext.GetLogger((Str)null)?.Log("red", "У окна должен быть парент, перед вызовом layout. WindowName:" + window.getName()?.ToString());
+        GameContext.GetLogger(null)?.Log("red", "У окна должен быть парент, перед вызовом layout. WindowName:" + window.getName()?.ToString());
       }
       MaxRuler rulerX = new MaxRuler();
       Layout layout = addCorrectLeftLayout(window, xOffset, yOffset);
@@ -225,7 +225,7 @@ namespace ni.ui.levelui
     {
       if (window.Parent == null)
       {
-        GameContext.GetLogger((Str)null)?.Log("red", "У окна должен быть парент, перед вызовом layout. WindowName:" + window.getName()?.ToString());
+        GameContext.GetLogger(null)?.Log("red", "У окна должен быть парент, перед вызовом layout. WindowName:" + window.getName()?.ToString());
       }
       MinRuler rulerX = new MinRuler();
       // addCorrectRightLayout already attaches the layout, so the next line attaches it a second
@@ -255,7 +255,7 @@ namespace ni.ui.levelui
     {
       if (window.Parent == null)
       {
-        GameContext.GetLogger((Str)null)?.Log("red", "У окна должен быть парент, перед вызовом layout. WindowName:" + window.getName()?.ToString());
+        GameContext.GetLogger(null)?.Log("red", "У окна должен быть парент, перед вызовом layout. WindowName:" + window.getName()?.ToString());
       }
       MinRuler rulerX = new MinRuler();
       Layout layout = addCorrectRight(window, xOffset, yOffset, toMainVisibleWindow);
@@ -329,7 +329,7 @@ namespace ni.ui.levelui
     {
       if (window.Parent == null)
       {
-        GameContext.GetLogger((Str)null)?.Log("red", "У окна должен быть парент, перед вызовом layout. WindowName:" + window.getName()?.ToString());
+        GameContext.GetLogger(null)?.Log("red", "У окна должен быть парент, перед вызовом layout. WindowName:" + window.getName()?.ToString());
       }
       MaxRuler rulerCenter = new MaxRuler();
       rulerCenter.watchLeftX(GameContext.windowManager.MainAppWindow);
@@ -349,7 +349,7 @@ namespace ni.ui.levelui
     {
       if (window.Parent == null)
       {
-        GameContext.GetLogger((Str)null)?.Log("red", "У окна должен быть парент, перед вызовом layout. WindowName:" + window.getName()?.ToString());
+        GameContext.GetLogger(null)?.Log("red", "У окна должен быть парент, перед вызовом layout. WindowName:" + window.getName()?.ToString());
       }
       MaxRuler rulerTop = new MaxRuler();
       rulerTop.watchLeftX(GameContext.windowManager.MainAppWindow);
@@ -369,7 +369,7 @@ namespace ni.ui.levelui
     {
       if (window.Parent == null)
       {
-        GameContext.GetLogger((Str)null)?.Log("red", "У окна должен быть парент, перед вызовом layout. WindowName:" + window.getName()?.ToString());
+        GameContext.GetLogger(null)?.Log("red", "У окна должен быть парент, перед вызовом layout. WindowName:" + window.getName()?.ToString());
       }
       MinRuler rulerX = new MinRuler();
       Layout layout = addCorrectRightTop(window, xOffset, yOffset);
@@ -414,7 +414,7 @@ namespace ni.ui.levelui
     {
       if (window.Parent == null)
       {
-        GameContext.GetLogger((Str)null)?.Log("red", "У окна должен быть парент, перед вызовом layout. WindowName:" + window.getName()?.ToString());
+        GameContext.GetLogger(null)?.Log("red", "У окна должен быть парент, перед вызовом layout. WindowName:" + window.getName()?.ToString());
       }
       MinRuler rulerX = new MinRuler();
       Layout layout = addCorrectRightBot(window, xOffset, yOffset);
@@ -459,7 +459,7 @@ namespace ni.ui.levelui
     {
       if (window.Parent == null)
       {
-        GameContext.GetLogger((Str)null)?.Log("red", "У окна должен быть парент, перед вызовом layout. WindowName:" + window.getName()?.ToString());
+        GameContext.GetLogger(null)?.Log("red", "У окна должен быть парент, перед вызовом layout. WindowName:" + window.getName()?.ToString());
       }
       MaxRuler rulerX = new MaxRuler();
       // addCorrectLeftTop attaches the layout itself, so unlike the right-side helpers no second
@@ -504,7 +504,7 @@ namespace ni.ui.levelui
     {
       if (window.Parent == null)
       {
-        GameContext.GetLogger((Str)null)?.Log("red", "У окна должен быть парент, перед вызовом layout. WindowName:" + window.getName()?.ToString());
+        GameContext.GetLogger(null)?.Log("red", "У окна должен быть парент, перед вызовом layout. WindowName:" + window.getName()?.ToString());
       }
       MaxRuler rulerX = new MaxRuler();
       Layout layout = addCorrectLeftBot(window, xOffset, yOffset);

@@ -238,7 +238,7 @@ namespace ni.ui.window.tasks
                         rewardStr = honorPointsStr;
                         break;
                     default:
-                        GameContext.GetLogger((Str)null)?.Log("red", "Неизвестный вид переменной");
+                        GameContext.GetLogger(null)?.Log("red", "Неизвестный вид переменной");
                         return 0;
                 }
 
