@@ -254,7 +254,7 @@ public class MeshAnimator : BaseObject {
     meshAnimatorImpl.myCurrentSequence = seq;
 
     meshAnimatorImpl.DeltaTimeUpdaterComponent.SetUpdateEnabled(false);
-    meshAnimatorImpl.DeltaTimeUpdaterComponent.Stop((ActionHandler)null, SequenceSwitchType.Normal);
+    meshAnimatorImpl.DeltaTimeUpdaterComponent.Stop(null, SequenceSwitchType.Normal);
   }
 
   public void setChangedSequenceDelegate(
