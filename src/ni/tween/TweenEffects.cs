@@ -33,20 +33,20 @@ namespace ni.tween
             if( byTwoTweens ) {
                 tweens = new ITween[] {
                     new Tween( duration, 0.6f, 1.06f, ease.EaseQuadratic.easeInOut, ( float value ) => {
-                        float scale = (float)value;
+                        float scale = value;
                         baseObject.TransformDataComponent.SetScale(scaleX0 * scale, scaleY0 * scale);
                         baseObject.TransformDataComponent.ApplyChanges();
                     }, useGameplayTime ),
                     
                     new Tween( 0.1f, 1.06f, 1f, ease.EaseQuadratic.easeInOut, ( float value ) => {
-                        float scale = (float)value;
+                        float scale = value;
                         baseObject.TransformDataComponent.SetScale(scaleX0 * scale, scaleY0 * scale);
                         baseObject.TransformDataComponent.ApplyChanges();
                     }, useGameplayTime ) };
             } else {
                 tweens = new ITween[] {
                     new Tween( duration, 0.6f, 1f, ease.EaseQuadratic.easeInOut, ( float value ) => {
-                        float scale = (float)value;
+                        float scale = value;
                         baseObject.TransformDataComponent.SetScale(scaleX0 * scale, scaleY0 * scale);
                         baseObject.TransformDataComponent.ApplyChanges();
                     }, useGameplayTime ) };
@@ -65,7 +65,7 @@ namespace ni.tween
             return        
                 new TweenChain(
                     new Tween( duration, -0.3f, 0f, ease.EaseQuadratic.easeInOut, ( float value ) => {
-                        float distance = (float)value;
+                        float distance = value;
                         baseObject.TransformDataComponent.SetY(y0 + distance);
 						baseObject.TransformDataComponent.ApplyChanges();
                     }, useGameplayTime ) ,
@@ -88,7 +88,7 @@ namespace ni.tween
             return
                 new TweenChain(
                     new Tween( duration, 0f, 1f, ease.EaseQuadratic.easeInOut, ( float value ) => {
-						float alpha = (float)value;
+						float alpha = value;
                         for( int i=0; i<alphableChildren.Count; ++i ) {
                             float mult = alphableChildren[i].getSecond(); 
                             alphableChildren[i].getFirst().setAlpha(alpha * mult);
@@ -110,7 +110,7 @@ namespace ni.tween
                 new TweenChain(
                     new ITween[] {
                         new Tween( 0.5f, 0f, 1f, ease.EaseExponential.easeOut, ( float value ) => {
-                            float scale = (float)value;
+                            float scale = value;
                             // Maps 0..1 to a scale of 0.6..1.06 together with a rise of -0.3..0.
                             // The second tween then settles from 1.06 to 1.
                             float scaleValue = 0.6f + 0.46f * scale;
@@ -123,7 +123,7 @@ namespace ni.tween
                        }, false ),
                         
                         new Tween( 0.1f, 1.06f, 1f, ease.EaseLinear.easeNone, ( float value ) => {
-                            float scale = (float)value;
+                            float scale = value;
                             baseObject.transform.localScale = new Vector3(scale, scale, 1f);
                             baseObject.TransformDataComponent.SetScale(scale, scale);
                         }, false ) },
@@ -164,12 +164,12 @@ namespace ni.tween
                 new TweenChain(
                     new ITween[] {
                         new Tween( 0.5f, 0.6f, 1.2f, ease.EaseQuadratic.easeInOut, ( float value ) => {
-                            float scale = (float)value;
+                            float scale = value;
                             transform.localScale = new Vector3( scaleX0 * scale, scaleY0 * scale, 1f );
                         }, useGameplayTime ),
                         
                         new Tween( 0.1f, 1.2f, 1f, ease.EaseLinear.easeNone, ( float value ) => {
-                            float scale = (float)value;
+                            float scale = value;
                             transform.localScale = new Vector3( scaleX0 * scale, scaleY0 * scale, 1f );
                         }, useGameplayTime ) },
                     useGameplayTime );
@@ -191,7 +191,7 @@ namespace ni.tween
 							// Rechecked each frame because the transform can be destroyed while
 							// the tween is still running.
 							if( transform != null ) {	
-								float scale = (float)value;
+								float scale = value;
 								transform.localScale = new Vector3(localScale.x * scale, localScale.y * scale, 1f);
 							} 
                         	}, useGameplayTime ) },
@@ -207,7 +207,7 @@ namespace ni.tween
             Vector3 localScale = baseObject.transform.localScale;
             return 
                 new Tween( 0.9f, 0.6f, 1f, ease.EaseExponential.easeOut, ( float value ) => {
-                    float scale = (float)value;
+                    float scale = value;
                     baseObject.transform.localScale = new Vector3( localScale.x * scale, localScale.y * scale, localScale.z );
                 }, false );
         }
@@ -229,7 +229,7 @@ namespace ni.tween
                     new ITween[] {
                         new Tween( duration, 1f, 0.01f, ease.EaseExponential.easeOut, ( float value ) => {
 							if( transform != null ) {	
-								float scale = (float)value;
+								float scale = value;
 								transform.localScale = new Vector3(scaleX0 * scale, scaleY0 * scale, 1f);
 							} 
                         }, useGameplayTime ) },
@@ -355,7 +355,7 @@ namespace ni.tween
             return 
                 new Tween( 1.5f, 1f, 1f, ease.EaseElastic.easeInOut(1.2f, 0.5f), ( float value ) => {
                     if( baseObject != null ) {
-                        float scale = (float)value;
+                        float scale = value;
                         baseObject.transform.localScale = new Vector3( localScale.x * scale, localScale.y * scale, 1f );
                     }
                 }, false );     
@@ -436,7 +436,7 @@ namespace ni.tween
                     transformDataComponent.SetX( x0 + (destination.x - x0) * value );
                     // The sine term lowers the path by up to one unit at the midpoint and returns
                     // to zero at both ends. Example: value 0.5 gives y = midpoint y - 1.
-                    transformDataComponent.SetY( y0 + (destination.y - y0) * value - Mathf.Sin( (float)Mathf.PI * value ) );
+                    transformDataComponent.SetY( y0 + (destination.y - y0) * value - Mathf.Sin( Mathf.PI * value ) );
                     transformDataComponent.SetZ(destination.z);
                 }, useGameplayTime);
         }
@@ -454,7 +454,7 @@ namespace ni.tween
                     // value runs from 0 to 1 and is eased, so the position is a linear blend
                     // between start and destination. updateDelegate is called after every position
                     // update.
-                    Vector2 position = start + (float)value * delta;
+                    Vector2 position = start + value * delta;
                     tdc.SetPositionXY( position.x, position.y );
                     if( updateDelegate != null ) updateDelegate();
                 }, useGameplayTime );
@@ -579,7 +579,7 @@ namespace ni.tween
                     // Skips updates once the object is no longer alive, though the tween itself
                     // keeps running.
                     if( alphableObject.isAlive() ) {
-                        float alpha = (float)value;
+                        float alpha = value;
                         alphableObject.setAlpha( alpha );
                     }
                 }, useGameplayTime );
@@ -595,7 +595,7 @@ namespace ni.tween
 			return new Tween( duration, startLightness, finishLightness, tweenFunc,
 				value => {                        
 						if( baseObject != null ) {
-						float lightness = (float)value;
+						float lightness = value;
 							Vector4 hsba = baseObject.HSBA;
 							baseObject.HSBA = new Vector4(hsba.x, hsba.y, lightness, hsba.w);
 							baseObject.updateShader();
@@ -675,7 +675,7 @@ namespace ni.tween
                 new TweenChain(
                     new ITween[] {
                         new Tween( 0.5f, 0.6f, 1.2f, ease.EaseQuadratic.easeInOut, ( float value ) => {
-                            float scale = (float)value;
+                            float scale = value;
                             if( transformDataComponent != null ) {
                                 transformDataComponent.SetScaleX(scaleX0 * scale);
                                 transformDataComponent.SetScaleY(scaleY0 * scale);
@@ -718,7 +718,7 @@ namespace ni.tween
 							// is not applied either in that case.
 							if( baseObject == null || baseObject.rendererHolder == null ) return;
 							
-                            float scale = (float)value;
+                            float scale = value;
 							transformDataComponent.SetScaleX(scaleX0 * scale);
 							transformDataComponent.SetScaleY(scaleY0 * scale);
 							// The equality guard avoids dividing by zero when start and finish
@@ -737,7 +737,7 @@ namespace ni.tween
 						new Tween( 0.1f, finishValue * 1.05f, finishValue, ease.EaseQuadratic.easeInOut, ( float value ) => {
 							if( baseObject == null || baseObject.rendererHolder == null ) return;
 								
-							float scale = (float)value;
+							float scale = value;
 							if( transformDataComponent != null ) {
 								transformDataComponent.SetScaleX(scaleX0 * scale);
 								transformDataComponent.SetScaleY(scaleY0 * scale);
@@ -831,13 +831,13 @@ namespace ni.tween
                     new ITween[] {
                         new Tween( 0.5f, 1f, 1.2f, ease.EaseQuadratic.easeInOut, ( float value ) => {
                             // Grows to 1.2x and back over one second per cycle, and repeats.
-                            float scale = (float)value;
+                            float scale = value;
                             transformDataComponent.SetScaleX(scaleX0 * scale);
                             transformDataComponent.SetScaleY(scaleY0 * scale);
                         }, useGameplayTime ),
 
                         new Tween( 0.5f, 1.2f, 1f, ease.EaseQuadratic.easeInOut, ( float value ) => {
-                            float scale = (float)value;
+                            float scale = value;
                             transformDataComponent.SetScaleX(scaleX0 * scale);
                             transformDataComponent.SetScaleY(scaleY0 * scale);
                         }, useGameplayTime )},
@@ -861,14 +861,14 @@ namespace ni.tween
                     new ITween[] {
                         new Tween( cycleDuration / 2f, fromScale, toScale, ease.EaseQuadratic.easeInOut,
                             value => {
-                                float scale = (float)value;
+                                float scale = value;
                                 transformDataComponent.SetScaleX(scaleX0 * scale);
                                 transformDataComponent.SetScaleY(scaleY0 * scale);
                             }, useGameplayTime ),
 
                         new Tween( cycleDuration / 2f, toScale, fromScale, ease.EaseQuadratic.easeInOut,
                             value => {
-                                float scale = (float)value;
+                                float scale = value;
                                 transformDataComponent.SetScaleX(scaleX0 * scale);
                                 transformDataComponent.SetScaleY(scaleY0 * scale);
                             }, useGameplayTime )},
@@ -889,7 +889,7 @@ namespace ni.tween
                         new Tween( cycleDuration / 2f, fromScale, toScale, ease.EaseQuadratic.easeInOut,
                             value => {
 								if( transform != null ) {	
-                                    float scale = (float)value;
+                                    float scale = value;
                                     transform.localScale = new Vector3(scale0.x * scale, scale0.y * scale, scale0.z );
 								}
                             }, useGameplayTime ),
@@ -897,7 +897,7 @@ namespace ni.tween
                         new Tween( cycleDuration / 2f, toScale, fromScale, ease.EaseQuadratic.easeInOut,
                             value => {
 								if( transform != null ) {	
-                                    float scale = (float)value;
+                                    float scale = value;
                                     transform.localScale = new Vector3(scale0.x * scale, scale0.y * scale, scale0.z );
 								}	
                             }, useGameplayTime )},
@@ -921,13 +921,13 @@ namespace ni.tween
                 new TweenChain(
                     new ITween[] {
                         new Tween( 0.1f, 1f, 1.4f, ease.EaseQuadratic.easeInOut, ( float value ) => {
-                            float scale = (float)value;
+                            float scale = value;
 							tdc.SetScaleX(scaleX0 * scale);
 							tdc.SetScaleY(scaleY0 * scale);
                         }, useGameplayTime ),
 
                         new Tween( 0.1f, 1.4f, 1f, ease.EaseQuadratic.easeInOut, ( float value ) => {
-                            float scale = (float)value;
+                            float scale = value;
 							tdc.SetScaleX(scaleX0 * scale);
 							tdc.SetScaleY(scaleY0 * scale);
                         }, useGameplayTime )},
@@ -977,7 +977,7 @@ namespace ni.tween
                         }, useGameplayTime ),
 
                         new Tween( 0.1f, 1f, minRatio, ease.EaseQuadratic.easeInOut, ( float value ) => {
-                            float scale = (float)value;
+                            float scale = value;
                             if( tdc != null ) {
                                 tdc.SetViewScaleX(scaleX0 * scale);
                                 tdc.SetViewScaleY(scaleY0 * scale);
@@ -985,7 +985,7 @@ namespace ni.tween
                         }, useGameplayTime ),
 
                         new Tween( 0.2f, minRatio, maxRatio, ease.EaseQuadratic.easeInOut, ( float value ) => {
-                            float scale = (float)value;
+                            float scale = value;
                             if( tdc != null ) {
                                 tdc.SetViewScaleX(scaleX0 * scale);
                                 tdc.SetViewScaleY(scaleY0 * scale);
@@ -993,7 +993,7 @@ namespace ni.tween
                         }, useGameplayTime ), 
 
                         new Tween( 0.1f, maxRatio, 1f, ease.EaseQuadratic.easeInOut, ( float value ) => {
-                            float scale = (float)value;
+                            float scale = value;
                             if( tdc != null ) {
                                 tdc.SetViewScaleX(scaleX0 * scale);
                                 tdc.SetViewScaleY(scaleY0 * scale);
@@ -1020,7 +1020,7 @@ namespace ni.tween
 
                                 if( baseObject == null || baseObject.rendererHolder == null ) return;
                                 
-                                float brightness = (float)value;
+                                float brightness = value;
 
                                 // Only the brightness (z) of the effect HSBA is changed; the other
                                 // components are read back each frame so concurrent changes to
@@ -1034,7 +1034,7 @@ namespace ni.tween
 
                                  if( baseObject == null || baseObject.rendererHolder == null ) return;
                                 
-                                float brightness = (float)value;
+                                float brightness = value;
 
                                 var hsbt = baseObject.getEffectHSBA();
                                 baseObject.setEffectHSBA( new Vector4( hsbt.x, hsbt.y, brightness, hsbt.w ) );
@@ -1069,7 +1069,7 @@ namespace ni.tween
                 new TweenChain(
                     new ITween[] {
                         new Tween( bounceDuration * 0.25f, 0, 1.0f, ease.EaseQuadratic.easeInOut, ( float value ) => {
-                            float delta = (float)value;
+                            float delta = value;
                             if( tdc != null ) {
                                 tdc.SetScaleX(scaleX0 + bounceDelta * delta);
                                 tdc.SetScaleY(scaleY0 - bounceDelta * delta);
@@ -1077,7 +1077,7 @@ namespace ni.tween
                         }, useGameplayTime ),
 
                         new Tween( bounceDuration * 0.5f, 0, 1.0f, ease.EaseQuadratic.easeInOut, ( float value ) => {
-                            float delta = (float)value;
+                            float delta = value;
                             if( tdc != null ) {
                                 // Runs from (scaleX0+delta, scaleY0-delta) to (scaleX0-delta,
                                 // scaleY0+delta), passing through the original scale at the
@@ -1088,7 +1088,7 @@ namespace ni.tween
                         }, useGameplayTime ), 
 
                         new Tween( bounceDuration * 0.25f, 0, 1.0f, ease.EaseQuadratic.easeInOut, ( float value ) => {
-                            float delta = (float)value;
+                            float delta = value;
                             if( tdc != null ) {
                                 // Ends at exactly scaleX0 and scaleY0 so the repeat starts without
                                 // a jump.
@@ -1137,7 +1137,7 @@ namespace ni.tween
 			ITween tween = 
 				new Tween( 2f, 360, 0, ease.EaseLinear.easeNone,
 						value => {
-							float scale = (float)value;
+							float scale = value;
                             radarTdc.SetViewAngle(scale);
 						}, false);
 			tween.repeatable( true );

@@ -32,7 +32,7 @@ namespace ni.tween
 				{
 					if (_yellow != null)
 					{
-						float delta = (float)value;
+						float delta = value;
 						_yellow.transform.localScale = new Vector3(scaleX0 * delta, scaleY0 * delta, 1f);
 						// Maps the zoom range onto the alpha range linearly.
 						float alpha = alpha0 + (alpha1 - alpha0) * (delta - zoom0) / (zoom1 - zoom0);
@@ -53,7 +53,7 @@ namespace ni.tween
 				{
 					new Tween(0.5f, 0.6f, 1.06f, EaseExponential.easeOut, delegate (float value)
 					{
-						float delta = (float)value;
+						float delta = value;
 						if (baseObject != null)
 						{
 							baseObject.transform.localScale = new Vector3(delta, delta, baseObject.transform.localScale.z);
@@ -61,7 +61,7 @@ namespace ni.tween
 					}, false),
 					new Tween(0.1f, 1.06f, 1f, EaseLinear.easeNone, delegate (float value)
 					{
-						float delta = (float)value;
+						float delta = value;
 						if (baseObject != null)
 						{
 							baseObject.transform.localScale = new Vector3(delta, delta, baseObject.transform.localScale.z);
@@ -73,7 +73,7 @@ namespace ni.tween
 			{
 				if (baseObject != null)
 				{
-					baseObject.transform.localPosition = new Vector3(position.x, position.y + (float)value, position.z);
+					baseObject.transform.localPosition = new Vector3(position.x, position.y + value, position.z);
 				}
 			}, false));
 			// Both tweens are destroyed together when the scale chain completes.
