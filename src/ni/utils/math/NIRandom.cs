@@ -142,7 +142,7 @@ namespace ni.utils.math {
 			if (shape <= 0f || scale <= 0f)
 				throw new GameDataException("Shape and scale must be positive.");
 
-			return (float) (scale * Mathf.Pow(-Mathf.Log(uniform()), 1f / shape));
+			return scale * Mathf.Pow(-Mathf.Log(uniform()), 1f / shape);
 		}
 
 		public float cauchy(float median, float scale) {
