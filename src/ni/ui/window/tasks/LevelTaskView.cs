@@ -325,7 +325,7 @@ namespace ni.ui.window.tasks
                 {
                     CalcVar lCalcVar = lConditions[0].getCalcVar();
                     float lCurVal = lVariables.getVariable(lCalcVar.getName(), 0).getValue();
-                    var maxVal = (float)lConditions[0].getValue();
+                    var maxVal = lConditions[0].getValue();
                     if (lCurVal > maxVal)
                     {
                         floatPercent = 1;
@@ -356,7 +356,7 @@ namespace ni.ui.window.tasks
                     {
                         CalcVar lCalcVar = lConditions[i].getCalcVar();
                         float lCurVal = lVariables.getVariable(lCalcVar.getName(), 0).getValue();
-                        float lMaxVal = (float)lConditions[i].getValue();
+                        float lMaxVal = lConditions[i].getValue();
                         lVar += lCurVal / lMaxVal * (1f / count);
                     }
                 }
