@@ -103,7 +103,7 @@ namespace ni.ui {
             });
 
             listenEvents<CheckMarkEvent>((CheckMarkEvent evt) => {
-                if (this.myListenEvents == true && ((Core.Entity)evt.targetEntity).getEntity().Equals(myLastEntity)) {
+                if (this.myListenEvents == true && evt.targetEntity.getEntity().Equals(myLastEntity)) {
                     hidePopup(true);
                 }
             });
@@ -115,7 +115,7 @@ namespace ni.ui {
             });
 
             listenEvents<EntityBindEvent>((EntityBindEvent evt) => {
-                if (this.myListenEvents == true && evt.myIsBind == false && ((Core.Entity)evt.myEntity).getEntity().Equals(myLastEntity)) {
+                if (this.myListenEvents == true && evt.myIsBind == false && evt.myEntity.getEntity().Equals(myLastEntity)) {
                     hidePopup(true);
                 }
             });
@@ -149,7 +149,7 @@ namespace ni.ui {
 
                 // Only a click on the entity currently shown recomputes the view type. A refresh
                 // is queued for every other unmarked click too.
-                if (this.myListenEvents == true && ((Core.Entity)evt.myEntity).getEntity().Equals(myLastEntity)) {
+                if (this.myListenEvents == true && evt.myEntity.getEntity().Equals(myLastEntity)) {
                     setPopupType();
                 }
 

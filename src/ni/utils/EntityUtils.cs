@@ -694,7 +694,7 @@ namespace ni.utils
 
                 if (entity is Core.Entity)
                 {
-                    log += ", guid:" + ((Core.Entity)entity).getGuid();
+                    log += ", guid:" + entity.getGuid();
                 }
 
                 log += entity.isAlive() ? ", isAlive == true" : ", isAlive == false";

@@ -64,7 +64,7 @@ namespace ni.ai.b3.nodes {
                 return NodeResult.Success;
             }
 
-            GameContext.GetLogger(LogLevel.debug)?.Log("uwc.myWorkingProcess=." + uwc.myWorkingProcess + " .Версия рабочего = ver." + ((Core.Entity)entity).getLifeProcessVersion());
+            GameContext.GetLogger(LogLevel.debug)?.Log("uwc.myWorkingProcess=." + uwc.myWorkingProcess + " .Версия рабочего = ver." + entity.getLifeProcessVersion());
             // Idle setup runs only once per work cycle: the state moves from ActionsComplete to
             // AnimationRunning here.
             if (uwc.myWorkingProcess == WorkingProcess.ActionsComplete) {
@@ -84,7 +84,7 @@ namespace ni.ai.b3.nodes {
                 var deltaTimeUpdaterComponent = entity.getComponent<AnimationComponent>(AnimationComponent.index);
                 deltaTimeUpdaterComponent.Play();
 
-                GameContext.GetLogger(LogLevel.debug)?.Log("Хук анимации установлен. Версия рабочего = ver." + ((Core.Entity)entity).getLifeProcessVersion());
+                GameContext.GetLogger(LogLevel.debug)?.Log("Хук анимации установлен. Версия рабочего = ver." + entity.getLifeProcessVersion());
                 // At each animation end the hook checks for a found path; only then does it stop
                 // the updater, set the finishing sequence and mark the animation complete.
                 void endAnimationHook() {
@@ -100,7 +100,7 @@ namespace ni.ai.b3.nodes {
                                 deltaTimeUpdaterComponent.Play();
                                 pathFollowerComponent.SetFindingProcess(PathFindingProcess.None);
                                 uwc.myWorkingProcess = WorkingProcess.AnimationComplete;
-                                GameContext.GetLogger(LogLevel.debug)?.Log("Анимация для рабочего закончена. Версия рабочего" + ((Core.Entity)entity).getLifeProcessVersion());
+                                GameContext.GetLogger(LogLevel.debug)?.Log("Анимация для рабочего закончена. Версия рабочего" + entity.getLifeProcessVersion());
 
                             }, SequenceSwitchType.Normal);
                         }
