@@ -11,7 +11,7 @@ namespace ni.ui.window.tasks
         public SubTaskControl(TaskControl parentControl, Task task) : base(task)
         {
             myParentTaskControl = parentControl;
-            myParentTaskControl.SubControls.add((TaskControl)this);
+            myParentTaskControl.SubControls.add(this);
         }
 
         /// <summary>
