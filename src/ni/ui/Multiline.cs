@@ -882,7 +882,7 @@ namespace ni.ui
         {
             if (myCollider == null)
             {
-                myCollider = new BaseCollider(this, ((Component)this).GetOrAddComponent<BoxCollider>(), null);
+                myCollider = new BaseCollider(this, this.GetOrAddComponent<BoxCollider>(), null);
             }
             return myCollider;
         }
