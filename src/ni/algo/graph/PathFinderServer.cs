@@ -396,8 +396,7 @@ namespace ni.algo.graph {
 			}
 
 			SpotNode lastSpot = path.GetItem(path.GetCount() - 1);
-			int result = getNearestDot(interactionDots, lastSpot.Position, out var sqrMagnitude);
-			return result;
+			return getNearestDot(interactionDots, lastSpot.Position, out var sqrMagnitude);
 		}
 
 		private static bool isPathExist(Vector3 startPosition, Vector3 finishPosition, int thresholdIndex) {

@@ -19,8 +19,7 @@ namespace ni.ai.b3.nodes {
         }
 
         public override NodeResult doJob(Entity entity, Thought thought, BlackboardComponent blackboard, NodeResult childResult = NodeResult.Running) {
-            var node = GameContext.aiEngine.getBTree(thought.getRole(), myB3Name).doJob(entity, thought, blackboard, childResult);
-            return node;
+            return GameContext.aiEngine.getBTree(thought.getRole(), myB3Name).doJob(entity, thought, blackboard, childResult);
         }
 
         /// <summary>
