@@ -333,12 +333,12 @@ namespace ni.ai.b3
             // Reached only when the stack was empty at the start; the root keeps its entry while
             // it is Running.
             pushStackEntry(myRootTask, 0);
-            var res1 = myRootTask.doJob(myEntity, this, myBlackBoard);
-            if (res1 != NodeResult.Running)
+            var rootResult = myRootTask.doJob(myEntity, this, myBlackBoard);
+            if (rootResult != NodeResult.Running)
             {
                 popStackEntry(myRootTask);
             }
-            return res1;
+            return rootResult;
         }
 
         public void clearCallStack()
