@@ -55,10 +55,10 @@ namespace ni.manuscript.expressions.functions
             return true;
          }
 
-         var vaue = script.getVar(myVar1).getValueAsFloat();
+         var operand = script.getVar(myVar1).getValueAsFloat();
         
          // For example, a stored 3 plus an operand of 2 writes 5 to both.
-         float newCalcValue = calcVar.getValue() + vaue;
+         float newCalcValue = calcVar.getValue() + operand;
          script.getVar(myResultVarName).setValue( newCalcValue );
          calcVar.setValue( newCalcValue );
          return true;
