@@ -95,23 +95,23 @@ namespace ni.ui.controls
             Anchor.AlignRightBottom(getAlignmentHolder(), GameContext.windowManager.MainVisibleAppWindow.getAlignmentHolder(),0,0, Anchor.RIGHT_BOTTOM);
            
             Vector3 popupPos = transform.position;
-            Vector3 mos = GameContext.MainCamera.ScreenToWorldPoint(WindowManager.getMousePoint());
-            mos.x -= 100f * 0.001f;
-            mos.y += 100f * 0.001f;
+            Vector3 mousePos = GameContext.MainCamera.ScreenToWorldPoint(WindowManager.getMousePoint());
+            mousePos.x -= 100f * 0.001f;
+            mousePos.y += 100f * 0.001f;
 
             // make sure its not go off the screen to right
-            if (popupPos.x < mos.x)
+            if (popupPos.x < mousePos.x)
             {
-                mos.x = popupPos.x;
+                mousePos.x = popupPos.x;
             }
 
-            if (popupPos.y > mos.y)
+            if (popupPos.y > mousePos.y)
             {
-                mos.y = popupPos.y;
+                mousePos.y = popupPos.y;
             }
 
             // set the popup position with mouse constraint
-            transform.position = new Vector3(mos.x, mos.y, pos.z);
+            transform.position = new Vector3(mousePos.x, mousePos.y, pos.z);
             TransformDataComponent.SetPosition(transform.localPosition);
         }
     }
