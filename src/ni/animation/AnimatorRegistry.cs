@@ -1141,14 +1141,14 @@ namespace ni.animation
 		/// </summary>
 		public static bool reloadAddObjectJsonFromFile(Str name)
 		{
-			JsonSerializer.Array aray = JsonSerializer.create(AnimatorExporter.GetEmptyPath(name.String), false).getJsonSerializerArray("objects");
-			if (aray.size() > 1)
+			JsonSerializer.Array array = JsonSerializer.create(AnimatorExporter.GetEmptyPath(name.String), false).getJsonSerializerArray("objects");
+			if (array.size() > 1)
 			{
 				Debug.LogError("Ошибка, нету такой поддержки");
 				return false;
 			}
 
-			JsonSerializer sState = aray.getItem(0);
+			JsonSerializer sState = array.getItem(0);
 			JsonSerializer sJson = myObjects[name];
 
 			var keys = sJson.getKeys();
