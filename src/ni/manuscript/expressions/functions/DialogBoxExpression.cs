@@ -451,13 +451,13 @@ namespace ni.manuscript.expressions.functions
 
                     System.Collections.Generic.List<Entity> ents = null;
                     object varAsEnt = script.getVar(myVar1).getValueAsObject();
-                    var ent1 = varAsEnt as System.Collections.Generic.List<Entity>;
-                    var ent2 = varAsEnt as Entity;
+                    var entityList = varAsEnt as System.Collections.Generic.List<Entity>;
+                    var singleEntity = varAsEnt as Entity;
                     // Other values leave the list null and are passed on as they are.
-                    if (ent1 != null)
-                        ents = ent1;
-                    else if (ent2 != null)
-                        ents = new System.Collections.Generic.List<Entity>() { ent2 };
+                    if (entityList != null)
+                        ents = entityList;
+                    else if (singleEntity != null)
+                        ents = new System.Collections.Generic.List<Entity>() { singleEntity };
                     ni.ui.windows.notification.NotificationManager.tryInitializeNotificationWindow(nd, ni.utils.EntityUtils.createBindKeyEntityMap(ents));
                 }
             }

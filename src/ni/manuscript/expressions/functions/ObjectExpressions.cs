@@ -260,12 +260,12 @@ namespace ni.manuscript.expressions.functions
 
             Entity entity = null;
             object varAsObj = vExpObj1.getValueAsObject();
-            var ent1 = varAsObj as Entity;
-            var ent2 = varAsObj as System.Collections.Generic.List<Entity>;
-            if (ent1 != null)
-                entity = ent1;
-            else if (ent2 != null && ent2.Count > 0)
-                entity = ent2[0];
+            var singleEntity = varAsObj as Entity;
+            var entityList = varAsObj as System.Collections.Generic.List<Entity>;
+            if (singleEntity != null)
+                entity = singleEntity;
+            else if (entityList != null && entityList.Count > 0)
+                entity = entityList[0];
             // With no entity to move to, the step finishes at once.
             if (entity == null)
                 return true;
