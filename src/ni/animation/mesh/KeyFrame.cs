@@ -139,9 +139,9 @@ namespace ni.animation.mesh
             {
                 for (int i = 0; i < myTweenParameters.Count; i++)
                 {
-                    KeyParameter.TransformParameter par0 = myTweenParameters[i] as KeyParameter.TransformParameter;
-                    if (par0 != null)
-                        par0.SuppressZ = true;
+                    KeyParameter.TransformParameter transformParameter = myTweenParameters[i] as KeyParameter.TransformParameter;
+                    if (transformParameter != null)
+                        transformParameter.SuppressZ = true;
                 }
             }
         }
@@ -155,9 +155,9 @@ namespace ni.animation.mesh
             {
                 for (int i = 0; i < myTweenParameters.Count; i++)
                 {
-                    KeyParameter.TransformParameter par0 = myTweenParameters[i] as KeyParameter.TransformParameter;
-                    if (par0 != null)
-                        par0.SuppressY = true;
+                    KeyParameter.TransformParameter transformParameter = myTweenParameters[i] as KeyParameter.TransformParameter;
+                    if (transformParameter != null)
+                        transformParameter.SuppressY = true;
                 }
             }
         }
