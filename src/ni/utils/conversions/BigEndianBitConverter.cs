@@ -20,10 +20,10 @@ namespace ni.utils.conversions
 		/// </summary>
 		protected override void copyBytesImpl(long value, int bytes, byte[] buffer, int index)
 		{
-			int num = index + bytes - 1;
+			int lastIndex = index + bytes - 1;
 			for (int i = 0; i < bytes; i++)
 			{
-				buffer[num - i] = (byte) (value & 255L);
+				buffer[lastIndex - i] = (byte) (value & 255L);
 				value >>= 8;
 			}
 		}
@@ -34,12 +34,12 @@ namespace ni.utils.conversions
 		/// </summary>
 		protected override long fromBytes(byte[] buffer, int startIndex, int bytesToConvert)
 		{
-			long num = 0L;
+			long result = 0L;
 			for (int i = 0; i < bytesToConvert; i++)
 			{
-				num = (num << 8) | buffer[startIndex + i];
+				result = (result << 8) | buffer[startIndex + i];
 			}
-			return num;
+			return result;
 		}
 	}
 }

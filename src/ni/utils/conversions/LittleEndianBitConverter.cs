@@ -33,12 +33,12 @@ namespace ni.utils.conversions
 		/// </summary>
 		protected override long fromBytes(byte[] buffer, int startIndex, int bytesToConvert)
 		{
-			long num = 0L;
+			long result = 0L;
 			for (int i = 0; i < bytesToConvert; i++)
 			{
-				num = (num << 8) | buffer[startIndex + (bytesToConvert - 1) - i];
+				result = (result << 8) | buffer[startIndex + (bytesToConvert - 1) - i];
 			}
-			return num;
+			return result;
 		}
 	}
 }
