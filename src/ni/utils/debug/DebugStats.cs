@@ -112,18 +112,18 @@ namespace ni.utils.debug
 		{
 			LevelObject levelObject = LevelObject.getLevelObject();
 			if( levelObject == null )return;
-			int num = LevelObject.getNextLevelNumber( levelObject.getLevelNum() );
+			int nextLevelNumber = LevelObject.getNextLevelNumber( levelObject.getLevelNum() );
 
-			GameContext.GetBootManager().playLevel( string.Empty + num);
+			GameContext.GetBootManager().playLevel( string.Empty + nextLevelNumber);
 		}
 
 		private static void openPrevLevel()
 		{
 			LevelObject levelObject = LevelObject.getLevelObject();
 			if( levelObject == null ) return;
-			int num = LevelObject.getPrevLevelNumber( levelObject.getLevelNum() );
+			int prevLevelNumber = LevelObject.getPrevLevelNumber( levelObject.getLevelNum() );
 
-			GameContext.GetBootManager().playLevel( string.Empty + num);
+			GameContext.GetBootManager().playLevel( string.Empty + prevLevelNumber);
 		}
 
 		private void OnGUI()
