@@ -49,8 +49,8 @@ namespace ni.utils.debug
 					continue;
 				}
 
-				int num = entry.countDelegate( );
-				int delta = num - entry.snapshot;
+				int count = entry.countDelegate( );
+				int delta = count - entry.snapshot;
 
 				// Nothing is logged on the first report after registration, and the stack text is
 				// built only once generation exceeds 2, so growth is first logged on the fourth
@@ -68,7 +68,7 @@ namespace ni.utils.debug
 
 					if ( entry.strCallstack != null )
 					{
-						UnityEngine.Debug.LogError( "leak: " + entry.name + " " + delta + "/" + num + " ... " + entry.strCallstack );
+						UnityEngine.Debug.LogError( "leak: " + entry.name + " " + delta + "/" + count + " ... " + entry.strCallstack );
 					}
 				}
 
@@ -77,7 +77,7 @@ namespace ni.utils.debug
 				// it to 12; a later 11 leaves it at 12, and 13 then logs +1.
 				if( delta > 0 )
 				{
-					entry.snapshot = num;
+					entry.snapshot = count;
 				}
 				entry.generation++;
 			}
