@@ -15,19 +15,19 @@ namespace ni.utils.debug.gizmos
 		private void draw4x3()
 		{
 			// Half width for 4:3 at the same half height: 4 × 5.4 / 3 = 7.2.
-			float num = 4.0f * this.halfHeight / 3.0f;
+			float halfWidth = 4.0f * this.halfHeight / 3.0f;
 			Camera uiCamera = GameContext.MainCamera;
-			Vector3 vector3_1 = uiCamera.WorldToScreenPoint( new Vector3( -num, -this.halfHeight, 0.0f ) );
-			Vector3 vector3_2 = uiCamera.WorldToScreenPoint( new Vector3( num, this.halfHeight, 0.0f ) );
-			DrawUtils.drawScreenRectBorder( new Rect( ( Vector2 )vector3_1, ( Vector2 )( vector3_2 - vector3_1 ) ), 2, new Color( 1f, 0.0f, 0.0f, 0.3f ) );
+			Vector3 bottomLeft = uiCamera.WorldToScreenPoint( new Vector3( -halfWidth, -this.halfHeight, 0.0f ) );
+			Vector3 topRight = uiCamera.WorldToScreenPoint( new Vector3( halfWidth, this.halfHeight, 0.0f ) );
+			DrawUtils.drawScreenRectBorder( new Rect( ( Vector2 )bottomLeft, ( Vector2 )( topRight - bottomLeft ) ), 2, new Color( 1f, 0.0f, 0.0f, 0.3f ) );
 		}
 
 		private void draw16x9()
 		{
 			// 9.6 is the 16:9 half width for half height 5.4: 16 × 5.4 / 9.
-			Vector3 vector3_1 = ( GameContext.MainCamera ).WorldToScreenPoint( new Vector3( -9.6f, -this.halfHeight, 0.0f ) );
-			Vector3 vector3_2 = ( GameContext.MainCamera ).WorldToScreenPoint( new Vector3( 9.6f, this.halfHeight, 0.0f ) );
-			DrawUtils.drawScreenRectBorder( new Rect( ( Vector2 )vector3_1, ( Vector2 )( vector3_2 - vector3_1 ) ), 2, new Color( 1f, 0.0f, 0.0f, 0.3f ) );
+			Vector3 bottomLeft = ( GameContext.MainCamera ).WorldToScreenPoint( new Vector3( -9.6f, -this.halfHeight, 0.0f ) );
+			Vector3 topRight = ( GameContext.MainCamera ).WorldToScreenPoint( new Vector3( 9.6f, this.halfHeight, 0.0f ) );
+			DrawUtils.drawScreenRectBorder( new Rect( ( Vector2 )bottomLeft, ( Vector2 )( topRight - bottomLeft ) ), 2, new Color( 1f, 0.0f, 0.0f, 0.3f ) );
 		}
 
 		private void OnGUI()
