@@ -229,14 +229,14 @@ namespace ni.utils.ui
 			IReadOnlyList<Str> actorRoles = actorWorkFeature.getActorRoles();
 			for (int i = 0; i < actorRoles.Count; i++)
 			{
-				Str str = actorRoles[i];
+				Str role = actorRoles[i];
 				// E.g. 3 needed and 1 free shows 2 in red; zero or a surplus adds nothing.
-				int num = actorWorkFeature.getWorkersAmount(str) - UnitWorkComponent.CountAvailableWorkers(str);
-				if (num > 0)
+				int missingWorkers = actorWorkFeature.getWorkersAmount(role) - UnitWorkComponent.CountAvailableWorkers(role);
+				if (missingWorkers > 0)
 				{
 					IconTextControl iconTextControl = container.addItem();
-					iconTextControl.setIcon(LogicHelper.getIconName(str), -1f);
-					iconTextControl.setText(num.ToString(), InfoPopupUtils.str_Red);
+					iconTextControl.setIcon(LogicHelper.getIconName(role), -1f);
+					iconTextControl.setText(missingWorkers.ToString(), InfoPopupUtils.str_Red);
 				}
 			}
 		}
@@ -278,9 +278,9 @@ namespace ni.utils.ui
 			{
 				IconTextControl iconTextControl = container.addItem();
 				int value = profileCost.ContainsKey(i);
-				bool flag = LogicHelper.isEnoughFreeResources(profileCost.GetValueByKey(i), value);
+				bool hasEnough = LogicHelper.isEnoughFreeResources(profileCost.GetValueByKey(i), value);
 				Str resourceNameForProfileRequirement = LogicHelper.getResourceNameForProfileRequirement(profileCost.GetValueByKey(i));
-				if (flag)
+				if (hasEnough)
 				{
 					iconTextControl.setText(value.ToString(), InfoPopupUtils.str_Green);
 				}
@@ -290,7 +290,7 @@ namespace ni.utils.ui
 					iconTextControl.setText(value.ToString(), InfoPopupUtils.str_Red);
 				}
 				iconTextControl.setIcon(LogicHelper.getIconName(resourceNameForProfileRequirement), -1f);
-				levelInfoPopup.setCostBackSequence(iconTextControl, flag);
+				levelInfoPopup.setCostBackSequence(iconTextControl, hasEnough);
 			}
 		}
 
@@ -386,18 +386,18 @@ namespace ni.utils.ui
 			for (int i = 0; i < costList.Count; i++)
 			{
 				CalcVar calcVar = costList[i];
-				int num = (int)calcVar.getValue();
+				int cost = (int)calcVar.getValue();
 				// Both sides are truncated to int first: stock 4.9 against cost 5 is short, while
 				// stock 4 against cost 4.5 is enough.
-				if ((int)GameContext.logicManager.getVariable(calcVar.getName(), 0f).getValue() < num)
+				if ((int)GameContext.logicManager.getVariable(calcVar.getName(), 0f).getValue() < cost)
 				{
-					lineItemList.Add(new LineItem(calcVar.getName(), num.ToString(), InfoPopupUtils.str_Red, false));
+					lineItemList.Add(new LineItem(calcVar.getName(), cost.ToString(), InfoPopupUtils.str_Red, false));
 					InfoPopupUtils.highlightMissingRes(calcVar, traderLabel);
 					isEnough = false;
 				}
 				else
 				{
-					lineItemList.Add(new LineItem(calcVar.getName(), num.ToString(), InfoPopupUtils.str_Green, true));
+					lineItemList.Add(new LineItem(calcVar.getName(), cost.ToString(), InfoPopupUtils.str_Green, true));
 				}
 			}
 		}
