@@ -219,53 +219,53 @@ namespace ni.utils.math {
 			// A small nudge so values just below a .5 boundary, such as 2.675 stored as 2.67499,
 			// round up.
 			value += 0.0000001f;
-			float num;
+			float scale;
 			switch (digits) {
 				case 0:
 					return Mathf.Round(value);
 				case 1:
-					num = 10f;
+					scale = 10f;
 					break;
 				case 2:
-					num = 100f;
+					scale = 100f;
 					break;
 				case 3:
-					num = 1000f;
+					scale = 1000f;
 					break;
 				case 4:
-					num = 10000f;
+					scale = 10000f;
 					break;
 				case 5:
-					num = 100000f;
+					scale = 100000f;
 					break;
 				case 6:
-					num = 1000000f;
+					scale = 1000000f;
 					break;
 				case 7:
-					num = 10000000f;
+					scale = 10000000f;
 					break;
 				case 8:
-					num = 100000000f;
+					scale = 100000000f;
 					break;
 				case 9:
-					num = 1000000000f;
+					scale = 1000000000f;
 					break;
 				case 10:
-					num = 10000000000f;
+					scale = 10000000000f;
 					break;
 				default:
 					// For more than 10 digits the power of ten is built by repeated
-					// multiplication. Negative digits leave num at 1, which rounds to a whole
+					// multiplication. Negative digits leave scale at 1, which rounds to a whole
 					// number.
-					num = 1.0f;
+					scale = 1.0f;
 					for (var i = 0; i < digits; i++) {
-						num *= 10f;
+						scale *= 10f;
 					}
 
 					break;
 			}
 
-			return Mathf.Round(value * num) / num;
+			return Mathf.Round(value * scale) / scale;
 		}
 
 		#region Mathf
