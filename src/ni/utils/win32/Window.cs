@@ -23,9 +23,9 @@ namespace ni.utils.win32
 		{
 			// Reads at most 256 characters; ToString(0, length) keeps only what the call wrote, so
 			// a failed call (length 0) yields an empty string.
-			int num = 256;
-			StringBuilder stringBuilder = new StringBuilder(num);
-			int length = Window.GetClassName(hWnd, stringBuilder, num);
+			int capacity = 256;
+			StringBuilder stringBuilder = new StringBuilder(capacity);
+			int length = Window.GetClassName(hWnd, stringBuilder, capacity);
 			return stringBuilder.ToString(0, length);
 		}
 
@@ -37,9 +37,9 @@ namespace ni.utils.win32
 			int windowTextLength = Window.GetWindowTextLength(hWnd);
 			// Two more than the reported length, so the terminating null always fits within
 			// nMaxCount and the full title is copied.
-			int num = windowTextLength + 2;
-			StringBuilder stringBuilder = new StringBuilder(num);
-			int length = Window.GetWindowText(hWnd, stringBuilder, num);
+			int capacity = windowTextLength + 2;
+			StringBuilder stringBuilder = new StringBuilder(capacity);
+			int length = Window.GetWindowText(hWnd, stringBuilder, capacity);
 			return stringBuilder.ToString(0, length);
 		}
 
