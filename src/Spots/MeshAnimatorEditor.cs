@@ -216,7 +216,7 @@ namespace Spots
 
             bool changeFrameForCameras = false;
             
-            ccs();
+            CopyPartTransformsToEntities();
             IReadOnlyList<SequencePart> parts = myMainMeshAnimator.getParts ();
             Sequence seq = myMainMeshAnimator.getSequence (myMainMeshAnimator.getCurrentSequenceName (false));
             
@@ -739,7 +739,7 @@ namespace Spots
             var positionComponent = myMainEntity.getComponent<EntityTransform>(EntityTransform.index);
             positionComponent.SetX(0);
             positionComponent.SetY(0); 
-            ccs ();
+            CopyPartTransformsToEntities ();
             UpdateKeyframesForCompositeSequence ();
         }
 
@@ -983,7 +983,7 @@ namespace Spots
         /// Copies position, z angle and scale from each part object into its entity so entity
         /// values match the animator after a frame change or load.
         /// </summary>
-        private void ccs() {
+        private void CopyPartTransformsToEntities() {
             for (int i = 0; i < myEntities.Count; i++) {
                 var positionComponent = myEntities[i].getComponent<EntityTransform> (EntityTransform.index);
                 positionComponent.SetPosition(positionComponent.GetBaseObject().transform.localPosition);
@@ -1003,7 +1003,7 @@ namespace Spots
                 myActiveFrameIndex = index;
                 myMainMeshAnimator.getEntity ().getComponent<AnimationComponent> (AnimationComponent.index).SetPaused (true);
                 myMainMeshAnimator.setFrame (index);
-                ccs ();
+                CopyPartTransformsToEntities ();
             }
         }
 
