@@ -62,10 +62,10 @@ namespace App
     /// </summary>
     public static void ShowContextMenu(Vector2 position = default (Vector2))
     {
-      BaseObject selectedObject = (BaseObject) null;
+      BaseObject selectedObject = null;
       Core.Entity selected = SelectionManager.GetSingleSelected();
       if (selected != null)
-        selectedObject = (BaseObject) selected.getComponent<EntityTransform>(EntityTransform.index).GetBaseObject();
+        selectedObject = selected.getComponent<EntityTransform>(EntityTransform.index).GetBaseObject();
       SceneOverlayMenu menu = BaseObject.createObject<SceneOverlayMenu>((System.Type) null);
       // The current tool adds its items first, so they appear before the per-object items from the
       // editors list.
@@ -114,7 +114,7 @@ namespace App
       // Takes the update callback off the job processor, paired with the AddFrameListener call
       // used by every Edit* method when a tool opens.
       GameContext.jobProcessor.RemoveFrameListener(new ProgressHandler(EditorController.UpdateCurrentEditor));
-      myCurrentEditor = (IContextMenuHost) null;
+      myCurrentEditor = null;
     }
 
     public static void CloseEditor()
@@ -124,7 +124,7 @@ namespace App
       myCurrentEditor.Hide();
       // Hide runs before the field is cleared, so the tool can still see itself as current while
       // hiding.
-      myCurrentEditor = (IContextMenuHost) null;
+      myCurrentEditor = null;
     }
 
     public static bool HasActiveEditor()
