@@ -35,12 +35,12 @@ namespace App.Coloring
             base.onObjectCreated();
             name = "LayoutWindow";
 		    {
-                ni.ui.CheckBoxItemContainer out1 = findChildByNameAndTypeDeep<ni.ui.CheckBoxItemContainer>("anchorCheckboxesContainer");
-                myAnchorCheckBoxes = out1.getItems();
+                ni.ui.CheckBoxItemContainer anchorContainer = findChildByNameAndTypeDeep<ni.ui.CheckBoxItemContainer>("anchorCheckboxesContainer");
+                myAnchorCheckBoxes = anchorContainer.getItems();
             }
             {
-                ni.ui.CheckBoxItemContainer out2 = findChildByNameAndTypeDeep<ni.ui.CheckBoxItemContainer>("layoutCheckBoxesContainer");
-                myLayoutCheckBoxes = out2.getItems();
+                ni.ui.CheckBoxItemContainer layoutContainer = findChildByNameAndTypeDeep<ni.ui.CheckBoxItemContainer>("layoutCheckBoxesContainer");
+                myLayoutCheckBoxes = layoutContainer.getItems();
             }
 		    myRelativeName = findChildByNameAndTypeDeep<TextObjectTMP>("relativeName");
 	    }
@@ -55,12 +55,12 @@ namespace App.Coloring
 	    }
 
         /// <summary>
-        /// Rebinds to t1; nothing is selected for scanRoot itself or when the parent is not a
+        /// Rebinds to target; nothing is selected for scanRoot itself or when the parent is not a
         /// Window-mode MeshAnimator.
         /// </summary>
-        public void bind(BaseObject t1, BaseObject scanRoot)
+        public void bind(BaseObject target, BaseObject scanRoot)
 	    {
-		    myBaseObject = t1;
+		    myBaseObject = target;
 		    myRelativeName.setText("", "");
             if(myAnchorCheckBox != null) { myAnchorCheckBox.setChecked(false); }
             if(myLayoutCheckBox != null) { myLayoutCheckBox.setChecked(false); }
@@ -125,9 +125,9 @@ namespace App.Coloring
             bind(target, rootParent);
         }
 
-        void setRelativeName(Layout x)
+        void setRelativeName(Layout layout)
         {
-            myRelativeName.setText("Привязан к: " + x.Relative.name, "");
+            myRelativeName.setText("Привязан к: " + layout.Relative.name, "");
         }
 
         /// <summary>
@@ -136,38 +136,38 @@ namespace App.Coloring
         /// </summary>
         static void replaceLayout(BaseObject target, Layout oldLayout, Layout newLayout)
         {
-            List<Layout> x = target.getLayouts(true);
+            List<Layout> layouts = target.getLayouts(true);
             List<Layout> tailLayouts = target.getTailLayouts(true);
 
             if (oldLayout == null)
-                x.Add(newLayout);
+                layouts.Add(newLayout);
             else
             {
                 bool isTail = false;
-                int p = x.IndexOf(oldLayout);
-                if (p != -1)
+                int index = layouts.IndexOf(oldLayout);
+                if (index != -1)
                 {
                     target.removeLayout(oldLayout);
                 }
                 else
                 {
-                    p = tailLayouts.IndexOf(oldLayout);
-                    if (p != -1)
+                    index = tailLayouts.IndexOf(oldLayout);
+                    if (index != -1)
                     {
                         isTail = true;
                         target.removeTailLayout(oldLayout);
                     }
                 }
 
-                if (p != -1)
+                if (index != -1)
                 {
                     if (isTail)
-                        tailLayouts.Insert(p, newLayout);
+                        tailLayouts.Insert(index, newLayout);
                     else
-                        x.Insert(p, newLayout);
+                        layouts.Insert(index, newLayout);
                 }
                 else
-                    x.Add(newLayout);
+                    layouts.Add(newLayout);
             }
         }
 
@@ -177,61 +177,61 @@ namespace App.Coloring
         /// </summary>
         public static Layout getLayout(BaseObject target)
         {
-            BaseObject x = target.Parent;
-            List<Layout> v = x.getLayouts(true);
+            BaseObject parent = target.Parent;
+            List<Layout> layouts = parent.getLayouts(true);
 
-            Layout defaultLayout = new LeftTopLayout(target, x, Anchor.LEFT_TOP, 0, 00);
+            Layout defaultLayout = new LeftTopLayout(target, parent, Anchor.LEFT_TOP, 0, 00);
 
-            for (int i = 0; i < v.Count; i++)
+            for (int i = 0; i < layouts.Count; i++)
             {
-                if((v[i] is SameSizeAs) ||
-                    (v[i] is SameHeightAs) ||
-                    (v[i] is SameWidthAs))
+                if((layouts[i] is SameSizeAs) ||
+                    (layouts[i] is SameHeightAs) ||
+                    (layouts[i] is SameWidthAs))
                 {
                     continue;
                 }
 
-                if(v[i].What.Equals(target) &&
-                    ((v[i] is Left) ||
-                    (v[i] is Right) ||
-                    (v[i] is Top) ||
-                    (v[i] is Bottom)))
+                if(layouts[i].What.Equals(target) &&
+                    ((layouts[i] is Left) ||
+                    (layouts[i] is Right) ||
+                    (layouts[i] is Top) ||
+                    (layouts[i] is Bottom)))
                     {
                         GameContext.GetLogger(LogLevel.error)?.Log("Пока нету возможности регулировать данный тип привязок ретур LT");
                         return defaultLayout;
                     }
 
-                if (v[i].What.Equals(target))
-                    return v[i];
+                if (layouts[i].What.Equals(target))
+                    return layouts[i];
             }
 
-            v = x.getTailLayouts(true);
-            for (int i = 0; i < v.Count; i++)
+            layouts = parent.getTailLayouts(true);
+            for (int i = 0; i < layouts.Count; i++)
             {
-                if ((v[i] is SameSizeAs) ||
-                    (v[i] is SameHeightAs) ||
-                    (v[i] is SameWidthAs))
+                if ((layouts[i] is SameSizeAs) ||
+                    (layouts[i] is SameHeightAs) ||
+                    (layouts[i] is SameWidthAs))
                 {
                     continue;
                 }
 
-                if (v[i].What.Equals(target) &&
-                    ((v[i] is Left) ||
-                    (v[i] is Right) ||
-                    (v[i] is Top) ||
-                    (v[i] is Bottom)))
+                if (layouts[i].What.Equals(target) &&
+                    ((layouts[i] is Left) ||
+                    (layouts[i] is Right) ||
+                    (layouts[i] is Top) ||
+                    (layouts[i] is Bottom)))
                 {
                     GameContext.GetLogger(LogLevel.error)?.Log("Пока нету возможности регулировать данный тип привязок ретур LT");
                     return defaultLayout;
                 }
 
-                if (v[i].What.Equals(target))
-                    return v[i];
+                if (layouts[i].What.Equals(target))
+                    return layouts[i];
             }
             GameContext.GetLogger(LogLevel.error)?.Log("Привязка не найдена, установка верхней левой привязки к паренту ретур LT");
             // When nothing is found, a left-top layout at offset 0,0 is added to the parent so
             // later edits have a layout to replace.
-            replaceLayout(x, null, defaultLayout);
+            replaceLayout(parent, null, defaultLayout);
             return defaultLayout;
         }
 

@@ -10,13 +10,13 @@ namespace App.Editor.Transform
     public abstract class LayoutWindowFactory : LayoutWindow
     {
         /// <summary>
-        /// Loads the layout window template, wires its checkboxes, then binds it to t1.
+        /// Loads the layout window template, wires its checkboxes, then binds it to target.
         /// </summary>
-        public static LayoutWindow Create(BaseObject t1, BaseObject scanRoot)
+        public static LayoutWindow Create(BaseObject target, BaseObject scanRoot)
         {
             LayoutWindow window = AnimatorRegistry.createFromJson<LayoutWindow>(Str.create("layout.window"));
             window.onObjectCreated();
-	        window.bind(t1, scanRoot);
+	        window.bind(target, scanRoot);
 	        window.layout();
 	        return window;
         }
