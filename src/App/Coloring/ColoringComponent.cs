@@ -42,41 +42,41 @@ namespace App.Coloring {
 		}
 
 		[System.Runtime.CompilerServices.SpecialName]
-		public void SetIndex(int k) {
-			this.myIndex = k;
+		public void SetIndex(int index) {
+			this.myIndex = index;
 		}
 
 		/// <summary>
 		/// Order matters: loadFromFile must run before Initialize, because the spin controls that
 		/// Initialize fills are looked up in onObjectCreated.
 		/// </summary>
-		public static ColoringComponent Create(ni.animation.HueChange k, int s, ColoringEditorPanel t) {
-			ColoringComponent u;
-			u = ni.game.based.BaseObject.startObjectCreation<ColoringComponent>(null);
-			u.name = "coloringComponent";
-			u.loadFromFile(ColoringComponent.strEditorColoringComponent);
-			u.Initialize(k, s, t);
-			return u;
+		public static ColoringComponent Create(ni.animation.HueChange hueChange, int index, ColoringEditorPanel panel) {
+			ColoringComponent component;
+			component = ni.game.based.BaseObject.startObjectCreation<ColoringComponent>(null);
+			component.name = "coloringComponent";
+			component.loadFromFile(ColoringComponent.strEditorColoringComponent);
+			component.Initialize(hueChange, index, panel);
+			return component;
 		}
 
-		private void Initialize(ni.animation.HueChange k, int s, ColoringEditorPanel t) {
-			this.myHueChange = k;
-			this.myIndex = s;
-			this.myColoringPanel = t;
+		private void Initialize(ni.animation.HueChange hueChange, int index, ColoringEditorPanel panel) {
+			this.myHueChange = hueChange;
+			this.myIndex = index;
+			this.myColoringPanel = panel;
 			// Values are set with false so filling the row does not fire the change delegates and
 			// echo the same rule back to the panel.
-			this.myFromHueSpinControl.setValue(k.myHueRange.x, false);
+			this.myFromHueSpinControl.setValue(hueChange.myHueRange.x, false);
 			// Layout of myHueRange: x is the source hue, y the range, z the smoothing value.
-			this.myRangeSpinControl.setValue(k.myHueRange.y, false);
-			this.myAASpinControl.setValue(k.myHueRange.z, false);
+			this.myRangeSpinControl.setValue(hueChange.myHueRange.y, false);
+			this.myAASpinControl.setValue(hueChange.myHueRange.z, false);
 			// Layout of myHueRangeColors: x is the target hue, y saturation, z brightness, w
 			// alpha.
-			this.myToHueSpinControl.setValue(k.myHueRangeColors.x, false);
-			this.mySaturationMultiplierSpinControl.setValue(k.myHueRangeColors.y, false);
-			this.myBrightnessMultiplierSpinControl.setValue(k.myHueRangeColors.z, false);
-			this.myAlphaMultiplierSpinControl.setValue(k.myHueRangeColors.w, false);
+			this.myToHueSpinControl.setValue(hueChange.myHueRangeColors.x, false);
+			this.mySaturationMultiplierSpinControl.setValue(hueChange.myHueRangeColors.y, false);
+			this.myBrightnessMultiplierSpinControl.setValue(hueChange.myHueRangeColors.z, false);
+			this.myAlphaMultiplierSpinControl.setValue(hueChange.myHueRangeColors.w, false);
 			// The checkbox shows the inverse of myIsActive: checked means the rule is off.
-			this.myDisableColoringCheck.setChecked(!k.myIsActive);
+			this.myDisableColoringCheck.setChecked(!hueChange.myIsActive);
 		}
 
 		public override void onObjectCreated() {
@@ -139,13 +139,13 @@ namespace App.Coloring {
 			// Saturation and brightness go from the -100..100 multiplier scale to the 0..1 HSV
 			// range before the picker opens.
 			this.myToColorPickerButton.addListener(delegate(ni.ui.controls.ButtonBaseControl k) {
-				float s;
-				s = this.myToHueSpinControl.getValue() / 360f;
-				float t;
-				t = ColoringComponent.FromMultiplier(this.mySaturationMultiplierSpinControl.getValue());
-				float u;
-				u = ColoringComponent.FromMultiplier(this.myBrightnessMultiplierSpinControl.getValue());
-				ColorPickerWindow.create(ni.utils.color.ColorUtil.hsv2rgb(s, t, u), delegate(Color color) {
+				float hue;
+				hue = this.myToHueSpinControl.getValue() / 360f;
+				float saturation;
+				saturation = ColoringComponent.FromMultiplier(this.mySaturationMultiplierSpinControl.getValue());
+				float brightness;
+				brightness = ColoringComponent.FromMultiplier(this.myBrightnessMultiplierSpinControl.getValue());
+				ColorPickerWindow.create(ni.utils.color.ColorUtil.hsv2rgb(hue, saturation, brightness), delegate(Color color) {
 					Vector3 hsv;
 					hsv = ni.utils.color.ColorUtil.rgb2hsv(color);
 					// The rule is written first and the controls are then refreshed with false, so
@@ -224,45 +224,45 @@ namespace App.Coloring {
 		/// Copies the current control values, not myHueChange, so copy and paste use the scales the
 		/// controls show.
 		/// </summary>
-		public void CopySettingsOut(ClipboardData k) {
-			k.fromHue = this.myFromHueSpinControl.getValue();
-			k.ToHue = this.myToHueSpinControl.getValue();
-			k.range = this.myRangeSpinControl.getValue();
-			k.Aa = this.myAASpinControl.getValue();
-			k.saturation = this.mySaturationMultiplierSpinControl.getValue();
-			k.brightness = this.myBrightnessMultiplierSpinControl.getValue();
-			k.alpha = this.myAlphaMultiplierSpinControl.getValue();
+		public void CopySettingsOut(ClipboardData data) {
+			data.fromHue = this.myFromHueSpinControl.getValue();
+			data.ToHue = this.myToHueSpinControl.getValue();
+			data.range = this.myRangeSpinControl.getValue();
+			data.Aa = this.myAASpinControl.getValue();
+			data.saturation = this.mySaturationMultiplierSpinControl.getValue();
+			data.brightness = this.myBrightnessMultiplierSpinControl.getValue();
+			data.alpha = this.myAlphaMultiplierSpinControl.getValue();
 		}
 
 		/// <summary>
 		/// Every set passes true, so each field fires its delegate and sends the rule once per
 		/// field.
 		/// </summary>
-		public void ApplySettings(ClipboardData k) {
-			this.myFromHueSpinControl.setValue(k.fromHue, true);
-			this.myToHueSpinControl.setValue(k.ToHue, true);
-			this.myRangeSpinControl.setValue(k.range, true);
-			this.myAASpinControl.setValue(k.Aa, true);
-			this.mySaturationMultiplierSpinControl.setValue(k.saturation, true);
-			this.myBrightnessMultiplierSpinControl.setValue(k.brightness, true);
-			this.myAlphaMultiplierSpinControl.setValue(k.alpha, true);
+		public void ApplySettings(ClipboardData data) {
+			this.myFromHueSpinControl.setValue(data.fromHue, true);
+			this.myToHueSpinControl.setValue(data.ToHue, true);
+			this.myRangeSpinControl.setValue(data.range, true);
+			this.myAASpinControl.setValue(data.Aa, true);
+			this.mySaturationMultiplierSpinControl.setValue(data.saturation, true);
+			this.myBrightnessMultiplierSpinControl.setValue(data.brightness, true);
+			this.myAlphaMultiplierSpinControl.setValue(data.alpha, true);
 		}
 
 		/// <summary>
 		/// Maps 0..1 to -100..100 with 0.5 as the neutral 0, e.g. 0.25 -&gt; -50 and 0.8 -&gt; 60.
 		/// </summary>
-		private static float ToMultiplier(float k) {
-			if (k < 0.5) {
-				return (0.5f - k) * -200f;
+		private static float ToMultiplier(float value) {
+			if (value < 0.5) {
+				return (0.5f - value) * -200f;
 			}
-			return (k - 0.5f) * 200f;
+			return (value - 0.5f) * 200f;
 		}
 
 		/// <summary>
 		/// Inverse of ToMultiplier, e.g. -50 -&gt; 0.25 and 60 -&gt; 0.8.
 		/// </summary>
-		private static float FromMultiplier(float k) {
-			return k / 200f + 0.5f;
+		private static float FromMultiplier(float multiplier) {
+			return multiplier / 200f + 0.5f;
 		}
 
 		/// <summary>
@@ -270,48 +270,48 @@ namespace App.Coloring {
 		/// nothing usable is hit.
 		/// </summary>
 		public static float PickHueUnderCursor() {
-			int k;
+			int hitCount;
 			// Hits go into a shared buffer of 100, so at most 100 hits are counted.
-			k = Physics.RaycastNonAlloc(GameContext.MainCamera.ScreenPointToRay(WindowManager.getMousePoint()), raycastHitsBuffer, float.PositiveInfinity);
-			RaycastHit s;
-			s = default(RaycastHit);
-			if (k > 0) {
-				s = raycastHitsBuffer[0];
-				float t;
-				t = float.PositiveInfinity;
+			hitCount = Physics.RaycastNonAlloc(GameContext.MainCamera.ScreenPointToRay(WindowManager.getMousePoint()), raycastHitsBuffer, float.PositiveInfinity);
+			RaycastHit nearestHit;
+			nearestHit = default(RaycastHit);
+			if (hitCount > 0) {
+				nearestHit = raycastHitsBuffer[0];
+				float nearestZ;
+				nearestZ = float.PositiveInfinity;
 				// Keeps the hit with the smallest world z among all hits, not the first one in the
 				// buffer.
-				for (int u = 0; u < k; u++) {
-					RaycastHit v;
-					v = raycastHitsBuffer[u];
-					if (t > v.point.z) {
-						s = v;
-						t = v.point.z;
+				for (int i = 0; i < hitCount; i++) {
+					RaycastHit hit;
+					hit = raycastHitsBuffer[i];
+					if (nearestZ > hit.point.z) {
+						nearestHit = hit;
+						nearestZ = hit.point.z;
 					}
 				}
 			}
-			// With no hits s stays default, its transform is null, and the method returns 0.
-			if ((UnityEngine.Object) s.transform == (UnityEngine.Object) null) {
+			// With no hits nearestHit stays default, its transform is null, and the method returns 0.
+			if ((UnityEngine.Object) nearestHit.transform == (UnityEngine.Object) null) {
 				return 0f;
 			}
-			Renderer w;
-			w = s.transform.GetComponent<Renderer>();
-			if ((UnityEngine.Object) w != (UnityEngine.Object) null) {
-				Texture2D x = w.sharedMaterial.GetTexture(ni.utils.material.MaterialUtils._MainTex) as Texture2D;
-				if ((UnityEngine.Object) x != (UnityEngine.Object) null) {
-					Vector2 aa;
-					aa = s.textureCoord;
+			Renderer renderer;
+			renderer = nearestHit.transform.GetComponent<Renderer>();
+			if ((UnityEngine.Object) renderer != (UnityEngine.Object) null) {
+				Texture2D texture = renderer.sharedMaterial.GetTexture(ni.utils.material.MaterialUtils._MainTex) as Texture2D;
+				if ((UnityEngine.Object) texture != (UnityEngine.Object) null) {
+					Vector2 pixel;
+					pixel = nearestHit.textureCoord;
 					// The texture coordinate is in 0..1; scaling by the size gives pixels, e.g.
 					// (0.5, 0.25) on a 256x128 texture gives pixel (128, 32).
-					aa.x = aa.x * x.width;
-					aa.y = aa.y * x.height;
+					pixel.x = pixel.x * texture.width;
+					pixel.y = pixel.y * texture.height;
 					// GetPixel throws UnityException on textures that are not readable; that case
 					// falls through to 0.
 					try {
-						Color ab;
-						ab = x.GetPixel((int) aa.x, (int) aa.y);
-						if (ab.a > 0f) {
-							return ni.utils.color.ColorUtil.rgb2hsv(ab).x * 360f;
+						Color color;
+						color = texture.GetPixel((int) pixel.x, (int) pixel.y);
+						if (color.a > 0f) {
+							return ni.utils.color.ColorUtil.rgb2hsv(color).x * 360f;
 						}
 					} catch (UnityException) {
 					}
