@@ -110,20 +110,20 @@ public class PropertyWindow : MeshAnimator, IPropertyWindow
     /// Does nothing until an element is bound. Marker squares are created once, on the first call,
     /// and only moved afterwards.
     /// </summary>
-    private void drawVisibleBounds(BaseObject o)
+    private void drawVisibleBounds(BaseObject target)
     {
-        if(o == null) return;
-        var p = o.transform.position;
-        var bounds = o.calculateMaxAABB();
+        if(target == null) return;
+        var position = target.transform.position;
+        var bounds = target.calculateMaxAABB();
 
         // Bounds are relative to the object, so the object's world position is added to get world
         // coordinates.
-        float minX = p.x + bounds.min.x;
-        float minY = p.y + bounds.min.y;
-        float maxX = p.x + bounds.max.x;
-        float maxY = p.y + bounds.max.y;
-        float centerX = p.x + bounds.center.x;
-        float centerY = p.y + bounds.center.y;
+        float minX = position.x + bounds.min.x;
+        float minY = position.y + bounds.min.y;
+        float maxX = position.x + bounds.max.x;
+        float maxY = position.y + bounds.max.y;
+        float centerX = position.x + bounds.center.x;
+        float centerY = position.y + bounds.center.y;
 
         // The list is reset every frame; without this the positions would pile up beyond the eight
         // reserved slots.
@@ -154,7 +154,7 @@ public class PropertyWindow : MeshAnimator, IPropertyWindow
             {
                 // Markers are parented to the element's parent, not the element, so they are not
                 // counted in its size.
-                var square = createRubberSquare(o.Parent, 0.15f);
+                var square = createRubberSquare(target.Parent, 0.15f);
                 square.setAlpha(0.45f);
                 square.IgnoredChildForResize = true;
                 myRubberSquares.Add(square);
@@ -649,9 +649,9 @@ public class PropertyWindow : MeshAnimator, IPropertyWindow
     /// Rewrites the part entries by index, so the JSON parts must line up with getParts() order and
     /// count.
     /// </summary>
-    private static void serializeParts(MeshAnimator p, JsonSerializer.Array parts)
+    private static void serializeParts(MeshAnimator animator, JsonSerializer.Array parts)
     {
-        var list = p.getParts();
+        var list = animator.getParts();
 
         for (int i = 0; i < parts.size(); i++)
         {
