@@ -76,8 +76,8 @@ namespace App.Processing
 
             // When repeat is true, inTime also becomes the repeat interval. repeatCount 0 with
             // repeat means it repeats forever.
-            Job DD = myJobsManager.Create(inTime, job, jobName, repeat, repeatCount);
-            int id = Enqueue(inTime, DD);
+            Job newJob = myJobsManager.Create(inTime, job, jobName, repeat, repeatCount);
+            int id = Enqueue(inTime, newJob);
             if (callback != null) {
                 callback.Invoke(id);
             }
@@ -89,11 +89,11 @@ namespace App.Processing
         /// operation, so a job that is already due may still run once before the cancel is applied.
         /// </summary>
         public void Cancel(int jobId) {
-            Job DD = myJobsManager.GetById(jobId);
-            if (DD == null) {
+            Job job = myJobsManager.GetById(jobId);
+            if (job == null) {
                 return;
             }
-            QueueOperation(DD, true);
+            QueueOperation(job, true);
         }
 
         public void SetExceptionHandler(ErrorHandler exceptionHandler) {
@@ -137,10 +137,10 @@ namespace App.Processing
         /// Sets myInTime here. The execution time is computed later, when the loop applies the
         /// operation.
         /// </summary>
-        private int Enqueue(long inTime, Job DD) {
-            DD.myInTime = inTime;
-            QueueOperation(DD, false);
-            return DD.Id;
+        private int Enqueue(long inTime, Job job) {
+            job.myInTime = inTime;
+            QueueOperation(job, false);
+            return job.Id;
         }
 
         /// <summary>

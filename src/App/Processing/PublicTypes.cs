@@ -830,9 +830,9 @@ namespace WorkNodes
 			// Stored files are deleted before the record is removed.
 			foreach (HashMap<string, object>.Entry logkvp in _fields)
 			{
-				object o = logkvp.Value;
-				if (o is BlobFile)
-					((BlobFile)o).Delete();
+				object value = logkvp.Value;
+				if (value is BlobFile)
+					((BlobFile)value).Delete();
 			}
 			_table.Remove(this);
 		}
@@ -892,9 +892,9 @@ namespace WorkNodes
 				_bChanged = false;
 				foreach (HashMap<string, object>.Entry logkvp in _fields)
 				{
-					object o = logkvp.Value;
-					if (o is BlobFile && !ReferenceEquals(o, _changedFields[logkvp.Key]))
-						((BlobFile)o).Delete();
+					object value = logkvp.Value;
+					if (value is BlobFile && !ReferenceEquals(value, _changedFields[logkvp.Key]))
+						((BlobFile)value).Delete();
 				}
 				_table.Remove(this);
 				_table.Refresh();
