@@ -342,32 +342,31 @@ namespace App
 
 		/// <summary>
 		/// Returns 0 when the key or its value is missing, and in that case nothing is cached. If
-		/// the value fails to parse, the warning is logged but num, which TryParse left at its
+		/// the value fails to parse, the warning is logged but value, which TryParse left at its
 		/// fallback, is still cached and returned. A broken value therefore counts as present for
 		/// later GetInt calls.
 		/// </summary>
-		private static int ReadInt(string aa)
+		private static int ReadInt(string key)
 		{
-			ni.utils.json.JSONNode jsonnode =  json.getJSONNode(aa);
+			ni.utils.json.JSONNode jsonnode =  json.getJSONNode(key);
 			bool flag = object.ReferenceEquals(jsonnode, null) || jsonnode.Value == null;
 			int result;
 			if (flag)
 			{
-				Logger batch = GameContext.GetLogger(LogLevel.debug);
-				batch?.Log(aa, Array.Empty<object>());
+				Logger logger = GameContext.GetLogger(LogLevel.debug);
+				logger?.Log(key, Array.Empty<object>());
 				result = 0;
 			}
 			else
 			{
-				int num;
-				bool flag2 = !ni.utils.math.NIMathUtils.TryParse(jsonnode.Value, out num);
-				if (flag2)
+				int value;
+				if (!ni.utils.math.NIMathUtils.TryParse(jsonnode.Value, out value))
 				{
-					Logger batch2 = GameContext.GetWarningLogger(LogLevel.debug);
-					batch2?.Log("Error parsing Int! Key: \"" + aa + "\"", Array.Empty<object>());
+					Logger warningLogger = GameContext.GetWarningLogger(LogLevel.debug);
+					warningLogger?.Log("Error parsing Int! Key: \"" + key + "\"", Array.Empty<object>());
 				}
-				 _intHashMap.Put(Str.create(aa), num);
-				result = num;
+				 _intHashMap.Put(Str.create(key), value);
+				result = value;
 			}
 			return result;
 		}
@@ -376,28 +375,27 @@ namespace App
 		/// Follows the same rules as ReadInt: a missing key returns 0f and is not cached, while an
 		/// unparsable value is logged and the TryParse fallback is still cached.
 		/// </summary>
-		private static float ReadFloat(string aa)
+		private static float ReadFloat(string key)
 		{
-			ni.utils.json.JSONNode jsonnode =  json.getJSONNode(aa);
+			ni.utils.json.JSONNode jsonnode =  json.getJSONNode(key);
 			bool flag = object.ReferenceEquals(jsonnode, null) || jsonnode.Value == null;
 			float result;
 			if (flag)
 			{
-				Logger batch = GameContext.GetLogger(LogLevel.debug);
-				batch?.Log(aa, Array.Empty<object>());
+				Logger logger = GameContext.GetLogger(LogLevel.debug);
+				logger?.Log(key, Array.Empty<object>());
 				result = 0f;
 			}
 			else
 			{
-				float num;
-				bool flag2 = !ni.utils.math.NIMathUtils.TryParse(jsonnode.Value, out num);
-				if (flag2)
+				float value;
+				if (!ni.utils.math.NIMathUtils.TryParse(jsonnode.Value, out value))
 				{
-					Logger batch2 = GameContext.GetWarningLogger(LogLevel.debug);
-					batch2?.Log("Error parsing Float! Key: \"" + aa + "\"", Array.Empty<object>());
+					Logger warningLogger = GameContext.GetWarningLogger(LogLevel.debug);
+					warningLogger?.Log("Error parsing Float! Key: \"" + key + "\"", Array.Empty<object>());
 				}
-				 _floatHashMap.Put(Str.create(aa), num);
-				result = num;
+				 _floatHashMap.Put(Str.create(key), value);
+				result = value;
 			}
 			return result;
 		}
@@ -408,22 +406,22 @@ namespace App
 		/// throw a FormatException. Because this runs from the static constructor, that exception
 		/// would surface as a TypeInitializationException.
 		/// </summary>
-		private static bool ReadBool(string aa)
+		private static bool ReadBool(string key)
 		{
-			ni.utils.json.JSONNode jsonnode =  json.getJSONNode(aa);
+			ni.utils.json.JSONNode jsonnode =  json.getJSONNode(key);
 			bool flag = object.ReferenceEquals(jsonnode, null) || jsonnode.Value == null;
 			bool result;
 			if (flag)
 			{
-				Logger batch = GameContext.GetLogger(LogLevel.debug);
-				batch?.Log(aa, Array.Empty<object>());
+				Logger logger = GameContext.GetLogger(LogLevel.debug);
+				logger?.Log(key, Array.Empty<object>());
 				result = false;
 			}
 			else
 			{
-				bool flag2 = bool.Parse(jsonnode.Value.ToLower());
-				 _boolHashMap.Put(Str.create(aa), flag2);
-				result = flag2;
+				bool value = bool.Parse(jsonnode.Value.ToLower());
+				 _boolHashMap.Put(Str.create(key), value);
+				result = value;
 			}
 			return result;
 		}
@@ -432,21 +430,21 @@ namespace App
 		/// A missing key returns null rather than Str.Empty. The string getters below return
 		/// Str.Empty instead when no default is given.
 		/// </summary>
-		private static Str ReadStr(string aa)
+		private static Str ReadStr(string key)
 		{
-			ni.utils.json.JSONNode jsonnode =  json.getJSONNode(aa);
+			ni.utils.json.JSONNode jsonnode =  json.getJSONNode(key);
 			bool flag = object.ReferenceEquals(jsonnode, null) || jsonnode.Value == null;
 			Str result;
 			if (flag)
 			{
-				Logger batch = GameContext.GetLogger(LogLevel.debug);
-				batch?.Log(aa, Array.Empty<object>());
+				Logger logger = GameContext.GetLogger(LogLevel.debug);
+				logger?.Log(key, Array.Empty<object>());
 				result = null;
 			}
 			else
 			{
 				Str str = Str.create(jsonnode.Value);
-				 _strHashMap.Put(Str.create(aa), str);
+				 _strHashMap.Put(Str.create(key), str);
 				result = str;
 			}
 			return result;
@@ -467,8 +465,8 @@ namespace App
 			int result;
 			if (flag)
 			{
-				Logger batch = GameContext.GetLogger(LogLevel.debug);
-				batch?.Log("red", "Can't find int constant by key: " + key, Array.Empty<object>());
+				Logger logger = GameContext.GetLogger(LogLevel.debug);
+				logger?.Log("red", "Can't find int constant by key: " + key, Array.Empty<object>());
 				result = def;
 			}
 			else
@@ -489,8 +487,8 @@ namespace App
 			float result;
 			if (flag)
 			{
-				Logger batch = GameContext.GetLogger(LogLevel.debug);
-				batch?.Log("red", "Can't find float constant by key: " + key, Array.Empty<object>());
+				Logger logger = GameContext.GetLogger(LogLevel.debug);
+				logger?.Log("red", "Can't find float constant by key: " + key, Array.Empty<object>());
 				result = def;
 			}
 			else
@@ -511,8 +509,8 @@ namespace App
 			bool result;
 			if (flag)
 			{
-				Logger batch = GameContext.GetLogger(LogLevel.debug);
-				batch?.Log("red", "Can't find bool constant by key: " + key, Array.Empty<object>());
+				Logger logger = GameContext.GetLogger(LogLevel.debug);
+				logger?.Log("red", "Can't find bool constant by key: " + key, Array.Empty<object>());
 				result = def;
 			}
 			else
@@ -537,10 +535,9 @@ namespace App
 			Str result;
 			if (flag)
 			{
-				Logger batch = GameContext.GetLogger(LogLevel.debug);
-				batch?.Log("red", "Can't find Str constant by key: " + key, Array.Empty<object>());
-				bool flag2 = def == null;
-				if (flag2)
+				Logger logger = GameContext.GetLogger(LogLevel.debug);
+				logger?.Log("red", "Can't find Str constant by key: " + key, Array.Empty<object>());
+				if (def == null)
 				{
 					result = ni.utils.str.Str.Empty;
 				}
@@ -571,8 +568,8 @@ namespace App
 			bool result;
 			if (flag)
 			{
-				Logger batch = GameContext.GetLogger(LogLevel.debug);
-				batch?.Log("red", "Can't find int constant by key:" + key, Array.Empty<object>());
+				Logger logger = GameContext.GetLogger(LogLevel.debug);
+				logger?.Log("red", "Can't find int constant by key:" + key, Array.Empty<object>());
 				variable = def;
 				result = false;
 			}
@@ -595,8 +592,8 @@ namespace App
 			bool result;
 			if (flag)
 			{
-				Logger batch = GameContext.GetLogger(LogLevel.debug);
-				batch?.Log("red", "Can't find float constant by key: " + key, Array.Empty<object>());
+				Logger logger = GameContext.GetLogger(LogLevel.debug);
+				logger?.Log("red", "Can't find float constant by key: " + key, Array.Empty<object>());
 				variable = def;
 				result = false;
 			}
@@ -619,8 +616,8 @@ namespace App
 			bool result;
 			if (flag)
 			{
-				Logger batch = GameContext.GetLogger(LogLevel.debug);
-				batch?.Log("red", "Can't find bool constant by key: " + key, Array.Empty<object>());
+				Logger logger = GameContext.GetLogger(LogLevel.debug);
+				logger?.Log("red", "Can't find bool constant by key: " + key, Array.Empty<object>());
 				variable = def;
 				result = false;
 			}
@@ -647,10 +644,9 @@ namespace App
 			bool result;
 			if (flag)
 			{
-				Logger batch = GameContext.GetLogger(LogLevel.debug);
-				batch?.Log("red", "Can't find Str constant by key: " + key, Array.Empty<object>());
-				bool flag2 = def == null;
-				if (flag2)
+				Logger logger = GameContext.GetLogger(LogLevel.debug);
+				logger?.Log("red", "Can't find Str constant by key: " + key, Array.Empty<object>());
+				if (def == null)
 				{
 					variable = ni.utils.str.Str.Empty;
 				}
