@@ -101,24 +101,24 @@ namespace App
         /// </summary>
         public static void LoadLayerStates()
         {
-            string text = LevelObject.getLevelObject().getLevelNum().ToString();
+            string levelNum = LevelObject.getLevelObject().getLevelNum().ToString();
             for (int i = 0; i < global::App.ConfigConstants.LayersNumber(); i++)
             {
-                bool flag = global::Animation2.LevelEditorConfig.GetBool("Level" + text + "_FreezeLayer" + i, true);
-                SetLayerFrozen(i, flag);
+                bool frozen = global::Animation2.LevelEditorConfig.GetBool("Level" + levelNum + "_FreezeLayer" + i, true);
+                SetLayerFrozen(i, frozen);
             }
 
             for (int j = 0; j < global::App.ConfigConstants.LayersNumber(); j++)
             {
-                bool flag2 = global::Animation2.LevelEditorConfig.GetBool("Level" + text + "_HideLayer" + j, false);
-                SetLayerVisible(j, !flag2);
+                bool hidden = global::Animation2.LevelEditorConfig.GetBool("Level" + levelNum + "_HideLayer" + j, false);
+                SetLayerVisible(j, !hidden);
             }
         }
 
         /// <summary>
         /// Does nothing, not even saving the flag, unless the level object is an EELevelObject.
         /// </summary>
-        public static void SetLayerFrozen(int i, bool flag)
+        public static void SetLayerFrozen(int i, bool freeze)
         {
             EELevelObject eELevelObject = LevelObject.getLevelObject() as EELevelObject;
             if (eELevelObject == null)
@@ -126,12 +126,12 @@ namespace App
                 return;
             }
 
-            _layersFreezingArray.set(i, flag);
+            _layersFreezingArray.set(i, freeze);
             global::Collections.LayerEntityList<global::Core.Entity> entities = eELevelObject.getEntities(i);
             // Walks backwards over the layer's entities.
             for (int num = entities.GetCount() - 1; num >= 0; num--)
             {
-                SetEntityFrozen(entities.GetItem(num), flag);
+                SetEntityFrozen(entities.GetItem(num), freeze);
             }
         }
 
@@ -179,7 +179,7 @@ namespace App
             return IsLayerVisible(_currentLayer);
         }
 
-        public static void SetLayerVisible(int i, bool v)
+        public static void SetLayerVisible(int i, bool visible)
         {
             EELevelObject eELevelObject = LevelObject.getLevelObject() as EELevelObject;
             if (eELevelObject == null)
@@ -187,29 +187,29 @@ namespace App
                 return;
             }
 
-            _layersVisibilityArray.set(i, v);
+            _layersVisibilityArray.set(i, visible);
             global::Collections.LayerEntityList<global::Core.Entity> entities = eELevelObject.getEntities(i);
             for (int num = entities.GetCount() - 1; num >= 0; num--)
             {
-                SetEntityVisible(entities.GetItem(num), v);
+                SetEntityVisible(entities.GetItem(num), visible);
             }
         }
 
-        public static void SetEntityVisible(global::Core.Entity dataEE, bool v)
+        public static void SetEntityVisible(global::Core.Entity dataEE, bool visible)
         {
             global::Components.SpotTypeComponent spotType = dataEE.getComponent<global::Components.SpotTypeComponent>(global::Components.SpotTypeComponent.index);
             if (spotType != null)
             {
                 // Spots show only if their layer is visible and the global show-spots option is on
                 // (on by default); entities with a spot skip the base-object step.
-                spotType.mySpot.setActive(v && global::Animation2.LevelEditorConfig.GetBool("GlobalShowSpotsCheckbox", true));
+                spotType.mySpot.setActive(visible && global::Animation2.LevelEditorConfig.GetBool("GlobalShowSpotsCheckbox", true));
                 return;
             }
 
             global::Components.EntityTransform transform = dataEE.getComponent<global::Components.EntityTransform>(global::Components.EntityTransform.index);
             if (transform != null)
             {
-                transform.GetBaseObject().setActive(v);
+                transform.GetBaseObject().setActive(visible);
             }
         }
 
