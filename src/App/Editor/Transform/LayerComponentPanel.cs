@@ -28,14 +28,14 @@ namespace App.Editor.Transform
             myLayerSpinControl.setMaxValue(global::App.ConfigConstants.LayersNumber() - 1);
             myLayerSpinControl.setOnValueChangeDelegate(delegate(float value)
             {
-                int num = (int)value;
-                global::Core.Entity levelObject = global::App.SelectionManager.GetSingleSelected();
+                int layer = (int)value;
+                global::Core.Entity selected = global::App.SelectionManager.GetSingleSelected();
                 // The moved object takes on the target layer's frozen and visible states, and that
                 // layer becomes the current one.
-                global::App.LayerManager.SetCurrentLayer(num);
-                (ni.game.based.LevelObject.getLevelObject() as ni.game.based.EELevelObject).changeEntityLayer(num, levelObject);
-                global::App.LayerManager.SetEntityFrozen(levelObject, global::App.LayerManager.IsLayerFrozen(num));
-                global::App.LayerManager.SetEntityVisible(levelObject, global::App.LayerManager.IsLayerVisible(num));
+                global::App.LayerManager.SetCurrentLayer(layer);
+                (ni.game.based.LevelObject.getLevelObject() as ni.game.based.EELevelObject).changeEntityLayer(layer, selected);
+                global::App.LayerManager.SetEntityFrozen(selected, global::App.LayerManager.IsLayerFrozen(layer));
+                global::App.LayerManager.SetEntityVisible(selected, global::App.LayerManager.IsLayerVisible(layer));
             });
         }
 
