@@ -269,12 +269,12 @@ namespace App.Editor.Transform
         /// Targets only entities with a valid renderer and a base object. Targets are collected
         /// before the fold check, so edits reach them even while the controls are not refreshed.
         /// </summary>
-        public bool LoadFromObjects(List<Core.Entity> i)
+        public bool LoadFromObjects(List<Core.Entity> entities)
         {
-            for (int k = 0; k < i.Count; k++)
+            for (int k = 0; k < entities.Count; k++)
             {
-                RendererComponent rendererComponent = i[k].GetComponentByIndex<RendererComponent>(RendererComponent.index);
-                EntityTransform entityTransform = i[k].GetComponentByIndex<EntityTransform>(EntityTransform.index);
+                RendererComponent rendererComponent = entities[k].GetComponentByIndex<RendererComponent>(RendererComponent.index);
+                EntityTransform entityTransform = entities[k].GetComponentByIndex<EntityTransform>(EntityTransform.index);
                 if (RendererComponent.IsValid(rendererComponent) && EntityTransform.HasBaseObject(entityTransform))
                 {
                     myCurrentBaseObjects.Add(entityTransform.GetBaseObject());
@@ -324,26 +324,26 @@ namespace App.Editor.Transform
         /// A folded panel makes the fields read-only; blending and the mode lists are left
         /// unchanged.
         /// </summary>
-        public override void OnFoldChanged(bool i)
+        public override void OnFoldChanged(bool folded)
         {
-            base.OnFoldChanged(i);
+            base.OnFoldChanged(folded);
 
-            myHueSpinControl.setReadOnly(i);
-            mySaturationSpinControl.setReadOnly(i);
-            myLightnessSpinControl.setReadOnly(i);
-            myAlphaSpinControl.setReadOnly(i);
+            myHueSpinControl.setReadOnly(folded);
+            mySaturationSpinControl.setReadOnly(folded);
+            myLightnessSpinControl.setReadOnly(folded);
+            myAlphaSpinControl.setReadOnly(folded);
 
-            myRedSpinControl.setReadOnly(i);
-            myGreenSpinControl.setReadOnly(i);
-            myBlueSpinControl.setReadOnly(i);
-            myRGBTintSpinControl.setReadOnly(i);
+            myRedSpinControl.setReadOnly(folded);
+            myGreenSpinControl.setReadOnly(folded);
+            myBlueSpinControl.setReadOnly(folded);
+            myRGBTintSpinControl.setReadOnly(folded);
 
-            myColorPickerButton.setButtonEnabled(!i);
+            myColorPickerButton.setButtonEnabled(!folded);
 
-            myEnableTilingCheckbox.setButtonEnabled(!i);
+            myEnableTilingCheckbox.setButtonEnabled(!folded);
 
-            myTilingScaleXSpinControl.setReadOnly(i);
-            myTilingScaleYSpinControl.setReadOnly(i);
+            myTilingScaleXSpinControl.setReadOnly(folded);
+            myTilingScaleYSpinControl.setReadOnly(folded);
         }
 
         public void ApplyTiling()
@@ -363,12 +363,12 @@ namespace App.Editor.Transform
             }
         }
 
-        private void SetTiling(float i, float k)
+        private void SetTiling(float scaleX, float scaleY)
         {
-            for (int l = 0; l < myCurrentBaseObjects.Count; l++)
+            for (int i = 0; i < myCurrentBaseObjects.Count; i++)
             {
-                myCurrentBaseObjects[l].rendererHolder.tiling(i, k);
-                myCurrentBaseObjects[l].updateShader();
+                myCurrentBaseObjects[i].rendererHolder.tiling(scaleX, scaleY);
+                myCurrentBaseObjects[i].updateShader();
             }
         }
 
@@ -381,153 +381,153 @@ namespace App.Editor.Transform
             }
         }
 
-        private void SetHsba(float i, float k, float l, float m)
+        private void SetHsba(float hue, float saturation, float lightness, float alpha)
         {
-            for (int o = 0; o < myCurrentBaseObjects.Count; o++)
+            for (int i = 0; i < myCurrentBaseObjects.Count; i++)
             {
-                myCurrentBaseObjects[o].HSBA = new Vector4(i, k, l, m);
-                myCurrentBaseObjects[o].updateShader();
+                myCurrentBaseObjects[i].HSBA = new Vector4(hue, saturation, lightness, alpha);
+                myCurrentBaseObjects[i].updateShader();
             }
         }
 
-        private void SetRgbt(float i, float k, float l, float m)
+        private void SetRgbt(float red, float green, float blue, float tint)
         {
-            for (int o = 0; o < myCurrentBaseObjects.Count; o++)
+            for (int i = 0; i < myCurrentBaseObjects.Count; i++)
             {
-                myCurrentBaseObjects[o].RGBT = new Vector4(i, k, l, m);
-                myCurrentBaseObjects[o].updateShader();
+                myCurrentBaseObjects[i].RGBT = new Vector4(red, green, blue, tint);
+                myCurrentBaseObjects[i].updateShader();
             }
         }
 
 
 
-        private void OnHueChanged(float i)
+        private void OnHueChanged(float value)
         {
             if (myCurrentBaseObjects.Count > 0)
             {
                 // Each handler rebuilds all four HSBA values from the controls, taking the new
                 // value from the argument because the control may not have updated yet. The int
                 // casts drop fractions before conversion.
-                float k = ColorUtil.editorHueToUnityHue((int) i);
-                float l = ColorUtil.editorSaturationToUnitySaturation((int) mySaturationSpinControl.getValue());
-                float m = ColorUtil.editorLightnessToUnityLightness((int) myLightnessSpinControl.getValue());
-                float o = ColorUtil.editorAlphaToUnityAlpha((int) myAlphaSpinControl.getValue());
-                this.SetHsba(k, l, m, o);
+                float hue = ColorUtil.editorHueToUnityHue((int) value);
+                float saturation = ColorUtil.editorSaturationToUnitySaturation((int) mySaturationSpinControl.getValue());
+                float lightness = ColorUtil.editorLightnessToUnityLightness((int) myLightnessSpinControl.getValue());
+                float alpha = ColorUtil.editorAlphaToUnityAlpha((int) myAlphaSpinControl.getValue());
+                this.SetHsba(hue, saturation, lightness, alpha);
             }
         }
 
-        private void OnSaturationChanged(float i)
+        private void OnSaturationChanged(float value)
         {
             if (myCurrentBaseObjects.Count > 0)
             {
-                float k = ColorUtil.editorHueToUnityHue((int) myHueSpinControl.getValue());
-                float l = ColorUtil.editorSaturationToUnitySaturation((int) i);
-                float m = ColorUtil.editorLightnessToUnityLightness((int) myLightnessSpinControl.getValue());
-                float o = ColorUtil.editorAlphaToUnityAlpha((int) myAlphaSpinControl.getValue());
-                this.SetHsba(k, l, m, o);
+                float hue = ColorUtil.editorHueToUnityHue((int) myHueSpinControl.getValue());
+                float saturation = ColorUtil.editorSaturationToUnitySaturation((int) value);
+                float lightness = ColorUtil.editorLightnessToUnityLightness((int) myLightnessSpinControl.getValue());
+                float alpha = ColorUtil.editorAlphaToUnityAlpha((int) myAlphaSpinControl.getValue());
+                this.SetHsba(hue, saturation, lightness, alpha);
             }
         }
 
-        private void OnLightnessChanged(float i)
+        private void OnLightnessChanged(float value)
         {
             if (myCurrentBaseObjects.Count > 0)
             {
-                float k = ColorUtil.editorHueToUnityHue((int) myHueSpinControl.getValue());
-                float l = ColorUtil.editorSaturationToUnitySaturation((int) mySaturationSpinControl.getValue());
-                float m = ColorUtil.editorLightnessToUnityLightness((int) i);
-                float o = ColorUtil.editorAlphaToUnityAlpha((int) myAlphaSpinControl.getValue());
-                this.SetHsba(k, l, m, o);
+                float hue = ColorUtil.editorHueToUnityHue((int) myHueSpinControl.getValue());
+                float saturation = ColorUtil.editorSaturationToUnitySaturation((int) mySaturationSpinControl.getValue());
+                float lightness = ColorUtil.editorLightnessToUnityLightness((int) value);
+                float alpha = ColorUtil.editorAlphaToUnityAlpha((int) myAlphaSpinControl.getValue());
+                this.SetHsba(hue, saturation, lightness, alpha);
             }
         }
 
-        private void OnAlphaChanged(float i)
+        private void OnAlphaChanged(float value)
         {
             if (myCurrentBaseObjects.Count > 0)
             {
-                float k = ColorUtil.editorHueToUnityHue((int) myHueSpinControl.getValue());
-                float l = ColorUtil.editorSaturationToUnitySaturation((int) mySaturationSpinControl.getValue());
-                float m = ColorUtil.editorLightnessToUnityLightness((int) myLightnessSpinControl.getValue());
-                float o = ColorUtil.editorAlphaToUnityAlpha((int) i);
-                this.SetHsba(k, l, m, o);
+                float hue = ColorUtil.editorHueToUnityHue((int) myHueSpinControl.getValue());
+                float saturation = ColorUtil.editorSaturationToUnitySaturation((int) mySaturationSpinControl.getValue());
+                float lightness = ColorUtil.editorLightnessToUnityLightness((int) myLightnessSpinControl.getValue());
+                float alpha = ColorUtil.editorAlphaToUnityAlpha((int) value);
+                this.SetHsba(hue, saturation, lightness, alpha);
             }
         }
 
 
 
 
-        private void OnRedChanged(float i)
+        private void OnRedChanged(float value)
         {
             if (myCurrentBaseObjects.Count > 0)
             {
                 // Converts back to the 0..1 range, e.g. 255 gives 1.0 and a tint of 50 gives 0.5.
-                float k = i / 255f;
-                float l = myGreenSpinControl.getValue() / 255f;
-                float m = myBlueSpinControl.getValue() / 255f;
-                float o = myRGBTintSpinControl.getValue() / 100f;
-                this.SetRgbt(k, l, m, o);
+                float red = value / 255f;
+                float green = myGreenSpinControl.getValue() / 255f;
+                float blue = myBlueSpinControl.getValue() / 255f;
+                float tint = myRGBTintSpinControl.getValue() / 100f;
+                this.SetRgbt(red, green, blue, tint);
             }
         }
 
-        private void OnGreenChanged(float i)
+        private void OnGreenChanged(float value)
         {
             if (myCurrentBaseObjects.Count > 0)
             {
-                float k = myRedSpinControl.getValue() / 255f;
-                float l = i / 255f;
-                float m = myBlueSpinControl.getValue() / 255f;
-                float o = myRGBTintSpinControl.getValue() / 100f;
-                this.SetRgbt(k, l, m, o);
+                float red = myRedSpinControl.getValue() / 255f;
+                float green = value / 255f;
+                float blue = myBlueSpinControl.getValue() / 255f;
+                float tint = myRGBTintSpinControl.getValue() / 100f;
+                this.SetRgbt(red, green, blue, tint);
             }
         }
 
-        private void OnBlueChanged(float i)
+        private void OnBlueChanged(float value)
         {
             if (myCurrentBaseObjects.Count > 0)
             {
-                float k = myRedSpinControl.getValue() / 255f;
-                float l = myGreenSpinControl.getValue() / 255f;
-                float m = i / 255f;
-                float o = myRGBTintSpinControl.getValue() / 100f;
-                this.SetRgbt(k, l, m, o);
+                float red = myRedSpinControl.getValue() / 255f;
+                float green = myGreenSpinControl.getValue() / 255f;
+                float blue = value / 255f;
+                float tint = myRGBTintSpinControl.getValue() / 100f;
+                this.SetRgbt(red, green, blue, tint);
             }
         }
 
-        private void OnTintChanged(float i)
+        private void OnTintChanged(float value)
         {
             if (myCurrentBaseObjects.Count > 0)
             {
-                float k = myRedSpinControl.getValue() / 255f;
-                float l = myGreenSpinControl.getValue() / 255f;
-                float m = myBlueSpinControl.getValue() / 255f;
-                float o = i / 100f;
-                this.SetRgbt(k, l, m, o);
+                float red = myRedSpinControl.getValue() / 255f;
+                float green = myGreenSpinControl.getValue() / 255f;
+                float blue = myBlueSpinControl.getValue() / 255f;
+                float tint = value / 100f;
+                this.SetRgbt(red, green, blue, tint);
             }
         }
 
-        private void OnColorPickerPressed(ButtonBaseControl i)
+        private void OnColorPickerPressed(ButtonBaseControl button)
         {
             // The picker starts from the current control values in 0..1 form. Only the last opened
             // picker is kept, for reset().
             myColorPicker = ColorPickerWindow.create(new UnityEngine.Color(myRedSpinControl.getValue() / 255f, myGreenSpinControl.getValue() / 255f, myBlueSpinControl.getValue() / 255f, myRGBTintSpinControl.getValue() / 100f), new ValueCallback<UnityEngine.Color>(this.OnColorPicked));
         }
 
-        private void OnColorPicked(UnityEngine.Color i)
+        private void OnColorPicked(UnityEngine.Color color)
         {
-            for (int l = 0; l < myCurrentBaseObjects.Count; l++)
+            for (int i = 0; i < myCurrentBaseObjects.Count; i++)
             {
-                myCurrentBaseObjects[l].RGBT = new Vector4(i.r, i.g, i.b, i.a);
-                myCurrentBaseObjects[l].updateShader();
+                myCurrentBaseObjects[i].RGBT = new Vector4(color.r, color.g, color.b, color.a);
+                myCurrentBaseObjects[i].updateShader();
             }
 
             // false keeps the RGB handlers from writing the color a second time, since the loop
             // above already wrote it.
-            myRedSpinControl.setValue(i.r * 255f, false);
-            myGreenSpinControl.setValue(i.g * 255f, false);
-            myBlueSpinControl.setValue(i.b * 255f, false);
-            myRGBTintSpinControl.setValue(i.a * 100f, false);
+            myRedSpinControl.setValue(color.r * 255f, false);
+            myGreenSpinControl.setValue(color.g * 255f, false);
+            myBlueSpinControl.setValue(color.b * 255f, false);
+            myRGBTintSpinControl.setValue(color.a * 100f, false);
         }
 
-        private void OnBlendingToggled(ButtonBaseControl i)
+        private void OnBlendingToggled(ButtonBaseControl button)
         {
             for (int k = 0; k < myCurrentBaseObjects.Count; k++)
             {
@@ -536,7 +536,7 @@ namespace App.Editor.Transform
             }
         }
 
-        private void OnTilingToggled(ButtonBaseControl i)
+        private void OnTilingToggled(ButtonBaseControl button)
         {
             this.ApplyTiling();
             if (myCurrentBaseObjects.Count > 0)
@@ -550,12 +550,12 @@ namespace App.Editor.Transform
             }
         }
 
-        private void OnTilingScaleXChanged(float i)
+        private void OnTilingScaleXChanged(float value)
         {
             this.ApplyTiling();
         }
 
-        private void OnTilingScaleYChanged(float i)
+        private void OnTilingScaleYChanged(float value)
         {
             this.ApplyTiling();
         }

@@ -125,22 +125,22 @@ namespace App.Editor.Transform
         /// Spin boxes are read-only when v is true, while the checkboxes and panel buttons are
         /// enabled then; flip and center buttons get the opposite.
         /// </summary>
-        public override void OnFoldChanged(bool v)
+        public override void OnFoldChanged(bool folded)
         {
-            base.OnFoldChanged(v);
-            myPositionXControl.setReadOnly(v);
-            myPositionYControl.setReadOnly(v);
-            myScaleXControl.setReadOnly(v);
-            myScaleYControl.setReadOnly(v);
-            myXYAngleControl.setReadOnly(v);
-            myViewDeformCheckbox.setEnabled(v);
-            myViewDeformButton.setEnabled(v);
-            myTweenCheckbox.setEnabled(v);
-            myTweenButton.setEnabled(v);
-            mySizeButton.setEnabled(v);
-            myFlipXButton.setButtonEnabled(!v, true);
-            myFlipYButton.setButtonEnabled(!v, true);
-            myCenterButton.setButtonEnabled(!v, true);
+            base.OnFoldChanged(folded);
+            myPositionXControl.setReadOnly(folded);
+            myPositionYControl.setReadOnly(folded);
+            myScaleXControl.setReadOnly(folded);
+            myScaleYControl.setReadOnly(folded);
+            myXYAngleControl.setReadOnly(folded);
+            myViewDeformCheckbox.setEnabled(folded);
+            myViewDeformButton.setEnabled(folded);
+            myTweenCheckbox.setEnabled(folded);
+            myTweenButton.setEnabled(folded);
+            mySizeButton.setEnabled(folded);
+            myFlipXButton.setButtonEnabled(!folded, true);
+            myFlipYButton.setButtonEnabled(!folded, true);
+            myCenterButton.setButtonEnabled(!folded, true);
         }
 
         /// <summary>
