@@ -44,92 +44,92 @@ namespace AnimatorPartsEditor {
 				Instance = new DebugMenuHandlers();
 			}
 
-			internal void SetBlockCancelWork(ni.ui.controls.ButtonBaseControl j) {
-				bool m;
+			internal void SetBlockCancelWork(ni.ui.controls.ButtonBaseControl button) {
+				bool isChecked;
 				// The sender is cast to CheckboxControl, so these handlers may only be attached to
 				// checkbox items.
-				m = ((ni.ui.controls.CheckboxControl) j).isChecked();
-				DebugConfig.setBool("BlockCancelWork", m, true);
+				isChecked = ((ni.ui.controls.CheckboxControl) button).isChecked();
+				DebugConfig.setBool("BlockCancelWork", isChecked, true);
 			}
 
-			internal void SetBlockFreeWorkers(ni.ui.controls.ButtonBaseControl j) {
-				bool m;
-				m = ((ni.ui.controls.CheckboxControl) j).isChecked();
-				DebugConfig.setBool("BlockGetFreeRunningWorkers", m, true);
+			internal void SetBlockFreeWorkers(ni.ui.controls.ButtonBaseControl button) {
+				bool isChecked;
+				isChecked = ((ni.ui.controls.CheckboxControl) button).isChecked();
+				DebugConfig.setBool("BlockGetFreeRunningWorkers", isChecked, true);
 			}
 
-			internal void ToggleClickDebug(ni.ui.controls.ButtonBaseControl j) {
-				DebugMenu2.ApplyClickDebug(((ni.ui.controls.CheckboxControl) j).isChecked());
+			internal void ToggleClickDebug(ni.ui.controls.ButtonBaseControl button) {
+				DebugMenu2.ApplyClickDebug(((ni.ui.controls.CheckboxControl) button).isChecked());
 			}
 
-			internal void SetImmediateWork(ni.ui.controls.ButtonBaseControl j) {
-				bool m;
-				m = ((ni.ui.controls.CheckboxControl) j).isChecked();
-				DebugConfig.setBool("ImmediateWork", m, true);
+			internal void SetImmediateWork(ni.ui.controls.ButtonBaseControl button) {
+				bool isChecked;
+				isChecked = ((ni.ui.controls.CheckboxControl) button).isChecked();
+				DebugConfig.setBool("ImmediateWork", isChecked, true);
 			}
 
-			internal void SetEnableHeroRun(ni.ui.controls.ButtonBaseControl j) {
-				bool m;
-				m = ((ni.ui.controls.CheckboxControl) j).isChecked();
-				DebugConfig.setBool("EnableHeroRun", m, true);
+			internal void SetEnableHeroRun(ni.ui.controls.ButtonBaseControl button) {
+				bool isChecked;
+				isChecked = ((ni.ui.controls.CheckboxControl) button).isChecked();
+				DebugConfig.setBool("EnableHeroRun", isChecked, true);
 			}
 
-			internal void ShowSpots(ni.ui.controls.ButtonBaseControl j) {
+			internal void ShowSpots(ni.ui.controls.ButtonBaseControl button) {
 				// Changes spot display directly; no DebugConfig value is written here, although
 				// the checkbox reads "DebugShowSpots" for its initial state.
-				ni.game.based.SpotManager.showSpots(((ni.ui.controls.CheckboxControl) j).isChecked());
+				ni.game.based.SpotManager.showSpots(((ni.ui.controls.CheckboxControl) button).isChecked());
 			}
 
-			internal void SetShowSpotsText(ni.ui.controls.ButtonBaseControl j) {
-				bool m;
-				m = ((ni.ui.controls.CheckboxControl) j).isChecked();
+			internal void SetShowSpotsText(ni.ui.controls.ButtonBaseControl button) {
+				bool isChecked;
+				isChecked = ((ni.ui.controls.CheckboxControl) button).isChecked();
 				// The flag is saved before showSpotsDebugText runs, so the refresh sees the new
 				// value.
-				DebugConfig.setBool("DebugShowSpotsText", m, true);
+				DebugConfig.setBool("DebugShowSpotsText", isChecked, true);
 				ni.game.based.SpotManager.showSpotsDebugText();
 			}
 
-			internal void SetShowBoundsBlocker(ni.ui.controls.ButtonBaseControl j) {
-				bool m;
-				m = ((ni.ui.controls.CheckboxControl) j).isChecked();
-				DebugConfig.setBool("ShowBoundsBlocker", m, true);
+			internal void SetShowBoundsBlocker(ni.ui.controls.ButtonBaseControl button) {
+				bool isChecked;
+				isChecked = ((ni.ui.controls.CheckboxControl) button).isChecked();
+				DebugConfig.setBool("ShowBoundsBlocker", isChecked, true);
 			}
 
-			internal void SetShowSplashes(ni.ui.controls.ButtonBaseControl j) {
-				bool m;
-				m = ((ni.ui.controls.CheckboxControl) j).isChecked();
-				DebugConfig.setBool("ShowSplashes", m, true);
+			internal void SetShowSplashes(ni.ui.controls.ButtonBaseControl button) {
+				bool isChecked;
+				isChecked = ((ni.ui.controls.CheckboxControl) button).isChecked();
+				DebugConfig.setBool("ShowSplashes", isChecked, true);
 			}
 
-			internal void SetAlwaysShowTips(ni.ui.controls.ButtonBaseControl j) {
-				bool m;
-				m = ((ni.ui.controls.CheckboxControl) j).isChecked();
-				DebugConfig.setBool("AlwaysShowTips", m, true);
+			internal void SetAlwaysShowTips(ni.ui.controls.ButtonBaseControl button) {
+				bool isChecked;
+				isChecked = ((ni.ui.controls.CheckboxControl) button).isChecked();
+				DebugConfig.setBool("AlwaysShowTips", isChecked, true);
 			}
 
-			internal void SetAlwaysShowDialogs(ni.ui.controls.ButtonBaseControl j) {
-				bool m;
-				m = ((ni.ui.controls.CheckboxControl) j).isChecked();
-				DebugConfig.setBool("AlwaysShowDialogs", m, true);
+			internal void SetAlwaysShowDialogs(ni.ui.controls.ButtonBaseControl button) {
+				bool isChecked;
+				isChecked = ((ni.ui.controls.CheckboxControl) button).isChecked();
+				DebugConfig.setBool("AlwaysShowDialogs", isChecked, true);
 			}
 
-			internal void SetLoadSavedMainBase(ni.ui.controls.ButtonBaseControl j) {
-				DebugConfig.setBool("LoadSavedMainBase", ((ni.ui.controls.CheckboxControl) j).isChecked(), true);
+			internal void SetLoadSavedMainBase(ni.ui.controls.ButtonBaseControl button) {
+				DebugConfig.setBool("LoadSavedMainBase", ((ni.ui.controls.CheckboxControl) button).isChecked(), true);
 			}
 
-			internal void SetRemoveTutorials(ni.ui.controls.ButtonBaseControl j) {
-				DebugConfig.setBool("RemoveTutorials", ((ni.ui.controls.CheckboxControl) j).isChecked(), true);
+			internal void SetRemoveTutorials(ni.ui.controls.ButtonBaseControl button) {
+				DebugConfig.setBool("RemoveTutorials", ((ni.ui.controls.CheckboxControl) button).isChecked(), true);
 			}
 
-			internal void SetBadLevelCompleted(ni.ui.controls.ButtonBaseControl j) {
-				DebugConfig.setBool("BadLevelCompleted", ((ni.ui.controls.CheckboxControl) j).isChecked(), true);
+			internal void SetBadLevelCompleted(ni.ui.controls.ButtonBaseControl button) {
+				DebugConfig.setBool("BadLevelCompleted", ((ni.ui.controls.CheckboxControl) button).isChecked(), true);
 			}
 
-			internal void AddGlobalResource(ni.ui.controls.ButtonBaseControl j) {
+			internal void AddGlobalResource(ni.ui.controls.ButtonBaseControl button) {
 				GameContext.GetBootManager().addGlobalResource();
 			}
 
-			internal void CompleteNextLevel(ni.ui.controls.ButtonBaseControl j) {
+			internal void CompleteNextLevel(ni.ui.controls.ButtonBaseControl button) {
 				ni.leveleditor.CheatManager.cheatCompleteNextLevel();
 			}
 
@@ -137,30 +137,30 @@ namespace AnimatorPartsEditor {
 			/// Every press creates another time-control window; nothing checks for one that is
 			/// already open.
 			/// </summary>
-			internal void OpenTimeControlPanel(ni.ui.controls.ButtonBaseControl j) {
-				TimeControlWindow m;
-				m = ni.game.based.BaseObject.createObject<TimeControlWindow>(null);
+			internal void OpenTimeControlPanel(ni.ui.controls.ButtonBaseControl button) {
+				TimeControlWindow window;
+				window = ni.game.based.BaseObject.createObject<TimeControlWindow>(null);
 				// Size is set before setCalcVars and layout so the layout uses it.
-				m.setWindowWidth(2.4f);
-				m.setWindowHeight(3.5f);
-				m.setCalcVars(GameContext.windowManager.MainVisibleAppWindow);
-				m.layout();
+				window.setWindowWidth(2.4f);
+				window.setWindowHeight(3.5f);
+				window.setCalcVars(GameContext.windowManager.MainVisibleAppWindow);
+				window.layout();
 				// Parked in the top window layer, so the main window's collider doesn't take its
 				// clicks.
-				ni.ui.WindowManager.park(m);
-				GameContext.windowManager.addWindow(m, WindowType.SystemTopNoModal);
-				m.enableDD(true);
+				ni.ui.WindowManager.park(window);
+				GameContext.windowManager.addWindow(window, WindowType.SystemTopNoModal);
+				window.enableDD(true);
 				// The window is placed at the saved position, 0,0 by default, and the position is
 				// saved again when a drag ends.
-				m.TransformDataComponent.SetX(LevelEditorConfig.GetFloat("TimeControlPanelPositionX", 0f));
-				m.TransformDataComponent.SetY(LevelEditorConfig.GetFloat("TimeControlPanelPositionY", 0f));
-				m.TransformDataComponent.ApplyChanges();
-				m.setDDListeners(null, null, delegate() {
-					LevelEditorConfig.SetFloat("TimeControlPanelPositionX", m.TransformDataComponent.GetX(), true);
-					LevelEditorConfig.SetFloat("TimeControlPanelPositionY", m.TransformDataComponent.GetY(), true);
+				window.TransformDataComponent.SetX(LevelEditorConfig.GetFloat("TimeControlPanelPositionX", 0f));
+				window.TransformDataComponent.SetY(LevelEditorConfig.GetFloat("TimeControlPanelPositionY", 0f));
+				window.TransformDataComponent.ApplyChanges();
+				window.setDDListeners(null, null, delegate() {
+					LevelEditorConfig.SetFloat("TimeControlPanelPositionX", window.TransformDataComponent.GetX(), true);
+					LevelEditorConfig.SetFloat("TimeControlPanelPositionY", window.TransformDataComponent.GetY(), true);
 				});
 				// Centering runs after the saved position is applied.
-				ni.ui.alignment.Anchor.AlignCenter(m.getAlignmentHolder(), GameContext.windowManager.MainVisibleAppWindow.getAlignmentHolder(), 0f, 0f, ni.ui.alignment.Anchor.CENTER);
+				ni.ui.alignment.Anchor.AlignCenter(window.getAlignmentHolder(), GameContext.windowManager.MainVisibleAppWindow.getAlignmentHolder(), 0f, 0f, ni.ui.alignment.Anchor.CENTER);
 			}
 		}
 
@@ -192,39 +192,39 @@ namespace AnimatorPartsEditor {
 		/// Turns click debugging on or off and saves the flag; turning it on also adds colliders to
 		/// every worker mesh so workers can be clicked.
 		/// </summary>
-		public static void ApplyClickDebug(bool h) {
-			GameContext.setClickDebug(h);
-			DebugConfig.activateMouseClickListener(h);
-			ni.game.logic.WorkerBase j;
-			EntityList<Entity> m;
-			Entity n;
-			if (h) {
-				System.Collections.Generic.IReadOnlyList<ni.game.logic.WorkerBase> u;
-				u = WorkerBaseComponent.GetBaseList(ni.game.logic.SystemStrings.str_worker);
-				if (u != null) {
+		public static void ApplyClickDebug(bool enabled) {
+			GameContext.setClickDebug(enabled);
+			DebugConfig.activateMouseClickListener(enabled);
+			ni.game.logic.WorkerBase workerBase;
+			EntityList<Entity> workers;
+			Entity worker;
+			if (enabled) {
+				System.Collections.Generic.IReadOnlyList<ni.game.logic.WorkerBase> workerBases;
+				workerBases = WorkerBaseComponent.GetBaseList(ni.game.logic.SystemStrings.str_worker);
+				if (workerBases != null) {
 					// Both loops run backwards and skip null entries.
-					for (int v = u.Count - 1; v >= 0; v--) {
-						j = u[v];
-						if (j != null) {
-							m = j.Workers;
-							for (int w = m.GetCount() - 1; w >= 0; w--) {
-								n = m.get(w);
-								if (n != null) {
-									n.getComponent<MeshAnimatorComponent>(MeshAnimatorComponent.index).GetMeshAnimator().addCollider(null);
+					for (int i = workerBases.Count - 1; i >= 0; i--) {
+						workerBase = workerBases[i];
+						if (workerBase != null) {
+							workers = workerBase.Workers;
+							for (int j = workers.GetCount() - 1; j >= 0; j--) {
+								worker = workers.get(j);
+								if (worker != null) {
+									worker.getComponent<MeshAnimatorComponent>(MeshAnimatorComponent.index).GetMeshAnimator().addCollider(null);
 								}
 							}
 						}
 					}
 				}
 			}
-			DebugConfig.setBool("EnableClickDebug", h, true);
+			DebugConfig.setBool("EnableClickDebug", enabled, true);
 		}
 
 		/// <summary>
 		/// Puts every checkbox in the menu at the same fixed width and height.
 		/// </summary>
-		public ni.ui.controls.CheckboxControl AddCheckboxItem(string h, bool j, ni.ui.controls.ButtonBaseControl.onButtonPressed m = null) {
-			return this.addCheckboxItem(h, 5.0f, 0.28f, j, m);
+		public ni.ui.controls.CheckboxControl AddCheckboxItem(string text, bool isChecked, ni.ui.controls.ButtonBaseControl.onButtonPressed onPressed = null) {
+			return this.addCheckboxItem(text, 5.0f, 0.28f, isChecked, onPressed);
 		}
 	}
 }
