@@ -62,10 +62,10 @@ namespace AnimatorPartsEditor
 
         private void addContent()
         {
-            TextObjectTMP text1;
-            AddLabel(strTitleFont, "Size Panel", out text1);
+            TextObjectTMP label;
+            AddLabel(strTitleFont, "Size Panel", out label);
 
-            AddLabel(strNormalFont, "Width", out text1);
+            AddLabel(strNormalFont, "Width", out label);
             myWidthControl = EditBoxControlClass.build("myWidthControl", 2.2f, 0.28f, false, true);
             // Sizes are kept at one hundredth of a unit or more, stepping by one hundredth,
             // without wrapping round.
@@ -74,7 +74,7 @@ namespace AnimatorPartsEditor
             myWidthControl.setStep(1.0f);
             addContainerItem(myWidthControl);
 
-            AddLabel(strNormalFont, "Height", out text1);
+            AddLabel(strNormalFont, "Height", out label);
             myHeightControl = EditBoxControlClass.build("myHeightControl", 2.2f, 0.28f, false, true);
             myHeightControl.setMinValue(1.0f, true);
             myHeightControl.IsCycled = false;
@@ -105,10 +105,9 @@ namespace AnimatorPartsEditor
             bg.setSequence(0, SequenceSwitchType.Normal);
             addBack(bg);
         }
-        public NIContainer AddLabel(Str font, string text, out ni.game.based.text.TextObjectTMP o)
+        public NIContainer AddLabel(Str font, string text, out ni.game.based.text.TextObjectTMP label)
         {
-            NIContainer item = base.addTextItem(font, text, 2.2f, 0.28f, out o);
-            return item;
+            return base.addTextItem(font, text, 2.2f, 0.28f, out label);
         }
 
         public void HideControls()

@@ -752,11 +752,11 @@ public class TweenAnimationPanel : VerticalLayoutPanel
 	/// </summary>
 	public void UpdatePanelPosition()
 	{
-		float num = CameraUtils.getLeftTopPoint().x + getWindowWidth() * 2f;
-		float num2 = CameraUtils.getLeftTopPoint().y - getWindowHeight() / 2f;
-		transform.position = new Vector3(num, num2, transform.position.z);
-		LevelEditorConfig.SetFloat(xPositionConfigKey, num, true);
-		LevelEditorConfig.SetFloat(yPositionConfigKey, num2, true);
+		float x = CameraUtils.getLeftTopPoint().x + getWindowWidth() * 2f;
+		float y = CameraUtils.getLeftTopPoint().y - getWindowHeight() / 2f;
+		transform.position = new Vector3(x, y, transform.position.z);
+		LevelEditorConfig.SetFloat(xPositionConfigKey, x, true);
+		LevelEditorConfig.SetFloat(yPositionConfigKey, y, true);
 	}
 
 	/// <summary>

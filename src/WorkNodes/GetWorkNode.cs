@@ -49,9 +49,9 @@ namespace WorkNodes {
 
                 // Precedence: an explicit blackboard distance wins, then workAtPlace, then the
                 // feature's own distance setting, and finally the exact target.
-                object o = blackboard.GetObject(Str.create("workAtDistance"));
-                if (o != null) {
-                    pfc.SetTargetAtDistance(target, TypeConvert.asFloat(o));
+                object workAtDistance = blackboard.GetObject(Str.create("workAtDistance"));
+                if (workAtDistance != null) {
+                    pfc.SetTargetAtDistance(target, TypeConvert.asFloat(workAtDistance));
                 }
                 else if (blackboard.HasValue(Str.create("workAtPlace"))) {
                     pfc.SetTarget(target);
