@@ -876,8 +876,7 @@ namespace WorkNodes
 			high._primary = index.GetPreviousState().CreateValue(firstValue);
 			high._secondary = index.GetDefaultState().CreateValue(highValue);
 			index.Merge(offsets, new ObjectKey(low), new ObjectKey(high));
-			RowCursor cursor = new RowCursor(this, offsets);
-			return cursor;
+			return new RowCursor(this, offsets);
 		}
 
 		public IResultSet QueryOrdered(string name, object lowValue, object highValue, SortOrder order)

@@ -156,8 +156,7 @@ namespace rescueteam.logic
 
         public static int getAutomissionsCompletedCount ()
         {
-            int count = GameContext.userProfile.GetInt(RescueTeamStrings.str_automissionsCompleted.String);
-            return count;
+            return GameContext.userProfile.GetInt(RescueTeamStrings.str_automissionsCompleted.String);
         }
     }
 }

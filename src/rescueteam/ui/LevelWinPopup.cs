@@ -49,8 +49,7 @@ namespace rescueteam.ui
 
         private static LevelWinPopup build()
         {
-            var res = AnimatorRegistry.createFromJson<LevelWinPopup>(Str.create("level.win.popup"));
-            return res;
+            return AnimatorRegistry.createFromJson<LevelWinPopup>(Str.create("level.win.popup"));
         }
     }
 
