@@ -26,28 +26,25 @@ public class LayerListPanel : LevelEditorToolbarWindow {
 		base.onObjectCreated();
 		base.listenEvents<global::Core.LayerChangedEvent>(new global::ni.events.EventCallback<global::Core.LayerChangedEvent>(this.OnLayerChanged));
 		this.myAutoSelectLayerCheckbox = base.findChildByNameAndTypeDeep<global::ni.ui.controls.CheckboxControl>("AutoSelectLayerCheckbox");
-		bool flag = this.myAutoSelectLayerCheckbox != null;
-		if (flag)
+		if (this.myAutoSelectLayerCheckbox != null)
 		{
 			this.myAutoSelectLayerCheckbox.setChecked(global::Animation2.LevelEditorConfig.GetBool("AutoSelectLayer", true));
 			this.myAutoSelectLayerCheckbox.addListener(new global::ni.ui.controls.ButtonBaseControl.onButtonPressed(this.OnAutoSelectLayerPressed));
 		}
-		string text = string.Empty;
+		string levelNum = string.Empty;
 		global::ni.game.based.EELevelObject eelevelObject = global::ni.game.based.LevelObject.getLevelObject() as global::ni.game.based.EELevelObject;
-		bool flag2 = eelevelObject != null;
-		if (flag2)
+		if (eelevelObject != null)
 		{
-			text = eelevelObject.getLevelNum().ToString();
+			levelNum = eelevelObject.getLevelNum().ToString();
 		}
 		// With no editor level object there is no level number, so the saved choice is not
 		// applied.
-		bool flag3 = !string.IsNullOrEmpty(text);
-		if (flag3)
+		if (!string.IsNullOrEmpty(levelNum))
 		{
 			// The chosen layer and the stored layer states are loaded before the rows are built,
 			// because the rows read the frozen and visible states while they are created. The key
-			// is "Level<num>_ChosenLayer", and it defaults to layer 0.
-			global::App.LayerManager.SetCurrentLayer(global::Animation2.LevelEditorConfig.GetInt("Level" + text + "_ChosenLayer", 0), false);
+			// is "Level<levelNum>_ChosenLayer", and it defaults to layer 0.
+			global::App.LayerManager.SetCurrentLayer(global::Animation2.LevelEditorConfig.GetInt("Level" + levelNum + "_ChosenLayer", 0), false);
 		}
 		global::App.LayerManager.LoadLayerStates();
 		this.BuildLayerRows();
@@ -108,12 +105,10 @@ public class LayerListPanel : LevelEditorToolbarWindow {
 	{
 		// The value -1 stands for no layer, so it and out-of-range indices are ignored. This lets
 		// a layer change event carry an absent old or new layer.
-		bool flag = layer != -1 && layer < global::App.ConfigConstants.LayersNumber();
-		if (flag)
+		if (layer != -1 && layer < global::App.ConfigConstants.LayersNumber())
 		{
 			global::Collections.LayerEntityList<global::Core.Entity> entities = levelObject.getEntities(layer);
-			bool flag2 = entities.GetCount() > 0;
-			if (flag2)
+			if (entities.GetCount() > 0)
 			{
 				bool hasDecor = false;
 				bool hasObjects = false;
@@ -130,8 +125,7 @@ public class LayerListPanel : LevelEditorToolbarWindow {
 					bool isTerrain = false;
 					bool isBounds = false;
 					global::Components.EntityTransform entityTransform = entity.getComponent<global::Components.EntityTransform>(global::Components.EntityTransform.index);
-					bool flag11 = entityTransform != null;
-					if (flag11)
+					if (entityTransform != null)
 					{
 						isDecor = entityTransform.IsDecor();
 						// Terrain is recognised by the base object's type.
@@ -149,8 +143,7 @@ public class LayerListPanel : LevelEditorToolbarWindow {
 					}
 					else
 					{
-						bool flag13 = entity.getComponent<global::Components.SpotTypeComponent>(global::Components.SpotTypeComponent.index) != null;
-						if (flag13)
+						if (entity.getComponent<global::Components.SpotTypeComponent>(global::Components.SpotTypeComponent.index) != null)
 						{
 							hasSpots = true;
 						}
@@ -175,8 +168,7 @@ public class LayerListPanel : LevelEditorToolbarWindow {
 					}
 					// The loop stops once decor, objects and spots have all been seen, so terrain
 					// or bounds met after that point are not reported in the indicator.
-					bool flag16 = hasDecor && hasObjects && hasSpots;
-					if (flag16)
+					if (hasDecor && hasObjects && hasSpots)
 					{
 						break;
 					}
@@ -244,17 +236,15 @@ public class LayerListPanel : LevelEditorToolbarWindow {
 	public void SyncLayerState()
 	{
 		this.myAutoSelectLayerCheckbox.setChecked(global::Animation2.LevelEditorConfig.GetBool("AutoSelectLayer", true));
-		string text = string.Empty;
+		string levelNum = string.Empty;
 		global::ni.game.based.EELevelObject eelevelObject = global::ni.game.based.LevelObject.getLevelObject() as global::ni.game.based.EELevelObject;
-		bool flag = eelevelObject != null;
-		if (flag)
+		if (eelevelObject != null)
 		{
-			text = eelevelObject.getLevelNum().ToString();
+			levelNum = eelevelObject.getLevelNum().ToString();
 		}
-		bool flag2 = !string.IsNullOrEmpty(text);
-		if (flag2)
+		if (!string.IsNullOrEmpty(levelNum))
 		{
-			global::App.LayerManager.SetCurrentLayer(global::Animation2.LevelEditorConfig.GetInt("Level" + text + "_ChosenLayer", 0), false);
+			global::App.LayerManager.SetCurrentLayer(global::Animation2.LevelEditorConfig.GetInt("Level" + levelNum + "_ChosenLayer", 0), false);
 		}
 		global::App.LayerManager.LoadLayerStates();
 		for (int i = 0; i < global::App.ConfigConstants.LayersNumber(); i++)
@@ -269,13 +259,11 @@ public class LayerListPanel : LevelEditorToolbarWindow {
 	{
 		for (int i = 0; i < global::App.ConfigConstants.LayersNumber(); i++)
 		{
-			bool flag = this.myCurrentLayerCheckboxes[i] != null;
-			if (flag)
+			if (this.myCurrentLayerCheckboxes[i] != null)
 			{
 				// Only the current layer's checkbox is shown pressed and checked. All the others
 				// are cleared.
-				bool flag2 = i == global::App.LayerManager.GetCurrentLayer();
-				if (flag2)
+				if (i == global::App.LayerManager.GetCurrentLayer())
 				{
 					this.myCurrentLayerCheckboxes[i].setState(global::ni.ui.controls.NIButtonStates.down);
 					this.myCurrentLayerCheckboxes[i].setChecked(true);
@@ -289,41 +277,37 @@ public class LayerListPanel : LevelEditorToolbarWindow {
 		}
 	}
 
-	private void SetLayerHidden(int layer, bool hide, string num)
+	private void SetLayerHidden(int layer, bool hide, string levelNum)
 	{
 		this.myHideLayerChecks[layer].setChecked(hide);
 		global::App.LayerManager.SetLayerVisible(layer, !hide);
-		bool flag = hide;
-		if (flag)
+		if (hide)
 		{
 			// Hiding a layer also drops any selection on that layer.
 			global::App.SelectionManager.DeselectByTemplateId(layer, (global::App.IDotSpotController)global::ni.leveleditor.CheatManager.getLevelEditor(), true);
 		}
 		// Without a level number the change still applies in the editor but is not stored. These
 		// methods only set the value; the callers save the config afterwards.
-		bool flag2 = !string.IsNullOrEmpty(num);
-		if (flag2)
+		if (!string.IsNullOrEmpty(levelNum))
 		{
-			// The per-level key is "Level<num>_HideLayer<layer>".
-			global::Animation2.LevelEditorConfig.SetBool("Level" + num + "_HideLayer" + layer.ToString(), hide, false);
+			// The per-level key is "Level<levelNum>_HideLayer<layer>".
+			global::Animation2.LevelEditorConfig.SetBool("Level" + levelNum + "_HideLayer" + layer.ToString(), hide, false);
 		}
 	}
 
-	private void SetLayerFreeze(int layer, bool freeze, string num)
+	private void SetLayerFreeze(int layer, bool freeze, string levelNum)
 	{
 		this.myFreezeLayerChecks[layer].setChecked(freeze);
 		global::App.LayerManager.SetLayerFrozen(layer, freeze);
-		bool flag = freeze;
-		if (flag)
+		if (freeze)
 		{
 			// Freezing a layer also drops any selection on that layer.
 			global::App.SelectionManager.DeselectByTemplateId(layer, (global::App.IDotSpotController)global::ni.leveleditor.CheatManager.getLevelEditor(), true);
 		}
-		bool flag2 = !string.IsNullOrEmpty(num);
-		if (flag2)
+		if (!string.IsNullOrEmpty(levelNum))
 		{
-			// The per-level key is "Level<num>_FreezeLayer<layer>".
-			global::Animation2.LevelEditorConfig.SetBool("Level" + num + "_FreezeLayer" + layer.ToString(), freeze, false);
+			// The per-level key is "Level<levelNum>_FreezeLayer<layer>".
+			global::Animation2.LevelEditorConfig.SetBool("Level" + levelNum + "_FreezeLayer" + layer.ToString(), freeze, false);
 		}
 	}
 
@@ -340,13 +324,13 @@ public class LayerListPanel : LevelEditorToolbarWindow {
 
 	private void OnFreezeAllPressed(global::ni.ui.controls.ButtonBaseControl button)
 	{
-		string num = global::ni.game.based.LevelObject.getLevelObject().getLevelNum().ToString();
+		string levelNum = global::ni.game.based.LevelObject.getLevelObject().getLevelNum().ToString();
 		for (int i = 0; i < this.myFreezeLayerChecks.Length; i++)
 		{
 			// Every layer takes the state of the freeze-all checkbox, whatever its own checkbox
 			// showed before.
 			bool freeze = ((global::ni.ui.controls.CheckboxControl)button).isChecked();
-			this.SetLayerFreeze(i, freeze, num);
+			this.SetLayerFreeze(i, freeze, levelNum);
 		}
 		// The config is saved once after all layers are updated, not once per layer.
 		global::Animation2.LevelEditorConfig.Save();
@@ -354,13 +338,13 @@ public class LayerListPanel : LevelEditorToolbarWindow {
 
 	private void OnHideAllPressed(global::ni.ui.controls.ButtonBaseControl button)
 	{
-		string num = global::ni.game.based.LevelObject.getLevelObject().getLevelNum().ToString();
+		string levelNum = global::ni.game.based.LevelObject.getLevelObject().getLevelNum().ToString();
 		for (int i = 0; i < this.myHideLayerChecks.Length; i++)
 		{
 			// Every layer takes the state of the hide-all checkbox, whatever its own checkbox
 			// showed before.
 			bool hide = ((global::ni.ui.controls.CheckboxControl)button).isChecked();
-			this.SetLayerHidden(i, hide, num);
+			this.SetLayerHidden(i, hide, levelNum);
 		}
 		global::Animation2.LevelEditorConfig.Save();
 	}
@@ -383,19 +367,19 @@ public class LayerListPanel : LevelEditorToolbarWindow {
 
 		internal void OnFreezeLayerPressed(global::ni.ui.controls.ButtonBaseControl button)
 		{
-			string num = global::ni.game.based.LevelObject.getLevelObject().getLevelNum().ToString();
+			string levelNum = global::ni.game.based.LevelObject.getLevelObject().getLevelNum().ToString();
 			// The handler reads the row's checkbox, which already holds its new state after the
 			// press.
 			bool freeze = this.owner.myFreezeLayerChecks[this.layer].isChecked();
-			this.owner.SetLayerFreeze(this.layer, freeze, num);
+			this.owner.SetLayerFreeze(this.layer, freeze, levelNum);
 			global::Animation2.LevelEditorConfig.Save();
 		}
 
 		internal void OnHideLayerPressed(global::ni.ui.controls.ButtonBaseControl button)
 		{
-			string num = global::ni.game.based.LevelObject.getLevelObject().getLevelNum().ToString();
+			string levelNum = global::ni.game.based.LevelObject.getLevelObject().getLevelNum().ToString();
 			bool hide = this.owner.myHideLayerChecks[this.layer].isChecked();
-			this.owner.SetLayerHidden(this.layer, hide, num);
+			this.owner.SetLayerHidden(this.layer, hide, levelNum);
 			global::Animation2.LevelEditorConfig.Save();
 		}
 	}
