@@ -84,8 +84,7 @@ namespace rescueteam
 			});
 			base.listenEvents<LevelInitializedEvent>(delegate (LevelInitializedEvent evt)
 			{
-				bool flag = !GameContext.EditorMode;
-				if (flag)
+				if (!GameContext.EditorMode)
 				{
 					TimeManager.SetPauseByLevelLogic(false);
 				}
@@ -99,8 +98,7 @@ namespace rescueteam
 			base.onLoaded();
 			GameContext.userProfile.SetSaveBlocked(true);
 			base.enableDD(true);
-			bool flag2 = GameContext.EditorMode;
-			if (!flag2)
+			if (!GameContext.EditorMode)
 			{
 				GameContext.logicManager.getVariable(SystemStrings.str_IsTutorialActive, 0f).setValue(0);
 				GameContext.logicManager.setVariableValue(SystemStrings.str_IsGamePlayStarted, 0);
@@ -109,8 +107,7 @@ namespace rescueteam
 				GameContext.GetBootManager().processForeword(this.myLevelName, delegate ()
 				{
 					JobCallback briefingCompletedDelegate = GameContext.GetBootManager().getBriefingCompletedDelegate();
-					bool flag3 = briefingCompletedDelegate != null;
-					if (flag3)
+					if (briefingCompletedDelegate != null)
 					{
 						JobCallback function = briefingCompletedDelegate;
 						GameContext.GetBootManager().setBriefingCompletedDelegate(null);
@@ -133,15 +130,13 @@ namespace rescueteam
 				});
 				// The bird holders are static and created only once. Later loads only reactivate
 				// them, and the destroy handler deactivates them.
-				bool flag3 = RescueTeamBaseLevel.myEagleHolder == null;
-				if (flag3)
+				if (RescueTeamBaseLevel.myEagleHolder == null)
 				{
 					RescueTeamBaseLevel.myEagleHolder = new BirdsHolder();
 					RescueTeamBaseLevel.myEagleHolder.setup(Str.create("eagle"), SystemStrings.str_run0, 29, 30000, 60000, 0.025f, 0.7f, 0.9f);
 				}
 				RescueTeamBaseLevel.myEagleHolder.activate();
-				bool flag4 = RescueTeamBaseLevel.myGullHolder == null;
-				if (flag4)
+				if (RescueTeamBaseLevel.myGullHolder == null)
 				{
 					RescueTeamBaseLevel.myGullHolder = new BirdsHolder();
 					RescueTeamBaseLevel.myGullHolder.setup(Str.create("gull"), SystemStrings.str_run0, 29, 10000, 60000, 0.025f, 0.5f, 0.7f);
@@ -150,8 +145,7 @@ namespace rescueteam
 				base.listenEvents<ResourceProducedEvent>(delegate (ResourceProducedEvent evt)
 				{
 					CalcVar calcVar = GameContext.logicManager.tryGetVariable(evt.RESOURCE_NAME);
-					bool flag6 = calcVar != null;
-					if (flag6)
+					if (calcVar != null)
 					{
 						calcVar.inc(evt.AMOUNT);
 					}
@@ -161,8 +155,7 @@ namespace rescueteam
 				for (int i = 0; i < this.myScripts.Count; i++)
 				{
 					Manuscript manuscript = this.myScripts[i];
-					bool flag7 = object.ReferenceEquals(manuscript.getType(), SystemStrings.str_tutorial);
-					if (flag7)
+					if (object.ReferenceEquals(manuscript.getType(), SystemStrings.str_tutorial))
 					{
 						manuscript.addAfterCommandExecuteDelegate(new Manuscript.AfterCommandExecuteDelegate(Manuscript.afterTutorialCommandExecuteHolder));
 					}
@@ -180,8 +173,7 @@ namespace rescueteam
 				{
 					AchieveManager.stopListen();
 					// Progress is saved here only when the level is left unfinished.
-					bool flag8 = !this.isCompleted();
-					if (flag8)
+					if (!this.isCompleted())
 					{
 						AchieveManager.save("achieve");
 						GameContext.userProfile.SaveProfile(false);
@@ -241,8 +233,7 @@ namespace rescueteam
 			base.onUpdateEvent();
 			// While a building is being placed, its position is updated every frame.
 			Entity createdEntity = BuildingCreationManager.getCreatedEntity();
-			bool flag = createdEntity != null;
-			if (flag)
+			if (createdEntity != null)
 			{
 				BuildingCreationManager.setBuildingPosition(createdEntity, this);
 			}
