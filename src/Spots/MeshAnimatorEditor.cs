@@ -965,7 +965,7 @@ namespace Spots
         /// flag is cleared and the previous level is loaded before this hook is destroyed.
         /// </summary>
         public void CloseEditor() {
-            var meshAnimatorPathSelection = GameContext.getCurrentLevelEditorWindow((Str)null);
+            var meshAnimatorPathSelection = GameContext.getCurrentLevelEditorWindow(null);
             if (meshAnimatorPathSelection != null)
             {
                 meshAnimatorPathSelection.publishEvent("Close MeshAnimator Editor");

@@ -115,7 +115,7 @@ namespace Spots
         }
 
         public override void Reset() {
-            this.myObject = (ni.game.based.BaseObject) null;
+            this.myObject = null;
             this.SetUpdateEnabled(true);
             this.myPause = false;
             this.myPlaying = true;
@@ -148,7 +148,7 @@ namespace Spots
             // A saved stopAnimation flag starts a stop right away on load, with no end callback.
             if (!this.StopAnimation())
                 return;
-            this.Stop((ActionHandler) null, SequenceSwitchType.Normal);
+            this.Stop(null, SequenceSwitchType.Normal);
         }
 
         public void update(float deltaTime, float deltaTimeForGameplay) {

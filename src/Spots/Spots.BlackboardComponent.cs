@@ -69,15 +69,15 @@ namespace Spots
                 if (removed) {
                     App.Logger logger = GameContext.GetLogger(LogLevel.debug);
                     if (logger != null)
-                        logger.Log((Entity)base.GetOwner().getEntity(), "BB removed: " + (key == null ? (string)null : key.ToString()));
+                        logger.Log(base.GetOwner().getEntity(), "BB removed: " + (key == null ? null : key.ToString()));
                 } else if (this.myBlackboard.ContainsKey(key)) {
                     App.Logger logger = GameContext.GetLogger(LogLevel.debug);
                     if (logger != null)
-                        logger.Log((Entity)base.GetOwner().getEntity(), "BB set: " + (key == null ? (string)null : key.ToString()) + " = " + (value == null ? (string)null : value.ToString()));
+                        logger.Log(base.GetOwner().getEntity(), "BB set: " + (key == null ? null : key.ToString()) + " = " + (value == null ? null : value.ToString()));
                 } else {
                     App.Logger logger = GameContext.GetLogger(LogLevel.debug);
                     if (logger != null)
-                        logger.Log((Entity)base.GetOwner().getEntity(), "BB added: " + (key == null ? (string)null : key.ToString()) + " = " + (value == null ? (string)null : value.ToString()));
+                        logger.Log(base.GetOwner().getEntity(), "BB added: " + (key == null ? null : key.ToString()) + " = " + (value == null ? null : value.ToString()));
                 }
             }
             // Listeners run from last to first, so one that removes itself during the callback
@@ -104,7 +104,7 @@ namespace Spots
             // Unregisters from the name registry before the name field is cleared, because the
             // field is the only record of which list holds this entity.
             if (!Str.isNullOrEmpty(this.myNameComponentData))
-                BlackboardComponent.myNamedEntities[this.myNameComponentData].Remove((Entity)base.GetOwner().getEntity());
+                BlackboardComponent.myNamedEntities[this.myNameComponentData].Remove(base.GetOwner().getEntity());
             this.myName = Str.Empty;
             this.myNameComponentData = Str.Empty;
             this.myNameLocale = Str.Empty;
@@ -119,7 +119,7 @@ namespace Spots
             object value = this.myBlackboard[key];
             // A stored value that is not a BlackboardValue makes this cast throw instead of
             // returning null.
-            return value == null ? (BlackboardValue)null : (BlackboardValue)value;
+            return value == null ? null : (BlackboardValue)value;
         }
 
         public Vector3 GetVector3(Str key) {
@@ -153,7 +153,7 @@ namespace Spots
                 Str strValue = value as Str;
                 return strValue != null ? strValue.String : (string)value;
             }
-            return (string)null;
+            return null;
         }
 
         public Str GetStr(Str key) {
@@ -162,7 +162,7 @@ namespace Spots
                 string stringValue = value as string;
                 return stringValue != null ? Str.create(stringValue) : (Str)value;
             }
-            return (Str)null;
+            return null;
         }
 
         public object GetObject(Str key) {
@@ -251,7 +251,7 @@ namespace Spots
         public void RemoveValue(Str key) {
             // Listeners are told about the removal even when the key was not present.
             this.myBlackboard.Remove(key);
-            this.NotifyListeners(key, (object)null, true);
+            this.NotifyListeners(key, null, true);
         }
 
         /// <summary>
@@ -326,11 +326,11 @@ namespace Spots
         public void FireEntityEvents(string action) {
             Str type = this.GetGameObjectType();
             if (!Str.isNullOrEmpty(type))
-                GameContext.eventRouter.fireEvent<ActionEvent>(new ActionEvent(action + ":EntityWithType_" + (type == null ? (string)null : type.ToString())));
+                GameContext.eventRouter.fireEvent<ActionEvent>(new ActionEvent(action + ":EntityWithType_" + (type == null ? null : type.ToString())));
             Str name = this.GetNameComponentData();
             if (Str.isNullOrEmpty(name))
                 return;
-            GameContext.eventRouter.fireEvent<ActionEvent>(new ActionEvent(action + ":EntityWithName_" + (name == null ? (string)null : name.ToString())));
+            GameContext.eventRouter.fireEvent<ActionEvent>(new ActionEvent(action + ":EntityWithName_" + (name == null ? null : name.ToString())));
         }
 
         /// <summary>
@@ -356,7 +356,7 @@ namespace Spots
         public void SetNameComponentData(Str name) {
             if ((object)name == (object)this.myNameComponentData)
                 return;
-            Entity entity = (Entity)base.GetOwner().getEntity();
+            Entity entity = base.GetOwner().getEntity();
             if (!Str.isNullOrEmpty(this.myNameComponentData))
                 BlackboardComponent.GetNamedEntities(this.myNameComponentData).Remove(entity);
             this.myNameComponentData = name;
@@ -369,7 +369,7 @@ namespace Spots
 
         public static Entity GetFirstNamedEntity(Str name) {
             System.Collections.Generic.List<Entity> objList = BlackboardComponent.GetNamedEntities(name);
-            return objList.Count != 0 ? objList[0] : (Entity)null;
+            return objList.Count != 0 ? objList[0] : null;
         }
 
         public static void RemoveNamedEntity(Str name, Entity entity) {
@@ -389,7 +389,7 @@ namespace Spots
             // Uses the static helper, which reads this component's current myLabels, so it has to
             // run before the list is cleared.
             if (this.myLabels.Count > 0)
-                BlackboardComponent.RemoveEntityLabels((Entity)base.GetOwner().getEntity());
+                BlackboardComponent.RemoveEntityLabels(base.GetOwner().getEntity());
             this.myLabels.Clear();
             if (string.IsNullOrEmpty(labels))
                 return;
@@ -404,7 +404,7 @@ namespace Spots
         public void ClearLabels() {
             if (this.myLabels.Count <= 0)
                 return;
-            Entity entity = (Entity)base.GetOwner().getEntity();
+            Entity entity = base.GetOwner().getEntity();
             for (int index = 0; index < this.myLabels.Count; ++index)
                 BlackboardComponent.myLabeledEntities[this.myLabels[index]].Remove(entity);
             this.myLabels.Clear();
@@ -413,20 +413,20 @@ namespace Spots
         public void AddLabel(Str label) {
             if (Str.isNullOrEmpty(label) || this.myLabels.Contains(label))
                 return;
-            BlackboardComponent.GetLabeledEntities(label).Add((Entity)base.GetOwner().getEntity());
+            BlackboardComponent.GetLabeledEntities(label).Add(base.GetOwner().getEntity());
             this.myLabels.Add(label);
         }
 
         public void RemoveLabel(Str label) {
             if (Str.isNullOrEmpty(label) || !this.myLabels.Contains(label))
                 return;
-            BlackboardComponent.GetLabeledEntities(label).Remove((Entity)base.GetOwner().getEntity());
+            BlackboardComponent.GetLabeledEntities(label).Remove(base.GetOwner().getEntity());
             this.myLabels.Remove(label);
         }
 
         public static Entity GetFirstLabeledEntity(Str label) {
             System.Collections.Generic.List<Entity> objList = BlackboardComponent.GetLabeledEntities(label);
-            return objList.Count != 0 ? objList[0] : (Entity)null;
+            return objList.Count != 0 ? objList[0] : null;
         }
 
         public float GetSelectorScaleX() {
@@ -470,7 +470,7 @@ namespace Spots
                 return;
             System.Collections.Generic.List<Str> labels = component.myLabels;
             for (int i = 0; i < labels.Count; ++i)
-                BlackboardComponent.GetLabeledEntities(labels[i]).Remove((Entity)((Core.Entity)entity).getEntity());
+                BlackboardComponent.GetLabeledEntities(labels[i]).Remove(entity.getEntity());
         }
 
         /// <summary>
@@ -532,7 +532,7 @@ namespace Spots
             // Selector scale comes from the game-object type set by the base unSerialize, so it
             // has to run after that and only when an owner is attached.
             if (base.GetOwner() != null)
-                BlackboardComponent.ApplySelectorScale((Entity)base.GetOwner().getEntity());
+                BlackboardComponent.ApplySelectorScale(base.GetOwner().getEntity());
             ni.serialization.JsonSerializer.Array jsonSerializerArray = json.getJsonSerializerArray("blackboard");
             if (jsonSerializerArray == null)
                 return;

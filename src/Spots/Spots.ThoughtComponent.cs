@@ -40,7 +40,7 @@ namespace Spots
         /// </summary>
         public void SetupThought(Str thoughtName, Str treeName, Str rootTaskName) {
             Thought thought = this.GetOrCreateThought(thoughtName);
-            thought.setup((Entity) base.GetOwner().getEntity(), treeName);
+            thought.setup(base.GetOwner().getEntity(), treeName);
             thought.setRootTaskByName(rootTaskName, null);
         }
 
@@ -113,7 +113,7 @@ namespace Spots
             for (int i = 0; i < jsonSerializerArray.size(); ++i) {
                 ni.serialization.JsonSerializer jsonSerializer = jsonSerializerArray.getItem(i);
                 Str name = jsonSerializer.getStr("thoughtName");
-                this.GetOrCreateThought(name).unSerialize((Entity) base.GetOwner().getEntity(), jsonSerializer);
+                this.GetOrCreateThought(name).unSerialize(base.GetOwner().getEntity(), jsonSerializer);
             }
         }
 
