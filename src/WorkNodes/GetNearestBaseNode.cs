@@ -42,7 +42,7 @@ public class GetNearestBaseNode : Node {
         // search that never started.
         if (workers.Count == 0) {
             pathFollowerComponent.SetFindingProcess(PathFindingProcess.None);
-            GameContext.GetLogger()?.Log($"Путь не найден. Нет баз. Версия рабочего{((Core.Entity) worker).getVersion()}");
+            GameContext.GetLogger()?.Log($"Путь не найден. Нет баз. Версия рабочего{worker.getVersion()}");
             return _failResult;
         }
             
@@ -57,9 +57,9 @@ public class GetNearestBaseNode : Node {
             Vector2 pos;
             // Each base is measured at its spawn dot for this worker, or at the base origin when
             // the dot is absent.
-            Dot dot = DotsComponent.FindDot((Core.Entity) baseEntity, spawnDot);
+            Dot dot = DotsComponent.FindDot(baseEntity, spawnDot);
             if (dot != null) {
-                pos = (Vector2) DotsComponent.ComputeWorldPosition((Core.Entity) baseEntity, dot, wp, false);
+                pos = (Vector2) DotsComponent.ComputeWorldPosition(baseEntity, dot, wp, false);
             }
             else {
                 pos = wp.GetPosition2D();

@@ -512,7 +512,7 @@ namespace WorkNodes
 			{
 				// On false the node holds the shared probe itself, so it is swapped for a new key.
 				// The probe must not stay in the tree, because the next call rewrites its value.
-				IndexKey dbkey = (IndexKey)_dbKeyFactory.CreateValue(value);
+				IndexKey dbkey = _dbKeyFactory.CreateValue(value);
 				dbkey.AddOffset(offset);
 				node.Key = dbkey;
 			}

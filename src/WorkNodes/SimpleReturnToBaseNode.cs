@@ -35,14 +35,14 @@ namespace WorkNodes
                 }
 
                 GameContext.GetLogger(LogLevel.debug)?.Log(
-                    "Путь на базу НЕ найден. Запуск поиска пути с игнором блокеров! Версия рабочего = ver." + ((Core.Entity) entity).getId(),
+                    "Путь на базу НЕ найден. Запуск поиска пути с игнором блокеров! Версия рабочего = ver." + entity.getId(),
                     Array.Empty<object>());
                 // The state is set to Finding before the job is queued, so later ticks wait on the
                 // running search instead of queueing a second one.
                 pfc.SetFindingProcess(PathFindingProcess.Finding);
 
-                var fromPosition = DotsComponent.GetDotPosition((Core.Entity) entity, null);
-                var toPosition = DotsComponent.GetDotPosition((Core.Entity) entity.getComponent<UnitWorkComponent>(UnitWorkComponent.index).TargetBase, Str.create("spawn.character"));
+                var fromPosition = DotsComponent.GetDotPosition(entity, null);
+                var toPosition = DotsComponent.GetDotPosition(entity.getComponent<UnitWorkComponent>(UnitWorkComponent.index).TargetBase, Str.create("spawn.character"));
                 GameContext.pathFinder.queueAsyncJob(() =>
                 {
                     // This runs on the path finder's async queue, so the worker reads the new path

@@ -39,11 +39,11 @@ namespace WorkNodes
                 if (shortestPath != null && shortestPath.GetCount() == 0)
                 {
                     GameContext.GetLogger(LogLevel.debug)?.Log(
-                        "Путь НЕ найден. Запуск поиска пути с игнором блокеров! Версия рабочего = ver." + ((Core.Entity) entity).getId(),
+                        "Путь НЕ найден. Запуск поиска пути с игнором блокеров! Версия рабочего = ver." + entity.getId(),
                         Array.Empty<object>());
                     pfc.SetFindingProcess(PathFindingProcess.Finding);
 
-                    var fromPosition = DotsComponent.GetDotPosition((Core.Entity) entity, null);
+                    var fromPosition = DotsComponent.GetDotPosition(entity, null);
                     var toPosition = (Vector3) pfc.GetTempTargetSpot().Position;
                     GameContext.pathFinder.queueAsyncJob(() =>
                     {
