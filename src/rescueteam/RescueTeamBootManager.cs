@@ -1065,7 +1065,7 @@ namespace rescueteam
 
         public override Str getStrSourceConstant(string key)
         {
-            return GameConfig.GetStr(key, (Str)null);
+            return GameConfig.GetStr(key, null);
         }
 
         protected override void loadStartLevel()

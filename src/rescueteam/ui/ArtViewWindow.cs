@@ -71,7 +71,7 @@ namespace rescueteam.ui
             var spriteSource = GameContext.resourceManager.Load<Sprite>(pathToFile);
             if (spriteSource == null)
             {
-                GameContext.GetLogger((Str)null)?.Log("Нету ресурса по пути=" + pathToFile);
+                GameContext.GetLogger(null)?.Log("Нету ресурса по пути=" + pathToFile);
                 myBlockDestroyWindow = false;
                 complete();
                 return;

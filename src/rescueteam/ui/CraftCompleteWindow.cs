@@ -63,7 +63,7 @@ namespace rescueteam.ui
         if (action == null || !(action == "levelCompleted"))
           return;
         // Closing is deferred through the job queue rather than done inside the event callback.
-        GameContext.jobProcessor.Schedule(0L, (JobCallback) (() => this.cancelShow()), "CancelShowCraftCompleteWindowJob", false, 0, (ValueCallback<int>) null);
+        GameContext.jobProcessor.Schedule(0L, (JobCallback) (() => this.cancelShow()), "CancelShowCraftCompleteWindowJob", false, 0, null);
       }));
       this.myCheckCraftActionEventListenerHolder = GameContext.eventRouter.registerListener<CheckCraftActionEvent>((EventCallback<CheckCraftActionEvent>) (evt =>
       {
@@ -145,14 +145,14 @@ namespace rescueteam.ui
       this.myTween1.rewind();
       TweenEngine.addTween(this.myTween1);
       if (this.myTween2 == null)
-        this.myTween2 = (ITween) new Tween(0.5f, -0.3f, 0.0f, (TweenEaseFunc) null, (TweenSetter) (value =>
+        this.myTween2 = (ITween) new Tween(0.5f, -0.3f, 0.0f, null, (TweenSetter) (value =>
         {
           this.transform.localPosition = new Vector3(this.myPositionOffset.x, this.myPositionOffset.y + (float) value, this.myPositionOffset.z);
         }));
       this.myTween2.rewind();
       TweenEngine.addTween(this.myTween2);
       if (this.myClickToContinueTextTween == null)
-        this.myClickToContinueTextTween = (ITween) new TweenChain(TweenEffects.alphaEffect(this.myClickToContinueText, false, 1f, 0.0f, 1f, (TweenEaseFunc) null)).repeatable(true);
+        this.myClickToContinueTextTween = (ITween) new TweenChain(TweenEffects.alphaEffect(this.myClickToContinueText, false, 1f, 0.0f, 1f, null)).repeatable(true);
       TweenEngine.addTween(this.myClickToContinueTextTween);
     }
 

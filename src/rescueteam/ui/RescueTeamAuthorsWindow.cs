@@ -84,7 +84,7 @@ namespace rescueteam.ui
 			container.resetContent();
 			container.setGridItemType(typeof(AuthorsTextItem));
 			container.setParameters(1, 0, 0.1f, 0.1f, new UnityEngine.Vector2(0.96f, 0));
-			container.setup((Str.isNullOrEmpty(ConfigConstants.CopyrightLocalizationKey())) ? (uint)myItemsCount : (uint)(myItemsCount + offset), (id, item) =>
+			container.setup((Str.isNullOrEmpty(ConfigConstants.CopyrightLocalizationKey())) ? myItemsCount : (uint)(myItemsCount + offset), (id, item) =>
 			{
 				AuthorsTextItem textItem = (AuthorsTextItem)item;
 

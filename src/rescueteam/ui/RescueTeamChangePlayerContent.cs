@@ -134,7 +134,7 @@ namespace rescueteam.ui
 			NIContainer scrContainer = this.findChildByNameAndTypeDeep<NIContainer>("verticalScrollContainer");
 			float containerHeight = scrContainer.getWindowHeight();
 
-			MeshAnimator bcgScrollAnimator = (MeshAnimator)AnimatorRegistry.createFromJson<MeshAnimator>(ni.utils.str.Str.create("vertical.scroll"), false);
+			MeshAnimator bcgScrollAnimator = AnimatorRegistry.createFromJson<MeshAnimator>(ni.utils.str.Str.create("vertical.scroll"), false);
 			scrContainer.addChild(bcgScrollAnimator);
 			scrContainer.addLayout(new LeftTopLayout(bcgScrollAnimator, scrContainer, Anchor.LEFT_TOP));
 			CalcVar height = bcgScrollAnimator.getAlignmentHolder().getHeightCalcVar();

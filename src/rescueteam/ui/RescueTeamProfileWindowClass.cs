@@ -26,7 +26,7 @@ namespace rescueteam.ui
 		{
 			if (instance == null)
 			{
-				instance = (RescueTeamProfileWindow)AnimatorRegistry.createFromJson<RescueTeamProfileWindow>(Str.create("profile.window"), false);
+				instance = AnimatorRegistry.createFromJson<RescueTeamProfileWindow>(Str.create("profile.window"), false);
 
 				LevelUIBase.placeWindowAtCenter(instance);
 			}

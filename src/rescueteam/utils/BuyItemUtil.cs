@@ -707,7 +707,7 @@ namespace rescueteam.utils
         private static TextObjectTMP setIconAndText(BaseObject requireMA, Str icon, string value)
         {
             requireMA.findChildByNameAndTypeDeep<NIContainer>("icoContainer").createIcon(icon, false, -1f);
-            TextObjectTMP requireText = (TextObjectTMP) requireMA.findChildByNameAndTypeDeep<TextObjectTMP>("text");
+            TextObjectTMP requireText = requireMA.findChildByNameAndTypeDeep<TextObjectTMP>("text");
             requireText.setText(value, "");
             return requireText;
         }

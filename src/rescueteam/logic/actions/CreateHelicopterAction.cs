@@ -37,7 +37,7 @@ namespace rescueteam.logic.actions
             {
                 Str parkingPointName = Str.create("parking.point");
                 
-                Vector3 targetPosition = DotsComponent.GetDotPosition((Core.Entity)entity, parkingPointName);
+                Vector3 targetPosition = DotsComponent.GetDotPosition(entity, parkingPointName);
                 // The spawn point is derived from the parking point in 2D; its depth is discarded.
                 Vector2 spawnPosition = (Vector2)getHeliSpawnPosition((Vector2)targetPosition);
                 Entity heliEntity = createHeliEntity(spawnPosition);

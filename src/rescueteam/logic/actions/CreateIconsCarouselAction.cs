@@ -78,7 +78,7 @@ namespace rescueteam.logic.actions
             for (int i = entities.GetCount() - 1; i >= 0; i--)
             {
                 Core.Entity boardEntity = entities.GetItem(i);
-                if ( EntityUtils.isUnderConstruction(boardEntity) || CheckMarks.isEntityMarked ((Entity)boardEntity.getEntity()) || boardEntity.GetComponent<MeshAnimatorComponent>( MeshAnimatorComponent.index ) == null )
+                if ( EntityUtils.isUnderConstruction(boardEntity) || CheckMarks.isEntityMarked (boardEntity.getEntity()) || boardEntity.GetComponent<MeshAnimatorComponent>( MeshAnimatorComponent.index ) == null )
                     continue;
 
                 ActorWorkFeature actorWorkFeature = EntityUtils.getActorWorkFeature(boardEntity);

@@ -63,7 +63,7 @@ namespace rescueteam.logic.actions
 		    if (checkAllConditions(entity))
 		    {
 		        Str dotName = Str.create("bird.dot");
-		        Vector2 dotPosition = (Vector2)DotsComponent.GetDotPosition((Core.Entity)entity, dotName);
+		        Vector2 dotPosition = (Vector2)DotsComponent.GetDotPosition(entity, dotName);
 		        Vector2 spawnPosition = (Vector2)getBirdSpawnPosition(dotPosition);
 
 		        // The building is flagged under the bird role before the bird is created.
@@ -75,7 +75,7 @@ namespace rescueteam.logic.actions
 		        stateComponent.SetVector3(SimpleAirDeliveryFeature.str_path_targetPosition, (Vector3)dotPosition);
 		        stateComponent.SetStr(SimpleAirDeliveryFeature.str_path_customVars, myCustomVar);
 		        stateComponent.SetString(SimpleAirDeliveryFeature.str_path_variablesString, myVariablesString);
-		        stateComponent.SetEntity(SimpleAirDeliveryFeature.str_path_building, (Entity)((Core.Entity)entity).getEntity());
+		        stateComponent.SetEntity(SimpleAirDeliveryFeature.str_path_building, entity.getEntity());
 		        // 29 is the same layer the bird entity is created on.
 		        SimpleAirDeliveryFeature.sendObject(birdEntity, dotPosition, ConfigConstants.BirdSpeed(), 29);
             }
