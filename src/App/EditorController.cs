@@ -66,7 +66,7 @@ namespace App
       Core.Entity selected = SelectionManager.GetSingleSelected();
       if (selected != null)
         selectedObject = selected.getComponent<EntityTransform>(EntityTransform.index).GetBaseObject();
-      SceneOverlayMenu menu = BaseObject.createObject<SceneOverlayMenu>((System.Type) null);
+      SceneOverlayMenu menu = BaseObject.createObject<SceneOverlayMenu>(null);
       // The current tool adds its items first, so they appear before the per-object items from the
       // editors list.
       if (myCurrentEditor != null)
@@ -167,7 +167,7 @@ namespace App
         polygon.IgnoredChildForResize = true;
         polygon.TransformDataComponent.SetAutoUpdate(true);
         polygon.registerForUpdates();
-        polygon.registerHoverCollider(polygon.getCollider(), (BaseObject) null);
+        polygon.registerHoverCollider(polygon.getCollider(), null);
         // HSBA alpha 0.5 with zero hue, saturation and brightness; updateShader must follow for it
         // to take effect.
         polygon.HSBA = new Vector4(0.0f, 0.0f, 0.0f, 0.5f);

@@ -35,7 +35,7 @@ namespace App
         {
           if (!enabled)
             return;
-          spotType.mySpot.addCollider((BaseObject) null);
+          spotType.mySpot.addCollider(null);
         }
       }
       else
@@ -53,7 +53,7 @@ namespace App
         {
           if (!enabled)
             return;
-          baseObject.addCollider((BaseObject) null);
+          baseObject.addCollider(null);
         }
       }
     }
@@ -250,7 +250,7 @@ namespace App
     {
       Core.Entity clone = EntityUtils.cloneEntity(entity);
       // Clones get a collider enabled, one being created if missing, so they can be picked.
-      EntityHelpers.SetColliderEnabled((Core.Entity) clone, true);
+      EntityHelpers.SetColliderEnabled(clone, true);
       EntityTransform source = entity.getComponent<EntityTransform>(EntityTransform.index);
       EntityTransform target = clone.getComponent<EntityTransform>(EntityTransform.index);
       target.SetX(source.GetX() + offset.x);

@@ -830,7 +830,7 @@ namespace App
 				// from every visible, non-decor animator.
 				for( int i = clickables.GetCount()-1; i>= 0; --i )
 				{
-					Core.Entity entity = (Core.Entity)clickables.GetItem(i).getEntity();
+					Core.Entity entity = clickables.GetItem(i).getEntity();
 					EntityTransform transform = entity.getComponent<EntityTransform>( EntityTransform.index );
 
 					if( transform.IsDecor() )

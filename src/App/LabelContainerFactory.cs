@@ -11,7 +11,7 @@ namespace App
     {
       // startObjectCreation leaves setup to InitializeLabelContainer, which calls onObjectCreated
       // itself.
-      LabelContainer container = BaseObject.startObjectCreation<LabelContainer>((System.Type) null);
+      LabelContainer container = BaseObject.startObjectCreation<LabelContainer>(null);
       LabelContainerFactory.InitializeLabelContainer(container, name, textObject);
       return container;
     }
@@ -23,7 +23,7 @@ namespace App
       container.setWindowWidth(textObject.getWindowWidth());
       container.setWindowHeight(textObject.getWindowHeight());
       // The collider is added after sizing so it matches the label's size.
-      container.addCollider((BaseObject) null);
+      container.addCollider(null);
       container.applyModifications();
       container.TextObject = textObject;
       // Offset by half the width and half the height of the text object.

@@ -126,14 +126,14 @@ namespace App
     public static bool CanSelect(Core.Entity entity)
     {
       if (!entity.isAlive())
-        throw new Animation2.GameLoadException("Entity not alive: " + ((Core.Entity) entity).getId());
+        throw new Animation2.GameLoadException("Entity not alive: " + entity.getId());
       
       if (entity.getComponent<SpotTypeComponent>(SpotTypeComponent.index) != null && !Animation2.LevelEditorConfig.GetBool("GlobalShowSpotsCheckbox", true))
         return false;
 
       var entityTransform = entity.getComponent<EntityTransform>(EntityTransform.index);
       if (entityTransform == null)
-        throw new Animation2.GameLoadException("TDC == NULL for entity: " + ((Core.Entity) entity).getId());
+        throw new Animation2.GameLoadException("TDC == NULL for entity: " + entity.getId());
 
       return !LayerManager.IsLayerFrozen(entityTransform.GetLayer()) && LayerManager.IsLayerVisible(entityTransform.GetLayer()) && !myBlockedSelectionObjects.Contains(entity);
     }

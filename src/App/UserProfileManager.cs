@@ -655,7 +655,7 @@ namespace App
       }
       // A deferred save runs later on the async processor. It writes whatever state the profile
       // has at that time.
-      GameContext.asyncProcessor.Schedule(0L, new JobCallback(OnSaveJob), "save profile", false, 0, (ValueCallback<int>)null);
+      GameContext.asyncProcessor.Schedule(0L, new JobCallback(OnSaveJob), "save profile", false, 0, null);
     }
 
     private void SaveProfileImmediately()

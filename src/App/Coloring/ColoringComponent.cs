@@ -172,7 +172,7 @@ namespace App.Coloring {
 				// delegate; it is stopped on the left click.
 				this.myPipetteJob = GameContext.jobProcessor.Schedule(40L, delegate() {
 					this.myFromHueSpinControl.setValue(ColoringComponent.PickHueUnderCursor(), false);
-				}, "PipetteJob", true, 0, (ValueCallback<int>) null);
+				}, "PipetteJob", true, 0, null);
 				// Only a left click ends picking; it commits the hue with true so the rule
 				// updates, then removes this listener so later clicks are ignored.
 				this.myPipetteMouseClickEventListenerHolder = GameContext.eventRouter.registerListener<MouseClickEvent>(delegate(MouseClickEvent clickEvent) {
@@ -191,7 +191,7 @@ namespace App.Coloring {
 				ni.leveleditor.CheatManager.getLevelEditor().MarkDirty(true);
 				this.myPipetteJob = GameContext.jobProcessor.Schedule(40L, delegate() {
 					this.myToHueSpinControl.setValue(ColoringComponent.PickHueUnderCursor(), false);
-				}, "PipetteJob", true, 0, (ValueCallback<int>) null);
+				}, "PipetteJob", true, 0, null);
 				this.myPipetteMouseClickEventListenerHolder = GameContext.eventRouter.registerListener<MouseClickEvent>(delegate(MouseClickEvent clickEvent) {
 					if (clickEvent.isLeftButtonClick) {
 						GameContext.jobProcessor.Cancel(this.myPipetteJob);

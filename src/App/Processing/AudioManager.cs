@@ -434,7 +434,7 @@ namespace App.Processing
                 ITween fadeTween = myBackMusicFadeTweens[backMusicSource];
                 if (fadeTween == null)
                 {
-                    fadeTween = new Tween(0.5f, backMusicSource.volume, 0, EaseLinear.easeNone, (value) => { if (backMusicSource != null) backMusicSource.volume = (float)value; }, false);
+                    fadeTween = new Tween(0.5f, backMusicSource.volume, 0, EaseLinear.easeNone, (value) => { if (backMusicSource != null) backMusicSource.volume = value; }, false);
                     fadeTween.setTweenCompletedDelegate(() => _stopSourceWithoutFade(backMusicSource));
                     myBackMusicFadeTweens.Put(backMusicSource, fadeTween);
                 }
@@ -505,7 +505,7 @@ namespace App.Processing
                 AudioSource source = _musicSource;
                 // The source is captured in a local. A new track assigned to _musicSource during
                 // the fade is left alone.
-                ITween fadeTween = new Tween(0.5f, source.volume, 0, EaseLinear.easeNone, (value) => { if (source != null) source.volume = (float)value; }, false);
+                ITween fadeTween = new Tween(0.5f, source.volume, 0, EaseLinear.easeNone, (value) => { if (source != null) source.volume = value; }, false);
                 fadeTween.setTweenCompletedDelegate(() =>
                 {
                     _stopSourceWithoutFade(source);

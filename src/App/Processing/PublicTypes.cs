@@ -631,7 +631,7 @@ namespace WorkNodes
 				// to store the offsets
 				_offsets = new IntSet();
 				// Restriction and sortOrder are not applied on the compound path.
-				_index.MergeSorted(_offsets, _searchDBKeyForCompound, (IComparer)null);
+				_index.MergeSorted(_offsets, _searchDBKeyForCompound, null);
 				_count = _offsets.Count;
 			}
 			else

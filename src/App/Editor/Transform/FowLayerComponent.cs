@@ -63,7 +63,7 @@ namespace App.Editor.Transform
         /// </summary>
         public static FowLayerComponent Create(int index, Color color, FogOfWarPanel panel)
         {
-            FowLayerComponent layerComponent = (FowLayerComponent)global::App.GameContext.windowManager.createAsControl<FowLayerComponent>("FOWLayerComponent");
+            FowLayerComponent layerComponent = global::App.GameContext.windowManager.createAsControl<FowLayerComponent>("FOWLayerComponent");
             layerComponent.loadFromFile(strEditorFOWLayerComponent);
             layerComponent.Initialize(index, color, panel);
             return layerComponent;

@@ -33,7 +33,7 @@ namespace App.Editor.Transform
 
         public override void onObjectCreated()
         {
-            myPanel = (UIWindowBaseObject)global::App.GameContext.windowManager.createAsControl<UIWindowBaseObject>("GlobalDotPanel");
+            myPanel = global::App.GameContext.windowManager.createAsControl<UIWindowBaseObject>("GlobalDotPanel");
             myPanel.loadFromFile(strEditorGlobalDotPanelPath);
             addChild(myPanel, default(Vector3), false);
             myLockDotMovingCheckbox = findChildByNameAndTypeDeep<CheckboxControl>("LockDotMovingCheckbox");
@@ -87,7 +87,7 @@ namespace App.Editor.Transform
 
                     // Re-attaching to the single selected entity refreshes the dot's placement
                     // after the switch, and the reset button is only usable for global dots.
-                    CheatManager.getLevelEditor().AttachDot((global::Core.Entity)global::App.SelectionManager.GetSingleSelected(), dot);
+                    CheatManager.getLevelEditor().AttachDot(global::App.SelectionManager.GetSingleSelected(), dot);
                     myResetGlobalButton.setButtonEnabled(myGlobalDotCheckbox.isChecked());
                     global::Spots.DotsComponent.SaveDotTypes();
                     global::Core.LevelEditorController.levelEditorMainWindow.RefreshAllPanels();
@@ -106,7 +106,7 @@ namespace App.Editor.Transform
                         {
                             dot.myPosition = globalDotIfMoved.myPosition;
                             dot.myAngle = globalDotIfMoved.myAngle;
-                            CheatManager.getLevelEditor().AttachDot((global::Core.Entity)levelObject, dot);
+                            CheatManager.getLevelEditor().AttachDot(levelObject, dot);
                             CheatManager.getLevelEditor().updateSpotForDotColor(dot);
                             CheatManager.getLevelEditor().updateSelectedDotPosition();
                         }
@@ -121,7 +121,7 @@ namespace App.Editor.Transform
                     {
                         dot.myPosition = Vector3.zero;
                         dot.myAngle = 0;
-                        CheatManager.getLevelEditor().AttachDot((global::Core.Entity)levelObject2, dot);
+                        CheatManager.getLevelEditor().AttachDot(levelObject2, dot);
                         CheatManager.getLevelEditor().updateSpotForDotColor(dot);
                         CheatManager.getLevelEditor().updateSelectedDotPosition();
                     }

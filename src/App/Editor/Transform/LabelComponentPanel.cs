@@ -21,7 +21,7 @@ namespace App.Editor.Transform
         public override void onObjectCreated()
         {
             myComponentPanelName = "LabelComponent";
-            myPanel = (UIWindowBaseObject)global::App.GameContext.windowManager.createAsControl<UIWindowBaseObject>(myComponentPanelName);
+            myPanel = global::App.GameContext.windowManager.createAsControl<UIWindowBaseObject>(myComponentPanelName);
             myPanel.loadFromFile(strEditorLabelComponentPanelPath);
             addChild(myPanel, default(UnityEngine.Vector3), false);
             // The base setup runs after the panel is loaded and added, so it can see the loaded

@@ -19,7 +19,7 @@ namespace App.Editor.Transform
         public override void onObjectCreated()
         {
             myComponentPanelName = "LayerComponent";
-            myPanel = (UIWindowBaseObject)global::App.GameContext.windowManager.createAsControl<UIWindowBaseObject>(myComponentPanelName);
+            myPanel = global::App.GameContext.windowManager.createAsControl<UIWindowBaseObject>(myComponentPanelName);
             myPanel.loadFromFile(strEditorLayerComponentPanelPath);
             addChild(myPanel, default(UnityEngine.Vector3), false);
             base.onObjectCreated();
