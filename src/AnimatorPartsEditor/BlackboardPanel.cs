@@ -27,7 +27,7 @@ namespace AnimatorPartsEditor
 		{
 			base.onObjectCreated();
 			myTitle.setTextAsIs("BlackBoard");
-			EntityList<Core.ComponentKey> componentKeys = ((Core.Entity)myEntity).getUsedComponents();
+			EntityList<Core.ComponentKey> componentKeys = myEntity.getUsedComponents();
 			for (int i = 0;i < componentKeys.GetCount();i++)
 			{
 				Debug.LogError(i.ToString() + " : " + componentKeys.get(i));

@@ -45,7 +45,7 @@ namespace AnimatorPartsEditor
 
     protected override void addCloseButton()
     {
-      ButtonControl closeButton = AnimatorRegistry.createFromJson<ButtonControl>(Str.create("rsmallbtn12"), false, false, (Type) null, (Str) null, (ni.serialization.JsonSerializer) null, false, false);
+      ButtonControl closeButton = AnimatorRegistry.createFromJson<ButtonControl>(Str.create("rsmallbtn12"), false, false, null, null, null, false, false);
       closeButton.addListener(new ButtonBaseControl.onButtonPressed(this.OnCloseButtonPressed));
       closeButton.initialize();
       // Negative z draws the close button in front of the menu; it is also kept out of resizing.

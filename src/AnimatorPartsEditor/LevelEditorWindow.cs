@@ -387,7 +387,7 @@ namespace AnimatorPartsEditor
                     // turning the toggle on never reveals spots on a hidden layer.
                     for (int i = spots.GetCount() - 1; i >= 0; i--)
                     {
-                        var spot = (Core.Entity)spots.GetItem(i).getEntityNodeObject();
+                        var spot = spots.GetItem(i).getEntityNodeObject();
                         var entityTransform = spot.GetComponent<EntityTransform>(EntityTransform.index);
                         LayerManager.SetEntityVisible(spot, showSpots && LayerManager.IsLayerVisible(entityTransform.GetLayer()));
                     }

@@ -56,7 +56,7 @@ namespace AnimatorPartsEditor
             
             AddTextRow(strTitleFont, "ma= " + animator.getName(), out _);
             AddTextRow(strTitleFont, "name= " + animator.name, out _);
-            AddTextRow(strTitleFont, "ver= " + ((global::Core.Entity)myEntity).GetVersion().ToString(), out _);
+            AddTextRow(strTitleFont, "ver= " + myEntity.GetVersion().ToString(), out _);
             AddTextRow(strTitleFont, "e= " + myEntity.getEntityIndex().ToString(), out _);
             addCheckboxItem(strNormalFont, "Break by change", itemWidth, itemHeight, false,
                             onBreakCheckboxPressed);

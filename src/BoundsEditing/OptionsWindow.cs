@@ -47,7 +47,7 @@ namespace BoundsEditing
 
             this.myTitle.setTextAsIs("WorkerBase");
 
-            var components = ((global::Core.Entity)this.myEntity).getUsedComponents();
+            var components = this.myEntity.getUsedComponents();
             // Logs every component of the entity with its index, at error level, each time the
             // panel is created.
             for(var index = 0; index < components.GetCount(); index++)
