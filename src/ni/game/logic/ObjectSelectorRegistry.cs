@@ -375,25 +375,25 @@ namespace ni.game.logic
                 }
             }
             
-            MeshAnimator smA = mySelectorEntity.getComponent<MeshAnimatorComponent>(MeshAnimatorComponent.index).GetMeshAnimator();
+            MeshAnimator selectorAnimator = mySelectorEntity.getComponent<MeshAnimatorComponent>(MeshAnimatorComponent.index).GetMeshAnimator();
 
             EELevelObject lo = (EELevelObject) LevelObject.getLevelObject();
-            lo.addChild(smA, default(Vector3), false);
+            lo.addChild(selectorAnimator, default(Vector3), false);
 
-            EntityTransform smAcbboc = mySelectorEntity.getComponent<EntityTransform>(EntityTransform.index);
-            EntityTransform marcbboc = myEntity.getComponent<EntityTransform>(EntityTransform.index);
-            smAcbboc.SetScale(width * Mathf.Abs(marcbboc.GetScaleX()), height * Mathf.Abs(marcbboc.GetScaleY()));
-            smAcbboc.ApplyChanges();
+            EntityTransform selectorTransform = mySelectorEntity.getComponent<EntityTransform>(EntityTransform.index);
+            EntityTransform entityTransform = myEntity.getComponent<EntityTransform>(EntityTransform.index);
+            selectorTransform.SetScale(width * Mathf.Abs(entityTransform.GetScaleX()), height * Mathf.Abs(entityTransform.GetScaleY()));
+            selectorTransform.ApplyChanges();
             if (dotSelector != null)
             {
-                Vector2 vector2 = DotsComponent.ComputeWorldPosition(myEntity, dotSelector, null, false);
-                smAcbboc.SetX(vector2.x);
-                smAcbboc.SetY(vector2.y);
+                Vector2 dotPosition = DotsComponent.ComputeWorldPosition(myEntity, dotSelector, null, false);
+                selectorTransform.SetX(dotPosition.x);
+                selectorTransform.SetY(dotPosition.y);
             }
             else
             {
-                smAcbboc.SetX(marcbboc.GetX());
-                smAcbboc.SetY(marcbboc.GetY());
+                selectorTransform.SetX(entityTransform.GetX());
+                selectorTransform.SetY(entityTransform.GetY());
             }
 
             // If an overlapping object was found, the marker is placed in world coordinates at the
@@ -403,49 +403,49 @@ namespace ni.game.logic
             {
                 Vector3 loGameTransformPosition = lo.transform.position;
                 Vector3 localScale = lo.transform.localScale;
-                smAcbboc.SetX(loGameTransformPosition.x + smAcbboc.GetX() * localScale.x); 
-                smAcbboc.SetY(loGameTransformPosition.y + smAcbboc.GetY() * localScale.y);
-                smAcbboc.SetZ(z);
-                smAcbboc.SetLocalPosition(false);
+                selectorTransform.SetX(loGameTransformPosition.x + selectorTransform.GetX() * localScale.x); 
+                selectorTransform.SetY(loGameTransformPosition.y + selectorTransform.GetY() * localScale.y);
+                selectorTransform.SetZ(z);
+                selectorTransform.SetLocalPosition(false);
             }
             else
             {
-                smAcbboc.SetZ(marcbboc.GetZ() + 9.0f);
-                smAcbboc.SetLocalPosition(true);
+                selectorTransform.SetZ(entityTransform.GetZ() + 9.0f);
+                selectorTransform.SetLocalPosition(true);
             }
 
-            smAcbboc.ApplyChanges();
+            selectorTransform.ApplyChanges();
 
-            ITween tween2 = TweenEffects.pulseBrightnessForSelectedMAEffect(objMA, false, 0.5f);
-            TweenEngine.addTween(tween2);
+            ITween pulseTween = TweenEffects.pulseBrightnessForSelectedMAEffect(objMA, false, 0.5f);
+            TweenEngine.addTween(pulseTween);
             // The pulse tween is ended by whichever animator is destroyed first. Only the marker's
             // handler is named, so freeSelector can remove and run it.
-            smA.addDestroyHandler(new HookHandler(() =>
+            selectorAnimator.addDestroyHandler(new HookHandler(() =>
             {
                 if (objMA.isAlive())
                 {
-                    tween2.finalise(false);
-                    tween2.destroy(false);
+                    pulseTween.finalise(false);
+                    pulseTween.destroy(false);
                 }
                 else
                 {
-                    tween2.destroy(true);
+                    pulseTween.destroy(true);
                 }
             }), str_selectorTween);
             objMA.addDestroyHandler(new HookHandler(() =>
             {
                 if (objMA.isAlive())
                 {
-                    tween2.finalise(false);
-                    tween2.destroy(false);
+                    pulseTween.finalise(false);
+                    pulseTween.destroy(false);
                 }
                 else
                 {
-                    tween2.destroy(true);
+                    pulseTween.destroy(true);
                 }
             }), null);
 
-            return smA;
+            return selectorAnimator;
         }
 
         /// <summary>
