@@ -101,7 +101,7 @@ namespace ni.game.based
     {
       // The flag has already been flipped, so the entity is looked for in the list matching its
       // old kind.
-      var entity = (Entity)((ComponentKey)transformComponent).GetOwner().GetEntity();
+      var entity = transformComponent.GetOwner().GetEntity();
       bool removed;
       int layer = transformComponent.GetLayer();
 
@@ -134,7 +134,7 @@ namespace ni.game.based
       var transformComponent = entity.GetComponent<EntityTransform>(EntityTransform.index);
       // The list is picked before SetLayer, using the given layer, not the one stored on the
       // entity.
-      getList(layer, transformComponent).Add((Entity)(object)entity);
+      getList(layer, transformComponent).Add(entity);
       transformComponent.SetLayer(layer);
 
       if (transformComponent.IsDecor())
@@ -147,7 +147,7 @@ namespace ni.game.based
     {
       var transformComponent = entity.GetComponent<EntityTransform>(EntityTransform.index);
       // Uses the stored layer, so it must still match the list holding the entity.
-      getList(transformComponent.GetLayer(), transformComponent).Remove((Entity)(object)entity);
+      getList(transformComponent.GetLayer(), transformComponent).Remove(entity);
       SpotManager.removeSpot(entity);
     }
 
@@ -155,7 +155,7 @@ namespace ni.game.based
     {
       var transformComponent = entity.GetComponent<EntityTransform>(EntityTransform.index);
       // Must remove from the old list before addEntity overwrites the stored layer.
-      getList(transformComponent.GetLayer(), transformComponent).Remove((Entity)(object)entity);
+      getList(transformComponent.GetLayer(), transformComponent).Remove(entity);
       addEntity(layer, entity);
     }
 
@@ -165,14 +165,14 @@ namespace ni.game.based
       int layer = transformComponent.GetLayer();
 
       List<Entity> list = getList(layer, transformComponent);
-      int index = list.IndexOf((Entity)(object)entity);
+      int index = list.IndexOf(entity);
 
       // Already last in draw order; nothing above to swap with.
       if (index == list.Count - 1)
         return;
 
       Entity anotherEntity = list[index + 1];
-      list[index + 1] = (Entity)(object)entity;
+      list[index + 1] = entity;
       list[index] = anotherEntity;
 
       if (transformComponent.IsDecor())
@@ -185,14 +185,14 @@ namespace ni.game.based
       int layer = transformComponent.GetLayer();
 
       List<Entity> list = getList(layer, transformComponent);
-      int index = list.IndexOf((Entity)(object)entity);
+      int index = list.IndexOf(entity);
 
       // Already first; nothing below to swap with.
       if (index == 0)
         return;
 
       Entity anotherEntity = list[index - 1];
-      list[index - 1] = (Entity)(object)entity;
+      list[index - 1] = entity;
       list[index] = anotherEntity;
 
       if (transformComponent.IsDecor())
