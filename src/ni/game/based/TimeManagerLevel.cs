@@ -651,13 +651,13 @@ using EntityLinker = ni.game.EntityLinker;
         /// not stack tweens.
         /// </summary>
         private void highlightEntity(Entity entity, bool useBigHighlight = false) {
-            TweenRegistry? gdc = entity.getComponent<TweenRegistry>(TweenRegistry.index);
+            TweenRegistry? tweenRegistry = entity.getComponent<TweenRegistry>(TweenRegistry.index);
             MeshAnimatorComponent? mesh = entity.getComponent<MeshAnimatorComponent>(MeshAnimatorComponent.index);
-            if (gdc != null && mesh != null) {
-                ITween tween = gdc.FindTween(str_boosterHighlighting);
+            if (tweenRegistry != null && mesh != null) {
+                ITween tween = tweenRegistry.FindTween(str_boosterHighlighting);
                 if (tween == null) {
                     tween = TweenEffects.pulseBrightnessForSelectedMAEffect(mesh.GetMeshAnimator(), false, 0.5f);
-                    gdc.AddTween(str_boosterHighlighting, tween);
+                    tweenRegistry.AddTween(str_boosterHighlighting, tween);
                 }
                 TweenEngine.addTween(tween);
             }
@@ -673,9 +673,9 @@ using EntityLinker = ni.game.EntityLinker;
         private void unhighlightEntity(Entity entity) {
             // Null entities are ignored so callers may pass entities removed during the booster.
             if (entity == null) return;
-            TweenRegistry? gdc = entity.getComponent<TweenRegistry>(TweenRegistry.index);
-            if (gdc != null) {
-                ITween pulseTween = gdc.FindTween(str_boosterHighlighting);
+            TweenRegistry? tweenRegistry = entity.getComponent<TweenRegistry>(TweenRegistry.index);
+            if (tweenRegistry != null) {
+                ITween pulseTween = tweenRegistry.FindTween(str_boosterHighlighting);
                 pulseTween.finalise(false);
                 TweenEngine.removeTween(pulseTween);
             }
@@ -728,15 +728,15 @@ using EntityLinker = ni.game.EntityLinker;
 
         private List<Entity> getUpgradableObjects() {
             List<Entity> entities = new List<Entity>();
-            IIndexedCollection<Core.Entity> tAllOfT = GameContext.entityEngine.getEntitiesFor(
+            IIndexedCollection<Core.Entity> descriptorEntities = GameContext.entityEngine.getEntitiesFor(
                 GameContext.entityEngine.allOf(new System.Type[] { typeof(GameObjectDescriptorComponent), typeof(BlackboardComponent) }).build());
             // Every entity with a descriptor and blackboard has its darkening removed, whether or
             // not it can be upgraded.
-            for (int i = tAllOfT.GetCount() - 1; i >= 0; i--) {
-                Entity entity = (Entity)tAllOfT.GetItem(i).getEntity();
+            for (int i = descriptorEntities.GetCount() - 1; i >= 0; i--) {
+                Entity entity = descriptorEntities.GetItem(i).getEntity();
                 if (isUpgradableObject(entity) && !EntityUtils.isUnderConstruction(entity))
                     entities.Add(entity);
-                WindowManager.removeDarken((Entity)((Core.Entity)entity).getEntity());
+                WindowManager.removeDarken(entity.getEntity());
             }
             return entities;
         }
