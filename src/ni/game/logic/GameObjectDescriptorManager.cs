@@ -218,14 +218,14 @@ namespace ni.game.logic {
 		/// </summary>
 		public void bindEntity(Entity entity, Str targetSignature = null) {
 			if (!entity.isAlive()) {
-				throw new Animation2.GameLoadException("Attempt to bind not alive entity: " + ((Core.Entity)entity).getId());
+				throw new Animation2.GameLoadException("Attempt to bind not alive entity: " + entity.getId());
 			}
 			GameObjectDescriptorComponent agent = entity.getComponent<GameObjectDescriptorComponent>(GameObjectDescriptorComponent.index);
 			if (agent == null) {
-				string cause = "Attempt to bind entity: " + ((Core.Entity)entity).getId();
-				BlackboardComponent transformer = entity.getComponent<BlackboardComponent>(BlackboardComponent.index);
-				if (transformer != null) {
-					cause += " object name = " + transformer.GetName();
+				string cause = "Attempt to bind entity: " + entity.getId();
+				BlackboardComponent blackboard = entity.getComponent<BlackboardComponent>(BlackboardComponent.index);
+				if (blackboard != null) {
+					cause += " object name = " + blackboard.GetName();
 				}
 				throw new Animation2.GameLoadException(cause);
 			}
@@ -288,8 +288,8 @@ namespace ni.game.logic {
 		public GameObjectDescriptor getGameObjectDescriptor(Entity entity) {
 			MeshAnimatorComponent animator = entity.getComponent<MeshAnimatorComponent>(MeshAnimatorComponent.index);
 			if (animator == null) return null;
-			BlackboardComponent transformer = entity.getComponent<BlackboardComponent>(BlackboardComponent.index);
-			return getGameObjectDescriptor(animator.GetMeshAnimator().getName(), animator.GetMeshAnimator().getCurrentSequenceName(true), transformer.GetName());
+			BlackboardComponent blackboard = entity.getComponent<BlackboardComponent>(BlackboardComponent.index);
+			return getGameObjectDescriptor(animator.GetMeshAnimator().getName(), animator.GetMeshAnimator().getCurrentSequenceName(true), blackboard.GetName());
 		} 
 
 		public GameObjectDescriptor getGameObjectDescriptorBySignature(Str targetSignature) {
@@ -325,13 +325,13 @@ namespace ni.game.logic {
 			}
 			// Stores the result of getEntity() on the entity rather than the passed reference; _removeRole
 			// removes by the same call so the two stay matched.
-			roleEntities.Add((Entity)((Core.Entity)entity).getEntity());
+			roleEntities.Add(entity.getEntity());
 		}
 
 		public void _removeRole(Str role, Core.Entity entity) {
 			List<Entity> roleEntities = myEntityRoles[role];
 			if (roleEntities != null) {
-				roleEntities.Remove((Entity)entity.getEntity());
+				roleEntities.Remove(entity.getEntity());
 			}
 		}
 
@@ -366,8 +366,8 @@ namespace ni.game.logic {
 		/// listeners are notified.
 		/// </summary>
 		public static void changeObjName(Entity entity, Str name) {
-			BlackboardComponent transformer = entity.getComponent<BlackboardComponent>(BlackboardComponent.index);
-			transformer.SetNameComponentData(name);
+			BlackboardComponent blackboard = entity.getComponent<BlackboardComponent>(BlackboardComponent.index);
+			blackboard.SetNameComponentData(name);
 			App.GameContext.gameObjectDescriptorManager.bindEntity(entity);
 			App.GameContext.eventRouter.fireEvent<ChangeObjNameEvent>(new ChangeObjNameEvent(entity, name));
 		}
