@@ -204,7 +204,7 @@ public class BaseObject : MonoBehaviour, ISerializable, IAliveObject, IWindowCon
         myWindowEventsHandler = this;
         myView = new GameObject("VIEW");
         myView.transform.SetParent(transform);
-		myEntity = (Entity)GameContext.entityEngine.addEntity();
+		myEntity = GameContext.entityEngine.addEntity();
 		myEntity.AddComponent(GameContext.entityEngine.getComponent<LogComponent>());
 		myTransformDataComponent = myEntity.TakeComponent<EntityTransform>(GameContext.entityEngine.getComponent<EntityTransform>());
 		myEntity.AddComponent(GameContext.entityEngine.getComponent<ComponentMarker>());

@@ -50,9 +50,9 @@ namespace ni.game.based
 				BlackboardComponent levelEntityComponent = entity.getComponent<BlackboardComponent>(BlackboardComponent.index);
 				if (!Str.isNullOrEmpty(levelEntityComponent.GetName()))
 				{
-					BlackboardComponent.RemoveNamedEntity(levelEntityComponent.GetName(), (Core.Entity)entity.getCoreEntity());
+					BlackboardComponent.RemoveNamedEntity(levelEntityComponent.GetName(), entity.getCoreEntity());
 				}
-				BlackboardComponent.RemoveEntityLabels((Core.Entity)entity.getCoreEntity());
+				BlackboardComponent.RemoveEntityLabels(entity.getCoreEntity());
 			}
 		}
 		private static readonly EntityLoadedEvent _entityLoaded = new EntityLoadedEvent();
@@ -459,7 +459,7 @@ namespace ni.game.based
 			IIndexedCollection<Core.Entity> entities = GameContext.entityEngine.collectEntities(GameContext.entityEngine.createCombinedFetcher(new Type[] { typeof(MeshAnimatorComponent), typeof(BlackboardComponent) }).build());
 			for (int i = entities.GetCount() - 1; i >= 0; --i)
 			{
-				EntityTransform transformDataComponent = ((Core.Entity)entities.GetItem(i).getCoreEntity()).getComponent<EntityTransform>(EntityTransform.index);
+				EntityTransform transformDataComponent = entities.GetItem(i).getCoreEntity().getComponent<EntityTransform>(EntityTransform.index);
 				if (transformDataComponent != null && transformDataComponent.GetBaseObject() != null)
 				{
 					transformDataComponent.GetBaseObject().updateUpPartsPosition(transformDataComponent.GetLayer(), transformDataComponent.GetY());

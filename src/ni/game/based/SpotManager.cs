@@ -1125,7 +1125,7 @@
                         Dot dot = array.Get(i);
                         if (object.ReferenceEquals(dot.myData, SystemStrings.str_interaction) && toTC.IsBusy(dot.myId) == false)
                         {
-                            SpotNode spotNode = findNearestSpot(DotsComponent.ComputeWorldPosition((Core.Entity)toEntity, dot, toTDC, false));
+                            SpotNode spotNode = findNearestSpot(DotsComponent.ComputeWorldPosition(toEntity, dot, toTDC, false));
                             if (spotNode != null && _sys_isPathExist(fromSpot, spotNode, thresholdIndex))
                             {
                                 if (toLC != null)
@@ -1349,7 +1349,7 @@
 
                 public int Compare(Entity a, Entity b)
                 {
-                    return ((Core.Entity)a).getID().CompareTo(((Core.Entity)b).getID());
+                    return a.getID().CompareTo(b.getID());
                 }
             }
         }

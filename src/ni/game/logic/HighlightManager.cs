@@ -29,11 +29,11 @@ public static class HighlightManager
     public static void registerListeners()
     {
         //Remove highlight on entity event or start work on item
-        eventRouter.registerListener<StartWorkOnItemEvent>(evt => removeHighlight((Entity)evt.myEntity.getTarget()));
+        eventRouter.registerListener<StartWorkOnItemEvent>(evt => removeHighlight(evt.myEntity.getTarget()));
         // Any entity event or start of work drops an untimed highlight; if the entity is also
         // timed, only its untimed membership is cleared and the visuals stay until the timer
         // fires.
-        eventRouter.registerListener<EntityRemovedEvent>(evt => removeHighlight((Entity)evt.myEntity.getTarget()));
+        eventRouter.registerListener<EntityRemovedEvent>(evt => removeHighlight(evt.myEntity.getTarget()));
 
         //Highlight on task selected or hovered
         eventRouter.registerListener<TaskSelectedEvent>(evt =>

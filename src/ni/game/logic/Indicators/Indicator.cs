@@ -115,7 +115,7 @@ namespace ni.game.logic.Indicators
             Vector3 resultPosition = Vector3.zero;
             var parentTdc = parentEntity.get<EntityTransform>(EntityTransform.index);
             var parentTransform = parentTdc.GetBaseObject().transform;
-            Dot dot = DotsComponent.FindDot((Core.Entity)parentEntity, indicatorDotName);
+            Dot dot = DotsComponent.FindDot(parentEntity, indicatorDotName);
             if (dot != null)
             {
                 // Depth is computed for the indicator layer at the dot's world height and made

@@ -82,7 +82,7 @@ namespace ni.game.logic.features
         sendObject(entity, getExitPosition(spawnPosition, targetPosition), ConfigConstants.BirdSpeed(), 29);
         Entity building = blackboard.GetEntity(str_path_building);
         Entity box = createBoxEntity(entity, building);
-        sendObject(box, DotsComponent.GetDotPosition((Core.Entity)building, SystemStrings.str_spawn_item), 
+        sendObject(box, DotsComponent.GetDotPosition(building, SystemStrings.str_spawn_item), 
           0.03f, 28);
         return;
       }

@@ -284,7 +284,7 @@ namespace ni.game.logic.workqueue
 				queue.remove(min);
 			}
 
-			GameContext.GetLogger(LogLevel.debug)?.Log("red", "WorkAccepted for item: " + EntityUtils.getEntityNameForLog(workOrder.TargetEntity, true) + ", currentTime: " + TimeManager.RealtimeSinceStartup.ToString() + "workerVersion=" + ((Core.Entity)worker).GetVersion().ToString());
+			GameContext.GetLogger(LogLevel.debug)?.Log("red", "WorkAccepted for item: " + EntityUtils.getEntityNameForLog(workOrder.TargetEntity, true) + ", currentTime: " + TimeManager.RealtimeSinceStartup.ToString() + "workerVersion=" + worker.GetVersion().ToString());
 			processActorWorkRequest(role, worker, path, workOrder);
 		}
 

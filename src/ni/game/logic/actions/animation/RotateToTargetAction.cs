@@ -63,7 +63,7 @@ namespace ni.game.logic.actions.animation
                 if ((object) entities != null && entities.Count != 0)
                 {
                     EntityUtils.rotateEntityToPoint(entity,
-                        (Vector2) DotsComponent.GetDotPosition((Core.Entity) entities[0], this.myTargetDot), false);
+                        (Vector2) DotsComponent.GetDotPosition(entities[0], this.myTargetDot), false);
                 }
             }
 

@@ -162,14 +162,14 @@ namespace ni.game.logic.actions.movement
                 }
             }
 
-            Dot dot = DotsComponent.FindDot((Core.Entity) destinationE, myTargetDot);
+            Dot dot = DotsComponent.FindDot(destinationE, myTargetDot);
             if (dot != null)
             {
                 // The dot's z is added to the configured layer shift for this run only.
                 myDotDeltaLayer = (int)dot.myPosition.z;
             }
 
-            return DotsComponent.GetDotPosition((Core.Entity) destinationE, myTargetDot);
+            return DotsComponent.GetDotPosition(destinationE, myTargetDot);
         }
 
         public void forceMoveToPosition(FeatureBase feature, Entity entity, ActionHandler complete,

@@ -156,7 +156,7 @@ namespace ni.game.logic.actions.movement
 
                     //change position of all workers in base
                     Vector3 workersSpawnPosition =
-                        DotsComponent.GetDotPosition((Core.Entity) workerBaseEntity, wbf.getSpawnDotRaw());
+                        DotsComponent.GetDotPosition(workerBaseEntity, wbf.getSpawnDotRaw());
                     EntityList<Entity> workers = workerBase.Workers;
                     // Iterates backwards because non-parked workers are removed from this same
                     // list.
