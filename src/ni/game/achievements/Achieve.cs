@@ -128,7 +128,7 @@ namespace ni.game.achievements
             for (int i = conditions.Count - 1; i >= 0; i--)
             {
                 CalcVar calcVar = conditions[i].getCalcVar();
-                total += (float)conditions[i].getValue();
+                total += conditions[i].getValue();
                 // Current progress is read from the profile key "achieve_<variable>". A missing
                 // key is read as 0.
                 cur += userProfile.GetFloat("achieve_" + calcVar.getName());

@@ -1957,7 +1957,7 @@ public class BaseObject : MonoBehaviour, ISerializable, IAliveObject, IWindowCon
             setMaxAABB(new Bounds());
             return 0.0f;
         }
-        float min = (float)getWidthCalcVar().getMinValue();
+        float min = getWidthCalcVar().getMinValue();
 
         float width = M - res;
 
@@ -2013,7 +2013,7 @@ public class BaseObject : MonoBehaviour, ISerializable, IAliveObject, IWindowCon
             setMaxAABB(new Bounds());
             return 0.0f;
         }
-        float min = (float)getHeightCalcVar().getMinValue();
+        float min = getHeightCalcVar().getMinValue();
 
         float height = M + m;
 

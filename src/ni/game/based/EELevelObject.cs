@@ -551,7 +551,7 @@ namespace ni.game.based
 					float value = calcVar.getValue();
 					// Only variables that differ from their default are written. Loading depends
 					// on this, because it resets all variables to their defaults first.
-					if (NIMathUtils.notEqual(value, (float)calcVar.getDefaultValue()))
+					if (NIMathUtils.notEqual(value, calcVar.getDefaultValue()))
 					{
 						JsonSerializer item = calcVars.addItem();
 						item.add("var", calcVar.getName().String);

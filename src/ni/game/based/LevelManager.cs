@@ -238,7 +238,7 @@ namespace ni.game.based
 			{
 				if (myShadingOut)
 					return;
-				myFog.setAlpha((float) value);
+				myFog.setAlpha(value);
 				myFog.updateShader();
 			});
 			myShadingTween.setTweenCompletedDelegate(() =>
@@ -276,7 +276,7 @@ namespace ni.game.based
 			myShadingTween = new Tween(shadingTime, 1f, 0f, EaseExponential.easeIn,
 				(value) =>
 				{
-					myFog.setAlpha((float) value);
+					myFog.setAlpha(value);
 					myFog.updateShader();
 				});
 			myShadingTween.setTweenCompletedDelegate(() =>

@@ -241,7 +241,7 @@ namespace ni.game.logic.actions.animation
                     ITween tween = new Tween(this.myDuration / 1000f, 1f, 0f, this.getTweenFunction(this.myTween),
                         delegate(float value)
                         {
-                            var percent = (float) value;
+                            var percent = value;
                             if (this.isFPSChanged)
                             {
                                 // The FPS step is truncated to an int, so intermediate frame rates

@@ -71,7 +71,7 @@ namespace ni.game.logic.actions.animation
             if (checkAllConditions(entity))
             {
                 MeshAnimatorComponent mac = entity.GetComponent<MeshAnimatorComponent>(MeshAnimatorComponent.index);
-                if (mac != null && (Object) mac.GetMeshAnimator() != (Object) null)
+                if (mac != null && mac.GetMeshAnimator() != null)
                 {
                     // When no sequence to return to is configured, the current one is captured.
                     // The captured value is then kept in the field, so later runs reuse the first

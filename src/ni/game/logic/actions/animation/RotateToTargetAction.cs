@@ -60,7 +60,7 @@ namespace ni.game.logic.actions.animation
                     GameContext.gameObjectDescriptorManager.getEntitiesWithRole(this.myTargetRole);
                 // Nothing happens when no entity has the role. When several do, only the first one
                 // is used.
-                if ((object) entities != null && entities.Count != 0)
+                if (entities != null && entities.Count != 0)
                 {
                     EntityUtils.rotateEntityToPoint(entity,
                         (Vector2) DotsComponent.GetDotPosition(entities[0], this.myTargetDot), false);
