@@ -878,8 +878,7 @@ namespace ni.game.based
             return  new Tween(duration, startValue, finishValue, EaseBounce.easeInOut,
                 value =>
                 {
-                    float i = (float) value;
-                    bo.setAlpha(i);
+                    bo.setAlpha(value);
                     bo.updateShader();
                 });
         }

@@ -393,8 +393,7 @@ namespace ni.game.logic
             {
                 if (tp.isAlive())
                 {
-                    var alpha = (float)value;
-                    tp.setBorderAlpha(alpha);
+                    tp.setBorderAlpha(value);
                 }
             }, useGameplayTime);
 
