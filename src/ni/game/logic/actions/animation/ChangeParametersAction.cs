@@ -252,9 +252,9 @@ namespace ni.game.logic.actions.animation
 
                             if (this.isScaleXChanged && this.isScaleYChanged)
                             {
-                                var new7CXS = oldScaleX + deltaScaleX * (1f - percent);
-                                var new7CYS = oldScaleY + deltaScaleY * (1f - percent);
-                                tdc.SetScale(new7CXS, new7CYS);
+                                var newScaleX = oldScaleX + deltaScaleX * (1f - percent);
+                                var newScaleY = oldScaleY + deltaScaleY * (1f - percent);
+                                tdc.SetScale(newScaleX, newScaleY);
                             }
                             else if (this.isScaleXChanged)
                             {
