@@ -512,12 +512,12 @@ namespace ni.game.based
 				JsonSerializer.Array arrayOfObjects = layerJson.addArray("objects");
 				for (int j = 0; j < levelObjects.GetCount(); ++j)
 				{
-					Core.Entity gationalGameObject = levelObjects.GetItem(j);
-					if (gationalGameObject.isAlive() && !gationalGameObject.getComponent<BlackboardComponent>(BlackboardComponent.index).GetIgnoreSerialization())
+					Core.Entity levelEntity = levelObjects.GetItem(j);
+					if (levelEntity.isAlive() && !levelEntity.getComponent<BlackboardComponent>(BlackboardComponent.index).GetIgnoreSerialization())
 					{
 						JsonSerializer entityJson = arrayOfObjects.addItem();
-						gationalGameObject.getComponent<EntityTransform>(EntityTransform.index).SetLayer(i);
-						gationalGameObject.serialize(entityJson);
+						levelEntity.getComponent<EntityTransform>(EntityTransform.index).SetLayer(i);
+						levelEntity.serialize(entityJson);
 					}
 				}
 			}
