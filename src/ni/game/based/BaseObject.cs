@@ -1928,10 +1928,10 @@ public class BaseObject : MonoBehaviour, ISerializable, IAliveObject, IWindowCon
     {
         IIndexedCollection<BaseObject> children = getChildren();
         if (children.GetCount() == 0) return 0.0f;
-        int num = 0;
-        float m = getAlignmentHolder().getAbsoluteX().asFloat();
-        float res = m;
-        float M = float.MinValue;
+        int countedChildren = 0;
+        float ownLeft = getAlignmentHolder().getAbsoluteX().asFloat();
+        float res = ownLeft;
+        float maxRight = float.MinValue;
         for (int i = 0; i < children.GetCount(); i++)
         {
             BaseObject child = children.GetItem(i);
@@ -1939,7 +1939,7 @@ public class BaseObject : MonoBehaviour, ISerializable, IAliveObject, IWindowCon
             {
                 continue;
             }
-            num++;
+            countedChildren++;
             AlignmentHolder a = child.getAlignmentHolder();
             float xChild = a.getAbsoluteX().asFloat();
             if (res > xChild)
@@ -1947,19 +1947,19 @@ public class BaseObject : MonoBehaviour, ISerializable, IAliveObject, IWindowCon
                 res = xChild;
             }
             float xMChild = xChild + a.getWidthCalcVar().asFloat();
-            if (M < xMChild)
+            if (maxRight < xMChild)
             {
-                M = xMChild;
+                maxRight = xMChild;
             }
         }
-        if (num == 0)
+        if (countedChildren == 0)
         {
             setMaxAABB(new Bounds());
             return 0.0f;
         }
         float min = getWidthCalcVar().getMinValue();
 
-        float width = M - res;
+        float width = maxRight - res;
 
         if (width < min)
         {
@@ -1972,7 +1972,7 @@ public class BaseObject : MonoBehaviour, ISerializable, IAliveObject, IWindowCon
         float yMin = bMin.y;
         Vector3 bMax = b.max;
         float yMax = bMax.y;
-        float newX = res - m;
+        float newX = res - ownLeft;
 
         b.min = new Vector3(newX, yMin, 0f);
         b.max = new Vector3(width - newX, yMax, 0f);
@@ -1990,9 +1990,9 @@ public class BaseObject : MonoBehaviour, ISerializable, IAliveObject, IWindowCon
     {
         IIndexedCollection<BaseObject> children = getChildren();
         if (children.GetCount() == 0) return 0.0f;
-        int num = 0;
-        float m = getAlignmentHolder().getAbsoluteY().asFloat();
-        float M = float.MinValue;
+        int countedChildren = 0;
+        float ownTop = getAlignmentHolder().getAbsoluteY().asFloat();
+        float maxBottom = float.MinValue;
         for (int i = 0; i < children.GetCount(); i++)
         {
             BaseObject child = children.GetItem(i);
@@ -2000,22 +2000,22 @@ public class BaseObject : MonoBehaviour, ISerializable, IAliveObject, IWindowCon
             {
                 continue;
             }
-            num++;
+            countedChildren++;
             AlignmentHolder a = child.getAlignmentHolder();
 			float yMChild = -a.getAbsoluteY().asFloat() + a.getHeightCalcVar().asFloat();
-            if (M < yMChild)
+            if (maxBottom < yMChild)
             {
-                M = yMChild;
+                maxBottom = yMChild;
             }
         }
-        if (num == 0)
+        if (countedChildren == 0)
         {
             setMaxAABB(new Bounds());
             return 0.0f;
         }
         float min = getHeightCalcVar().getMinValue();
 
-        float height = M + m;
+        float height = maxBottom + ownTop;
 
         if (height < min)
         {
@@ -2569,21 +2569,21 @@ public class BaseObject : MonoBehaviour, ISerializable, IAliveObject, IWindowCon
         float yMin2 = bounds2.min.y + pos2.y;
         float yMax2 = bounds2.max.y + pos2.y;
 
-        bool cond1 = xMin1 >= xMin2 && xMin1 <= xMax2;
-        bool cond2 = yMin1 >= yMin2 && yMin1 <= yMax2;
-        if (cond1 && cond2)
+        bool minXInside = xMin1 >= xMin2 && xMin1 <= xMax2;
+        bool minYInside = yMin1 >= yMin2 && yMin1 <= yMax2;
+        if (minXInside && minYInside)
         {
             return true;
         }
 
-        bool cond3 = xMax1 >= xMin2 && xMax1 <= xMax2;
-        bool cond4 = yMax1 >= yMin2 && yMax1 <= yMax2;
-        if (cond3 && cond4)
+        bool maxXInside = xMax1 >= xMin2 && xMax1 <= xMax2;
+        bool maxYInside = yMax1 >= yMin2 && yMax1 <= yMax2;
+        if (maxXInside && maxYInside)
         {
             return true;
         }
 
-        if ((cond1 && cond4) || (cond3 && cond2))
+        if ((minXInside && maxYInside) || (maxXInside && minYInside))
         {
             return true;
         }
