@@ -44,13 +44,13 @@ namespace ni.game.achievements
                 });
             }
             
-            public void setValueListener(CalcVar calcVar, float o, float n)
+            public void setValueListener(CalcVar calcVar, float oldValue, float newValue)
             {
                 // Only rises count, so decreases never lower the destination.
-                float k = n - o;
-                if (k > 0)
+                float increase = newValue - oldValue;
+                if (increase > 0)
                 {
-                    myDestVar.inc(k);
+                    myDestVar.inc(increase);
                 }
             }
 

@@ -81,14 +81,14 @@ namespace ni.game.gameresources
                 myCalcVar.addValueListener(setValueListener);
         }
 
-        public void setValueListener(CalcVar calcVar, float o, float n)
+        public void setValueListener(CalcVar calcVar, float oldValue, float newValue)
         {
             // Only rises are counted, so a drop from 10 to 4 adds nothing and a rise from 4 to 10
             // adds 6.
-            float k = n - o;
-            if (k > 0)
+            float increase = newValue - oldValue;
+            if (increase > 0)
             {
-                myCalcVarIncremented.inc(k);
+                myCalcVarIncremented.inc(increase);
             } 
         }
 
