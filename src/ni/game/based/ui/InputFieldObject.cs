@@ -65,11 +65,11 @@ namespace ni.game.based.ui
             inputFieldGO = new GameObject( "InputField", typeof( RectTransform));
             inputFieldGO.transform.SetParent(myCanvas.transform);
             myTMPInputField = inputFieldGO.AddComponent<TMP_InputField>();
-            var image1 = inputFieldGO.AddComponent<Image>();
-            Color myColor = image1.color;
+            var backgroundImage = inputFieldGO.AddComponent<Image>();
+            Color backColor = backgroundImage.color;
             // myBackAlpha still holds its default of 1 unless _unSerializeImpl ran before this.
-            myColor.a = myBackAlpha;
-            image1.color = myColor;
+            backColor.a = myBackAlpha;
+            backgroundImage.color = backColor;
 
             myTextViewport = new GameObject("Viewport", typeof(RectTransform));
             myTextViewport.gameObject.transform.SetParent(myTMPInputField.transform);
@@ -299,15 +299,14 @@ namespace ni.game.based.ui
             return myTMPInputField.text;
         }
 
-        public void setCharacterLimit(int length0)
+        public void setCharacterLimit(int length)
         {
-            myTMPInputField.characterLimit = length0;
+            myTMPInputField.characterLimit = length;
         }
 
         public bool isCharExistsInFont(char c)
         {
-            bool isFound = myTMPInputField.textComponent.font.HasCharacter(c);
-            return isFound;
+            return myTMPInputField.textComponent.font.HasCharacter(c);
         }
 
         /// <summary>
