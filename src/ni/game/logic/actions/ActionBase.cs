@@ -66,10 +66,10 @@ namespace ni.game.logic.actions
 		{
 			if (array.getCount() > 0)
 			{
-				JsonSerializer.Array array1 = actionJson.addArray(key);
+				JsonSerializer.Array jsonArray = actionJson.addArray(key);
 				for (int i = 0; i < array.getCount(); i++)
 				{
-					JsonSerializer itemSerializer = array1.addItem();
+					JsonSerializer itemSerializer = jsonArray.addItem();
 					array.get(i).saveToJson(itemSerializer);
 				}
 			}
@@ -77,12 +77,12 @@ namespace ni.game.logic.actions
 
 		protected void loadActionsFromJson(JsonSerializer actionJson, string key, ItemList<ActionBase> array)
 		{
-			JsonSerializer.Array array1 = actionJson.getJsonSerializerArray(key);
-			if (array1 != null)
+			JsonSerializer.Array jsonArray = actionJson.getJsonSerializerArray(key);
+			if (jsonArray != null)
 			{
-				for (int i = 0; i < array1.size(); i++)
+				for (int i = 0; i < jsonArray.size(); i++)
 				{
-					JsonSerializer actionSerializer = array1.getItem(i);
+					JsonSerializer actionSerializer = jsonArray.getItem(i);
 					array.add(ActionFabric.loadFromJson(actionSerializer));
 				}
 			}
