@@ -38,7 +38,7 @@ namespace ni.game.based.ui
         private ButtonControl myDropdownButtonUp;
         private ButtonControl myDropdownButtonDown;
         private ButtonControl myDropdownButton;
-        private NIContainer myDropdownBack1;
+        private NIContainer myDropdownListContainer;
         private bool myIsHideList = true;
 
         private ActionHandler myListOpenedDelegate;
@@ -93,7 +93,7 @@ namespace ni.game.based.ui
                 {
                     // Open lists close on the button only when myIsHideList is set; otherwise
                     // every press reopens the list and resets it to the top.
-                    if (myIsHideList && myDropdownBack1.isActiveDeeply())
+                    if (myIsHideList && myDropdownListContainer.isActiveDeeply())
                     {
                         showList(false);
                         if (myListClosedDelegate != null)
@@ -145,7 +145,7 @@ namespace ni.game.based.ui
                 }));
             }
 
-            myDropdownBack1 = findChildByNameAndTypeDeep<NIContainer>("DropdownListContainer");
+            myDropdownListContainer = findChildByNameAndTypeDeep<NIContainer>("DropdownListContainer");
 
             // Uses the up button's transform for the vertical start, so DropdownButtonUp and
             // DropdownListContainer are required here, unlike the optional controls above.
@@ -156,11 +156,11 @@ namespace ni.game.based.ui
             {
                 var container = NIContainerClass.build("itemContainer");
 
-                var button2 = AnimatorRegistry.createFromJson<ButtonControl>(Str.create("rbtn2"));
-                button2.myBlockRepeatedClick = false;
-                button2.setWindowWidth(2.175f);
-                button2.setWindowHeight(0.25f);
-                button2.initialize();
+                var itemButton = AnimatorRegistry.createFromJson<ButtonControl>(Str.create("rbtn2"));
+                itemButton.myBlockRepeatedClick = false;
+                itemButton.setWindowWidth(2.175f);
+                itemButton.setWindowHeight(0.25f);
+                itemButton.initialize();
 
                 var textObj = TextObjectTMPClass.build("DropdownListText" + i.ToString(), string.Empty, Str.create("EditorFont"));
 
@@ -169,7 +169,7 @@ namespace ni.game.based.ui
                 // Captures the pool slot index. The click adds the current scroll offset, so the
                 // slot picks whichever item it is showing at that moment.
                 var index = myDropdownListButtons.Count;
-                button2.addListener(new ButtonControl.onButtonPressed((btn) =>
+                itemButton.addListener(new ButtonControl.onButtonPressed((btn) =>
                 {
                     setSelectedItemIndex(myFirstVisibleItemIndex + index);
                     if (myIsHideList)
@@ -185,7 +185,7 @@ namespace ni.game.based.ui
                     }
                 }));
 
-                button2.setOnMouseWheelDelegate(new ValueCallback<float>( (mouseWheel) =>
+                itemButton.setOnMouseWheelDelegate(new ValueCallback<float>( (mouseWheel) =>
                 {
                     // When every item fits, the wheel does nothing. This also keeps the division
                     // below from having a zero divisor.
@@ -218,13 +218,13 @@ namespace ni.game.based.ui
                     myDropdownScroll.setPercentage(dataValueScroll + dValue);
                 }));
 
-                container.addChild(button2);
+                container.addChild(itemButton);
 
                 // Rows are placed 0.25 apart downward, each slightly nearer in z so later rows
                 // draw on top.
-                myDropdownBack1.addChild(container, new Vector3(padding.x, padding.y - (0.25f * i), -0.1f - (0.0001f * i)), false);
+                myDropdownListContainer.addChild(container, new Vector3(padding.x, padding.y - (0.25f * i), -0.1f - (0.0001f * i)), false);
 
-                myDropdownListButtons.Add(button2);
+                myDropdownListButtons.Add(itemButton);
             }
 
             if (myDropdownScroll != null)
@@ -258,7 +258,7 @@ namespace ni.game.based.ui
             {
                 setSelectedItemIndex(mySelectedItemIndex + 1);
 
-                if ((myDropdownBack1 != null) && myDropdownBack1.isActiveDeeply())
+                if ((myDropdownListContainer != null) && myDropdownListContainer.isActiveDeeply())
                 {
                     setupDropdownList();
                 }
@@ -270,7 +270,7 @@ namespace ni.game.based.ui
             else if ((mouseWheel > 0f) && (this.mySelectedItemIndex > 0))
             {
                 setSelectedItemIndex(mySelectedItemIndex - 1);
-                if ((myDropdownBack1 != null) && myDropdownBack1.isActiveDeeply())
+                if ((myDropdownListContainer != null) && myDropdownListContainer.isActiveDeeply())
                 {
                     setupDropdownList();
                 }
@@ -376,13 +376,13 @@ namespace ni.game.based.ui
 
         public void showList(bool isVisible)
         {
-            if (myDropdownBack1 != null)
+            if (myDropdownListContainer != null)
             {
                 if (isVisible)
                 {
                     if (isActiveDeeply())
                     {
-                        myDropdownBack1.setActive(true);
+                        myDropdownListContainer.setActive(true);
                     }
 
                     // Opening always scrolls back to the top.
@@ -391,7 +391,7 @@ namespace ni.game.based.ui
                 }
                 else
                 {
-                    myDropdownBack1.setActive(false);
+                    myDropdownListContainer.setActive(false);
                 }
             }
         }
