@@ -620,24 +620,24 @@
                         float radius = spot.myRadius;
                         for (int p = 0; p < candidatesJ; p++)
                         {
-                            Node<SpotNode> vsn = spots[p];
-                            SpotNode spotNode = vsn.getValue();
-                            int type1 = spotNode.myType;
+                            Node<SpotNode> otherNode = spots[p];
+                            SpotNode spotNode = otherNode.getValue();
+                            int otherType = spotNode.myType;
 
                             // Types of 1000 and above link only to spots of the same type, and
                             // types 0 and 1 never link to each other. Other spots link when their
                             // radii overlap.
-                            if (type < 1000 || type == type1)
+                            if (type < 1000 || type == otherType)
                             {
-                                if (type1 < 1000 || type == type1)
+                                if (otherType < 1000 || type == otherType)
                                 {
-                                    if (!(type == 0 && type1 == 1) && !(type == 1 && type1 == 0))
+                                    if (!(type == 0 && otherType == 1) && !(type == 1 && otherType == 0))
                                     {
                                         Vector2 p1 = spotNode.Position;
                                         float f = (position - p1).magnitude;
                                         if (radius + spotNode.myRadius > f)
                                         {
-                                            node.linkBiDirection(vsn);
+                                            node.linkBiDirection(otherNode);
                                         }
                                     }
                                 }
@@ -721,8 +721,8 @@
                             thresholds.TryGetValue(spotNode, out room);
                             if (room == null)
                             {
-                                SpotNode.Room room1 = new SpotNode.Room(foundedBlockers.Count > 0);
-                                room = myRoomsGraph.addNode(room1);
+                                SpotNode.Room newRoom = new SpotNode.Room(foundedBlockers.Count > 0);
+                                room = myRoomsGraph.addNode(newRoom);
 
                                 thresholds.Add(spotNode, room);
                                 fillRoom(node, room, costThreshold, thresholds, bases);
@@ -1142,8 +1142,8 @@
                 GameObjectDescriptorComponent gdc = toEntity.get<GameObjectDescriptorComponent>(GameObjectDescriptorComponent.index);
                 if (gdc != null)
                 {
-                    IIndexedCollection<SpotNode> nodes = gdc.GetTargetSpots();
-                    if (nodes.GetCount() != 0)
+                    IIndexedCollection<SpotNode> targetSpots = gdc.GetTargetSpots();
+                    if (targetSpots.GetCount() != 0)
                     {
                         PooledList<SpotNode> temp = myCachePool.allocPooledObject() as PooledList<SpotNode>;
                         try
@@ -1151,7 +1151,7 @@
                             temp.Clear();
                             
                             SpotNode result;
-                            if (_sys_isPathExist(fromSpot, toEntity, nodes, thresholdIndex, (IIndexedCollection<SpotNode>)null, true, out result))
+                            if (_sys_isPathExist(fromSpot, toEntity, targetSpots, thresholdIndex, (IIndexedCollection<SpotNode>)null, true, out result))
                             {
                                 return result;
                             }
@@ -1162,8 +1162,8 @@
                         }
                     }
 
-                    IIndexedCollection<SpotNode> nodes1 = gdc.GetBusySpots();
-                    if (nodes1.GetCount() != 0)
+                    IIndexedCollection<SpotNode> busySpots = gdc.GetBusySpots();
+                    if (busySpots.GetCount() != 0)
                     {
                         PooledList<SpotNode> temp = myCachePool.allocPooledObject() as PooledList<SpotNode>;
                         try
@@ -1171,7 +1171,7 @@
                             temp.Clear();
 
                             SpotNode result;
-                            if (_sys_isPathExist(fromSpot, toEntity, nodes1, thresholdIndex, (IIndexedCollection<SpotNode>)null, true, out result))
+                            if (_sys_isPathExist(fromSpot, toEntity, busySpots, thresholdIndex, (IIndexedCollection<SpotNode>)null, true, out result))
                             {
                                 return result;
                             }
