@@ -116,15 +116,15 @@ namespace ni.game.logic.actions
 
 						var from = (Vector2)DotsComponent.GetDotPosition(workerEntity, WorkerBaseFeature.getWorkerBaseFeature(actorRoles[0])
 							.getSpawnDotRaw());
-						bool result1 = feature.canDoActions(null);
-						bool path_exist = PathFinderServer.isPathExist(workerEntity, entityToWorkOn, threshold);
+						bool canAct = feature.canDoActions(null);
+						bool pathExists = PathFinderServer.isPathExist(workerEntity, entityToWorkOn, threshold);
 						
 						GameContext.GetLogger(LogLevel.debug)?.Log("red", 
-							"QueueForWorkAction условия запуска: canDoActions=" + result1 + " ,hasFreePath=" + path_exist);
+							"QueueForWorkAction условия запуска: canDoActions=" + canAct + " ,hasFreePath=" + pathExists);
 						
 						// The job is queued only if the feature can act and a path exists; in
 						// every other case the impassable line is drawn.
-						if (result1 && path_exist)
+						if (canAct && pathExists)
 						{
 							tryAddToQueue(workOrder, descriptor);
 						}
