@@ -47,10 +47,10 @@ namespace ni.game.based
 
 			public void entityRemoved(Core.Entity entity)
 			{
-				BlackboardComponent levelEntityComponent = entity.getComponent<BlackboardComponent>(BlackboardComponent.index);
-				if (!Str.isNullOrEmpty(levelEntityComponent.GetName()))
+				BlackboardComponent blackboard = entity.getComponent<BlackboardComponent>(BlackboardComponent.index);
+				if (!Str.isNullOrEmpty(blackboard.GetName()))
 				{
-					BlackboardComponent.RemoveNamedEntity(levelEntityComponent.GetName(), entity.getCoreEntity());
+					BlackboardComponent.RemoveNamedEntity(blackboard.GetName(), entity.getCoreEntity());
 				}
 				BlackboardComponent.RemoveEntityLabels(entity.getCoreEntity());
 			}
@@ -239,10 +239,10 @@ namespace ni.game.based
 			{
 				GameContext.gameplayProcessor.Schedule(0, new JobCallback(() =>
 				{
-					TweenRegistry entityC = evt.myEntity.getComponent<TweenRegistry>(TweenRegistry.index);
-					if (entityC != null)
+					TweenRegistry tweenRegistry = evt.myEntity.getComponent<TweenRegistry>(TweenRegistry.index);
+					if (tweenRegistry != null)
 					{
-						ITween clickedTween = entityC.FindTween(SystemStrings.str_click);
+						ITween clickedTween = tweenRegistry.FindTween(SystemStrings.str_click);
 						if (clickedTween != null)
 						{
 							clickedTween.finalise(false);
@@ -250,7 +250,7 @@ namespace ni.game.based
 						else
 						{
 							clickedTween = TweenEffects.pulseScaleForClickedEntityEffect(evt.myEntity, true);
-							entityC.AddTween(SystemStrings.str_click, clickedTween);
+							tweenRegistry.AddTween(SystemStrings.str_click, clickedTween);
 						}
 
 						clickedTween.rewind();

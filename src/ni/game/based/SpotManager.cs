@@ -1114,23 +1114,23 @@
                     return null;
                 }
 
-                BlackboardComponent toLC = toEntity.get<BlackboardComponent>(BlackboardComponent.index);
-                DotsComponent toTC = toEntity.get<DotsComponent>(DotsComponent.index);
+                BlackboardComponent toBlackboard = toEntity.get<BlackboardComponent>(BlackboardComponent.index);
+                DotsComponent toDots = toEntity.get<DotsComponent>(DotsComponent.index);
 
-                if (toTC != null)
+                if (toDots != null)
                 {
-                    EntityList<Dot> array = toTC.GetDots();
+                    EntityList<Dot> array = toDots.GetDots();
                     for (int i = 0; i < array.Count(); i++)
                     {
                         Dot dot = array.Get(i);
-                        if (object.ReferenceEquals(dot.myData, SystemStrings.str_interaction) && toTC.IsBusy(dot.myId) == false)
+                        if (object.ReferenceEquals(dot.myData, SystemStrings.str_interaction) && toDots.IsBusy(dot.myId) == false)
                         {
                             SpotNode spotNode = findNearestSpot(DotsComponent.ComputeWorldPosition(toEntity, dot, toTDC, false));
                             if (spotNode != null && _sys_isPathExist(fromSpot, spotNode, thresholdIndex))
                             {
-                                if (toLC != null)
+                                if (toBlackboard != null)
                                 {
-                                    toLC.SetString(SystemStrings.str_DotToBeOccupied, dot.myId.ToString());
+                                    toBlackboard.SetString(SystemStrings.str_DotToBeOccupied, dot.myId.ToString());
                                 }
                                 isMovingToDot = true;
                                 return spotNode;

@@ -132,7 +132,7 @@ namespace ni.game.logic.actions {
                     BlackboardComponent blackBoardComponent = newEntity.get<BlackboardComponent>(BlackboardComponent.index);
                     MeshAnimator maNew = newEntity.get<MeshAnimatorComponent>(MeshAnimatorComponent.index).GetMeshAnimator();
                     EntityTransform newTransformComponent = newEntity.get<EntityTransform>(EntityTransform.index);
-                    SpeedComponent mvc = newEntity.getOrAdd<SpeedComponent>(SpeedComponent.index);
+                    SpeedComponent speed = newEntity.getOrAdd<SpeedComponent>(SpeedComponent.index);
                     OrientationComponent newOrientationComponent = newEntity.getOrAdd<OrientationComponent>(OrientationComponent.index);
                     UnitsManager.insertBrain(newEntity, SystemStrings.str_pathFollowing, myRole);
                     PathFollowerComponent pfc = newEntity.getOrAdd<PathFollowerComponent>(PathFollowerComponent.index);
@@ -148,7 +148,7 @@ namespace ni.game.logic.actions {
                     newTransformComponent.ApplyChanges();
                     Vector3 finishPosition = DotsComponent.GetDotPosition(targetEntity, myTargetDot);
                     // The spawned runner always gets the fixed speed 0.045.
-                    mvc.SetExactSpeed(0.045f);
+                    speed.SetExactSpeed(0.045f);
 
                     // These blackboard keys are read by DeprecatedOnFinishAction1 and
                     // DeprecatedOnFinishAction2.

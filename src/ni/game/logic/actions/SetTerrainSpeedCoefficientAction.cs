@@ -41,9 +41,9 @@ namespace ni.game.logic.actions {
 
             var terrainEntity = BlackboardComponent.GetFirstNamedEntity(myObjName);
             if (terrainEntity != null) {
-                var sst = terrainEntity.get<SpotGroupComponent>(SpotGroupComponent.index);
-                if (sst != null) {
-                    sst.SetSpeedCoefficient(mySpeedCoefficient);
+                var spotGroup = terrainEntity.get<SpotGroupComponent>(SpotGroupComponent.index);
+                if (spotGroup != null) {
+                    spotGroup.SetSpeedCoefficient(mySpeedCoefficient);
                     // Marks the terrain for update so the new coefficient takes effect.
                     GameContext.entityEngine.notifyMarkForUpdate(terrainEntity);
                 } else {

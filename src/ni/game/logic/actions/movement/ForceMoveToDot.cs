@@ -127,10 +127,10 @@ namespace ni.game.logic.actions.movement
             }
             else
             {
-                UnitWorkComponent jc = entity.get<UnitWorkComponent>(UnitWorkComponent.index);
-                if (jc != null)
+                UnitWorkComponent unitWork = entity.get<UnitWorkComponent>(UnitWorkComponent.index);
+                if (unitWork != null)
                 {
-                    WorkOrder workOrder = jc.GetWorkOrder();
+                    WorkOrder workOrder = unitWork.GetWorkOrder();
                     if (workOrder != null)
                     {
                         destinationE = workOrder.TargetEntity;
@@ -205,13 +205,13 @@ namespace ni.game.logic.actions.movement
                 {
                     processAllActions(feature, myActions, entity, complete);
 
-                    UnitWorkComponent jc = entity.get<UnitWorkComponent>(UnitWorkComponent.index);
-                    if (jc?.GetWorkOrder() != null &&
-                        jc.GetWorkOrder().TargetEntity != null)
+                    UnitWorkComponent unitWork = entity.get<UnitWorkComponent>(UnitWorkComponent.index);
+                    if (unitWork?.GetWorkOrder() != null &&
+                        unitWork.GetWorkOrder().TargetEntity != null)
                     {
                         // Target actions run without the completion callback; only the entity's
                         // own actions carry it.
-                        processAllActions(feature, myActionsOnTarget, jc.GetWorkOrder().TargetEntity);
+                        processAllActions(feature, myActionsOnTarget, unitWork.GetWorkOrder().TargetEntity);
                     }
                 });
 

@@ -119,11 +119,11 @@ namespace ni.game.logic.actions.movement
 
             UnitsManager.sendCharacterToFollowTarget(character, target, myTargetDot, null, new ActionHandler(() =>
             {
-                UnitWorkComponent jc = character.get<UnitWorkComponent>(UnitWorkComponent.index);
+                UnitWorkComponent unitWork = character.get<UnitWorkComponent>(UnitWorkComponent.index);
                 // Characters busy with other work keep their current thought and animation on
                 // arrival.
-                if (jc != null && jc.myWorkingProcess != WorkingProcess.WaitStart
-                               && jc.myWorkingProcess != WorkingProcess.ActionsComplete)
+                if (unitWork != null && unitWork.myWorkingProcess != WorkingProcess.WaitStart
+                               && unitWork.myWorkingProcess != WorkingProcess.ActionsComplete)
                 {
                     return;
                 }
