@@ -81,7 +81,7 @@ public class BaseObject : MonoBehaviour, ISerializable, IAliveObject, IWindowCon
     /// -1 means not yet applied, 0 means centred on the frame, and 1 means frame pivot.
     /// </summary>
     private int myPivotState = -1;
-    private Color gColor = Color.white;
+    private Color myGizmoColor = Color.white;
     protected bool myNeedRepack = true;
     protected bool myNeedInternalLayout = true;
     /// <summary>
@@ -1715,7 +1715,7 @@ public class BaseObject : MonoBehaviour, ISerializable, IAliveObject, IWindowCon
     }
     public virtual void drawGizmos(Color color)
     {
-        gColor = color;
+        myGizmoColor = color;
         if(points == null)
             points = new Vector3[4];
     }

@@ -63,7 +63,7 @@ namespace ni.game.based
 		public static float myCharacterJobSpeedCoeff = 1;
 		public static float myWorkerRunSpeedCoeff = 1;
 		public static float myWorkerJobSpeedCoeff = 1;
-		private static float testMin = SpotManager.MINIMAL_COST - 0.5f;
+		private static float notBlockerMinCost = SpotManager.MINIMAL_COST - 0.5f;
 
 		private List<Core.Entity> myDemolishableEntitites = new List<Core.Entity>();
 		private HashMap<Core.Entity, FeatureBase> myDemolishFeatureMap = new HashMap<Core.Entity, FeatureBase>(false, "");
@@ -103,7 +103,7 @@ namespace ni.game.based
 					if (graphDataComponent.GetBlockerType() == BlockerType.NotBlocker)
 					{
 						cost = SpotManager.MINIMAL_COST;
-						minCost = testMin;
+						minCost = notBlockerMinCost;
 					}
 					else
 					{

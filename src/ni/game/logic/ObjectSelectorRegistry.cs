@@ -648,7 +648,7 @@ namespace ni.game.logic
             return false;
         }
 
-        private static readonly Dictionary<Str, ObjectSelectorRegistryItem> ObjectSelectorRegistryRegistry =
+        private static readonly Dictionary<Str, ObjectSelectorRegistryItem> registryItemsByName =
             new Dictionary<Str, ObjectSelectorRegistryItem>();
 
         private static readonly Str strConfigObjectSelectorRegistry = Str.create("Config/objectSelectorRegistry");
@@ -659,7 +659,7 @@ namespace ni.game.logic
         /// </summary>
         public static void loadRegistry()
         {
-            ObjectSelectorRegistryRegistry.Clear();
+            registryItemsByName.Clear();
             JsonSerializer jsonSerializer = JsonSerializer.createFromCommonTextFile(strConfigObjectSelectorRegistry, false);
             if (jsonSerializer != null)
             {
@@ -687,7 +687,7 @@ namespace ni.game.logic
 
             // Names are sorted so the saved file has a stable order. Default entries and scales
             // equal to 1 are left out, and the loader restores them as 1.
-            List<Str> list = new List<Str>(ObjectSelectorRegistryRegistry.Keys);
+            List<Str> list = new List<Str>(registryItemsByName.Keys);
             list.Sort();
 
             for (int i = 0; i < list.Count; i++)
@@ -719,11 +719,11 @@ namespace ni.game.logic
         /// </summary>
         public static ObjectSelectorRegistryItem getObjectSelectorRegistryItem(Str name)
         {
-            ObjectSelectorRegistryRegistry.TryGetValue(name, out var registryItem);
+            registryItemsByName.TryGetValue(name, out var registryItem);
             if (registryItem == null)
             {
                 registryItem = new ObjectSelectorRegistryItem();
-                ObjectSelectorRegistryRegistry.Add(name, registryItem);
+                registryItemsByName.Add(name, registryItem);
             }
 
             return registryItem;
