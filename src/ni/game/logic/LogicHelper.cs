@@ -280,8 +280,7 @@ public static class LogicHelper
 
     public static int getBestLevelTimeInMilliSeconds(int levelNumber)
     {
-        String s = "_BEST_TIME_LEVEL_" + levelNumber;
-        return userProfile.GetInt(s);
+        return userProfile.GetInt("_BEST_TIME_LEVEL_" + levelNumber);
     }
 
     /**

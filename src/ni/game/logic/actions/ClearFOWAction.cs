@@ -81,8 +81,7 @@ namespace ni.game.logic.actions
                     // the default is 5 s when the string is empty or missing.
                     tween = new Tween(tryGetLevelString(myCustomTime, 5f), 1f, 0f, EaseQuadratic.easeInOut, value =>
                     {
-                        float val = value;
-                        fow.clearFOWLayer(myIndex, val);
+                        fow.clearFOWLayer(myIndex, value);
                     }, true);
                     fowVariables.AddTween(tweenName, tween);
                     TweenEngine.addTween(tween);
