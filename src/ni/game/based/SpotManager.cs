@@ -633,9 +633,9 @@
                                 {
                                     if (!(type == 0 && otherType == 1) && !(type == 1 && otherType == 0))
                                     {
-                                        Vector2 p1 = spotNode.Position;
-                                        float f = (position - p1).magnitude;
-                                        if (radius + spotNode.myRadius > f)
+                                        Vector2 otherPosition = spotNode.Position;
+                                        float distance = (position - otherPosition).magnitude;
+                                        if (radius + spotNode.myRadius > distance)
                                         {
                                             node.linkBiDirection(otherNode);
                                         }
