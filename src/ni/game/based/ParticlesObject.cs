@@ -18,11 +18,11 @@ namespace ni.game.based {
     /// </summary>
     public abstract class ParticlesObjectClass : ParticlesObject {
         public static ParticlesObject build(string objectName, bool autorun = false) {
-            ParticlesObject o = startObjectCreation<ParticlesObject>();
+            ParticlesObject particlesObject = startObjectCreation<ParticlesObject>();
 
-            construct(o, objectName, autorun);
+            construct(particlesObject, objectName, autorun);
 
-            return o;
+            return particlesObject;
         }
 
         /// <summary>

@@ -12,11 +12,11 @@ namespace ni.game.based {
     /// </summary>
     public abstract class PrefabObjectClass : PrefabObject {
         public static PrefabObject build(Str resourcePath = null) {
-            PrefabObject o = startObjectCreation<PrefabObject>();
+            PrefabObject prefabObject = startObjectCreation<PrefabObject>();
 
-            construct(o, resourcePath);
+            construct(prefabObject, resourcePath);
 
-            return o;
+            return prefabObject;
         }
 
         public static void construct(PrefabObject prefabObject, Str resourcePath = null) {

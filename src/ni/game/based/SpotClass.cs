@@ -15,11 +15,11 @@ namespace ni.game.based {
     /// </summary>
     public abstract class SpotClass : Spot {
         public static Spot build(string objectName) {
-            Spot o = startObjectCreation<Spot>();
+            Spot spot = startObjectCreation<Spot>();
 
-            construct(o, objectName);
+            construct(spot, objectName);
 
-            return o;
+            return spot;
         }
 
         public static void construct(Spot spot, string objectName) {
