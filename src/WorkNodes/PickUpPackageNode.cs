@@ -80,10 +80,6 @@ namespace WorkNodes
 
                 EntityUtils.setUnderConstruction(itemWorkOn, true);
 
-                // Drops the role counter set just above, so the next setup on this item reads
-                // count 0 again.
-                itemBlackboard.RemoveValue(workerRole);
-
                 itemActor.StartWorkProgress(itemWorkOn, null, false, false);
 
                 // Event and action order: before-work event, worker actions, unbind, target
@@ -166,6 +162,9 @@ namespace WorkNodes
             else if (curProcess == ni.ee.components.WorkingProcess.Stopped)
             {
                 itemBlackboard.RemoveValue(SystemStrings.str_acceptedForWork);
+                // Drops the role counter once the work is done, so the next job on this item
+                // reads count 0 again.
+                itemBlackboard.RemoveValue(workerRole);
 
                 var workCompletedFeature = actorWorkFeature.getWorkCompletedFeature();
 
