@@ -107,6 +107,7 @@ namespace ni.game.logic.features
                     BlackboardComponent bbc = meshAnimator.getEntity().get<BlackboardComponent>(BlackboardComponent.index);
                     int repeatsLeft = bbc.GetInt(currentRepeatsCount, 0) - 1;
                     bbc.SetInt(currentRepeatsCount, repeatsLeft);
+                    currentSequences = animation.getSequenses();
                     // After the last repeat the chain moves to NextAnimation; if none is found,
                     // idle playback stops.
                     if (repeatsLeft == 0)
@@ -120,6 +121,7 @@ namespace ni.game.logic.features
 
                         currentSequences = animation.getSequenses();
                         endless = animation.RepeatsCount == -1;
+                        bbc.SetInt(currentRepeatsCount, animation.RepeatsCount);
                         if (currentSequences.Count == 0)
                         {
                             GameContext.GetLogger(LogLevel.debug)
