@@ -263,6 +263,32 @@ namespace Game.Tests
         }
 
         [Fact]
+        public void ASaveKeepsTheActionChainOfEveryEntityRunningOneFeature()
+        {
+            FeatureBase feature = FeatureFabric.loadFromJson(json(
+                "{\"name\":\"slow\",\"actions\":[{\"action\":\"delay\",\"time\":100000}]}"), Str.create("k"), 0);
+            Entity first = GameContext.entityEngine.createEntity(), second = GameContext.entityEngine.createEntity();
+            feature.doActions(first);
+            feature.doActions(second);
+            try
+            {
+                // Each entity's chain is saved as an entry of its own, as the load reads them.
+                JsonSerializer saved = new JsonSerializer();
+                ActionBase.serializeActions(saved);
+                JsonSerializer.Array entries = saved.getJsonSerializerArray("deferredActions");
+                System.Collections.Generic.List<string> entities = new System.Collections.Generic.List<string>();
+                for (int i = 0; i < entries.size(); i++)
+                    entities.Add(entries.getItem(i).getString("entity", ""));
+                Assert.Contains(first.getGuid().ToString(), entities);
+                Assert.Contains(second.getGuid().ToString(), entities);
+            }
+            finally
+            {
+                ActionBase.removeDeferredFeature(feature);
+            }
+        }
+
+        [Fact]
         public void AnIdleAnimationWhoseConditionFailsStillCompletes()
         {
             Str level = variable("test.level", 2);

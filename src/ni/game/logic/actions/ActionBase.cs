@@ -397,13 +397,9 @@ namespace ni.game.logic.actions
                 KeyedRegistry<System.Guid, int> uniqueMapList = myProcessingActions.getValueAt(i);
                 if (uniqueMapList.getCount() > 0)
                 {
-                    JsonSerializer deferredAction = deferredActions.addItem();
-
-
-                    // All pairs write into the same item, so with several entities for one feature
-                    // each repeated key overwrites the earlier one.
                     for (int j = 0; j < uniqueMapList.getCount(); j++)
                     {
+                        JsonSerializer deferredAction = deferredActions.addItem();
                         deferredAction.addIfTrue("deferred", feature.IsDeferred);
                         feature.BindingKey.serialize(deferredAction, "feature.key");
                         deferredAction.add("entity", uniqueMapList.getKeyAt(j));
