@@ -48,8 +48,8 @@ namespace rescueteam.ui
             // The description is fixed text, set once when the controls are found.
             myDescription.setText(onMissionStr.String);
             myProvideLine = contentBack.findChildByNameAndTypeDeep<MeshAnimator>("produce");
-            // The produce line is optional in the layout. Other members use myProvideLine without
-            // a null check, though.
+            // The produce line is optional in the layout; without it the produce fields stay null
+            // and the other members skip them.
             if (myProvideLine != null)
             {
                 myProvideItemContainer = myProvideLine.findChildByNameAndTypeDeep<IconTextContainer>("itemsContainer");
@@ -64,7 +64,7 @@ namespace rescueteam.ui
         /// </summary>
         protected override void showContainers()
         {
-            if (myProvideItemContainer.getChildren().GetCount() > 0)
+            if (myProvideLine != null && myProvideItemContainer.getChildren().GetCount() > 0)
             {
                 myProvideLine.setActive(true);
                 myProvideLine.IgnoredChildForResize = false;
@@ -116,7 +116,7 @@ namespace rescueteam.ui
             myTitle.setText(SystemStrings.str_autoMissionTitle.String);
 
 
-            if (levelData.Profit != null)
+            if (levelData.Profit != null && myProvideLine != null)
             {
                 InfoPopupUtils.addProfitToLine(this, myProvideItemContainer, levelData.Profit, 0.7f);
             }
@@ -138,11 +138,14 @@ namespace rescueteam.ui
             myWorkersContainer.clear();
             myWorkersContainer.setWindowWidth(0);
             myWorkersContainer.setWindowHeight(0);
-            myProvideLine.setActive(false);
-            myProvideLine.IgnoredChildForResize = true;
-            myProvideItemContainer.clear();
-            myProvideLine.setWindowWidth(0);
-            myProvideLine.setWindowHeight(0);
+            if (myProvideLine != null)
+            {
+                myProvideLine.setActive(false);
+                myProvideLine.IgnoredChildForResize = true;
+                myProvideItemContainer.clear();
+                myProvideLine.setWindowWidth(0);
+                myProvideLine.setWindowHeight(0);
+            }
             return false;
         }
     }
