@@ -95,7 +95,7 @@ public class LevelMenuPopup : UIWindowBase {
                 // queue more.
                 if(myCloseJob == 0){
                     if(isActiveDeeply()){
-                        GameContext.jobProcessor.Schedule(0, hideAndFree, "hide menu", false, 0, null);
+                        myCloseJob = GameContext.jobProcessor.Schedule(0, hideAndFree, "hide menu", false, 0, null);
                     }
                 }
             }
