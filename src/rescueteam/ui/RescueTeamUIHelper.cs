@@ -96,7 +96,7 @@ namespace rescueteam.ui
             if (infoText != null && background != null)
             {
                 infoText.transform.localPosition = infoText.transform.localPosition.changeX(background.getWindowWidth() / 2f);
-                infoText.TransformDataComponent.SetX(-background.getWindowWidth() / 2f);
+                infoText.TransformDataComponent.SetX(background.getWindowWidth() / 2f);
             }
         }
 
