@@ -128,9 +128,12 @@ class MenuButtonComponent : UIWindowBase {
         var button = getEntity();
         var transformD = button.getComponent<EntityTransform>(EntityTransform.index);
         transformD.SetPosition(transform.position);
-        // Each initialize adds the feature to the descriptor again, since pooled buttons are
-        // reused.
+        // Pooled buttons are reused, so each initialize swaps the previous feature for this one in
+        // the descriptor.
         var objectDescriptor = button.getComponent<GameObjectDescriptorComponent>(GameObjectDescriptorComponent.index).GetGameObjectDescriptor();
+        foreach(var oldFeature in new List<FeatureBase>(objectDescriptor.getAllFeatures())) {
+            objectDescriptor.removeFeature(oldFeature);
+        }
         objectDescriptor.addFeature(feature);
 
         var levelObjectData = targetEntity.getComponent<MeshAnimatorComponent>(MeshAnimatorComponent.index);
