@@ -263,6 +263,28 @@ namespace Game.Tests
         }
 
         [Fact]
+        public void ACraftWhoseFeaturesTogetherCostMoreThanThereIsStopsAtTheOneThatCannotPay()
+        {
+            Str food = variable("test.food", 15);
+            Str medkit = variable("test.medkit", 0);
+            string feature = "{\"name\":\"craft\",\"sync\":true,\"cost\":\"" + food.String + "=10\","
+                + "\"actions\":[{\"action\":\"changeVariables\",\"variables\":\"" + medkit.String + "+1\"}]}";
+            ni.game.logic.craft.CraftRecipe recipe = new ni.game.logic.craft.CraftRecipe();
+            recipe.unSerialize(json("{\"recipe\":\"twice\",\"features\":[" + feature + "," + feature + "]}"));
+
+            // Each feature alone can be paid, both together cannot: the second makes nothing unpaid.
+            Assert.True(recipe.canBeCompletedCraft());
+            Assert.False(recipe.completeCraft());
+            Assert.Equal(5f, valueOf(food));
+            Assert.Equal(1f, valueOf(medkit));
+
+            GameContext.logicManager.setVariableValue(food, 20);
+            Assert.True(recipe.completeCraft());
+            Assert.Equal(0f, valueOf(food));
+            Assert.Equal(3f, valueOf(medkit));
+        }
+
+        [Fact]
         public void ASaveKeepsTheActionChainOfEveryEntityRunningOneFeature()
         {
             FeatureBase feature = FeatureFabric.loadFromJson(json(

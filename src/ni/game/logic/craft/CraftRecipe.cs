@@ -146,9 +146,12 @@ namespace ni.game.logic.craft
         for (int i = 0; i < myFeatures.Count; i++)
         {
           FeatureBase feature = myFeatures[i];
-          // Spending happens per feature right before its actions; canBeCompletedCraft is checked
-          // first so nothing is spent partially.
-          feature.canDoActionsAndSpend();
+          // Spending happens per feature right before its actions; a feature that can no longer
+          // pay, as when the features together cost more than there is, stops the craft there.
+          if (!feature.canDoActionsAndSpend())
+          {
+            return false;
+          }
           feature.doActions();
         }
         GameContext.eventRouter.fireEvent(new CraftCompleteEvent(this));
