@@ -48,9 +48,7 @@ namespace App
 			_booster_runspeed = ReadFloat("booster_runspeed");
 			_boosterWorkerJobspeedAmuletTime = ReadInt("boosterWorkerJobspeedAmuletTime");
 			_booster_productionspeed = ReadFloat("booster_productionspeed");
-			// Read as an int, so a fractional value in the file will not parse. ReadInt then logs
-			// a warning and caches 0.
-			_booster_helicopter_runspeed = ReadInt("booster_helicopter_runspeed");
+			_booster_helicopter_runspeed = ReadFloat("booster_helicopter_runspeed");
 			_achieveTooltipOffsetY = ReadInt("achieveTooltipOffsetY");
 			_boosterLevelupAmuletTime = ReadInt("boosterLevelupAmuletTime");
 			_boosterWorkerAddAmuletTime = ReadInt("boosterWorkerAddAmuletTime");
@@ -150,7 +148,7 @@ namespace App
 			return GameConfig._booster_productionspeed;
 		}
 
-		public static int BoosterHelicopterRunspeed()
+		public static float BoosterHelicopterRunspeed()
 		{
 			return GameConfig._booster_helicopter_runspeed;
 		}
@@ -705,7 +703,7 @@ namespace App
 
 		private static float _booster_productionspeed;
 
-		private static int _booster_helicopter_runspeed;
+		private static float _booster_helicopter_runspeed;
 
 		private static int _achieveTooltipOffsetY;
 
