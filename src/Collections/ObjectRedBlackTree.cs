@@ -1672,9 +1672,8 @@ public static class RadixSorter
             var mask = 255 << shift;
             for (var i = 0; i < length; i++)
             {
-                // For ints the top pass masks with a negative value and shifts arithmetically, so
-                // bucket indices for negative numbers fall outside 0..255.
-                counts[(source[i] & mask) >> shift]++;
+                // The sign bit is flipped, so the top pass puts negative numbers before the others.
+                counts[((source[i] ^ int.MinValue) & mask) >>> shift]++;
             }
 
             for (var i = 1; i < 256; i++)
@@ -1685,7 +1684,7 @@ public static class RadixSorter
             for (var i = length - 1; i >= 0; i--)
             {
                 var value = source[i];
-                var bucket = (value & mask) >> shift;
+                var bucket = ((value ^ int.MinValue) & mask) >>> shift;
                 counts[bucket]--;
                 target[counts[bucket]] = value;
             }

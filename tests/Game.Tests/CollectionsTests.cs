@@ -8,7 +8,7 @@ namespace Game.Tests
     /// ObjectRedBlackTree, the sorted tree that the job processor keeps its queue in: an in-order
     /// walk from MaxNode (the smallest key, despite the name) along Next, and the nearest-key
     /// lookups FindCeiling (the key, else the greatest key below it) and FindFloor (the key, else
-    /// the smallest key above it).
+    /// the smallest key above it). RadixSorter, in the same file, sorts ints in place.
     /// </summary>
     public class CollectionsTests
     {
@@ -92,6 +92,14 @@ namespace Game.Tests
             Assert.Equal(10, tree.FindFloor(-7, null).Key);
             Assert.Null(tree.FindFloor(41, null));
             Assert.Null(new ObjectRedBlackTree().FindFloor(5, null));
+        }
+
+        [Fact]
+        public void RadixSortPutsNegativeNumbersBeforeTheOthers()
+        {
+            int[] values = { 300, -1, 7, -70000, 0, 65536, -2 };
+            RadixSorter.SortInts(values);
+            Assert.Equal(new[] { -70000, -2, -1, 0, 7, 300, 65536 }, values);
         }
     }
 }
