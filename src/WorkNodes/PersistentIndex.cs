@@ -382,22 +382,22 @@ namespace WorkNodes
 		/// </summary>  
 		public void MergeSorted(IntSet offsets, IndexKey key, IComparer comparer)
 		{
-			// Offsets are gathered only when the search key has no exact match. The walk goes
-			// forward from its insertion point until the first key whose primary value differs.
+			// The walk goes forward from the exact match, or else from the search key's insertion
+			// point, until the first key whose primary value differs.
 			object primary = ((CompoundKey)key.GetValue())._primary.GetValue();
 			int index = IndexOf(key);
 			if (index < 0)
 			{
 				index = ~index;
-				for (int size = Capacity(); index < size; index++)
+			}
+			for (int size = Capacity(); index < size; index++)
+			{
+				IndexKey current = KeyAt(index);
+				if (((IComparable)((CompoundKey)current.GetValue())._primary.GetValue()).CompareTo(primary) != 0)
 				{
-					IndexKey current = KeyAt(index);
-					if (((IComparable)((CompoundKey)current.GetValue())._primary.GetValue()).CompareTo(primary) != 0)
-					{
-						break;
-					}
-					offsets.AddRange(current.GetOffsets());
+					break;
 				}
+				offsets.AddRange(current.GetOffsets());
 			}
 		}
 

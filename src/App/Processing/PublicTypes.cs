@@ -617,7 +617,7 @@ namespace WorkNodes
 				// overwrites its value.
 				_beginDBKey = _index.GetPreviousState();
 				_beginDBKey.SetValue(val);
-				// MergeSorted collects only when the probe has no exact match, starting at its
+				// MergeSorted collects from the probe's exact match, else from its
 				// insertion point. A secondary that sorts below every stored one puts that point
 				// at the first entry with this primary.
 				_endDBKey.SetValue(null);
