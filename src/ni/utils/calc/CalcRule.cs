@@ -37,7 +37,7 @@ namespace ni.utils.calc
 
 
 		/// <summary>
-		/// The source list is swapped first because each source's removeRule may call back here.
+		/// The source list is swapped first because each source's removeRule calls back into this rule.
 		/// </summary>
 		public void removeRule()
 		{

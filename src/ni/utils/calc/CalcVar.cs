@@ -376,7 +376,7 @@ namespace ni.utils.calc
 		{
 			if( myRules.Remove( rule ) )
 			{
-				rule.removeRule();
+				rule.removeSourceValue( this );
 			}
 		}
 
