@@ -92,7 +92,7 @@ namespace rescueteam.ui
 
             myProvideLine = costAndProduceMeshAnimator.findChildByNameAndTypeDeep<MeshAnimator>("provideAndTime");
             // The provide line is optional; when it is absent myTime and the provide fields stay
-            // null, and setData, showContainers and clearPopup then use them anyway.
+            // null, and setData, showContainers and clearPopup skip them.
             if (myProvideLine != null)
             {
                 myProvideItemContainer = myProvideLine.findChildByNameAndTypeDeep<IconTextContainer>("itemsContainer");
@@ -166,11 +166,14 @@ namespace rescueteam.ui
             myDescription.setText(s, "");
             
             // Set time
-            myTime.setText(StringUtils.secondsToMMSSTimeString(levelData.WorkTime), "");
+            if (myTime != null)
+            {
+                myTime.setText(StringUtils.secondsToMMSSTimeString(levelData.WorkTime), "");
+            }
 
             // With no profit the provide container stays empty, and showContainers then leaves the
             // provide line hidden.
-            if (levelData.Profit != null)
+            if (levelData.Profit != null && myProvideLine != null)
             {
                 InfoPopupUtils.addProfitToLine(this, myProvideItemContainer, levelData.Profit);
             }
@@ -181,7 +184,7 @@ namespace rescueteam.ui
             myCostLine.setActive(true);
             myCostLine.IgnoredChildForResize = false;
 
-            if (myProvideItemContainer.getChildren().GetCount() > 0)
+            if (myProvideLine != null && myProvideItemContainer.getChildren().GetCount() > 0)
             {
                 myProvideLine.setActive(true);
                 myProvideLine.IgnoredChildForResize = false;
@@ -206,11 +209,14 @@ namespace rescueteam.ui
             myCostLine.setWindowWidth(0f);
             myCostLine.setWindowHeight(0f);
 
-            myProvideLine.setActive(false);
-            myProvideLine.IgnoredChildForResize = true;
-            myProvideItemContainer.clear();
-            myProvideLine.setWindowWidth(0f);
-            myProvideLine.setWindowHeight(0f);
+            if (myProvideLine != null)
+            {
+                myProvideLine.setActive(false);
+                myProvideLine.IgnoredChildForResize = true;
+                myProvideItemContainer.clear();
+                myProvideLine.setWindowWidth(0f);
+                myProvideLine.setWindowHeight(0f);
+            }
 
             return false;
         }
