@@ -147,6 +147,33 @@ namespace Game.Tests
             Assert.NotNull(ManuscriptEngine.getScript("same"));
         }
 
+        /// <summary>
+        /// A waitForAction with a timeout and a goto label: the awaited action goes on with the next
+        /// command, and the timeout jumps to the label.
+        /// </summary>
+        [Fact]
+        public void WaitForActionGoesOnWhenTheActionComesAndJumpsToItsLabelOnTimeout()
+        {
+            const string waiting = "{\"name\":\"waitingForAction\",\"state\":\"autorun\",\"script\":["
+                + "{\"cmd\":\"waitForAction\",\"action\":\"tests.awaited\",\"timeout\":\"100\",\"goto\":\"timedOut\"},"
+                + "{\"cmd\":\"var\",\"name\":\"result\",\"value\":\"caught\"},"
+                + "{\"cmd\":\"goto\",\"operand1\":\"endOfScript\"},"
+                + "{\"cmd\":\"var\",\"label\":\"timedOut\",\"name\":\"result\",\"value\":\"timedOut\"}"
+                + "]}";
+
+            Manuscript caught = load(waiting);
+            EngineLoop.RunFrame();
+            ManuscriptEngine.update();
+            GameContext.eventRouter.fireEvent(new ni.game.gameresources.events.ActionEvent("tests.awaited"));
+            runFrames(100);
+            Assert.Equal("caught", caught.getVar("result").getValue());
+
+            Manuscript timedOut = load(waiting);
+            runFrames(100);
+            Assert.Equal(0, ManuscriptEngine.getCount());
+            Assert.Equal("timedOut", timedOut.getVar("result").getValue());
+        }
+
         [Fact]
         public void UnknownCommandIsSkippedAndTheRestRuns()
         {

@@ -8,7 +8,7 @@ namespace ni.manuscript.expressions.functions {
 
 	/// <summary>
 	/// Waits for an ActionEvent matching the named action and stores the event's target in the
-	/// result variable. On success it follows the goto label; on timeout it just completes.
+	/// result variable. On timeout it follows the goto label; on success it just completes.
 	/// </summary>
 	public class WaitForAction : BinaryFunctionExpression {
 
@@ -96,17 +96,17 @@ namespace ni.manuscript.expressions.functions {
 			// ignored.
 			if (myCurrentTimeout >= myTimeoutFloat) {
 				clear();		
-				return true;
-			}//if
-
-			if (myCaught) {
-				clear();
 
 				if (!string.IsNullOrEmpty(myGoto)) {
 					VarExpression gotoExpr = script.getVar(myGoto);
 					return script.gotoLabel(gotoExpr.getValue());
 				}//if
 
+				return true;
+			}//if
+
+			if (myCaught) {
+				clear();
 				return true;
 			}//if
 
