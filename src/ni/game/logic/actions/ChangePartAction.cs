@@ -61,7 +61,7 @@ namespace ni.game.logic.actions
             base.process(feature, entity, complete);
             // Completion is always signalled below, even when the conditions fail, so a failed
             // check never stalls the action chain.
-            if (entity?.GetComponent<MeshAnimatorComponent>(MeshAnimatorComponent.index) != null && checkAllConditions(entity))
+            if (EntityUtils.isEntityValid(entity) && entity.GetComponent<MeshAnimatorComponent>(MeshAnimatorComponent.index) != null && checkAllConditions(entity))
             {
                 var seqParts = entity.GetComponent<MeshAnimatorComponent>(MeshAnimatorComponent.index).GetMeshAnimator().getParts();
                 if (searchFoolName)
