@@ -861,16 +861,12 @@ namespace ni.game.based
             entity.getComponent<TweenRegistry>(TweenRegistry.index).AddTween(Str.create("lightning"), chain);
             TweenEngine.addTween(chain);
             
-            // The overlays are destroyed only when this is not the main app; otherwise they stay
-            // in the UI after the chain finishes.
-            if (!ni.core.Launcher.isRuntime())
+            // The overlays are destroyed when the chain finishes.
+            chain.setTweenCompletedDelegate(() =>
             {
-                chain.setTweenCompletedDelegate(() =>
-                {
-                    blackscreen.destroy();
-                    whitescreen.destroy();
-                });
-            }
+                blackscreen.destroy();
+                whitescreen.destroy();
+            });
         }
 
         private ITween createLightnessTween(float duration, float startValue, float finishValue, BaseObject bo)
