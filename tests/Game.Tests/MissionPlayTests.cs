@@ -217,6 +217,27 @@ namespace Game.Tests
             Assert.Equal(bar.getWindowWidth() / 2, slid, 2);
         }
 
+        /// <summary>
+        /// A pile returned to the animator pool (pushDestroy) and taken from it again at the other
+        /// pile (popCreateObject) is the same animator, bound again as a rubbish pile.
+        /// </summary>
+        [Fact]
+        public void APileReturnedToThePoolIsBoundAgainWhenTakenFromIt()
+        {
+            startLevel(1);
+            List<Entity> piles = GameContext.gameObjectDescriptorManager.getEntitiesWithRole(Str.create("rubbish"));
+            Entity pushed = piles[0], other = piles[1];
+            MeshAnimator animator = pushed.getComponent<MeshAnimatorComponent>(MeshAnimatorComponent.index).GetMeshAnimator();
+            ni.game.logic.features.FeatureFabric.loadFromJson(ni.serialization.JsonSerializer.createFromText(
+                "{\"name\":\"push\",\"sync\":true,\"actions\":[{\"action\":\"pushDestroy\"}]}"), Str.create("tests.pool"), 0).doActions(pushed, null);
+            Assert.DoesNotContain(pushed, GameContext.gameObjectDescriptorManager.getEntitiesWithRole(Str.create("rubbish")));
+
+            ni.game.logic.features.FeatureFabric.loadFromJson(ni.serialization.JsonSerializer.createFromText(
+                "{\"name\":\"pop\",\"sync\":true,\"actions\":[{\"action\":\"popCreateObject\",\"meshName\":\"" + animator.getName().String + "\",\"objName\":\"rubbish\"}]}"), Str.create("tests.pool"), 0).doActions(other, null);
+            Assert.Contains(pushed, GameContext.gameObjectDescriptorManager.getEntitiesWithRole(Str.create("rubbish")));
+            Assert.True(pushed.getComponent<GameObjectDescriptorComponent>(GameObjectDescriptorComponent.index).IsBinded());
+        }
+
         [Fact]
         public void ClearingTheRubbishWinsTheLevelAndTheProfileKeepsIt()
         {

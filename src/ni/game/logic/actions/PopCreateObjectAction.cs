@@ -80,6 +80,7 @@ namespace ni.game.logic.actions
 					// PushDestroyObjectAction removes it again before returning the animator to
 					// the pool.
 					popEntity.addComponent((ComponentKey)GameContext.entityEngine.createComponent<BlackboardComponent>());
+					popEntity.getOrAdd<GameObjectDescriptorComponent>(GameObjectDescriptorComponent.index);
 					popEntity.getComponent<BlackboardComponent>(BlackboardComponent.index).SetNameComponentData(myObjName);
 					// Binding happens last, after position and name are set.
 					GameContext.gameObjectDescriptorManager.bindEntity(popEntity);
