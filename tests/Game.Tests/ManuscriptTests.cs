@@ -149,7 +149,7 @@ namespace Game.Tests
 
         /// <summary>
         /// A waitForAction with a timeout and a goto label: the awaited action goes on with the next
-        /// command, and the timeout jumps to the label.
+        /// command, and the timeout jumps to the label; so does waitButtonClick's timeout.
         /// </summary>
         [Fact]
         public void WaitForActionGoesOnWhenTheActionComesAndJumpsToItsLabelOnTimeout()
@@ -172,6 +172,12 @@ namespace Game.Tests
             runFrames(100);
             Assert.Equal(0, ManuscriptEngine.getCount());
             Assert.Equal("timedOut", timedOut.getVar("result").getValue());
+
+            // waitButtonClick's label is for a timeout too.
+            Manuscript buttonTimedOut = load(waiting.Replace("\"waitForAction\",\"action\":\"tests.awaited\",\"timeout\":\"100\"",
+                "\"waitButtonClick\",\"timeout\":\"0\""));
+            runFrames(100);
+            Assert.Equal("timedOut", buttonTimedOut.getVar("result").getValue());
         }
 
         [Fact]

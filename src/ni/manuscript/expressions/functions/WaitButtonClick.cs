@@ -12,8 +12,8 @@ namespace ni.manuscript.expressions.functions {
 
 	/// <summary>
 	/// Marks the button held in "tutorialObj" as a tutorial object and waits until it has been
-	/// clicked myClickCount times. The goto label is followed only after the clicks, not on
-	/// timeout.
+	/// clicked myClickCount times. The goto label is followed on timeout, not after the
+	/// clicks.
 	/// </summary>
 	public class WaitButtonClick : BinaryFunctionExpression {
 
@@ -78,6 +78,12 @@ namespace ni.manuscript.expressions.functions {
 			myCurrentTimeout += deltaTime;
 			if (myCurrentTimeout >= myTimeoutFloat) {
 				clear();
+
+				if (!string.IsNullOrEmpty(myGoto)) {
+					VarExpression gotoExpr = script.getVar(myGoto);
+					return script.gotoLabel(gotoExpr.getValue());
+				}//if
+
 				return true;
 			}//if
 
@@ -91,11 +97,6 @@ namespace ni.manuscript.expressions.functions {
 
 				ButtonControl btnCtrl = getButtonFromEntity(tutEnt);
 				btnCtrl.setState(NIButtonStates.up);
-
-				if (!string.IsNullOrEmpty(myGoto)) {
-					VarExpression gotoExpr = script.getVar(myGoto);
-					return script.gotoLabel(gotoExpr.getValue());
-				}//if
 
 				return true;
 			}//if
