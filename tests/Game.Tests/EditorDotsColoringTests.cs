@@ -75,8 +75,13 @@ namespace Game.Tests
                 LevelEditorController.levelEditorMainWindow.RefreshAllPanels();
                 run(3);
 
-                // The list's wheel step down picks the first dot.
-                panelOf<App.Coloring.DotsListPanel>("EditorPropertiesWindow").findChildByNameAndTypeDeep<NIDropDownList>("DotsList").prevItem();
+                // The list's next item picks the first dot, then the second; its previous item steps back to the first.
+                NIDropDownList dots = panelOf<App.Coloring.DotsListPanel>("EditorPropertiesWindow").findChildByNameAndTypeDeep<NIDropDownList>("DotsList");
+                dots.nextItem();
+                dots.nextItem();
+                run(3);
+                Assert.Equal("interaction", CheatManager.getLevelEditor().mySelectedDot.myData.String);
+                dots.prevItem();
                 run(3);
                 Dot dot = CheatManager.getLevelEditor().mySelectedDot;
                 Assert.Equal("porch", dot.myData.String);

@@ -282,16 +282,16 @@ namespace ni.game.based.ui
         }
 
         /// <summary>
-        /// prevItem sends -1, which advances the selection; nextItem sends +1, which moves it back.
+        /// prevItem sends +1, which moves the selection back; nextItem sends -1, which advances it.
         /// </summary>
         public void prevItem()
         {
-            onWheel(-1f);
+            onWheel(1f);
         }
 
         public void nextItem()
         {
-            onWheel(1f);
+            onWheel(-1f);
         }
 
         public void setDropdownText(string text)
