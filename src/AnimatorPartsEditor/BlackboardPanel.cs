@@ -36,7 +36,7 @@ namespace AnimatorPartsEditor
 			// into myData, so the list starts out filled.
 			myComponent = myEntity.getComponent<BlackboardComponent>(BlackboardComponent.index);
 			myComponent.ForEachEntry(this.AddEntry);
-			myComponent.RemoveListener(this.OnValueChanged);
+			myComponent.AddListener(this.OnValueChanged);
 			addDestroyHandler(this.OnDestroyed, null);
 		    SliderControl j2_control = SliderControlClass.build("slider", 2.5f, 2.2f, false, new Vector3(2.14f, 3f, 0));
 		    myBlackboardVars = j2_control.getContentContainer();
@@ -56,7 +56,7 @@ namespace AnimatorPartsEditor
 
 		private void OnDestroyed()
 		{
-			myComponent.AddListener(this.OnValueChanged);
+			myComponent.RemoveListener(this.OnValueChanged);
 		}
 
 		/// <summary>

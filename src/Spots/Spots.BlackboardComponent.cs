@@ -52,11 +52,11 @@ namespace Spots
         }
         public ActionHandler onSelectorScaleChangedDelegate;
         public void RemoveListener(BlackboardComponent.BlackboardListener listener) {
-            this.myListeners.add(listener);
+            this.myListeners.Remove(listener);
         }
 
         public void AddListener(BlackboardComponent.BlackboardListener listener) {
-            this.myListeners.Remove(listener);
+            this.myListeners.add(listener);
         }
 
         /// <summary>
