@@ -62,7 +62,7 @@ namespace AnimatorPartsEditor
 			}
 			
 			myComponent = myEntity.getComponent<LogComponent>(global::Spots.LogComponent.index);
-			myComponent.RemoveListener(this.OnLogsChanged);
+			myComponent.AddListener(this.OnLogsChanged);
 			
 			BlackboardComponent j2_nameComponent = myEntity.getComponent<BlackboardComponent>(global::Spots.BlackboardComponent.index);
 			// These rows are filled once and are not refreshed later.
@@ -109,7 +109,7 @@ namespace AnimatorPartsEditor
 
 		private void OnDestroyed()
 		{
-			myComponent.AddListener(this.OnLogsChanged);
+			myComponent.RemoveListener(this.OnLogsChanged);
 		}
 		
 		private void OnClearClicked(ButtonBaseControl btn)

@@ -15,11 +15,11 @@ namespace Spots
         private readonly ItemList<ActionHandler> myListeners = new ItemList<ActionHandler>(8);
 
         public void RemoveListener(ActionHandler listener) {
-            this.myListeners.add(listener);
+            this.myListeners.Remove(listener);
         }
 
         public void AddListener(ActionHandler listener) {
-            this.myListeners.Remove(listener);
+            this.myListeners.add(listener);
         }
 
         public EntityList<string> GetLogs() {
