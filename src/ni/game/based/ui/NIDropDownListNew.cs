@@ -125,13 +125,13 @@ namespace ni.game.based.ui
         }
 
         /// <summary>
-        /// A negative wheel value calls prevItem, which moves to a higher index. A positive value
+        /// A negative wheel value calls nextItem, which moves to a higher index. A positive value
         /// moves to a lower one, and zero does nothing.
         /// </summary>
         private void onWheel(float mouseWheel)
         {
-            if (mouseWheel < 0) this.prevItem();
-            else if (mouseWheel > 0) this.nextItem();
+            if (mouseWheel < 0) this.nextItem();
+            else if (mouseWheel > 0) this.prevItem();
         }
 
         /// <summary>
@@ -153,7 +153,7 @@ namespace ni.game.based.ui
         /// Moves the selection to the next higher index and stops at the last item. On an empty
         /// list Count - 1 is -1, so it returns at once.
         /// </summary>
-        public void prevItem()
+        public void nextItem()
         {
             if (mySelectedItemIndex >= myAllItems.Count - 1)
                 return;
@@ -164,7 +164,7 @@ namespace ni.game.based.ui
         /// <summary>
         /// Moves the selection to the next lower index and stops at item 0.
         /// </summary>
-        public void nextItem()
+        public void prevItem()
         {
             if (mySelectedItemIndex <= 0)
                 return;
