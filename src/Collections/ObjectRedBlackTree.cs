@@ -1094,7 +1094,7 @@ public class RankedSet
             return null;
         }
 
-        return Rightmost(_root)._key;
+        return Leftmost(_root)._key;
     }
 
     public RankNode MinNode()

@@ -8,7 +8,8 @@ namespace Game.Tests
     /// ObjectRedBlackTree, the sorted tree that the job processor keeps its queue in: an in-order
     /// walk from MaxNode (the smallest key, despite the name) along Next, and the nearest-key
     /// lookups FindCeiling (the key, else the greatest key below it) and FindFloor (the key, else
-    /// the smallest key above it). RadixSorter, in the same file, sorts ints in place.
+    /// the smallest key above it). RankedSet's ends follow its ranks. RadixSorter, in the same file,
+    /// sorts ints in place.
     /// </summary>
     public class CollectionsTests
     {
@@ -92,6 +93,19 @@ namespace Game.Tests
             Assert.Equal(10, tree.FindFloor(-7, null).Key);
             Assert.Null(tree.FindFloor(41, null));
             Assert.Null(new ObjectRedBlackTree().FindFloor(5, null));
+        }
+
+        [Fact]
+        public void RankedSetEndsAreItsFirstAndLastKeys()
+        {
+            RankedSet set = new RankedSet();
+            foreach (int key in new[] { 40, 10, 30, 50, 20 })
+            {
+                set.Add(key);
+            }
+
+            Assert.Equal(10, set.MinKey());
+            Assert.Equal(set.KeyAt(0), set.MinKey());
         }
 
         [Fact]
