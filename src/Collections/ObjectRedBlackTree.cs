@@ -1114,7 +1114,7 @@ public class RankedSet
             return null;
         }
 
-        return Leftmost(_root)._key;
+        return Rightmost(_root)._key;
     }
 
     public RankNode MaxNode()

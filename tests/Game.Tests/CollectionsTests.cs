@@ -106,6 +106,8 @@ namespace Game.Tests
 
             Assert.Equal(10, set.MinKey());
             Assert.Equal(set.KeyAt(0), set.MinKey());
+            Assert.Equal(50, set.MaxKey());
+            Assert.Equal(set.KeyAt(set.Count - 1), set.MaxKey());
         }
 
         [Fact]
