@@ -119,6 +119,22 @@ namespace Game.Tests
         }
 
         [Fact]
+        public void ARecipesCostAndProductStayTheCraftFeaturesWhenItIsRefreshedInALevel()
+        {
+            startLevel(1);
+            // A craft feature followed by a bonus feature of its own cost and variables, and one with no actions.
+            ni.game.logic.craft.CraftRecipe recipe = new ni.game.logic.craft.CraftRecipe();
+            recipe.unSerialize(ni.serialization.JsonSerializer.createFromText("{\"recipe\":\"kit\",\"features\":["
+                + "{\"name\":\"craft\",\"cost\":\"food=10\",\"actions\":[{\"action\":\"changeVariables\",\"variables\":\"medkit+1\"}]},"
+                + "{\"name\":\"bonus\",\"cost\":\"wood=5\",\"actions\":[{\"action\":\"changeVariables\",\"variables\":\"bandage+1\"}]},"
+                + "{\"name\":\"note\"}]}"));
+            // As LogicHelper.getAvailableCraftRecipes refreshes each recipe that the craft window lists.
+            recipe.updateFromVar();
+            Assert.Equal("food", Assert.Single(recipe.getCraftCost()).getName().String);
+            Assert.Equal("medkit", Assert.Single(recipe.getCraftProduct()).getName().String);
+        }
+
+        [Fact]
         public void LevelOnesNotificationShowsInTheNotificationContainer()
         {
             startLevel(1);

@@ -81,21 +81,24 @@ namespace ni.game.logic.craft
     }
 
     /// <summary>
-    /// Every feature overwrites cost and products, so the last feature wins, and each one must have
-    /// a changeVariables action.
+    /// Every feature's cost and custom variables are refreshed; as at load time, only the feature
+    /// named "craft" supplies cost and products, and the others need no changeVariables action.
     /// </summary>
     public void updateFromVar()
     {
       for (int i = 0; i < myFeatures.Count; i++)
       {
         myFeatures[i].updateCostFromVar();
-        myCost = myFeatures[i].getCost();
         var action = (ChangeVariablesAction) myFeatures[i].getActionByType(SystemStrings.str_changeVariables);
-        if (action.hasCustomVariable())
+        if (action != null && action.hasCustomVariable())
         {
           action.setCustomVariablesFromLevelObject();
         }
-        myTargetResources = action.myVariables;
+        if (myFeatures[i].getName() == str_craft)
+        {
+          myCost = myFeatures[i].getCost();
+          myTargetResources = action.myVariables;
+        }
       }
     }
 
