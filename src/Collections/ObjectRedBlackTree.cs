@@ -1104,7 +1104,7 @@ public class RankedSet
             return null;
         }
 
-        return Rightmost(_root);
+        return Leftmost(_root);
     }
 
     public object MaxKey()
@@ -1124,7 +1124,7 @@ public class RankedSet
             return null;
         }
 
-        return Leftmost(_root);
+        return Rightmost(_root);
     }
 
     public void Add(System.IComparable key)

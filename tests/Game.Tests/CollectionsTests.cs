@@ -108,6 +108,8 @@ namespace Game.Tests
             Assert.Equal(set.KeyAt(0), set.MinKey());
             Assert.Equal(50, set.MaxKey());
             Assert.Equal(set.KeyAt(set.Count - 1), set.MaxKey());
+            Assert.Equal(10, set.MinNode().Key);
+            Assert.Equal(50, set.MaxNode().Key);
         }
 
         [Fact]
