@@ -208,5 +208,28 @@ namespace Game.Tests
             tasks.ForEach(task => { stars += task.getStarsCount(); max += task.MaxStarsCount; });
             Assert.InRange(stars, 1, max - 1);
         }
+
+        [Fact]
+        public void ReloadedDataKeepsTheRecipesOfEveryDescriptorFileWithACraftSection()
+        {
+            toMainMenu();
+            // A second descriptor file with a recipe, listed after descriptors/craft.
+            string list = "Assets/Resources/Common/Config/manualDescriptors.txt";
+            string extra = "Assets/Resources/Common/Config/descriptors/craft2.txt";
+            string shipped = File.ReadAllText(list);
+            try
+            {
+                File.WriteAllText(extra, "{ \"craft\": [ { \"recipe\": \"splint\", \"features\": [ { \"name\": \"craft\", \"cost\": \"wood=5\", \"actions\": [ { \"action\": \"changeVariables\", \"variables\": \"splint+1\" } ] } ] } ] }");
+                File.WriteAllText(list, shipped.Replace("{ \"file\": \"craft\" }", "{ \"file\": \"craft\" }, { \"file\": \"craft2\" }"));
+                // The debug menu's Reload Data.
+                ni.leveleditor.CheatManager.updateGameData();
+                Assert.Equal(new[] { "medkit", "bandage", "splint" }, GameContext.gameObjectDescriptorManager.getCraftRecipes().ConvertAll(recipe => recipe.getName().String));
+            }
+            finally
+            {
+                File.WriteAllText(list, shipped);
+                File.Delete(extra);
+            }
+        }
     }
 }

@@ -231,7 +231,6 @@ namespace ni.core
 			var craft = fileFD.getJsonSerializerArray("craft");
 			if(craft != null)
 			{
-				GameContext.gameObjectDescriptorManager.resetCraftRecipes();
 				for(var lp = 0; lp < craft.size(); lp++)
 				{
 					var obj = craft.getItem(lp);
@@ -839,6 +838,8 @@ namespace ni.core
 			}
 
 			#region manual descrtiptors
+			// Every descriptor file may add recipes, so they are cleared once before all of them.
+			GameContext.gameObjectDescriptorManager.resetCraftRecipes();
 			fileFD = JsonSerializer.createFromCommonTextFile(str_pathToManualDescriptors, false);
 			if(fileFD != null)
 			{
