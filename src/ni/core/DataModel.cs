@@ -745,12 +745,12 @@ namespace ni.core
 			        foreach (var pair in pairs)
 			        {
 				        var kvp = pair.split('+');
-				        if (kvp.Length != 2)
+				        if (kvp.Length != 2 || !System.Enum.TryParse(kvp[0].String, out SpecialResource resource))
 				        {
 					        GameContext.GetLogger(LogLevel.error)?.Log("red", "profit для уровня" + key + " не верный");
 					        continue;
 				        }
-				        levelData.Profit.Put((SpecialResource)System.Enum.Parse(typeof(SpecialResource), kvp[0].String), NIMathUtils.ParseToInt(kvp[1].String));
+				        levelData.Profit.Put(resource, NIMathUtils.ParseToInt(kvp[1].String));
 			        }
 		        }
 	        }
