@@ -319,6 +319,40 @@ namespace Game.Tests
             Assert.Null(GameContext.userProfile.GetObject("autoMissions").getObject("101"));
         }
 
+        private const string StartDataFile = "Assets/DontCommit/Resources/Common/Config/LevelsStartData.txt";
+        private const string ParametersFile = "Assets/DontCommit/Resources/Common/Config/LevelsParameters.txt";
+
+        /// <summary> Reloads the game's data (the debug menu's Reload Data) with the given levels' parameters. </summary>
+        private static void reloadWithParameters(string parameters)
+        {
+            Directory.CreateDirectory(Path.GetDirectoryName(ParametersFile));
+            File.WriteAllText(ParametersFile, "{\"levelsParameters\": [" + parameters + "]}");
+            CheatManager.updateGameData();
+        }
+
+        [Fact]
+        public void LevelDataKeepsFractionalStartValuesOnACommaCultureAndSkipsAnUnknownProfit()
+        {
+            System.Globalization.CultureInfo culture = System.Globalization.CultureInfo.CurrentCulture;
+            try
+            {
+                System.Globalization.CultureInfo.CurrentCulture = new System.Globalization.CultureInfo("de-DE");
+                Directory.CreateDirectory(Path.GetDirectoryName(StartDataFile));
+                File.WriteAllText(StartDataFile, "1\t300\tworker\t2\tfood\t50.5\r\n2\t400\tworker\t1\tfood\t50\r\n");
+                reloadWithParameters("{\"name\": 1, \"profit\": \"GLOBAL_COINS+100;GOLD+5\"}, {\"name\": 2, \"profit\": \"HONOR_POINTS+5\"}");
+                ni.core.DataModel data = GameContext.GetBootManager().getGameDataModel();
+                Assert.Equal(50.5f, data.getLevelData(1).getVariableValue(Str.create("food")));
+                Assert.Equal(1, data.getLevelData(1).Profit.GetCount());
+                Assert.Equal(1, data.getLevelData(2).Profit.GetCount());
+            }
+            finally
+            {
+                System.Globalization.CultureInfo.CurrentCulture = culture;
+                File.Delete(StartDataFile);
+                File.Delete(ParametersFile);
+            }
+        }
+
         [Fact]
         public void ArchiveListsTheWonLevelsAndReplaysThem()
         {

@@ -796,7 +796,7 @@ namespace ni.core
 							break;
 						}
 
-						if(string.IsNullOrEmpty(key) == false && float.TryParse(line[pCount], out var value))
+						if(string.IsNullOrEmpty(key) == false && NIMathUtils.TryParse(line[pCount], out float value))
 						{
 							levelData.addVariable(new Variable(Str.create(key), value));
 						}
