@@ -354,6 +354,28 @@ namespace Game.Tests
         }
 
         [Fact]
+        public void ALevelShownOnlyOnItsConditionsStaysOffTheMapUntilTheyAreMet()
+        {
+            int honor = GameContext.userProfile.GetInt("HONOR_POINTS");
+            try
+            {
+                GameContext.userProfile.SetInt("HONOR_POINTS", 0);
+                reloadWithParameters("{\"name\": 1}, {\"name\": 2, \"showOnlyIfConditionCompleted\": true, \"conditions\": \"HONOR_POINTS=5\"}");
+                MapWindowNew map = openMap();
+                Assert.False(button<RescueTeamLevelButtonControl>(map, "levelButton2").isActive());
+                map.openWindow();
+                frames(5);
+                GameContext.userProfile.SetInt("HONOR_POINTS", 5);
+                Assert.True(button<RescueTeamLevelButtonControl>(openMap(), "levelButton2").isActive());
+            }
+            finally
+            {
+                GameContext.userProfile.SetInt("HONOR_POINTS", honor);
+                File.Delete(ParametersFile);
+            }
+        }
+
+        [Fact]
         public void ArchiveListsTheWonLevelsAndReplaysThem()
         {
             // The open archive lies over the level list: a click at level 1's place reaches no

@@ -23,15 +23,15 @@ public class LevelData : VariablesList
     /// </summary>
     public bool isLevelUnlocked()
     {
-        // A null list means no prerequisites. An empty list also unlocks, because the loop below
-        // never runs.
-        if (LevelToUnlock == null) return true;
-                
         // Conditions are checked only when this flag is set; otherwise they never block unlocking.
         if (ShowOnlyIfConditionCompleted)
         {
             if (!isAvailableInProfile(Conditions)) return false;
         }
+                
+        // A null list means no prerequisites. An empty list also unlocks, because the loop below
+        // never runs.
+        if (LevelToUnlock == null) return true;
                 
         for (var w = 0; w < LevelToUnlock.Count; w++)
         {
