@@ -60,6 +60,7 @@ namespace BoundsEditing
 
 		private void OnDestroyed()
 		{
+			myComponent.RemoveListener(this.OnFindingProcessChanged);
 			myComponent.CreateEmptyPath().RemoveListener(this.OnPathChanged);
 		}
 	

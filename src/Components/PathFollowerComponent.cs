@@ -616,6 +616,11 @@ namespace Components
             pathFindingJob.getListeners().AddListener(listener);
         }
 
+        public void RemoveListener(ActionHandler listener)
+        {
+            pathFindingJob.getListeners().RemoveListener(listener);
+        }
+
 #endregion
 
         public void SetTempTargetSpot(SpotNode spot)

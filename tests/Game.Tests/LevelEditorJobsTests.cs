@@ -230,26 +230,7 @@ namespace Game.Tests
         [Fact]
         public void TheEntityMenuOpensItsPanelsOnAWorkerOfLevel1()
         {
-            if (GameContext.EditorMode) CheatManager.getLevelEditor().CloseLevelEditor();
-            GameContext.SetEditorMode(false);
-            if (GameContext.userProfile.GetUserCount() == 0)
-            {
-                GameContext.userProfile.CreateUser("Tester");
-                GameContext.userProfile.SetCurrentUser(GameContext.userProfile.GetUserCount() - 1);
-                GameContext.userProfile.UpdateGlobalResources();
-                GameContext.userProfile.SaveProfile(false);
-            }
-            GameContext.GetBootManager().playLevel("1");
-            // Level 1 starts with its briefing comic, paged through with Next.
-            System.Diagnostics.Stopwatch waited = System.Diagnostics.Stopwatch.StartNew();
-            for (int i = 0; waited.Elapsed.TotalSeconds < 60 && !(LevelObject.getLevelObject() is EELevelObject level && level.getLevelNum() == 1 && level.isLevelLoaded && !GameContext.IsLoading()); i++)
-            {
-                ComicsWindow comics = open<ComicsWindow>();
-                if (comics != null && comics.isActiveDeeply() && i % 50 == 0) click(comics.findChildByNameAndTypeDeep<ButtonControl>("NextComicsButton"));
-                EngineLoop.RunFrame();
-            }
-            Input.feedClick(835, 470);
-            run(30);
+            playLevel1();
             System.Collections.Generic.List<Entity> workers = GameContext.gameObjectDescriptorManager.getEntitiesWithRole(Str.create("worker"));
             Assert.True(workers.Count > 0, "no workers on " + LevelObject.getLevelObject()?.getLevelNum());
             Entity worker = workers[0];
@@ -288,6 +269,66 @@ namespace Game.Tests
             Assert.NotNull(open<DebugPanel>());
             Assert.NotNull(open<BoundsEditing.WorkerPanel>());
             SelectionManager.ClearSelection();
+        }
+
+        /// <summary>Level 1 played, from the editor or the main menu.</summary>
+        private static void playLevel1()
+        {
+            if (GameContext.EditorMode) CheatManager.getLevelEditor().CloseLevelEditor();
+            GameContext.SetEditorMode(false);
+            if (GameContext.userProfile.GetUserCount() == 0)
+            {
+                GameContext.userProfile.CreateUser("Tester");
+                GameContext.userProfile.SetCurrentUser(GameContext.userProfile.GetUserCount() - 1);
+                GameContext.userProfile.UpdateGlobalResources();
+                GameContext.userProfile.SaveProfile(false);
+            }
+            GameContext.GetBootManager().playLevel("1");
+            // Level 1 starts with its briefing comic, paged through with Next.
+            System.Diagnostics.Stopwatch waited = System.Diagnostics.Stopwatch.StartNew();
+            for (int i = 0; waited.Elapsed.TotalSeconds < 60 && !(LevelObject.getLevelObject() is EELevelObject level && level.getLevelNum() == 1 && level.isLevelLoaded && !GameContext.IsLoading()); i++)
+            {
+                ComicsWindow comics = open<ComicsWindow>();
+                if (comics != null && comics.isActiveDeeply() && i % 50 == 0) click(comics.findChildByNameAndTypeDeep<ButtonControl>("NextComicsButton"));
+                EngineLoop.RunFrame();
+            }
+            Input.feedClick(835, 470);
+            run(30);
+        }
+
+        /// <summary>
+        /// A closed Path Follower panel is no longer called when its worker's path finding changes:
+        /// the change logs no error from the panel's freed rows.
+        /// </summary>
+        [Fact]
+        public void AClosedPathFollowerPanelIsNoLongerCalled()
+        {
+            playLevel1();
+            Entity worker = GameContext.gameObjectDescriptorManager.getEntitiesWithRole(Str.create("worker"))[0];
+            SelectionManager.SelectWithGroup(worker, null, true);
+            Input.feedMove(600, 500);
+            run(1);
+            EditorController.ShowContextMenu();
+            run(2);
+            click(item(open<SceneOverlayMenu>(), "Entity"));
+            click(item(open<ObjectContextMenu>(), "Path Follower"));
+            SelectionManager.ClearSelection();
+            open<BoundsEditing.PathFollowerPanel>().destroy();
+            run(1);
+            PathFollowerComponent follower = worker.getComponent<PathFollowerComponent>(PathFollowerComponent.index);
+            System.Collections.Generic.List<string> errors = new System.Collections.Generic.List<string>();
+            Application.LogCallback listener = (message, stack, type) => { if (type != LogType.Log) errors.Add(message); };
+            Application.logMessageReceived += listener;
+            try
+            {
+                follower.SetFindingProcess(ni.algo.graph.PathFindingProcess.Finding);
+                follower.SetFindingProcess(ni.algo.graph.PathFindingProcess.None);
+            }
+            finally
+            {
+                Application.logMessageReceived -= listener;
+            }
+            Assert.Empty(errors);
         }
 
         /// <summary>Text that is no level number is refused: the field shows the open level again.</summary>
