@@ -180,6 +180,33 @@ namespace Game.Tests
             Assert.Equal("timedOut", buttonTimedOut.getVar("result").getValue());
         }
 
+        /// <summary>
+        /// setTextFunction names its label by a path from a root object; a path whose last
+        /// segment names no child finds nothing, and the script goes on.
+        /// </summary>
+        [Fact]
+        public void SetTextOnAPathWhoseLastChildIsMissingSetsNothingAndTheRestRuns()
+        {
+            GameObject root = new GameObject("manuscriptTestRoot");
+            try
+            {
+                Manuscript script = load(
+                    "{\"name\":\"setTextMissing\",\"state\":\"autorun\",\"script\":["
+                    + "{\"cmd\":\"var\",\"name\":\"path\",\"value\":\"manuscriptTestRoot/missing\"},"
+                    + "{\"cmd\":\"var\",\"name\":\"text\",\"value\":\"hello\"},"
+                    + "{\"cmd\":\"setTextFunction\",\"operand1\":\"path\",\"operand2\":\"text\"},"
+                    + "{\"cmd\":\"var\",\"name\":\"x\",\"value\":\"done\"}"
+                    + "]}");
+
+                runFrames(10);
+                Assert.Equal("done", script.getVar("x").getValue());
+            }
+            finally
+            {
+                Object.DestroyImmediate(root);
+            }
+        }
+
         [Fact]
         public void UnknownCommandIsSkippedAndTheRestRuns()
         {

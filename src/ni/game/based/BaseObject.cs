@@ -1211,7 +1211,7 @@ public class BaseObject : MonoBehaviour, ISerializable, IAliveObject, IWindowCon
             }
             currentTransform = PositionUtils.findChildByName(currentTransform, name);
         }
-        return currentTransform.GetComponent<T>();
+        return currentTransform != null ? currentTransform.GetComponent<T>() : null;
     }
     /// <summary>
     /// Compares against the Str name, not the GameObject name.
