@@ -676,8 +676,10 @@ using EntityLinker = ni.game.EntityLinker;
             TweenRegistry? tweenRegistry = entity.getComponent<TweenRegistry>(TweenRegistry.index);
             if (tweenRegistry != null) {
                 ITween pulseTween = tweenRegistry.FindTween(str_boosterHighlighting);
-                pulseTween.finalise(false);
-                TweenEngine.removeTween(pulseTween);
+                if (pulseTween != null) {
+                    pulseTween.finalise(false);
+                    TweenEngine.removeTween(pulseTween);
+                }
             }
             ObjectSelector.removeObjectSelector(entity);
         }
