@@ -152,7 +152,17 @@ namespace Game.Tests
                 Assert.Equal(1.5f, window.findChildByNameAndTypeDeep<ni.game.based.ui.NISpinControlNew>("widthSpinControl").getValue(), 2);
                 click(buttonBefore<App.Coloring.ObjectWindow>("label"));
                 window.findChildByNameAndTypeDeep<ni.game.based.ui.NISpinControlNew>("yOffsetSpinControl").setValue(-0.2f, true);
+                // A locale key typed into the text window: the label shows its translation, the file keeps the key.
+                ni.game.based.text.TextObjectTMP text = panel.getComponent<EntityTransform>(EntityTransform.index).GetBaseObject().findChildByNameAndTypeDeep<ni.game.based.text.TextObjectTMP>("label");
+                App.Coloring.TextPropertyWindow textWindow = null;
+                foreach (GameObject root in EngineLoop.rootObjects()) textWindow = textWindow ?? root.GetComponentInChildren<App.Coloring.TextPropertyWindow>();
+                textWindow.findChildByNameAndTypeDeep<InputFieldObject>("inputField").setFocus();
+                run(10);
+                Input.feedText("%credits_1%");
+                GameSession.waitFor(() => text.getText() != "");
+                Assert.Equal("Game design and programming: the Rescue Team developers", text.getText());
                 click(window.findChildByNameAndTypeDeep<ButtonControl>("button"));
+                Assert.Equal("%credits_1%", JsonSerializer.create(file).getJsonSerializerArray("objects").getItem(0).getJsonSerializerArray("parts").getItem(0).getString("text", ""));
                 JsonSerializer.Array layouts = JsonSerializer.create(file).getJsonSerializerArray("objects").getItem(0).getJsonSerializerArray("layouts");
                 JsonSerializer label = null;
                 for (int i = 0; i < layouts.size(); i++)

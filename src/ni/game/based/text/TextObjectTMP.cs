@@ -301,7 +301,7 @@ namespace ni.game.based.text
 		{
 			base.serialize(serializer);
 
-			serializer.add("text", myText);
+			serializer.add("text", myOldText);
 			serializer.add("fontStyle", getFontStyle().String);
 			serializer.add("alignment", AlignmentList.value);
 			if (myFitToWidth > 0)
