@@ -82,6 +82,29 @@ namespace Game.Tests
         /// animator's ground flag are changed in the window's three panels (whose controls lie on the
         /// screen), and Apply writes the object selector, transform and animator registries.
         /// </summary>
+        /// <summary>
+        /// The name box of the selected stone with an update delegate that trims: a padded name is
+        /// stored and shown trimmed.
+        /// </summary>
+        [Fact]
+        public void AnEditBoxShowsTheValueItsUpdateDelegateRewrote()
+        {
+            selectStone(AdditionalWindowType.PROPERTIES);
+            NIEditBox name = panelOf<App.Editor.Transform.NameComponentPanel>("EditorPropertiesWindow").findChildByNameAndTypeDeep<NIEditBox>("NameInputField");
+            string stored = name.getValue();
+            name.setOnValueUpdateDelegate(value => value.Trim());
+            try
+            {
+                name.setValue("  " + stored + " ");
+                Assert.Equal(stored, name.getValue());
+                Assert.Equal(stored, name.findChildByNameAndTypeDeep<ni.game.based.text.TextObjectTMP>("Text").getText());
+            }
+            finally
+            {
+                name.setOnValueUpdateDelegate(null);
+            }
+        }
+
         [Fact]
         public void GlobalsPanelsSaveTheirRegistries()
         {

@@ -167,8 +167,8 @@ namespace ni.game.based.ui
 
         /// <summary>
         /// hasValueChanged is taken before the update delegate runs. The delegate may rewrite the
-        /// value, and the change delegate receives the rewritten value. The text shown is the value
-        /// from before the delegate.
+        /// value, and the change delegate receives the rewritten value. The text shown is the
+        /// rewritten value.
         /// </summary>
         public void setValue(string value, bool callUpdateValue = true)
         {
@@ -181,6 +181,7 @@ namespace ni.game.based.ui
                 if (myValueUpdateDelegate != null)
                 {
                     myValue = myValueUpdateDelegate(myValue);
+                    myValueText.setTextAsIs(myValue);
                 }
 
                 if (hasValueChanged && myValueChangeDelegate != null)
