@@ -439,5 +439,31 @@ namespace Game.Tests
             click(fogged.x, fogged.y);
             Assert.True(SelectionManager.IsSelected(stone));
         }
+
+        /// <summary>
+        /// The editors' context menus close on a press in the main window and stop it there, once: the
+        /// scene menu gives way to the entity menu, whose Blackboard opens its panel in the main
+        /// window, and a press in the level closes the entity menu; the next press, on the panel's
+        /// close button, reaches that button.
+        /// </summary>
+        [Fact]
+        public void APressAfterTheContextMenusCloseReachesAPanelsButton()
+        {
+            selectStone(AdditionalWindowType.PROPERTIES);
+            EditorController.ShowContextMenu();
+            run(2);
+            click(item(open<SceneOverlayMenu>(), "Entity"));
+            click(item(open<ObjectContextMenu>(), "Blackboard"));
+            BlackboardPanel panel = open<BlackboardPanel>();
+            click(600, 500);
+            Assert.Null(open<ObjectContextMenu>());
+            ButtonControl close = panel.findChildByNameAndTypeDeep<ButtonControl>("rsmallbtn12");
+            Vector3 p = screenPoint(close);
+            Input.feedDown(p.x, p.y);
+            run(1);
+            Assert.True(close.isPressed());
+            Input.feedUp(p.x, p.y);
+            run(3);
+        }
     }
 }

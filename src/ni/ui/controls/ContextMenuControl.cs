@@ -1,4 +1,5 @@
 using App;
+using Collections;
 using ni.animation;
 using ni.animation.mesh;
 using ni.events;
@@ -37,8 +38,9 @@ namespace ni.ui.controls
         }
 
         /// <summary>
-        /// Any mouse press caught at the main window is stopped from propagating and closes the
-        /// menu. With AutoDestroy set it also destroys the menu, and likewise on level unload.
+        /// While the menu is shown, any mouse press caught at the main window is stopped from
+        /// propagating and closes the menu. With AutoDestroy set it also destroys the menu, and
+        /// likewise on level unload. The menu's destroy takes its listener off the main window.
         /// </summary>
         public override void onObjectCreated()
         {
@@ -52,14 +54,23 @@ namespace ni.ui.controls
             back.updateShader();
             back.setSequence(0);
             addBack(back);
-            GameContext.windowManager.MainVisibleAppWindow.addCaptureListener(EventDispatcher._mousePressEvent, (evt) =>
+            ValueCallback<IEvent> pressListener = (evt) =>
             {
+                if (!isActive())
+                {
+                    return;
+                }
                 evt.setStopPropagation(true);
                 setActive(false);
                 if (myAutoDestroy)
                 {
                     destroy();
                 }
+            };
+            GameContext.windowManager.MainVisibleAppWindow.addCaptureListener(EventDispatcher._mousePressEvent, pressListener);
+            addDestroyHandler(() =>
+            {
+                GameContext.windowManager.MainVisibleAppWindow.removeCaptureListener(EventDispatcher._mousePressEvent, pressListener);
             });
 
             this.listenEvents((ni.game.based.BeforeLevelUnLoadedEvent evt) =>
