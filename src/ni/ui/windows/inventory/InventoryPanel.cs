@@ -137,6 +137,11 @@ namespace ni.ui.windows.inventory {
         if(currentValue > 0) {
           setComponentValue(specRes.getName(), TypeConvert.asInt(currentValue));
         }
+        // A panel initialized again takes off the listener it added before, so each resource
+        // keeps one listener and resetAll removes it.
+        if(myListenersID.ContainsKey(specRes)) {
+          specRes.removeValueListener(myListenersID.get(specRes));
+        }
         myListenersID.set(specRes, listenerID);
       }
     }
