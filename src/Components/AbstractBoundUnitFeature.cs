@@ -442,6 +442,9 @@ namespace Components {
             myBusySpots.Clear();
             myTargetSpots.Clear();
             StopWorkProgress();
+            // The bars left in the map are already pooled (work bars by StopWorkProgress, timer bars
+            // by the unbind callbacks that UnbindAllFeatures ran), so only the entries go.
+            myProgressBarsMap.Clear();
             myTimers.Clear();
             myUnbindedFeatures.Clear();
             myLastReferencedWorkplaceEntity = null;
