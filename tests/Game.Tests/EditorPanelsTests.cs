@@ -78,11 +78,6 @@ namespace Game.Tests
         }
 
         /// <summary>
-        /// Globals window: the stone type's selector scale, its transform registry scale and its
-        /// animator's ground flag are changed in the window's three panels (whose controls lie on the
-        /// screen), and Apply writes the object selector, transform and animator registries.
-        /// </summary>
-        /// <summary>
         /// The name box of the selected stone with an update delegate that trims: a padded name is
         /// stored and shown trimmed.
         /// </summary>
@@ -105,6 +100,11 @@ namespace Game.Tests
             }
         }
 
+        /// <summary>
+        /// Globals window: the stone type's selector scale, its transform registry scale and its
+        /// animator's ground flag are changed in the window's three panels (whose controls lie on the
+        /// screen), and Apply writes the object selector, transform and animator registries.
+        /// </summary>
         [Fact]
         public void GlobalsPanelsSaveTheirRegistries()
         {
