@@ -366,6 +366,33 @@ namespace Game.Tests
         }
 
         [Fact]
+        public void ABoosterWaitingForAClickFiresNothingAfterItsLevelIsLeft()
+        {
+            startLevel(1);
+            // A pile that the remove-blockers booster may take, then the booster, as FireEventAction starts it.
+            Entity pile = GameContext.gameObjectDescriptorManager.getEntitiesWithRole(Str.create("rubbish"))[0];
+            pile.getComponent<Spots.BlackboardComponent>(Spots.BlackboardComponent.index).AddLabel(SystemStrings.str_removeBlockersBoosterItem);
+            GameContext.eventRouter.fireEvent(new ni.game.gameresources.events.BoosterEvent(SystemStrings.str_booster_remove_blockers, true));
+            frames(5);
+            // The player leaves the level for the main menu.
+            GameContext.GetBootManager().openMainMenuWindow();
+            Assert.True(until(() => findActive<rescueteam.ui.MainMenuWindow>() != null && !GameContext.IsLoading(), 3000), "the main menu did not open");
+            List<string> fired = new List<string>();
+            ni.events.IListenerHolder listener = GameContext.eventRouter.registerListener((ni.game.gameresources.events.BoosterEvent evt) => fired.Add(evt.boosterName.String));
+            try
+            {
+                // A click there, and time past the booster's 200 ms cancel delay.
+                Input.feedClick(835, 470, 0);
+                frames(60);
+                Assert.True(fired.Count == 0, "booster events after the level was left: " + string.Join(",", fired));
+            }
+            finally
+            {
+                listener.unlisten();
+            }
+        }
+
+        [Fact]
         public void TheHintBoxsCheckboxTurnsLevelOnesHintsOffAndTheProfileKeepsIt()
         {
             toMainMenu();

@@ -224,6 +224,8 @@ using EntityLinker = ni.game.EntityLinker;
                     myBoosterUpgradeProductionListenerHolder.unlisten();
                     myBoosterUpgradeProductionListenerHolder = null;
                 }
+                removeClickListener(SystemStrings.str_booster_remove_blockers);
+                removeClickListener(SystemStrings.str_booster_upgrade_production);
                 if (myGameplayPauseEventListenerHolder != null) {
                     myGameplayPauseEventListenerHolder.unlisten();
                     myGameplayPauseEventListenerHolder = null;
