@@ -1,7 +1,11 @@
 using System;
+using System.Collections.Generic;
 using App;
+using Collections;
 using ni.animation;
 using ni.animation.mesh;
+using ni.game.based;
+using ni.ui;
 using ni.ui.controls;
 using ni.utils.str;
 using rescueteam.ui;
@@ -13,7 +17,8 @@ namespace Game.Tests
     /// <summary>
     /// The game's jobs that the host's input reaches, fed as the host feeds them, a frame at a
     /// time: the mouse moved over a button puts it in its hover state, and a chord pressed as a
-    /// player presses it runs the shortcut that the shipped shortcuts file binds to it.
+    /// player presses it runs the shortcut that the shipped shortcuts file binds to it. Also the
+    /// dispatch that such input makes: a listener may dispatch another event while it runs.
     /// </summary>
     [Collection("GameContext")]
     public class HostInputTests
@@ -108,6 +113,35 @@ namespace Game.Tests
                 active = false;
                 frame();
                 UnityEngine.Object.DestroyImmediate(camera);
+            }
+        }
+
+        [Fact]
+        public void AListenerThatDispatchesAnotherEventLetsTheNextListenerRun()
+        {
+            BaseObject a = BaseObject.createObject<BaseObject>();
+            BaseObject b = BaseObject.createObject<BaseObject>();
+            try
+            {
+                List<string> calls = new List<string>();
+                ItemList<BaseObject> toA = new ItemList<BaseObject>(1);
+                toA.add(a);
+                ItemList<BaseObject> toB = new ItemList<BaseObject>(1);
+                toB.add(b);
+                b.addCaptureListener(EventDispatcher._hoverEnterEvent, evt => calls.Add("b"));
+                a.addCaptureListener(EventDispatcher._leftClickEvent, evt =>
+                {
+                    calls.Add("a1");
+                    EventDispatcher.dispatch(toB, EventDispatcher.hoverEnterEvent(), false);
+                });
+                a.addCaptureListener(EventDispatcher._leftClickEvent, evt => calls.Add("a2"));
+                EventDispatcher.dispatch(toA, EventDispatcher.leftClickEvent(), false);
+                Assert.Equal(new[] { "a1", "b", "a2" }, calls);
+            }
+            finally
+            {
+                a.destroy();
+                b.destroy();
             }
         }
     }

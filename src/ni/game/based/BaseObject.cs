@@ -124,7 +124,8 @@ public class BaseObject : MonoBehaviour, ISerializable, IAliveObject, IWindowCon
     private HashMap<IEventType, PooledList<ValueCallback<IEvent>>> myCaptureEventListeners;
     private HashMap<IEventType, PooledList<ValueCallback<IEvent>>> myBubbleEventListeners;
     /// <summary>
-    /// One shared snapshot buffer used by every object for both event phases.
+    /// One shared snapshot buffer used by every object for both event phases. Each dispatch
+    /// appends its snapshot above those of the dispatches it runs inside and trims it off again.
     /// </summary>
     private static readonly ItemList<ValueCallback<IEvent>> myEventDelegatesToProcess =
         new ItemList<ValueCallback<IEvent>>(32);
@@ -3052,7 +3053,9 @@ public class BaseObject : MonoBehaviour, ISerializable, IAliveObject, IWindowCon
     /// <summary>
     /// The delegates are copied backwards and then read backwards, so they fire in registration
     /// order, and listeners may add or remove themselves during dispatch. The event object itself
-    /// is the lookup key. The copy buffer is static and shared by every object and by both phases.
+    /// is the lookup key. The copy buffer is static and shared by every object and by both phases:
+    /// the snapshot goes on top of it, so a listener may dispatch again, and it is trimmed off
+    /// even when a listener throws.
     /// </summary>
     public void _sys_captureEvent(IEvent eventObject)
     {
@@ -3062,16 +3065,26 @@ public class BaseObject : MonoBehaviour, ISerializable, IAliveObject, IWindowCon
             PooledList<ValueCallback<IEvent>> delegates = myCaptureEventListeners[iEventType];
             if (delegates != null)
             {
-                myEventDelegatesToProcess.clear();
+                int start = myEventDelegatesToProcess.size();
 
                 for (int i = delegates.GetCount() - 1; i >= 0; i--)
                 {
                     myEventDelegatesToProcess.add(delegates.Contains(i));
                 }
 
-                for (int i = myEventDelegatesToProcess.size() - 1; i >= 0; i--)
+                try
                 {
-                    myEventDelegatesToProcess.get(i)(eventObject);
+                    for (int i = myEventDelegatesToProcess.size() - 1; i >= start; i--)
+                    {
+                        myEventDelegatesToProcess.get(i)(eventObject);
+                    }
+                }
+                finally
+                {
+                    while (myEventDelegatesToProcess.size() > start)
+                    {
+                        myEventDelegatesToProcess.removeAt(myEventDelegatesToProcess.size() - 1);
+                    }
                 }
             }
         }
@@ -3087,16 +3100,26 @@ public class BaseObject : MonoBehaviour, ISerializable, IAliveObject, IWindowCon
             PooledList<ValueCallback<IEvent>> delegates = myBubbleEventListeners[iEventType];
             if (delegates != null)
             {
-                myEventDelegatesToProcess.clear();
+                int start = myEventDelegatesToProcess.size();
 
                 for (int i = delegates.GetCount() - 1; i >= 0; i--)
                 {
                     myEventDelegatesToProcess.add(delegates.Contains(i));
                 }
 
-                for (int i = myEventDelegatesToProcess.size() - 1; i >= 0; i--)
+                try
                 {
-                    myEventDelegatesToProcess.get(i)(eventObject);
+                    for (int i = myEventDelegatesToProcess.size() - 1; i >= start; i--)
+                    {
+                        myEventDelegatesToProcess.get(i)(eventObject);
+                    }
+                }
+                finally
+                {
+                    while (myEventDelegatesToProcess.size() > start)
+                    {
+                        myEventDelegatesToProcess.removeAt(myEventDelegatesToProcess.size() - 1);
+                    }
                 }
             }
         }
